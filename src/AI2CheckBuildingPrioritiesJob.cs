@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+
+public class AI2CheckBuildingPrioritiesJob : AI2Job
+{
+	private HashSet<BuildingID> buildingTypesNeedingPrioritisationHash;
+
+	private List<Building> buildingsUnderConstructionToCheck;
+
+	private const int WATCHTOWER_DEFAULT_PRIORITY = 10;
+
+	public override byte byteTypeId
+	{
+		get
+		{
+			return 21;
+		}
+		set
+		{
+		}
+	}
+
+	public AI2CheckBuildingPrioritiesJob()
+	{
+		HashSet<BuildingID> hashSet = new HashSet<BuildingID>();
+		hashSet.Add(BuildingID.Well);
+		hashSet.Add(BuildingID.Sheep_Farm);
+		hashSet.Add(BuildingID.Blast_Furnace);
+		hashSet.Add(BuildingID.Blacksmith);
+		hashSet.Add(BuildingID.Printing_Press);
+		hashSet.Add(BuildingID.Orchard);
+		hashSet.Add(BuildingID.Cider_Press);
+		hashSet.Add(BuildingID.Workshop);
+		hashSet.Add(BuildingID.Storehouse_Small);
+		hashSet.Add(BuildingID.Storehouse);
+		buildingTypesNeedingPrioritisationHash = hashSet;
+		buildingsUnderConstructionToCheck = new List<Building>();
+	}
+
+	public override void OnPostDeserialise(AI2LogicData logicData)
+	{
+		base.OnPostDeserialise(logicData);
+	}
+
+	/// <summary>
+	/// Adjusts construction priorities so food, housing, watchtowers and key production buildings
+	/// come first.
+	/// </summary>
+	public override bool Process(ref AI2JobProcessLog processLog)
+	{
+		if (logicData.scenarioDifficulty == ScenarioDifficulty.Easy)
+		{
+			return true;
+		}
+		bool flag = false;
+		bool flag2 = false;
+		bool value = player.buildingConstructionPriorityDict[BuildingID.Watchtower] == 0;
+		bool flag3 = player.buildingConstructionPriorityDict[BuildingID.Sheep_Farm] == 0;
+		bool flag4 = player.buildingConstructionPriorityDict[BuildingID.Residence] == 0;
+		// Watchtowers are pushed when trees are scarce (under 15) or no food building of the three
+		// kinds exists.
+		if (player.availableTreeCount < 15 || (player.buildingCountDict[BuildingID.Sheep_Farm] == 0 && player.buildingCountDict[BuildingID.Fishing_Hut] == 0 && player.buildingCountDict[BuildingID.Vegetable_Farm] == 0))
+		{
+			flag = true;
+		}
+		if (flag)
+		{
+			foreach (Building item in player.buildingsConstructionDict[BuildingID.Watchtower])
+			{
+				if (!item.isPrioritised)
+				{
+					Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(item.uid, flag), player);
+				}
+			}
+		}
+		List<Building> list = player.buildingsUpgradeDict[BuildingID.Watchtower];
+		if (list.Count > 0)
+		{
+			Building building = list[0];
+			if (!building.isPrioritised)
+			{
+				// The first upgrading watchtower is given flag, which may be false, so this can
+				// also unprioritise it.
+				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building.uid, flag), player);
+			}
+		}
+		if (!player.HasProducedItem(ItemID.MEAT) && !player.HasProducedItem(ItemID.FISH))
+		{
+			flag2 = true;
+		}
+		// Priority commands are sent only when the wanted state differs from the current one, read
+		// as priority 0 meaning raised.
+		if (flag2 != flag3)
+		{
+			// 0 is sent while no meat or fish has been produced, 10 otherwise.
+			Game.instance.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Fishing_Hut, (byte)((!flag2) ? 10u : 0u)), player);
+			Game.instance.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Sheep_Farm, (byte)((!flag2) ? 10u : 0u)), player);
+		}
+		// Fewer than 4 residences raises residence priority.
+		bool flag5 = player.buildingCountDict[BuildingID.Residence] < 4;
+		if (flag5 != flag4)
+		{
+			Game.instance.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Residence, (byte)((!flag5) ? 10u : 0u)), player);
+		}
+		// The first workshop is prioritised only once food has been produced and at least 4
+		// residences exist.
+		if (!flag2 && !flag5 && player.buildingsDict.TryGetValue(BuildingID.Workshop, out var value2) && value2.Count > 0)
+		{
+			Building building2 = value2[0];
+			if (!building2.isPrioritised)
+			{
+				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building2.uid, prioritised: true), player);
+			}
+		}
+		buildingsUnderConstructionToCheck.Clear();
+		foreach (BuildingID item2 in buildingTypesNeedingPrioritisationHash)
+		{
+			foreach (Building item3 in player.buildingsConstructionDict[item2])
+			{
+				bool flag6 = true;
+				foreach (RunningCost runningCost in item3.constructionData.runningCosts)
+				{
+					// A building qualifies only if the player has produced every item its
+					// construction still needs.
+					if (!player.HasProducedItem(runningCost.cost.itemTypeId))
+					{
+						flag6 = false;
+						break;
+					}
+				}
+				if (flag6)
+				{
+					buildingsUnderConstructionToCheck.Add(item3);
+				}
+			}
+			foreach (Building item4 in player.buildingsUpgradeDict[item2])
+			{
+				bool flag7 = true;
+				foreach (RunningCost runningCost2 in item4.constructionData.runningCosts)
+				{
+					if (!player.HasProducedItem(runningCost2.cost.itemTypeId))
+					{
+						flag7 = false;
+						break;
+					}
+				}
+				if (flag7)
+				{
+					buildingsUnderConstructionToCheck.Add(item4);
+				}
+			}
+		}
+		if (buildingsUnderConstructionToCheck.Count > 0)
+		{
+			// Oldest qualifying building first by creation tick; only that one is prioritised per
+			// call.
+			buildingsUnderConstructionToCheck.Sort((Building b1, Building b2) => b1.buildingLifetimeStatsData.creationTick.CompareTo(b2.buildingLifetimeStatsData.creationTick));
+			Building building3 = buildingsUnderConstructionToCheck[0];
+			if (!building3.isPrioritised)
+			{
+				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building3.uid, prioritised: true), player);
+			}
+		}
+		return true;
+	}
+
+	public override int Serialise(byte[] buffer, int offset)
+	{
+		return base.Serialise(buffer, offset);
+	}
+
+	public override int Deserialise(byte[] buffer, int offset)
+	{
+		return base.Deserialise(buffer, offset);
+	}
+}

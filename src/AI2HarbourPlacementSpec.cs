@@ -1,0 +1,28 @@
+using System;
+using I2.Loc;
+
+/// <summary>
+/// Harbour plan with no data beyond the base spec; type id 6 selects it on load.
+/// </summary>
+public class AI2HarbourPlacementSpec : AI2BuildingPlacementSpec
+{
+	public override byte byteTypeId
+	{
+		get { return 6; }
+		set { }
+	}
+	public override String ToString()
+	{
+		return ReusableData.FormatString("AI2HarbourPlacementSpec {0}", this.entranceCoord.ToString());
+	}
+	#region Persistence
+	public override Int32 Serialise(Byte[] buffer, Int32 offset)
+	{
+		return base.Serialise(buffer, offset);
+	}
+	public override Int32 Deserialise(Byte[] buffer, Int32 offset)
+	{
+		return base.Deserialise(buffer, offset);
+	}
+	#endregion
+}

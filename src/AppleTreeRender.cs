@@ -1,0 +1,4 @@
+// Token: 0x02000518 RID: 1304
+public class AppleTreeRender : TreeRender
+{
+}

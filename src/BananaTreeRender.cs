@@ -1,0 +1,4 @@
+// Token: 0x02000519 RID: 1305
+public class BananaTreeRender : TreeRender
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds nothing to BuildingRender.
+/// </summary>
+public class BarracksRender : BuildingRender
+{
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// This type adds nothing beyond BuildingInfo.
+/// </summary>
+public class BasePortInfo : BuildingInfo {
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to AssetPoolItem.
+/// </summary>
+public class BridgeSegmentRender : AssetPoolItem
+{
+}

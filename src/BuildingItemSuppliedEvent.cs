@@ -1,0 +1,11 @@
+public class BuildingItemSuppliedEvent : EntityEvent
+{
+	/// <summary>
+	/// The constructor does not set an event type, so whoever raises it has to set one.
+	/// </summary>
+	public ItemID itemTypeId;
+
+	public BuildingItemSuppliedEvent()
+	{
+	}
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+using Lockstep.Data;
+using Lockstep.Game;
+using Lockstep.Serialization;
+using Lockstep.Util;
+using Random = UnityEngine.Random;
+using Material = Lockstep.Data.Material;
+
+
+/// <summary>
+/// Epoch1: Deprecated (it clashes with the new per-player proximity mechanism, and it isn't worth changing it to the new system)
+/// </summary>
+public class BuildingProximityLimitsData : EntityDataComponent
+{
+    public BuildingProximityLimitsData()
+    {
+        typeId = TypeID.Building_Proximity_Limits;
+    }
+    
+    public override int Serialise(byte[] buffer, int offset)
+    {
+        return base.Serialise(buffer, offset);
+    }
+
+    public override int Deserialise(byte[] buffer, int offset)
+    {
+        return base.Deserialise(buffer, offset);
+    }
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Sets the type id and storage kind for construction storage.
+/// </summary>
+public class BuildingStorageConstructionDataInfo : BuildingStorageDataInfo
+{
+    public BuildingStorageConstructionDataInfo()
+    {
+        typeId = TypeID.Building_Storage_Construction;
+        storageType = EntityStorageData.StorageType.Construction;
+    }
+}

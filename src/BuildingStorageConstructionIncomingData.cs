@@ -1,0 +1,6 @@
+/// <summary>
+/// Type distinction only; all behaviour comes from BuildingStorageData.
+/// </summary>
+public class BuildingStorageConstructionIncomingData : BuildingStorageData
+{
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Sets the type id and storage kind for outgoing storage.
+/// </summary>
+public class BuildingStorageOutgoingDataInfo : BuildingStorageDataInfo
+{
+    public BuildingStorageOutgoingDataInfo()
+    {
+        typeId = TypeID.Building_Storage_Outgoing;
+        storageType = EntityStorageData.StorageType.Outgoing;
+    }
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Sets the type id and storage kind for production storage.
+/// </summary>
+public class BuildingStorageProductionDataInfo : BuildingStorageDataInfo
+{
+    public BuildingStorageProductionDataInfo()
+    {
+        typeId = TypeID.Building_Storage_Production;
+        storageType = EntityStorageData.StorageType.Production;
+    }
+}

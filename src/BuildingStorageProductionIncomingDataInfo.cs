@@ -1,0 +1,11 @@
+/// <summary>
+/// Sets the type id and storage kind for incoming production storage.
+/// </summary>
+public class BuildingStorageProductionIncomingDataInfo : BuildingStorageDataInfo
+{
+    public BuildingStorageProductionIncomingDataInfo()
+    {
+        typeId = TypeID.Building_Storage_Production_Incoming;
+        storageType = EntityStorageData.StorageType.Production_Incoming;
+    }
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Sets the type id and storage kind for repair storage.
+/// </summary>
+public class BuildingStorageRepairDataInfo : BuildingStorageDataInfo
+{
+    public BuildingStorageRepairDataInfo()
+    {
+        typeId = TypeID.Building_Storage_Repair;
+        storageType = EntityStorageData.StorageType.Repair;
+    }
+}

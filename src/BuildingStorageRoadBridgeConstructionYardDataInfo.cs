@@ -1,0 +1,11 @@
+/// <summary>
+/// Sets the type id and storage kind for the road and bridge construction yard.
+/// </summary>
+public class BuildingStorageRoadBridgeConstructionYardDataInfo : BuildingStorageDataInfo
+{
+    public BuildingStorageRoadBridgeConstructionYardDataInfo()
+    {
+        typeId = TypeID.Building_Storage_Road_Bridge_Construction_Yard;
+        storageType = EntityStorageData.StorageType.Road_Bridge_Construction_Yard;
+    }
+}

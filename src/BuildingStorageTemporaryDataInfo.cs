@@ -1,0 +1,11 @@
+/// <summary>
+/// Sets the type id and storage kind for temporary storage.
+/// </summary>
+public class BuildingStorageTemporaryDataInfo : BuildingStorageDataInfo
+{
+	public BuildingStorageTemporaryDataInfo()
+	{
+		typeId = TypeID.Building_Storage_Temporary;
+		storageType = EntityStorageData.StorageType.Temporary;
+	}
+}

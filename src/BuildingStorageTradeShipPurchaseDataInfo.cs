@@ -1,0 +1,11 @@
+/// <summary>
+/// Sets the type id and storage kind for trade ship purchase storage.
+/// </summary>
+public class BuildingStorageTradeShipPurchaseDataInfo : BuildingStorageDataInfo
+{
+    public BuildingStorageTradeShipPurchaseDataInfo()
+    {
+        typeId = TypeID.Building_Storage_Trade_Ship_Purchase;
+        storageType = EntityStorageData.StorageType.Trade_Ship_Purchase;
+    }
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Sets the type id and storage kind for transport buffer storage.
+/// </summary>
+public class BuildingStorageTransportBufferDataInfo : BuildingStorageDataInfo
+{
+    public BuildingStorageTransportBufferDataInfo()
+    {
+        typeId = TypeID.Building_Storage_Transport_Buffer;
+        storageType = EntityStorageData.StorageType.Transport_Buffer;
+    }
+}

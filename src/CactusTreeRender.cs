@@ -1,0 +1,4 @@
+// Token: 0x0200051B RID: 1307
+public class CactusTreeRender : TreeRender
+{
+}

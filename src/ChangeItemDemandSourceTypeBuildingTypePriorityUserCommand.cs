@@ -1,0 +1,78 @@
+/// <summary>
+/// Moves a building or entity type to a new position in the consumption priority of one item, for
+/// one demand source type.
+/// </summary>
+public class ChangeItemDemandSourceTypeBuildingTypePriorityUserCommand : UserCommand
+{
+	private ItemID itemTypeId = ItemID.None;
+    private ItemDemandBase.SourceType itemDemandSourceType = ItemDemandBase.SourceType.Production;
+    private int entityTypeId = (int)BuildingID.NONE;
+    private byte newIndex;
+
+    public override byte byteTypeId { get { return Guid; } set { } } // Do nothing, only a getter is implemented
+
+    public ChangeItemDemandSourceTypeBuildingTypePriorityUserCommand()
+    {
+	}
+
+	/// <summary>
+	/// newIndex is cast to a byte, so values above 255 wrap around. For example, 260 becomes 4.
+	/// </summary>
+	public ChangeItemDemandSourceTypeBuildingTypePriorityUserCommand(ItemID itemTypeId, ItemDemandBase.SourceType itemDemandSourceType, int entityTypeId, int newIndex)
+	{
+		this.itemTypeId = itemTypeId;
+		this.itemDemandSourceType = itemDemandSourceType;
+		this.entityTypeId = entityTypeId;
+		this.newIndex = (byte)newIndex;
+	}
+
+	public override bool Process()
+	{
+        // The priority belongs to the issuing player, and the player is not null-checked.
+        Player player = Game.instance.playerManager.GetPlayerByGameId(this.playerId);
+        player.ChangeItemConsumptionPriority(this.itemTypeId, this.itemDemandSourceType, this.entityTypeId, this.newIndex);
+        
+		return true;
+    }
+
+    public override string ToString()
+    {
+        return string.Format("{0} - itemTypeId: {1}, itemDemandSourceType: {2}, entityTypeId: {3}, newIndex: {4}", base.ToString(), itemTypeId, itemDemandSourceType, entityTypeId, newIndex);
+    }
+
+    public override int Serialise(byte[] buffer, int offset)
+    {
+        offset = DataEncoder.Encode(itemTypeId, buffer, offset);
+        offset = DataEncoder.Encode(itemDemandSourceType, buffer, offset);
+        offset = DataEncoder.Encode(entityTypeId, buffer, offset);
+        offset = DataEncoder.Encode(newIndex, buffer, offset);
+
+        // we need this line to base the serialisation of the base class UserCommand as well
+        offset = base.Serialise(buffer, offset);
+        return offset;
+    }
+
+    public override int Deserialise(byte[] buffer, int offset)
+    {
+        offset = DataEncoder.Decode(out itemTypeId, buffer, offset);
+        offset = DataEncoder.Decode(out itemDemandSourceType, buffer, offset);
+        // From bundle 1304 the type is read as an int. Older data used the BuildingID encoding,
+        // which is converted to an int here.
+        if (CoreManager.instance.currentDeserialiseBundleVersion >= 1304)
+            offset = DataEncoder.Decode(out entityTypeId, buffer, offset);
+        else
+        {
+            BuildingID tempTypeId;
+            offset = DataEncoder.Decode(out tempTypeId, buffer, offset);
+            this.entityTypeId = (int)tempTypeId;
+        }
+        // The index comes after the type in both layouts.
+        offset = DataEncoder.Decode(out newIndex, buffer, offset);
+
+        // we need this line to base the serialisation of the base class UserCommand as well
+        offset = base.Deserialise(buffer, offset);
+        return offset;
+    }
+
+    public const byte Guid = 103;
+}

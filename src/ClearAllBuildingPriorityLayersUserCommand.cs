@@ -1,0 +1,79 @@
+public class ClearAllBuildingPriorityLayersUserCommand : UserCommand
+{
+    private int buildingUId;
+
+    public override byte byteTypeId
+    {
+        get
+        {
+            return 87;
+        }
+        set
+        {
+        }
+    }
+
+    public ClearAllBuildingPriorityLayersUserCommand()
+    {
+    }
+
+    public ClearAllBuildingPriorityLayersUserCommand(Building building)
+    {
+        this.buildingUId = building.uid;
+    }
+
+    public override void Prepare()
+    {
+        base.Prepare();
+        Building entityByUId = Game.instance.GetEntityByUId<Building>(this.buildingUId);
+        if (((entityByUId != null) ? entityByUId.priorityLayersData : null) == null)
+        {
+            return;
+        }
+        entityByUId.priorityLayersData.AddPreparedClearLayersCommand(this);
+    }
+
+    public override void Unprepare()
+    {
+        base.Unprepare();
+        Building entityByUId = Game.instance.GetEntityByUId<Building>(this.buildingUId);
+        if (((entityByUId != null) ? entityByUId.priorityLayersData : null) == null)
+        {
+            return;
+        }
+        entityByUId.priorityLayersData.RemovePreparedClearLayersCommand(this);
+    }
+
+    public override bool Process()
+    {
+        Building entityByUId = Game.instance.GetEntityByUId<Building>(this.buildingUId);
+        if (entityByUId == null || entityByUId.priorityLayersData == null)
+        {
+            return false;
+        }
+        entityByUId.priorityLayersData.ClearAllPriorityLayers();
+        return true;
+    }
+
+    public override FloorTileLayer GetFocusLayer()
+    {
+        return Game.instance.GetEntityByUId<Building>(this.buildingUId)?.occupierData.mainBaseLayer;
+    }
+
+    public override string ToString()
+    {
+        return ReusableData.FormatString<string, int>("{0} - buildingUId: {1}", base.ToString(), this.buildingUId);
+    }
+
+    public override int Serialise(byte[] buffer, int offset)
+    {
+        offset = DataEncoder.Encode(this.buildingUId, buffer, offset);
+        return base.Serialise(buffer, offset);
+    }
+
+    public override int Deserialise(byte[] buffer, int offset)
+    {
+        offset = DataEncoder.Decode(out this.buildingUId, buffer, offset);
+        return base.Deserialise(buffer, offset);
+    }
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Pool type for one cliff piece. It has no behaviour of its own.
+/// </summary>
+public class Cliff7Render : AssetPoolItem { }

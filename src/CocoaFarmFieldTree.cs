@@ -1,0 +1,74 @@
+using UnityEngine;
+
+/// <summary>
+/// This is an orchard tree piece that swaps its main body for destruction visuals.
+/// </summary>
+public class CocoaFarmFieldTree : AssetPoolItem
+{
+	public GameObject fruit;
+
+	public GameObject mainBody;
+
+	[Header("Destruction")]
+	public BuildingRenderDestructionComp[] destructionCmps;
+
+	public BuildingRenderDestructionCompleteComp[] destructionCompleteCmps;
+
+	/// <summary>
+	/// Destruction visuals are cleared and the body is shown again, so a pooled tree comes back
+	/// looking intact.
+	/// </summary>
+	public override void Deactivate()
+	{
+		BuildingRenderDestructionComp[] array = destructionCmps;
+		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in array)
+		{
+			buildingRenderDestructionComp.Deactivate();
+		}
+		BuildingRenderDestructionCompleteComp[] array2 = destructionCompleteCmps;
+		foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in array2)
+		{
+			buildingRenderDestructionCompleteComp.Deactivate();
+		}
+		ShowMainBodies();
+		base.Deactivate();
+	}
+
+	private void ShowMainBodies()
+	{
+		mainBody.gameObject.SetActive(value: true);
+	}
+
+	private void HideMainBodies()
+	{
+		mainBody.gameObject.SetActive(value: false);
+	}
+
+	public void OnStartDestruction(bool isStarting)
+	{
+		BuildingRenderDestructionComp[] array = destructionCmps;
+		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in array)
+		{
+			buildingRenderDestructionComp.Activate(isStarting);
+		}
+	}
+
+	/// <summary>
+	/// The main body is hidden, the in-progress destruction parts are swapped for the completed
+	/// ones.
+	/// </summary>
+	public void OnCompleteDestruction()
+	{
+		HideMainBodies();
+		BuildingRenderDestructionComp[] array = destructionCmps;
+		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in array)
+		{
+			buildingRenderDestructionComp.Deactivate();
+		}
+		BuildingRenderDestructionCompleteComp[] array2 = destructionCompleteCmps;
+		foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in array2)
+		{
+			buildingRenderDestructionCompleteComp.Activate();
+		}
+	}
+}

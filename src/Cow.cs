@@ -1,0 +1,5 @@
+/// <summary>
+/// Adds nothing to Animal.
+/// </summary>
+public class Cow : Animal {
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// No extra visuals beyond the base building render.
+/// </summary>
+public class CowFarmRender : BuildingRender
+{
+
+}

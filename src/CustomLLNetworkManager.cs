@@ -1,0 +1,11 @@
+using ExitGames.Client.Photon;
+using Photon.Pun;
+using QFSW.QC;
+
+/// <summary>
+/// Holds a single static instance for shared access.
+/// </summary>
+public class CustomLLNetworkManager : BaseMonoBehaviour
+{
+	public static CustomLLNetworkManager instance;
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// This is the base type of pooled fence posts.
+/// </summary>
+public class FieldPostRender : AssetPoolItem
+{
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class FisherUnit : Unit
+{
+	bool isCarryingFish;
+
+	public bool IsCarryingLog()
+	{
+		return this.isCarryingFish;
+	}
+
+	public void ToggleCarryLog(bool isOn)
+	{
+		this.isCarryingFish = isOn;
+		// Raises the event on every call, even when the value does not change.
+		AddEvent(EntityEvent.Type.UnitToggleRawMaterial);
+	}
+
+	public override int Serialise(byte[] buffer, int offset)
+	{
+		// Written before the base data; Deserialise must read it in the same order.
+		offset = DataEncoder.Encode(this.isCarryingFish, buffer, offset);
+		return base.Serialise(buffer, offset);
+	}
+
+	public override int Deserialise(byte[] buffer, int offset)
+	{
+		// Saves older than version 241 have no flag, so it stays false and no bytes are read.
+		if (Game.instance.currentBundleVersion >= 241)
+			offset = DataEncoder.Decode(out this.isCarryingFish, buffer, offset);
+		return base.Deserialise(buffer, offset);
+	}
+
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty constructor; all behaviour and data come from Unit.
+/// </summary>
+public class FishingBoatCaptainUnit : Unit
+{
+	public FishingBoatCaptainUnit()
+	{
+
+	}
+
+
+}

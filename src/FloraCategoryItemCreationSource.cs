@@ -1,0 +1,7 @@
+/// <summary>
+/// Source that covers a whole flora category.
+/// </summary>
+public class FloraCategoryItemCreationSource : ItemCreationSource
+{
+  public Flora.Category category;
+}

@@ -1,0 +1,5 @@
+public enum GameSettingDLC1Enabled
+{
+	OFF,
+	ON
+}

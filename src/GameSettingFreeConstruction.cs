@@ -1,0 +1,5 @@
+public enum GameSettingFreeConstruction
+{
+	OFF,
+	ON
+}

@@ -1,0 +1,5 @@
+public enum GameSettingFreeLandRoutes
+{
+	OFF,
+	ON
+}

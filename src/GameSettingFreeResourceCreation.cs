@@ -1,0 +1,5 @@
+public enum GameSettingFreeResourceCreation
+{
+	OFF,
+	ON
+}

@@ -1,0 +1,5 @@
+public enum GameSettingMapHiddenNaturalResourceTypeVisible
+{
+	OFF,
+	ON
+}

@@ -1,0 +1,4 @@
+public interface IJSONEncodable
+{
+	string ConvertToJSON();
+}

@@ -1,0 +1,4 @@
+public interface IObjectCache
+{
+	void Reset();
+}

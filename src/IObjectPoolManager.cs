@@ -1,0 +1,4 @@
+public interface IObjectPoolManager
+{
+	void Release(ObjectCacheItem item);
+}

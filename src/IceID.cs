@@ -1,0 +1,5 @@
+public enum IceID
+{
+    DEFAULT,
+    _NONE = 255
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using AsssetBundles;
+using UnityEngine.Networking;
+using Steamworks;
+
+public class InitLoad : BaseMonoBehaviour {
+
+    void Start()
+    {
+        // Starting the init scene hands control to the scene manager.
+        ResourceSingleton<CustomSceneManager>.Instance.StartInitLoad();
+    }
+}

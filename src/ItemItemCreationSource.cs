@@ -1,0 +1,7 @@
+/// <summary>
+/// Source that refers to another item by its ItemID.
+/// </summary>
+public class ItemItemCreationSource : ItemCreationSource
+{
+  public ItemID itemTypeId;
+}

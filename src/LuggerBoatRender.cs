@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds nothing to BoatRender.
+/// </summary>
+public class LuggerBoatRender : BoatRender
+{
+}

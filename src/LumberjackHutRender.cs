@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base building render behaviour unchanged.
+/// </summary>
+public class LumberjackHutRender : BuildingRender {
+
+}

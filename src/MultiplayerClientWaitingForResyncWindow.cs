@@ -1,0 +1,70 @@
+using BestHTTP;
+using MiroRix;
+using MiroRix.Network;
+using PhotonGameNetworkManager;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using PhotonHashtable = ExitGames.Client.Photon.Hashtable;
+
+public class MultiplayerClientWaitingForResyncWindowParams : WindowParams
+{
+    public string gameId;
+}
+
+public class MultiplayerClientWaitingForResyncWindow : ProjectRomeWindow
+{
+    public GameObject progressGrp;
+    public TMPro.TextMeshProUGUI progressMessageLbl;
+    public SlicedFilledImage progressImg;
+    public GameObject errorGrp;
+    public TMPro.TextMeshProUGUI errorLbl;
+
+    MultiplayerClientWaitingForResyncWindowParams param;
+
+    float openTime;
+
+    protected override IEnumerator ProcessOpen(WindowParams parameters)
+    {
+        param = parameters as MultiplayerClientWaitingForResyncWindowParams;
+
+        openTime = Time.time;
+
+        yield return base.ProcessOpen(parameters);
+    }
+
+    protected override void Update()
+    {
+        // The 2 second wait after opening holds off the download briefly. Update still fires each
+        // frame while the flag stays set.
+        if (GameNetworkManager.instance.shouldClientDownloadGame && Time.time - openTime > 2f)
+        {
+            DownloadGame(param.gameId);
+        }
+    }
+
+    void DownloadGame(string gameId)
+    {
+        progressGrp.SetActive(true);
+        progressImg.fillAmount = 0f;
+        GameNetworkManager.instance.ClientResyncDownloadStarted();
+        // The response is ignored; the resync quit runs even when the download failed.
+        HTTPRequest request = ResourceSingleton<MultiplayerManager>.Instance.DownloadMultiplayerGame(gameId, (ServerResponse resp) => { OnDownloadComplete(); });
+        request.OnProgress = (OnDownloadProgressDelegate)Delegate.Combine(request.OnProgress,
+                               new BestHTTP.OnDownloadProgressDelegate(OnDownloadProgress));
+        request.Send();
+    }
+
+    void OnDownloadProgress(HTTPRequest originalrequest, long uploaded, long uploadlength)
+    {
+        float percent = (float)uploaded / (float)uploadlength;
+        // Fills the whole bar from 0 to 1; 300 of 600 gives 0.5.
+        progressImg.fillAmount = percent;
+    }
+
+    void OnDownloadComplete()
+    {
+        CoreManager.instance.QuitGameMultiplayerClientResync();
+    }
+}

@@ -1,0 +1,15 @@
+using MiroRix;
+using MiroRix.Network;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Settings for the host resync window: its mode, whether the game is live, and the match settings.
+/// </summary>
+public class MultiplayerHostResyncWindowParams : WindowParams
+{
+    public MultiplayerHostResyncWindow.Mode mode;
+    public bool isLiveGame;
+
+    public MultiplayerGameSettings multiplayerGameSettings;
+}

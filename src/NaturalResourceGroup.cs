@@ -1,0 +1,164 @@
+using System.Collections.Generic;
+using NetworkLib;
+using UnityEngine;
+
+/// <summary>
+/// A set of resources of one type, with a running total kept apart from the per-resource amounts.
+/// </summary>
+public class NaturalResourceGroup : ISerialisable
+{
+	public int id;
+
+	public NaturalResourceID naturalResourceTypeId;
+
+	public List<NaturalResource> naturalResources = new List<NaturalResource>();
+
+	public FloorIntVector2 centreCoord;
+
+	/// <summary>
+	/// Resource uids held between Deserialise and OnPostDeserialise, because the entities may not
+	/// exist yet while decoding.
+	/// </summary>
+	private int[] ppNaturalResourceUIds;
+
+	private int naturalResourceAmount;
+
+	public void OnCreation(int id, NaturalResourceID naturalResourceTypeId)
+	{
+		this.id = id;
+		this.naturalResourceTypeId = naturalResourceTypeId;
+	}
+
+	public void OnPostDeserialise()
+	{
+		int i = 0;
+		for (int num = ppNaturalResourceUIds.Length; i < num; i++)
+		{
+			NaturalResource entityByUId = Game.instance.GetEntityByUId<NaturalResource>(ppNaturalResourceUIds[i]);
+			// Uids whose entity no longer resolves are dropped, so the list may be shorter than
+			// the saved one.
+			if (entityByUId != null)
+			{
+				naturalResources.Add(entityByUId);
+			}
+		}
+	}
+
+	public void Add(NaturalResource naturalResource)
+	{
+		naturalResource.SetGroup(id);
+		naturalResources.Add(naturalResource);
+		naturalResourceAmount += naturalResource.amount;
+	}
+
+	public void Remove(NaturalResource naturalResource)
+	{
+		// Does not lower the running total; Harvest reduces it instead through AdjustAmount.
+		naturalResources.Remove(naturalResource);
+	}
+
+	public void AdjustAmount(int change)
+	{
+		naturalResourceAmount += change;
+	}
+
+	public FloorIntVector2 GetCentreCoord()
+	{
+		// Bounds start at 1000 and 0, so coordinates are assumed to lie between them. With an
+		// empty list the result is (500, 500).
+		int num = 1000;
+		int num2 = 0;
+		int num3 = 1000;
+		int num4 = 0;
+		int num5 = naturalResources.Count;
+		while (num5-- > 0)
+		{
+			FloorIntVector2 coord = naturalResources[num5].occupierData.mainBaseLayer.coord;
+			if (coord.x < num)
+			{
+				num = coord.x;
+			}
+			if (coord.x > num2)
+			{
+				num2 = coord.x;
+			}
+			if (coord.y < num3)
+			{
+				num3 = coord.y;
+			}
+			if (coord.y > num4)
+			{
+				num4 = coord.y;
+			}
+		}
+		// Midpoint of the bounding box, floored: x from 2 to 7 gives 2 + 2.5 = 4.5, which becomes
+		// 4.
+		return new FloorIntVector2(Mathf.FloorToInt((float)num + (float)(num2 - num) / 2f), Mathf.FloorToInt((float)num3 + (float)(num4 - num3) / 2f));
+	}
+
+	public int GetTotalAmount()
+	{
+		return naturalResourceAmount;
+	}
+
+	public int GetAvailableAmount(Player player)
+	{
+		int num = 0;
+		int num2 = naturalResources.Count;
+		while (num2-- > 0)
+		{
+			if (naturalResources[num2].occupierData.mainBaseLayer.parentTile.owner == player)
+			{
+				num += naturalResources[num2].amount;
+			}
+		}
+		return num;
+	}
+
+	public int GetVisibleAmount(Player player)
+	{
+		int num = 0;
+		int num2 = naturalResources.Count;
+		while (num2-- > 0)
+		{
+			if (naturalResources[num2].occupierData.mainBaseLayer.parentTile.GetFogOfWar(player) == FloorTile.FogOfWar.VISIBLE)
+			{
+				num += naturalResources[num2].amount;
+			}
+		}
+		return num;
+	}
+
+	public override string ToString()
+	{
+		return "NaturalResourceGroup[" + naturalResourceTypeId.ToString() + "][" + id + "] res:" + naturalResources.Count + ", amount:" + naturalResourceAmount + ", coord:" + GetCentreCoord().ToString();
+	}
+
+	public int Serialise(byte[] buffer, int offset)
+	{
+		offset = DataEncoder.Encode(id, buffer, offset);
+		offset = DataEncoder.Encode(centreCoord, buffer, offset);
+		offset = DataEncoder.EncodeEntities(naturalResources, buffer, offset);
+		offset = DataEncoder.Encode(naturalResourceAmount, buffer, offset);
+		offset = DataEncoder.Encode(naturalResourceTypeId, buffer, offset);
+		return offset;
+	}
+
+	public int Deserialise(byte[] buffer, int offset)
+	{
+		// Before bundle version 236 no id was stored and the field keeps its current value.
+		if (Game.instance.currentBundleVersion >= 236)
+		{
+			offset = DataEncoder.Decode(out id, buffer, offset);
+		}
+		offset = DataEncoder.Decode(out centreCoord, buffer, offset);
+		offset = DataEncoder.DecodeEntities(out ppNaturalResourceUIds, buffer, offset);
+		offset = DataEncoder.Decode(out naturalResourceAmount, buffer, offset);
+		// The type id is only present from bundle version 357.
+		if (Game.instance.currentBundleVersion >= 357)
+		{
+			offset = DataEncoder.Decode(out naturalResourceTypeId, buffer, offset);
+		}
+		return offset;
+	}
+}

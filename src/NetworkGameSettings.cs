@@ -1,0 +1,6 @@
+/// <summary>
+/// Carries no state.
+/// </summary>
+public class NetworkGameSettings
+{
+}

@@ -1,0 +1,48 @@
+using System;
+
+/// <summary>
+/// Fixed 16-byte layout: four Int32 values in BitConverter machine byte order (currentTick,
+/// targetTick, fps, ping). Both ends must share that endianness.
+/// </summary>
+public class NetworkTimeSettings
+{
+	public int currentTick;
+
+	public int targetTick;
+
+	public int fps;
+
+	public int ping;
+
+	public byte[] Serialize()
+	{
+		byte[] array = new byte[16];
+		int num = 0;
+		Buffer.BlockCopy(BitConverter.GetBytes(currentTick), 0, array, num, 4);
+		num += 4;
+		Buffer.BlockCopy(BitConverter.GetBytes(targetTick), 0, array, num, 4);
+		num += 4;
+		Buffer.BlockCopy(BitConverter.GetBytes(fps), 0, array, num, 4);
+		num += 4;
+		Buffer.BlockCopy(BitConverter.GetBytes(ping), 0, array, num, 4);
+		return array;
+	}
+
+	/// <summary>
+	/// Expects at least 16 bytes; a shorter buffer makes BitConverter throw.
+	/// </summary>
+	public static NetworkTimeSettings Deserialise(byte[] buffer)
+	{
+		NetworkTimeSettings networkTimeSettings = new NetworkTimeSettings();
+		int startIndex = 0;
+		networkTimeSettings.currentTick = BitConverter.ToInt32(buffer, startIndex);
+		startIndex += 4;
+		networkTimeSettings.targetTick = BitConverter.ToInt32(buffer, startIndex);
+		startIndex += 4;
+		networkTimeSettings.fps = BitConverter.ToInt32(buffer, startIndex);
+		startIndex += 4;
+		networkTimeSettings.ping = BitConverter.ToInt32(buffer, startIndex);
+		startIndex += 4;
+		return networkTimeSettings;
+	}
+}

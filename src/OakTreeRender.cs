@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Oak tree that uses only the shared TreeRender behaviour.
+/// </summary>
+public class OakTreeRender : TreeRender
+{
+}

@@ -1,0 +1,7 @@
+public enum PortExpeditionId
+{
+	ColonyShipHarbour,
+	ColonyShipLargeHarbour,
+	FloatingWatchtower,
+	BeachLanding
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base unit render unchanged.
+/// </summary>
+public class PriestUnitRender : UnitRender {
+
+}

@@ -1,0 +1,6 @@
+public enum ProjectileID
+{
+	ARROW,
+	CANNONBALL,
+	_NONE = 255
+}

@@ -1,0 +1,6 @@
+public class ServerResponse
+{
+	public bool isSuccess;
+	public string message;
+	public JSONWrapper json;
+}

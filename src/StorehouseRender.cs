@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Relies entirely on the base BuildingRender.
+/// </summary>
+public class StorehouseRender : BuildingRender
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine.EventSystems;
+
+public class UITooltip2UITriggerTerritory : UITooltip2UITrigger, IPointerEnterHandler
+{
+	public void OnPointerEnter(PointerEventData eventData)
+	{
+		// Territory mode passes no text; the tooltip builds its content from the mode alone.
+		GameUI.instance.uiTooltip2UI.Activate(this, UITooltip2UI.Mode.TERRITORY);
+	}
+}

@@ -1,0 +1,41 @@
+/// <summary>
+/// Codes for unit jobs. The named codes run from 0, and _NONE is fixed at 255.
+/// </summary>
+public enum UnitID
+{
+	CARRIER,
+	UTILITY,
+	BUILDER,
+	RESIDENT,
+	DEFAULT_WORKER,
+	LUMBERJACK,
+	RESOURCE_COLLECTOR,
+	BOAT_BUILDER,
+	FORESTER,
+	FISHER,
+	SOLDIER,
+	WATER_PULLER,
+	MILITARY_REPAIRER,
+	SCOUT,
+	PRIEST,
+	ROAD_LAYER,
+	RESEARCHER,
+	ORCHARD_PICKER,
+	BOAT_CAPTAIN,
+	WHEAT_FARMER,
+	MOUNTAIN_MINER,
+	BAKER,
+	BLACKSMITH,
+	TRAIN_DRIVER,
+	VEGETABLE_FARMER,
+	COCOA_FARM_PICKER,
+	COLONY_SHIP_WORKER,
+	ROAD_BRIDGE_BUILDER,
+	FISHING_BOAT_CAPTAIN,
+	PREACHER,
+	MINTER,
+	/// <summary>
+	/// Fixed at 255, apart from the real codes, so that adding units never moves it.
+	/// </summary>
+	_NONE = 255
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Pool type key for carrot plants.
+/// </summary>
+public class VegetableFieldVegCarrot : VegetableFieldVeg
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Pool type key for onion plants.
+/// </summary>
+public class VegetableFieldVegOnion : VegetableFieldVeg
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Pool type key for pumpkin plants.
+/// </summary>
+public class VegetableFieldVegPumpkin : VegetableFieldVeg
+{
+}

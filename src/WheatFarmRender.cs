@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses only the base building behaviour.
+/// </summary>
+public class WheatFarmRender : BuildingRender
+{
+}
