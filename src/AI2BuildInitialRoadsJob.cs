@@ -115,7 +115,7 @@ public class AI2BuildInitialRoadsJob : AI2Job
 	{
 		BuildRoadsToBorder(ref processLog, FloorIntVector2.directions[stage1Count], offsets[stage1Count], startingCoords[stage1Count]);
 		stage1Count++;
-		return stage1Count >= FloorIntVector2.directions.Count;
+		return stage1Count >= FloorIntVector2.directions.Length;
 	}
 	
 	void BuildRoadsToBorder(ref AI2JobProcessLog processLog, FloorIntVector2 dir, FloorIntVector2 useOffset, FloorIntVector2 useStartingCoord)
@@ -245,7 +245,7 @@ public class AI2BuildInitialRoadsJob : AI2Job
 				var newLayer = Game.instance.floorData.GetLandLayer(borderFlagLayer.coord + dir);
 				if (newLayer != null && newLayer.parentTile.owner == player && newLayer.IsUnoccupied())
 				{
-					Game.instance.RecordUserCommand(new CreatePathUserCommand(LandRouteID.CART_TRACK, new List <FloorTileLayer> { borderFlagLayer, newLayer }, null), player);
+					Game.instance.RecordUserCommand(new CreatePathUserCommand(LandRouteID.DIRT_PATH, new List <FloorTileLayer> { borderFlagLayer, newLayer }, null), player);
 					borderFlagLayer = newLayer;
 				}
 			}

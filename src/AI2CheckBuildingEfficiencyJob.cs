@@ -66,7 +66,7 @@ public class AI2CheckBuildingEfficiencyJob : AI2Job
 	public override bool Process(ref AI2JobProcessLog processLog)
 	{
 		// Easy opponents skip efficiency checks entirely but still report the job as processed.
-		if (logicData.scenarioDifficulty == ScenarioDifficulty.Easy)
+		if (logicData.scenarioDifficulty == ScenarioDifficulty.CASUAL)
 		{
 			return true;
 		}

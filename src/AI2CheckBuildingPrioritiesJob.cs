@@ -48,7 +48,7 @@ public class AI2CheckBuildingPrioritiesJob : AI2Job
 	/// </summary>
 	public override bool Process(ref AI2JobProcessLog processLog)
 	{
-		if (logicData.scenarioDifficulty == ScenarioDifficulty.Easy)
+		if (logicData.scenarioDifficulty == ScenarioDifficulty.CASUAL)
 		{
 			return true;
 		}

@@ -24,7 +24,7 @@ public class AI2CheckMilitaryJob : AI2Job
     private Queue<int> ppDirtyMilitaryBuildingUIds;
     public Dictionary<NaturalResourceID, int> naturalResourceImportanceFactorDict;
 
-    public override byte byteTypeId { get { return (byte)Type.CHECK_MILITARY; } set { } }
+    public override byte byteTypeId { get { return (byte)Type.CheckMilitary; } set { } }
 
     public AI2CheckMilitaryJob()
     {

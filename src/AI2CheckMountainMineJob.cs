@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Shapes;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
@@ -15,7 +14,7 @@ public class AI2CheckMountainMineJob : AI2Job
     private Queue<MountainNaturalResourceMine> dirtyMountainNaturalResourceMines = new Queue<MountainNaturalResourceMine>();
     private Queue<int> ppDirtyMountainNaturalResourceMineUIds = new Queue<int>();
 
-    public override byte byteTypeId { get { return (byte)Type.CHECK_MOUNTAIN_MINES; } set { } }
+    public override byte byteTypeId { get { return (byte)Type.CheckMountainMines; } set { } }
 
     public override void OnPostDeserialise(AI2LogicData logicData)
     {

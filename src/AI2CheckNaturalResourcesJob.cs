@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Shapes;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
@@ -17,7 +16,7 @@ public class AI2CheckNaturalResourcesJob : AI2Job
     public Dictionary<int, int> buildingUIdNaturalResourceGroupIdAssignmentDict = new Dictionary<int,int>();
     private bool isFirstRun = true;
 
-    public override byte byteTypeId { get { return (byte)Type.CHECK_NATURAL_RESOURCES; } set { } }
+    public override byte byteTypeId { get { return (byte)Type.CheckNaturalResources; } set { } }
 
     public override void OnPostDeserialise(AI2LogicData logicData)
     {

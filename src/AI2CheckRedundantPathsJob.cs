@@ -1,5 +1,4 @@
 using System;
-using Shapes;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
@@ -13,7 +12,7 @@ public class AI2CheckRedundantPathsJob : AI2Job
 {
     private int currentTileCheckIndex = 0;
 
-    public override byte byteTypeId { get { return (byte)Type.CHECK_REDUNDANT_PATHS; } set { } }
+    public override byte byteTypeId { get { return (byte)Type.CheckRedundantPaths; } set { } }
 
     public override void OnPostDeserialise(AI2LogicData logicData)
     {

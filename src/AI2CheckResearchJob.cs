@@ -213,7 +213,7 @@ public class AI2CheckResearchJob : AI2Job
                 }
             }
 
-            if (logicData.scenarioDifficulty == ScenarioDifficulty.EASY)
+            if (logicData.scenarioDifficulty == ScenarioDifficulty.CASUAL)
             {
                 SetCurrentPriority(AI2Job.PriorityType.Low);
                 // On easy difficulty, a workshop waits 18000 ticks after the last research

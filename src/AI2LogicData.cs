@@ -110,9 +110,9 @@ public class AI2LogicData : ISerialisable
         this.player = player;
 
         this.scenarioDifficulty = Game.instance.scenarioData.difficulty;
-        // A sandbox scenario processes a job on one call in every six (see ProcessJob). Other
+        // Casual difficulty processes a job on one call in every six (see ProcessJob). Other
         // difficulties leave the target at 0 and process on every call.
-        if (this.scenarioDifficulty == ScenarioDifficulty.SANDBOX) {
+        if (this.scenarioDifficulty == ScenarioDifficulty.CASUAL) {
             this.targetProcessPostponeCount = 5;
         }
 
@@ -244,7 +244,7 @@ public class AI2LogicData : ISerialisable
         if (Game.instance.playbackMode == Game.PlaybackMode.REPLAY) {
             return;
         }
-        if (building.typeId == BuildingID._NONE) {
+        if (building.typeId == BuildingID.None) {
             return;
         }
         // Prioritisation is switched off once construction finishes, so it only speeds up the
@@ -269,9 +269,9 @@ public class AI2LogicData : ISerialisable
                     this.RegisterResourceCollector(building, natResGroupId);
                 }
     
-                // Outside sandbox, iron ore and coal mines start balancing tools and fuel, and
+                // Outside casual difficulty, iron ore and coal mines start balancing tools and fuel, and
                 // clay mines start balancing bricks.
-                if (this.scenarioDifficulty != ScenarioDifficulty.SANDBOX) {
+                if (this.scenarioDifficulty != ScenarioDifficulty.CASUAL) {
                     var maxCollector = building.productionData as BuildingProductionResourceCollectorData;
                     var natResId = maxCollector.targetNaturalResourceTypeId;
                     if (natResId == NaturalResourceID.IRON_ORE || natResId == NaturalResourceID.COAL) {
@@ -284,7 +284,7 @@ public class AI2LogicData : ISerialisable
                 
                 break;
             case BuildingID.Shaft_Mine:
-                if (this.scenarioDifficulty != ScenarioDifficulty.SANDBOX) {
+                if (this.scenarioDifficulty != ScenarioDifficulty.CASUAL) {
                     var mineData = building.productionData as BuildingProductionMountainMineData;
                     var natResId = mineData.naturalResourceMine.naturalResourceTypeId;
                     if (natResId == NaturalResourceID.IRON_ORE || natResId == NaturalResourceID.COAL) {
@@ -356,7 +356,7 @@ public class AI2LogicData : ISerialisable
 
         this.Log("LAND", "OnUpdateBuildingLandOwnership - building:" + building);
         // Only buildings with military data and a real type are queued for the military job.
-        if (building.militaryData != null && building.typeId != BuildingID._NONE) {
+        if (building.militaryData != null && building.typeId != BuildingID.None) {
             this.GetJob<AI2CheckMilitaryJob>(AI2Job.Type.CheckMilitary).AddDirtyMilitaryBuilding(building);
         }
     }
@@ -423,7 +423,6 @@ public class AI2LogicData : ISerialisable
         while (j-- > 0) {
             AI2BuildingPlacementSpec buildingPlacementSpec = this.buildingPlacementSpecs[j];
             if (buildingPlacementSpec.type == AI2BuildingPlacementSpec.Type.Cow_Farm ||
-                buildingPlacementSpec.type == AI2BuildingPlacementSpec.Type.Mill ||
                 buildingPlacementSpec.type == AI2BuildingPlacementSpec.Type.Orchard ||
                 buildingPlacementSpec.type == AI2BuildingPlacementSpec.Type.Sheep_Farm ||
                 buildingPlacementSpec.type == AI2BuildingPlacementSpec.Type.Wheat_Farm ||
@@ -452,8 +451,8 @@ public class AI2LogicData : ISerialisable
             job.OnTechResearchComplete(techTypeId);
         }
 
-        // Outside sandbox, finishing CONSTRUCTION_MEDIEVAL starts balancing iron ore and coal.
-        if (this.scenarioDifficulty != ScenarioDifficulty.SANDBOX && techTypeId == TechID.CONSTRUCTION_MEDIEVAL) {
+        // Outside casual difficulty, finishing CONSTRUCTION_MEDIEVAL starts balancing iron ore and coal.
+        if (this.scenarioDifficulty != ScenarioDifficulty.CASUAL && techTypeId == TechID.CONSTRUCTION_MEDIEVAL) {
             this.AddActiveItem(ItemID.IRON_ORE);
             this.AddActiveItem(ItemID.COAL);
         }
@@ -564,7 +563,7 @@ public class AI2LogicData : ISerialisable
 
         Game.instance.MarkNextPlayerTimestamp(this.player, Game.instance.gameTick + JOB_PRIORITY_INTERVAL);
 
-        // Skips calls until the counter reaches the target. With a target of 5 (sandbox), five
+        // Skips calls until the counter reaches the target. With a target of 5 (casual), five
         // calls only increment the counter and the sixth processes a job. With the default of 0,
         // every call processes a job.
         if (this.currentProcessPostponeCount != this.targetProcessPostponeCount) {
@@ -917,7 +916,7 @@ public class AI2LogicData : ISerialisable
         Game.instance.RecordUserCommand(cmd, this.player);
         if (Game.instance.networkMode == Game.NetworkMode.NETWORKED) {
             this.lastCmd = cmd;
-        } else if (Game.instance.networkMode == Game.NetworkMode.STANDALONE || Game.instance.networkMode == Game.NetworkMode.NETWORKED) {
+        } else if (Game.instance.networkMode == Game.NetworkMode.LOCAL || Game.instance.networkMode == Game.NetworkMode.NETWORKED) {
             if (cmd.createdBuilding != null) {
                 this.lastCreatedBuilding = cmd.createdBuilding;
                 if (cmd.createdBuilding.flag == null) {
@@ -1263,7 +1262,7 @@ public class AI2LogicData : ISerialisable
 
                     // A watchtower that has finished construction is kept even when unreachable.
                     // Any other building with a real type is destroyed.
-                    if ((building.typeId != BuildingID.Watchtower || building.IsUnderConstruction()) && building.typeId != BuildingID._NONE)
+                    if ((building.typeId != BuildingID.Watchtower || building.IsUnderConstruction()) && building.typeId != BuildingID.None)
                     {
                         this.DestroyAndBlockLocationForBuilding(building);
                     }

@@ -112,7 +112,7 @@ public class AI2MilitaryExpansionTarget : ObjectCacheItem, ISerialisable
         while (cnt-- > 0)
         {
             var militaryBuilding = this.player.militaryBuildingDatas[cnt].building;
-            if (!militaryBuilding.IsHarbour() && militaryBuilding.typeId != BuildingID.Headquarters)
+            if (!militaryBuilding.IsHarbour() && militaryBuilding.typeId != BuildingID.Colony_Ship)
             {
                 var testRadius = militaryBuilding.militaryData.GetInfo().ownershipRange * buildingMinDistanceFactor * 0.5f;
                 if (FloorIntVector2.CheapDistanceCheck(militaryBuilding.militaryData.coreLayer.coord, coord, testRadius))
@@ -207,7 +207,7 @@ public class AI2MilitaryExpansionTarget : ObjectCacheItem, ISerialisable
                                         bool added = checkedEnemyBuildingUIdHash.Add(building.uid);
 										if (added)
 										{
-											if (building.typeId == BuildingID.Headquarters)
+											if (building.typeId == BuildingID.Colony_Ship)
 											{
 												hasEnemyHeadquarters = true;
 											}

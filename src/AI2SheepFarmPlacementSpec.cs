@@ -23,7 +23,7 @@ public class AI2SheepFarmPlacementSpec : AI2BuildingPlacementSpec {
 	private FloorTileLayerRef ppBuildingInitialFieldLayerRef;
     private List<FloorTileLayerRef> fieldLayerRefs = new List<FloorTileLayerRef>();
 
-    public override byte byteTypeId { get { return (byte)AI2BuildingPlacementSpec.Type.SheepFarm; } set { } }
+    public override byte byteTypeId { get { return (byte)AI2BuildingPlacementSpec.Type.Sheep_Farm; } set { } }
 
 
 	/* FUNCTIONS */

@@ -23,7 +23,7 @@ public class AI2WheatFarmPlacementSpec : AI2BuildingPlacementSpec {
     private List<FloorTileLayerRef> ppFieldMainLayerRefs = new List<FloorTileLayerRef>();
     private List<FloorTileLayerRef> ppFieldAllLayerRefs = new List<FloorTileLayerRef>();
 
-    public override byte byteTypeId { get { return (byte)AI2BuildingPlacementSpec.Type.WheatFarm; } set { } }
+    public override byte byteTypeId { get { return (byte)AI2BuildingPlacementSpec.Type.Wheat_Farm; } set { } }
 
 
 	/* FUNCTIONS */

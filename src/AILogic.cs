@@ -196,7 +196,7 @@ public class AILogic : ISerialisable
 
         scenarioDifficulty = Game.instance.scenarioData.difficulty;
 
-        if (Game.instance.playbackMode == Game.PlaybackMode.PLAYING)
+        if (Game.instance.playbackMode == Game.PlaybackMode.DEFAULT)
         {
             priorityHighJobs.Enqueue(JobType.RunInitialProcess);
 
@@ -367,11 +367,6 @@ public class AILogic : ISerialisable
     public void OnBuildingConstructionComplete(Building building)
     {
         if (Game.instance.playbackMode == Game.PlaybackMode.REPLAY)
-        {
-            return;
-        }
-
-        if (building.typeId == BuildingID.Scaffold)
         {
             return;
         }
@@ -2828,11 +2823,6 @@ public class AILogic : ISerialisable
     /// </summary>
     void DestroyAndBlockLocationForBuilding(Building building)
     {
-        if (building.typeId == BuildingID.Scaffold)
-        {
-            return;
-        }
-
         entityCheckCountDict.Remove(building.uid);
 
         if (blockedBuildingTypeLocationsHashDict.TryGetValue(building.typeId, out HashSet<FloorIntVector2> blockedLocationHash))

@@ -1,5 +1,5 @@
 /// <summary>
-/// Adds an import link into a storage of the source building; StorageType.None picks temporary
+/// Adds an import link into a storage of the source building; StorageType.Default picks temporary
 /// storage first, then incoming.
 /// </summary>
 public class AddBuildingImportRuleUserCommand : UserCommand
@@ -40,9 +40,9 @@ public class AddBuildingImportRuleUserCommand : UserCommand
 			return;
 		}
 
-		// With None, the first storage found handles the rule and returns; if neither exists, the
-		// switch below has no case for None and does nothing.
-		if (storageType == EntityStorageData.StorageType.None)
+		// With Default, the first storage found handles the rule and returns; if neither exists, the
+		// switch below has no case for Default and does nothing.
+		if (storageType == EntityStorageData.StorageType.Default)
 		{
 			if (sourceBuilding.temporaryStorageData != null)
 			{
@@ -91,7 +91,7 @@ public class AddBuildingImportRuleUserCommand : UserCommand
 
         // Same storage choice as Prepare, so the pending rule and the real rule land on the same
         // storage.
-        if (storageType == EntityStorageData.StorageType.None)
+        if (storageType == EntityStorageData.StorageType.Default)
 		{
 			if (sourceBuilding.temporaryStorageData != null)
 			{
@@ -142,7 +142,7 @@ public class AddBuildingImportRuleUserCommand : UserCommand
 			return;
 		}
 
-		if (storageType == EntityStorageData.StorageType.None)
+		if (storageType == EntityStorageData.StorageType.Default)
 		{
 			if (sourceBuilding.temporaryStorageData != null)
 			{

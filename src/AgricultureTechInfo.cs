@@ -59,7 +59,7 @@ public class AgricultureTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.HUSBANDRY_1},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.HUSBANDRY_1},
             },
             costs = new List<Cost>()
             {
@@ -106,7 +106,7 @@ public class AgricultureTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.AGRICULTURE_1},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.AGRICULTURE_1},
             },
             costs = new List<Cost>()
             {
@@ -132,7 +132,7 @@ public class AgricultureTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.AGRICULTURE_1},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.AGRICULTURE_1},
             },
             costs = new List<Cost>()
             {

@@ -107,7 +107,7 @@ public class AlliedSpacePortInfo : BuildingInfo {
             },
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>() {
                 {
-                    Age.A1,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo>() {
                         new BuildingConstructionDataInfo() {
                             // No items are listed, so building it takes only 60 seconds of time.

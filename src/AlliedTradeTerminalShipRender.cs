@@ -150,7 +150,7 @@ public class AlliedTradeTerminalShipRender : BaseMonoBehaviour
     private void InstantRefresh()
     {
         // Landing and departing states are left to CustomUpdate, which samples them every frame.
-        if (alliedTradeTerminalData.shipState == BuildingAlliedTradeTerminalData.ShipState.SHIP_WAITING)
+        if (alliedTradeTerminalData.shipState == BuildingAlliedTradeTerminalData.ShipState.WAITING_FOR_SHIP)
         {
             SetToWaiting();
         } else if (alliedTradeTerminalData.shipState == BuildingAlliedTradeTerminalData.ShipState.SHIP_LANDED)

@@ -56,7 +56,7 @@ public class ArmourTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.ARMOUR_1},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.ARMOUR_1},
             },
             costs = new List<Cost>()
             {
@@ -84,7 +84,7 @@ public class ArmourTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.ARMOUR_2},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.ARMOUR_2},
             },
             costs = new List<Cost>()
             {

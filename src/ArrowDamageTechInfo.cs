@@ -54,7 +54,7 @@ public class ArrowDamageTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.ARROWS_1},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.ARROWS_1},
             },
             costs = new List<Cost>()
             {
@@ -81,7 +81,7 @@ public class ArrowDamageTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.ARROWS_2},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.ARROWS_2},
             },
             costs = new List<Cost>()
             {

@@ -91,7 +91,7 @@ public class BakeryInfo : BuildingInfo {
             },
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>() {
                 {
-                    Age.A1,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo>() {
                         new BuildingConstructionDataInfo() {
                             // 480 seconds plus planks 10, stone 5, bricks 10 and iron 5.

@@ -29,7 +29,7 @@ public class BaseBoatYard : Building
 		if (zzz_docks.Count > 0)
 		{
 			CreateDataComponent(new BuildingBoatyardDocksData());
-			boatyardDocksData.OnBackwardsCompabitilityCreation(this, (zzz_productionState == ProductionState.IDLE) ? BuildingBoatyardDocksData.ProductionState.IDLE : BuildingBoatyardDocksData.ProductionState.IN_PROGRESS, zzz_docks);
+			boatyardDocksData.OnBackwardsCompabitilityCreation(this, (zzz_productionState == ProductionState.IDLE) ? BuildingBoatyardDocksData.ProductionState.IDLE : BuildingBoatyardDocksData.ProductionState.WORKING, zzz_docks);
 			zzz_docks.Clear();
 		}
 	}

@@ -30,7 +30,7 @@ public class BlastFurnaceInfo : BuildingInfo
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 			{
 				{
-            		Age.Empire,
+            		Age.LEVEL_1,
 					new List<EntityDataComponentInfo>
 					{
 						new BuildingConstructionDataInfo {

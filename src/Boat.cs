@@ -326,7 +326,7 @@ public class Boat : Entity {
         }
 
         // Only renders the worker if the local player has explored the boat's tile.
-        if(this.boatLocomotorData.currentLayer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.UNEXPLORED) {
+        if(this.boatLocomotorData.currentLayer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN) {
             unit.CreateRender();
         }
     }

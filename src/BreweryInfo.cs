@@ -133,7 +133,7 @@ public class BreweryInfo : BuildingInfo
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
             {
                 {
-                    Age.DESERT_PHASE_1,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo>()
                     {
                         new BuildingConstructionDataInfo()

@@ -108,7 +108,7 @@ public class BrickyardInfo : BuildingInfo
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
             {
                 {
-                    Age.DESERT_PHASE_1,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo>()
                     {
                         new BuildingConstructionDataInfo()

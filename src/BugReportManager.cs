@@ -5,7 +5,6 @@ using System.IO;
 using System.Globalization;
 using MiroRix.Utils;
 using System.Collections.Generic;
-using Sources.Helper;
 using System.Linq;
 using I2.Loc;
 using MiroRix.UI;
@@ -353,7 +352,7 @@ public class BugReportManager {
 
 		// Only one automatic report per session until Clear is called; manual reports are always
 		// allowed. During replay nothing is saved, the game just pauses.
-		if ( (!hasAutoRegisteredBug || isManual) && Game.instance.playbackMode == Game.PlaybackMode.NONE) {
+		if ( (!hasAutoRegisteredBug || isManual) && Game.instance.playbackMode == Game.PlaybackMode.DEFAULT) {
 			if (!isManual) hasAutoRegisteredBug = true;
 			CoreManager.instance.PauseGame();
 

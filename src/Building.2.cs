@@ -52,21 +52,12 @@ public partial class Building {
     public void ChangeOwner(Player newOwner) {
         Debug.Log("#OWNER# ChangeOwner(" + newOwner.gameId + ") - " + this);
 
-        // The previous owner is kept so a castle loss can be charged to them after ownerData has
-        // changed.
-        Player oldOwner = ownerData.owner;
-
         ownerData.ChangeOwner(newOwner);
         AddEvent(EntityEvent.Type.BuildingChangedOwner);
 
         // update tile ownership
         ClearLandOwnership();
         ProcessLandOwnership(true);
-
-        // Losing a castle defeats the old owner only when they have no colony ships left.
-        if (typeId == BuildingID.Castle && oldOwner.buildingCountDict[BuildingID.Colony_Ship] == 0) {
-            oldOwner.RegisterDefeat(null, newOwner);
-        }
     }
 
     /// <summary>
@@ -93,7 +84,7 @@ public partial class Building {
                 FloorIntVector2 coord = militaryData.coreLayer.coord + new FloorIntVector2(xCounter, zCounter);
                 FloorTile floorTile = Game.instance.floorData.GetFloorTile(coord);
                 if (floorTile != null) {
-                    FloorTile.FogOfWar fogOfWar = FloorIntVector2.CheapDistanceCheck(militaryData.coreLayer.coord, coord, ownershipRange) ? FloorTile.FogOfWar.FULL_VISION : FloorTile.FogOfWar.UNKNOWN;
+                    FloorTile.FogOfWar fogOfWar = FloorIntVector2.CheapDistanceCheck(militaryData.coreLayer.coord, coord, ownershipRange) ? FloorTile.FogOfWar.VISIBLE : FloorTile.FogOfWar.HIDDEN;
                     if (floorTile.UpdateFogOfWar(ownerData.owner, fogOfWar)) {
                         affectedTiles.Add(floorTile);
                     }
@@ -614,9 +605,7 @@ public partial class Building {
         CheckForIdleWorkerUnits();
         UpdateIdleState();
 
-        if (typeId != BuildingID.Castle) {
-            ownerData.owner.CreateBuldingConstructionCompleteNotification(this);
-        }
+        ownerData.owner.CreateBuldingConstructionCompleteNotification(this);
 
         // A building with temporary storage rules checks its nearest exports on the next
         // timestamp.
@@ -947,7 +936,7 @@ public partial class Building {
     /// maps.
     /// </summary>
     public void OnAddConsumptionStat(ItemConsumptionStat itemConsumptionStat) {
-        if (itemConsumptionStat.sourceType == ItemDemandBase.SourceType.NONE || itemConsumptionStat.sourceType == ItemDemandBase.SourceType.Upgrade || itemConsumptionStat.sourceType == ItemDemandBase.SourceType.Repair || itemConsumptionStat.sourceType == ItemDemandBase.SourceType.Boat_Construction) {
+        if (itemConsumptionStat.sourceType == ItemDemandBase.SourceType.None || itemConsumptionStat.sourceType == ItemDemandBase.SourceType.Upgrade || itemConsumptionStat.sourceType == ItemDemandBase.SourceType.Repair || itemConsumptionStat.sourceType == ItemDemandBase.SourceType.Boat_Construction) {
             itemConsumptionStat.isActive = true;
         } else {
             itemConsumptionStat.isActive = isIdle;

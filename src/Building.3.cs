@@ -1,5 +1,4 @@
 using UnityEngine;
-using Timber_and_Stone;
 using System.Collections.Generic;
 using System;
 

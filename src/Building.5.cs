@@ -437,11 +437,6 @@ public partial class Building : Entity
         || state == Building.State.DESTROYED) {
             return; /* Already been destroyed */
         }
-        // A captured island camp is reported to the destroyer before the isCaptured check. The
-        // report therefore happens even when destruction stops there.
-        if(this.typeId == BuildingID.ISLAND_CAMP && destroyer != null && destroyer != ownerData.owner) {
-            destroyer.OnEnemyBuildingCaptured(this);
-        }
         // Returns before any state change, so a captured building keeps its state.
         if(isCaptured) {
             return; /* Cant destroy because ownership would change, throwing errors. */
@@ -451,14 +446,6 @@ public partial class Building : Entity
         wasUnderConstructionWhenDestroyed = IsUnderConstruction();
         SetState(Building.State.UNDER_DESTRUCTION_1);
         doesAcceptItems = false;
-        // An island camp is not torn down. It changes hands to the destroyer and keeps the
-        // destruction state set above.
-        if(typeId == BuildingID.ISLAND_CAMP) {
-            if(ownerData.owner != destroyer && destroyer != null) {
-                ChangeOwner(destroyer);
-            }
-            return;
-        } 
         if(structuresData != null) {
             structuresData.OnDestructionStart();
         }
@@ -542,7 +529,7 @@ public partial class Building : Entity
         // tick 200 gives 0.5. It returns -1 when neither stage is scheduled.
         if(timestampData.actionTimestampDict.TryGetValue(TimestampAction.BUILDING_COMPLETE_DESTRUCTION_2, out timestamp)) {
             return (Game.instance.gameTick - startedDestructionTick) / (float)(timestamp - startedDestructionTick);
-        } else if(timestampData.actionTimestampDict.TryGetValue(TimestampAction.BUILDING_DECONSTRUCTION_COMPLETE, out timestamp)) {
+        } else if(timestampData.actionTimestampDict.TryGetValue(TimestampAction.BUILDING_COMPLETE_DESTRUCTION_1, out timestamp)) {
             return (Game.instance.gameTick - startedDestructionTick) / (float)(timestamp - startedDestructionTick);
         }
         return -1f;

@@ -537,7 +537,7 @@ public partial class Building : Entity {
         }
         // Headquarters land ownership is forced to reprocess one tick after load when territory is
         // on.
-        if(typeId == BuildingID.Headquarters && Game.instance.isTerritoryEnabled) {
+        if(typeId == BuildingID.Colony_Ship && Game.instance.isTerritoryEnabled) {
             timestampData.MarkNextTimestamp(TimestampAction.FORCE_REPROCESS_LAND_OWNERSHIP, 1);
         }
         // A finished port with exactly three utility units demands a unit for position 3 to fill
@@ -795,7 +795,7 @@ public partial class Building : Entity {
         int range = Mathf.RoundToInt(this.militaryData.GetInfo().ownershipRange * this.militaryData.ownershipGrowthFactor);
         // A captured building other than the Headquarters claims half its radius, rounded down: a
         // radius of 5 becomes 2.
-        if(isCaptured && this.typeId != BuildingID.Headquarters) {
+        if(isCaptured && this.typeId != BuildingID.Colony_Ship) {
             range = Mathf.FloorToInt(range * 0.5f);
         }
         int power = this.militaryData.GetInfo().ownershipPower;

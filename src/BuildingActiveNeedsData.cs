@@ -80,7 +80,7 @@ public class BuildingActiveNeedsData : EntityDataComponent
                 type = Type.ITEM;
                 activeNeedItemDict[activeNeedInfo.itemTypeId] = activeNeed;
             }
-            else if (activeNeedInfo.itemCategory != Item.Category.NONE)
+            else if (activeNeedInfo.itemCategory != Item.Category._NONE)
             {
                 type = Type.CATEGORY;
                 activeNeedCategoryDict[activeNeedInfo.itemCategory] = activeNeed;
@@ -116,7 +116,7 @@ public class BuildingActiveNeedsData : EntityDataComponent
                 type = Type.ITEM;
                 activeNeedItemDict[activeNeed.info.itemTypeId] = activeNeed;
             }
-            else if (activeNeed.info.itemCategory != Item.Category.NONE)
+            else if (activeNeed.info.itemCategory != Item.Category._NONE)
             {
                 type = Type.CATEGORY;
                 activeNeedCategoryDict[activeNeed.info.itemCategory] = activeNeed;
@@ -185,7 +185,7 @@ public class BuildingActiveNeedsData : EntityDataComponent
                 type = Type.ITEM;
                 activeNeedItemDict[activeNeedInfo.itemTypeId] = activeNeed;
             }
-            else if (activeNeedInfo.itemCategory != Item.Category.NONE)
+            else if (activeNeedInfo.itemCategory != Item.Category._NONE)
             {
                 type = Type.CATEGORY;
                 activeNeedCategoryDict[activeNeedInfo.itemCategory] = activeNeed;

@@ -208,7 +208,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 			{
 				num2 = buildingAlliedTradeTerminalContributionRule.recurringTargetAmount;
 			}
-			else if (buildingAlliedTradeTerminalContributionRule.type == BuildingAlliedTradeTerminalContributionRule.Type.IMMEDIATE)
+			else if (buildingAlliedTradeTerminalContributionRule.type == BuildingAlliedTradeTerminalContributionRule.Type.ONE_OFF)
 			{
 				num2 = buildingAlliedTradeTerminalContributionRule.currentAmount;
 			}
@@ -431,7 +431,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 			{
 				targetAmount = buildingAlliedTradeTerminalContributionRule.recurringTargetAmount;
 			}
-			else if (buildingAlliedTradeTerminalContributionRule.type == BuildingAlliedTradeTerminalContributionRule.Type.IMMEDIATE)
+			else if (buildingAlliedTradeTerminalContributionRule.type == BuildingAlliedTradeTerminalContributionRule.Type.ONE_OFF)
 			{
 				targetAmount = buildingAlliedTradeTerminalContributionRule.currentAmount;
 			}

@@ -60,7 +60,7 @@ public class BuildingBaseOffset : ISerialisable
 	// [Serialize=1408]
 	public bool isPlatformTrack = false;
     // [Serialize=1423]
-    public TerritoryOwnershipRequirementType territoryOwnershipRequirementType = TerritoryOwnershipRequirementType.DEFAULT;
+    public TerritoryOwnershipRequirementType territoryOwnershipRequirementType = TerritoryOwnershipRequirementType.PlayerOwned;
 	// [Serialize=1600]
 	[UnityEngine.Serialization.FormerlySerializedAs("isSharedBuilding")] 
     public bool isMatchBuilding = false;

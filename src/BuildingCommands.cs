@@ -9,7 +9,7 @@ public class ChangeBuildingConstructionPriorityUserCommand : UserCommand
 	/// </summary>
 	public byte newIndex;
 	
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeBuildingConstructionPriority; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Building_Construction_Priority; set { } }
 	
 	
 	public ChangeBuildingConstructionPriorityUserCommand() {}
@@ -63,7 +63,7 @@ public class ChangeBuildingConstructionStatusUserCommand : UserCommand
 	public int buildingUId;
 	public bool isPaused;
 	
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeBuildingConstructionStatus; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Building_Construction_Status; set { } }
 	
 	
 	public ChangeBuildingConstructionStatusUserCommand() {}
@@ -146,7 +146,7 @@ public class ChangeBuildingMilitaryArmingUserCommand : UserCommand
 	public int buildingUId;
 	public bool isOn;
 	
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeBuildingMilitaryArming; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Building_Military_Arming; set { } }
 	
 	
 	public ChangeBuildingMilitaryArmingUserCommand() {}
@@ -207,7 +207,7 @@ public class ChangeBuildingMilitaryFireUserCommand : UserCommand
 
 	public bool isOn;
 
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeBuildingMilitaryFire; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Building_Military_Fire; set { } }
 
 	
 	public ChangeBuildingMilitaryFireUserCommand() { }
@@ -266,7 +266,7 @@ public class ChangeBuildingPrioritisationUserCommand : UserCommand
 	public int buildingUId;
 	public bool isOn;
 	
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangePrioritisation; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Building_Prioritisation; set { } }
 	
 	
 	public ChangeBuildingPrioritisationUserCommand() {}
@@ -356,7 +356,7 @@ public class ChangeBuildingProductionBalanceUserCommand : UserCommand
 	int buildingUId;
 	int newBalance;
 	
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeProductionBalance; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Building_Production_Balance; set { } }
 	
 	
 	public ChangeBuildingProductionBalanceUserCommand() {}
@@ -412,7 +412,7 @@ public class ChangeBuildingProductionClearanceModeUserCommand : UserCommand
 	public int buildingUId;
 	public bool isEnabled;
 	
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeProductionClearanceState; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Building_Production_Clearance_Mode; set { } }
 	
 	
 	public ChangeBuildingProductionClearanceModeUserCommand() {}
@@ -471,7 +471,7 @@ public class ChangeBuildingProductionStateUserCommand : UserCommand
 	int buildingUId;
 	public bool isEnabled;
 	
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeProductionState; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Building_Production_State; set { } }
 	
 	
 	public ChangeBuildingProductionStateUserCommand() {}
@@ -555,7 +555,7 @@ public class ChangeBuildingResearchStatusUserCommand : UserCommand
 	public int buildingUId;
 	public bool isPaused;
 
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeBuildingResearchStatus; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Building_Research_Status; set { } }
 	
 
 	public ChangeBuildingResearchStatusUserCommand() {}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// A transport link joining two buildings directly. Its cost is fixed at creation and restored from

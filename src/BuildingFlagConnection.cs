@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// A link between a building and a flag. It is built either building to flag or flag to building,

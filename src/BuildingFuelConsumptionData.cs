@@ -65,9 +65,9 @@ public class BuildingFuelConsumptionData : EntityDataComponent
         currentItemTypeId = GetCurrentFuelType().itemTypeId;
         currentItemCategory = GetCurrentFuelType().itemCategory;
 
-        // Buildings with tech research data report their fuel use under a separate source type, so
+        // Buildings with tech research data report their fuel use under the research source type, so
         // demand and stats stay apart from ordinary fuel.
-        customSourceType = building.techResearchData != null ? ItemDemandBase.SourceType.ForsakenRelicsTech : ItemDemandBase.SourceType.Fuel;
+        customSourceType = building.techResearchData != null ? ItemDemandBase.SourceType.Research : ItemDemandBase.SourceType.Fuel;
 
         AddConsumptionStat();
         #endregion

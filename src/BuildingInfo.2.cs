@@ -154,7 +154,7 @@ public class CocoaFarmInfo : BuildingInfo
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
             {
                 {
-                    Age.None,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo>
                     {
                         new BuildingConstructionDataInfo
@@ -544,7 +544,7 @@ public class CowFarmInfo : BuildingInfo
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
             {
                 {
-                    Age.None,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo>
                     {
                         new BuildingConstructionDataInfo

@@ -149,7 +149,7 @@ public class BuildingInfo : EntityInfo {
 			offset = DataEncoder.DecodeObj(out FloorIntVector2 workerCuri, buffer, offset);
 		} else if( typeId == BuildingID.Wheat_Farm && Game.instance.currentBundleVersion < 1068 ) {
 			offset = DataEncoder.Decode(out float reproductionRate, buffer, offset);
-		} else if( typeId == BuildingID.Warehouse && Game.instance.currentBundleVersion < 1068 ) {
+		} else if( typeId == BuildingID.Storehouse && Game.instance.currentBundleVersion < 1068 ) {
 			offset = DataEncoder.Decode(out int capacityPerItem, buffer, offset);
 			offset = DataEncoder.Decode(out int datumUnits, buffer, offset);
 			offset = DataEncoder.DecodeList(out List<ItemStack> itemStackArray, buffer, offset);

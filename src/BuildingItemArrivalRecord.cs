@@ -13,7 +13,7 @@ public class BuildingItemArrivalRecord : ISerialisable
     public const float ALERT_THRESHOLD = 1.0f;
     #region Variables
     //Item Type:
-    public ItemID itemTypeId;                   //If the itemType is ItemID.None, this entry is for a category instead.
+    public ItemID itemTypeId;                   //If the itemType is ItemID._NONE, this entry is for a category instead.
     public Item.Category itemCategory;          //What category was consumed by this building?
 
     //Journey data

@@ -763,7 +763,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
                 entranceLayer,
                 this.building.occupierData.mainBaseLayer
             };
-            Game.instance.CreatePath(LandRouteID.SupplyRoute, layerCoords, building.ownerData.owner, TerritoryOwnershipRequirementType.PlayerOwned);
+            Game.instance.CreatePath(LandRouteID.DIRT_PATH, layerCoords, building.ownerData.owner, TerritoryOwnershipRequirementType.PlayerOwned);
         }
 
         this.AddRepairItemConsumptionRates();

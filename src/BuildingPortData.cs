@@ -284,7 +284,7 @@ public class BuildingPortData: EntityDataComponent {
                 // The departing boat is never re-docked at once; boats that already have a target
                 // mode were directed elsewhere and are passed over.
                 if (boat != departingBoat) {
-                    if (boat.targetMode == TransportBoat.TargetMode.NONE) {
+                    if (boat.targetMode == TransportBoat.TargetMode.NO_TARGET) {
                         if (boat.DoesStopAt(building) || boat.colonyShipLoadPort == building) {
                             if (boat.TryFindDockingPiersAtTargetPort() == true) {
                                 // The first waiting boat found will go into the docking pier.

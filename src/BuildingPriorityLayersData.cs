@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Logic;
 
 /// <summary>
 /// Keeps an ordered list of floor tile layers a building works on, and lets the UI preview

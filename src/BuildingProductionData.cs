@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PGM;
 using UnityEngine;
 
 public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataComponent

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PathologicalGames;
 
 /// <summary>
 /// Lumberjack production: picks a reachable tree, routes a worker to stand just short of it, fells

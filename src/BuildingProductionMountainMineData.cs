@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PathologicalGames;
 
 /// <summary>
 /// Mountain mine production: draws resources from the deposit under one of its base tiles and times

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PathologicalGames;
 
 /// <summary>
 /// Farm production: picks which unassigned field to seed or harvest and cycles the plant type

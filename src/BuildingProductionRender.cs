@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using UnityEngine;
-using Action = DarkTonic.MasterAudio.Action;
 
 /// <summary>
 /// Enables a building to have a production animation + particles. 

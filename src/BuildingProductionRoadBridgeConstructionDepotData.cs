@@ -545,7 +545,7 @@ public class BuildingProductionRoadBridgeConstructionDepotData : BuildingProduct
 	public override void OnCompleteWorkerProcessing(Unit unit)
 	{
 		currentRoadBridgeSegment.AdvanceConstruction();
-		if (currentRoadBridgeSegment != null && currentRoadBridgeSegment.state == RoadBridgeSegment.State.Constructed)
+		if (currentRoadBridgeSegment != null && currentRoadBridgeSegment.state == RoadBridgeSegment.State.Active)
 		{
 			// When a segment finishes, the next one is chosen; if none are left, the bridge target
 			// is released.

@@ -2,11 +2,6 @@ using I2.Loc;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using UnityEngine;
-using Lockstep.Data;
-using Lockstep.Game;
-using Lockstep.Serialization;
-using Lockstep.Util;
-using Material = Lockstep.Data.Material;
 using Random = UnityEngine.Random;
 
 

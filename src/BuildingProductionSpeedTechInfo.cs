@@ -56,7 +56,7 @@ public class BuildingProductionSpeedTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.PRINTING_1a},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.PRINTING_1a},
             },
             costs = new List<Cost>()
             {

@@ -1,12 +1,7 @@
 using ChartAndGraph;
 using System.Collections.Generic;
 using UnityEngine;
-using Lockstep.Data;
-using Lockstep.Game;
-using Lockstep.Serialization;
-using Lockstep.Util;
 using Random = UnityEngine.Random;
-using Material = Lockstep.Data.Material;
 
 /// <summary>
 /// Tree-farm production: a worker harvests one fully grown, unassigned tree field and carries the

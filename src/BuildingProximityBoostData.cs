@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Lockstep.Data;
-using Lockstep.Game;
-using Lockstep.Serialization;
-using Lockstep.Util;
 using Random = UnityEngine.Random;
-using Material = Lockstep.Data.Material;
 
 /// <summary>
 /// Boost source: collects the same-owner buildings, trees and unit-carrying land routes in range of

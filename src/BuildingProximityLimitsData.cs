@@ -1,10 +1,5 @@
 using UnityEngine;
-using Lockstep.Data;
-using Lockstep.Game;
-using Lockstep.Serialization;
-using Lockstep.Util;
 using Random = UnityEngine.Random;
-using Material = Lockstep.Data.Material;
 
 
 /// <summary>

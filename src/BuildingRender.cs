@@ -408,7 +408,7 @@ public class BuildingRender : EntityRender
             for (int layerIdx = 0; layerIdx < layerCount; ++layerIdx)
             {
                 var layer = building.tempOccupierData.additionalBaseLayers[layerIdx];
-                if (layer.parentTile.GetFogOfWar(Player.me) != FogOfWar.HIDDEN)
+                if (layer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN)
                 {
                     Vector3 pos = layer.coord.ToVector3FromCoord();
                     pos.y = FloorRender.GetLayerHeight(pos, layer);
@@ -1293,13 +1293,13 @@ public class BuildingRender : EntityRender
 
     protected override void OnEventCreation()
     {
-        if (building.preparedState == Building.PreparedState.Preparing)
+        if (building.preparedState == Building.PreparedState.Prepared)
         {
             var layerCount = building.occupierData.additionalBaseLayers.Count;
             for (int layerIdx = 0; layerIdx < layerCount; ++layerIdx)
             {
                 var layer = building.occupierData.additionalBaseLayers[layerIdx];
-                if (layer.parentTile.GetFogOfWar(Player.me) != FogOfWar.HIDDEN)
+                if (layer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN)
                 {
                     Vector3 pos = layer.coord.ToVector3FromCoord();
                     pos.y = FloorRender.GetLayerHeight(pos, layer);
@@ -1319,7 +1319,7 @@ public class BuildingRender : EntityRender
         {
             // Dust is spawned only on tiles visible to the local player.
             FloorTileLayer layer = Game.instance.floorData.GetLandLayer(floorCoord);
-            if (layer.parentTile.GetFogOfWar(Player.me) != FogOfWar.HIDDEN)
+            if (layer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN)
             {
                 Vector3 pos = layer.coord.ToVector3FromCoord();
                 pos.y = FloorRender.GetLayerHeight(pos, layer);

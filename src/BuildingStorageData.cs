@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Server;
 
 public class BuildingStorageData : EntityStorageData, IBuildingEntityDataComponent, ISerialisable
 {	

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Obvemex.Encoding;
 using UnityEngine;
 
 public class BuildingTechResearchProject : ISerialisable
@@ -214,7 +213,7 @@ public class BuildingTechResearchProject : ISerialisable
         // pass.
         while (num-- > 0)
         {
-            building.productionIncomingStorageData.AllocateItem(ReusableData.tempItems[num], force: true);
+            building.productionIncomingStorageData.AllocateItem(ReusableData.tempItems[num], true);
             break;
         }
         return true;
@@ -445,7 +444,7 @@ public class BuildingTechResearchProject : ISerialisable
         ReusableData.tempItemHash.Add(ItemID.ENERGY_L1);
         ReusableData.tempItemHash.Add(ItemID.ENERGY_L2);
         ReusableData.tempItemHash.Add(ItemID.ENERGY_L3);
-        building.incomingStorageData.DestroyStoredItems(includeInTransit: false, ReusableData.tempItemHash);
+        building.incomingStorageData.DestroyStoredItems(false, ReusableData.tempItemHash);
         building.productionIncomingStorageData.DestroyStoredItems();
         building.OnRemoveConsumptionStats(ItemDemandBase.SourceType.Research);
         building.OnCancelBuildingProcessing();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using LifeNumbersConstants;
 
 public class BuildingTradeTerminalData : EntityDataComponent, IBuildingEntityDataComponent, ISerialisable
 {
@@ -252,7 +251,7 @@ public class BuildingTradeTerminalData : EntityDataComponent, IBuildingEntityDat
             {
                 targetCount = saleRule.recurringTargetAmount;
             }
-            else if(saleRule.type == BuildingTradeTerminalSellingRule.Type.ONETIME)
+            else if(saleRule.type == BuildingTradeTerminalSellingRule.Type.ONE_OFF)
             {
                 targetCount = saleRule.currentAmount;
             }
@@ -287,7 +286,7 @@ public class BuildingTradeTerminalData : EntityDataComponent, IBuildingEntityDat
             {
                 targetCount = supplyRule.recurringTargetAmount;
             }
-            else if (supplyRule.type == BuildingTradeTerminalSupplyRule.Type.ONETIME)
+            else if (supplyRule.type == BuildingTradeTerminalSupplyRule.Type.ONE_OFF)
             {
                 targetCount = supplyRule.currentAmount;
             }
@@ -769,7 +768,7 @@ public class BuildingTradeTerminalData : EntityDataComponent, IBuildingEntityDat
             {
                 targetCount = salesRuleToUpdate.recurringTargetAmount;
             }
-            else if (salesRuleToUpdate.type == BuildingTradeTerminalSellingRule.Type.ONETIME)
+            else if (salesRuleToUpdate.type == BuildingTradeTerminalSellingRule.Type.ONE_OFF)
             {
                 targetCount = salesRuleToUpdate.currentAmount;
             }
@@ -1129,7 +1128,7 @@ public class BuildingTradeTerminalData : EntityDataComponent, IBuildingEntityDat
             {
                 targetCount = supplyRuleToUpdate.recurringTargetAmount;
             }
-            else if (supplyRuleToUpdate.type == BuildingTradeTerminalSupplyRule.Type.ONETIME)
+            else if (supplyRuleToUpdate.type == BuildingTradeTerminalSupplyRule.Type.ONE_OFF)
             {
                 targetCount = supplyRuleToUpdate.currentAmount;
             }

@@ -466,13 +466,13 @@ public class CameraManager : BaseMonoBehaviour
 			currentTiltMaxAngle = liveTiltMaxAngle;
 			currentTiltMinAngle = liveTiltMinAngle;
 			currentMinZoomDistance = liveMinGameZoomDistance;
-			currentMaxZoomDistance = gameMode == Game.Mode.GAMEPLAY ? liveMaxGameZoomDistance : maxScenarioZoomDistance;
+			currentMaxZoomDistance = gameMode == Game.Mode.GAME ? liveMaxGameZoomDistance : maxScenarioZoomDistance;
 			return;
 		}
 		currentTiltMaxAngle = devTiltMaxAngle;
 		currentTiltMinAngle = devTiltMinAngle;
 		currentMinZoomDistance = devMinGameZoomDistance;
-		currentMaxZoomDistance = gameMode == Game.Mode.GAMEPLAY ? devMaxGameZoomDistance : maxScenarioZoomDistance;
+		currentMaxZoomDistance = gameMode == Game.Mode.GAME ? devMaxGameZoomDistance : maxScenarioZoomDistance;
 	}
 
 	public void CentreOnMap()
@@ -865,7 +865,7 @@ public class CameraManager : BaseMonoBehaviour
 		{
 			// Only gameplay checks explored bounds; other modes count as out of range only when
 			// the view ray misses the ground plane.
-			if (gameMode == Game.Mode.GAMEPLAY)
+			if (gameMode == Game.Mode.GAME)
 			{
 				Vector3 groundPoint = ray.GetPoint(distance);
 				if (Player.me.team != null)
@@ -994,7 +994,7 @@ public class CameraManager : BaseMonoBehaviour
 		float groundDistance;
 		if (GameRender.instance.floorRender.groundPlane.Raycast(centreRay, out groundDistance))
 		{
-			if (gameMode == Game.Mode.GAMEPLAY)
+			if (gameMode == Game.Mode.GAME)
 			{
 				Vector3 groundPoint = centreRay.GetPoint(groundDistance);
 				if (Player.me.team != null)

@@ -10,7 +10,7 @@ public class CancelBoatExpeditionNewHarbourUserCommand : UserCommand
 	/// <summary>
 	/// The setter is empty so the wire type id stays fixed to this class whatever a caller assigns.
 	/// </summary>
-	public override byte byteTypeId { get => (byte)UserCommandId.CancelBoatExpeditionNewHarbour; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Cancel_Boat_Expedition_New_Harbour; set { } }
 	
 
 	/// <summary>

@@ -10,7 +10,7 @@ public class CancelTechResearchUserCommand : UserCommand
 	/// </summary>
 	TechID zzz_techId;
 
-	public override byte byteTypeId { get => (byte)UserCommandId.CancelResearch; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Cancel_Tech_Research; set { } }
 
 	public CancelTechResearchUserCommand() {}
 

@@ -53,7 +53,7 @@ public class CannonballDamageTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.CANNONBALL_DAMAGE_1},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.CANNONBALL_DAMAGE_1},
             },
             costs = new List<Cost>()
             {
@@ -81,7 +81,7 @@ public class CannonballDamageTechInfo : TechInfo
             },
             requirements = new List<Requirement>()
             {
-                new Requirement{type = Requirement.Type.Tech_Researched, targetId = TechID.CANNONBALL_DAMAGE_2},
+                new Requirement{type = Requirement.Type.Tech_Researched, targetId = (int)TechID.CANNONBALL_DAMAGE_2},
             },
             costs = new List<Cost>()
             {

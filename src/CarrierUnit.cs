@@ -58,7 +58,7 @@ public class CarrierUnit : Unit
 
     public void DoIdleWave()
     {
-        if (state == Unit.State.IDLING)
+        if (state == Unit.State.IDLE)
         {
             if (!isBlocked)
             {

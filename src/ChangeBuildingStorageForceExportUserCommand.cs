@@ -6,10 +6,10 @@ public class ChangeBuildingStorageForceExportUserCommand : UserCommand
 {
     private int buildingUId;
     /// <summary>
-    /// Undefined is the default so that a command built without a type matches no store and Process
+    /// Default is the start value so that a command built without a type matches no store and Process
     /// returns false.
     /// </summary>
-    private EntityStorageData.StorageType storageType = EntityStorageData.StorageType.Undefined;
+    private EntityStorageData.StorageType storageType = EntityStorageData.StorageType.Default;
     private bool isOn = false;
 
     public override byte byteTypeId { get { return Guid; } set { } } // Do nothing, only a getter is implemented

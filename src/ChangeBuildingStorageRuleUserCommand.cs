@@ -17,7 +17,7 @@ public class ChangeBuildingStorageRuleUserCommand : UserCommand
     /// This value is carried in the byte stream and in ToString but is never read by Process.
     /// </summary>
     public int zzz_ruleUId;
-    public ItemID itemTypeId = ItemID.None;
+    public ItemID itemTypeId = ItemID._NONE;
     public int maxAmount = 0;
 
     public override byte byteTypeId { get { return Guid; } set { } } // Do nothing, only a getter is implemented

@@ -4,7 +4,7 @@
 /// </summary>
 public class ChangeColonyColourUserCommand : UserCommand
 {
-	public PlayerColourId playerColourId = PlayerColourId.None;
+	public PlayerColourId playerColourId;
 
 	public override byte byteTypeId { get { return Guid; } set { } } // Do nothing, only a getter is implemented
 

@@ -4,13 +4,13 @@
 /// </summary>
 public class ChangeItemCategoryDemandSourceTypeBuildingTypePriorityUserCommand : UserCommand
 {
-	private Item.Category itemCategory = Item.Category.NONE;
+	private Item.Category itemCategory = Item.Category._NONE;
     private ItemDemandBase.SourceType itemDemandSourceType = ItemDemandBase.SourceType.Production;
     /// <summary>
     /// This is stored as an int so it can hold entity type ids beyond BuildingID. Older streams
     /// encoded a BuildingID.
     /// </summary>
-    private int entityTypeId = (int)BuildingID.NONE;
+    private int entityTypeId = (int)BuildingID.None;
     private byte newIndex;
 
     public override byte byteTypeId { get { return Guid; } set { } } // Do nothing, only a getter is implemented

@@ -3,7 +3,7 @@
 /// </summary>
 public class ChangeItemCategoryDemandSourceTypePriorityUserCommand : UserCommand
 {
-	private Item.Category itemCategory = Item.Category.NONE;
+	private Item.Category itemCategory = Item.Category._NONE;
     private ItemDemandBase.SourceType itemDemandSourceType = ItemDemandBase.SourceType.Production;
     private byte newIndex;
 

@@ -4,9 +4,9 @@
 /// </summary>
 public class ChangeItemDemandSourceTypeBuildingTypePriorityUserCommand : UserCommand
 {
-	private ItemID itemTypeId = ItemID.None;
+	private ItemID itemTypeId = ItemID._NONE;
     private ItemDemandBase.SourceType itemDemandSourceType = ItemDemandBase.SourceType.Production;
-    private int entityTypeId = (int)BuildingID.NONE;
+    private int entityTypeId = (int)BuildingID.None;
     private byte newIndex;
 
     public override byte byteTypeId { get { return Guid; } set { } } // Do nothing, only a getter is implemented

@@ -3,7 +3,7 @@
 /// </summary>
 public class ChangeItemDemandSourceTypePriorityUserCommand : UserCommand
 {
-    private ItemID itemTypeId = ItemID.None;
+    private ItemID itemTypeId = ItemID._NONE;
     private ItemDemandBase.SourceType itemDemandSourceType = ItemDemandBase.SourceType.Production;
     private byte newIndex;
 

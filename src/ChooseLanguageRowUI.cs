@@ -3,7 +3,6 @@ using I2.Loc;
 using Steamworks;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 /// <summary>

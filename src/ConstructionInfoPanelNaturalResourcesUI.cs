@@ -1,4 +1,4 @@
-using Game;
+using static Game;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

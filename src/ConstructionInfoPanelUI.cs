@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LoG;
 using TMPro;
 using System.Collections.Generic;
 using System;

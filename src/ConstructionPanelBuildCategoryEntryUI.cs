@@ -1,5 +1,4 @@
 using UnityEngine;
-using LoG;
 using UnityEngine.UI;
 using System;
 

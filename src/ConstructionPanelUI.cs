@@ -661,7 +661,7 @@ public class ConstructionPanelUI : BaseMonoBehaviour {
 			// During the first tutorial scenario, the build toggle is locked once it is on so the
 			// player cannot leave Build. It becomes interactable again whenever the toggle is
 			// turned off.
-			if(Game.instance.tutorialManager2 != null && Game.instance.scenarioData.scenarioId == ScenarioID.Tutorial1) {
+			if(Game.instance.tutorialManager2 != null && Game.instance.scenarioData.scenarioId == ScenarioID.SCENARIO_A) {
 				buildModeTgl.interactable = false;
 			}
 		} else {

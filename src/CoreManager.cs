@@ -9,8 +9,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using MiroRix.Shaders;
-using ProjectRome.Audio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -522,7 +520,7 @@ public class CoreManager : BaseMonoBehaviour
 				fishAllocationMinAmount = 0, fishAllocationMaxAmount = 0,
 				shoalStartOffsetMinAmount = 0, shoalStartOffsetMaxAmount = 0
 			} },
-			{ MapGenerationSettings.FishAmountType.Little, new MapGenerationSpec.FishAmountTypeSpec {
+			{ MapGenerationSettings.FishAmountType.Few, new MapGenerationSpec.FishAmountTypeSpec {
 				shoreLimit = 10, shoreTileMultiplier = 0.025f,
 				fishAllocationMinAmount = 15, fishAllocationMaxAmount = 25,
 				shoalStartOffsetMinAmount = 0, shoalStartOffsetMaxAmount = 0, shoalStartOffsetMultiplier = 1f,
@@ -533,7 +531,7 @@ public class CoreManager : BaseMonoBehaviour
 					{ WaterContentID.DEEP_SEA_LOBSTER, new MapGenerationIntMinMax { min = 2, max = 3 } }
 				}
 			} },
-			{ MapGenerationSettings.FishAmountType.Some, new MapGenerationSpec.FishAmountTypeSpec {
+			{ MapGenerationSettings.FishAmountType.Medium, new MapGenerationSpec.FishAmountTypeSpec {
 				shoreLimit = 50, shoreTileMultiplier = 0.025f,
 				fishAllocationMinAmount = 40, fishAllocationMaxAmount = 50,
 				shoalStartOffsetMinAmount = 100, shoalStartOffsetMaxAmount = 150, shoalStartOffsetMultiplier = 0.5f,
@@ -544,7 +542,7 @@ public class CoreManager : BaseMonoBehaviour
 					{ WaterContentID.DEEP_SEA_LOBSTER, new MapGenerationIntMinMax { min = 3, max = 5 } }
 				}
 			} },
-			{ MapGenerationSettings.FishAmountType.Lots, new MapGenerationSpec.FishAmountTypeSpec {
+			{ MapGenerationSettings.FishAmountType.Plenty, new MapGenerationSpec.FishAmountTypeSpec {
 				shoreLimit = 50, shoreTileMultiplier = 0.025f,
 				fishAllocationMinAmount = 70, fishAllocationMaxAmount = 100,
 				shoalStartOffsetMinAmount = 50, shoalStartOffsetMaxAmount = 70, shoalStartOffsetMultiplier = 0.25f,
@@ -1537,7 +1535,7 @@ public class CoreManager : BaseMonoBehaviour
 		cameraManager.OnStartGame();
 
 		// A new game starts at tick 0 so SetGameSpeed's pause check applies to it.
-		if (game.startMode == Game.StartMode.NEW)
+		if (game.startMode == Game.StartMode.CREATE)
 		{
 
 			game.gameTick = 0;
@@ -1570,7 +1568,7 @@ public class CoreManager : BaseMonoBehaviour
 			game.tutorialManager2.Start();
 		}
 
-		if (game.startMode == Game.StartMode.NEW)
+		if (game.startMode == Game.StartMode.CREATE)
 		{
 			ScenarioID scenarioId = game.scenarioData.scenarioId;
 			string scenarioIntro;
@@ -1632,7 +1630,7 @@ public class CoreManager : BaseMonoBehaviour
 		}
 		else if (queuedSandboxGameSettings != null)
 		{
-			if (queuedSandboxGameSettings.scenarioGameType == ScenarioGame.Type.Core_Standard || queuedSandboxGameSettings.scenarioGameType == ScenarioGame.Type.Core_DLC1)
+			if (queuedSandboxGameSettings.scenarioGameType == ScenarioGame.Type.Core || queuedSandboxGameSettings.scenarioGameType == ScenarioGame.Type.Core_DLC1)
 			{
 				PlaySandbox(queuedSandboxGameSettings.scenarioId, queuedSandboxGameSettings.scenarioGameType, ProjectRomeUser.me.sandboxGameSettings);
 			}
@@ -2120,7 +2118,7 @@ public class CoreManager : BaseMonoBehaviour
 				}
 			}
 
-			if (game.networkMode == Game.NetworkMode.SINGLE_PLAYER)
+			if (game.networkMode == Game.NetworkMode.LOCAL)
 			{
 				SaveGameManager.Instance.CheckAutoSaveGame();
 			}

@@ -72,7 +72,7 @@ public class CrashedColonyShipRender : FloraRender
         }
 
         // Only None and Mud terrain get the dirt group; every other category gets rocks.
-        if (entity.occupierData.mainBaseLayer.fullTerrainCategory == TerrainCategory.None || entity.occupierData.mainBaseLayer.fullTerrainCategory == TerrainCategory.Mud)
+        if (entity.occupierData.mainBaseLayer.fullTerrainCategory == TerrainCategory._NONE || entity.occupierData.mainBaseLayer.fullTerrainCategory == TerrainCategory.Mud)
         {
             dirtGrp.SetActive(true);
         }

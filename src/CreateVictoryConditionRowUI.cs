@@ -1,7 +1,6 @@
 using I2.Loc;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 #if !DISABLE_STEAMWORKS
 using Steamworks;
 #endif

@@ -1,6 +1,5 @@
 using ExitGames.Client.Photon;
 using Photon.Pun;
-using QFSW.QC;
 
 /// <summary>
 /// Holds a single static instance for shared access.

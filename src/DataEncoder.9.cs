@@ -7,13 +7,6 @@ public partial class DataEncoder
     //KEYVALPAIRS:
     //{DICT_TYPE_Tag:1Byte}{DICTLENGTH:4Bytes}{TKEY:1Byte}{TVALUE:?}
 
-    private const byte DICT_ITEMID_BOOL_VALUE = 65;
-    private const byte DICT_ITEMCATEGORY_BOOL_VALUE = 110;
-
-    private const byte DICT_ITEMID_INT_VALUE = 29;
-    private const byte DICT_ACTIVENEEDSTATE_INT_VALUE = 52;
-    private const byte DICT_ITEMCATEGORY_INT_VALUE = 53;
-
     public static int Decode<T>(out Dictionary<MapGenerationSettings.FishAmountType, T> dict, byte[] buffer, int offset) where T : ISerialisable, new()
     {
         // Rejects the buffer unless its first byte is the DICT_ITEMID_INT_VALUE tag (29). On a

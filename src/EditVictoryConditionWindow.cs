@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 using MiroRix.UI;
 using System.Collections.Generic;
-using NekoLib;
 
 /// <summary>
 /// Windows Dependency - WindowParams

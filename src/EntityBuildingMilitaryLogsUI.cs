@@ -4,7 +4,6 @@ using System.Linq;
 
 using I2.Loc;
 
-using SeganX;
 
 using TMPro;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using I2.Loc;
 
-using SeganX;
 
 using TMPro;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using SeganX;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -132,7 +132,7 @@ public class EntityBuildingMilitaryUI : EntitySubInfoUI
 		{
 			// Only the building matching the current target gets the highlighted arc type.
 			bool isSelectedTarget = building.militaryData.GetCurrentTargetEnemyBuilding () == targetBuilding;
-			GameRender.instance.arcMeshManager.CreateParabolaMesh (isSelectedTarget ? ArcMeshManager.Type.UNIT_RANGE_SELECTED : ArcMeshManager.Type.UNIT_RANGE, index, building.militaryData.GetTargetFireLocation ().ToWorldVector3 (), targetBuilding.militaryData.GetTargetFireLocation ().ToWorldVector3 ());
+			GameRender.instance.arcMeshManager.CreateParabolaMesh (isSelectedTarget ? ArcMeshManager.Type.Target : ArcMeshManager.Type.Range, index, building.militaryData.GetTargetFireLocation ().ToWorldVector3 (), targetBuilding.militaryData.GetTargetFireLocation ().ToWorldVector3 ());
 			index++;
 		}
 	}

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using I2.Loc;
-using Game;
+using static Game;
 
 /// <summary>
 /// Sub-panel of the entity info panel that shows one production building's chain: inputs, worker

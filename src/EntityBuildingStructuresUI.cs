@@ -26,7 +26,7 @@ public class EntityBuildingStructuresUI : EntitySubInfoUI
 		// also handles cow fields.
 		this.autoBtn.gameObject.SetActive(buildingStructureAllowanceDataInfo.structureTypeId == StructureID.Sheep_Field || buildingStructureAllowanceDataInfo.structureTypeId == StructureID.Orchard_Field);
 		Structure.Category category = buildingStructureAllowanceDataInfo.structureTypeId.ToInfo().category;
-		if (category == Structure.Category.FarmField || category == Structure.Category.FarmFieldSpecialized)
+		if (category == Structure.Category.Fixed_Field || category == Structure.Category.Custom_Field)
 		{
 			// The structure name fills both placeholders of the farm-field description.
 			this.description = ReusableData.FormatString<string, string>(LocalizationManager.GetTranslation("EntityStructuresFarmFieldDesc", true, 0, true, false, null, null), buildingStructureAllowanceDataInfo.structureTypeId.ToName(), buildingStructureAllowanceDataInfo.structureTypeId.ToName());

@@ -73,8 +73,8 @@ public class EntityDirectLocomotorData : EntityDataComponent
 		}
 		if (fogOfWar != prevFogOfWar)
 		{
-			// Fog NONE hides the unit by dropping its render. Any other state recreates it.
-			if (fogOfWar == FloorTile.FogOfWar.NONE)
+			// Fog HIDDEN hides the unit by dropping its render. Any other state recreates it.
+			if (fogOfWar == FloorTile.FogOfWar.HIDDEN)
 			{
 				entity.DestroyRender();
 			}

@@ -1,6 +1,5 @@
 using System;
 using I2.Loc;
-using PRILALIO.SkipperEditor;
 using UnityEngine;
 
 /// <summary>

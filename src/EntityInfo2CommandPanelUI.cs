@@ -1,5 +1,4 @@
 using System;
-using PRILALIO.SkipperEditor;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -22,13 +21,13 @@ public class EntityInfo2CommandPanelUI : BaseMonoBehaviour
     EntityInfo2PanelUI.Section section;
 
     /// <summary>
-    /// Buildings outside the tutorial get the prioritise buttons and listen for prioritisation
-    /// changes; everything else hides the panel.
+    /// Buildings get the prioritise buttons and listen for prioritisation changes; everything
+    /// else hides the panel.
     /// </summary>
     public void Init(Entity entity, EntityInfo2PanelUI.Section section) {
         UnInit();
         this.entity = entity;
-        if (entity.type == EntityInfo.Type.BUILDING && Game.instance.scenarioData.scenarioId != ScenarioId.Tutorial) {
+        if (entity.type == EntityInfo.Type.BUILDING) {
             RefreshPrioritise();
             ((Building) entity).onPrioritisationChanged += EntityInfo2CommandPanelUI_onPrioritisationChanged;
             GameEventAggregator.Listen(this, "mePrioritisedBuildingsChanged", RefreshPrioritise);
@@ -39,12 +38,12 @@ public class EntityInfo2CommandPanelUI : BaseMonoBehaviour
     }
 
     /// <summary>
-    /// Uses the same building and tutorial test as Init, so only the handler that was added gets
+    /// Uses the same building test as Init, so only the handler that was added gets
     /// removed.
     /// </summary>
     public void UnInit() {
         if (entity != null) {
-            if (entity.type == EntityInfo.Type.BUILDING && Game.instance.scenarioData.scenarioId != ScenarioId.Tutorial) {
+            if (entity.type == EntityInfo.Type.BUILDING) {
                 ((Building) entity).onPrioritisationChanged -= EntityInfo2CommandPanelUI_onPrioritisationChanged;
             }
         }

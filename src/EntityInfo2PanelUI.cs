@@ -554,7 +554,7 @@ public class EntityInfo2PanelUI : DraggablePanel
                 break;
             case EntityInfo.Type.UNIT:
                 Unit unit = entity as Unit;
-                if(unit.typeId == UnitID.Carrier)
+                if(unit.typeId == UnitID.CARRIER)
                 {
                     (unit as CarrierUnit).DoIdleWave();
                 }
@@ -1041,7 +1041,7 @@ public class EntityInfo2PanelUI : DraggablePanel
         if(entity.type == EntityInfo.Type.TRAIN)
         {
             Train train = entity as Train;
-            DockedStation dockedStation = train.dockedStation;
+            Building dockedStation = train.dockedStation;
         }
     }
 
@@ -1179,7 +1179,7 @@ public class EntityInfo2PanelUI : DraggablePanel
                         sectionMenuToggleDict[Section.BUILDING_UPGRADE].Init(building, ItemDemandBase.SourceType.Upgrade);
                     }
 
-                    if(building.typeId != BuildingID.Headquarter)
+                    if(building.typeId != BuildingID.Colony_Ship)
                     {
                         sectionMenuToggleDict[Section.BUILDING_LIFETIME_STATS].gameObject.SetActive(true);
                     }
@@ -1200,7 +1200,7 @@ public class EntityInfo2PanelUI : DraggablePanel
                         sectionMenuToggleDict[Section.BUILDING_STATION_TRAINS].gameObject.SetActive(true);
                     }
 
-                    if(building.typeId == BuildingID.Headquarter)
+                    if(building.typeId == BuildingID.Colony_Ship)
                     {
                         // The colony colour tab appears only outside networked play, or when there
                         // is exactly one team.
@@ -2427,7 +2427,7 @@ public class EntityInfo2PanelUI : DraggablePanel
     {
         // Added expectations are highlighted on the next frame. Every other change type removes
         // the highlight at once.
-        if(expectChangeType == EntityStorageData.ExpectChangeType.Add)
+        if(expectChangeType == EntityStorageData.ExpectChangeType.EXPECTING)
         {
             CoreManager.instance.StartCoroutine(AddItemHighlightCo(item, item == selectedItem));
         }

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SuperMaxim.Messaging;
 using UnityEngine.UI;
 
 public class EntityInfo2SectionToggleUI : BaseMonoBehaviour {

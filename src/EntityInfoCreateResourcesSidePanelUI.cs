@@ -4,7 +4,6 @@ using System.Text;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using BayatGames.SaveGameFree;
 using I2.Loc;
 
 public class EntityInfoCreateResourcesSidePanelUI : DraggablePanel {
@@ -52,7 +51,7 @@ public class EntityInfoCreateResourcesSidePanelUI : DraggablePanel {
         ClearItems();
 
         foreach (var info in Game.instance.codex.GetAlphabeticalResources()) {
-            if (!info.isAvailable || info.category == Item.Category.NON_GAME || info.category == Item.Category.NONE) {
+            if (!info.isAvailable || info.category == Item.Category.NON_GAME || info.category == Item.Category._NONE) {
                 continue;
             }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using BayatGames.SaveGameFree;
 
 public class EntityInfoCreateTrainSidePanelUI : DraggablePanel {
     public Transform rowHolder;

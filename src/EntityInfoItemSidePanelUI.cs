@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using BayatGames.SaveGameFree;
 using I2.Loc;
 
 public class EntityInfoItemSidePanelUI : DraggablePanel {
@@ -76,7 +75,7 @@ public class EntityInfoItemSidePanelUI : DraggablePanel {
         ClearItems();
 
         foreach (var info in Game.instance.codex.GetAlphabeticalResources()) {
-            if (!info.isAvailable || info.category == Item.Category.NON_GAME || info.category == Item.Category.NONE) {
+            if (!info.isAvailable || info.category == Item.Category.NON_GAME || info.category == Item.Category._NONE) {
                 continue;
             }
 

@@ -147,7 +147,7 @@ public class EntityInfoSelectAlliedTradeTerminalContributionRuleSidePanelUI : Dr
 			num2 = 0;
 		}
 		currentType = (BuildingAlliedTradeTerminalContributionRule.Type)num2;
-		if (currentType == BuildingAlliedTradeTerminalContributionRule.Type.ALL && currentAmount == 0)
+		if (currentType == BuildingAlliedTradeTerminalContributionRule.Type.ONE_OFF && currentAmount == 0)
 		{
 			currentAmount = 1;
 		}

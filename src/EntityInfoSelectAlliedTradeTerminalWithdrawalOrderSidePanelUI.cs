@@ -71,9 +71,9 @@ public class EntityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelUI : Dra
 				continue;
 			}
 			MarketItemInfo.AvailabilityType availabilityType = value.availabilityType;
-			// Only items that are unavailable or buy-only get a row; other availability types are
+			// Only items that are buy-sell or buy-only get a row; other availability types are
 			// left out of this list.
-			if (availabilityType == MarketItemInfo.AvailabilityType.Unavailable || availabilityType == MarketItemInfo.AvailabilityType.Buy_Only)
+			if (availabilityType == MarketItemInfo.AvailabilityType.Buy_Sell || availabilityType == MarketItemInfo.AvailabilityType.Buy_Only)
 			{
 				EntityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelRowUI entityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<EntityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelRowUI>();
 				// Items that already have a withdrawal order are drawn disabled.
@@ -142,7 +142,7 @@ public class EntityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelUI : Dra
 		}
 		currentType = (BuildingAlliedTradeTerminalWithdrawalOrder.Type)num2;
 		// ALL with amount 0 is not allowed, so switching to ALL raises a zero amount to 1.
-		if (currentType == BuildingAlliedTradeTerminalWithdrawalOrder.Type.ALL && currentAmount == 0)
+		if (currentType == BuildingAlliedTradeTerminalWithdrawalOrder.Type.ONE_OFF && currentAmount == 0)
 		{
 			currentAmount = 1;
 		}

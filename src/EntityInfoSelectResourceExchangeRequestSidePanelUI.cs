@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Logic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -110,8 +109,8 @@ public class EntityInfoSelectResourceExchangeRequestSidePanelUI : DraggablePanel
     }
 
     private void ChangeType(int change){
-        // Type wraps around between 0 and ONCE, which is assumed to be the last enum value.
-        int maxType = (int) BuildingResourceExchangeRequest.Type.ONCE;
+        // Type wraps around between 0 and RECURRING, which is assumed to be the last enum value.
+        int maxType = (int) BuildingResourceExchangeRequest.Type.RECURRING;
         int newType = (int)currentType;
         newType += change;
         if (newType < 0){

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using I2.Loc;
-using Logic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,4 +1,3 @@
-using Logic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Logic;
-using Logic.Rail;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

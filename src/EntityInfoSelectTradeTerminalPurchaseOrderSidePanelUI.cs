@@ -101,10 +101,10 @@ public class EntityInfoSelectTradeTerminalPurchaseOrderSidePanelUI : DraggablePa
         {
             if (Game.instance.marketData.itemDict.TryGetValue(itemTypeId, out MarketItemData itemRule))
             {
-                // Only goods the market lists as Buy_Only or Selective get a row; goods missing
+                // Only goods the market lists as Buy_Only or Buy_Sell get a row; goods missing
                 // from the market dictionary are skipped.
                 if (itemRule.availabilityType == MarketItemInfo.AvailabilityType.Buy_Only
-                    || itemRule.availabilityType == MarketItemInfo.AvailabilityType.Selective)
+                    || itemRule.availabilityType == MarketItemInfo.AvailabilityType.Buy_Sell)
                 {
                     EntityInfoSelectTradeTerminalPurchaseOrderSidePanelRowUI row = ResourceSingleton<AssetPoolManager>.Instance
                         .Get<EntityInfoSelectTradeTerminalPurchaseOrderSidePanelRowUI>();

@@ -102,10 +102,10 @@ public class EntityInfoSelectTradeTerminalSellingRuleSidePanelUI : DraggablePane
         {
             if (Game.instance.marketData.itemDict.TryGetValue(itemTypeId, out MarketItemData itemRule))
             {
-                // Only Sell_Only and Selective goods get a row; goods without market data are left
+                // Only Sell_Only and Buy_Sell goods get a row; goods without market data are left
                 // out.
                 if (itemRule.availabilityType == MarketItemInfo.AvailabilityType.Sell_Only
-                    || itemRule.availabilityType == MarketItemInfo.AvailabilityType.Selective)
+                    || itemRule.availabilityType == MarketItemInfo.AvailabilityType.Buy_Sell)
                 {
                     EntityInfoSelectTradeTerminalSellingRuleSidePanelRowUI row = ResourceSingleton<AssetPoolManager>.Instance
                         .Get<EntityInfoSelectTradeTerminalSellingRuleSidePanelRowUI>();

@@ -86,7 +86,7 @@ public class EntityLocomotorData : EntityDataComponent
 	{
 		maxSpeed = GetInfo<EntityLocomotorDataInfo>().maxSpeed;
 		SetInstantlyToLayer(layer);
-		if (layer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.REVEALED)
+		if (layer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN)
 		{
 			entity.CreateRender();
 		}
@@ -405,7 +405,7 @@ public class EntityLocomotorData : EntityDataComponent
 		FloorTile.FogOfWar fogOfWar = currentLayer.parentTile.GetFogOfWar(Player.me);
 		if (fogOfWar != prevFogOfWar)
 		{
-			if (fogOfWar == FloorTile.FogOfWar.REVEALED)
+			if (fogOfWar == FloorTile.FogOfWar.HIDDEN)
 			{
 				entity.DestroyRender();
 			}

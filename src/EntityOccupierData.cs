@@ -216,13 +216,13 @@ public class EntityOccupierData : EntityDataComponent {
 			return;
 		}
 		
-		if (mainBaseLayer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.NONE) {
+		if (mainBaseLayer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN) {
 			entity.CreateRender();
 			return;
 		}
 
 		for (int i = additionalBaseLayers.Count; i-- > 0;) {
-			if (additionalBaseLayers[i].parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.NONE) {
+			if (additionalBaseLayers[i].parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN) {
 				entity.CreateRender();
 				return;
 			}

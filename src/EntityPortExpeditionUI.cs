@@ -276,7 +276,7 @@ public class EntityPortExpeditionUI : EntitySubInfoUI
                 prepareDescriptionLbl.text = I2.Loc.LocalizationManager.GetTranslation("EntityPortColonyShipGatherProvisions");
 
 
-                BuildingDataInfo targetBuildingInfo = expInfo.targetBuildingId.ToInfo();
+                BuildingInfo targetBuildingInfo = expInfo.targetBuildingId.ToInfo();
                 // The provisions shown are the target building's level-1 construction costs.
                 List<Cost> costs = targetBuildingInfo.GetAgeCompInfo<BuildingConstructionDataInfo>(Age.LEVEL_1, EntityDataComponent.TypeID.Building_Construction).costs;
 

@@ -139,7 +139,7 @@ public class EntitySelectBuildingTransportRuleSidePanelUI : DraggablePanel {
         // Declared outside the loop, so with no building every row is initialised with false.
         bool isItemOnRule = false;
         foreach (ResourceInfo resource in Game.instance.codex.GetAlphabeticalResources()) {
-            if (resource.isAvailable == false || resource.category == Item.Category.NON_GAME || resource.category == Item.Category.NONE) {
+            if (resource.isAvailable == false || resource.category == Item.Category.NON_GAME || resource.category == Item.Category._NONE) {
                 continue;
             }
 

@@ -170,7 +170,7 @@ public class EntitySelectFlagTransportRuleSidePanelUI : DraggablePanel {
 
 			// Resources that are unavailable, not in game or uncategorised get no row and so
 			// cannot be picked through a preset either.
-			if(!res.isAvailable || res.category == Item.Category.NON_GAME || res.category == Item.Category.NONE ) {
+			if(!res.isAvailable || res.category == Item.Category.NON_GAME || res.category == Item.Category._NONE ) {
 				continue;
 			}
 

@@ -156,7 +156,7 @@ public class EntitySelectVehicleStopTransportRuleResourceTypeSidePanelUI : Dragg
 		bool isEnabled = false;
 		foreach(ResourceInfo res in Game.instance.codex.GetAlphabeticalResources()) {
 
-			if(!res.isAvailable || res.category == Item.Category.NON_GAME || res.category == Item.Category.NONE ) {
+			if(!res.isAvailable || res.category == Item.Category.NON_GAME || res.category == Item.Category._NONE ) {
 				continue;
 			}
 

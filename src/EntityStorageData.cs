@@ -215,7 +215,7 @@ public class EntityStorageData : EntityDataComponent {
 	/// Reserves a spot for an incoming item and returns it, or null with logged errors when no
 	/// block is available.
 	/// </summary>
-	public ItemStorageLocation AllocateItem(Item item, bool isDestination, Item replaceItem = null, bool wasAutoAdded = false) {
+	public ItemStorageLocation AllocateItem(Item item, bool isDestination = true, Item replaceItem = null, bool wasAutoAdded = false) {
 		StorageBlock allocatedStorageBlock;
 
 		if(hasSpecificItemTypeSlots) {
@@ -299,7 +299,7 @@ public class EntityStorageData : EntityDataComponent {
 		}
 
 		if(isCreated) {
-			if(item.currentStorageLocation.storageBlock.GetLayer().parentTile.GetFogOfWar(Player.me) != FogOfWar.Unknown) {
+			if(item.currentStorageLocation.storageBlock.GetLayer().parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN) {
 				item.CreateRender();
 			}
 			item.AddItemAddedToStorageEvent(item.currentStorageLocation);

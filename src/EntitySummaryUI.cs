@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using TMPro;
 using System;
@@ -344,7 +343,7 @@ public class EntitySummaryUI : EntitySubInfoUI
 
 	private bool ValidateDeconstruct()
 	{
-		if (Game.instance.scenarioData != null && Game.instance.scenarioData.scenarioId == ScenarioTypeId.TUTORIAL_WORLD)
+		if (Game.instance.scenarioData != null && Game.instance.scenarioData.scenarioId == ScenarioID.SCENARIO_A)
 		{
 			GameUI.instance.alertPanelUI.Init(LocalizationManager.GetTranslation("DismantlingDisabledTutorial"));
 			return false;
@@ -355,7 +354,7 @@ public class EntitySummaryUI : EntitySubInfoUI
 
 	private bool ValidateDestroy()
 	{
-		if (Game.instance.scenarioData != null && Game.instance.scenarioData.scenarioId == ScenarioTypeId.TUTORIAL_WORLD)
+		if (Game.instance.scenarioData != null && Game.instance.scenarioData.scenarioId == ScenarioID.SCENARIO_A)
 		{
 			GameUI.instance.alertPanelUI.Init(LocalizationManager.GetTranslation("DestructionDisabledTutorial"));
 			return false;

@@ -2,7 +2,6 @@ using System;
 using TMPro;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -317,7 +316,7 @@ public class EntityTransportBoatColonyShipUI : EntitySubInfoUI
         // one.
         FloorTileLayer.ConvertQueueToDirections(boat.boatLocomotorData.floorTileLayerSubSequenceQueue, directions, (boat.boatLocomotorData.nextLayerSub != null) ? boat.boatLocomotorData.nextLayerSub.layer : null);
 
-        routeOverlayId = GameRender.instance.floorRender.routeOverlayRenderManager.DrawOverlay(boat.isColonyShip ? RouteOverlayRender.Type.COLONY_SHIP : RouteOverlayRender.Type.GREEN, directions, 1f);
+        routeOverlayId = GameRender.instance.floorRender.routeOverlayRenderManager.DrawOverlay(boat.isColonyShip ? RouteOverlayRender.Type.BOAT_NAVIGATION : RouteOverlayRender.Type.ACTIVE_BOAT_ROUTE_DIRECTION, directions, 1f);
 
 
         ReusableData.Release(directions);

@@ -502,7 +502,7 @@ public class EntityTransportVehicleStopsUI : EntitySubInfoUI
 		    // cleared for them here.
 		    if (boat != null)
 		    {
-			    var overlayId = GameRender.instance.floorRender.routeOverlayRenderManager.DrawOverlay(i == 2 ? RouteOverlayRender.Type.BOAT_LINE_STRAIGHT : RouteOverlayRender.Type.BOAT_LINE_CURVED, skipSeaDirectionItems);
+			    var overlayId = GameRender.instance.floorRender.routeOverlayRenderManager.DrawOverlay(i == 2 ? RouteOverlayRender.Type.ACTIVE_BOAT_ROUTE_RETURN : RouteOverlayRender.Type.ACTIVE_BOAT_ROUTE_DIRECTION, skipSeaDirectionItems);
 			    routeOverlayIds.Add(overlayId);
         }
 

@@ -118,7 +118,7 @@ public class FishingStationRender : BuildingRender
                 {
                     if (animTriggerGrp.currentCheckTrigger.triggerSFX != null)
                     {
-                        if (animTriggerGrp.currentCheckTrigger.type == AnimationTrigger.Type.Play)
+                        if (animTriggerGrp.currentCheckTrigger.type == AnimationTrigger.Type.Start)
                         {
                             MasterAudio.PlaySound3DAtTransformAndForget(animTriggerGrp.currentCheckTrigger.triggerSFX, customAudioTfm, 1f, CoreManager.instance.GetAudioGameSpeed());
                         }

@@ -488,11 +488,11 @@ public class Flag : Entity
 			ItemDemandBase.SourceType sourceType2 = item2.demandSourceType;
 			if (sourceType != sourceType2)
 			{
-				if (sourceType == ItemDemandBase.SourceType.CONSTRUCTION)
+				if (sourceType == ItemDemandBase.SourceType.Construction)
 				{
 					return -1;
 				}
-				if (sourceType2 == ItemDemandBase.SourceType.CONSTRUCTION)
+				if (sourceType2 == ItemDemandBase.SourceType.Construction)
 				{
 					return 1;
 				}
@@ -702,11 +702,11 @@ public class Flag : Entity
 					ItemDemandBase.SourceType sourceType2 = action2.item.demandSourceType;
 					if (sourceType != sourceType2)
 					{
-						if (sourceType == ItemDemandBase.SourceType.CONSTRUCTION)
+						if (sourceType == ItemDemandBase.SourceType.Construction)
 						{
 							return -1;
 						}
-						if (sourceType2 == ItemDemandBase.SourceType.CONSTRUCTION)
+						if (sourceType2 == ItemDemandBase.SourceType.Construction)
 						{
 							return 1;
 						}
@@ -798,11 +798,11 @@ public class Flag : Entity
 			ItemDemandBase.SourceType sourceType2 = item2.demandSourceType;
 			if (sourceType != sourceType2)
 			{
-				if (sourceType == ItemDemandBase.SourceType.CONSTRUCTION)
+				if (sourceType == ItemDemandBase.SourceType.Construction)
 				{
 					return -1;
 				}
-				if (sourceType2 == ItemDemandBase.SourceType.CONSTRUCTION)
+				if (sourceType2 == ItemDemandBase.SourceType.Construction)
 				{
 					return 1;
 				}

@@ -1,4 +1,3 @@
-using Newtonsoft;
 using UnityEngine;
 
 public class FlagUnitAction : ObjectCacheItem

@@ -57,7 +57,7 @@ public class FletcherInfo : BuildingInfo
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
             {
                 {
-                    Age.Ancient, new List<EntityDataComponentInfo>()
+                    Age.LEVEL_1, new List<EntityDataComponentInfo>()
                     {
                         new BuildingConstructionDataInfo()
                         {

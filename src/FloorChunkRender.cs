@@ -1287,7 +1287,7 @@ public class FloorChunkRender : BaseMonoBehaviour
 				{
 					wallU = 0f;
 				}
-				if (tileLayerRender.tileLayer.fullTerrainCategory == TerrainCategory.Grass)
+				if (tileLayerRender.tileLayer.fullTerrainCategory == TerrainCategory.Fertile)
 				{
 					fringeRowOffset = 0f;
 				}

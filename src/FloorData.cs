@@ -716,7 +716,7 @@ public class FloorData : ISerialisable
 			var baseOffset = baseOffsets[i];
 			// A tile that needs water pins the building height to the top of that water + 1 (set
 			// below). The first water layer found replaces the local sea level.
-			if(baseOffset.requirements.Exists((obj) => obj.type == Requirement.Type.Terrain_Type && obj.targetId == (int)TerrainId.Water))
+			if(baseOffset.requirements.Exists((obj) => obj.type == Requirement.Type.Terrain_Type && obj.targetId == (int)Requirement.TerrainType.WATER))
 			{
 				hasWaterBasedRequirement = true;
 				
@@ -1609,7 +1609,7 @@ public class FloorData : ISerialisable
 
 			foreach (var require in baseOffset.requirements)
 			{
-				if (require.type == Requirement.Type.Terrain_Type && require.targetId == (int)TerrainId.Water)
+				if (require.type == Requirement.Type.Terrain_Type && require.targetId == (int)Requirement.TerrainType.WATER)
 				{
 					// This value is computed but not used; the water layer is looked up through
 					// the flipped and shifted offset instead.
@@ -1649,7 +1649,7 @@ public class FloorData : ISerialisable
 						if (landLayer == matchTrack.layer)
 						{
 							Track _track;
-							if (landLayer.HasOccupier<Track>(out _track) && _track.typeId == TrackId.Track && matchTrack.dirHash.Contains(_track.occupierData.rotation))
+							if (landLayer.HasOccupier<Track>(out _track) && _track.typeId == TrackID.STANDARD && matchTrack.dirHash.Contains(_track.occupierData.rotation))
 							{
 								hasT = true;
 								entranceFlagHeight = buildingRequiredHeight = landLayer.avgUpperHeight + 2;
@@ -1679,7 +1679,7 @@ public class FloorData : ISerialisable
 
 			foreach (var require in baseOffset.requirements)
 			{
-				if (require.type == Requirement.Type.Terrain_Type && require.targetId == (int)TerrainId.Water)
+				if (require.type == Requirement.Type.Terrain_Type && require.targetId == (int)Requirement.TerrainType.WATER)
 				{
 					hasWaterRequire = true;
 				}
@@ -2322,7 +2322,7 @@ public class FloorData : ISerialisable
 		if (floorTileLayer == null)
 			return false;
 
-		if(territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.MustOwn)
+		if(territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.PlayerOwned)
 		{
 			if(floorTileLayer.parentTile.owner != player)
 			{

@@ -78,7 +78,7 @@ public class FloorRender : BaseMonoBehaviour
 
         // The ground plane lies flat at sea level in world units, so plane raycasts hit the sea
         // surface, not the terrain.
-        groundPlane = new Plane(Vector3.up, new Vector3(0, FloorData.seaLevel * FloorLayer.heightScale, 0));
+        groundPlane = new Plane(Vector3.up, new Vector3(0, FloorData.seaLevel * FloorTileLayerRender.HEIGHT_SCALE, 0));
 
         // These colour lookups are static, so they are cleared first. Values from an earlier map
         // must not remain.
@@ -557,21 +557,21 @@ public class FloorRender : BaseMonoBehaviour
         if (v.y > v.x){
             float d1 = (v3.y - v1.y) * (1 - v.y);
             float d2 = (v2.y - v1.y) * v.x;
-            returnHeight = (v1.y + d1 + d2) * FloorLayer.heightScale;
+            returnHeight = (v1.y + d1 + d2) * FloorTileLayerRender.HEIGHT_SCALE;
         } else{
             float d1 = (v3.y - v4.y) * (1 - v.x);
             float d2 = (v2.y - v4.y) * v.y;
-            returnHeight = (v4.y + d1 + d2) * FloorLayer.heightScale;
+            returnHeight = (v4.y + d1 + d2) * FloorTileLayerRender.HEIGHT_SCALE;
         }
 
         return returnHeight;
     }
 
     public static Vector3 GetLayerNormal(Vector3 pos, FloorTileLayer layer){
-        Vector3 v1 = new Vector3(layer.coord.x, layer.renderUpperHeightData[0] * FloorLayer.heightScale, layer.coord.y + 1);
-        Vector3 v2 = new Vector3(layer.coord.x + 1, layer.renderUpperHeightData[1] * FloorLayer.heightScale, layer.coord.y + 1);
-        Vector3 v3 = new Vector3(layer.coord.x, layer.renderUpperHeightData[2] * FloorLayer.heightScale, layer.coord.y);
-        Vector3 v4 = new Vector3(layer.coord.x + 1, layer.renderUpperHeightData[3] * FloorLayer.heightScale, layer.coord.y);
+        Vector3 v1 = new Vector3(layer.coord.x, layer.renderUpperHeightData[0] * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y + 1);
+        Vector3 v2 = new Vector3(layer.coord.x + 1, layer.renderUpperHeightData[1] * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y + 1);
+        Vector3 v3 = new Vector3(layer.coord.x, layer.renderUpperHeightData[2] * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y);
+        Vector3 v4 = new Vector3(layer.coord.x + 1, layer.renderUpperHeightData[3] * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y);
 
         // Using pos % 1 matches the local offset only for non-negative positions.
         Vector2 v = new Vector2(pos.x % 1, pos.z % 1);
@@ -604,7 +604,7 @@ public class FloorRender : BaseMonoBehaviour
     public void SetGroundLocationRaycast(Vector3 pos, Transform transform, float startDepth, bool isPerpendicular, bool isTempAdjust){
         // Start height is given in layer units and scaled to world units, like the terrain
         // heights.
-        startDepth *= FloorLayer.heightScale;
+        startDepth *= FloorTileLayerRender.HEIGHT_SCALE;
         // Only colliders on the "Floor" layer are hit, so objects standing on the ground don't
         // block the ray.
         int mask = 1 << LayerMask.NameToLayer("Floor");
@@ -623,7 +623,7 @@ public class FloorRender : BaseMonoBehaviour
     }
 
     public void SetGroundLocationRaycastWater(Vector3 pos, Transform transform, float startDepth){
-        startDepth *= FloorLayer.heightScale;
+        startDepth *= FloorTileLayerRender.HEIGHT_SCALE;
         // Only colliders on the "CustomWater" layer are hit. A hit always aligns the transform to
         // the water normal.
         int mask = 1 << LayerMask.NameToLayer("CustomWater");
@@ -640,20 +640,20 @@ public class FloorRender : BaseMonoBehaviour
     public void SetGroundLocationDirect(Transform transform, FloorTileLayer layer, int overrideHeight = -1){
         // An overrideHeight of -1 or less means the layer's top height is used. Zero is a valid
         // override.
-        transform.position = new Vector3(layer.coord.x + 0.5f, (overrideHeight > -1 ? overrideHeight : layer.topHeight) * FloorLayer.heightScale, layer.coord.y + 0.5f);
+        transform.position = new Vector3(layer.coord.x + 0.5f, (overrideHeight > -1 ? overrideHeight : layer.topHeight) * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y + 0.5f);
     }
 
     public void SetGroundLocationDirect(Transform transform, FloorIntVector2 coord, int overrideHeight){
-        transform.position = new Vector3(coord.x + 0.5f, overrideHeight * FloorLayer.heightScale, coord.y + 0.5f);
+        transform.position = new Vector3(coord.x + 0.5f, overrideHeight * FloorTileLayerRender.HEIGHT_SCALE, coord.y + 0.5f);
     }
 
     public Vector3 GetGroundLocation(FloorTileLayer layer, int overrideHeight = -1){
-        return new Vector3(layer.coord.x + 0.5f, (overrideHeight > -1 ? overrideHeight : layer.topHeight) * FloorLayer.heightScale, layer.coord.y + 0.5f);
+        return new Vector3(layer.coord.x + 0.5f, (overrideHeight > -1 ? overrideHeight : layer.topHeight) * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y + 0.5f);
     }
 
     public Vector3 GetGroundLocation(FloorIntVector2 coord, int overrideHeight = -1){
         // Without an override this reads the top core layer of the coord from the live game data.
-        return new Vector3(coord.x + 0.5f, (overrideHeight > -1 ? overrideHeight : Game.instance.floorData.GetTopCoreLayer(coord).topHeight) * FloorLayer.heightScale, coord.y + 0.5f);
+        return new Vector3(coord.x + 0.5f, (overrideHeight > -1 ? overrideHeight : Game.instance.floorData.GetTopCoreLayer(coord).topHeight) * FloorTileLayerRender.HEIGHT_SCALE, coord.y + 0.5f);
     }
 
     public void ChangeAllFloorDisplayMode(FloorChunkRender.FloorDisplayMode mode){

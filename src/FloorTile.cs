@@ -380,7 +380,7 @@ public class FloorTile : ISerialisable {
             } else if (layer.HasAnyLandRoutes()) {
                 if (layer.landRouteTypeId.IsRoad()) {
                     for (int j = layer.roads.Count; j-- > 0;) {
-                        Road road = layer.roads[j];
+                        LandRoute road = layer.roads[j];
                         // Roads are walked backwards because destroying one may remove it from
                         // layer.roads.
                         Game.instance.DestroyLandRoute(road, true, false);
@@ -559,7 +559,7 @@ public class FloorTile : ISerialisable {
         // The bottom heights are copied so later changes to the layer below do not move this one.
         liquidLayer.lowerHeightData = new int[] { belowLayer.upperHeightData[0], belowLayer.upperHeightData[1], belowLayer.upperHeightData[2], belowLayer.upperHeightData[3] };
 
-        liquidLayer.terrainType1 = liquidLayer.terrainType2 = TerrainId.Core;
+        liquidLayer.terrainType1 = liquidLayer.terrainType2 = TerrainId.None;
         liquidLayer.Init1();
 
         OnAddNewLayer(liquidLayer);
@@ -956,7 +956,7 @@ public class FloorTile : ISerialisable {
         // Walks backwards so RemoveAt does not skip entries; landLayer and seaLayer were picked
         // before this and are not INVALID.
         while (j-- > 0) {
-            if (layers[j].type == FloorTileLayer.Type.INVALID) {
+            if (layers[j].type == FloorTileLayer.Type._NONE) {
                 layers.RemoveAt(j);
                 layerCount += -1;
             }

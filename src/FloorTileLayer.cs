@@ -144,15 +144,15 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Fertile, detailGroup = DetailTypeGroup.Stones)]
 		GrassBlocks6 = 31,
 
-		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Meadow, detailGroup = DetailTypeGroup.Blocks)]
+		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Fertile, detailGroup = DetailTypeGroup.Blocks)]
 		MeadowFlowers1 = 33,
-		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Meadow, detailGroup = DetailTypeGroup.Blocks)]
+		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Fertile, detailGroup = DetailTypeGroup.Blocks)]
 		MeadowFlowers2 = 34,
-		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Meadow, detailGroup = DetailTypeGroup.Blocks)]
+		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Fertile, detailGroup = DetailTypeGroup.Blocks)]
 		MeadowFlowers3 = 35,
-		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Meadow, detailGroup = DetailTypeGroup.Blocks)]
+		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Fertile, detailGroup = DetailTypeGroup.Blocks)]
 		MeadowFlowers4 = 36,
-		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Meadow, detailGroup = DetailTypeGroup.Blocks)]
+		[InEditor(BuildingType.Type.INVALID_OR_ALL, TerrainCategory.Fertile, detailGroup = DetailTypeGroup.Blocks)]
 		MeadowFlowers5 = 37,
 
 		_Empty = 255, //Using 255 signifies no decoration
@@ -1566,7 +1566,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 			var neighbourLayer = neighbourTileLayers[i];
 			if (neighbourLayer.HasOccupier(out building) && building.occupierData.IsEntranceLayer(this)) {
 				if (Game.instance.floorData.IsValidPathStartLayer(building.ownerData.owner, this, TerritoryOwnershipRequirementType.PlayerOwned, ref ReusableData.tempFloorTileLayerLandRoutePlacementError)) {
-                    Game.instance.CreatePath(LandRouteID._Path, new List<FloorTileLayer> { this, neighbourLayer }, building.ownerData.owner, TerritoryOwnershipRequirementType.PlayerOwned, true);
+                    Game.instance.CreatePath(LandRouteID.DIRT_PATH, new List<FloorTileLayer> { this, neighbourLayer }, building.ownerData.owner, TerritoryOwnershipRequirementType.PlayerOwned, true);
                 }
 			}
 		}
@@ -1758,7 +1758,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 
 	void CalculateTerrain()
 	{
-		terrainType1 = terrainType2 = TerrainId._NONE;
+		terrainType1 = terrainType2 = TerrainId.None;
 
 		// The _NONE terrain id doubles as the reset segment id.
 		terrainType1SegmentId = terrainType2SegmentId = (int)terrainType1;
@@ -2403,7 +2403,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 		}
 
 		for (int i = 0; i < 4; i++) {
-			if (adjustMode == BuildingBaseOffset.AutoAdjustType.AUTO_ADJUST) {
+			if (adjustMode == BuildingBaseOffset.AutoAdjustType.DEFAULT) {
 				renderUpperHeightData[i] = newHeight;
 			} else if (adjustMode == BuildingBaseOffset.AutoAdjustType.ONLY_DOWN) {
 				if (newHeight < renderUpperHeightData[i]) {
@@ -4257,7 +4257,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 				case TransportConnection.Type.TRACK:
 		            tempLayers.Clear();
 		            Track startTrack = null;
-		            TrainStation endStation = null;
+		            Building endStation = null;
 		            TrackConnection trackConn = cur as TrackConnection;
         			ReusableData.tempTracks.Clear();
                     if (trackConn.startStation != null) {
@@ -4748,7 +4748,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 
 		// Land route fields were stored in the layer only in older scenario-editor saves. They are
 		// read here and moved into a LandRoute component after deserialise.
-		if (Game.instance.mode == Game.Mode.SCENARIO_EDITOR && Game.instance.startMode == Game.StartMode.LOAD && SaveGameManager.currentDeserialiseBundleVersion < 365) {
+		if (Game.instance.mode == Game.Mode.MAP_EDITOR && Game.instance.startMode == Game.StartMode.LOAD && SaveGameManager.currentDeserialiseBundleVersion < 365) {
 			offset = DataEncoder.Decode(out landRouteTypeId, buffer, offset);
 			if (Game.instance.currentBundleVersion >= 141)
 				offset = DataEncoder.Decode<RoadPathNeighbourStatus>(out landRouteNeighbourStatus, buffer, offset);

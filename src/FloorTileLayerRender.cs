@@ -1189,7 +1189,7 @@ public class FloorTileLayerRender
                         GlobalAssetManager.StructureCoord structureCoord;
                         if (ResourceSingleton<GlobalAssetManager>.Instance.structureFloorCoordDict.TryGetValue((entity as Structure).typeId, out structureCoord))
                         {
-                            if (structureCoord.floorType == GlobalAssetManager.StructureCoord.FloorType.DirectionalNeighbours)
+                            if (structureCoord.floorType == GlobalAssetManager.StructureCoord.FloorType.Dynamic)
                             {
                                 tileRotation = (int)tileLayer.neighbourRotation;
                                 int landRouteIndex = 0;
@@ -1358,7 +1358,7 @@ public class FloorTileLayerRender
                 }
                 // The territory-gain effect plays only for a newly gained owner on a visible tile
                 // during normal play after the first pass, so map load and editing stay quiet.
-                if (ownerChanged && GameRender.instance.hasDoneFirstPass && Game.instance.mode == Game.Mode.NORMAL && tileLayer.parentTile.owner != null)
+                if (ownerChanged && GameRender.instance.hasDoneFirstPass && Game.instance.mode == Game.Mode.GAME && tileLayer.parentTile.owner != null)
                 {
                     Vector3 effectCoords = tileLayer.coord.ToVector3FromCoord();
                     effectCoords.y = FloorRender.GetLayerHeight(effectCoords, tileLayer);

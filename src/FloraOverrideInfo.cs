@@ -1,6 +1,4 @@
-using Welremex;
 using System.Collections.Generic;
-using Newtonsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;
 

@@ -36,7 +36,7 @@ public class FloraRender : EntityRender
 
         // In the editor, environment-type flora loses its colliders and moves to the Default
         // layer.
-        if (Game.instance.mode == Game.Mode.EDITOR && flora.GetInfo().occupierType == FloorTileLayer.OccupierType.ENVIRONMENT)
+        if (Game.instance.mode == Game.Mode.MAP_EDITOR && flora.GetInfo().occupierType == FloorTileLayer.OccupierType.ENVIRONMENT)
         {
             RemoveColliders();
             gameObject.layer = LayerMask.NameToLayer("Default");

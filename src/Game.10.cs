@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Project.Data;
 using UnityEngine;
 
 public partial class Game

@@ -4,8 +4,6 @@ using System;
 using I2.Loc;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.Audio;
-using Blueprint;
 
 public partial class Game
 {
@@ -272,7 +270,7 @@ public partial class Game
 
         // Buildings hidden by the active tutorial are removed for every player, not only the local
         // one.
-        if(scenarioGame.scenarioData.scenarioId != ScenarioID.NoScenario)
+        if(scenarioGame.scenarioData.scenarioId != ScenarioID._NO_SCENARIO)
         {
             if(tutorialManager2 != null && tutorialManager2.currentTutorial != null)
             {
@@ -727,8 +725,8 @@ public partial class Game
         {
             WaterContent waterContent = waterContents[i];
 
-            // Only shrimp and lobster are grouped. Other water content keeps groupId -1.
-            if(waterContent.typeId == WaterContentID.SHRIMP || waterContent.typeId == WaterContentID.LOBSTER)
+            // Only rock fish and lobster are grouped. Other water content keeps groupId -1.
+            if(waterContent.typeId == WaterContentID.ROCK_FISH || waterContent.typeId == WaterContentID.LOBSTER)
             {
                 if (waterContent.groupId < 0)
                 {

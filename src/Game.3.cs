@@ -5,7 +5,6 @@ using MiroRix.Network;
 using MiroRix.UI;
 using UnityEngine.Profiling;
 using ChartAndGraph;
-using UnityEngine.Analytics;
 
 public partial class Game
 {
@@ -677,7 +676,7 @@ public partial class Game
         this.playerManager.OnStartGame();
 
         // when loading game, registered data mismatch, and has no tracked bug reported after creation bundle version...being flagged, display alert to user (only in single player)
-        if (hasRegisteredMismatch && creationBundleVersion >= 1464 && networkMode == NetworkMode.SINGLE_PLAYER)
+        if (hasRegisteredMismatch && creationBundleVersion >= 1464 && networkMode == NetworkMode.LOCAL)
         {
             WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
             {
@@ -735,7 +734,7 @@ public partial class Game
     {
         // A player who is not in the Playing state cannot record commands. A null player is
         // allowed and is recorded with player id 253.
-        if (player != null && player.gameplayState != Player.GameplayState.Playing) return;
+        if (player != null && player.gameplayState != Player.GameplayState.Active) return;
 
         // During a replay, commands come from the recorded timeline, so new input is ignored.
         if (playbackMode == PlaybackMode.REPLAY) return;

@@ -4,21 +4,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
 
-using Assets.Scripts.Game;
-using Assets.Scripts.UI.InGame;
-using Assets.Scripts.UI.InGame.GameLog;
-using Assets.Scripts.UI.InGame.GameLog.World;
-using Assets.Scripts.UI.InGame.Map;
-using Assets.Scripts.UI.Options;
-using Assets.Scripts.UI.Visual;
-using Assets.Scripts.UI.WorldWonder;
-using Assets.Scripts.Utility;
-using Assets.Scripts.Utility.ObjectPool;
-using GameAnalyticsSDK.Events;
-using Assets.Scripts.UI.Kelvin;
-using Assets.Scripts.UI._ToolTips.Triggers;
-using static Assets.Scripts.Game.GlobalLeaderboards;
-
 public partial class Game
 {
 	/// <summary>
@@ -53,7 +38,7 @@ public partial class Game
 				return false;
 			}
 			FloorTileLayer landLayer = floorTileLayer.parentTile.GetLandLayer();
-			if (floorTileLayer.parentTile.GetFogOfWar(player) == FogOfWar.UNKNOWN)
+			if (floorTileLayer.parentTile.GetFogOfWar(player) == FloorTile.FogOfWar.HIDDEN)
 			{
 				validityResult.type = ValidityResultType.Outside_Fog_Of_War;
 				return false;

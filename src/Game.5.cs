@@ -85,14 +85,14 @@ public partial class Game
 			ReusableData.tempValidityResult.Reset();
 			// The Headquarters check passes a null player, so its height adjustment is not tied to
 			// any owner.
-			floorData.CanAdjustHeightForBuilding(buildingTypeId == BuildingID.Headquarters ? null : player, info, mainFloorTileLayer, buildingRotation, isFlipped, manualHeightChange, trackLayerDirs, oldBuilding, ref ReusableData.tempValidityResult);
+			floorData.CanAdjustHeightForBuilding(buildingTypeId == BuildingID.Colony_Ship ? null : player, info, mainFloorTileLayer, buildingRotation, isFlipped, manualHeightChange, trackLayerDirs, oldBuilding, ref ReusableData.tempValidityResult);
 			var l = ReusableData.tempValidityResult.layerAdjustments.Count;
 			// The adjustments are applied in reverse order of how they were collected. For a
 			// Headquarters the adjusted heights also become the layer's original heights.
 			while (l-- > 0)
 			{
 				ReusableData.tempValidityResult.layerAdjustments[l].ApplyAdjustment(false);
-				if (buildingTypeId == BuildingID.Headquarters)
+				if (buildingTypeId == BuildingID.Colony_Ship)
 				{
 					ReusableData.tempValidityResult.layerAdjustments[l].layer.SetOriginalHeights();
 				}
@@ -121,7 +121,7 @@ public partial class Game
 		// needs territory owned by this player.
 		TerritoryOwnershipRequirementType territoryOwnershipRequirementType = (buildingTypeId == BuildingID.Colony_Ship || buildingTypeId == BuildingID.Harbour || buildingTypeId == BuildingID.Harbour_Large)
 			? TerritoryOwnershipRequirementType.PlayerOwnerOrUnowned
-			: TerritoryOwnershipRequirementType.Player;
+			: TerritoryOwnershipRequirementType.PlayerOwned;
 
 		// Paths are laid before the early null return below, so a building without an entrance
 		// tile can still leave paths behind.
@@ -134,11 +134,11 @@ public partial class Game
 			foreach (FloorTileLayer floorTileLayer in usedEntranceFloorTileLayers)
 			{
 				// Tiles that are already roads keep their road. Every other used entrance tile
-				// gets a flag, reusing one that is already there, plus a single-tile Flag route.
+				// gets a flag, reusing one that is already there, plus a single-tile dirt road.
 				if (floorTileLayer.landRouteTypeId.IsRoad() == false)
 				{
 					reusedFlags.Add(floorTileLayer.flag ?? CreateFlag(floorTileLayer, player));
-					CreateRoad(LandRouteID.Flag, new List<FloorTileLayer> { floorTileLayer }, player, false);
+					CreateRoad(LandRouteID.DIRT_ROAD, new List<FloorTileLayer> { floorTileLayer }, player, false);
 				}
 			}
 		}
@@ -156,7 +156,7 @@ public partial class Game
 		{
 			initialState = Building.State.AUTO_ACTIVATE;
 		}
-		if (buildingTypeId == BuildingID.Headquarters && player.IsMe())
+		if (buildingTypeId == BuildingID.Colony_Ship && player.IsMe())
 		{
 			initialState = Building.State.HEADQUARTERS_INTRO;
 		}
@@ -221,7 +221,7 @@ public partial class Game
 			{
 				FloorTileLayer landLayer = landTile.GetLandLayer();
 				entranceLayers.Add(landLayer);
-				CreatePath(LandRouteID.Path, new List<FloorTileLayer> { landLayer, mainBaseLayer }, player, territoryOwnershipRequirementType);
+				CreatePath(LandRouteID.DIRT_PATH, new List<FloorTileLayer> { landLayer, mainBaseLayer }, player, territoryOwnershipRequirementType);
 			}
 		}
 		else
@@ -257,7 +257,7 @@ public partial class Game
 				// way.
 				if (floorData.IsValidPathStartLayer(player, landLayer, territoryOwnershipRequirementType, ref ReusableData.tempFloorTileLayerLandRoutePlacementError) && landLayer.HasNeighbour(entranceLayer))
 				{
-					CreatePath(LandRouteID.Path, new List<FloorTileLayer> { landLayer, entranceLayer }, player, territoryOwnershipRequirementType);
+					CreatePath(LandRouteID.DIRT_PATH, new List<FloorTileLayer> { landLayer, entranceLayer }, player, territoryOwnershipRequirementType);
 				}
 			}
 		}
@@ -415,7 +415,7 @@ public partial class Game
 			validityResult.coord = floorTileLayer.coord;
 			return false;
 		}
-		else if (territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.Player && floorTileLayer.parentTile.owner != player)
+		else if (territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.PlayerOwned && floorTileLayer.parentTile.owner != player)
 		{
 			validityResult.type = ValidityResultType.Entrance_Outside_Territory;
 			validityResult.coord = floorTileLayer.coord;
@@ -427,7 +427,7 @@ public partial class Game
 			validityResult.coord = floorTileLayer.coord;
 			return false;
 		}
-		else if (territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.Player && floorData.IsValidPathStartLayer(player, floorTileLayer, territoryOwnershipRequirementType, ref ReusableData.tempFloorTileLayerLandRoutePlacementError) == false)
+		else if (territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.PlayerOwned && floorData.IsValidPathStartLayer(player, floorTileLayer, territoryOwnershipRequirementType, ref ReusableData.tempFloorTileLayerLandRoutePlacementError) == false)
 		{
 			validityResult.type = ValidityResultType.Entrance_Outside_Territory;
 			validityResult.coord = floorTileLayer.coord;
@@ -466,7 +466,7 @@ public partial class Game
 		}
 
 		// The map editor and Headquarters ignore fog of war.
-		if (buildingTypeId != BuildingID.Headquarters && useFloorTileLayer.parentTile.GetFogOfWar(player) == Fog.Type.HIDDEN && player !=  Player.mapEditor)
+		if (buildingTypeId != BuildingID.Colony_Ship && useFloorTileLayer.parentTile.GetFogOfWar(player) == FloorTile.FogOfWar.HIDDEN && player !=  Player.mapEditor)
 		{
 			validityResult.type = ValidityResultType.Outside_Fog_Of_War;
 			return false;
@@ -750,7 +750,7 @@ public partial class Game
 
 				tempRequirements.AddRange(baseOffset.requirements);
 			}
-			if (baseOffset.isOwnedTerritoryRequired && territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.Player && player.buildings.Count > 0 && floorTileLayer != null && floorTileLayer.parentTile.owner != player)
+			if (baseOffset.isOwnedTerritoryRequired && territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.PlayerOwned && player.buildings.Count > 0 && floorTileLayer != null && floorTileLayer.parentTile.owner != player)
 			{
 				validityResult.type = ValidityResultType.Outside_Territory;
 				return false;
@@ -790,7 +790,7 @@ public partial class Game
 						{
 							if (floorTileLayer.HasOccupier<Track>(out Track track))
 							{
-								if (track.typeId == BuildingID.Track && floorTileLayerDir.dirHash.Contains(track.occupierData.rotation))
+								if (track.typeId == TrackID.STANDARD && floorTileLayerDir.dirHash.Contains(track.occupierData.rotation))
 								{
 									isTrackLayerMachingFound = true;
 									validityResult.resultHeight = floorTileLayerDir.layer.avgUpperHeight + 2;
@@ -859,7 +859,7 @@ public partial class Game
 
 		// For AI players, at least one footprint tile next to the main layer must be free, owned
 		// by the player and have no road, so that an exit can be made.
-		if (player.ai2 != null && territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.Player && buildingTypeId != BuildingID.Headquarters && useFloorTileLayer.occupier == null && useFloorTileLayer.GetRoadCount() == 0)
+		if (player.ai2 != null && territoryOwnershipRequirementType == TerritoryOwnershipRequirementType.PlayerOwned && buildingTypeId != BuildingID.Colony_Ship && useFloorTileLayer.occupier == null && useFloorTileLayer.GetRoadCount() == 0)
 		{
 			List<FloorTileLayer> neighbours = useFloorTileLayer.GetNeighbours();
 			int neighboursLength = neighbours.Count;
@@ -899,7 +899,7 @@ public partial class Game
 			return false;
 		}
 
-		if (player.ai2 != null && shouldCheckPath && buildingTypeId != BuildingID.Headquarters &&  useFloorTileLayer.occupier == null && useFloorTileLayer.GetRoadCount() == 0)
+		if (player.ai2 != null && shouldCheckPath && buildingTypeId != BuildingID.Colony_Ship &&  useFloorTileLayer.occupier == null && useFloorTileLayer.GetRoadCount() == 0)
 		{
 			// The search is limited to a range of 12 and leaves out the footprint coordinates.
 			var path = FloorTileLayerPathfinder.CalculateNearestAvailablePath(player, player.ai2, useFloorTileLayer, 12, tempCoordHash);

@@ -237,7 +237,7 @@ public partial class Game
                     validityResult.type = ValidityResultType.Below_Water;
                     return false;
                 }
-                else if (baseLayer.parentTile.GetFogOfWar(player) == FogOfWar.ExploredPercentage.Unexplored)
+                else if (baseLayer.parentTile.GetFogOfWar(player) == FloorTile.FogOfWar.HIDDEN)
                 {
                     validityResult.type = ValidityResultType.Outside_Fog_Of_War;
                     return false;
@@ -295,7 +295,7 @@ public partial class Game
         TrackInfo info = trackTypeId.ToInfo();
         List<FloorTileLayer> baseLayers = new List<FloorTileLayer>();
 
-        if (trackLandMode == TrackLandMode.AdjustLand)
+        if (trackLandMode == TrackLandMode.LAND)
         {
             int count = info.baseOffsets.Count;
             for (int i = 0; i < count; i++)

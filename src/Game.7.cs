@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Text;
-using GamedevAssets;
 using Newtonsoft.Json;
 using System.Linq;
 

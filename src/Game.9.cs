@@ -2,15 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MiroRix.Network;
-using MiroRix.String;
 using MiroRix.UI;
-using Debugging;
-using Network;
-using Research;
-using Tutorial;
-using UI.Window;
 using UnityEngine;
-using Utility;
 
 public partial class Game
 {
@@ -112,7 +105,7 @@ public partial class Game
 		// Every syncCheckInterval ticks, the first 10 units (id, x, y) and first 10 items per
 		// player are sampled. Array size is 10 × playerCount, so 4 players give 40 slots. Single
 		// player only records the sample as a command for later replay comparison.
-		if (this.playbackMode == Game.PlaybackMode.NORMAL && this.networkMode == Game.NetworkMode.SINGLEPLAYER && this.gameTick % this.codex.globalInfo.syncCheckInterval == 0)
+		if (this.playbackMode == Game.PlaybackMode.DEFAULT && this.networkMode == Game.NetworkMode.LOCAL && this.gameTick % this.codex.globalInfo.syncCheckInterval == 0)
 		{
 			int playerCount = this.playerManager.playerCount;
 			int num2 = 10;
@@ -125,7 +118,7 @@ public partial class Game
 			this.GetSyncCheckDataV2(num2, num3, ref unitUIds, ref array, ref array2, ref itemUIds, ref itemLastCurrentStorageAddedTicks);
 			this.RecordUserCommand(new SyncCheckUserCommand(unitUIds, array, array2, itemUIds, itemLastCurrentStorageAddedTicks), Player.me);
 		}
-		else if (this.playbackMode == Game.PlaybackMode.NORMAL && this.networkMode == Game.NetworkMode.NETWORKED && this.gameTick % this.codex.globalInfo.syncCheckInterval == 0)
+		else if (this.playbackMode == Game.PlaybackMode.DEFAULT && this.networkMode == Game.NetworkMode.NETWORKED && this.gameTick % this.codex.globalInfo.syncCheckInterval == 0)
 		{
 			int playerCount2 = this.playerManager.playerCount;
 			int num4 = 10;
@@ -368,14 +361,14 @@ public partial class Game
 		{
 			for (int j = 0; j < this.floorData.height; j++)
 			{
-				if (this.mode == Game.Mode.SINGLEPLAYER)
+				if (this.mode == Game.Mode.GAME)
 				{
 					foreach (Player player in this.playerManager.players)
 					{
-						// Without fog, every tile is set to TERRITORY for every player. With fog,
-						// tiles start as ENEMY and are then revealed by the
+						// Without fog, every tile is set to VISIBLE for every player. With fog,
+						// tiles start as HIDDEN and are then revealed by the
 						// clear/update/post-update passes below.
-						this.floorData.tiles[i, j].UpdateFogOfWar(player, isFogPlay ? FloorTile.FogOfWar.ENEMY : FloorTile.FogOfWar.TERRITORY, false);
+						this.floorData.tiles[i, j].UpdateFogOfWar(player, isFogPlay ? FloorTile.FogOfWar.HIDDEN : FloorTile.FogOfWar.VISIBLE, false);
 					}
 					continue;
 				}

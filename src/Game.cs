@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Game;
-using Game.UserInterface;
+using static Game;
 
 public class FlourMillInfo : BuildingInfo
 {
@@ -35,7 +34,7 @@ public class FlourMillInfo : BuildingInfo
 					new BuildingBaseOffset { coord = new FloorIntVector2(-1, 2), heightOccupation = 29, isPassable = false },
 				},
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
-			{{ Age.I,
+			{{ Age.LEVEL_1,
 				new List<EntityDataComponentInfo>() {
 					new BuildingConstructionDataInfo
 					{
@@ -235,7 +234,7 @@ public class ForestryInfo : BuildingInfo
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 			{
 				{
-					Age.I,
+					Age.LEVEL_1,
 					new List<EntityDataComponentInfo>()
 					{
 						new BuildingConstructionDataInfo
@@ -488,7 +487,7 @@ public class GlassworksInfo : BuildingInfo
 			},
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 			{
-				{Age.I,
+				{Age.LEVEL_1,
 					new List<EntityDataComponentInfo>()
 					{
 						new BuildingConstructionDataInfo

@@ -25,7 +25,7 @@ public class GameCompleteUI : BaseMonoBehaviour
             if (Game.instance.playerManager.isTeamMode) 
             { 
                 // Multiplayer game is in team mode
-                if (Player.me.team.gameplayState == Team.GameplayState.Won)
+                if (Player.me.team.gameplayState == Team.GameplayState.Active)
                 {
                     // With a single team the match has no rival to beat, so the plain completion
                     // title is used instead of a "won" message.

@@ -191,7 +191,7 @@ public class GameCompleteWindow : ProjectRomeWindow
 
 		// Official campaign and core scenarios, but not sandbox play, are ranked by time against
 		// the user's saved best for this scenario and difficulty.
-		if ((scenarioId.GetScenarioGameType() == ScenarioGame.Type.Campaign ||
+		if ((scenarioId.GetScenarioGameType() == ScenarioGame.Type.Core ||
 				scenarioId.GetScenarioGameType() == ScenarioGame.Type.Core_DLC1 ||
 				scenarioId.GetScenarioGameType() == ScenarioGame.Type.Core_Multiplayer_Coop1) &&
 			!Game.instance.isSandbox)
@@ -375,7 +375,7 @@ public class GameCompleteWindow : ProjectRomeWindow
 		else if (!string.IsNullOrEmpty(Game.instance.activeFrontierId) && !Game.instance.isSandbox)
 		{
 			// set the correct type of score for commendation in the rankings
-			if (Game.instance.frontierScoreMode == GlobalCommon.ScoreMode.MONEY)
+			if (Game.instance.frontierScoreMode == 1)
 				scoreTypeLbl.text = LocalizationManager.GetTranslation("CampaignWindow_RankingsScore");
 
 
@@ -400,7 +400,7 @@ public class GameCompleteWindow : ProjectRomeWindow
 
             Debug.LogFormat("____ currentBestScoreTime: {0}, victoryTick: {1}", currentBestScoreTime, victoryTick);
 
-			if (Game.instance.frontierScoreMode == GlobalCommon.ScoreMode.FASTEST)
+			if (Game.instance.frontierScoreMode == 0)
 			{
 				if (currentBestScoreTime <= 0 || victoryTick < currentBestScoreTime)
 				{
@@ -408,7 +408,7 @@ public class GameCompleteWindow : ProjectRomeWindow
 				}
 			}
 				
-			else if (Game.instance.frontierScoreMode == GlobalCommon.ScoreMode.MONEY || Game.instance.frontierScoreMode == GlobalCommon.ScoreMode.POINTS)
+			else if (Game.instance.frontierScoreMode == 1 || Game.instance.frontierScoreMode == 2)
 			{
 				// Money and points scores are stored inverted as int.MaxValue minus the score, so
 				// a lower stored value ranks higher. The check asks whether victoryScore beats the
@@ -425,13 +425,13 @@ public class GameCompleteWindow : ProjectRomeWindow
 
 			if (!isNewBest)
 			{
-				if (Game.instance.frontierScoreMode == GlobalCommon.ScoreMode.FASTEST)
+				if (Game.instance.frontierScoreMode == 0)
 					bestTimeLbl.text = currentBestScoreTime.FormatGameTimeRoundedWordy();
 				else
 					bestTimeLbl.text = (int.MaxValue - currentBestScoreTime).ToString();
 			}
 
-			if (Game.instance.frontierScoreMode == GlobalCommon.ScoreMode.FASTEST)
+			if (Game.instance.frontierScoreMode == 0)
 				thisTimeLbl.text = victoryTick.FormatGameTimeRoundedWordy();
 
 			else if (Game.instance.victoryData.victoryMeasurements.Exists(_vm => _vm.typeId == ScenarioVictoryMeasurementId.CashMoney))
@@ -606,10 +606,10 @@ public class GameCompleteWindow : ProjectRomeWindow
 		{
 			// If the score doesn't parse, myScoreInt is 0.
 			int.TryParse(myScore.Score, out int myScoreInt);
-			if (Game.instance.frontierScoreMode == GlobalCommon.ScoreMode.FASTEST)
+			if (Game.instance.frontierScoreMode == 0)
 				rankingsMyRankingScoreLbl.text = myScoreInt.FormatGameTime();
 
-			else if (Game.instance.frontierScoreMode == GlobalCommon.ScoreMode.MONEY)
+			else if (Game.instance.frontierScoreMode == 1)
 			{
 				if (mapId == "frontier_frontier_202506")
 				{
@@ -622,7 +622,7 @@ public class GameCompleteWindow : ProjectRomeWindow
 			}
 				
 
-			else if (Game.instance.frontierScoreMode == GlobalCommon.ScoreMode.POINTS)
+			else if (Game.instance.frontierScoreMode == 2)
 			{
 				// Points are stored inverted the same way as money.
 				rankingsMyRankingScoreLbl.text = (int.MaxValue - myScoreInt).ToString();

@@ -117,7 +117,7 @@ public class GameMenuWindow : ProjectRomeWindow
   private void DoQuit()
   {
     // Offline play asks for confirmation only when there are unsaved changes.
-    if (Game.instance.networkMode == Game.NetworkMode.NONE)
+    if (Game.instance.networkMode == Game.NetworkMode.LOCAL)
     {
       if (ResourceSingleton<SaveGameManager>.Instance.HasChangedSinceSave(Game.instance))
         WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
@@ -219,13 +219,13 @@ public class GameMenuWindow : ProjectRomeWindow
     }
     // Saving, loading and bug reports are available offline, for the host in networked games, or
     // whenever dev tools are on.
-    bool flag = Game.instance.networkMode == Game.NetworkMode.NONE || ResourceSingleton<DevTools>.Instance.isOn || Game.instance.networkMode == Game.NetworkMode.NETWORKED && GameNetworkManager.instance.IsHost();
+    bool flag = Game.instance.networkMode == Game.NetworkMode.LOCAL || ResourceSingleton<DevTools>.Instance.isOn || Game.instance.networkMode == Game.NetworkMode.NETWORKED && GameNetworkManager.instance.IsHost();
     this.saveGameBtn.gameObject.SetActive(flag);
     this.loadGameBtn.gameObject.SetActive(flag);
     // A published file id of 0 means there is no workshop item to rate.
     this.rateMapBtn.gameObject.SetActive(Game.instance.publishedFileId != 0UL);
     this.returnToMapEditorBtn.gameObject.SetActive(Game.instance.isScenarioTest);
-    this.replayBtn.gameObject.SetActive(Game.instance.networkMode == Game.NetworkMode.NONE && (ResourceSingleton<DevTools>.Instance.isOn || ResourceSingleton<ProjectRomeSettings>.Instance.buildType != ProjectRomeSettings.BuildType.LIVE));
+    this.replayBtn.gameObject.SetActive(Game.instance.networkMode == Game.NetworkMode.LOCAL && (ResourceSingleton<DevTools>.Instance.isOn || ResourceSingleton<ProjectRomeSettings>.Instance.buildType != ProjectRomeSettings.BuildType.LIVE));
     // Concede is offered only in networked games to players not yet defeated, and in team mode
     // only when more than one team exists.
     this.concedeGameGrp.SetActive(Game.instance.networkMode == Game.NetworkMode.NETWORKED && Player.me.gameplayState != Player.GameplayState.Defeated && (!Game.instance.playerManager.isTeamMode || Game.instance.playerManager.teams.Count > 1));

@@ -51,8 +51,8 @@ public class GameScenarioPanelChallenge0GoalsUI : BaseMonoBehaviour
         for(int i = 0; i < Player.me.boats.Count; i++)
         {
             Boat boat = Player.me.boats[i];
-            // Deconstructed boats do not count toward the goal.
-            if (boat.typeId == boatTypeId && boat.state != Boat.State.Deconstructed)
+            // Boats under construction do not count toward the goal.
+            if (boat.typeId == boatTypeId && boat.state != Boat.State.UNDER_CONSTRUCTION)
             {
                 currentAmount++;
             }

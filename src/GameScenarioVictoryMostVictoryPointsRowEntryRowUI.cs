@@ -43,11 +43,11 @@ public class GameScenarioVictoryMostVictoryPointsRowEntryRowUI : AssetPoolItem
         Debug.LogFormat("Init() - player.name: {0}", player.name);
         // Multiplying the whole Color also scales alpha. For example, an opacity of 0.5 gives a
         // half-transparent, darker bar.
-        this.progressBar.color = player.colourId.ToColour() * this.progressImgOpacity;
+        this.progressBar.color = player.colourId.ToColour1() * this.progressImgOpacity;
 
-        this.activePlayerImg.color = player.colourId.ToColour();
-        this.inactivePlayerImg.color = player.colourId.ToColour();
-        this.activeAIImg.color = player.colourId.ToColour();
+        this.activePlayerImg.color = player.colourId.ToColour1();
+        this.inactivePlayerImg.color = player.colourId.ToColour1();
+        this.activeAIImg.color = player.colourId.ToColour1();
         // Having an ai2 marks the player as AI and switches which icon is shown. The inactive icon
         // is always hidden here.
         bool isAI = player.ai2 != null;

@@ -30,7 +30,7 @@ public class GameScenarioVictoryMostVictoryPointsRowEntryTeamRowUI : AssetPoolIt
         this.victoryMostVictoryPointsInfo = victoryMostVictoryPointsInfo;
         this.team = team;
         this.titleLbl.text = team.name;
-        var colour = team.colourId.ToColour();
+        var colour = team.colourId.ToColour1();
         this.teamIconImg.color = colour;
         // Scaling the colour by 0.4 also scales alpha, which leaves a dim, mostly transparent
         // background tint.

@@ -32,7 +32,7 @@ public class GameScenarioVictoryRecoverCrashedColonyShipRowEntryRowUI : AssetPoo
         this.recoverCrashedColonyShipInfo = recoverCrashedColonyShipInfo;
         this.player = player;
         this.isTeamMode = isTeamMode;
-        var col = player.colourId.ToColour();
+        var col = player.colourId.ToColour1();
         activePlayerImg.color = col;
         inactivePlayerImg.color = col;
         activeAIImg.color = col;
@@ -56,7 +56,7 @@ public class GameScenarioVictoryRecoverCrashedColonyShipRowEntryRowUI : AssetPoo
         this.recoverCrashedColonyShipInfo = recoverCrashedColonyShipInfo;
         this.team = team;
         this.titleLbl.text = team.name;
-        var colour = team.colourId.ToColour();
+        var colour = team.colourId.ToColour1();
         this.activePlayerImg.color = colour;
         this.inactivePlayerImg.color = colour;
         this.activeAIImg.color = colour;

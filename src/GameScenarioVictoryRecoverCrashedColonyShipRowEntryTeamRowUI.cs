@@ -24,7 +24,7 @@ public class GameScenarioVictoryRecoverCrashedColonyShipRowEntryTeamRowUI : Asse
         this.recoverCrashedColonyShipInfo = recoverCrashedColonyShipInfo;
         this.team = team;
         this.titleLbl.text = team.name;
-        var colour = team.colourId.ToColour();
+        var colour = team.colourId.ToColour1();
         this.teamIconImg.color = colour;
 
         Refresh();

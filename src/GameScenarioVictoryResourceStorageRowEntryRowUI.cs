@@ -38,7 +38,7 @@ public class GameScenarioVictoryResourceStorageRowEntryRowUI : AssetPoolItem
         titleLbl.text = player.name;
         this.itemIconImg.sprite = IconManager.instance.GetSpriteIcon(itemStack.itemTypeId);
         this.targetAmountLbl.text = itemStack.quantity.ToString();
-        Color col = player.colourId.ToColour();
+        Color col = player.colourId.ToColour1();
         // Scaling the whole colour also scales alpha, so the bar is tinted and translucent.
         this.progressBarImg.color = col * progressImgOpacity;
         this.activePlayerImg.color = col;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Ara;
 
 /// <summary>
 /// Pooled row for one team's progress toward a resource-storage goal; per-player child rows are

@@ -1,4 +1,3 @@
-using Project.Data;
 using System;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using MiroRix.Network;
 using DarkTonic.MasterAudio;
-using Ara;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using MiroRix.Network;
-using Ara;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Ara;
 
 /// <summary>
 /// Category tab in the build menu, labelled from Lexicon.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Ara;
 
 /// <summary>
 /// Entry for painting a flora type, labelled with its ToName text.

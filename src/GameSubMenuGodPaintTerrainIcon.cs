@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Ara;
 
 /// <summary>
 /// Terrain paint entry; the label is the raw enum name, not localized.

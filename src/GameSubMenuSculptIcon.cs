@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Ara;
 
 /// <summary>
 /// Sculpt mode entry; the label is the raw enum name.

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Ara;
 
 public class GameTaskListPanelRowUI : AssetPoolItem
 {

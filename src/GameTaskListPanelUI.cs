@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Ara;
 
 public class GameTaskListPanelUI : CorePanelUI
 {

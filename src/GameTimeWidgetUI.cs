@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using Ara;
 
 public class GameTimeWidgetUI : BaseMonoBehaviour
 {

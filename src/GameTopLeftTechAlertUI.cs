@@ -1,4 +1,3 @@
-using Ara;
 using TMPro;
 using UnityEngine;
 

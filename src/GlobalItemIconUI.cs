@@ -3,11 +3,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 #if UNITY_EMBED_TEST_FRAMEWORK
-using Tests;
 #endif
 using TMPro;
 using I2.Loc;
-using Game;
+using static Game;
 
 public class GlobalItemIconUI : AssetPoolItem, IPointerEnterHandler, IPointerExitHandler {
     public UISettingsManager.GlobalStorageUIGroupEntry itemSpecGroup { get; private set; }
@@ -52,7 +51,7 @@ public class GlobalItemIconUI : AssetPoolItem, IPointerEnterHandler, IPointerExi
 
         if (itemTypeId != ItemID._NONE) {
             iconImg.sprite = IconManager.instance.GetSpriteIcon(itemTypeId);
-        } else if (itemCategory != Item.Category.NONE) {
+        } else if (itemCategory != Item.Category._NONE) {
             iconImg.sprite = IconManager.instance.GetSpriteIcon(itemCategory);
         }
 
@@ -109,7 +108,7 @@ public class GlobalItemIconUI : AssetPoolItem, IPointerEnterHandler, IPointerExi
             case GlobalStoragePanelUI.Type.STORAGE:
                 if (itemTypeId != ItemID._NONE) {
                     Player.me.itemQuantityDict.TryGetValue(itemTypeId, out amount);
-                } else if (itemCategory != Item.Category.NONE) {
+                } else if (itemCategory != Item.Category._NONE) {
                     Player.me.itemCategoryQuantityDict.TryGetValue(itemCategory, out amount);
                 }
 
@@ -125,7 +124,7 @@ public class GlobalItemIconUI : AssetPoolItem, IPointerEnterHandler, IPointerExi
                 if (itemTypeId != ItemID._NONE) {
                     Player.me.CalculateGlobalItemProductionScores(itemTypeId, out primaryProduction, out realPrimaryProduction, ItemStatsMode.NOW);
                     Player.me.CalculateGlobalItemConsumptionScores(itemTypeId, out primaryConsumption, out realPrimaryConsumption, ItemStatsMode.NOW);
-                } else if (itemCategory != Item.Category.NONE) {
+                } else if (itemCategory != Item.Category._NONE) {
                     Player.me.CalculateGlobalItemCategoryProductionScores(itemCategory, out primaryProduction, out realPrimaryProduction, ItemStatsMode.NOW);
                     Player.me.CalculateGlobalItemCategoryConsumptionScores(itemCategory, out primaryConsumption, out realPrimaryConsumption, ItemStatsMode.NOW);
                 }
@@ -157,7 +156,7 @@ public class GlobalItemIconUI : AssetPoolItem, IPointerEnterHandler, IPointerExi
     }
 
     bool IsCategory() {
-        return itemCategory != Item.Category.NONE;
+        return itemCategory != Item.Category._NONE;
     }
 
     public void OnPointerEnter(PointerEventData eventData) {
@@ -187,7 +186,7 @@ public class GlobalItemIconUI : AssetPoolItem, IPointerEnterHandler, IPointerExi
             text.AppendLine();
             text.AppendLine();
 
-            if (itemCategory != Item.Category.NONE) {
+            if (itemCategory != Item.Category._NONE) {
                 if (demandCount == 1) {
                     text.AppendFormat(
                         ReusableData.FormatString(
@@ -207,7 +206,7 @@ public class GlobalItemIconUI : AssetPoolItem, IPointerEnterHandler, IPointerExi
             text.AppendLine();
             text.AppendFormat(ReusableData.FormatString(
                         LocalizationManager.GetTranslation("GlobalItemIconUI_NotProduced_Tooltip", true), name));
-        } else if (itemCategory != Item.Category.NONE && !Player.me.HasProducedItemByCategory(itemCategory)) {
+        } else if (itemCategory != Item.Category._NONE && !Player.me.HasProducedItemByCategory(itemCategory)) {
             text.AppendLine();
             text.AppendLine();
             text.AppendFormat(ReusableData.FormatString(

@@ -5,9 +5,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Enum = System.Enum;
 using I2.Loc;
-using Game;
+using static Game;
 #if UNITY_EMBED_TEST_FRAMEWORK
-using Tests;
 #endif
 
 public class GlobalStorageCategoryIconUI : AssetPoolItem, IPointerEnterHandler, IPointerExitHandler {

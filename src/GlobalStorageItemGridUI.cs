@@ -2,10 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 #if UNITY_EMBED_TEST_FRAMEWORK
-using Tests;
 #endif
 using UnityEngine.UI;
-using Game;
+using static Game;
 using System;
 
 public class GlobalStorageItemGridUI : BaseMonoBehaviour {

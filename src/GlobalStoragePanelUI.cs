@@ -6,11 +6,8 @@ using UnityEngine.UI;
 using Enum = System.Enum;
 
 #if UNITY_EMBED_TEST_FRAMEWORK
-using Tests;
 #endif
-using Game;
-using Game.Interface;
-using Collections.Pooled;
+using static Game;
 
 public class GlobalStoragePanelUI : BaseMonoBehaviour {
     public enum Type {
@@ -124,7 +121,7 @@ public class GlobalStoragePanelUI : BaseMonoBehaviour {
             foreach (var groupEntry in groupSpec.entries) {
                 if (groupEntry.resourceId != ItemID._NONE) {
                     resourceIds.Add(groupEntry.resourceId);
-                } else if (groupEntry.resourceCategoryId != Item.Category.NONE) {
+                } else if (groupEntry.resourceCategoryId != Item.Category._NONE) {
                     resourceCategories.Add(groupEntry.resourceCategoryId);
                 }
             }

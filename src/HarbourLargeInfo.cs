@@ -1071,7 +1071,7 @@ public class HarbourLargeInfo : BasePortInfo
 				ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 				{
 					{
-						Age.SailorsEra,
+						Age.LEVEL_1,
 						new List<EntityDataComponentInfo>
 						{
 							new BuildingConstructionDataInfo

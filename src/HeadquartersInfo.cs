@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Game;
+using static Game;
 
 public class HeadquartersInfo : BuildingInfo
 
@@ -207,12 +207,12 @@ public class HeadquartersInfo : BuildingInfo
                 },
             },
         };
-        // Only Age.FIRST is defined; data for any later age must be added here or the building has
+        // Only Age.LEVEL_1 is defined; data for any later age must be added here or the building has
         // none for it.
         buildingInfo.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
         {
             {
-                Age.FIRST, new List<EntityDataComponentInfo>()
+                Age.LEVEL_1, new List<EntityDataComponentInfo>()
                 {
                     new BuildingConstructionDataInfo()
                     {

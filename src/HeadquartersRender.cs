@@ -81,7 +81,7 @@ public class HeadquartersRender : BuildingRender {
 		if (headquarters.ownerData.owner == Player.me) {
 			// The intro plays only in live play at tick 0 or earlier; otherwise the intro state is
 			// cleared at once.
-			if (Game.instance.playbackMode == Game.PlaybackMode.PLAY && Game.instance.gameTick <= 0) {
+			if (Game.instance.playbackMode == Game.PlaybackMode.DEFAULT && Game.instance.gameTick <= 0) {
 				landCo = StartCoroutine(DoLandCo());
 				checkSkipLandCo = StartCoroutine(DoCheckSkipLandCo());
 			} else {

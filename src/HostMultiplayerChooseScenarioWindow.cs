@@ -81,7 +81,7 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
         foreach (var coreMapCampaign in coreMapsCampaign)
         {
           // Campaign maps are offered only when they define two or more players.
-          if (coreMapCampaign.type == ScenarioGame.Type.Core_Campaign && coreMapCampaign.scenarioData.players.Count >= 2)
+          if (coreMapCampaign.type == ScenarioGame.Type.Core && coreMapCampaign.scenarioData.players.Count >= 2)
           {
             var playSandboxChooseScenarioRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<PlaySandboxChooseScenarioRowUI>();
             playSandboxChooseScenarioRowUI.Init(coreMapCampaign);

@@ -195,12 +195,12 @@ public class HostMultiplayerMenuWindow : ProjectRomeWindow
         settings.ProcessScenarioPlayers(scenario.scenarioData);
         // Territory-enabled scenarios get four-month fog-of-war memory; all others have fog
         // disabled.
-        settings.fogOfWar = scenario.scenarioData.isTerritoryEnabled ? GameSettingFogOfWar.FourthMonthMemory : GameSettingFogOfWar.Disabled;
+        settings.fogOfWar = scenario.scenarioData.isTerritoryEnabled ? GameSettingFogOfWar.ON : GameSettingFogOfWar.OFF;
         settings.timeLimitInMonths = scenario.scenarioData.timeLimitInMonths;
         settings.victoryConditionGroups.Clear();
         // Victory conditions are picked by priority: the Easy difficulty set if present, then the
         // time-limit groups when a positive time limit exists, otherwise the default groups.
-        if (scenario.scenarioData.victoryConditionsDict.TryGetValue(ScenarioDifficulty.Easy, out var victoryConditions))
+        if (scenario.scenarioData.victoryConditionsDict.TryGetValue(ScenarioDifficulty.CASUAL, out var victoryConditions))
         {
             settings.victoryConditionGroups.Add(new ScenarioVictoryConditionGroup());
             foreach (var victoryCondition in victoryConditions)

@@ -1,9 +1,7 @@
 using MiroRix.UI;
 using UnityEngine;
-using Michsky.UI.Shift;
 using I2.Loc;
 using MiroRix.Network;
-using Dissonance;
 using TMPro;
 using Debug = UnityEngine.Debug;
 using Steamworks;

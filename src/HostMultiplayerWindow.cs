@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using BestHTTP;
 using MiroRix.Network;
-using MiroRix.Network.Mirror;
 using MiroRix.UI;
 using I2.Loc;
 using TMPro;

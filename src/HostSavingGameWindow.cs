@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using MiroRix.Network.Mirror;
 using MiroRix.UI;
+using MiroRix.Network;
 using I2.Loc;
 using TMPro;
 using UnityEngine;

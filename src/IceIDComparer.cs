@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Welremex;
 
 /// <summary>
 /// Equality comparer for IceID that compares and hashes the enum's underlying integer value.

@@ -1,4 +1,3 @@
-using Welremex;
 using UnityEngine;
 
 /// <summary>

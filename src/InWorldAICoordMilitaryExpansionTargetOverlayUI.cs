@@ -19,7 +19,7 @@ public class InWorldAICoordMilitaryExpansionTargetOverlayUI : InWorldOverlayUI, 
         // the top floor layer there.
         myPos.x = expansionTarget.coord.x + 0.5f;
         myPos.z = expansionTarget.coord.y + 0.5f;
-        myPos.y = FloorRender.GetLayerHeight(in myPos, FloorDataUtils.GetTopLayer(Game.instance.floorData, in expansionTarget.coord));
+        myPos.y = FloorRender.GetLayerHeight(myPos, Game.instance.floorData.GetTopLayer(expansionTarget.coord));
 
         mainLbl.text = expansionTarget.weighting.ToString();
         // Weighting is scaled against 5000 and clamped, so 2500 gives rel 0.5 and a font halfway

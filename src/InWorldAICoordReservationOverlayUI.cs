@@ -43,7 +43,7 @@ public class InWorldAICoordReservationOverlayUI : InWorldOverlayUI
         // where something is layered above it.
         myPos.x = coordReservation.coord.x + 0.5f;
         myPos.z = coordReservation.coord.y + 0.5f;
-        FloorTileLayer layer = FloorDataUtils.GetLandLayer(Game.instance.floorData, in coordReservation.coord);
+        FloorTileLayer layer = Game.instance.floorData.GetLandLayer(coordReservation.coord);
         myPos.y = FloorRender.GetLayerHeight(in myPos, layer);
 
         DrawEntries();

@@ -22,7 +22,7 @@ public class InWorldAICoordTargetPotentialFarmLocationOverlayUI : InWorldOverlay
 
         myPos.x = potentialFarmTarget.layer.coord.x + 0.5f;
         myPos.z = potentialFarmTarget.layer.coord.y + 0.5f;
-        myPos.y = FloorRender.GetLayerHeight(in myPos, potentialFarmTarget.layer);
+        myPos.y = FloorRender.GetLayerHeight(myPos, potentialFarmTarget.layer);
 
         // The order is Sheep|Orchard|Cow|Wheat. Each lookup uses the indexer, so processCountDict
         // must contain all four keys or Init throws.

@@ -47,7 +47,7 @@ public class InWorldCoordOverlayUI : InWorldOverlayUI
     {
         // The label is placed at the average upper height of the top core layer; callers run
         // RefreshPosition again if that tile changes.
-        FloorTileLayer layer = FloorDataUtils.GetTopCoreLayer(Game.instance.floorData, in coordEntry.coord);
+        FloorTileLayer layer = Game.instance.floorData.GetTopCoreLayer(coordEntry.coord);
         SetPosition(GameRender.instance.floorRender.GetGroundLocation(layer, layer.avgUpperHeight));
     }
 

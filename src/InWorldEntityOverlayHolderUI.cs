@@ -1327,9 +1327,9 @@ public class InWorldEntityOverlayHolderUI : InWorldOverlayUI, IPointerEnterHandl
             Player.me.clipboardImportBuildingUIdHash.Clear();
 
             HashSet<Building> exportBuildings = building.GetExportBuildings();
-            // Import buildings are looked up with the combined delivery source when the building
-            // has temporary storage, and with transport delivery otherwise.
-            HashSet<Building> importBuildings = building.GetImportBuildings(building.temporaryStorageData != null ? ItemDemandBase.SourceType.COMBINED_TRANSPORT_DELIVERY : ItemDemandBase.SourceType.TRANSPORT_DELIVERY);
+            // Import buildings are looked up with the storage source when the building
+            // has temporary storage, and with production otherwise.
+            HashSet<Building> importBuildings = building.GetImportBuildings(building.temporaryStorageData != null ? ItemDemandBase.SourceType.Storage : ItemDemandBase.SourceType.Production);
 
             if (exportBuildings != null)
             {

@@ -937,9 +937,9 @@ public class InfoPanelUI : CorePanelUI
             // A mod that cannot be found still gets a row, with a null entry passed to Init.
             if (modEntry == null || modEntry.type != ModEntry.Type.Core)
             {
-                // The reload codex button appears when at least one listed mod is of the Codex
+                // The reload codex button appears when at least one listed mod is of the Local
                 // type.
-                if (modEntry != null && modEntry.type == ModEntry.Type.Codex)
+                if (modEntry != null && modEntry.type == ModEntry.Type.Local)
                 {
                     useDefaultModReloadCodex = true;
                 }

@@ -1,6 +1,4 @@
 using UnityEngine;
-using AsssetBundles;
-using UnityEngine.Networking;
 using Steamworks;
 
 public class InitLoad : BaseMonoBehaviour {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Unity.Profiling;
 
 /// <summary>
 /// Player navigates a boat to a location

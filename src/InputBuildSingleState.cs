@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using UILayoutAssetsInfo;
 
 
 public class InputBuildSingleState : InputBuildState

@@ -692,8 +692,8 @@ public class InputBuildState : InputBaseState {
                     for (var i = this.customTargetLayers.Count; i-- > 0;) {
                         var floorTileLayer2 = this.customTargetLayers[i];
                         var isSelected = floorTileLayer2 == selectedFloorTileLayer;
-                        this.base1OverlayGroup.Add(floorTileLayer2, isSelected ? TerrainOverlayTypeId.BuildFishTargetValid : TerrainOverlayTypeId.BuildFishTargetDark);
-                        this.base1OverlayGroup.Add(floorTileLayer2, isSelected ? TerrainOverlayTypeId.BuildFishIconTargetValid : TerrainOverlayTypeId.BuildFishIconTargetDark);
+                        this.base1OverlayGroup.Add(floorTileLayer2, isSelected ? TerrainOverlayTypeId.BuildFishMatch : TerrainOverlayTypeId.BuildFishTarget);
+                        this.base1OverlayGroup.Add(floorTileLayer2, isSelected ? TerrainOverlayTypeId.BuildFishIconMatch : TerrainOverlayTypeId.BuildFishIconTarget);
                     }
                 } else {
                     this.base1OverlayGroup.Add(this.customTargetLayers2, TerrainOverlayTypeId.BuildFishTarget);
@@ -959,7 +959,7 @@ public class InputBuildState : InputBaseState {
                 var checkTile = Game.instance.floorData.GetFloorTile(c);
                 if (checkTile != null) {
                     foreach (var tempLayer in checkTile.layers) {
-                        this.base2OverlayGroup.Add(tempLayer, this.isCurrentBuildingPositionValid ? TerrainOverlayTypeId.ProximityLimit : TerrainOverlayTypeId.ProximityLimitDark);
+                        this.base2OverlayGroup.Add(tempLayer, this.isCurrentBuildingPositionValid ? TerrainOverlayTypeId.ProximityLimitValid : TerrainOverlayTypeId.ProximityLimitInvalid);
                     }
                 }
             }
@@ -1123,7 +1123,7 @@ public class InputBuildState : InputBaseState {
     /// &amp;&amp; binds before ||, so free construction works on its own.
     /// </summary>
     protected virtual CreateBuildingUserCommand BuildDeployCommand(FloorTileLayer useFloorTileLayer, bool isFlipped, bool isCreateFlag) {
-        return new CreateBuildingUserCommand(this.currentBuildingTypeId, this._currentAge, this.tempBuilding.tempOccupierData.rotation.ToRotationInt(), isFlipped, this.fixedHeightYChange, useFloorTileLayer, this.territoryOwnershipRequirementType, (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) && ResourceSingleton<DevTools>.Instance.isOn || Game.instance.isFreeConstruction ? Building.State.BUILT : Building.State._NONE, isCreateFlag, Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt) || Input.GetKey(KeyCode.AltGr));
+        return new CreateBuildingUserCommand(this.currentBuildingTypeId, this._currentAge, this.tempBuilding.tempOccupierData.rotation.ToRotationInt(), isFlipped, this.fixedHeightYChange, useFloorTileLayer, this.territoryOwnershipRequirementType, (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) && ResourceSingleton<DevTools>.Instance.isOn || Game.instance.isFreeConstruction ? Building.State.UNDER_FREE_CONSTRUCTION : Building.State.UNDER_CONSTRUCTION, isCreateFlag, Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt) || Input.GetKey(KeyCode.AltGr));
     }
     /// <summary>
     /// Placement checks validity again at click time instead of trusting the preview. The temporary
@@ -1404,7 +1404,7 @@ public class InputBuildState : InputBaseState {
         foreach (var entranceFloorTileLayer in this.tempEntranceOccupierLayers) {
             // An entrance on an existing route draws that route type; otherwise it draws a plain
             // path.
-            entranceFloorTileLayer.SetIsDrawingLandRoute(true, entranceFloorTileLayer.landRouteTypeId != LandRouteID._None ? entranceFloorTileLayer.landRouteTypeId : LandRouteID.Path);
+            entranceFloorTileLayer.SetIsDrawingLandRoute(true, entranceFloorTileLayer.landRouteTypeId != LandRouteID._None ? entranceFloorTileLayer.landRouteTypeId : LandRouteID.DIRT_PATH);
             entranceFloorTileLayer.OnChanged(FloorTileLayerRender.RefreshTypes.FLOOR, true);
         }
         FloorTileLayer firstTempOccupierLayer = null;

@@ -469,8 +469,8 @@ public class InputBuildingLayerPriorityState : InputBaseState
     {
       foreach (var fl in currentPaintLayers)
       {
-        main2OverlayGroup.Add(fl, IsActionableLayer(fl) ? TerrainOverlayTypeId.PriorityLayerSelectHighlightActive : TerrainOverlayTypeId.PriorityLayerSelectHighlightInvalid);
-        icon2OverlayGroup.Add(fl, IsActionableLayer(fl) ? TerrainOverlayTypeId.PriorityLayerSelectIconActive : TerrainOverlayTypeId.PriorityLayerSelectIconInvalid);
+        main2OverlayGroup.Add(fl, IsActionableLayer(fl) ? TerrainOverlayTypeId.PriorityLayerAdd : TerrainOverlayTypeId.PriorityLayerAddEmpty);
+        icon2OverlayGroup.Add(fl, IsActionableLayer(fl) ? TerrainOverlayTypeId.PriorityLayerAddIcon : TerrainOverlayTypeId.PriorityLayerAddIconEmpty);
       }
     }
 
@@ -499,8 +499,8 @@ public class InputBuildingLayerPriorityState : InputBaseState
     {
       if (IsValidLayer(currentFloorTileLayer))
       {
-        main2OverlayGroup.Add(currentFloorTileLayer, IsActionableLayer(currentFloorTileLayer) ? TerrainOverlayTypeId.PriorityLayerSelectHighlightActive : TerrainOverlayTypeId.PriorityLayerSelectHighlightInvalid);
-        icon2OverlayGroup.Add(currentFloorTileLayer, IsActionableLayer(currentFloorTileLayer) ? TerrainOverlayTypeId.PriorityLayerSelectIconActive : TerrainOverlayTypeId.PriorityLayerSelectIconInvalid);
+        main2OverlayGroup.Add(currentFloorTileLayer, IsActionableLayer(currentFloorTileLayer) ? TerrainOverlayTypeId.PriorityLayerAdd : TerrainOverlayTypeId.PriorityLayerAddEmpty);
+        icon2OverlayGroup.Add(currentFloorTileLayer, IsActionableLayer(currentFloorTileLayer) ? TerrainOverlayTypeId.PriorityLayerAddIcon : TerrainOverlayTypeId.PriorityLayerAddIconEmpty);
 
       }
       else
@@ -543,8 +543,8 @@ public class InputBuildingLayerPriorityState : InputBaseState
         case BuildingMode.Chop_Tree:
           // A marked chop tile turns invalid once its tree is gone, which is why tree count
           // changes trigger a redraw.
-          priorityId = IsActionableLayer(ft) ? TerrainOverlayTypeId.PriorityLayerTargetChop : TerrainOverlayTypeId.PriorityLayerTargetChopInvalid;
-          iconId = IsActionableLayer(ft) ? TerrainOverlayTypeId.PriorityLayerCurrentIconChopTree : TerrainOverlayTypeId.PriorityLayerCurrentIconChopTreeInvalid;
+          priorityId = IsActionableLayer(ft) ? TerrainOverlayTypeId.PriorityLayerCurrent : TerrainOverlayTypeId.PriorityLayerCurrentEmpty;
+          iconId = IsActionableLayer(ft) ? TerrainOverlayTypeId.PriorityLayerCurrentIconChopTree : TerrainOverlayTypeId.PriorityLayerCurrentIconChopTreeEmpty;
           break;
         case BuildingMode.Mine_Deposit:
           iconId = TerrainOverlayTypeId.BuildingMountainMineIconTarget;

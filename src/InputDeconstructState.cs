@@ -192,8 +192,8 @@ public class InputDeconstructState : InputBaseState
 
     private void TryDeconstruct()
     {
-        // On the training scenario dismantling shows an alert and never removes anything.
-        if (Game.instance.scenarioData != null && Game.instance.scenarioData.scenarioId == ScenarioID.TrainingIsland)
+        // On the first tutorial scenario dismantling shows an alert and never removes anything.
+        if (Game.instance.scenarioData != null && Game.instance.scenarioData.scenarioId == ScenarioID.SCENARIO_A)
         {
             GameUI.instance.alertPanelUI.Init(LocalizationManager.GetTranslation("DismantlingDisabledTutorial"));
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SelraLix.Core;
 
 public class InputGodPaintDetailState : InputBaseState
 {

@@ -153,7 +153,7 @@ public class InputGodPaintIceState : InputBaseState
             bool isValid = true;
 
             mainOverlayGroup.Clear();
-            mainOverlayGroup.Add(currentFloorTileLayer, isValid ? TerrainOverlayTypeId._GREEN_VERTEX_OVERLAY : TerrainOverlayTypeId._RED_VERTEX_OVERLAY);
+            mainOverlayGroup.Add(currentFloorTileLayer, isValid ? TerrainOverlayTypeId.BuildValid : TerrainOverlayTypeId.BuildInvalid);
         }
     }
 }

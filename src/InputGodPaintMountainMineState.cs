@@ -590,7 +590,7 @@ public class InputGodPaintMountainMineState : InputBaseState
 
     finish:
 
-        tempMountainNaturalResourceMine.AddEvent(EntityEvent.Type.ALPHA_APPEAR, (isValid && !IsShiftPressed()) ? (byte)1 : (byte)0);
+        tempMountainNaturalResourceMine.AddEvent(EntityEvent.Type.EntityToggleVisibility, (isValid && !IsShiftPressed()) ? (byte)1 : (byte)0);
 
 
 
@@ -642,7 +642,7 @@ public class InputGodPaintMountainMineState : InputBaseState
                 }
             }
 
-            mainOverlayGroup.Add(tempLayers, isValid ? TerrainOverlayTypeId._GREEN_VERTEX_OVERLAY : TerrainOverlayTypeId._RED_VERTEX_OVERLAY);
+            mainOverlayGroup.Add(tempLayers, isValid ? TerrainOverlayTypeId.BuildValid : TerrainOverlayTypeId.BuildInvalid);
         }
 
     }

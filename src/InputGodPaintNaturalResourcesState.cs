@@ -256,12 +256,12 @@ public class InputGodPaintNaturalResourcesState : InputBaseState
             if (IsShiftPressed())
             {
                 bool isValid = IsValidRemove(currentFloorTileLayer);
-                mainOverlayGroup.Add(currentFloorTileLayer, isValid ? TerrainOverlayTypeId._GREEN_HIGHLIGHT_OVERLAY : TerrainOverlayTypeId._RED_HIGHLIGHT_OVERLAY);
+                mainOverlayGroup.Add(currentFloorTileLayer, isValid ? TerrainOverlayTypeId.MapEditorNaturalResourceRemoveValid : TerrainOverlayTypeId.MapEditorNaturalResourceRemoveInvalid);
             }
             else
             {
                 bool isValid = IsValidAdd(currentFloorTileLayer);
-                mainOverlayGroup.Add(currentFloorTileLayer, isValid ? TerrainOverlayTypeId._GREEN_VERTEX_OVERLAY : TerrainOverlayTypeId._RED_VERTEX_OVERLAY);
+                mainOverlayGroup.Add(currentFloorTileLayer, isValid ? TerrainOverlayTypeId.MapEditorNaturalResourceAddValid : TerrainOverlayTypeId.MapEditorNaturalResourceAddInvalid);
             }
         }
 

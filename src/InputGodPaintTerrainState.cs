@@ -1,9 +1,7 @@
-using MiroRix;
 using MiroRix.UI;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Extension;
 
 public class InputGodPaintTerrainState : InputBaseState
 {

@@ -504,7 +504,7 @@ public class InputManager : BaseMonoBehaviour
 			// button is pressed, so the camera orbits one spot for the whole drag.
 			GetGroundPlanePointAtScreenPosition(new Vector2(Screen.width / 2f, Screen.height / 2f), ref fixedCentrePosition, ref resultPos);
 		}
-		if (Input.GetMouseButtonDown(panMouseButtonId) && WindowManager.instance.state == WindowManager.State.Game)
+		if (Input.GetMouseButtonDown(panMouseButtonId) && WindowManager.instance.state == WindowManager.State.NORMAL)
 		{
 			rightMouseDownStartPos = Input.mousePosition;
 			CameraManager.instance.StopFollow();

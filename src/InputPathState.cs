@@ -396,7 +396,7 @@ public class InputPathState : InputBaseState
 
 		mainOverlayGroup.Clear();
 
-        LandRoute2 drawingRoute = Game.instance.tempDrawingLandRoute;
+        LandRoute drawingRoute = Game.instance.tempDrawingLandRoute;
         // Assumes the temp route always holds at least one layer once drawing has started.
         FloorTileLayer startLayer = drawingRoute.layers[0];
         FloorTileLayer endLayer = drawingRoute.layers[drawingRoute.layers.Count - 1];

@@ -251,7 +251,7 @@ public class InputRoadBridgeState : InputBaseState
       Game.instance.RecordUserCommand(userCommand, Player.me);
 
       // Play audio
-      MasterAudio.PlaySoundAndForget(currentTypeId == RoadBridgeID.SpanBridge ? 
+      MasterAudio.PlaySoundAndForget(currentTypeId == RoadBridgeID.Wood ? 
           AudioManager.instance.buildPlaceSmallSFX : AudioManager.instance.buildPlaceLargeSFX);
 
       lastValidAutoHeightChange = int.MinValue;
@@ -546,7 +546,7 @@ public class InputRoadBridgeState : InputBaseState
       tempRoadBridge.segments.Clear();
       foreach (var resultLayerHeight in resultLayerHeights)
       {
-        var segment = Entity.GenerateObject<RoadBridgeSegment>((byte)RoadBridgeSegmentID.StandardBuilding);
+        var segment = Entity.GenerateObject<RoadBridgeSegment>((byte)RoadBridgeSegmentID.Default);
         // Temporary segments take uids counting down from int.MaxValue - 1000. The counter wraps
         // after 1000, so the ids stay within a band of 1001 values at the top of the int range.
         segment.uid = int.MaxValue - 1000 - uidCount;

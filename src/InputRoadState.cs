@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DarkTonic.MasterAudio;
-using EntityComponentArchitecture;
 using I2.Loc;
 
 
@@ -581,9 +580,9 @@ public class InputRoadState : InputBaseState
 			Tooltip2UI.instance.Activate (currentRoadInfo, Tooltip2UI.State.INCORRECT_FILTERED_LAYER, invalidFilterMsg);
 		} else if (!ShouldCompleteRoad ()) {
 			if (isValidWaypoint) {
-				main1OverlayGroup.Add (currentFloorTileLayer, TerrainOverlayTypeId.RoadType1Open2, default(Color));
+				main1OverlayGroup.Add (currentFloorTileLayer, TerrainOverlayTypeId.PlaceValidWaypoint, default(Color));
 			} else {
-				main1OverlayGroup.Add (currentFloorTileLayer, TerrainOverlayTypeId.RoadType1Invalid, default(Color));
+				main1OverlayGroup.Add (currentFloorTileLayer, TerrainOverlayTypeId.BuildInvalidFlag, default(Color));
 			}
 
 			// The path stopped short of the cursor (blocked or length-capped), so the cursor tile
@@ -616,7 +615,7 @@ public class InputRoadState : InputBaseState
 			}
 
 			// Marks the real path end, which may differ from the cursor tile.
-			main1OverlayGroup.Add(Game.instance.tempDrawingLandRoute.layers[Game.instance.tempDrawingLandRoute.layers.Count - 1], isValidWaypoint ? TerrainOverlayTypeId.RoadType1Open2 : TerrainOverlayTypeId.ValidTileThinGlow, default(Color));
+			main1OverlayGroup.Add(Game.instance.tempDrawingLandRoute.layers[Game.instance.tempDrawingLandRoute.layers.Count - 1], isValidWaypoint ? TerrainOverlayTypeId.PlaceValidWaypoint : TerrainOverlayTypeId.BuildValid, default(Color));
 		}
 
 		BuildingProximityBoostData maxBoostBuildingData = null;

@@ -337,7 +337,7 @@ public class InputTrackState : InputBaseState {
 			ClearTempLayerAdjustments();
             mainOverlayGroup.Add(sourceTrack.occupierData.additionalBaseLayers, TerrainOverlayTypeId.TrackSelected);
 
-            if(proposedTrackLandMode == TrackLandMode.STANDARD) {
+            if(proposedTrackLandMode == TrackLandMode.LAND) {
 				if(Game.instance.IsValidTrackPosition(Player.me, proposedTrackTypeId, proposedRotation, sourceTrack, proposedHeight, proposedLayer, false, ref validityResult)) {
 					isValidTrackPlacement = true;
 				}
@@ -360,7 +360,7 @@ public class InputTrackState : InputBaseState {
 					FloorTile floorTile = Game.instance.floorData.GetFloorTile(proposedLayer.coord + coord);
 					if(floorTile != null) {
 						FloorTileLayer floorTileLayer = floorTile.GetLandLayer();
-						mainOverlayGroup.Add(floorTileLayer, (isValidTrackPlacement ? TerrainOverlayTypeId.TrackValidBase : TerrainOverlayTypeId.TrackInvalidBase), default(Color), -1);
+						mainOverlayGroup.Add(floorTileLayer, (isValidTrackPlacement ? TerrainOverlayTypeId.BuildValidTrack : TerrainOverlayTypeId.BuildInvalid), default(Color), -1);
 					}
 				}
             }
@@ -421,7 +421,7 @@ public class InputTrackState : InputBaseState {
 						FloorTile floorTile = Game.instance.floorData.GetFloorTile(proposedLayer.coord + coord);
 						if(floorTile != null) {
 							FloorTileLayer floorTileLayer = floorTile.GetLandLayer();
-							mainOverlayGroup.Add(floorTileLayer, (isValidTrackPlacement ? TerrainOverlayTypeId.TrackValidBase : TerrainOverlayTypeId.TrackInvalidBase), default(Color), -1);
+							mainOverlayGroup.Add(floorTileLayer, (isValidTrackPlacement ? TerrainOverlayTypeId.BuildValidTrack : TerrainOverlayTypeId.BuildInvalid), default(Color), -1);
 						}
 					}
 				}

@@ -72,7 +72,7 @@ public class InputTrainTunnelState : InputBaseState
         return (layer != null)
           && (layer.type == FloorTileLayer.Type.LAND)
           && (!layer.IsBelowWater())
-          && (layer.parentTile.GetFogOfWar(Player.me) != FogOfWar.Value.UNEXPLORED);
+          && (layer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN);
     }
     private void CustomUpdate(bool isForce = false)
     {
@@ -108,9 +108,9 @@ public class InputTrainTunnelState : InputBaseState
               bool isLast = i == resultCoords.Count - 1;
               bool isMiddle = !isFirst && !isLast;
               FloorTileLayer layer = Game.instance.floorData.GetLandLayer(coord);
-              // End tiles use the corner overlay; the last one is rotated by two steps so both
+              // End tiles use the start overlay; the last one is rotated by two steps so both
               // ends face outward along the run.
-              mainOverlayGroup.Add(layer, isValidTunnelResult ? isMiddle ? TerrainOverlayTypeId.BuildValid : TerrainOverlayTypeId.BuildValidCorner : isMiddle ? TerrainOverlayTypeId.BuildInvalid : TerrainOverlayTypeId.BuildInvalidCorner, new Color(0, 0, 0, 0), isLast ? FloorIntVector2.Rotate(dir, 2).ToRotationInt() : dir.ToRotationInt());
+              mainOverlayGroup.Add(layer, isValidTunnelResult ? isMiddle ? TerrainOverlayTypeId.BuildTrainTunnelMiddleLayerValid : TerrainOverlayTypeId.BuildTrainTunnelStartLayerValid : isMiddle ? TerrainOverlayTypeId.BuildTrainTunnelMiddleLayerInvalid : TerrainOverlayTypeId.BuildTrainTunnelStartLayerInvalid, new Color(0, 0, 0, 0), isLast ? FloorIntVector2.Rotate(dir, 2).ToRotationInt() : dir.ToRotationInt());
             }
           }
           else

@@ -1,4 +1,3 @@
-using Fabric;
 
 /// <summary>
 /// Holds the shared demand fields. Field order in Serialise and Deserialise must match exactly,

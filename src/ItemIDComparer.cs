@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Welremex;
 
 /// <summary>
 /// Equality comparer for ItemID that hashes the enum's integer value directly.

@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 
 #if UNITY_EMBED_TEST_FRAMEWORK
-using Tests;
 #endif
 
 public class ItemIconUI : AssetPoolItem {

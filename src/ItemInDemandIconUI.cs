@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Game;
+using static Game;
 
 /// <summary>
 /// Icon for one good, category, natural resource, animal or misc category on a building panel, with

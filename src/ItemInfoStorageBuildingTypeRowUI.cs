@@ -81,7 +81,7 @@ public class ItemInfoStorageBuildingTypeRowUI : AssetPoolItem
                 capacity = building.temporaryStorageData.GetCapacityForItem(itemTypeId);
             }
         }
-        else if (itemCategory != Item.Category.None)
+        else if (itemCategory != Item.Category._NONE)
         {
             if (building.outgoingStorageData != null)
             {

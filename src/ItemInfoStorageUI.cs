@@ -118,7 +118,7 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
             // the same list.
             Game.instance.codex.GetBuildingTypesByItemProduction(itemTypeId, buildingTypeAges);
         }
-        else if (itemCategory != Item.Category.None)
+        else if (itemCategory != Item.Category._NONE)
         {
             List<ItemID> itemsFilteredByCategory = Game.instance.codex.GetItemsByCategory(itemCategory);
 
@@ -154,7 +154,7 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                     }
                 }
             }
-            else if (itemCategory != Item.Category.None)
+            else if (itemCategory != Item.Category._NONE)
             {
                 List<ItemID> itemsFilteredByCategory = Game.instance.codex.GetItemsByCategory(itemCategory);
 
@@ -275,7 +275,7 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                             addToList = true;
                         }
                     }
-                    else if (itemCategory != Item.Category.None)
+                    else if (itemCategory != Item.Category._NONE)
                     {
                         List<ItemID> itemsFilteredByCategory = Game.instance.codex.GetItemsByCategory(itemCategory);
 
@@ -318,7 +318,7 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                             addToList = true;
                         }
                     }
-                    else if (itemCategory != Item.Category.None)
+                    else if (itemCategory != Item.Category._NONE)
                     {
                         List<ItemID> itemsFilteredByCategory = Game.instance.codex.GetItemsByCategory(itemCategory);
 
@@ -409,7 +409,7 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
         {
             Player.me.itemQuantityDict.TryGetValue(itemTypeId, out quantity);
         }
-        else if (itemCategory != Item.Category.None)
+        else if (itemCategory != Item.Category._NONE)
         {
             Player.me.itemCategoryQuantityDict.TryGetValue(itemCategory, out quantity);
         }
@@ -443,7 +443,7 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
             {
                 Player.me.itemQuantityDayHistoryDict.TryGetValue(itemTypeId, out values);
             }
-            else if (itemCategory != Item.Category.None)
+            else if (itemCategory != Item.Category._NONE)
             {
                 Player.me.itemCategoryQuantityDayHistoryDict.TryGetValue(itemCategory, out values);
             }
@@ -454,7 +454,7 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
             {
                 Player.me.itemQuantityWeekHistoryDict.TryGetValue(itemTypeId, out values);
             }
-            else if (itemCategory != Item.Category.None)
+            else if (itemCategory != Item.Category._NONE)
             {
                 Player.me.itemCategoryQuantityWeekHistoryDict.TryGetValue(itemCategory, out values);
             }

@@ -36,10 +36,10 @@ public class ItemRender : EntityRender {
 			}
 		}
 
-		// Only Move_Decorator and Drop get a curve here; other modes keep the current curve, and
+		// Only Nudge and Drop get a curve here; other modes keep the current curve, and
 		// CustomUpdate skips interpolation while it is null.
 		switch (item.positionChangeMode) {
-			case Item.PositionChangeMode.Move_Decorator:
+			case Item.PositionChangeMode.Nudge:
 				posMoveCrv = ResourceSingleton<GlobalAssetManager>.Instance.shelfMoveBackCrvs [0];
 				break;
 			case Item.PositionChangeMode.Drop:

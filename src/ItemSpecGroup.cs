@@ -1,4 +1,3 @@
-using Welremex;
 
 /// <summary>
 /// Matches either one item type or a whole item category.

@@ -3,7 +3,6 @@ using BestHTTP;
 using MiroRix.UI;
 using UnityEngine;
 using MiroRix.Network;
-using MiroRix.Network.Mirror;
 using UnityEngine.UI;
 
 public class JoinMultiplayerDownloadingWindowParams : WindowParams

@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
-using MiroRix.Input;
 using MiroRix.Network;
-using MiroRix.Network.Mirror;
 using MiroRix.UI;
-using MapzenGo.Helpers;
-using Microsoft.Win32.SafeHandles;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,6 +1,5 @@
 using System.Collections;
 using MiroRix.Network;
-using MiroRix.Network.Mirror;
 using MiroRix.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Newtonsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;
 

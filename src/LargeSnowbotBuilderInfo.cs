@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Game;
+using static Game;
 
 public class LargeSnowbotBuilderInfo : BuildingInfo
 
@@ -84,11 +84,11 @@ public class LargeSnowbotBuilderInfo : BuildingInfo
                 },
             },
         };
-        // Only Age.FIRST carries construction and production data.
+        // Only Age.LEVEL_1 carries construction and production data.
         buildingInfo.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
         {
             {
-                Age.FIRST, new List<EntityDataComponentInfo>()
+                Age.LEVEL_1, new List<EntityDataComponentInfo>()
                 {
                     new BuildingConstructionDataInfo()
                     {

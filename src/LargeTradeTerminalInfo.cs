@@ -437,7 +437,7 @@ public class LargeTradeTerminalInfo : BuildingInfo
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 			{
 				{
-					Age.I,
+					Age.LEVEL_1,
 					new List<EntityDataComponentInfo>
 					{
 						new BuildingConstructionDataInfo

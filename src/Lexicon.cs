@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using I2;
 using I2.Loc;
 using UnityEngine;
 

@@ -71,7 +71,7 @@ public class LoadingGameWindow : ProjectRomeWindow
 
         // Shows the resync panel instead of the loading panel only for a real multiplayer game
         // with a resync under way.
-        bool isResyncing = param.multiplayerGameSettings != null  && Game.instance.mode == Game.Mode.REAL && GameNetworkManager.instance.isResyncInProgress;
+        bool isResyncing = param.multiplayerGameSettings != null  && Game.instance.mode == Game.Mode.GAME && GameNetworkManager.instance.isResyncInProgress;
 
         loadingGrp.SetActive(!isResyncing);
         resyncingGrp.SetActive(isResyncing);
@@ -102,7 +102,7 @@ public class LoadingGameWindow : ProjectRomeWindow
 
         // Branch order matters. Creation is checked first, then multiplayer, then a single save,
         // load-and-replay, replay, sandbox, scenario play, and editor scenario load.
-        if (param.createGame != null && Game.instance.mode == Game.Mode.REAL)
+        if (param.createGame != null && Game.instance.mode == Game.Mode.GAME)
         {
             loadCo = this.StartCoroutine<int>(Game.instance.PlayRandomGameCo(param.mapGenerationSettings, param.frontierId, param.isFogOfWar, param.activeModIds,param.isDLC1Enabled));
         }
@@ -110,7 +110,7 @@ public class LoadingGameWindow : ProjectRomeWindow
         {
             loadCo = this.StartCoroutine<int>(Game.instance.CreateRandomScenarioCo(param.activeModIds));
         }
-        else if (param.multiplayerGameSettings != null && Game.instance.mode == Game.Mode.REAL)
+        else if (param.multiplayerGameSettings != null && Game.instance.mode == Game.Mode.GAME)
         {
 
             if (param.saveGame != null)
@@ -136,7 +136,7 @@ public class LoadingGameWindow : ProjectRomeWindow
             loadCo = this.StartCoroutine<int>(Game.instance.ReplaySaveGameCo(param.replayGame));
 
         }
-        else if (param.sandboxGameSettings != null && Game.instance.mode == Game.Mode.REAL)
+        else if (param.sandboxGameSettings != null && Game.instance.mode == Game.Mode.GAME)
         {
             // Stays null for a Random sandbox. PlaySandbox is then called with no scenario.
             ScenarioGame scenarioGame = null;
@@ -163,7 +163,7 @@ public class LoadingGameWindow : ProjectRomeWindow
 
 
         }
-        else if (param.sandboxGameSettings == null && Game.instance.mode == Game.Mode.REAL)
+        else if (param.sandboxGameSettings == null && Game.instance.mode == Game.Mode.GAME)
         {
             // With no filename in real mode, no load starts and loadCo stays null.
             if (param.scenarioGameFilename != null)

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using pumpkin.events;
 
 public class LoadingManager : BaseMonoBehaviour {
 

@@ -6,7 +6,6 @@ using MiroRix.UI;
 using TMPro;
 using I2.Loc;
 using UnityEngine.EventSystems;
-using HighlightPlus;
 
 /// <summary>
 /// Dialog that takes a unit's number, selects that unit and centres the camera on it; a failed

@@ -3,14 +3,11 @@ using BestHTTP;
 using MiroRix.Network;
 using MiroRix.UI;
 using I2.Loc;
-using LiteDB;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System.Collections;
 using System.Collections.Generic;
-using WellFired;
-using HighlightPlus;
 using Object = System.Object;
 
 /// <summary>

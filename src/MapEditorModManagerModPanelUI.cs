@@ -1,6 +1,3 @@
-using com.spacepuppy;
-using ModIO.UI;
-using RTSLockstep.RPN;
 using Steamworks;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MiroRix.UI;
-using DG.Tweening;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.UI;

@@ -419,7 +419,7 @@ public class MapEditorUI : BaseMonoBehaviour
                     ScenarioGame scenario = ResourceSingleton<ScenarioManager>.Instance.LoadScenarioGame(scenarioFile);
                     multiplayerGameSettings.scenarioName = scenario.title;
                     Debug.LogFormat("%%% param.multiplayerGameSettings.scenarioName: {0}", multiplayerGameSettings.scenarioName);
-                    multiplayerGameSettings.fogOfWar = scenario.scenarioData.isFogOfWarEnabled ? GameSettingFogOfWar.Enabled : GameSettingFogOfWar.Disabled;
+                    multiplayerGameSettings.fogOfWar = scenario.scenarioData.isFogOfWarEnabled ? GameSettingFogOfWar.ON : GameSettingFogOfWar.OFF;
                     multiplayerGameSettings.ProcessScenarioPlayers(scenario.scenarioData);
                     Debug.LogFormat("%%% param.multiplayerGameSettings.teamSpecs: {0}", multiplayerGameSettings.teamSpecs.Count);
                     Debug.LogFormat("%%% param.multiplayerGameSettings.playerSpecs: {0}", multiplayerGameSettings.playerSpecs.Count);

@@ -69,7 +69,7 @@ public class MapOverviewPanelNaturalResourcesSubPanelUI : MapOverviewPanelSubPan
 
         // The unrevealed row is only offered in single player; the map editor shows everything, so
         // there is nothing unknown to list.
-        if (Game.instance.mode == Game.Mode.SINGLE_PLAYER)
+        if (Game.instance.mode == Game.Mode.GAME)
         {
             this.unrevealedNaturalResourceRowUI.Init(this, NaturalResourceID._HIDDEN, true);
         }
@@ -111,7 +111,7 @@ public class MapOverviewPanelNaturalResourcesSubPanelUI : MapOverviewPanelSubPan
 
         naturalResourceTypeIds.Clear();
         // _HIDDEN goes first, so unknown markers are drawn before the known ones.
-        if (Game.instance.mode == Game.Mode.SINGLE_PLAYER)
+        if (Game.instance.mode == Game.Mode.GAME)
         {
             naturalResourceTypeIds.Add(NaturalResourceID._HIDDEN);
         }
@@ -213,7 +213,7 @@ public class MapOverviewPanelNaturalResourcesSubPanelUI : MapOverviewPanelSubPan
                 continue;
             }
 
-            if (Game.instance.mode == Game.Mode.SINGLE_PLAYER)
+            if (Game.instance.mode == Game.Mode.GAME)
             {
                 if(Player.me.team != null)
                 {

@@ -101,7 +101,7 @@ public class MapOverviewPanelRunestonesSubPanelUI : MapOverviewPanelSubPanelUI
         ClearIndicators();
 
         this.runestoneTypeIds.Clear();
-        if (Game.instance.mode == Game.Mode.SINGLE_PLAYER)
+        if (Game.instance.mode == Game.Mode.GAME)
         {
             // _HIDDEN has no entry in indicatorStatusDict, so it reads as off and is skipped; it
             // never draws anything here.
@@ -126,7 +126,7 @@ public class MapOverviewPanelRunestonesSubPanelUI : MapOverviewPanelSubPanelUI
                 continue;
             }
 
-            if (Game.instance.mode == Game.Mode.SINGLE_PLAYER)
+            if (Game.instance.mode == Game.Mode.GAME)
             {
                 if(Player.me.team != null)
                 {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FIMSpace.FLook;
 using TMPro;
-using DG.Tweening;
 
 public class MapOverviewRunestoneIndicatorUI : AssetPoolItem
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using FIMSpace.FLook;
 using TMPro;
-using DG.Tweening;
 
 /// <summary>
 /// One row per runestone type with a count and a toggle for its markers.

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FIMSpace.FLook;
 using TMPro;
-using DG.Tweening;
 
 /// <summary>
 /// Marker for an unrevealed fishing spot or group, placed over the map by its world coordinate.

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FIMSpace.FLook;
 using TMPro;
-using DG.Tweening;
 
 /// <summary>
 /// Marker for a revealed fishing spot or group; Init gets either a group or a single spot and the

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using FIMSpace.FLook;
 using TMPro;
-using DG.Tweening;
 
 /// <summary>
 /// One row per fishing spot type with a count and a toggle for its markers.

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Unity.Jobs;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Holds per-item market prices plus the active and finished trade contracts. Only itemDict,

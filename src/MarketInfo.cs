@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Welremex;
-using Newtonsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;
 

@@ -1,4 +1,3 @@
-using Welremex;
 
 /// <summary>
 /// zzz_startingPrice and zzz_purchasePrice are only filled when reading older bundles; the

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Newtonsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;
 

@@ -72,7 +72,7 @@ public class MilitaryRepairTechInfo : TechInfo
 				new Requirement()
 				{
 					type = Requirement.Type.Tech_Researched,
-					targetId = TechID.REPAIR_1
+					targetId = (int)TechID.REPAIR_1
 				}
 			},
 			costs = new List<Cost>()
@@ -120,7 +120,7 @@ public class MilitaryRepairTechInfo : TechInfo
 				new Requirement()
 				{
 					type = Requirement.Type.Tech_Researched,
-					targetId = TechID.REPAIR_2
+					targetId = (int)TechID.REPAIR_2
 				}
 			},
 			costs = new List<Cost>()

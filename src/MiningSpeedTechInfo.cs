@@ -66,7 +66,7 @@ public class MiningSpeedTechInfo : TechInfo
 				new Requirement()
 				{
 					type = Requirement.Type.Tech_Researched,
-					targetId = TechID.MINING_SPEED_1
+					targetId = (int)TechID.MINING_SPEED_1
 				}
 			},
 			costs = new List<Cost>()
@@ -102,7 +102,7 @@ public class MiningSpeedTechInfo : TechInfo
 				new Requirement()
 				{
 					type = Requirement.Type.Tech_Researched,
-					targetId = TechID.MINING_SPEED_2
+					targetId = (int)TechID.MINING_SPEED_2
 				}
 			},
 			costs = new List<Cost>()

@@ -63,7 +63,7 @@ public class MiningTechInfo : TechInfo
 				new Requirement()
 				{
 					type = Requirement.Type.Tech_Researched,
-					targetId = TechID.MINING_1
+					targetId = (int)TechID.MINING_1
 				}
 			},
 			costs = new List<Cost>()

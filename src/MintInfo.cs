@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Game.PlayerAction;
 using System;
 using System.Numerics;
-using Game;
-using GameDataEditor;
+using static Game;
 
 /// <summary>
 /// Each instance of this class is never used; the type only hosts a static registration hook that
@@ -298,14 +296,14 @@ public class MintInfo : BuildingInfo
                                     quantity = 6
                                 },
                             },
-                            requirements = new List<GameDataEditor.Requirement>
+                            requirements = new List<Requirement>
                             {
-                                new GameDataEditor.Requirement
+                                new Requirement
                                 {
                                     // The mint cannot be placed until tech 51 is researched; the
                                     // id is a raw number, so it breaks silently if tech ids are
                                     // renumbered.
-                                    type = GameDataEditor.Requirement.Type.Tech_Researched,
+                                    type = Requirement.Type.Tech_Researched,
                                     targetId = 51
                                 },
                             },

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Game.PlayerAction;
 using System;
 using System.Numerics;
-using Game;
-using GameDataEditor;
+using static Game;
 
 /// <summary>
 /// Instances of this class are never used either; the static hook registers the outpost, a building
@@ -108,12 +106,12 @@ public class MissionaryOutpostInfo : BuildingInfo
                                     quantity = 10
                                 },
                             },
-                            requirements = new List<GameDataEditor.Requirement> {
-                                new GameDataEditor.Requirement
+                            requirements = new List<Requirement> {
+                                new Requirement
                                 {
                                     // Tech 50 gates placement, one below the mint's 51; the raw
                                     // ids must match the tech table.
-                                    type = GameDataEditor.Requirement.Type.Tech_Researched,
+                                    type = Requirement.Type.Tech_Researched,
                                     targetId = 50
                                 },
                             },

@@ -106,10 +106,10 @@ public class ModBrowserLocalModPanelUI : MonoBehaviour
         datePublishedGrp.SetActive(modEntry.lastPublishedDateTime > DateTime.MinValue);
         datePublishedText.text = modEntry.lastPublishedDateTime.ToShortDateString() + " " + modEntry.lastPublishedDateTime.ToLongTimeString();
 
-        // Publishing is only offered on the Steam build, never for a hardcoded mod on the official
+        // Publishing is only offered on the Steam build, never for a core mod on any
         // tab, and never when the metadata failed to load.
         bool showPublishButton = ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.STEAM;
-        if(modEntry.type == ModEntry.Type.Hardcoded && tabType == ModBrowserWindow.TabType.OFFICIAL)
+        if(modEntry.type == ModEntry.Type.Core)
         {
             showPublishButton = false;
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using MgsCodex;
-using ScriptableObjectArchitecture;
 using UnityEngine;
 
 /// <summary>

@@ -32,7 +32,7 @@ public class MonumentInfo : BuildingInfo {
             },
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>> {
                 {
-                    Age.DORK_AGES, new List<EntityDataComponentInfo> {
+                    Age.LEVEL_1, new List<EntityDataComponentInfo> {
                         new BuildingConstructionDataInfo {
                             // Construction data is keyed by age, so this variant only has costs
                             // and requirements for DORK_AGES; other ages have no entry in the

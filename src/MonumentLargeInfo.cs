@@ -54,7 +54,7 @@ public class MonumentLargeInfo : BuildingInfo {
             },
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>> {
                 { 
-                    Age.ANCIENT_AGES, new List<EntityDataComponentInfo> {
+                    Age.LEVEL_1, new List<EntityDataComponentInfo> {
                         new BuildingConstructionDataInfo {
                             // Takes 1800, three times the medium's 600 and 3.75 times the small's
                             // 480.

@@ -30,7 +30,7 @@ public class MonumentMediumInfo : BuildingInfo {
             },
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>> {
                 {
-                    Age.ANCIENT_AGES, new List<EntityDataComponentInfo> {
+                    Age.LEVEL_1, new List<EntityDataComponentInfo> {
                         new BuildingConstructionDataInfo {
                             // Construction takes 600; the costs come to 60 items (25 iron, 10
                             // planks, 25 bricks), and tech 51 must be researched.

@@ -30,7 +30,7 @@ public class MonumentSmallInfo : BuildingInfo {
             },
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>> {
                 {
-                    Age.ANCIENT_AGES, new List<EntityDataComponentInfo> {
+                    Age.LEVEL_1, new List<EntityDataComponentInfo> {
                         new BuildingConstructionDataInfo {
                             // Shortest build of the three sizes; 480 is 80% of the medium's 600.
                             time = 480,

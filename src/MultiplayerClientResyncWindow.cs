@@ -1,5 +1,4 @@
 using BestHTTP;
-using MiroRix;
 using MiroRix.Network;
 using I2.Loc;
 using System;

@@ -1,7 +1,5 @@
 using BestHTTP;
-using MiroRix;
 using MiroRix.Network;
-using PhotonGameNetworkManager;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using BestHTTP;
-using MiroRix;
 using MiroRix.Network;
 using MiroRix.UI;
 using I2.Loc;

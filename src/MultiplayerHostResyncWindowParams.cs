@@ -1,4 +1,3 @@
-using MiroRix;
 using MiroRix.Network;
 using UnityEngine;
 using UnityEngine.SceneManagement;

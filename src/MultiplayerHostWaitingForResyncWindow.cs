@@ -1,12 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
-using MiroRix;
 using MiroRix.Network;
 using MiroRix.UI;
 using TMPro;
 using UnityEngine;
 using BestHTTP;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 
 /// <summary>

@@ -4,7 +4,6 @@ using UnityEngine;
 using BestHTTP;
 using System.IO;
 using System.Text;
-using MiroRix.Extensions;
 using MiroRix.Network;
 using Steamworks;
 

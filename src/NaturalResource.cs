@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NetworkLib;
 using UnityEngine;
 
 /// <summary>
@@ -58,7 +57,7 @@ public class NaturalResource : Entity
 		}
 		// Owner game id 254 is skipped here, the same value PlayerActionTimestamp treats as no
 		// player.
-		if (Game.instance.mode == Game.Mode.Multiplayer && occupierData.mainBaseLayer.parentTile.owner != null && occupierData.mainBaseLayer.parentTile.owner.gameId != 254)
+		if (Game.instance.mode == Game.Mode.GAME && occupierData.mainBaseLayer.parentTile.owner != null && occupierData.mainBaseLayer.parentTile.owner.gameId != 254)
 		{
 			occupierData.mainBaseLayer.parentTile.owner.OnNaturalResourceDestroyed(this);
 		}

@@ -1,5 +1,4 @@
 using System.Collections;
-using MiroRix;
 using MiroRix.UI;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Reports that a building is finished. The entity is the building.

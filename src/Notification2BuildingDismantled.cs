@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Reports a dismantled building. Has no extra saved fields.

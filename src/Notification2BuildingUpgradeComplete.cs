@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Reports a finished upgrade. The target age is saved separately from the building.

@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Reports the first output of an item. The name and item are saved because no entity lookup

@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Reports a new land mass. It uses the base message unchanged with a fixed territory icon.

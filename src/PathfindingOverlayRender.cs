@@ -90,7 +90,7 @@ public class PathfindingOverlayRender : BaseMonoBehaviour
     {
         if (!meshDict.TryGetValue(chunkId, out var mesh))
         {
-            var iconMeshChunkGO = Object.Instantiate(meshChunkPrefab, transform, true);
+            var iconMeshChunkGO = Instantiate(meshChunkPrefab, transform, true);
             var p = new Vector3(0, yOffset, 0);
             iconMeshChunkGO.transform.localPosition = p;
             iconMeshChunkGO.name = "RouteOverlayMesh_" + chunkId;
@@ -638,62 +638,62 @@ public class PathfindingOverlayRender : BaseMonoBehaviour
         {
             case FloorTileLayer.NeighbourStatus.STRAIGHT:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteStraightMedium : TerrainOverlayId.RouteStraightMedium;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirStraight : TerrainOverlayId.RouteStraight;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.START:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteEndOne : TerrainOverlayId.RouteStartOne;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirStartEnd : TerrainOverlayId.RouteStart;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.END:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteEndOne : TerrainOverlayId.RouteEndOne;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirStartEnd : TerrainOverlayId.RouteEnd;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.END_DIAG:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteEndDiag : TerrainOverlayId.RouteEndDiag;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirStartEndDiag : TerrainOverlayId.RouteEndDiag;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.START_DIAG:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteEndDiag : TerrainOverlayId.RouteStartDiag;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirStartEndDiag : TerrainOverlayId.RouteStartDiag;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteStraightDiag : TerrainOverlayId.RouteStraightDiag;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirDiag : TerrainOverlayId.RouteDiag;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteTurnDiag45Right : TerrainOverlayId.RouteTurnDiag45Right;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirTurnStraight45DiagRight : TerrainOverlayId.RouteTurnStraight45DiagRight;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteTurnDiag45Left : TerrainOverlayId.RouteTurnDiag45Left;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirTurnStraight45DiagLeft : TerrainOverlayId.RouteTurnStraight45DiagLeft;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteTurn45DiagLeft : TerrainOverlayId.RouteTurn45DiagLeft;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirTurnDiagStraight45Left : TerrainOverlayId.RouteTurnDiagStraight45Left;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteTurn45DiagRight : TerrainOverlayId.RouteTurn45DiagRight;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirTurnDiagStraight45Right : TerrainOverlayId.RouteTurnDiagStraight45Right;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteStraightDiagRight : TerrainOverlayId.RouteTurnDiagRight;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirTurnStraightStraight90Right : TerrainOverlayId.RouteTurnStraightStraight90Right;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT:
             {
-                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.HarbourRouteStraightDiagLeft : TerrainOverlayId.RouteTurnDiagLeft;
+                overlayInstance.overlayId = harbourRoutes ? TerrainOverlayId.RouteNonDirTurnStraightStraight90Left : TerrainOverlayId.RouteTurnStraightStraight90Left;
                 break;
             }
             case FloorTileLayer.NeighbourStatus.CORNER_DIAG:

@@ -360,7 +360,7 @@ public class PlayMultiplayerCustomWindowRowUI : AssetPoolItem
 
             // A built-in scenario's conditions for Medium difficulty, when present, are shown as
             // one synthetic group ahead of the time-limit or normal groups.
-            if (scenarioGame.scenarioData.victoryConditionsDict.TryGetValue(ScenarioDifficulty.Medium, out var victoryConditionInfos))
+            if (scenarioGame.scenarioData.victoryConditionsDict.TryGetValue(ScenarioDifficulty.NORMAL, out var victoryConditionInfos))
             {
                 victoryConditionGroups = new List<ScenarioVictoryConditionGroup>();
                 victoryConditionGroups.Add(new ScenarioVictoryConditionGroup() { victoryConditionInfos = victoryConditionInfos });

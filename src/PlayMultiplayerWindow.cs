@@ -1,6 +1,5 @@
 using MiroRix.Network;
 using MiroRix.UI;
-using GameDataEditor;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;

@@ -156,7 +156,7 @@ public class PlaySandboxChooseScenarioRowUI : AssetPoolItem {
         List<ScenarioVictoryConditionInfo> victoryConditionInfos;
         // Hard difficulty conditions take priority, then time-limit groups when a limit is set,
         // then the default groups.
-        if (scenarioGame.scenarioData.victoryConditionsDict.TryGetValue(ScenarioDifficulty.Hard, out victoryConditionInfos)) {
+        if (scenarioGame.scenarioData.victoryConditionsDict.TryGetValue(ScenarioDifficulty.HARD, out victoryConditionInfos)) {
             victoryConditionGroups = new List<ScenarioVictoryConditionGroup>();
             victoryConditionGroups.Add(new ScenarioVictoryConditionGroup {
                 victoryConditionInfos = victoryConditionInfos

@@ -1,6 +1,4 @@
-using AtlasResources;
 using MiroRix.UI;
-using RLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -109,9 +109,9 @@ public class PlayScenario2Window : ProjectRomeWindow
 		completedGrp.SetActive(ProjectRomeUser.me.HasCompletedScenario(selectedScenarioGame.scenarioData.scenarioId));
 		militaryInfoGrp.SetActive(ResourceSingleton<ScenarioManager>.Instance.IsMilitaryScenario(selectedScenarioGame.scenarioData.scenarioId));
 
-		// Endless battle hides the difficulty toggles, yet still passes through the NORMAL
+		// Mission 1 hides the difficulty toggles, yet still passes through the NORMAL
 		// selection below.
-		if (selectedScenarioGame.scenarioData.scenarioId == ScenarioID.ENDLESS_BATTLE)
+		if (selectedScenarioGame.scenarioData.scenarioId == ScenarioID.SCENARIO_A)
 		{
 			difficultiesGrp.SetActive(false);
 		}

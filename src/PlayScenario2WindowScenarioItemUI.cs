@@ -1,5 +1,4 @@
 using DarkTonic.MasterAudio;
-using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -77,7 +77,7 @@ public class PlayScenario3WindowScenarioItemUI : BaseMonoBehaviour
 		// everything else keeps the plain tick.
 		if (isCompleted && !scenario.scenarioData.IsMilitary())
 		{
-			if (scenarioId != ScenarioID.SCENARIO_TUTORIAL)
+			if (scenarioId != ScenarioID.SCENARIO_A)
 			{
 				var bestTimesDict = ProjectRomeUser.me.GetBestTimesDict(scenarioId);
 

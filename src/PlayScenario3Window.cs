@@ -183,15 +183,14 @@ public class PlayScenario3Window : ProjectRomeWindow
         switch (mode)
         {
             case Mode.Base:
-                selectedScenarioId = (ScenarioID)PlayerPrefs.GetInt(ppLastSelectedKey, (int)ScenarioID.SCENARIO_1);
+                selectedScenarioId = (ScenarioID)PlayerPrefs.GetInt(ppLastSelectedKey, (int)ScenarioID.SCENARIO_A);
                 break;
             case Mode.DLC1:
 
                 selectedScenarioId = (ScenarioID)PlayerPrefs.GetInt(ppLastSelectedKey_DLC1, (int)ScenarioID.SCENARIO_DLC1_A);
                 // DLC1 ids are taken to run from SCENARIO_DLC1_A up to just below
-                // SCENARIO_MPCOOP1_A. S and J are also refused, so reordering the enum changes
-                // what counts as valid here.
-                if (selectedScenarioId == ScenarioID.SCENARIO_DLC1_S || selectedScenarioId == ScenarioID.SCENARIO_DLC1_J || (int)selectedScenarioId >= (int)ScenarioID.SCENARIO_MPCOOP1_A || (int)selectedScenarioId < (int)ScenarioID.SCENARIO_DLC1_A)
+                // SCENARIO_MPCOOP1_A, so reordering the enum changes what counts as valid here.
+                if ((int)selectedScenarioId >= (int)ScenarioID.SCENARIO_MPCOOP1_A || (int)selectedScenarioId < (int)ScenarioID.SCENARIO_DLC1_A)
                 {
                     selectedScenarioId = ScenarioID.SCENARIO_DLC1_A;
                 }
@@ -376,7 +375,7 @@ public class PlayScenario3Window : ProjectRomeWindow
 
         // Mission 1 hides the difficulty choice; a count of 1 makes the play button read plain
         // "Play".
-        if (selectedScenarioGame.scenarioData.scenarioId == ScenarioID.SCENARIO_1)
+        if (selectedScenarioGame.scenarioData.scenarioId == ScenarioID.SCENARIO_A)
         {
             difficultiesGrp.SetActive(false);
             currentDifficultyCount = 1;
@@ -449,7 +448,7 @@ public class PlayScenario3Window : ProjectRomeWindow
 
         // Mission 1 and military missions have no leaderboard, so both the summary rank and the
         // full list are hidden for them.
-        bool isRankingsAvailable = selectedScenarioId != ScenarioID.SCENARIO_1 && !selectedScenarioGame.scenarioData.IsMilitary();
+        bool isRankingsAvailable = selectedScenarioId != ScenarioID.SCENARIO_A && !selectedScenarioGame.scenarioData.IsMilitary();
         subRankingsGrp.gameObject.SetActive(isRankingsAvailable);
 
         if (isRankingsAvailable)

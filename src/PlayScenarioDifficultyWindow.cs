@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using MiroRix.UI;
-using Game;
+using static Game;
 
 public class PlayScenarioDifficultyWindowParams : WindowParams
 {

@@ -40,7 +40,7 @@ public class PlayScenarioWindow : ProjectRomeWindow
 		Debug.Log("----param.type:" + param.type);
 		scenarioGames.Clear();
 		// Only Core_Civil and User fill the list; any other type shows the empty label.
-		if (param.type == ScenarioGame.Type.Core_Civil) //just one category to Core_Civil
+		if (param.type == ScenarioGame.Type.Core) //just one category to Core_Civil
 		{
 			scenarioGames = ResourceSingleton<ScenarioManager>.Instance.GetCoreScenarioFiles();
 			// Newest first: comparing game2 to game1 sorts timestamps descending.
@@ -91,7 +91,7 @@ public class PlayScenarioWindow : ProjectRomeWindow
 	{
 		param = parameters as PlayScenarioWindowParams;
 
-		if (param.type == ScenarioGame.Type.Core_Civil) //just one category to Core_Civil
+		if (param.type == ScenarioGame.Type.Core) //just one category to Core_Civil
 		{
 			titleLbl.text = "Main Scenarios";
 		}

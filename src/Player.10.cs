@@ -80,9 +80,9 @@ public partial class Player : ISerialisable
                             startPort.RemoveOutgoingTransportConnection(seaConnection);
                         }
                         endPort?.RemoveIncomingTransportConnection(seaConnection);
-                        // Only a player-initiated removal tells the boat. Other removal sources
+                        // Only a removal by a building tells the boat. Other removal sources
                         // leave the boat alone; the boat here is never null-checked.
-                        if (removalSource == TransportConnectionRemovalSource.Player)
+                        if (removalSource == TransportConnectionRemovalSource.BUILDING)
                         {
                             seaConnection.boat.OnSeaConnectionDestroyed(seaConnection);
                         }
@@ -98,9 +98,9 @@ public partial class Player : ISerialisable
                         startStation.RemoveOutgoingTransportConnection(trackConnection);
                         endStation.RemoveIncomingTransportConnection(trackConnection);
 
-                        // As with boats, the train is only notified when the player removed the
+                        // As with boats, the train is only notified when a building removed the
                         // track, and only if a train is assigned.
-                        if (removalSource == TransportConnectionRemovalSource.Player)
+                        if (removalSource == TransportConnectionRemovalSource.BUILDING)
                         {
                             if (trackConnection.train != null)
                             {
@@ -263,7 +263,7 @@ public partial class Player : ISerialisable
             customLogs.Add(Game.instance.gameTick, new HashSet<string> { message });   
         }
 
-        if (Game.instance.playbackMode == Game.PlaybackMode.Live)
+        if (Game.instance.playbackMode == Game.PlaybackMode.DEFAULT)
         {
             // Only live play records the log as a user command. Playback re-adds logs without
             // re-recording them, which lets HasCustomLog compare a replay against the recording.
@@ -518,6 +518,10 @@ public partial class Player : ISerialisable
         }
     }
 
+    /// <summary>
+    /// This holds one difference found when a saved debug floor-tile entry is checked against the
+    /// loaded layer. The type says which part did not match.
+    /// </summary>
     public class DebugFloorTileLayerLoadMismatch
     {
         public enum Type

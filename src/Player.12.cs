@@ -611,19 +611,6 @@ public partial class Player : ISerialisable
     #endregion
 
     /// <summary>
-    /// This holds one difference found when a saved debug floor-tile entry is checked against the
-    /// loaded layer. The type says which part did not match.
-    /// </summary>
-    public class DebugFloorTileLayerLoadMismatch
-    {
-        public enum Type { Missing, HeightData, LayerAboveBelow, NeighbourCount, Neighbours };
-
-        public DebugFloorTileLayerLoadMismatch.Type type;
-        public PlayerDebugFloorTileLayerEntry entry;
-        public FloorTileLayer layer;
-    }
-
-    /// <summary>
     /// These explicit numbers are the stored values. Changing them changes how existing saves and
     /// data are read.
     /// </summary>

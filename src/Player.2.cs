@@ -1,13 +1,7 @@
-using Cameras;
-using Core;
-using Core.Markets;
-using Core.Quests;
-using GleyTrafficSystem;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using XXHashing;
 
 // PlayerData. Details about this player, how many buildings it owns, thats it!
 

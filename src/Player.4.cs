@@ -166,7 +166,7 @@ public partial class Player : ISerialisable {
         // A transport boat counts as idle when it is built, is not a colony ship, and has fewer
         // than two stops, because a route needs at least two stops. GetIdleBoatCount must use the
         // same test.
-        if (transportBoat.state != TransportBoat.State.CONSTRUCTING && !transportBoat.isColonyShip && transportBoat.vehicleStops.Count < 2) {
+        if (transportBoat.state != Boat.State.UNDER_CONSTRUCTION && !transportBoat.isColonyShip && transportBoat.vehicleStops.Count < 2) {
           idleBoats.Add(transportBoat as TransportBoat);
         }
       }
@@ -178,7 +178,7 @@ public partial class Player : ISerialisable {
     foreach (Boat boat in boats) {
       if (boat is TransportBoat) {
         TransportBoat transportBoat = (boat as TransportBoat);
-        if (transportBoat.state != TransportBoat.State.CONSTRUCTING && !transportBoat.isColonyShip && transportBoat.vehicleStops.Count < 2) {
+        if (transportBoat.state != Boat.State.UNDER_CONSTRUCTION && !transportBoat.isColonyShip && transportBoat.vehicleStops.Count < 2) {
           count++;
         }
       }
@@ -364,7 +364,7 @@ public partial class Player : ISerialisable {
     ageBuildingCountDict[building.age][building.typeId]++;
     ageBuildingsDict[building.age][building.typeId].Add(building);
 
-    if (building.state == Building.State.CONSTRUCTING) {
+    if (building.state == Building.State.UNDER_CONSTRUCTION) {
       buildingsConstructionDict[building.typeId].Add(building);
       buildingsUnderConstructionCount++;
     }
@@ -373,7 +373,7 @@ public partial class Player : ISerialisable {
     }
 
     //if this is the HQ, add a reference to it
-    if (building.typeId == BuildingID.Headquarters) {
+    if (building.typeId == BuildingID.Colony_Ship) {
       headquarters = (building as Headquarters);
       // Only on creation do the headquarters' stored items seed the quantity totals, because on
       // load those totals are already saved. Each category total is overwritten, not summed, so
@@ -425,7 +425,7 @@ public partial class Player : ISerialisable {
     // Only newly created or captured military sites reserve space, so reloading or re-adding a
     // building does not record its uid a second time.
     if ((isOnCreation || isCaptured) && building.militaryData != null) {
-      if(building.militaryData.GetInfo().canAttack || building.militaryData.GetInfo().canBeAttacked || building.typeId == BuildingID.Headquarters) {
+      if(building.militaryData.GetInfo().canAttack || building.militaryData.GetInfo().canBeAttacked || building.typeId == BuildingID.Colony_Ship) {
         float minDistance = Game.instance.codex.globalInfo.militaryBuildingMinimumDistanceFixedAmount;
         int pasteLimit = Mathf.CeilToInt(minDistance);
         FloorIntVector2 coreCoord = building.militaryData.coreLayer.coord;
@@ -693,7 +693,7 @@ public partial class Player : ISerialisable {
   public void OnAddProductionData(Building building) {
     // The headquarters registers its produced items but is kept out of the building production
     // list.
-    if (building.typeId != BuildingID.Headquarters) {
+    if (building.typeId != BuildingID.Colony_Ship) {
       buildingProductionDatas.Add(building.productionData);
     }
     List<ItemStackGroup> producedStackGroups = building.productionData.itemStackGroupsProduced;

@@ -239,7 +239,7 @@ public partial class Player : ISerialisable {
 
 		// Carriers are also kept in their own list. Nothing here takes them out of it when they
 		// are destroyed.
-		if (unit.typeId == UnitID.Carrier) {
+		if (unit.typeId == UnitID.CARRIER) {
 			this.carrierUnits.Add(unit);
 		}
 	}

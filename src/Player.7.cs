@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
 using MiroRix.UI;
-using Scenario;
 
 public partial class Player : ISerialisable
 {
@@ -126,7 +125,7 @@ public partial class Player : ISerialisable
                     // the current rate at 0.
                     switch (itemStatsMode)
                     {
-                        case ItemStatsMode.REALTIME:
+                        case ItemStatsMode.NOW:
                             if (!itemProductionDataList[j].building.IsIdle())
                                 currentProductionRate += optimalProductionRate;
                             break;
@@ -161,7 +160,7 @@ public partial class Player : ISerialisable
                 maximumProductionRate += optimalProductionRate;
                 switch (itemStatsMode)
                 {
-                    case ItemStatsMode.REALTIME:
+                    case ItemStatsMode.NOW:
                         if (!itemCategoryProductionDataList[j].building.IsIdle())
                             currentProductionRate += optimalProductionRate;
                         break;
@@ -196,7 +195,7 @@ public partial class Player : ISerialisable
                         maximumRate += consumptionRate;
                         switch (itemStatsMode)
                         {
-                            case ItemStatsMode.REALTIME:
+                            case ItemStatsMode.NOW:
                                 if (itemConsumptionStat.isActive)
                                     currentRate += consumptionRate;
                                 break;
@@ -231,7 +230,7 @@ public partial class Player : ISerialisable
                         maximumRate += consumptionRate;
                         switch (itemStatsMode)
                         {
-                            case ItemStatsMode.REALTIME:
+                            case ItemStatsMode.NOW:
                                 if (itemConsumptionStat.isActive)
                                     currentRate += consumptionRate;
                                 break;
@@ -288,7 +287,7 @@ public partial class Player : ISerialisable
         PlayerRelationship relationship = new PlayerRelationship();
 
         if (Game.instance.playerManager.isTeamMode && this.team != null && otherPlayer.team != null)
-            relationship.OnCreate(this, otherPlayer, this.team.id == otherPlayer.team.id ? PlayerRelationship.Status.ALLY : PlayerRelationship.Status.WAR);
+            relationship.OnCreate(this, otherPlayer, this.team.id == otherPlayer.team.id ? PlayerRelationship.Status.ALLIES : PlayerRelationship.Status.WAR);
         else
             relationship.OnCreate(this, otherPlayer, PlayerRelationship.Status.UNKNOWN);
 
@@ -351,7 +350,7 @@ public partial class Player : ISerialisable
         {
             if (playerRelationship.status == PlayerRelationship.Status.WAR)
                 CreatePlayerHostileDiscoveredNotification(playerRelationship.otherPlayer);
-            else if (playerRelationship.status == PlayerRelationship.Status.NEUTRAL)
+            else if (playerRelationship.status == PlayerRelationship.Status.PEACE)
                 CreatePlayerFriendlyDiscoveredNotification(playerRelationship.otherPlayer);
         }
 

@@ -4,8 +4,6 @@ using UnityEngine;
 using System;
 using I2.Loc;
 using MiroRix.UI;
-using RAIN.Core;
-using Wellero.AssetManagement;
 
 public partial class Player : ISerialisable
 {
@@ -728,7 +726,7 @@ public partial class Player : ISerialisable
 			bool wasTeamDefeated = true;
 			foreach (Player teamMate in team.players)
 			{
-				if (teamMate.gameplayState == GameplayState.Playing)
+				if (teamMate.gameplayState == GameplayState.Active)
 				{
 					wasTeamDefeated = false;
 				}

@@ -348,8 +348,8 @@ public partial class Player :  ISerialisable{
             break;
             
             case AdviceType.BUILD_BOAT:
-                // Boats still in the PENDING state do not count as built.
-                if (me.boats.FindAll(_boat => _boat.state != Boat.State.PENDING).Count == 0) {
+                // Boats still under construction do not count as built.
+                if (me.boats.FindAll(_boat => _boat.state != Boat.State.UNDER_CONSTRUCTION).Count == 0) {
                     UpdateAdvice(adviceType);
                     break;
                 } 

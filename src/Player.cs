@@ -25,14 +25,14 @@ public partial class Player : ISerialisable {
 	public const byte NO_ONE = 254;
 	public const byte NOT_USED = 255;
 
-	public Type zzz_type = Type.None;
+	public Type zzz_type;
 	
 	/// <summary>
 	/// Defaults to the invalid id until the game assigns one; code comparing gameId should treat
 	/// that value as unassigned.
 	/// </summary>
-	public byte gameId = GameManager.INVALID_PLAYER_GAME_ID;
-	public int uid = GameManager.INVALID_PLAYER_UID;
+	public byte gameId = 254;
+	public int uid = -1;
 	public string uid2;
 	public string name;
 
@@ -40,7 +40,7 @@ public partial class Player : ISerialisable {
 
 	public int seed;
 
-	public GameplayState gameplayState = GameplayState.Playing;
+	public GameplayState gameplayState = GameplayState.Active;
 	public Player vanquisherPlayer = null;
 	/// <summary>
 	/// Holds the vanquisher as a byte id, matching the type of gameId, alongside the object
@@ -313,7 +313,7 @@ public partial class Player : ISerialisable {
 
 	public List<float> globalProductivityHistory;
 	public List<float> globalResourceProductionRateHistory;
-	int lastGlobalProductivityCheckTick = Global.ATTOM;
+	int lastGlobalProductivityCheckTick;
 	public float globalProductivity;
 	public float wholeGameGlobalProductivityValue = 0;
 	public int wholeGameGlobalProductivityCount = 0;
@@ -427,7 +427,7 @@ public partial class Player : ISerialisable {
 	/// Starts at the invalid uid, so the first connection must be given a uid distinct from this
 	/// starting value.
 	/// </summary>
-	int currentTransportConnectionUId = GameManager.INVALID_UID;
+	int currentTransportConnectionUId;
 	List<TransportConnection> transportConnections;
 	/// <summary>
 	/// Uid index over transportConnections; both must be updated together.
@@ -499,14 +499,14 @@ public partial class Player : ISerialisable {
 
 
 
-	public event Action onBuildingCreated;
+	public event System.Action onBuildingCreated;
 	/// <summary>
 	/// Initialised to null, as events are by default. Raise it only after a null check.
 	/// </summary>
 	public event Action<Building> onBuildingConstructionCompleted = null;
 	public event Action<TechID> onResearchedTech = null;
-	public event Action onRoadCreated;
-	public event Action onPathCreated;
+	public event System.Action onRoadCreated;
+	public event System.Action onPathCreated;
 	public event Action<PlayerColourId> onColourChanged;
 
 

@@ -1,4 +1,3 @@
-using NetworkLib;
 
 public class PlayerActionTimestamp : ObjectCacheItem, ISerialisable
 {

@@ -40,7 +40,7 @@ public class PlayerManager : ISerialisable
             Debug.LogFormat("*** player.gameId: {0}", player.gameId);
             playerDict[player.gameId] = player;
             
-            if (Game.instance.networkMode == Game.NetworkMode.NONE)
+            if (Game.instance.networkMode == Game.NetworkMode.LOCAL)
             {
                 Debug.Log("----player.uid:" + player.uid + ", player.uid ProjectRomeUser.me.id:" + ProjectRomeUser.me.id);
                 if (player.uid >= 0 || player.uid2 == ProjectRomeUser.me.id)
@@ -171,7 +171,7 @@ public class PlayerManager : ISerialisable
             if (playerOverridesInfo?.playerOverrides != null && playerOverridesInfo.playerOverrides.Count > 0)
                 playerOverrideInfo = playerOverridesInfo.playerOverrides[0];
 
-            if (Game.instance.networkMode == Game.NetworkMode.NONE)
+            if (Game.instance.networkMode == Game.NetworkMode.LOCAL)
             {
                 if (playerData.playerId == 0)
                 {
@@ -269,7 +269,7 @@ public class PlayerManager : ISerialisable
 #endif
         }
 
-        if (Game.instance.networkMode == Game.NetworkMode.NONE)
+        if (Game.instance.networkMode == Game.NetworkMode.LOCAL)
         {
             Debug.LogFormat("scenarioData.players: {0}", scenarioData.players.PrintList());
             for (int i = 0; i < scenarioData.players.Count; i++)
@@ -341,7 +341,7 @@ public class PlayerManager : ISerialisable
                }
 
                 AddPlayer(player, sandboxGameSettings, playerOverrideInfo);
-                if (Game.instance.networkMode == Game.NetworkMode.NONE)
+                if (Game.instance.networkMode == Game.NetworkMode.LOCAL)
                 {
                     PlayerColourId localPlayerColourID = ProjectRomeUser.me.GetDefaultColour();
                     player.SetInitialColour(localPlayerColourID);

@@ -8,7 +8,7 @@ public class CancelColonyShipProvisionsUserCommand : UserCommand
 	/// <summary>
 	/// The setter is empty so the wire type id stays fixed to this class whatever a caller assigns.
 	/// </summary>
-	public override byte byteTypeId { get => (byte)UserCommandId.CancelColonyShipProvisions; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Cancel_Colony_Ship_Resources; set { } }
 	
 	
 	/// <summary>
@@ -61,7 +61,7 @@ public class CancelColonyShipUserCommand : UserCommand
 	public int basePortUId;
 	public int dockIndex;
 
-	public override byte byteTypeId { get => (byte)UserCommandId.CancelColonyShip; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Cancel_Colony_Ship; set { } }
 	
 	
 	/// <summary>
@@ -117,7 +117,7 @@ public class CancelExpeditionUserCommand : UserCommand
 {
 	int boatUId;
 
-	public override byte byteTypeId { get => (byte)UserCommandId.CancelExpedition; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Cancel_Expedition; set { } }
 	
 	
 	/// <summary>

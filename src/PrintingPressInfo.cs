@@ -255,7 +255,7 @@ public class PrintingPressInfo : BuildingInfo
 				},
 			},
 			ageComponentsDict = new Dictionary<Age,List< EntityDataComponentInfo>>
-			{[Age.Stone]=new List<EntityDataComponentInfo>
+			{[Age.LEVEL_1]=new List<EntityDataComponentInfo>
 				{new BuildingConstructionDataInfo
 					{
 						// Construction costs 20 planks, 20 bricks and 10 iron in total, with a
@@ -291,12 +291,12 @@ public class PrintingPressInfo : BuildingInfo
 								// Two tech requirements are listed. The ids are cast to int
 								// because targetId holds ids of any target type.
 								type=Requirement.Type.Tech_Researched,
-								targetId=(int)TechID.Printing_Press,
+								targetId=(int)TechID.PRINTING_1,
 							},
 							new Requirement
 							{
 								type=Requirement.Type.Tech_Researched,
-								targetId=(int)TechID.Tier_3_Book,
+								targetId=(int)TechID.PRINTING_2,
 							},
 						},
 					},

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Game;
+using static Game;
 
 /// <summary>
 /// Panel entry for one building input. Exactly one requirement kind is set per activation;

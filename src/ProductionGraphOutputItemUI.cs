@@ -1,7 +1,7 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using Game;
+using static Game;
 
 /// <summary>
 /// Output entry showing a product's daily rate or the blessing bonus.

@@ -47,7 +47,7 @@ public class ProductionInfoGraphInputItemUI : BaseMonoBehaviour {
                     rateLbl.text = productionDataInfo.GetInputDisplayRate(productionRequirement.itemTypeId).ToString("0.0") + I2.Loc.LocalizationManager.GetTranslation("PerDayShort");
                 }
                 return;
-            } else if (productionRequirement.itemCategory != Item.Category.NONE) {
+            } else if (productionRequirement.itemCategory != Item.Category._NONE) {
                 rateGrp.SetActive(true);
 
                 rateItemIconImg.sprite = IconManager.instance.GetSpriteIcon(productionRequirement.itemCategory);
@@ -85,7 +85,7 @@ public class ProductionInfoGraphInputItemUI : BaseMonoBehaviour {
 
             if (fuelRequirement.itemTypeId != ItemID._NONE) {
                 rateItemIconImg.sprite = IconManager.instance.GetSpriteIcon(fuelRequirement.itemTypeId);
-            } else if (fuelRequirement.itemCategory != Item.Category.NONE) {
+            } else if (fuelRequirement.itemCategory != Item.Category._NONE) {
                 rateItemIconImg.sprite = IconManager.instance.GetSpriteIcon(fuelRequirement.itemCategory);
             }
             // "0.0" gives one decimal, e.g. 2.5 plus the localized per-day suffix.

@@ -30,7 +30,7 @@ public class ProductionItemUI : BaseMonoBehaviour {
         if (itemRequirement.itemTypeId != ItemID._NONE) {
             this.Init(itemRequirement.itemTypeId, itemRequirement.amount);
             return;
-        } else if (itemRequirement.itemCategory != Item.Category.NONE) {
+        } else if (itemRequirement.itemCategory != Item.Category._NONE) {
             this.Init(itemRequirement.itemCategory, itemRequirement.amount);
             return;
         } else if (itemRequirement.animalTypeId != AnimalID._NONE) {

@@ -5,17 +5,11 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
-using Pathfinding;
 using BestHTTP;
-using Rewired;
-using Unity.Collections;
-using GalaxyCSharp;
 using MiroRix.Network;
 using MiroRix.UI;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Steamworks;
-using Kamgam.SimpleTextureCombiner;
 
 /// <summary>
 /// Local player profile. A single instance lives in me, built by LoadLocalPlayerCo. It is saved as
@@ -486,7 +480,7 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
 				continue;
 			}
 
-			CoreScenario scenario = ResourceSingleton<ScenarioManager>.Instance.GetCoreScenario(economicScenarioId);
+			ScenarioGame scenario = ResourceSingleton<ScenarioManager>.Instance.GetCoreScenario(economicScenarioId);
 			VictoryMedalType victoryMedal = scenario.scenarioData.GetVictoryMedalType(ScenarioDifficulty.NORMAL, bestTime);
 			Debug.Log("--myTime:" + bestTime.ToString() + ", scenario:" + economicScenarioId.ToString() + ", medal:" + victoryMedal.ToString());
 			if (victoryMedal != VictoryMedalType.GOLD)
@@ -793,10 +787,10 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
 			Dictionary<ScenarioDifficulty, int> bestTimeDict;
 			if (bestTimesDict.TryGetValue(scenarioId, out bestTimeDict))
             {
-				int bestTime_veryEasy;
-				if (SteamUserStats.GetStat("SCENARIO_" + ((int)scenarioId).ToString() + "_" + ((int)ScenarioDifficulty.VERY_EASY).ToString(), out bestTime_veryEasy))
+				int bestTime_casual;
+				if (SteamUserStats.GetStat("SCENARIO_" + ((int)scenarioId).ToString() + "_" + ((int)ScenarioDifficulty.CASUAL).ToString(), out bestTime_casual))
                 {
-					bestTimeDict[ScenarioDifficulty.VERY_EASY] = bestTime_veryEasy;
+					bestTimeDict[ScenarioDifficulty.CASUAL] = bestTime_casual;
 				}
 
 				int bestTime_normal;
@@ -2337,7 +2331,7 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
         {
 			return true;
 		}
-		if (modEntry.type == ModEntry.Type.MapWorkshop)
+		if (modEntry.type == ModEntry.Type.Workshop)
 		{
 			uid = ModEntry.GetScenarioDataUniqueId(modEntry.id, ModEntry.Type.MapEmbedded);
 		}
@@ -2347,7 +2341,7 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
 	public void ToggleLastSelectedCreateMapMod(ModEntry modEntry, bool isActive)
 	{
 		string uid = modEntry.GetUniqueId();
-		if (modEntry.type == ModEntry.Type.MapWorkshop)
+		if (modEntry.type == ModEntry.Type.Workshop)
 		{
 			if (!isActive)
             {
@@ -2398,7 +2392,7 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
 		{
 			return true;
 		}
-		if (modEntry.type == ModEntry.Type.MapWorkshop)
+		if (modEntry.type == ModEntry.Type.Workshop)
 		{
 			uid = ModEntry.GetScenarioDataUniqueId(modEntry.id, modEntry.type);
 		}
@@ -2408,7 +2402,7 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
 	public void ToggleLastSelectedMultiplayerMod(ModEntry modEntry, bool isActive)
 	{
 		string uid = modEntry.GetUniqueId();
-		if (modEntry.type == ModEntry.Type.MapWorkshop)
+		if (modEntry.type == ModEntry.Type.Workshop)
 		{
 			if (!isActive)
 			{

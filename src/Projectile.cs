@@ -1,4 +1,3 @@
-using NetworkLib;
 
 /// <summary>
 /// A shot fired from one building that damages a target building on arrival and is then destroyed.

@@ -38,13 +38,13 @@ public class RemoveBuildingImportRuleUserCommand  : UserCommand
             return;
         }
 
-        // Unset checks for null storage, but the explicit cases assume the chosen storage exists
+        // Default checks for null storage, but the explicit cases assume the chosen storage exists
         // on the source building.
         switch (this.storageType)
         {
-            // Unset picks temporary storage first and falls back to incoming storage, matching the
+            // Default picks temporary storage first and falls back to incoming storage, matching the
             // export command.
-            case EntityStorageData.StorageType.Unset:
+            case EntityStorageData.StorageType.Default:
             {
                 if (sourceBuilding.temporaryStorageData != null)
                 {
@@ -95,7 +95,7 @@ public class RemoveBuildingImportRuleUserCommand  : UserCommand
         // Any case added here must also be added to Prepare and Process.
         switch (this.storageType)
         {
-            case EntityStorageData.StorageType.Unset:
+            case EntityStorageData.StorageType.Default:
             {
                 if (sourceBuilding.temporaryStorageData != null)
                 {
@@ -140,7 +140,7 @@ public class RemoveBuildingImportRuleUserCommand  : UserCommand
         // Storage types without a case leave the rules untouched but still report success.
         switch (this.storageType)
         {
-            case EntityStorageData.StorageType.Unset:
+            case EntityStorageData.StorageType.Default:
             {
                 if (sourceBuilding.temporaryStorageData != null)
                 {

@@ -241,7 +241,7 @@ public class Requirement : ISerialisable
 		}
 		case Requirement.Type.Fish:
 		{
-			TileLayer topWaterLayer = floorTileLayer.parentTile.GetTopWaterLayer();
+			FloorTileLayer topWaterLayer = floorTileLayer.parentTile.GetTopWaterLayer();
 			if (topWaterLayer.HasEnvironmentOccupier(EntityInfo.Type.WATER_CONTENT))
 			{
 				return true;

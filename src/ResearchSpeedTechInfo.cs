@@ -66,7 +66,7 @@ public class ResearchSpeedTechInfo : TechInfo
 				new Requirement()
 				{
 					type = Requirement.Type.Tech_Researched,
-					targetId = TechID.RESEARCH_SPEED_1
+					targetId = (int)TechID.RESEARCH_SPEED_1
 				}
 			},
 			costs = new List<Cost>()
@@ -103,7 +103,7 @@ public class ResearchSpeedTechInfo : TechInfo
 				new Requirement()
 				{
 					type = Requirement.Type.Tech_Researched,
-					targetId = TechID.RESEARCH_SPEED_2
+					targetId = (int)TechID.RESEARCH_SPEED_2
 				}
 			},
 			costs = new List<Cost>()

@@ -52,7 +52,7 @@ public class ResidenceInfo : BuildingInfo
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 			{
 				{
-					Age.ONE, new List<EntityDataComponentInfo>
+					Age.LEVEL_1, new List<EntityDataComponentInfo>
 					{
 						new BuildingConstructionDataInfo
 						{
@@ -90,7 +90,7 @@ public class ResidenceInfo : BuildingInfo
 					}
 				},
 				{
-				Age.TWO, new List<EntityDataComponentInfo>
+				Age.LEVEL_2, new List<EntityDataComponentInfo>
 					{
 						new BuildingConstructionDataInfo
 						{
@@ -134,7 +134,7 @@ public class ResidenceInfo : BuildingInfo
 					}
 				},
 				{
-				Age.THREE, new List<EntityDataComponentInfo>
+				Age.LEVEL_3, new List<EntityDataComponentInfo>
 					{
 						new BuildingConstructionDataInfo
 						{

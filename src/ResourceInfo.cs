@@ -1,5 +1,3 @@
-using Welremex;
-using Newtonsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;
 

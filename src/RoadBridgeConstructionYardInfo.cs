@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Game;
+using static Game;
 
 /// <summary>
 /// Registers the road and bridge depot, a 2x2 footprint whose east base tile (1, 0) is impassable.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BIMOps;
 using UnityEngine;
 
 // Token: 0x02000566 RID: 1382
@@ -544,42 +543,42 @@ public class RouteOverlayRender : BaseMonoBehaviour
 		switch (neighbourStatus)
 		{
 		case FloorTileLayer.NeighbourStatus.STRAIGHT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourStraight : TerrainOverlayId.RouteStraight);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStraight : TerrainOverlayId.RouteStraight);
 			break;
 		case FloorTileLayer.NeighbourStatus.START:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourStart : TerrainOverlayId.RouteStart);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStartEnd : TerrainOverlayId.RouteStart);
 			break;
 		case FloorTileLayer.NeighbourStatus.END:
 			// For harbour routes, END reuses the start piece and START_DIAG reuses the end-diag
 			// piece, so in harbour colours a start and its end look the same.
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourStart : TerrainOverlayId.RouteEnd);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStartEnd : TerrainOverlayId.RouteEnd);
 			break;
 		case FloorTileLayer.NeighbourStatus.END_DIAG:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourEndDiag : TerrainOverlayId.RouteEndDiag);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStartEndDiag : TerrainOverlayId.RouteEndDiag);
 			break;
 		case FloorTileLayer.NeighbourStatus.START_DIAG:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourEndDiag : TerrainOverlayId.RouteStartDiag);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStartEndDiag : TerrainOverlayId.RouteStartDiag);
 			break;
 		case FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourStraightDiag : TerrainOverlayId.RouteStraightDiag);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirDiag : TerrainOverlayId.RouteDiag);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourTStraightDiag45Right : TerrainOverlayId.RouteTStraightDiag45Right);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnStraight45DiagRight : TerrainOverlayId.RouteTurnStraight45DiagRight);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourTStraightDiag45Left : TerrainOverlayId.RouteTStraightDiag45Left);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnStraight45DiagLeft : TerrainOverlayId.RouteTurnStraight45DiagLeft);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourTDiagStraight45Left : TerrainOverlayId.RouteTDiagStraight45Left);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnDiagStraight45Left : TerrainOverlayId.RouteTurnDiagStraight45Left);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourTDiagStraight45Right : TerrainOverlayId.RouteTDiagStraight45Right);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnDiagStraight45Right : TerrainOverlayId.RouteTurnDiagStraight45Right);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourTStraightStraight90Right : TerrainOverlayId.RouteTStraightStraight90Right);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnStraightStraight90Right : TerrainOverlayId.RouteTurnStraightStraight90Right);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteHarbourTStraightStraight90Left : TerrainOverlayId.RouteTStraightStraight90Left);
+			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnStraightStraight90Left : TerrainOverlayId.RouteTurnStraightStraight90Left);
 			break;
 		case FloorTileLayer.NeighbourStatus.CORNER_DIAG:
 			// CORNER_DIAG has no harbour variant.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BIMOps;
 using UnityEngine;
 
 // Token: 0x02000578 RID: 1400

@@ -935,7 +935,7 @@ public class RoutePathfinder {
                             }
                             // These four demand kinds are offered even when the destination's
                             // incoming storage is full. All other kinds skip a full destination.
-                            if(itemDemand.sourceType != ItemDemandBase.SourceType.Storage && itemDemand.sourceType != ItemDemandBase.SourceType.Item_Sourcing && itemDemand.sourceType != ItemDemandBase.SourceType.Upgrade && itemDemand.sourceType != ItemDemandBase.SourceType.Expedition && buildingTypeIdE.incomingStorageData != null && buildingTypeIdE.incomingStorageData.IsFull()) {
+                            if(itemDemand.sourceType != ItemDemandBase.SourceType.Storage && itemDemand.sourceType != ItemDemandBase.SourceType.Team_Storage && itemDemand.sourceType != ItemDemandBase.SourceType.Upgrade && itemDemand.sourceType != ItemDemandBase.SourceType.Expedition && buildingTypeIdE.incomingStorageData != null && buildingTypeIdE.incomingStorageData.IsFull()) {
                                 continue;
                             }
                             RoutePathfinderResult result = GetResult();
@@ -1024,7 +1024,7 @@ public class RoutePathfinder {
                                     continue;
                                 }
                             }
-                            if(itemDemand.sourceType != ItemDemandBase.SourceType.Storage && itemDemand.sourceType != ItemDemandBase.SourceType.Item_Sourcing && itemDemand.sourceType != ItemDemandBase.SourceType.Upgrade && itemDemand.sourceType != ItemDemandBase.SourceType.Expedition && buildingTypeIdE.incomingStorageData != null && buildingTypeIdE.incomingStorageData.IsFull()) {
+                            if(itemDemand.sourceType != ItemDemandBase.SourceType.Storage && itemDemand.sourceType != ItemDemandBase.SourceType.Team_Storage && itemDemand.sourceType != ItemDemandBase.SourceType.Upgrade && itemDemand.sourceType != ItemDemandBase.SourceType.Expedition && buildingTypeIdE.incomingStorageData != null && buildingTypeIdE.incomingStorageData.IsFull()) {
                                 continue;
                             }
                             RoutePathfinderResult result = GetResult();
@@ -1138,7 +1138,7 @@ public class RoutePathfinder {
                                     continue;
                                 }
                             }
-                            if(itemDemand.sourceType != ItemDemandBase.SourceType.Storage && itemDemand.sourceType != ItemDemandBase.SourceType.Item_Sourcing && itemDemand.sourceType != ItemDemandBase.SourceType.Upgrade && itemDemand.sourceType != ItemDemandBase.SourceType.Expedition && buildingTypeIdE.incomingStorageData != null && buildingTypeIdE.incomingStorageData.IsFull()) {
+                            if(itemDemand.sourceType != ItemDemandBase.SourceType.Storage && itemDemand.sourceType != ItemDemandBase.SourceType.Team_Storage && itemDemand.sourceType != ItemDemandBase.SourceType.Upgrade && itemDemand.sourceType != ItemDemandBase.SourceType.Expedition && buildingTypeIdE.incomingStorageData != null && buildingTypeIdE.incomingStorageData.IsFull()) {
                                 continue;
                             }
                             RoutePathfinderResult result = GetResult();

@@ -89,8 +89,8 @@ public class RunestoneRender : FloraRender
         {
             switch (entityEvent.type)
             {
-                case EntityEvent.Type.RunestoneControlledPlayerChange:
-                case EntityEvent.Type.RunestoneControlledStatusChange:
+                case EntityEvent.Type.RunestoneControlled:
+                case EntityEvent.Type.RunestoneUncontrolled:
                     {
                         UpdateAll();
 

@@ -232,17 +232,17 @@ public class SaveGameManager : ResourceSingleton<SaveGameManager>
         && Game.instance.scenarioData.scenarioId != ScenarioID._WORK_IN_PROGRESS
         && Game.instance.scenarioData.scenarioId != ScenarioID._RANDOM)
     {
-      // Scenario ids are split by range: below _FIRST_DLCSCENARIO is Core, then DLC, then
-      // CoopCampaign up to _FIRST_FRONTIER; anything from there on falls back to Core.
-      if (Game.instance.scenarioData.scenarioId < ScenarioID._FIRST_DLCSCENARIO)
+      // Scenario ids are split by range: below SCENARIO_DLC1_A is Core, then DLC, then
+      // CoopCampaign up to SCENARIO_MP_A; anything from there on falls back to Core.
+      if (Game.instance.scenarioData.scenarioId < ScenarioID.SCENARIO_DLC1_A)
       {
         gameType = SaveGameMeta.GameType.Core;
       }
-      else if (Game.instance.scenarioData.scenarioId < ScenarioID._FIRST_MPSCENARIO)
+      else if (Game.instance.scenarioData.scenarioId < ScenarioID.SCENARIO_MPCOOP1_A)
       {
         gameType = SaveGameMeta.GameType.DLC;
       }
-      else if (Game.instance.scenarioData.scenarioId < ScenarioID._FIRST_FRONTIER)
+      else if (Game.instance.scenarioData.scenarioId < ScenarioID.SCENARIO_MP_A)
       {
         gameType = SaveGameMeta.GameType.CoopCampaign;
       }

@@ -3,8 +3,6 @@ using MiroRix.UI;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using MiroRix.Runtime;
-using Rewired;
 using I2.Loc;
 
 /// <summary>

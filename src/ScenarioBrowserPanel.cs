@@ -525,25 +525,25 @@ public class ScenarioBrowserPanel : MonoBehaviour {
 
     public void ClickPlay() {
         if (onPlayScenario != null) {
-            onPlayScenario(scenarioDetails, ScenarioDifficulty.Casual);
+            onPlayScenario(scenarioDetails, ScenarioDifficulty.CASUAL);
         }
     }
 
     public void ClickPlayCasual() {
         if (onPlayScenario != null) {
-            onPlayScenario(scenarioDetails, ScenarioDifficulty.Casual);
+            onPlayScenario(scenarioDetails, ScenarioDifficulty.CASUAL);
         }
     }
 
     public void ClickPlayNormal() {
         if (onPlayScenario != null) {
-            onPlayScenario(scenarioDetails, ScenarioDifficulty.Normal);
+            onPlayScenario(scenarioDetails, ScenarioDifficulty.NORMAL);
         }
     }
 
     public void ClickPlayHard() {
         if (onPlayScenario != null) {
-            onPlayScenario(scenarioDetails, ScenarioDifficulty.Hard);
+            onPlayScenario(scenarioDetails, ScenarioDifficulty.HARD);
         }
     }
 

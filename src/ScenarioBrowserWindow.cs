@@ -652,13 +652,13 @@ public class ScenarioBrowserWindow : ProjectRomeWindow
       Debug.LogFormat("scenario.scenarioData: {0}", addressablesScenario.scenarioData);
       Debug.LogFormat("scenario.scenarioData.players: {0}", addressablesScenario.scenarioData.players.PrintList());
       multiplayerGameSettings.ProcessScenarioPlayers(addressablesScenario.scenarioData);
-      multiplayerGameSettings.fogOfWar                    = addressablesScenario.scenarioData.isTerritoryEnabled ? GameSettingFogOfWar.Enabled : GameSettingFogOfWar.Disabled;
+      multiplayerGameSettings.fogOfWar                    = addressablesScenario.scenarioData.isTerritoryEnabled ? GameSettingFogOfWar.ON : GameSettingFogOfWar.OFF;
       multiplayerGameSettings.timeLimitInMonths           = addressablesScenario.scenarioData.timeLimitInMonths;
       // Victory groups are rebuilt from scratch on each host, so conditions from an earlier game
       // don't carry over.
       multiplayerGameSettings.victoryConditionGroups.Clear();
       // Copy victory conditions for normal mode
-      if (addressablesScenario.scenarioData.victoryConditionsDict.TryGetValue(ScenarioDifficulty.Normal, out var victoryConditionInfoList))
+      if (addressablesScenario.scenarioData.victoryConditionsDict.TryGetValue(ScenarioDifficulty.NORMAL, out var victoryConditionInfoList))
       {
         multiplayerGameSettings.victoryConditionGroups.Add(new ScenarioVictoryConditionGroup());
         foreach (var victoryConditionInfo in victoryConditionInfoList)

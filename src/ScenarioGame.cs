@@ -119,9 +119,9 @@ public class ScenarioGame : ISerialisable
 
 		// Victory conditions come from Normal difficulty only; with no Normal entry they are left
 		// empty.
-		if (scenarioData.victoryConditionsDict.ContainsKey(ScenarioDifficulty.Normal))
+		if (scenarioData.victoryConditionsDict.ContainsKey(ScenarioDifficulty.NORMAL))
 		{
-			metadata.victoryConditions = scenarioData.victoryConditionsDict[ScenarioDifficulty.Normal];
+			metadata.victoryConditions = scenarioData.victoryConditionsDict[ScenarioDifficulty.NORMAL];
 			// Condition descriptions are stored only when mods are required.
 			if (scenarioData.requiredModIds.Count > 0)
 			{

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json.Schema;
-using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using TMPro;
 using System;
@@ -303,7 +302,7 @@ public class ScenarioManagerWindow : ProjectRomeWindow {
                 multiplayerGameSettings.scenarioName = loadScenarioGame.title;
                 Debug.LogFormat("%%% param.multiplayerGameSettings.scenarioName: {0}", multiplayerGameSettings.scenarioName);
 
-                multiplayerGameSettings.fogOfWar = loadScenarioGame.scenarioData.isFogOfWarEnabled == true ? GameSettingFogOfWar.On : GameSettingFogOfWar.Off;
+                multiplayerGameSettings.fogOfWar = loadScenarioGame.scenarioData.isFogOfWarEnabled == true ? GameSettingFogOfWar.ON : GameSettingFogOfWar.OFF;
                 multiplayerGameSettings.ProcessScenarioPlayers(loadScenarioGame.scenarioData);
 
                 Debug.LogFormat("%%% param.multiplayerGameSettings.teamSpecs: {0}", multiplayerGameSettings.teamSpecs.Count);

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using DG.Tweening;
 
 /// <summary>
 /// Map-editor marker tinted in its player's colour that draws the footprint and starting territory

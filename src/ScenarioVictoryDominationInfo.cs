@@ -33,7 +33,7 @@ public class ScenarioVictoryDominationInfo : ScenarioVictoryConditionInfo
         List<Player> otherPlayers = Game.instance.playerManager.GetOtherPlayers(player);
         for (int i = otherPlayers.Count - 1; i >= 0; i--)
         {
-            if (otherPlayers[i].gameplayState == Player.GameplayState.Playing)
+            if (otherPlayers[i].gameplayState == Player.GameplayState.Active)
             {
                 return false;
             }
@@ -47,7 +47,7 @@ public class ScenarioVictoryDominationInfo : ScenarioVictoryConditionInfo
         // state.
         foreach (Team otherTeam in Game.instance.playerManager.teams)
         {
-            if (otherTeam != team && otherTeam.gameplayState == Player.GameplayState.Playing)
+            if (otherTeam != team && otherTeam.gameplayState == Player.GameplayState.Active)
             {
                 return false;
             }

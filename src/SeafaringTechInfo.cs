@@ -31,7 +31,7 @@ public class SeafaringTechInfo : TechInfo
 				new Requirement()
 				{
 					type = Requirement.Type.Tech_Researched,
-					targetId = TechID.OPTICS
+					targetId = (int)TechID.OPTICS
 				}
 			},
 			costs = new List<Cost>()
@@ -66,7 +66,7 @@ public class SeafaringTechInfo : TechInfo
 				new Requirement()
 				{
 					type = Requirement.Type.Tech_Researched,
-					targetId = TechID.BOAT_BUILDING_1
+					targetId = (int)TechID.BOAT_BUILDING_1
 				}
 			},
 			costs = new List<Cost>()

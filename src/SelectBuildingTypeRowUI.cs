@@ -21,9 +21,9 @@ public class SelectBuildingTypeRowUI : AssetPoolItem
     {
         this.buildingAge = buildingAge;
 
-        // An age of _NONE has no icon of its own, so the prehistoric icon is used. The age label
+        // An age of _NONE has no icon of its own, so the level 1 icon is used. The age label
         // is hidden in that case.
-        iconImg.sprite = IconManager.instance.GetSpriteIcon(buildingAge.buildingTypeId, buildingAge.age == Age._NONE ? Age.PREHISTORIC : buildingAge.age);
+        iconImg.sprite = IconManager.instance.GetSpriteIcon(buildingAge.buildingTypeId, buildingAge.age == Age._NONE ? Age.LEVEL_1 : buildingAge.age);
         nameLbl.text = buildingAge.buildingTypeId.ToName();
         ageLbl.gameObject.SetActive(buildingAge.age != Age._NONE);
         ageLbl.text = ltext.FormatString("({0})", buildingAge.age.ToName());

@@ -124,7 +124,7 @@ public class SmallTradeTerminalInfo : BuildingInfo
     ageInfo.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
     {
       {
-        Age.I,
+        Age.LEVEL_1,
         new List<EntityDataComponentInfo>()
         {
           (EntityDataComponentInfo) new BuildingConstructionDataInfo()

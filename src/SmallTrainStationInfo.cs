@@ -129,7 +129,7 @@ public class SmallTrainStationInfo : BuildingInfo
     ageInfo.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
     {
       {
-        Age.I,
+        Age.LEVEL_1,
         new List<EntityDataComponentInfo>()
         {
           (EntityDataComponentInfo) new BuildingConstructionDataInfo()

@@ -1,10 +1,5 @@
 using System.Collections.Generic;
 
-using Game.Buildings;
-using Game.Constants;
-using Game.Data;
-using Game.Databyte;
-using Game.Maps;
 
 using UnityEngine;
 
@@ -86,7 +81,7 @@ public class StorehouseLargeInfo : BuildingInfo
 								// Cannot be built until the Bricklaying tech is researched; the
 								// small storehouse has no such requirement.
 								type = Requirement.Type.Tech_Researched,
-								targetId = TechID.Bricklaying,
+								targetId = (int)TechID.BRICKWORK_1,
 							},
 						},
 					},

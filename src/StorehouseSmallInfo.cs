@@ -1,10 +1,5 @@
 using System.Collections.Generic;
 
-using Game.Buildings;
-using Game.Constants;
-using Game.Data;
-using Game.Databyte;
-using Game.Maps;
 
 using UnityEngine;
 

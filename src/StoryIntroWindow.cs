@@ -1,4 +1,3 @@
-using MiroRix;
 using MiroRix.UI;
 using System.Collections;
 using TMPro;

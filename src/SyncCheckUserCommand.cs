@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Replay-only desync probe: recorded unit positions and item storage ticks are compared against

@@ -1,10 +1,5 @@
 using System.Collections.Generic;
 
-using Game.Buildings;
-using Game.Constants;
-using Game.Data;
-using Game.Databyte;
-using Game.Maps;
 
 using UnityEngine;
 
@@ -75,7 +70,7 @@ public class TanneryInfo : BuildingInfo
 							new Requirement()
 							{
 								type = Requirement.Type.Tech_Researched,
-								targetId = TechID.Bricklaying,
+								targetId = (int)TechID.BRICKWORK_1,
 							},
 						},
 					},

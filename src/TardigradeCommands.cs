@@ -12,7 +12,7 @@ public class ChangeAlliedTradeTerminalContributionRuleAmountUserCommand : UserCo
 	int changeAmount;
 	
 	
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeAlliedTradeTerminalContributionRuleAmount; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Allied_Trade_Terminal_Contribution_Rule_Amount; set { } }
 	
 
 	public ChangeAlliedTradeTerminalContributionRuleAmountUserCommand() {}
@@ -79,7 +79,7 @@ public class ChangeAlliedTradeTerminalWithdrawalOrderAmountUserCommand : UserCom
 	int changeAmount;
 	
 	
-	public override byte byteTypeId { get => (byte)UserCommandId.ChangeAlliedTradeTerminalWithdrawalOrderAmount; set { } }
+	public override byte byteTypeId { get => (byte)UserCommand.Type.Change_Allied_Trade_Terminal_Withdrawal_Order_Amount; set { } }
 	
 
 	public ChangeAlliedTradeTerminalWithdrawalOrderAmountUserCommand() {}

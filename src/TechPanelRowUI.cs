@@ -60,7 +60,7 @@ public class TechPanelRowUI : AssetPoolItem {
         for(int i = 0; i < techInfo.costs.Count; i++) {
             Cost cost = techInfo.costs[i];
             // Only item costs are listed among the items needed.
-            if(cost.type == Cost.Type.Item) {
+            if(cost.type == Cost.Type.ITEM) {
                 if(itemsNeeded.Length > 0) {
                     itemsNeeded += ", ";
                 }

@@ -189,7 +189,7 @@ public class TerrainGen1 : TerrainGen {
             int shoreMin = 0;
 
             switch (settings.waterAmountType) {
-                case MapGenerationSettings.WaterAmountType.None:
+                case MapGenerationSettings.WaterAmountType.Lots:
                     shoreMin = 10;
                     break;
                 case MapGenerationSettings.WaterAmountType.Little:
@@ -972,7 +972,7 @@ public class TerrainGen1 : TerrainGen {
                                             TerrainGenTileData oTileData = tileDatas[oCoord.x, oCoord.y];
 
                                             if (oTileData.occupiers != null && oTileData.occupiers.Count > 0 &&
-                                                oTileData.occupiers[0] is TerrainGenOccupierNaturalResource && ((TerrainGenOccupierNaturalResource) oTileData.occupiers[0]).naturalResourceTypeId == NaturalResourceID.ROCK) {
+                                                oTileData.occupiers[0] is TerrainGenOccupierNaturalResource && ((TerrainGenOccupierNaturalResource) oTileData.occupiers[0]).naturalResourceTypeId == NaturalResourceID.STONE) {
                                                 isGood = false;
 
                                                 break;
@@ -1313,7 +1313,7 @@ public class TerrainGen1 : TerrainGen {
     private bool ProcessLandMassLandGroups() {
         // Land groups are processed only for the None and Some water settings. The method always
         // returns true.
-        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some) {
+        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some) {
             foreach (TerrainGenLandMass landMass in landMasses) {
                 landMass.ProcessLandGroups(width, tileDatas);
             }
@@ -1347,4 +1347,7 @@ public class TerrainGen1 : TerrainGen {
     private MapGenerationSettings settings;
 
     private XXHash xxHash;
+
+    public void PostGenerate(Game game) {
+    }
 }

@@ -232,11 +232,11 @@ public class TerrainGen10 : TerrainGen
 			int num3 = 0;
 			switch (settings.waterAmountType)
 			{
-			case MapGenerationSettings.WaterAmountType.None:
+			case MapGenerationSettings.WaterAmountType.Little:
 				num3 = 10;
 				break;
 			case MapGenerationSettings.WaterAmountType.Some:
-			case MapGenerationSettings.WaterAmountType.Plenty:
+			case MapGenerationSettings.WaterAmountType.Lots:
 				num3 = 50;
 				break;
 			}
@@ -1361,7 +1361,7 @@ public class TerrainGen10 : TerrainGen
 	{
 		// Land groups are processed only for the None and Some water settings. Plenty keeps the
 		// raw islands.
-		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
 		{
 			foreach (TerrainGenLandMass landMass in landMasses)
 			{

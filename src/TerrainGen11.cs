@@ -229,7 +229,7 @@ public class TerrainGen11 : TerrainGen
         foreach (TerrainGenLandMass landMass in landMasses) {
             int shoreTileThreshold = 0;
             switch (settings.waterAmountType) {
-                case MapGenerationSettings.WaterAmountType.None:
+                case MapGenerationSettings.WaterAmountType.Little:
                     shoreTileThreshold = 10;
                     break;
                 case MapGenerationSettings.WaterAmountType.Some:
@@ -238,7 +238,7 @@ public class TerrainGen11 : TerrainGen
                     break;
             }
             // Only coastlines longer than the threshold get coastal mountains and fish. The
-            // threshold is 10 shore tiles when water is None and 50 otherwise.
+            // threshold is 10 shore tiles when water is Little and 50 otherwise.
             if (landMass.shoreTiles.Count > shoreTileThreshold) {
                 // Shore length sets the scale of the mountain and gap runs. For example, 200 shore
                 // tiles gives 5, which is the cap, and any coast shorter than 60 gives the minimum
@@ -1158,9 +1158,9 @@ public class TerrainGen11 : TerrainGen
 
     void GenerateStartingLocations ()
     {
-        // Starting spots are made only in Normal mode. Other modes leave settings.players as it
+        // Starting spots are made only in game mode. Other modes leave settings.players as it
         // was.
-        if (gameMode != Game.Mode.Normal) {
+        if (gameMode != Game.Mode.GAME) {
             return;
         }
 
@@ -1418,7 +1418,7 @@ public class TerrainGen11 : TerrainGen
     {
         // Land groups are processed only for None or Some water. Lots leaves the land masses as
         // they were generated.
-        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some) {
+        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some) {
             foreach (TerrainGenLandMass landMass in landMasses) {
                 landMass.ProcessLandGroups (width, tileDatas);
             }

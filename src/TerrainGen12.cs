@@ -1191,12 +1191,12 @@ public class TerrainGen12 : TerrainGen
     }
 
     /// <summary>
-    /// Host only. Finds one headquarters spot per player spec, or one spot if there are none, and
+    /// Game mode only. Finds one headquarters spot per player spec, or one spot if there are none, and
     /// clears the ground around it.
     /// </summary>
     private void GenerateStartingLocations()
     {  
-        if (gameMode != Game.Mode.Host) return;
+        if (gameMode != Game.Mode.GAME) return;
         // Footprint of the start marker widened by one tile on each side, which leaves room beside
         // the headquarters.
         List<BuildingBaseOffset> hqBuildingData = new List<BuildingBaseOffset>(UtilityID.Scenario_Player_Start_Marker.ToInfo().baseOffsets);
@@ -1528,7 +1528,7 @@ public class TerrainGen12 : TerrainGen
     private void ProcessLandMassLandGroups()
     {
         // Land regrouping only happens on maps with no water or little water.
-        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
         {
             foreach (TerrainGenLandMass landMass in landMasses)
             {
@@ -1587,7 +1587,7 @@ public class TerrainGen12 : TerrainGen
                                 if (mountainMineOccupier != null)
                                 {
                                     FloorIntVector2 rotation = mountainMineOccupier.rotation;
-                                    Vg.LogicReply createReply = Game.instance.IsValidFloraPosition(null, FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, floorTile, rotation);
+                                    EntityDeployResult createReply = Game.instance.IsValidFloraPosition(null, FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, floorTile, rotation);
                                     if (createReply.isSuccess)
                                     {
                                         // The mine is created with a fixed -3 z offset and the
@@ -1603,7 +1603,7 @@ public class TerrainGen12 : TerrainGen
                                     if (floraOccupier != null)
                                     {
                                         FloorIntVector2 rotation = FloorIntVector2.DEFAULT_ROTATION;
-                                        Vg.LogicReply createReply = Game.instance.IsValidFloraPosition(null, floraOccupier.floraTypeId, floorTile, rotation);
+                                        EntityDeployResult createReply = Game.instance.IsValidFloraPosition(null, floraOccupier.floraTypeId, floorTile, rotation);
                                         if (createReply.isSuccess)
                                         {
                                             Game.instance.CreateFlora(floraOccupier.floraTypeId, floorTile, rotation, new Vector3(floraOccupier.offsetX, floraOccupier.offsetY, floraOccupier.offsetZ), floraOccupier.subRotation, floraOccupier.scale, floraOccupier.color, 0.0f);

@@ -1572,7 +1572,7 @@ public class TerrainGen13 : TerrainGen
 	/// </summary>
 	private void GenerateStartingLocations()
 	{
-		if (gameMode != Game.Mode.DEFAULT)
+		if (gameMode != Game.Mode.GAME)
 		{
 			return;
 		}
@@ -1947,7 +1947,7 @@ public class TerrainGen13 : TerrainGen
 
 	private void ProcessLandMassLandGroups()
 	{
-		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None 
+		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little 
 		    || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
 		{
             foreach (TerrainGenLandMass lm in landMasses)

@@ -25,7 +25,7 @@ public class TerrainGen14 : TerrainGen
     private int currentLandMassId = 0;
     private int currentWaterMassId = 0;
 
-    private Game.Mode gameMode = Game.Mode.PLAY;
+    private Game.Mode gameMode = Game.Mode.GAME;
 
     private int width = 0;
     private int height = 0;
@@ -1601,7 +1601,7 @@ public class TerrainGen14 : TerrainGen
 
     private void GenerateStartingLocations()
     {
-        if (gameMode != Game.Mode.PLAY)
+        if (gameMode != Game.Mode.GAME)
         {
             return;
         }
@@ -1962,7 +1962,7 @@ public class TerrainGen14 : TerrainGen
     {
         // Land grouping runs only for the None and Some water amounts. Other water settings keep
         // the masses as the flood fill found them.
-        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
         {
             foreach (TerrainGenLandMass landMass in landMasses)
             {

@@ -1277,7 +1277,7 @@ public class TerrainGen15 : TerrainGen
 
 	private void GenerateStartingLocations()
 	{
-		if ( gameMode != Game.Mode.Pvp )
+		if ( gameMode != Game.Mode.GAME )
 		{
 			return;
 		}
@@ -1577,7 +1577,7 @@ public class TerrainGen15 : TerrainGen
 	/// </summary>
 	private void ProcessLandMassLandGroups()
 	{
-		if ( settings.waterAmountType == MapGenerationSettings.WaterAmountType.None ||
+		if ( settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little ||
 		settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some )
 		{
 			foreach ( TerrainGenLandMass landMass in landMasses )

@@ -1537,7 +1537,7 @@ public class TerrainGen16 : TerrainGen
 	/// </summary>
 	private void GenerateStartingLocations()
 	{
-		if (gameMode != Game.Mode.Normal)
+		if (gameMode != Game.Mode.GAME)
 		{
 			return;
 		}
@@ -1888,7 +1888,7 @@ public class TerrainGen16 : TerrainGen
 	private void ProcessLandMassLandGroups()
 	{
 		// Land-group processing runs only on maps with no water or some water.
-		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
 		{
 			foreach (TerrainGenLandMass landMass in landMasses)
 			{

@@ -1368,12 +1368,12 @@ public class TerrainGen17 : TerrainGen
     }
 
     /// <summary>
-    /// Picks one HQ site per player in Normal mode only, then strips occupiers around each site.
+    /// Picks one HQ site per player in game mode only, then strips occupiers around each site.
     /// With no player specs, one start is still made.
     /// </summary>
     private void GenerateStartingLocations()
     {
-        if (gameMode != Game.Mode.Normal)
+        if (gameMode != Game.Mode.GAME)
         {
             return;
         }
@@ -1690,7 +1690,7 @@ public class TerrainGen17 : TerrainGen
     private void ProcessLandMassLandGroups()
     {
         // Land groups are processed only on maps with no or some water.
-        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
         {
             foreach (var landMass in landMasses)
             {

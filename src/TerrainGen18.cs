@@ -1470,8 +1470,8 @@ public class TerrainGen18 : TerrainGen
 
     private void GenerateStartingLocations()
     {
-        // Start spots are only chosen when generating in Menu mode.
-        if (gameMode != Game.Mode.Menu)
+        // Start spots are only chosen when generating in game mode.
+        if (gameMode != Game.Mode.GAME)
         {
             return;
         }
@@ -1811,7 +1811,7 @@ public class TerrainGen18 : TerrainGen
     {
         // Land groups are processed only when the water amount is None or Some; every other water
         // setting returns early.
-        if (settings.waterAmountType != MapGenerationSettings.WaterAmountType.None && settings.waterAmountType != MapGenerationSettings.WaterAmountType.Some)
+        if (settings.waterAmountType != MapGenerationSettings.WaterAmountType.Little && settings.waterAmountType != MapGenerationSettings.WaterAmountType.Some)
         {
             return;
         }

@@ -1184,7 +1184,7 @@ public class TerrainGen19 : TerrainGen {
     }
 
     void GenerateStartingLocations() {
-        if (gameMode != Game.Mode.RunHq) {
+        if (gameMode != Game.Mode.GAME) {
             return;
         }
 
@@ -1453,7 +1453,7 @@ public class TerrainGen19 : TerrainGen {
 
     void ProcessLandMassLandGroups() {
         // Land groups are reprocessed only for the None and Some water settings.
-        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some) {
+        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some) {
             foreach (var landMass in landMasses) {
                 landMass.ProcessLandGroups(width, tileDatas);
             }

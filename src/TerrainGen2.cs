@@ -1448,4 +1448,7 @@ public class TerrainGen2 : TerrainGen {
             }
         }
     }
+
+    public void PostGenerate(Game game) {
+    }
 }

@@ -1267,8 +1267,6 @@ public class TerrainGen20 : TerrainGen
                     case BiomeId.Snow:
                         switch (settings.treeAmountType)
                         {
-                            case MapGenerationSettings.TreeAmountType.None:
-                                break;
                             case MapGenerationSettings.TreeAmountType.Few:
                                 sand = Mathf.FloorToInt(item.playableTiles.Count * 0.1f);
                                 break;
@@ -1285,8 +1283,6 @@ public class TerrainGen20 : TerrainGen
                     case BiomeId.Desert:
                         switch (settings.treeAmountType)
                         {
-                            case MapGenerationSettings.TreeAmountType.None:
-                                break;
                             case MapGenerationSettings.TreeAmountType.Few:
                                 sand = Mathf.FloorToInt(item.playableTiles.Count * 0.02f);
                                 break;
@@ -1563,12 +1559,12 @@ public class TerrainGen20 : TerrainGen
     }
 
     /// <summary>
-    /// Chooses a start spot and facing for each player in single player, preferring land masses
+    /// Chooses a start spot and facing for each player in game mode, preferring land masses
     /// with trees and stone and spots near a stone patch.
     /// </summary>
     private void GenerateStartingLocations()
     {
-        if (gameMode != Game.Mode.SinglePlayer)
+        if (gameMode != Game.Mode.GAME)
         {
             return;
         }
@@ -1740,13 +1736,13 @@ public class TerrainGen20 : TerrainGen
                                         {
                                             TerrainGenTileData forwardTileData = tileDatas[forwardCoord.x, forwardCoord.y];
 
-                                            // Spots with uranium at or next to the footprint are
+                                            // Spots with stone at or next to the footprint are
                                             // rejected.
                                             if (forwardTileData.occupiers != null && forwardTileData.occupiers.Count > 0)
                                             {
                                                 var first = forwardTileData.occupiers[0];
 
-                                                if (first is TerrainGenOccupierNaturalResource resource && resource.naturalResourceTypeId == NaturalResourceID.URANIUM)
+                                                if (first is TerrainGenOccupierNaturalResource resource && resource.naturalResourceTypeId == NaturalResourceID.STONE)
                                                 {
                                                     isValidPos = false;
                                                     break;
@@ -1924,7 +1920,7 @@ public class TerrainGen20 : TerrainGen
     /// </summary>
     private void ProcessLandMassLandGroups()
     {
-        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Large || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
         {
             foreach (var landMass in landMasses)
             {

@@ -950,10 +950,10 @@ public class TerrainGen3 : TerrainGen
 		}
 				
 		//Head quarters
-		if (gameMode == Game.Mode.Campaign) 
+		if (gameMode == Game.Mode.GAME) 
 		{
 			List <BuildingBaseOffset> offsets = CustomEnumExt.ToInfo (UtilityID.Scenario_Player_Start_Marker).baseOffsets;
-			// Campaign maps always get exactly one generated player start, replacing any players
+			// Game maps always get exactly one generated player start, replacing any players
 			// already in the settings.
 			settings.players.Clear ();
 
@@ -1341,5 +1341,9 @@ public class TerrainGen3 : TerrainGen
 				topLayer.SetOriginalHeights ();
 			}
 		}		
+	}
+
+	public void PostGenerate (Game game)
+	{
 	}
 }

@@ -165,7 +165,7 @@ public class TerrainGen4 : TerrainGen {
 			int threshold = 0;
 
 			switch (settings.waterAmountType) {
-				case MapGenerationSettings.WaterAmountType.None:
+				case MapGenerationSettings.WaterAmountType.Lots:
 					threshold = 10;
 					break;
 				case MapGenerationSettings.WaterAmountType.Some:
@@ -1347,7 +1347,7 @@ public class TerrainGen4 : TerrainGen {
 	{
 		// Land groups are processed only for the None and Some water settings. Little and Lots
 		// keep the masses from the first pass.
-		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
 		{
 			foreach (TerrainGenLandMass landMass in landMasses)
 			{
@@ -1379,7 +1379,7 @@ public class TerrainGen4 : TerrainGen {
 
 								TerrainGenOccupierNaturalResource occupierNaturalResource = terrainGenOccupier as TerrainGenOccupierNaturalResource;
 
-								Expression<FloorTileLayer, bool> exp;
+								EntityDeployResult exp;
 
 								NaturalResource naturalResourceReference = Game.instance.CreateNaturalResource(occupierNaturalResource.naturalResourceTypeId, tileLayer);
 
@@ -1446,5 +1446,8 @@ public class TerrainGen4 : TerrainGen {
 				tileLayer.SetOriginalHeights();
 			}
 		}
+	}
+
+	public void PostGenerate(Game game) {
 	}
 }

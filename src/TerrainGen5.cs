@@ -203,7 +203,7 @@ public class TerrainGen5 : TerrainGen
             int requiredShoreTilesAmount = 0;
             switch (settings.waterAmountType)
             {
-                case MapGenerationSettings.WaterAmountType.None:
+                case MapGenerationSettings.WaterAmountType.Lots:
                     {
                         requiredShoreTilesAmount = 10;
                         break;
@@ -1107,10 +1107,10 @@ public class TerrainGen5 : TerrainGen
             }
         }
         // place HQ for player 
-        if (gameMode == Game.Mode.LOCAL_HOTSEAT)
+        if (gameMode == Game.Mode.GAME)
         {
             List<BuildingBaseOffset> hqOffsets = CustomEnumExt.ToInfo(UtilityID.Scenario_Player_Start_Marker).baseOffsets;
-            // Only hotseat mode places a start position here. The loop places exactly one player,
+            // Only game mode places a start position here. The loop places exactly one player,
             // player 0.
             settings.players.Clear();
             for (int playerId = 0; playerId < 1; playerId++)
@@ -1408,7 +1408,7 @@ public class TerrainGen5 : TerrainGen
     private bool ProcessLandMassLandGroups()
     {
         // Land groups are processed only for the None and Some water settings.
-        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None
+        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little
             || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
         {
             foreach (var item in landMasses)
@@ -1505,5 +1505,9 @@ public class TerrainGen5 : TerrainGen
                 landTileLayer.SetOriginalHeights();
             }
         }
+    }
+
+    public void PostGenerate(Game game)
+    {
     }
 }

@@ -1,15 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static UnityExtensionLibrary.UnityExt;
 using static TerrainGen2;
 
 using static FloraInfo;
-using static GlobalBuildingLib;
 using Steamworks;
 using static MapGenerationSettings;
-using static GameConstants;
-using static FloorTilesPathfinder;
-using static FloorTilesPathfinder2;
 
 
 public class TerrainGen6 : TerrainGen
@@ -291,7 +286,7 @@ public class TerrainGen6 : TerrainGen
 
             switch (settings.waterAmountType)
             {
-                case WaterAmountType.None:
+                case WaterAmountType.Lots:
                     minShoreTilesForFish = 10;
                     break;
                 case WaterAmountType.Little:
@@ -1966,7 +1961,7 @@ public class TerrainGen6 : TerrainGen
     /// </summary>
     private bool ProcessLandMassLandGroups()
     {
-        if(settings.waterAmountType == WaterAmountType.None || settings.waterAmountType == WaterAmountType.Some)
+        if(settings.waterAmountType == WaterAmountType.Little || settings.waterAmountType == WaterAmountType.Some)
         {
             foreach (TerrainGenLandMass landMass in landMasses)
             {

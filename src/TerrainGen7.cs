@@ -994,8 +994,8 @@ public class TerrainGen7 : TerrainGen
 				}
 			}
 		}
-		// A start point is only chosen in local mode, and always for exactly one player.
-		if (gameMode == Game.Mode.Local)
+		// A start point is only chosen in game mode, and always for exactly one player.
+		if (gameMode == Game.Mode.GAME)
 		{
 			List<BuildingBaseOffset> baseOffsets2 = CustomEnumExt.ToInfo(UtilityID.Scenario_Player_Start_Marker).baseOffsets;
 			settings.players.Clear();
@@ -1273,7 +1273,7 @@ public class TerrainGen7 : TerrainGen
 	private bool ProcessLandMassLandGroups()
 	{
 		// Land groups are processed only for the None and Some water settings.
-		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.None || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
 		{
 			foreach (TerrainGenLandMass landMass in landMasses)
 			{
@@ -1361,5 +1361,9 @@ public class TerrainGen7 : TerrainGen
 				landLayer.SetOriginalHeights();
 			}
 		}
+	}
+
+	public void PostGenerate(Game game)
+	{
 	}
 }

@@ -1101,8 +1101,8 @@ public class TerrainGen8 : TerrainGen
 
 	private void GenerateStartingLocations()
 	{
-		// Start sites are only generated in Citadel mode, and for a single player.
-		if (this.gameMode != global::Game.Mode.Citadel)
+		// Start sites are only generated in game mode, and for a single player.
+		if (this.gameMode != global::Game.Mode.GAME)
 		{
 			return;
 		}
@@ -1234,7 +1234,7 @@ public class TerrainGen8 : TerrainGen
 										if (checkCoord.x >= 0 && checkCoord.y >= 0 && checkCoord.x < this.width && checkCoord.y < this.height)
 										{
 											TerrainGenTileData checkTile = this.tileDatas[checkCoord.x, checkCoord.y];
-											if (checkTile.occupiers != null && checkTile.occupiers.Count > 0 && checkTile.occupiers[0] is TerrainGenOccupierNaturalResource && ((TerrainGenOccupierNaturalResource)checkTile.occupiers[0]).naturalResourceTypeId == NaturalResourceID.NULL)
+											if (checkTile.occupiers != null && checkTile.occupiers.Count > 0 && checkTile.occupiers[0] is TerrainGenOccupierNaturalResource && ((TerrainGenOccupierNaturalResource)checkTile.occupiers[0]).naturalResourceTypeId == NaturalResourceID.STONE)
 											{
 												isValid = false;
 											}

@@ -268,11 +268,11 @@ public class TerrainGen9 : TerrainGen
 			// threshold stays 0 for any water amount that is not listed.
 			switch (settings.waterAmountType)
 			{
-				case MapGenerationSettings.WaterAmountType.Low:
+				case MapGenerationSettings.WaterAmountType.Little:
 					num9 = 10;
 					break;
-				case MapGenerationSettings.WaterAmountType.Medium:
-				case MapGenerationSettings.WaterAmountType.Plenty:
+				case MapGenerationSettings.WaterAmountType.Some:
+				case MapGenerationSettings.WaterAmountType.Lots:
 					num9 = 50;
 					break;
 			}
@@ -1477,7 +1477,7 @@ public class TerrainGen9 : TerrainGen
 	{
 		// Land groups are only processed for Low and Some water. After that, the land masses must
 		// be computed again.
-		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Low || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+		if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
 		{
 			foreach (TerrainGenLandMass landMass in this.landMasses)
 			{

@@ -1,4 +1,3 @@
-using MiroRix;
 using MiroRix.UI;
 using DarkTonic.MasterAudio;
 using System.Collections;

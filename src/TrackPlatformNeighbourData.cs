@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using ProjectM;
-using ProjectM.Server;
 
 public class TrackPlatformNeighbourData : EntityDataComponent
 {

@@ -1,4 +1,3 @@
-using TDTK;
 using UnityEngine;
 
 /// <summary>

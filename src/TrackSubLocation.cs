@@ -1,7 +1,5 @@
 using UnityEngine;
 using Newtonsoft.Json;
-using ProjectM;
-using ProjectM.Server;
 
 // save
 public class TrackSubLocation : ObjectCacheItem, ISerialisable

@@ -259,7 +259,7 @@ public class TradeTerminalShipRender : BaseMonoBehaviour
     {
         if (tradeTerminalData != null)
         {
-            if (tradeTerminalData.shipState == BuildingTradeTerminalData.ShipState.SHIP_INACTIVE)
+            if (tradeTerminalData.shipState == BuildingTradeTerminalData.ShipState.WAITING_FOR_SHIP)
             {
                 SetToWaiting();
             }
@@ -270,7 +270,7 @@ public class TradeTerminalShipRender : BaseMonoBehaviour
         }
         else if (alliedTradeTerminalData != null)
         {
-            if (alliedTradeTerminalData.shipState == BuildingAlliedTradeTerminalData.ShipState.SHIP_INACTIVE)
+            if (alliedTradeTerminalData.shipState == BuildingAlliedTradeTerminalData.ShipState.WAITING_FOR_SHIP)
             {
                 SetToWaiting();
             }

@@ -1,4 +1,3 @@
-using I2;
 using UnityEngine;
 using Newtonsoft.Json;
 using DarkTonic.MasterAudio;

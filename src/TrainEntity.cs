@@ -1,8 +1,6 @@
 using UnityEngine;
 using Newtonsoft.Json;
 using I2.Loc;
-using ProjectM;
-using ProjectM.Server;
 
 public class TrainEntity : Entity
 {

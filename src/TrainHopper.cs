@@ -1,7 +1,5 @@
 using UnityEngine;
 using Newtonsoft.Json;
-using ProjectM;
-using ProjectM.Server;
 
 public class TrainHopper : TrainEntity
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UMA;
 using UnityEngine;
 
 // Increment when you modify this class

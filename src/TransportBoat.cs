@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using BitBenderGames;
 using UnityEngine.Serialization;
 
-using FullSerializer;
 
-using CodeStage.AntiCheat.ObscuredTypes;
 
 [Serializable]
 public class TransportBoat : Boat

@@ -26,15 +26,15 @@ public class Tree : Flora {
    public override void OnPostDeserialise()
    {
       base.OnPostDeserialise();
-      // Influence is added on load and removed on destroy only in NORMAL mode; Plant adds it in
+      // Influence is added on load and removed on destroy only in GAME mode; Plant adds it in
       // any mode.
-      if (Game.instance.mode == GM.NORMAL)
+      if (Game.instance.mode == Game.Mode.GAME)
          OnAddForestryInfluence(true);
    }
 
    protected override void OnDestroy() {
       base.OnDestroy();
-      if (Game.instance.mode == GM.NORMAL)
+      if (Game.instance.mode == Game.Mode.GAME)
          OnAddForestryInfluence(false);
    }
 

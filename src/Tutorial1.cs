@@ -825,7 +825,7 @@ public class Tutorial1 : TutorialCreator
                             new Requirement
                             {
                                 type = Requirement.Type.Has_Constructed_Buildings,
-                                targetId = (int)BuildingID.Residence1,
+                                targetId = (int)BuildingID.Residence,
                                 amount = 1,
                             },
                         }
@@ -863,7 +863,7 @@ public class Tutorial1 : TutorialCreator
                             new Requirement
                             {
                                 type = Requirement.Type.Has_Buildings,
-                                targetId = (int)BuildingID.Well1,
+                                targetId = (int)BuildingID.Well,
                                 amount = 1,
                             },
                         }
@@ -1073,7 +1073,7 @@ public class Tutorial1 : TutorialCreator
                             new Requirement
                             {
                                 type = Requirement.Type.Has_Constructed_Buildings,
-                                targetId = (int)BuildingID.FishingHut1,
+                                targetId = (int)BuildingID.Fishing_Hut,
                                 amount = 1,
                             },
                         }
@@ -1214,7 +1214,7 @@ public class Tutorial1 : TutorialCreator
                             new Requirement
                             {
                                 type = Requirement.Type.Has_Constructed_Buildings,
-                                targetId = (int)BuildingID.Forestry1,
+                                targetId = (int)BuildingID.Forestry,
                                 amount = 1,
                             },
                         }
@@ -1294,7 +1294,7 @@ public class Tutorial1 : TutorialCreator
                             new Requirement
                             {
                                 type = Requirement.Type.Has_Constructed_Buildings,
-                                targetId = (int)BuildingID.SurfaceStoneMine,
+                                targetId = (int)BuildingID.Surface_Mine,
                                 amount = 1,
                             },
                         }
@@ -1342,7 +1342,7 @@ public class Tutorial1 : TutorialCreator
                             new Requirement
                             {
                                 type = Requirement.Type.Has_Constructed_Buildings,
-                                targetId = (int)BuildingID.Residence1,
+                                targetId = (int)BuildingID.Residence,
                                 amount = 3,
                             },
                         }
@@ -1367,7 +1367,7 @@ public class Tutorial1 : TutorialCreator
                             new Requirement
                             {
                                 type = Requirement.Type.Has_Constructed_Buildings,
-                                targetId = (int)BuildingID.FishingHut1,
+                                targetId = (int)BuildingID.Fishing_Hut,
                                 amount = 2,
                             },
                         }

@@ -269,7 +269,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
         var nextScenario = ResourceSingleton<ScenarioManager>.Instance.GetCoreScenario(tutScenarioId);
 
         if (nextScenario != null) {
-            CoreManager.instance.QuitGame(tutScenarioId, ScenarioDifficulty.Easy);
+            CoreManager.instance.QuitGame(tutScenarioId, ScenarioDifficulty.CASUAL);
         } else {
             CoreManager.instance.QuitGame(UnloadingGameWindow.Mode.ReturnToMainMenu);
         }
@@ -299,7 +299,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
 
         // Objective rows are drawn only in the first tutorial scenario. The rows are cleared
         // first, so other scenarios show none.
-        if (Game.instance.scenarioData.scenarioId != ScenarioID._TUTORIAL1) {
+        if (Game.instance.scenarioData.scenarioId != ScenarioID.SCENARIO_A) {
             return;
         }
 
@@ -471,7 +471,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
                 // entering BUILD input mode advances the step. The else-if chain makes sure only
                 // one step runs per frame, so a panel that is opened and used in the same frame
                 // still moves forward one step at a time.
-                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Close && !isPromptingBuild) {
+                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.None && !isPromptingBuild) {
                     GameUI.instance.constructionPanelUI.Prompt(ConstructionPanelUI.Mode.Build);
                     isPromptingBuild = true;
                     isPromptingBuildBuilding = false;
@@ -533,7 +533,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
 
             case TutorialDialogueID.T1_RoadToLumberjackHut1:
 
-                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Close && !isPromptingBuild) {
+                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.None && !isPromptingBuild) {
                     GameUI.instance.constructionPanelUI.Prompt(ConstructionPanelUI.Mode.Build);
                     isPromptingBuild = true;
                 } else if (isPromptingBuild && GameUI.instance.constructionPanelUI.currentMode ==
@@ -592,7 +592,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
 
             case TutorialDialogueID.T1_BuildResidence0:
 
-                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Close && !isPromptingBuild) {
+                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.None && !isPromptingBuild) {
                     GameUI.instance.constructionPanelUI.Prompt(ConstructionPanelUI.Mode.Build);
                     isPromptingBuild = true;
                     isPromptingBuildBuilding = false;
@@ -624,7 +624,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
 
             case TutorialDialogueID.T1_ConnectResidence:
 
-                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Close && !isPromptingBuild) {
+                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.None && !isPromptingBuild) {
                     GameUI.instance.constructionPanelUI.Prompt(ConstructionPanelUI.Mode.Build);
                     isPromptingBuild = true;
                     isPromptingBuildBuilding = false;
@@ -645,7 +645,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
 
             case TutorialDialogueID.T1_BuildWell:
 
-                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Close && !isPromptingBuild) {
+                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.None && !isPromptingBuild) {
                     GameUI.instance.constructionPanelUI.Prompt(ConstructionPanelUI.Mode.Build);
                     isPromptingBuild = true;
                     isPromptingBuildBuilding = false;
@@ -667,7 +667,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
 
             case TutorialDialogueID.T1_BuildPath:
 
-                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Close && !isPromptingBuild) {
+                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.None && !isPromptingBuild) {
                     GameUI.instance.constructionPanelUI.Prompt(ConstructionPanelUI.Mode.Build);
                     isPromptingBuild = true;
                 } else if (isPromptingBuild && GameUI.instance.constructionPanelUI.currentMode ==
@@ -694,7 +694,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
             case TutorialDialogueID.T1_BuildFishingHut:
             case TutorialDialogueID.T1_PlaceFishingHut:
 
-                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Close && !isPromptingBuild) {
+                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.None && !isPromptingBuild) {
                     GameUI.instance.constructionPanelUI.Prompt(ConstructionPanelUI.Mode.Build);
                     isPromptingBuild = true;
                     isPromptingBuildBuilding = false;
@@ -720,7 +720,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
 
             case TutorialDialogueID.T1_ConnectFishingHut:
 
-                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Close && !isPromptingBuild) {
+                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.None && !isPromptingBuild) {
                     GameUI.instance.constructionPanelUI.Prompt(ConstructionPanelUI.Mode.Build);
                     isPromptingBuild = true;
                 } else if (isPromptingBuild && GameUI.instance.constructionPanelUI.currentMode ==
@@ -1185,7 +1185,7 @@ public class TutorialDialoguePanelUI : CorePanelUI {
 
             case TutorialDialogueID.T5_Build_Road1:
 
-                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Close && !isPromptingBuild) {
+                if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.None && !isPromptingBuild) {
                     GameUI.instance.constructionPanelUI.Prompt(ConstructionPanelUI.Mode.Build);
                     isPromptingBuild = true;
                 } else if (GameUI.instance.constructionPanelUI.currentMode == ConstructionPanelUI.Mode.Build &&

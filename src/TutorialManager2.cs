@@ -61,7 +61,7 @@ public class TutorialManager2 : ISerialisable
 
         if (tutorials.ContainsKey(scenarioId))
         {
-            if (scenarioId == ScenarioID.Tutorial || (!ProjectRomeUser.me.HasCompletedScenario(scenarioId)))
+            if (scenarioId == ScenarioID.SCENARIO_A || (!ProjectRomeUser.me.HasCompletedScenario(scenarioId)))
                 this.currentTutorial = tutorials[scenarioId].Create();
         }
     }

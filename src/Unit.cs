@@ -443,7 +443,7 @@ public class Unit : Entity {
 				}
 			}
 			if (typeId != UnitID.UTILITY && typeId != UnitID.MILITARY_REPAIRER) {
-				EntityEvent.Type eventType = isSleeping ? EntityEvent.Type.UnitStartSleeping : EntityEvent.Type.UnitStopSleeping;
+				EntityEvent.Type eventType = isSleeping ? EntityEvent.Type.UnitStartSleep : EntityEvent.Type.UnitEndSleep;
 				AddEvent(eventType);
 				if (!isSleeping) {
 					OnCancelIdleActivity(newSubState);
@@ -1098,12 +1098,12 @@ public class Unit : Entity {
 	/// <summary>
 	/// The destroy handler is subscribed on every call. Callers must pair this with
 	/// UnsetCarryingItem, or the handler stays subscribed more than once. The item is rendered only
-	/// when the current tile's fog state for the local player is not the default.
+	/// when the current tile's fog state for the local player is not hidden.
 	/// </summary>
 	private void SetCarryingItem(Item item) {
 		carryingItem = item;
 		carryingItem.onDestroyed += CarryingItem_onDestroyed;
-		if (locomotorData.currentLayer.parentTile.GetFogOfWar(Player.me) != default(FogOfWarType)) {
+		if (locomotorData.currentLayer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN) {
 			carryingItem.CreateRender();
 		}
 	}
@@ -1206,10 +1206,10 @@ public class Unit : Entity {
 			ItemDemandBase.SourceType demandSourceType = item1.demandSourceType;
 			ItemDemandBase.SourceType demandSourceType2 = item2.demandSourceType;
 			if (demandSourceType != demandSourceType2) {
-				if (demandSourceType == ItemDemandBase.SourceType.FORCED) {
+				if (demandSourceType == ItemDemandBase.SourceType.Construction) {
 					return -1;
 				}
-				if (demandSourceType2 == ItemDemandBase.SourceType.FORCED) {
+				if (demandSourceType2 == ItemDemandBase.SourceType.Construction) {
 					return 1;
 				}
 			}
@@ -2065,10 +2065,10 @@ public class Unit : Entity {
 			ItemDemandBase.SourceType demandSourceType = item1.demandSourceType;
 			ItemDemandBase.SourceType demandSourceType2 = item2.demandSourceType;
 			if (demandSourceType != demandSourceType2) {
-				if (demandSourceType == ItemDemandBase.SourceType.FORCED) {
+				if (demandSourceType == ItemDemandBase.SourceType.Construction) {
 					return -1;
 				}
-				if (demandSourceType2 == ItemDemandBase.SourceType.FORCED) {
+				if (demandSourceType2 == ItemDemandBase.SourceType.Construction) {
 					return 1;
 				}
 			}
@@ -2128,10 +2128,10 @@ public class Unit : Entity {
 			ItemDemandBase.SourceType demandSourceType = item1.demandSourceType;
 			ItemDemandBase.SourceType demandSourceType2 = item2.demandSourceType;
 			if (demandSourceType != demandSourceType2) {
-				if (demandSourceType == ItemDemandBase.SourceType.FORCED) {
+				if (demandSourceType == ItemDemandBase.SourceType.Construction) {
 					return -1;
 				}
-				if (demandSourceType2 == ItemDemandBase.SourceType.FORCED) {
+				if (demandSourceType2 == ItemDemandBase.SourceType.Construction) {
 					return 1;
 				}
 			}

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TriangleNet.Topology;
 using UnityEngine;
 
 public class UnitPowerPackHolder : BaseMonoBehaviour {

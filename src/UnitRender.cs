@@ -584,14 +584,3 @@ public class UnitRender : EntityRender {
         return false;
     }
 }
-
-[Serializable]
-public class UnitSkinnedMeshRendererMaterialRef {
-    public SkinnedMeshRenderer skinnedMeshRenderer;
-    public int materialIndex;
-}
-[Serializable]
-public class UnitMeshRendererMaterialRef {
-    public MeshRenderer meshRenderer;
-    public int materialIndex;
-}

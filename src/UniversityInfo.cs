@@ -1,8 +1,3 @@
-using Game.Buildings;
-using Game.Constants;
-using Game.Data;
-using Game.Databyte;
-using Game.Maps;
 
 using UnityEngine;
 

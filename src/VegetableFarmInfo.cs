@@ -98,12 +98,12 @@ public class VegetableFarmInfo : BuildingInfo
             ageComponentsDict = new System.Collections.Generic.Dictionary<Age, System.Collections.Generic.List<EntityDataComponentInfo>>
             {
                 {
-                    Age.I,
+                    Age.LEVEL_1,
                     new System.Collections.Generic.List<EntityDataComponentInfo>
                     {
                         new BuildingConstructionDataInfo
                         {
-                            // Construction data is keyed under Age.I only, so this build time of
+                            // Construction data is keyed under Age.LEVEL_1 only, so this build time of
                             // 15, the 2 LOGS cost, the production and the field allowance are all
                             // defined for that age alone.
                             time = 15,

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Shows which crop a farmer carries and toggles sowing and harvest particles in response to entity

@@ -65,11 +65,11 @@ public class WatchtowerInfo : BuildingInfo
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 			{
 				{
-					Age.LEVEL_0, new List<EntityDataComponentInfo>
+					Age.LEVEL_1, new List<EntityDataComponentInfo>
 					{
 						new BuildingConstructionDataInfo
 						{
-							// Every level shares the same construction time and level 0 costs no
+							// Every level shares the same construction time and level 1 costs no
 							// energy. Only the materials and the research requirements vary
 							// between levels.
 							time = 90,
@@ -112,11 +112,11 @@ public class WatchtowerInfo : BuildingInfo
 					}
 				},
 				{
-					Age.LEVEL_1, new List<EntityDataComponentInfo>
+					Age.LEVEL_2, new List<EntityDataComponentInfo>
 					{
 						new BuildingConstructionDataInfo
 						{
-							// Level 1 needs both research IDs 50 and 20. ID 20 is also the tower's
+							// Level 2 needs both research IDs 50 and 20. ID 20 is also the tower's
 							// attack requirement at this level, so the tower cannot be built
 							// without already meeting the condition to fire.
 							time = 90,
@@ -186,11 +186,11 @@ public class WatchtowerInfo : BuildingInfo
 					}
 				},
 				{
-					Age.LEVEL_2, new List<EntityDataComponentInfo>
+					Age.LEVEL_3, new List<EntityDataComponentInfo>
 					{
 						new BuildingConstructionDataInfo
 						{
-							// Level 2 follows the same pattern as level 1, with IDs 51 and 25. ID
+							// Level 3 follows the same pattern as level 2, with IDs 51 and 25. ID
 							// 25 again gates both construction and attacking.
 							time = 90,
 							costs = new List<Cost>

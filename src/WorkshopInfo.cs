@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Game;
+using static Game;
 
 /// <summary>
 /// Data-only subclass; it registers a plain BuildingInfo for the workshop at load instead of
@@ -50,7 +50,7 @@ public class WorkshopInfo : BuildingInfo
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
             {
                 {
-                    Age.I, new List<EntityDataComponentInfo>
+                    Age.LEVEL_1, new List<EntityDataComponentInfo>
                     {
                         new BuildingConstructionDataInfo
                         {
@@ -81,7 +81,7 @@ public class WorkshopInfo : BuildingInfo
                     }
                 },
                 {
-                    Age.II, new List<EntityDataComponentInfo>
+                    Age.LEVEL_2, new List<EntityDataComponentInfo>
                     {
                         new BuildingConstructionDataInfo
                         {
@@ -113,7 +113,7 @@ public class WorkshopInfo : BuildingInfo
                     }
                 },
                 {
-                    Age.III, new List<EntityDataComponentInfo>
+                    Age.LEVEL_3, new List<EntityDataComponentInfo>
                     {
                         new BuildingConstructionDataInfo
                         {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using System.Collections.Generic;
-namespace Dimensions {
 	public class DevTools : ResourceSingleton<DevTools> {
 
 		public List<DevCommand> activeDevCommands = new List<DevCommand>();
@@ -37,9 +36,9 @@ namespace Dimensions {
 			if( Input.GetKey( KeyCode.PageUp ) && Input.GetKeyDown( KeyCode.PageDown ) )
 				Toggle();
 
-			// The settings panel opens only with debug mode on and in solo play. F9 flips it
+			// The settings panel opens only with debug mode on and in game mode. F9 flips it
 			// between active and inactive.
-			if( isOn && Game.instance != null && Game.instance.mode == Game.Mode.SOLO && Input.GetKeyDown( KeyCode.F9 ) ) {
+			if( isOn && Game.instance != null && Game.instance.mode == Game.Mode.GAME && Input.GetKeyDown( KeyCode.F9 ) ) {
                 Debug.Log("---GameUI.instance.devToolSettingsPanel.gameObject.activeSelf:" + GameUI.instance.devToolSettingsPanel.gameObject.activeSelf);
                 if(GameUI.instance.devToolSettingsPanel.gameObject.activeSelf)
                 {
@@ -171,5 +170,3 @@ namespace Dimensions {
 			}
 		}
 	}
-
-}

@@ -1,0 +1,7 @@
+public enum AreaType
+{
+	WILDNERNESS,
+	GRASSLAND,
+	FARMLAND,
+	SEA,
+}

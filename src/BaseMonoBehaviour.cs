@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Common base of the game's own behaviours.
+/// </summary>
+public class BaseMonoBehaviour : MonoBehaviour
+{
+}

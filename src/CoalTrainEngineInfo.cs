@@ -1,0 +1,6 @@
+/// <summary>
+/// The coal-fired engine (TrainEngineID.COAL, byte 0 in SerialiseFactory).
+/// </summary>
+public class CoalTrainEngineInfo : TrainEngineInfo
+{
+}

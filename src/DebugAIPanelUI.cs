@@ -1,0 +1,6 @@
+/// <summary>
+/// Top-left dev tools panel for the AI players.
+/// </summary>
+public class DebugAIPanelUI : CorePanelUI
+{
+}

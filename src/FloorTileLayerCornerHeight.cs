@@ -1,0 +1,9 @@
+/// <summary>
+/// A corner index of a layer with the height wanted there.
+/// </summary>
+public class FloorTileLayerCornerHeight
+{
+	public int cornerIndex;
+
+	public int height;
+}

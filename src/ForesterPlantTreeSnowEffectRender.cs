@@ -1,0 +1,4 @@
+/// <summary>
+/// Snow thrown up when a forester plants a tree on snow.
+/// </summary>
+public class ForesterPlantTreeSnowEffectRender : EffectRender { }

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker type for the pool: the "or" separator between two victory condition groups.
+/// </summary>
+public class HostMultiplayerVictoryConditionGroupSepRowUI : AssetPoolItem
+{
+}

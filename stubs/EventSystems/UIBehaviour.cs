@@ -1,0 +1,32 @@
+// Stand-in for UnityEngine.EventSystems.UIBehaviour (engine not rebuilt): the base of the UI components, with the
+// engine messages as overridable methods.
+namespace UnityEngine.EventSystems
+{
+	public abstract class UIBehaviour : MonoBehaviour
+	{
+		protected virtual void Awake()
+		{
+		}
+
+		protected virtual void OnEnable()
+		{
+		}
+
+		protected virtual void Start()
+		{
+		}
+
+		protected virtual void OnDisable()
+		{
+		}
+
+		protected virtual void OnDestroy()
+		{
+		}
+
+		public virtual bool IsActive()
+		{
+			return isActiveAndEnabled;
+		}
+	}
+}

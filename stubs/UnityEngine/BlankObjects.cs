@@ -1,0 +1,100 @@
+// Stand-in for the engine's scene and prefab data (not a Unity type): the repository holds no scenes or prefabs, so a
+// scene root or a missing prefab is built as a blank object of the asked component whose inspector references are
+// filled with blank objects of their declared types (a child per reference, one element per array of references),
+// as the engine would have deserialised them from a scene or prefab. Singletons (classes with a static field of
+// their own type) are not created for a reference: it points at the one built alongside, if any, else stays null.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public static class BlankObjects
+	{
+		const int MaxDepth = 6;
+
+		/// <summary>Builds the root objects of a scene, one per component type, wires their references and activates them.</summary>
+		public static Component[] BuildScene(params Type[] rootTypes)
+		{
+			var roots = new Component[rootTypes.Length];
+			var built = new List<Component>();
+			for (int i = 0; i < rootTypes.Length; i++)
+			{
+				var go = new GameObject(rootTypes[i].Name);
+				go.SetActive(false);
+				roots[i] = go.AddComponent(rootTypes[i]);
+				built.Add(roots[i]);
+			}
+			foreach (Component c in roots) Fill(c, built, new List<Component>(), 0);
+			foreach (Component c in roots) c.gameObject.SetActive(true);
+			return roots;
+		}
+
+		/// <summary>Fills the inspector references of a blank prefab's component.</summary>
+		internal static void FillPrefab(Component c) => Fill(c, new List<Component> { c }, new List<Component>(), 0);
+
+		static void Fill(Component c, List<Component> built, List<Component> path, int depth)
+		{
+			path.Add(c);
+			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+					Type ft = f.FieldType;
+					if (ft.IsArray && f.GetValue(c) is Array arr && arr.Length == 0)
+					{
+						object one = Reference(ft.GetElementType(), f.Name, c, built, path, depth);
+						if (one == null) continue;
+						Array a = Array.CreateInstance(ft.GetElementType(), 1);
+						a.SetValue(one, 0);
+						f.SetValue(c, a);
+					}
+					else if (typeof(Object).IsAssignableFrom(ft) && (f.GetValue(c) as Object) == null)
+					{
+						object r = Reference(ft, f.Name, c, built, path, depth);
+						if (r != null) f.SetValue(c, r);
+					}
+				}
+			path.RemoveAt(path.Count - 1);
+		}
+
+		static object Reference(Type type, string name, Component owner, List<Component> built, List<Component> path, int depth)
+		{
+			for (int i = path.Count - 1; i >= 0; i--)
+				if (type.IsInstanceOfType(path[i])) return path[i];
+			if (IsSingleton(type))
+			{
+				foreach (Component b in built) if (type.IsInstanceOfType(b)) return b;
+				return null;
+			}
+			if (type == typeof(GameObject)) return Child(owner, name).gameObject;
+			if (!typeof(Component).IsAssignableFrom(type))
+				return typeof(Object).IsAssignableFrom(type) && type != typeof(Object) ? Resources.Load(name, type) : null;
+			if (type.IsAbstract || type.ContainsGenericParameters || depth >= MaxDepth) return null;
+			Transform child = Child(owner, name);
+			if (type == typeof(Transform)) return child;
+			Component c = child.gameObject.AddComponent(type);
+			built.Add(c);
+			Fill(c, built, path, depth + 1);
+			return c;
+		}
+
+		static Transform Child(Component owner, string name)
+		{
+			var go = new GameObject(name, true, null, owner.gameObject.m_IsAsset);
+			go.transform.SetParent(owner.transform, false);
+			// A reference named as a prefab stands for an asset, not a live child.
+			if (name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0) go.SetActive(false);
+			return go.transform;
+		}
+
+		static bool IsSingleton(Type type)
+		{
+			for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (f.FieldType == type && (f.Name == "instance" || f.Name == "Instance" || f.Name == "_instance")) return true;
+			return false;
+		}
+	}
+}
