@@ -29,18 +29,7 @@ public static class Program
 			else clicks.Add(args[i]);
 		}
 
-		EngineLoop.Init(root, data, Path.Combine(root, "StreamingAssets"));
-		EngineLoop.RunInitializeOnLoadMethods(typeof(CoreManager).Assembly);
-		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
-		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
-		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
-		EngineLoop.RegisterScene("UI", () => BlankObjects.BuildScene(typeof(UIManager), typeof(WindowManager), typeof(IconManager),
-			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem)));
-		EngineLoop.RegisterScene("Core", () => BlankObjects.BuildScene(typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
-			typeof(CameraManager), typeof(GameNetworkManager)));
-		EngineLoop.RegisterScene("GameRender", () => BlankObjects.BuildScene(typeof(GameRender)));
-		EngineLoop.LoadFirstScene("InitLoad");
-
+		Boot(root, data);
 		RunUntilIdle(maxFrames);
 		foreach (string click in clicks)
 		{
@@ -61,7 +50,24 @@ public static class Program
 		return 0;
 	}
 
-	static string FindRoot()
+	/// <summary>The engine's part up to the first scene: folders, load-time statics, scene builders, InitLoad.</summary>
+	public static void Boot(string root, string data)
+	{
+		EngineLoop.Init(root, data, Path.Combine(root, "StreamingAssets"));
+		EngineLoop.RunInitializeOnLoadMethods(typeof(CoreManager).Assembly);
+		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
+		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
+		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
+		EngineLoop.RegisterScene("UI", () => BlankObjects.BuildScene(typeof(UIManager), typeof(WindowManager), typeof(IconManager),
+			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem)));
+		EngineLoop.RegisterScene("Core", () => BlankObjects.BuildScene(typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
+			typeof(CameraManager), typeof(GameNetworkManager)));
+		EngineLoop.RegisterScene("GameRender", () => BlankObjects.BuildScene(typeof(GameRender)));
+		EngineLoop.LoadFirstScene("InitLoad");
+
+	}
+
+	public static string FindRoot()
 	{
 		for (string d = Directory.GetCurrentDirectory(); d != null; d = Path.GetDirectoryName(d))
 			if (Directory.Exists(Path.Combine(d, "StreamingAssets"))) return d;
@@ -71,7 +77,7 @@ public static class Program
 	}
 
 	// Idle: the game has loaded and the mode and open windows have stayed the same for a while.
-	static void RunUntilIdle(int maxFrames)
+	public static void RunUntilIdle(int maxFrames)
 	{
 		string last = null;
 		int same = 0;
@@ -85,14 +91,14 @@ public static class Program
 		}
 	}
 
-	static string Screen()
+	public static string Screen()
 	{
 		string windows = WindowManager.instance == null ? "" : string.Join(", ",
 			WindowManager.instance.GetComponentsInChildren<Window>(true).Select(w => w.GetType().Name));
 		return "mode: " + CoreManager.instance?.mode + "\nwindows: " + windows;
 	}
 
-	static void Click(string click)
+	public static void Click(string click)
 	{
 		int paren = click.IndexOf('(');
 		string path = paren < 0 ? click : click.Substring(0, paren);

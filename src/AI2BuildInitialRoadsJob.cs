@@ -95,7 +95,7 @@ public class AI2BuildInitialRoadsJob : AI2Job
 						{
 							if (!(logicData.IsCoordReservationBlockingRoadPath(layerB.coord)))
 							{
-								var layers = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, layerA, layerB, LandRouteID.DIRT_ROAD);
+								var layers = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, layerA, layerB, -1);
 								if (layers.Count > 0)
 								{
 									Game.instance.RecordUserCommand(new CreateRoadUserCommand(player.GetCurrentRoadTypeId(), layers, null), player);
@@ -166,7 +166,7 @@ public class AI2BuildInitialRoadsJob : AI2Job
         // flag.
         if (dir == this.player.headquarters.occupierData.rotation)
         {
-            var allLayers = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, curLayer, hqLayer, LandRouteID.DIRT_ROAD);
+            var allLayers = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, curLayer, hqLayer, -1);
             if (allLayers.Count > 0)
             {
                 Game.instance.RecordUserCommand(new CreateRoadUserCommand(player.GetCurrentRoadTypeId(), allLayers, null), player);
@@ -200,7 +200,7 @@ public class AI2BuildInitialRoadsJob : AI2Job
                                         {
                                             processLog.AddMessage(ReusableData.FormatString("curLayer.coord: {0}, targetLayer.coord: {1}", curLayer.coord, newLayer.coord));
                                         }
-										var allLayers = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, curLayer, newLayer, LandRouteID.DIRT_ROAD);
+										var allLayers = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, curLayer, newLayer, -1);
 										if (allLayers.Count > 0)
 										{
 											bool allowCreate = true;

@@ -105,7 +105,7 @@ public class AI2CheckBuildingFlagsJob : AI2Job
 
 	private bool TryMakeNewRoadToLayer(FloorTileLayer flagLayer, Building building)
 	{
-		List<FloorTileLayer> list = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, flagLayer, building.occupierData.GetMainEntranceLayer());
+		List<FloorTileLayer> list = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, flagLayer, building.occupierData.GetMainEntranceLayer(), -1);
 		// Only the first four layers of the route are built per call; shorter routes produce no
 		// road.
 		if (list.Count >= 4)

@@ -109,7 +109,7 @@ public class AI2CheckBuildingPrioritiesJob : AI2Job
 			Building building2 = value2[0];
 			if (!building2.isPrioritised)
 			{
-				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building2.uid, prioritised: true), player);
+				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building2.uid, isOn: true), player);
 			}
 		}
 		buildingsUnderConstructionToCheck.Clear();
@@ -158,7 +158,7 @@ public class AI2CheckBuildingPrioritiesJob : AI2Job
 			Building building3 = buildingsUnderConstructionToCheck[0];
 			if (!building3.isPrioritised)
 			{
-				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building3.uid, prioritised: true), player);
+				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building3.uid, isOn: true), player);
 			}
 		}
 		return true;

@@ -65,8 +65,8 @@ public class AI2CheckFishingJob : AI2Job
 		{
 			WaterContent waterContent = dirtyFishes.Dequeue();
 
-			FloorIntVector2[] rotations = FloorIntVector2.GetDirections();
-			for (int i = 0; i < rotations.Length; i++)
+			List<FloorIntVector2> rotations = FloorIntVector2.GetDirections();
+			for (int i = 0; i < rotations.Count; i++)
 			{
 				// The hut faces back toward the fish, so its rotation is the reverse of the search
 				// direction.

@@ -77,8 +77,8 @@ public class AI2CheckResourceBalanceJob : AI2Job
 		// returns, so the category branch only runs when there is no item.
 		if (highestWeighting.itemTypeId != ItemID._NONE)
 		{
-			player.CalculateGlobalItemConsumptionScores(highestWeighting.itemTypeId, out var consumptionIncoming, out var consumptionOutgoing);
-			player.CalculateGlobalItemProductionScores(highestWeighting.itemTypeId, out var productionIncoming, out var productionOutgoing);
+			player.CalculateGlobalItemConsumptionScores(highestWeighting.itemTypeId, out var consumptionIncoming, out var consumptionOutgoing, ItemStatsMode.LAST_DAY);
+			player.CalculateGlobalItemProductionScores(highestWeighting.itemTypeId, out var productionIncoming, out var productionOutgoing, ItemStatsMode.LAST_DAY);
 			// Both figures use the outgoing scores. For example, production 6 against consumption
 			// 4 gives surplus 2 and ratio 1.5.
 			float surplus = productionOutgoing - consumptionOutgoing;
@@ -119,7 +119,7 @@ public class AI2CheckResourceBalanceJob : AI2Job
 						{
 							if (lumberjackHut.CanUpgrade())
 							{
-								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(lumberjackHut, upgrade: true), player);
+								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(lumberjackHut, isOn: true), player);
 								return true;
 							}
 						}
@@ -133,7 +133,7 @@ public class AI2CheckResourceBalanceJob : AI2Job
 						{
 							if (surfaceMine.CanUpgrade())
 							{
-								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(surfaceMine, upgrade: true), player);
+								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(surfaceMine, isOn: true), player);
 								// This break only leaves the foreach loop. The break that follows
 								// then leaves the case.
 								break;
@@ -189,7 +189,7 @@ public class AI2CheckResourceBalanceJob : AI2Job
 							Building upgradeTarget = null;
 							if (ciderPress.flag != null && RoutePathfinder.FindUpgradeableBuildingClosestTo(BuildingID.Residence, Age.LEVEL_1, ciderPress.flag, 500, ref upgradeTarget))
 							{
-								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(upgradeTarget, upgrade: true), player);
+								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(upgradeTarget, isOn: true), player);
 								return true;
 							}
 						}
@@ -198,7 +198,7 @@ public class AI2CheckResourceBalanceJob : AI2Job
 							Building residence = residenceBuildings[i];
 							if (residence.age == Age.LEVEL_1 && residence.CanUpgrade())
 							{
-								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(residence, upgrade: true), player);
+								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(residence, isOn: true), player);
 								return true;
 							}
 						}
@@ -256,7 +256,7 @@ public class AI2CheckResourceBalanceJob : AI2Job
 							Building upgradeTarget = null;
 							if (bakery.flag != null && RoutePathfinder.FindUpgradeableBuildingClosestTo(BuildingID.Residence, Age.LEVEL_2, bakery.flag, 500, ref upgradeTarget))
 							{
-								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(upgradeTarget, upgrade: true), player);
+								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(upgradeTarget, isOn: true), player);
 								return true;
 							}
 						}
@@ -267,7 +267,7 @@ public class AI2CheckResourceBalanceJob : AI2Job
 							Building upgradeTarget = null;
 							if (wheatFarm.flag != null && RoutePathfinder.FindUpgradeableBuildingClosestTo(BuildingID.Residence, Age.LEVEL_2, wheatFarm.flag, 500, ref upgradeTarget))
 							{
-								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(upgradeTarget, upgrade: true), player);
+								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(upgradeTarget, isOn: true), player);
 								return true;
 							}
 						}
@@ -276,7 +276,7 @@ public class AI2CheckResourceBalanceJob : AI2Job
 							Building residence = residenceBuildings[i];
 							if (residence.age == Age.LEVEL_2 && residence.CanUpgrade())
 							{
-								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(residence, upgrade: true), player);
+								Game.instance.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(residence, isOn: true), player);
 								return true;
 							}
 						}
@@ -849,8 +849,8 @@ public class AI2CheckResourceBalanceJob : AI2Job
 		// Compares against the zero enum value, which is treated as "no category".
 		if (highestWeighting.itemCategory != 0)
 		{
-			player.CalculateGlobalItemCategoryConsumptionScores(highestWeighting.itemCategory, out var categoryConsumptionIncoming, out var categoryConsumptionOutgoing);
-			player.CalculateGlobalItemCategoryProductionScores(highestWeighting.itemCategory, out var categoryProductionIncoming, out var categoryProductionOutgoing);
+			player.CalculateGlobalItemCategoryConsumptionScores(highestWeighting.itemCategory, out var categoryConsumptionIncoming, out var categoryConsumptionOutgoing, ItemStatsMode.LAST_DAY);
+			player.CalculateGlobalItemCategoryProductionScores(highestWeighting.itemCategory, out var categoryProductionIncoming, out var categoryProductionOutgoing, ItemStatsMode.LAST_DAY);
 			float categorySurplus = categoryProductionOutgoing - categoryConsumptionOutgoing;
 			float categoryRatio = 0f;
 			if (categoryConsumptionOutgoing > 0f)

@@ -63,7 +63,7 @@ public class AI2CheckRoadLayerJob : AI2Job
             
             foreach(Building shaftmine in shaftMines)
             {
-                if((shaftmine.productionData as BuildingProductionMountainMineData).targetNaturalResourceTypeId == NaturalResourceType.STONE)
+                if((shaftmine.productionData as BuildingProductionMountainMineData).targetNaturalResourceTypeId == NaturalResourceID.STONE)
                 {
                     targetingStone = true;
                     break;

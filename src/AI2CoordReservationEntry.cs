@@ -51,7 +51,7 @@ public class AI2CoordReservationEntry : ISerialisable
 		case Type.Tree_Planting:
 			return BuildingID.Forestry;
 		default:
-			return BuildingID._None;
+			return BuildingID.None;
 		}
 	}
 

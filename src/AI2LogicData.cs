@@ -561,7 +561,7 @@ public class AI2LogicData : ISerialisable
     /// </summary>
     public void ProcessJob() {
 
-        Game.instance.MarkNextPlayerTimestamp(this.player, Game.instance.gameTick + JOB_PRIORITY_INTERVAL);
+        Game.instance.MarkNextPlayerTimestamp(this.player, Game.instance.gameTick + JOB_PRIORITY_INTERVAL, (int)Player.Action.AI2_Process_Job);
 
         // Skips calls until the counter reaches the target. With a target of 5 (casual), five
         // calls only increment the counter and the sixth processes a job. With the default of 0,

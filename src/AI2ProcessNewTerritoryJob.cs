@@ -405,7 +405,7 @@ public class AI2ProcessNewTerritoryJob : AI2Job
 
                     // Reduced to a unit step along the probe direction, so each extension moves
                     // one tile outward.
-                    testPosition.Normalise();
+                    testPosition = FloorIntVector2.Normalise(testPosition);
 
                     if (lastLayer != null)
                     {

@@ -374,7 +374,7 @@ public class AILogic : ISerialisable
         // Record interested item types
         if (building.productionData != null)
         {
-            BuildingProductionData.Info info = building.productionData.GetInfo();
+            BuildingProductionDataInfo info = building.productionData.GetInfo();
             var iterator1 = info.itemStackGroupsProduced;
             int count1 = iterator1.Count;
             for (int i = 0; i < count1; i++)
@@ -1737,7 +1737,7 @@ public class AILogic : ISerialisable
                                 NaturalResourceGroup naturalResourceGroup = Game.instance.naturalResourceGroupDict[naturalResourceGroupId];
                                 if (naturalResourceGroup.naturalResources.Count > 0)
                                 {
-                                    FloorTileLayer centreLayer = naturalResourceGroup.GetCentreCoord();
+                                    FloorTileLayer centreLayer = Game.instance.floorData.GetLandLayer(naturalResourceGroup.GetCentreCoord());
 
                                     if (TryBuildBuildingClosestToLayer(BuildingID.Surface_Mine, minAge, naturalResourceGroup.GetCentreCoord(), 10))
                                     {

@@ -48,7 +48,7 @@ public class AddAlliedTradeTerminalContributionRuleUserCommand : UserCommand
 
     public override string ToString()
     {
-        return "{0} - buildingUId: {1}, type: {2}, itemTypeId: {3}, amount: {4}".Format(base.ToString(), buildingUId, type, itemTypeId, amount);
+        return "{0} - buildingUId: {1}, type: {2}, itemTypeId: {3}, amount: {4}".FormatString(base.ToString(), buildingUId, type, itemTypeId, amount);
     }
 
     /// <summary>

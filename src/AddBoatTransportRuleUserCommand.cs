@@ -62,7 +62,7 @@ public class AddBoatTransportRuleUserCommand : UserCommand
 
 	public override string ToString()
 	{
-		return "{0} - boatUId: {1}, vehicleStopUId: {2}, itemTypeId: {3}, transportRuleType: {4}".Format(base.ToString(), boatUId, vehicleStopUId, itemTypeId, transportRuleType);
+		return "{0} - boatUId: {1}, vehicleStopUId: {2}, itemTypeId: {3}, transportRuleType: {4}".FormatString(base.ToString(), boatUId, vehicleStopUId, itemTypeId, transportRuleType);
 	}
 
 	// Serialise

@@ -117,7 +117,7 @@ public class AddBuildingExportRuleUserCommand : UserCommand
 
 	public override string ToString()
 	{
-		return "{0} - sourceBuildingUId: {1}, targetBuildingUId: {2}".Format(base.ToString(), sourceBuildingUId, targetBuildingUId);
+		return "{0} - sourceBuildingUId: {1}, targetBuildingUId: {2}".FormatString(base.ToString(), sourceBuildingUId, targetBuildingUId);
 	}
 
 	// Serialise

@@ -176,7 +176,7 @@ public class AddBuildingImportRuleUserCommand : UserCommand
 
 	public override string ToString()
 	{
-		return "{0} - sourceBuildingUId: {1}, targetBuildingUId: {2}, storageType: {3}".Format(base.ToString(), sourceBuildingUId, targetBuildingUId, storageType);
+		return "{0} - sourceBuildingUId: {1}, targetBuildingUId: {2}, storageType: {3}".FormatString(base.ToString(), sourceBuildingUId, targetBuildingUId, storageType);
 	}
 
 	// Serialise

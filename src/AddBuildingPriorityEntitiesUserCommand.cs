@@ -82,7 +82,7 @@ public class AddBuildingPriorityEntitiesUserCommand : UserCommand
 
 	public override string ToString()
 	{
-		return "{0} - buildingUId: {1}, targetFloorTileLayerRefs: {2}".Format(base.ToString(), buildingUId, targetEntityUIds.PrintInlineList());
+		return "{0} - buildingUId: {1}, targetFloorTileLayerRefs: {2}".FormatString(base.ToString(), buildingUId, targetEntityUIds.PrintInlineList());
 	}
 
 	// Serialise

@@ -93,7 +93,7 @@ public class AddBuildingPriorityLayersUserCommand : UserCommand
 
 	public override string ToString()
 	{
-		return "{0} - buildingUId: {1}, targetFloorTileLayerRefs: {2}".Format(base.ToString(), buildingUId, targetFloorTileLayerRefs.PrintInlineList());
+		return "{0} - buildingUId: {1}, targetFloorTileLayerRefs: {2}".FormatString(base.ToString(), buildingUId, targetFloorTileLayerRefs.PrintInlineList());
 	}
 
 	// Serialise

@@ -85,7 +85,7 @@ public class AddBuildingStorageRuleUserCommand : UserCommand
 
 	public override string ToString()
 	{
-		return "{0} - buildingUId: {1}, itemTypeId: {2}, maxAmount: {3}".Format(base.ToString(), buildingUId, itemTypeId, maxAmount);
+		return "{0} - buildingUId: {1}, itemTypeId: {2}, maxAmount: {3}".FormatString(base.ToString(), buildingUId, itemTypeId, maxAmount);
 	}
 
 	// Serialise

@@ -31,7 +31,7 @@ public class AlliedTradeTerminalWorkerAction : ISerialisable
 		offset = DataEncoder.Encode(this.type, buffer, offset);
 		// -1 is written for a missing item, matching the check in OnPostDeserialise.
 		offset = DataEncoder.Encode((this.item != null) ? this.item.uid : -1, buffer, offset);
-		offset = DataEncoder.EncodeObj<StorageBlockRef>((this.storageBlock != null) ? this.storageBlock.GetRef() : null, buffer, offset);
+		offset = DataEncoder.EncodeObj((this.storageBlock != null) ? this.storageBlock.GetRef() : null, buffer, offset);
 		return offset;
 	}
 

@@ -741,4 +741,22 @@ public static class ArrayExtensions
 		}
 		return stringBuilder.ToString();
 	}
+
+	/// <summary>
+	/// Inline list of the layers' coords, e.g. "[2] (3,4), (3,5)".
+	/// </summary>
+	public static string PrintCoordList<T>(this List<T> list) where T : FloorTileLayer
+	{
+		if(list == null)
+			return "[null]";
+		var sb = ReusableData.GetStringBuffer();
+		sb.AppendFormat("[{0}] ", list.Count);
+		for(int i = 0; i < list.Count; i++)
+		{
+			if(i > 0)
+				sb.Append(", ");
+			sb.Append(list[i] != null ? list[i].coord.ToString() : "null");
+		}
+		return sb.ToString();
+	}
 }

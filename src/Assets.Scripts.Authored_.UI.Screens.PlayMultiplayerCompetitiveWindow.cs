@@ -19,8 +19,8 @@ public class PlayMultiplayerCompetitiveWindow : ProjectRomeWindow {
 		ClearRows();
 		foreach (MultiplayerGameSettings gameSettings in ResourceSingleton<MultiplayerManager>.Instance.competitiveMultiplayerPresets) {
 			PlayMultiplayerCompetitiveWindowRowUI rowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<PlayMultiplayerCompetitiveWindowRowUI>();
-			rowUI.Init(gameSettings, isGameLobby: false);
-			rowUI.Activate(rowHolderTfm, worldPositionStays: true);
+			rowUI.Init(gameSettings, isPrivate: false);
+			rowUI.Activate(rowHolderTfm, true);
 		}
 	}
 	/// <summary>

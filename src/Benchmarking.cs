@@ -255,7 +255,7 @@ public class Benchmarking : BaseMonoBehaviour
     {
         for (int l = 0; l < 100000; l++)
         {
-            AreaType areaType = FloorData.seaLevel;
+            AreaType areaType = (AreaType)FloorData.seaLevel;
         }
     }
 

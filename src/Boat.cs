@@ -411,7 +411,7 @@ public class Boat : Entity {
             offset = DataEncoder.Decode(out this.targetMainDockingRotation, buffer, offset);
         }
 
-        offset = DataEncoder.Decode<FloorTileLayerRef>(out this.ppTargetPierDockingLayers, buffer, offset);
+        offset = DataEncoder.Decode(out this.ppTargetPierDockingLayers, buffer, offset);
         if(Game.instance.currentBundleVersion >= 328) {
             offset = DataEncoder.Decode(out this.zzz_lastDockTick, buffer, offset);
         }

@@ -114,7 +114,7 @@ public class BoatLocomotorData : EntityDataComponent
 		// Current and previous layer are set equal, so the next SetCurrentLayer call sees a real
 		// change only when the tile differs.
 		previousLayer = (currentLayer = Game.instance.floorData.GetFloorTileLayerByRef(ppCurrentLayerRef));
-		currentLayer.AddOccupier(entity, FloorTileLayer.OccupierType.SOFT, blocksSpecialSection: false);
+		currentLayer.AddOccupier(entity, FloorTileLayer.OccupierType.SOFT);
 		if (ppFinalLayerRef != null)
 		{
 			finalLayer = ppFinalLayerRef.GetLayer();
@@ -365,7 +365,7 @@ public class BoatLocomotorData : EntityDataComponent
 			{
 				previousLayer.RemoveSoftOccupier(entity);
 			}
-			currentLayer.AddOccupier(entity, FloorTileLayer.OccupierType.SOFT, blocksSpecialSection: false);
+			currentLayer.AddOccupier(entity, FloorTileLayer.OccupierType.SOFT);
 			if (this.onNewLayer != null)
 			{
 				this.onNewLayer(currentLayer);

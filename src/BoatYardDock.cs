@@ -612,7 +612,7 @@ public class BoatYardDock : ISerialisable
 		finaliseStage = 0;
 
 		Unit captain = Game.instance.CreateUnit (UnitID.BOAT_CAPTAIN, parentBuilding.occupierData.mainBaseLayer, 
-			parentBuilding.ownerData.owner);
+			parentBuilding.ownerData.owner, null, -1);
 		captain.SetParentEntity (occupyingBoat);
 		occupyingBoat.AddWorkerUnit (captain);
 

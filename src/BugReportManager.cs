@@ -377,7 +377,7 @@ public class BugReportManager {
 					string fileName = ZipBugReportFiles (bugReportFilename, isManual, loadGame);
 
 					WindowManager.instance.OpenWindow<BugCaughtWindow> (new BugCaughtWindowParams () {
-						type = (e != null ? BugCaughtWindowParams.Type.CODE : BugCaughtWindowParams.Type.MANUAL),
+						type = (e != null ? BugCaughtWindowParams.Type.AUTO : BugCaughtWindowParams.Type.MANUAL),
 						fileName = fileName,
 						message = e != null ? e.Message + "\n\n" + e.StackTrace : ""
 					});

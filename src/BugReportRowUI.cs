@@ -89,7 +89,7 @@ public class BugReportRowUI : AssetPoolItem {
                         // save can still be loaded, and that slot's commands stay null.
                         try {
                             var userCommandSet = new UserCommandSet();
-                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer);
+                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer, 0);
                             lastLoadCommands = userCommandSet.commands;
                         }
                         catch (System.Exception e) {
@@ -116,7 +116,7 @@ public class BugReportRowUI : AssetPoolItem {
 
                         try {
                             var userCommandSet = new UserCommandSet();
-                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer);
+                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer, 0);
                             lastAutosaveCommands = userCommandSet.commands;
                         }
                         catch (System.Exception e) {
@@ -143,7 +143,7 @@ public class BugReportRowUI : AssetPoolItem {
 
                         try {
                             var userCommandSet = new UserCommandSet();
-                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer);
+                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer, 0);
                             oldestAutosaveCommands = userCommandSet.commands;
                         }
                         catch (System.Exception e) {
@@ -169,7 +169,7 @@ public class BugReportRowUI : AssetPoolItem {
 
                         try {
                             var userCommandSet = new UserCommandSet();
-                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer);
+                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer, 0);
                             lastAutosaveCommands = userCommandSet.commands;
                         }
                         catch (System.Exception e) {
@@ -195,7 +195,7 @@ public class BugReportRowUI : AssetPoolItem {
 
                         try {
                             var userCommandSet = new UserCommandSet();
-                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer);
+                            userCommandSet.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempUserCommandSetBuffer, 0);
                             continueCommands = userCommandSet.commands;
                         }
                         catch (System.Exception e) {
@@ -261,9 +261,9 @@ public class BugReportRowUI : AssetPoolItem {
         // During gameplay the game is quit with the chosen save passed along instead of being
         // loaded directly. From any other mode it loads straight away.
         if (CoreManager.instance.mode == CoreManager.Mode.GAMEPLAY) {
-            CoreManager.instance.QuitGame(saveGameFile);
+            CoreManager.instance.QuitGame(saveGameFile, false);
         } else {
-            CoreManager.instance.LoadGame(saveGameFile);
+            CoreManager.instance.LoadGame(saveGameFile, false);
         }
     }
 
@@ -271,9 +271,9 @@ public class BugReportRowUI : AssetPoolItem {
         if (lastLoadSaveGameFile == null)
             return;
         if (CoreManager.instance.mode == CoreManager.Mode.GAMEPLAY) {
-            CoreManager.instance.QuitGame(lastLoadSaveGameFile);
+            CoreManager.instance.QuitGame(lastLoadSaveGameFile, false);
         } else {
-            CoreManager.instance.LoadGame(lastLoadSaveGameFile);
+            CoreManager.instance.LoadGame(lastLoadSaveGameFile, false);
         }
     }
 
@@ -281,9 +281,9 @@ public class BugReportRowUI : AssetPoolItem {
         if (lastAutosaveSaveGameFile == null)
             return;
         if (CoreManager.instance.mode == CoreManager.Mode.GAMEPLAY) {
-            CoreManager.instance.QuitGame(lastAutosaveSaveGameFile);
+            CoreManager.instance.QuitGame(lastAutosaveSaveGameFile, false);
         } else {
-            CoreManager.instance.LoadGame(lastAutosaveSaveGameFile);
+            CoreManager.instance.LoadGame(lastAutosaveSaveGameFile, false);
         }
     }
 
@@ -291,9 +291,9 @@ public class BugReportRowUI : AssetPoolItem {
         if (oldestAutosaveSaveGameFile == null)
             return;
         if (CoreManager.instance.mode == CoreManager.Mode.GAMEPLAY) {
-            CoreManager.instance.QuitGame(oldestAutosaveSaveGameFile);
+            CoreManager.instance.QuitGame(oldestAutosaveSaveGameFile, false);
         } else {
-            CoreManager.instance.LoadGame(oldestAutosaveSaveGameFile);
+            CoreManager.instance.LoadGame(oldestAutosaveSaveGameFile, false);
         }
     }
     

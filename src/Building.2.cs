@@ -956,7 +956,7 @@ public partial class Building {
             itemCategoryConsumptionStatsDict[itemConsumptionStat.sourceType][itemConsumptionStat.itemCategory] = itemConsumptionStat;
         }
 
-        ownerData.owner.OnAddItemConsumptionStat(this, itemConsumptionStat);
+        ownerData.owner.OnAddItemConsumptionStat(this, itemConsumptionStat, false);
     }
 
     public void OnRemoveConsumptionStats(ItemDemandBase.SourceType sourceType) {

@@ -152,7 +152,7 @@ public partial class Building : Entity
                     // Even after allocation or finalisation succeeds, the export is cancelled when
                     // no dirt-path access to the destination building exists. Any allocation or
                     // finalisation already made above is not undone here.
-                    if (wasExported && FloorTileLayerPathfinder.CalculateBuildingAccessibleOnDirtPath(ownerData.owner, occupierData.mainBaseLayer, destinationBldg).Count == 0)
+                    if (wasExported && FloorTileLayerPathfinder.CalculateBuildingAccessibleOnDirtPath(ownerData.owner, occupierData.mainBaseLayer, destinationBldg, 30).Count == 0)
                     {
                         wasExported = false;
                     }
@@ -472,7 +472,7 @@ public partial class Building : Entity
                     // wins.
                     if (this.utilityUnits.Count == 1 && !this.HasCustomName())
                     {
-                        SetName("EntityNameFormat".Localize(unit.GetShortName(), base.GetName()));
+                        SetName("EntityNameFormat".Localize(unit.GetShortName(), base.GetName()), false);
                     }
                 }
                 break;
@@ -487,7 +487,7 @@ public partial class Building : Entity
                     productionData.OnAssignWorkerUnit(unit);
                 // Repairers and buildings whose typeId is 0 keep their name.
                 if (unit.typeId != UnitID.MILITARY_REPAIRER && typeId != 0 && !this.HasCustomName())
-                    SetName("EntityNameFormat".Localize(unit.GetShortName(), GetInfo<EntityInfo>().GetName()));
+                    SetName("EntityNameFormat".Localize(unit.GetShortName(), GetInfo<EntityInfo>().GetName()), false);
                 break;
         }
         if (onUnitsUpdated != null)

@@ -527,9 +527,9 @@ public partial class Building : Entity
         int timestamp;
         // The result is the fraction of time elapsed. Started at tick 100 with the end at 300,
         // tick 200 gives 0.5. It returns -1 when neither stage is scheduled.
-        if(timestampData.actionTimestampDict.TryGetValue(TimestampAction.BUILDING_COMPLETE_DESTRUCTION_2, out timestamp)) {
+        if(timestampData.actionTimestampDict.TryGetValue((int)TimestampAction.BUILDING_COMPLETE_DESTRUCTION_2, out timestamp)) {
             return (Game.instance.gameTick - startedDestructionTick) / (float)(timestamp - startedDestructionTick);
-        } else if(timestampData.actionTimestampDict.TryGetValue(TimestampAction.BUILDING_COMPLETE_DESTRUCTION_1, out timestamp)) {
+        } else if(timestampData.actionTimestampDict.TryGetValue((int)TimestampAction.BUILDING_COMPLETE_DESTRUCTION_1, out timestamp)) {
             return (Game.instance.gameTick - startedDestructionTick) / (float)(timestamp - startedDestructionTick);
         }
         return -1f;

@@ -178,7 +178,7 @@ public partial class Building : Entity
 						}
 					}
 					//Category of items
-					else if (requirement.itemCategory != ItemCategory._NONE)
+					else if (requirement.itemCategory != Item.Category._NONE)
 					{
 						var itemTypesByCategory = Game.instance.codex.GetItemsByCategory(requirement.itemCategory);
 
@@ -215,7 +215,7 @@ public partial class Building : Entity
 						}
 					}
 					//Category of items
-					else if (fuelRequirement.itemCategory != ItemCategory._NONE)
+					else if (fuelRequirement.itemCategory != Item.Category._NONE)
 					{
 						// Fuel categories add each item to the needed list, but the producing
 						// building types are looked up once by category rather than per item,

@@ -220,7 +220,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 			if (num3 > 0)
 			{
 				num -= num3;
-				ItemDemand itemDemand = this.building.ownerData.owner.DemandItem(this.building, buildingAlliedTradeTerminalContributionRule.itemTypeId, num3, ItemDemandBase.SourceType.Team_Storage, (float)num3);
+				ItemDemand itemDemand = this.building.ownerData.owner.DemandItem(this.building, buildingAlliedTradeTerminalContributionRule.itemTypeId, num3, ItemDemandBase.SourceType.Team_Storage, num3);
 				// A checkTick of -1 means the demand is not yet scheduled, so it is queued for the
 				// next tick.
 				if (itemDemand.checkTick == -1)
@@ -245,7 +245,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 				int num = this.contributionRules[i].recurringTargetAmount - this.building.incomingStorageData.GetAmountOfItem(this.contributionRules[i].itemTypeId);
 				if (num > 0)
 				{
-					this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, this.contributionRules[i].itemTypeId, (float)num);
+					this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, this.contributionRules[i].itemTypeId, num);
 				}
 			}
 		}
@@ -422,7 +422,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 		// as an unbounded rule.
 		if (buildingAlliedTradeTerminalContributionRule.type == BuildingAlliedTradeTerminalContributionRule.Type.RECURRING && buildingAlliedTradeTerminalContributionRule.recurringTargetAmount == 0)
 		{
-			this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, itemTypeId, (float)this.building.incomingStorageData.capacity);
+			this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, itemTypeId, this.building.incomingStorageData.capacity);
 		}
 		else
 		{
@@ -443,7 +443,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 			int num = targetAmount - this.building.incomingStorageData.GetAmountOfItem(itemTypeId);
 			if (num > 0)
 			{
-				this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, itemTypeId, (float)num);
+				this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, itemTypeId, num);
 			}
 			else if (itemDemand != null)
 			{
@@ -792,7 +792,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 		offset = DataEncoder.Decode(out this.completionShipProcessTick, buffer, offset);
 		offset = DataEncoder.Decode(out this.prospectiveItemsLoadedThisVisit, buffer, offset);
 		offset = DataEncoder.Decode(out this.itemsLoadedThisVisit, buffer, offset);
-		offset = DataEncoder.Decode<ItemID, int>(out this.itemsLoadedThisVisitDict, buffer, offset);
+		offset = DataEncoder.Decode(out this.itemsLoadedThisVisitDict, buffer, offset);
 		offset = DataEncoder.Decode(out this.maxItemsLoadedThisVisit, buffer, offset);
 		offset = DataEncoder.Decode(out this.isVisitTimeUp, buffer, offset);
 		offset = DataEncoder.DecodeList<BuildingAlliedTradeTerminalContributionRule>(out this.contributionRules, buffer, offset);

@@ -161,19 +161,19 @@ public class BuildingAlliedTradeTerminalWithdrawalOrder : ISerialisable
 	/// </summary>
 	public int Serialise(byte[] buffer, int offset)
 	{
-		offset = DataEncoder.Encode<ItemID>(itemTypeId, buffer, offset);
+		offset = DataEncoder.Encode(itemTypeId, buffer, offset);
 		offset = DataEncoder.Encode(recurringTargetAmount, buffer, offset);
 		offset = DataEncoder.Encode(currentAmount, buffer, offset);
-		offset = DataEncoder.Encode<Type>(type, buffer, offset);
+		offset = DataEncoder.Encode(type, buffer, offset);
 		return offset;
 	}
 
 	public int Deserialise(byte[] buffer, int offset)
 	{
-		offset = DataEncoder.Decode<ItemID>(out itemTypeId, buffer, offset);
+		offset = DataEncoder.Decode(out itemTypeId, buffer, offset);
 		offset = DataEncoder.Decode(out recurringTargetAmount, buffer, offset);
 		offset = DataEncoder.Decode(out currentAmount, buffer, offset);
-		offset = DataEncoder.Decode<Type>(out type, buffer, offset);
+		offset = DataEncoder.Decode(out type, buffer, offset);
 		return offset;
 	}
 }

@@ -75,15 +75,15 @@ public class BuildingBaseOffset : ISerialisable
     /// </summary>
     public int Serialise(byte[] buffer, int offset)
 	{
-		offset = DataEncoder.Encode<Type>(type, buffer, offset);
+		offset = DataEncoder.Encode(type, buffer, offset);
 		offset = coord.Serialise(buffer, offset);
 		offset = DataEncoder.EncodeList<Requirement>(requirements, buffer, offset);
 		offset = DataEncoder.Encode(isOccupy, buffer, offset);
 		offset = DataEncoder.Encode(isOwnedTerritoryRequired, buffer, offset);
-		offset = DataEncoder.Encode<StructureID>(structureToCreate, buffer, offset);
-		offset = DataEncoder.Encode<FloorTileLayer.Type>(layerTypeToCreate, buffer, offset);
+		offset = DataEncoder.Encode(structureToCreate, buffer, offset);
+		offset = DataEncoder.Encode(layerTypeToCreate, buffer, offset);
 		offset = DataEncoder.EncodeNullable(customLayerHeights, buffer, offset);
-		offset = DataEncoder.Encode<AutoAdjustType>(autoAdjustType, buffer, offset);
+		offset = DataEncoder.Encode(autoAdjustType, buffer, offset);
 		offset = DataEncoder.Encode(isPassable, buffer, offset);
 		offset = DataEncoder.EncodeList<FloorIntVector2>(sidesToAdjust, buffer, offset);
 		offset = DataEncoder.Encode(heightOffset, buffer, offset);
@@ -106,7 +106,7 @@ public class BuildingBaseOffset : ISerialisable
 	/// </summary>
 	public int Deserialise(byte[] buffer, int offset)
 	{
-		offset = DataEncoder.Decode<Type>(out type, buffer, offset);
+		offset = DataEncoder.Decode(out type, buffer, offset);
 		// Reset first because Deserialise is called on the coord field itself.
 		coord = default(FloorIntVector2);
 		offset = coord.Deserialise(buffer, offset);
@@ -118,10 +118,10 @@ public class BuildingBaseOffset : ISerialisable
 			offset = DataEncoder.Decode(out isOwnedTerritoryRequired, buffer, offset);
 		}
 
-		offset = DataEncoder.Decode<StructureID>(out structureToCreate, buffer, offset);
-		offset = DataEncoder.Decode<FloorTileLayer.Type>(out layerTypeToCreate, buffer, offset);
+		offset = DataEncoder.Decode(out structureToCreate, buffer, offset);
+		offset = DataEncoder.Decode(out layerTypeToCreate, buffer, offset);
 		offset = DataEncoder.DecodeNullable(out customLayerHeights, buffer, offset);
-		offset = DataEncoder.Decode<AutoAdjustType>(out autoAdjustType, buffer, offset);
+		offset = DataEncoder.Decode(out autoAdjustType, buffer, offset);
 
 		if (Game.instance.currentBundleVersion >= 243)
 		{

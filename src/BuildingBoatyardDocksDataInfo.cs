@@ -9,7 +9,7 @@ public class BuildingBoatyardDocksDataInfo : EntityDataComponentInfo {
     public List<BoatID> supportedBoatTypes;
 
     public BuildingBoatyardDocksDataInfo() {
-        typeId = TypeID.Building_Boatyard_Docks;
+        typeId = EntityDataComponent.TypeID.Building_Boatyard_Docks;
     }
     public override int Serialise(byte[] buffer, int offset) {
         offset = DataEncoder.EncodeList(dockInfos, buffer, offset);

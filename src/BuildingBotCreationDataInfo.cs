@@ -16,7 +16,7 @@ public class BuildingBotCreationDataInfo : EntityDataComponentInfo {
     public float heightOffset;
 
     public BuildingBotCreationDataInfo() {
-        typeId = TypeID.Building_Bot_Creation;
+        typeId = EntityDataComponent.TypeID.Building_Bot_Creation;
     }
     /// <summary>
     /// zzz_bannedUnitTypeHash is not written, so data saved here only decodes correctly when the

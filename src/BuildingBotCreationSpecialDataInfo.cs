@@ -7,7 +7,7 @@ public class BuildingBotCreationSpecialDataInfo : EntityDataComponentInfo {
     public UnitID restrictedUnitTypeId = UnitID._NONE;
 
     public BuildingBotCreationSpecialDataInfo() {
-        typeId = TypeID.Building_Bot_Creation_Special;
+        typeId = EntityDataComponent.TypeID.Building_Bot_Creation_Special;
     }
     public override int Serialise(byte[] buffer, int offset) {
         offset = DataEncoder.Encode(creationDuration, buffer, offset);

@@ -80,7 +80,7 @@ public class BuildingConnection : TransportConnection
 				}
 				if (startBuilding == null && !ResourceSingleton<DevTools>.Instance.isOn && startBuilding == null)
 				{
-					BugReportManager.QueueRegisterBug(null, registerOnce: false, Game.instance.lastLoadFileName);
+					BugReportManager.QueueRegisterBug(null, isManual: false, Game.instance.lastLoadFileName);
 				}
 			}
 			// If the lookup fails, the cached flag keeps the value it was deserialised with.
@@ -100,7 +100,7 @@ public class BuildingConnection : TransportConnection
 				}
 				if (endBuilding == null && !ResourceSingleton<DevTools>.Instance.isOn && endBuilding == null)
 				{
-					BugReportManager.QueueRegisterBug(null, registerOnce: false, Game.instance.lastLoadFileName);
+					BugReportManager.QueueRegisterBug(null, isManual: false, Game.instance.lastLoadFileName);
 				}
 			}
 			if (endBuilding != null)

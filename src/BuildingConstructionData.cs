@@ -108,7 +108,7 @@ public class BuildingConstructionData : EntityDataComponent
             if (!isPaused)
                 CheckItemDemands();
 
-            Game.instance.DemandUnit(UnitID.BUILDER, building, building.ownerData.owner, priority: 0);
+            Game.instance.DemandUnit(UnitID.BUILDER, building, building.ownerData.owner, -1);
         }
     }
 
@@ -571,7 +571,7 @@ public class BuildingConstructionData : EntityDataComponent
         if (this.runningCosts.Count > 0)
         {
             CheckItemDemands();
-            Game.instance.DemandUnit(UnitID.BUILDER, building, building.ownerData.owner, priority: 0);
+            Game.instance.DemandUnit(UnitID.BUILDER, building, building.ownerData.owner, -1);
         }
         else
         {

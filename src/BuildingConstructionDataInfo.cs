@@ -10,7 +10,7 @@ public class BuildingConstructionDataInfo : EntityDataComponentInfo {
     public List<Requirement> requirements = new List<Requirement>();
 
     public BuildingConstructionDataInfo() {
-        typeId = TypeID.Building_Construction;
+        typeId = EntityDataComponent.TypeID.Building_Construction;
     }
     public override int Serialise(byte[] buffer, int offset) {
         offset = DataEncoder.Encode(time, buffer, offset);

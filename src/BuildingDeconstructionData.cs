@@ -79,7 +79,7 @@ public class BuildingDeconstructionData : EntityDataComponent
             totalItemCount += itemCount;
         }
 
-        Game.instance.DemandUnit(UnitID.BUILDER, building, building.ownerData.owner, priority: 0);
+        Game.instance.DemandUnit(UnitID.BUILDER, building, building.ownerData.owner, -1);
     }
 
     public bool OnIdleUtilityUnit(Unit unit)

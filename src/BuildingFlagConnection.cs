@@ -89,7 +89,7 @@ public class BuildingFlagConnection : TransportConnection
 				}
 				if (startBuilding == null && !ResourceSingleton<DevTools>.Instance.isOn && startBuilding == null)
 				{
-					BugReportManager.QueueRegisterBug(null, registerOnce: false, Game.instance.lastLoadFileName);
+					BugReportManager.QueueRegisterBug(null, isManual: false, Game.instance.lastLoadFileName);
 				}
 			}
 			if (startBuilding != null)
@@ -109,7 +109,7 @@ public class BuildingFlagConnection : TransportConnection
 				}
 				if (endBuilding == null && !ResourceSingleton<DevTools>.Instance.isOn && endBuilding == null)
 				{
-					BugReportManager.QueueRegisterBug(null, registerOnce: false, Game.instance.lastLoadFileName);
+					BugReportManager.QueueRegisterBug(null, isManual: false, Game.instance.lastLoadFileName);
 				}
 			}
 			if (endBuilding != null)
@@ -122,7 +122,7 @@ public class BuildingFlagConnection : TransportConnection
 			endFlag = Game.instance.GetEntityByUId<Flag>(ppEndFlagUId);
 			if (Game.instance.creationBundleVersion >= 361 && shouldReport && endFlag == null && !ResourceSingleton<DevTools>.Instance.isOn)
 			{
-				BugReportManager.QueueRegisterBug(null, registerOnce: false, Game.instance.lastLoadFileName);
+				BugReportManager.QueueRegisterBug(null, isManual: false, Game.instance.lastLoadFileName);
 			}
 		}
 		if (ppStartFlagUId > -1)
@@ -130,7 +130,7 @@ public class BuildingFlagConnection : TransportConnection
 			startFlag = Game.instance.GetEntityByUId<Flag>(ppStartFlagUId);
 			if (Game.instance.creationBundleVersion >= 361 && shouldReport && startFlag == null && !ResourceSingleton<DevTools>.Instance.isOn)
 			{
-				BugReportManager.QueueRegisterBug(null, registerOnce: false, Game.instance.lastLoadFileName);
+				BugReportManager.QueueRegisterBug(null, isManual: false, Game.instance.lastLoadFileName);
 			}
 		}
 	}

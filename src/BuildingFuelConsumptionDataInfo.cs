@@ -9,7 +9,7 @@ public class BuildingFuelConsumptionDataInfo : EntityDataComponentInfo {
     public List<BuildingFuelConsumptionRequirement> fuelRequirements = new List<BuildingFuelConsumptionRequirement>();
 
     public BuildingFuelConsumptionDataInfo() {
-        typeId = TypeID.Building_Fuel_Consumption;
+        typeId = EntityDataComponent.TypeID.Building_Fuel_Consumption;
     }
 
     public override int Serialise(byte[] buffer, int offset) {

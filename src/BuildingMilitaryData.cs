@@ -253,7 +253,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
         if (!building.IsAttackingMilitaryBuilding())
         {
             this.isTerritoryOccupationComplete = true;
-            this.building.ProcessLandOwnership();
+            this.building.ProcessLandOwnership(this.isTerritoryOccupationComplete);
         }
 
         this.attackState = AttackState.IDLE;
@@ -362,7 +362,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
 
         this.captureState = CaptureState.NONE;
 
-        this.building.ProcessLandOwnership();
+        this.building.ProcessLandOwnership(this.isTerritoryOccupationComplete);
 
         // RECALC to fix inconsistency
         this.RecalculateBuildingsInRange();
@@ -569,7 +569,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
             if (this.captureState == CaptureState.SOLDIER_EN_ROUTE)
             {
                 this.captureState = CaptureState.NONE;
-                this.building.ProcessLandOwnership();
+                this.building.ProcessLandOwnership(this.isTerritoryOccupationComplete);
                 unit.ReturnToIdle(Unit.State.RETURNING_TO_IDLE);
             }
             else

@@ -48,7 +48,7 @@ public class BuildingMilitaryDataInfo : EntityDataComponentInfo {
     public List<BuildingMilitaryFireLocationOffset> targetLocations = new List<BuildingMilitaryFireLocationOffset>();
 
     public BuildingMilitaryDataInfo() {
-        typeId = TypeID.Building_Military;
+        typeId = EntityDataComponent.TypeID.Building_Military;
     }
     /// <summary>
     /// armourDamageReductionMultiplier is not part of the binary layout. Only Unity serialisation

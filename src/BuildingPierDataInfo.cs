@@ -16,7 +16,7 @@ public class BuildingPierDataInfo : EntityDataComponentInfo {
     public List<BuildingPierDataInfoDockingLocation> dockingLocations = new List<BuildingPierDataInfoDockingLocation>();
 
     public BuildingPierDataInfo() {
-        typeId = TypeID.Building_Pier;
+        typeId = EntityDataComponent.TypeID.Building_Pier;
     }
     public override int Serialise(byte[] buffer, int offset) {
         offset = DataEncoder.Encode(isCustomisable, buffer, offset);

@@ -14,7 +14,7 @@ public class BuildingPortDataInfo : EntityDataComponentInfo {
     public HashSet<BoatID> supportedBoatTypeHash = new HashSet<BoatID>();
 
     public BuildingPortDataInfo() {
-        typeId = TypeID.Building_Port;
+        typeId = EntityDataComponent.TypeID.Building_Port;
     }
     public override int Serialise(byte[] buffer, int offset) {
         offset = DataEncoder.EncodeList(colonyShipProvisionItems, buffer, offset);

@@ -15,7 +15,7 @@ public class BuildingPortExpeditionDataInfo : EntityDataComponentInfo {
 	// Methods
 
 	public BuildingPortExpeditionDataInfo () : base () {
-		this.typeId = TypeID.Building_Port_Expedition;
+		this.typeId = EntityDataComponent.TypeID.Building_Port_Expedition;
 	}
 
 	public override int Serialise (

@@ -6,7 +6,7 @@ public class BuildingPriorityEntitiesDataInfo : BuildingStorageDataInfo {
 	public int limit;
 
 	public BuildingPriorityEntitiesDataInfo () : base () {
-		this.typeId = TypeID.Building_Priority_Entities;
+		this.typeId = EntityDataComponent.TypeID.Building_Priority_Entities;
 	}
 
 	public override int Serialise (byte[] buffer, int offset) {

@@ -4,7 +4,7 @@
 public class BuildingPriorityLayersDataInfo : BuildingStorageDataInfo {
 
 	public BuildingPriorityLayersDataInfo () : base () {
-		this.typeId = TypeID.Building_Priority_Layers;
+		this.typeId = EntityDataComponent.TypeID.Building_Priority_Layers;
 	}
 
 }

@@ -140,7 +140,7 @@ public class BuildingProductionBlessingBestowerData : BuildingProductionData
                 }
                 else
                 {
-                    if (requirement.itemCategory != ItemCategory._NONE &&
+                    if (requirement.itemCategory != Item.Category._NONE &&
                         !building.productionIncomingStorageData.TryFindStoredItem(requirement.itemCategory, out productionItem))
                     {
                         return false;

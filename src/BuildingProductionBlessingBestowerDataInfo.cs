@@ -13,7 +13,7 @@ public class BuildingProductionBlessingBestowerDataInfo : BuildingProductionData
 	// Methods
 
 	public BuildingProductionBlessingBestowerDataInfo () : base () {
-		this.typeId = TypeID.Building_Production_Blessing_Bestower;
+		this.typeId = EntityDataComponent.TypeID.Building_Production_Blessing_Bestower;
 	}
 
 	public override int Serialise (

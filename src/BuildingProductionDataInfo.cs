@@ -47,7 +47,7 @@ public class BuildingProductionDataInfo : EntityDataComponentInfo {
 	// Methods
 
 	public BuildingProductionDataInfo () : base () {
-		this.typeId = TypeID.Building_Production;
+		this.typeId = EntityDataComponent.TypeID.Building_Production;
 	}
 
 	/// <summary>

@@ -6,7 +6,7 @@ public class BuildingProductionFishingBoatDataInfo : BuildingProductionDataInfo 
 	public BoatID boatTypeId;
 
 	public BuildingProductionFishingBoatDataInfo () : base () {
-		this.typeId = TypeID.Building_Production_Fishing_Boat;
+		this.typeId = EntityDataComponent.TypeID.Building_Production_Fishing_Boat;
 	}
 
 	public override int Serialise (

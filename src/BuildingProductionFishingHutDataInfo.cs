@@ -9,7 +9,7 @@ public class BuildingProductionFishingHutDataInfo : BuildingProductionDataInfo {
 	public float outOfProcessTime;
 
 	public BuildingProductionFishingHutDataInfo () : base () {
-		this.typeId = TypeID.Building_Production_Fishing_Hut;
+		this.typeId = EntityDataComponent.TypeID.Building_Production_Fishing_Hut;
 	}
 
 	public override int Serialise (

@@ -169,7 +169,7 @@ public class BuildingProductionForestryData : BuildingProductionData {
                     return false;
                 }
                 ReusableData.Release(temp_items);
-            } else if (req.itemCategory != ItemCategory.NONE) {
+            } else if (req.itemCategory != Item.Category._NONE) {
                 List<Item> temp_items = ReusableData.GetItemList();
                 if (!this.building.productionIncomingStorageData.TryFindStoredItems(req.itemCategory, ref stack_amount, temp_items)) {
                     // cant find items, early quit

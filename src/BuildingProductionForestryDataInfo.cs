@@ -11,7 +11,7 @@ public class BuildingProductionForestryDataInfo : BuildingProductionDataInfo {
 	public int totalRange;
 
 	public BuildingProductionForestryDataInfo () : base () {
-		this.typeId = TypeID.Building_Production_Forestry;
+		this.typeId = EntityDataComponent.TypeID.Building_Production_Forestry;
 	}
 
 	public override int Serialise (byte[] buffer, int offset) {

@@ -16,7 +16,7 @@ public class BuildingProductionLumberjackDataInfo : BuildingProductionDataInfo {
 	public List< FloraID> targetFloraIds;
 	
 	public BuildingProductionLumberjackDataInfo () : base () {
-		this.typeId = TypeID.Building_Production_Lumberjack;
+		this.typeId = EntityDataComponent.TypeID.Building_Production_Lumberjack;
 	}
 
 	public override int Serialise (byte[] buffer, int offset) {

@@ -19,7 +19,7 @@ public class BuildingProductionMountainMineDataInfo : BuildingProductionDataInfo
 	Dictionary< int, List< BuildingProductionMountainMineDataMineableNaturalResourceInfo>> mineableNaturalResourceInfosGroupIdDict = new Dictionary<int, List<BuildingProductionMountainMineDataMineableNaturalResourceInfo>>();
 
 	public BuildingProductionMountainMineDataInfo () : base () {
-		this.typeId = TypeID.Building_Production_Mountain_Mine;
+		this.typeId = EntityDataComponent.TypeID.Building_Production_Mountain_Mine;
 	}
 
 	/// <summary>

@@ -261,7 +261,7 @@ public class BuildingProductionPlantableFarmData : BuildingProductionData
 
         if (worker != null)
         {
-            worker.locomotorData.SetProductionSpeedFactor();
+            worker.locomotorData.SetProductionSpeedFactor(1f);
             // Don't call ReturnToHome as the Vegetable Farm needs to be able to cancel countdown when the unit returns home
         }
     }
@@ -270,7 +270,7 @@ public class BuildingProductionPlantableFarmData : BuildingProductionData
     {
         PlantableField plantableField = unit.locomotorData.currentLayer.occupier as PlantableField;
 
-        unit.locomotorData.SetProductionSpeedFactor();
+        unit.locomotorData.SetProductionSpeedFactor(1f);
 
         if (plantableField == null)
         {

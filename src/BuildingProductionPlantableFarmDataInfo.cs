@@ -4,7 +4,7 @@
 public class BuildingProductionPlantableFarmDataInfo : BuildingProductionDataInfo {
 
 	public BuildingProductionPlantableFarmDataInfo () : base () {
-		this.typeId = TypeID.Building_Production_Plantable_Farm;
+		this.typeId = EntityDataComponent.TypeID.Building_Production_Plantable_Farm;
 	}
 
 }

@@ -38,7 +38,7 @@ public class BuildingProductionResourceCollectorDataInfo : BuildingProductionDat
 	    mineableNaturalResourceInfosGroupIdDict =
 		    new Dictionary<int, List<BuildingProductionResourceCollectorDataMineableNaturalResourceInfo>>();
 	    checkAges = new List<Age>{ Age.LEVEL_1, Age.LEVEL_2, Age.LEVEL_3, Age.LEVEL_4, Age.LEVEL_5 };
-	    typeId = TypeID.Building_Production_Resource_Collector;
+	    typeId = EntityDataComponent.TypeID.Building_Production_Resource_Collector;
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ public class BuildingProductionRoadBridgeConstructionDepotDataInfo : BuildingPro
 {
     public BuildingProductionRoadBridgeConstructionDepotDataInfo()
     {
-        typeId = TypeID.Building_Production_Road_Bridge_Construction_Depot;
+        typeId = EntityDataComponent.TypeID.Building_Production_Road_Bridge_Construction_Depot;
     }
     
     public override int Serialise(byte[] buffer, int offset)

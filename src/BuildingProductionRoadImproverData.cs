@@ -204,7 +204,7 @@ public class BuildingProductionRoadImproverData : BuildingProductionData
                             return false;  
                         }
                     }
-                    else if (itemStack.itemCategory != ItemCategory.NONE)
+                    else if (itemStack.itemCategory != Item.Category._NONE)
                     {
                         if (!building.productionIncomingStorageData.TryFindStoredItem(itemStack.itemCategory, out itemToTake))
                         {

@@ -11,7 +11,7 @@ public class BuildingProductionRoadImproverDataInfo : BuildingProductionDataInfo
 
 	public BuildingProductionRoadImproverDataInfo()
 	{
-		typeId = TypeID.Building_Production_Road_Improver;
+		typeId = EntityDataComponent.TypeID.Building_Production_Road_Improver;
 	}
 
 	/// <summary>

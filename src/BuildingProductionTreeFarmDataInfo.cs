@@ -5,6 +5,6 @@ public class BuildingProductionTreeFarmDataInfo : BuildingProductionDataInfo
 {
     public BuildingProductionTreeFarmDataInfo()
     {
-        typeId = TypeID.Building_Production_Tree_Farm;
+        typeId = EntityDataComponent.TypeID.Building_Production_Tree_Farm;
     }
 }

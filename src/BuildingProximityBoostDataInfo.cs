@@ -15,7 +15,7 @@ public class BuildingProximityBoostDataInfo : EntityDataComponentInfo
 
     public BuildingProximityBoostDataInfo()
     {
-        typeId = TypeID.Building_Proximity_Boost;
+        typeId = EntityDataComponent.TypeID.Building_Proximity_Boost;
     }
 
     /// <summary>

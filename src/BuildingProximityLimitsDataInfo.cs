@@ -15,7 +15,7 @@ public class BuildingProximityLimitsDataInfo : EntityDataComponentInfo
 
     public BuildingProximityLimitsDataInfo()
     {
-        typeId = TypeID.Building_Proximity_Limits;
+        typeId = EntityDataComponent.TypeID.Building_Proximity_Limits;
     }
 
     public override int Serialise(byte[] buffer, int offset)

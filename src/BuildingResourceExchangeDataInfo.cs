@@ -7,7 +7,7 @@ public class BuildingResourceExchangeDataInfo : EntityDataComponentInfo
 
     public BuildingResourceExchangeDataInfo()
     {
-        typeId = TypeID.Building_Resource_Exchange;
+        typeId = EntityDataComponent.TypeID.Building_Resource_Exchange;
     }
 
     public override int Serialise(byte[] buffer, int offset)

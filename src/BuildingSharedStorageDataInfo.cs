@@ -7,7 +7,7 @@ public class BuildingSharedStorageDataInfo : EntityDataComponentInfo
 
     public BuildingSharedStorageDataInfo()
     {
-        typeId = TypeID.Building_Shared_Storage;
+        typeId = EntityDataComponent.TypeID.Building_Shared_Storage;
     }
 
     public override int Serialise(byte[] buffer, int offset)

@@ -5,7 +5,7 @@ public class BuildingStorageAlliedResourceExchangeIncomingDataInfo : BuildingSto
 {
 	public BuildingStorageAlliedResourceExchangeIncomingDataInfo()
 	{
-		typeId = TypeID.Building_Storage_Allied_Resource_Exchange_Incoming;
+		typeId = EntityDataComponent.TypeID.Building_Storage_Allied_Resource_Exchange_Incoming;
 		storageType = EntityStorageData.StorageType.Allied_Resource_Exchange_Incoming;
 	}
 }

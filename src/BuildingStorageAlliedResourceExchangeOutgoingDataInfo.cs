@@ -5,7 +5,7 @@ public class BuildingStorageAlliedResourceExchangeOutgoingDataInfo : BuildingSto
 {
 	public BuildingStorageAlliedResourceExchangeOutgoingDataInfo()
 	{
-		typeId = TypeID.Building_Storage_Allied_Resource_Exchange_Outgoing;
+		typeId = EntityDataComponent.TypeID.Building_Storage_Allied_Resource_Exchange_Outgoing;
 		storageType = EntityStorageData.StorageType.Allied_Resource_Exchange_Outgoing;
 	}
 }

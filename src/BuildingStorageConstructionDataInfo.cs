@@ -5,7 +5,7 @@ public class BuildingStorageConstructionDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageConstructionDataInfo()
     {
-        typeId = TypeID.Building_Storage_Construction;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Construction;
         storageType = EntityStorageData.StorageType.Construction;
     }
 }

@@ -5,7 +5,7 @@ public class BuildingStorageConstructionIncomingDataInfo : BuildingStorageDataIn
 {
     public BuildingStorageConstructionIncomingDataInfo()
     {
-        typeId = TypeID.Building_Storage_Construction_Incoming;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Construction_Incoming;
         storageType = EntityStorageData.StorageType.Construction_Incoming;
     }
 }

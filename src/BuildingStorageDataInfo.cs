@@ -12,7 +12,7 @@ public class BuildingStorageDataInfo : EntityStorageDataInfo
 
     public BuildingStorageDataInfo()
     {
-        typeId = TypeID.Building_Storage;
+        typeId = EntityDataComponent.TypeID.Building_Storage;
     }
 
     /// <summary>

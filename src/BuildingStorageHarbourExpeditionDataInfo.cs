@@ -5,7 +5,7 @@ public class BuildingStorageHarbourExpeditionDataInfo : BuildingStorageDataInfo
 {
 	public BuildingStorageHarbourExpeditionDataInfo()
 	{
-		typeId = TypeID.Building_Storage_Harbour_Expedition;
+		typeId = EntityDataComponent.TypeID.Building_Storage_Harbour_Expedition;
 		storageType = EntityStorageData.StorageType.Harbour_Expedition;
 	}
 }

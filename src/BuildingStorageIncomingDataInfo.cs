@@ -5,7 +5,7 @@ public class BuildingStorageIncomingDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageIncomingDataInfo()
     {
-        typeId = TypeID.Building_Storage_Incoming;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Incoming;
         storageType = EntityStorageData.StorageType.Incoming;
     }
 }

@@ -5,7 +5,7 @@ public class BuildingStorageOutgoingDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageOutgoingDataInfo()
     {
-        typeId = TypeID.Building_Storage_Outgoing;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Outgoing;
         storageType = EntityStorageData.StorageType.Outgoing;
     }
 }

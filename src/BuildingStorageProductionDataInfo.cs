@@ -5,7 +5,7 @@ public class BuildingStorageProductionDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageProductionDataInfo()
     {
-        typeId = TypeID.Building_Storage_Production;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Production;
         storageType = EntityStorageData.StorageType.Production;
     }
 }

@@ -5,7 +5,7 @@ public class BuildingStorageProductionIncomingDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageProductionIncomingDataInfo()
     {
-        typeId = TypeID.Building_Storage_Production_Incoming;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Production_Incoming;
         storageType = EntityStorageData.StorageType.Production_Incoming;
     }
 }

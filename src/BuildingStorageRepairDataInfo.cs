@@ -5,7 +5,7 @@ public class BuildingStorageRepairDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageRepairDataInfo()
     {
-        typeId = TypeID.Building_Storage_Repair;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Repair;
         storageType = EntityStorageData.StorageType.Repair;
     }
 }

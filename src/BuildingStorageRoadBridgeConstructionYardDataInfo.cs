@@ -5,7 +5,7 @@ public class BuildingStorageRoadBridgeConstructionYardDataInfo : BuildingStorage
 {
     public BuildingStorageRoadBridgeConstructionYardDataInfo()
     {
-        typeId = TypeID.Building_Storage_Road_Bridge_Construction_Yard;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Road_Bridge_Construction_Yard;
         storageType = EntityStorageData.StorageType.Road_Bridge_Construction_Yard;
     }
 }

@@ -5,7 +5,7 @@ public class BuildingStorageSpecialDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageSpecialDataInfo()
     {
-        typeId = TypeID.Building_Storage_Special;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Special;
         storageType = EntityStorageData.StorageType.Incoming;
     }
 }

@@ -5,7 +5,7 @@ public class BuildingStorageTemporaryDataInfo : BuildingStorageDataInfo
 {
 	public BuildingStorageTemporaryDataInfo()
 	{
-		typeId = TypeID.Building_Storage_Temporary;
+		typeId = EntityDataComponent.TypeID.Building_Storage_Temporary;
 		storageType = EntityStorageData.StorageType.Temporary;
 	}
 }

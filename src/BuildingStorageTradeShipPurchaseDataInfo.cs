@@ -5,7 +5,7 @@ public class BuildingStorageTradeShipPurchaseDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageTradeShipPurchaseDataInfo()
     {
-        typeId = TypeID.Building_Storage_Trade_Ship_Purchase;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Trade_Ship_Purchase;
         storageType = EntityStorageData.StorageType.Trade_Ship_Purchase;
     }
 }

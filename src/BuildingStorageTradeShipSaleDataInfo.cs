@@ -5,7 +5,7 @@ public class BuildingStorageTradeShipSaleDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageTradeShipSaleDataInfo()
     {
-        typeId = TypeID.Building_Storage_Trade_Ship_Sale;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Trade_Ship_Sale;
         storageType = EntityStorageData.StorageType.Trade_Ship_Sale;
     }
 }

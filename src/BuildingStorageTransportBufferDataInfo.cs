@@ -5,7 +5,7 @@ public class BuildingStorageTransportBufferDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageTransportBufferDataInfo()
     {
-        typeId = TypeID.Building_Storage_Transport_Buffer;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Transport_Buffer;
         storageType = EntityStorageData.StorageType.Transport_Buffer;
     }
 }

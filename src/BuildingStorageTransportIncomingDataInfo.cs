@@ -5,7 +5,7 @@ public class BuildingStorageTransportIncomingDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageTransportIncomingDataInfo()
     {
-        typeId = TypeID.Building_Storage_Transport_Incoming;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Transport_Incoming;
         storageType = EntityStorageData.StorageType.Transport_Incoming;
     }
 }

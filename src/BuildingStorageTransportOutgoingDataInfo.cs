@@ -5,7 +5,7 @@ public class BuildingStorageTransportOutgoingDataInfo : BuildingStorageDataInfo
 {
     public BuildingStorageTransportOutgoingDataInfo()
     {
-        typeId = TypeID.Building_Storage_Transport_Outgoing;
+        typeId = EntityDataComponent.TypeID.Building_Storage_Transport_Outgoing;
         storageType = EntityStorageData.StorageType.Outgoing;
     }
 }

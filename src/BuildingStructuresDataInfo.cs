@@ -9,7 +9,7 @@ public class BuildingStructuresDataInfo : EntityDataComponentInfo
 
     public BuildingStructuresDataInfo()
     {
-        typeId = TypeID.Building_Structures;
+        typeId = EntityDataComponent.TypeID.Building_Structures;
     }
 
     public override int Serialise(byte[] buffer, int offset)

@@ -14,7 +14,7 @@ public class BuildingTechResearchDataInfo : EntityDataComponentInfo
 
     public BuildingTechResearchDataInfo()
     {
-        typeId = TypeID.Building_Tech_Research;
+        typeId = EntityDataComponent.TypeID.Building_Tech_Research;
     }
 
     /// <summary>

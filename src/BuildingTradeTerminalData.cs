@@ -27,7 +27,7 @@ public class BuildingTradeTerminalData : EntityDataComponent, IBuildingEntityDat
         // belong to a cycle that is no longer running.
         if (building.timestampData.GetActionTimestamp(TimestampAction.BUILDING_TRADE_TERMINAL_ACTION) == -1)
         {
-            building.timestampData.MarkNextTimestamp(TimestampAction.BUILDING_TRADE_TERMINAL_ACTION);
+            building.timestampData.MarkNextTimestamp(TimestampAction.BUILDING_TRADE_TERMINAL_ACTION, 1);
             activeWorkerActions.Clear();
         }
 

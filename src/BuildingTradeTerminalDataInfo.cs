@@ -14,7 +14,7 @@ public class BuildingTradeTerminalDataInfo : EntityStorageDataInfo
     
     public BuildingTradeTerminalDataInfo()
     {
-        typeId = TypeID.Building_Trade_Terminal;
+        typeId = EntityDataComponent.TypeID.Building_Trade_Terminal;
     }
 
     public override int Serialise(byte[] buffer, int offset)

@@ -303,7 +303,7 @@ public class BuildingTrainStationData : EntityDataComponent
                 {
                     // The track is laid perpendicular to the building's facing, one quarter-turn
                     // from its rotation.
-                    layerTrack = Game.instance.CreateTrack(TrackID.STANDARD, building.ownerData.owner, platformFloorLayer, FloorIntVector2.Rotate(building.occupierData.rotation, 1), platformFloorLayer.topHeight, TrackLandMode.LAND);
+                    layerTrack = Game.instance.CreateTrack(TrackID.STANDARD, building.ownerData.owner, platformFloorLayer, FloorIntVector2.Rotate(building.occupierData.rotation, 1), platformFloorLayer.topHeight, TrackLandMode.LAND, null);
                 }
 
                 layerTrack.SetTrainSignalBlock(signalBlock);

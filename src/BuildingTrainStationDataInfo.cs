@@ -11,7 +11,7 @@ public class BuildingTrainStationDataInfo : EntityDataComponentInfo
 
 	public BuildingTrainStationDataInfo()
 	{
-		typeId = TypeID.Building_Train_Station;
+		typeId = EntityDataComponent.TypeID.Building_Train_Station;
 	}
 
 	/// <summary>

@@ -37,8 +37,8 @@ public class ConfirmBoatModifiedVehicleStops2UserCommand : UserCommand
 			offset = DataEncoder.Encode(bannedExceptStorageItemTypeIds, buffer, offset);
 			// Only these two sets may be null, so only they use the nullable encoding; the other
 			// sets are always created.
-			offset = DataEncoder.EncodeNullable<HashSet<ItemID>>(allowedFullItemTypeIds, buffer, offset);
-			offset = DataEncoder.EncodeNullable<HashSet<ItemID>>(allowedOnlyStorageItemTypeIds, buffer, offset);
+			offset = DataEncoder.EncodeNullable(allowedFullItemTypeIds, buffer, offset);
+			offset = DataEncoder.EncodeNullable(allowedOnlyStorageItemTypeIds, buffer, offset);
 			offset = DataEncoder.Encode(doesntAcceptItemAtAllHash, buffer, offset);
 			offset = DataEncoder.Encode(isBannedExceptForStorageHash, buffer, offset);
 			return offset;

@@ -31,8 +31,8 @@ public class ConfirmTrainModifiedVehicleStops2UserCommand : UserCommand
 			offset = DataEncoder.Encode(bannedFullItemTypeIds, buffer, offset);
 			offset = DataEncoder.Encode(bannedExceptStorageItemTypeIds, buffer, offset);
 			// Null means the stop has no such set and is kept as null, not as an empty set.
-			offset = DataEncoder.EncodeNullable<HashSet<ItemID>>(allowedFullItemTypeIds, buffer, offset);
-			offset = DataEncoder.EncodeNullable<HashSet<ItemID>>(allowedOnlyStorageItemTypeIds, buffer, offset);
+			offset = DataEncoder.EncodeNullable(allowedFullItemTypeIds, buffer, offset);
+			offset = DataEncoder.EncodeNullable(allowedOnlyStorageItemTypeIds, buffer, offset);
 			offset = DataEncoder.Encode(doesntAcceptItemAtAllHash, buffer, offset);
 			offset = DataEncoder.Encode(isBannedExceptForStorageHash, buffer, offset);
 			return offset;

@@ -14,7 +14,7 @@ public class ConstructionInfoPanelFuelUI : BaseMonoBehaviour
     {
         if (info.fuelRequirements[0].itemTypeId != ItemID._NONE)
             this.icon.sprite = IconManager.instance.GetSpriteIcon(info.fuelRequirements[0].itemTypeId);
-        else if (info.fuelRequirements[0].itemCategory != ItemCategory._NONE)
+        else if (info.fuelRequirements[0].itemCategory != Item.Category._NONE)
             this.icon.sprite = IconManager.instance.GetSpriteIcon(info.fuelRequirements[0].itemCategory);
 
         this.gameObject.SetActive(true);

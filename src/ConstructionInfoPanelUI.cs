@@ -99,9 +99,9 @@ public class ConstructionInfoPanelUI : BaseMonoBehaviour
 		string name = Lexicon.GetName(entityInfo.type, entityInfo.byteTypeId);
 		titleLbl.text = name;
 
-		// In TheBeginning scenario the panel can't be closed until the player owns more than two
+		// In the first scenario the panel can't be closed until the player owns more than two
 		// buildings.
-		closeBtn.gameObject.SetActive(Game.instance.scenarioData.scenarioId != ScenarioBalanceData.ScenarioID.TheBeginning || Player.me.buildings.Count > 2);
+		closeBtn.gameObject.SetActive(Game.instance.scenarioData.scenarioId != ScenarioID.SCENARIO_A || Player.me.buildings.Count > 2);
 		tabsGrp.SetActive(entityInfo.type == EntityInfo.Type.BUILDING);
 		subHeaderGrp.SetActive(entityInfo.type == EntityInfo.Type.BUILDING && (entityInfo as BuildingInfo).ageComponentsDict.Count > 1);
 

@@ -158,7 +158,7 @@ public class CrashedColonyShipRender : FloraRender
 
         //BOT
         EntityRender.propertyBlock.Clear();
-        playerColourId.PopulatePropertyBlockWithPlayerColour(EntityRender.propertyBlock);
+        EntityRender.propertyBlock.PopulatePropertyBlockWithPlayerColour(playerColourId);
         botMeshRenderer.SetPropertyBlock(EntityRender.propertyBlock, 0);
 
         //Rocks extra controls

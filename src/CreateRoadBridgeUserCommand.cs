@@ -47,12 +47,12 @@ public class CreateRoadBridgeUserCommand : UserCommand {
 				ref roadBridgeSegmentLayerResults,
 				ref res);
 
-		// Any result other than Valid rejects the whole bridge. Nothing is created.
-		if (res.type != BuildingValidityResult.Valid) {
+		// Any result other than Success rejects the whole bridge. Nothing is created.
+		if (res.type != ValidityResultType.Success) {
 			return false;
 		}
 
-		Building createdBuilding = Game.instance.CreateRoadBridge(
+		RoadBridge createdBuilding = Game.instance.CreateRoadBridge(
 			GetPlayer(), roadBridgeTypeId, direction, roadBridgeSegmentLayerResults, res.layerAdjustments ,isAutoConstruction);
 
 		if (createdBuilding == null) {

@@ -64,7 +64,7 @@ public class CreateRoadUserCommand : UserCommand {
 				if (this.GetPlayer().IsMe()) {
 					if (i == 0) {
 						if (layer.flag == null) {
-							Flag flag = Entity.GenerateObject<Flag>((byte)EntityType.FLAG);
+							Flag flag = Entity.GenerateObject<Flag>((byte)EntityInfo.Type.FLAG);
 							// These uids count downwards from preparedEntityUIdOffset, so they do
 							// not collide with the upward-counting building previews.
 							flag.OnTempCreation(preparedEntityUIdOffset - preparedEntityUIdCounter++);
@@ -79,7 +79,7 @@ public class CreateRoadUserCommand : UserCommand {
 						}
 					} else if (i == count - 1) {
 						if (layer.flag == null) {
-							Flag flag = Entity.GenerateObject<Flag>((byte)EntityType.FLAG);
+							Flag flag = Entity.GenerateObject<Flag>((byte)EntityInfo.Type.FLAG);
 							flag.OnTempCreation(preparedEntityUIdOffset - preparedEntityUIdCounter++);
 							if (!Game.instance.preparedCommandUIdPreparedEntityDict.TryGetValue(preparedCommandUId, out List<Entity> entities)) {
 								entities = Game.instance.preparedCommandUIdPreparedEntityDict[preparedCommandUId] = new List<Entity>();

@@ -98,9 +98,9 @@ public class CreateStructureUserCommand : UserCommand
             additionalLayers[additionalLayersCount].AddPreparedOccupationCommandUId(uid); // BEWARE: done after the occupier creation so that the isPreparedButHidden flag is not stuck true
         }
         layer.SetPreparedOccupier(structure);
-        layer.SetTerrainOffsets(new FloorIntVector2(0, 0), 0, disturbWaterEnabled: false, forceOverride: true, disturber: structure);
+        layer.SetTerrainOffsets(new FloorIntVector2(0, 0), 0, false, true, structure);
 
-        structure.RefreshNeighbours(alsoRefreshOccupiers: false, onlyRefreshTerrainData: true);
+        structure.RefreshNeighbours(false, true);
 
         // The structure is recorded under the prepared command uid so Unprepare can find and hide
         // it later.
@@ -137,11 +137,11 @@ public class CreateStructureUserCommand : UserCommand
                 var structure = entity as Structure;
                 structure.tempOccupierData.mainBaseLayer.RemovePreparedOccupationCommandUId();
                 structure.tempOccupierData.mainBaseLayer.UnsetPreparedOccupier();
-                structure.tempOccupierData.mainBaseLayer.ClearTerrainOffsets(disturbWaterEnabled: false);
+                structure.tempOccupierData.mainBaseLayer.ClearTerrainOffsets(false);
                 foreach(var additionalLayer in structure.tempOccupierData.additionalBaseLayers) {
                     additionalLayer.RemovePreparedOccupationCommandUId();
                     additionalLayer.UnsetPreparedOccupier();
-                    additionalLayer.ClearTerrainOffsets(disturbWaterEnabled: false);
+                    additionalLayer.ClearTerrainOffsets(false);
                 }
                 GameRender.instance.QueueEntityRenderHide(structure);
             }
@@ -171,7 +171,7 @@ public class CreateStructureUserCommand : UserCommand
         if(floorTileLayerRef != null) {
             var layer = floorTileLayerRef.GetLayer();
             // Only the single-layer path checks the position before creating the structure.
-            if (!Game.instance.IsValidStructurePosition(player, structureTypeId, parentBuilding, layer, FloorIntVector2.CreateFromRotationInt(rotation), logEnabled: true, ref ReusableData.tempValidityResult)) {
+            if (!Game.instance.IsValidStructurePosition(player, structureTypeId, parentBuilding, layer, FloorIntVector2.CreateFromRotationInt(rotation), parentBuilding.structuresData.structures.Count == 0, ref ReusableData.tempValidityResult)) {
                 return false;
             }
 

@@ -64,7 +64,7 @@ public class CreateTrackUserCommand : UserCommand
                 additionalBaseLayers.Add(layer);
             }
         }
-        else if(!Game.instance.IsValidTrackPosition(player, this.trackTypeId, FloorIntVector2.CreateFromRotationInt(this.rotation), sourceTrack, this.height, floorTileLayer, logEnabled: false, ref ReusableData.tempValidityResult)) {
+        else if(!Game.instance.IsValidTrackPosition(player, this.trackTypeId, FloorIntVector2.CreateFromRotationInt(this.rotation), sourceTrack, this.height, floorTileLayer, false, ref ReusableData.tempValidityResult)) {
             return false;
         }
 

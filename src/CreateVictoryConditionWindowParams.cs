@@ -10,4 +10,5 @@ public class CreateVictoryConditionWindowParams : WindowParams
 	public int timeLimitInMonths;
 	public List<ScenarioVictoryConditionGroup> victoryConditionGroups;
 	public List<ScenarioVictoryConditionGroup> timeLimitVictoryConditionGroups;
+	public ScenarioVictoryConstructBuildingsInfo presetConstructBuildingsInfo;
 }

@@ -15,7 +15,7 @@ public class DebugCustomLogCommand : UserCommand {
 
     public override bool Process()
     {
-        if(Game.instance.playbackMode == PlaybackMode.RECORDING) {
+        if(Game.instance.playbackMode == Game.PlaybackMode.DEFAULT) {
             // Only recording mode advances the timestamp, so replay keeps the recorded value.
             this.timestamp++; // Increment the timestamp only when recording
         }

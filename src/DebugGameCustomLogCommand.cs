@@ -16,7 +16,7 @@ public class DebugGameCustomLogCommand : UserCommand {
 
     public override bool Process()
     {
-        if(Game.instance.playbackMode == PlaybackMode.RECORDING) {
+        if(Game.instance.playbackMode == Game.PlaybackMode.DEFAULT) {
             this.timestamp++; // Increment the timestamp only when recording
         }
         return true;

@@ -55,6 +55,30 @@ public class EffectRender : AssetPoolItem
 	}
 
 	/// <summary>
+	/// Plays the effect until it is deactivated.
+	/// </summary>
+	public void AutoPlay()
+	{
+		if (mainParticleSystem != null)
+		{
+			mainParticleSystem.Play();
+		}
+	}
+
+	/// <summary>
+	/// As AutoPlay, but first advanced 10 seconds so the effect looks as if it has been running for
+	/// a while.
+	/// </summary>
+	public void AutoPlaySimulate()
+	{
+		if (mainParticleSystem != null)
+		{
+			mainParticleSystem.Simulate(10f);
+			mainParticleSystem.Play();
+		}
+	}
+
+	/// <summary>
 	/// Stops emitting but lets the particles already out finish where they are before the effect
 	/// goes back to the pool (a trail ends at its impact point).
 	/// </summary>

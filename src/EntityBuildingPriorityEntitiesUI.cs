@@ -61,7 +61,7 @@ public class EntityBuildingPriorityEntitiesUI : EntitySubInfoUI
 		{
 			// After the command is recorded, rows and the set of selectable entities are rebuilt
 			// so the new pick shows and can no longer be chosen.
-			Game.instance.RecordUserCommand(new AddBuildingPriorityEntitiesUserCommand(building, new List<Entity> {entity}), Player.me);
+			Game.instance.RecordUserCommand(new AddBuildingPriorityEntitiesUserCommand(building, new List<Entity> {entity}, false), Player.me);
 			RefreshState();
 			DrawPriorityEntityRows();
 			OnEditPriorities();

@@ -37,7 +37,7 @@ public class EntityBuildingTechResearchUI : EntitySubInfoUI
 			this.titleLbl.text = this.selectedTechInfo.GetName();
 			this.descriptionLbl.text = this.selectedTechInfo.GetDescription().ParseGameText();
 			this.startResearchBtn.gameObject.SetActive(true);
-			this.startResearchBtn.interactable = Requirement.CheckRequirements(this.building.ownerData.owner, this.selectedTechInfo.requirements, null, null);
+			this.startResearchBtn.interactable = Requirement.CheckRequirements(this.building.ownerData.owner, this.selectedTechInfo.requirements);
 			this.costsUI.gameObject.SetActive(true);
 			this.costsUI.Init(this.selectedTechInfo);
 			if (this.selectedTechInfo.requirements.Count > 0)

@@ -257,7 +257,7 @@ public class EntityBuildingUpgradeUI : EntitySubInfoUI
 					ItemID curDamageItemTypeId = curAgeInfo.attackItemRequirement.itemTypeId;
 					ItemID nextDamageItemTypeId = nextAgeInfo.attackItemRequirement.itemTypeId;
 
-					int curDamage = 0;
+					float curDamage = 0;
 					// With no current attack item, the current damage stays 0. The next-age item
 					// is looked up without the same check.
 					if (curDamageItemTypeId != ItemID._NONE)
@@ -265,7 +265,7 @@ public class EntityBuildingUpgradeUI : EntitySubInfoUI
 						curDamage = Game.instance.codex.GetProjectileByItemTypeId(curDamageItemTypeId).ToInfo().damage;
 					}
 
-					int nextDamage = Game.instance.codex.GetProjectileByItemTypeId(nextDamageItemTypeId).ToInfo().damage;
+					float nextDamage = Game.instance.codex.GetProjectileByItemTypeId(nextDamageItemTypeId).ToInfo().damage;
 
 					weaponIconImg.sprite = IconManager.instance.GetSpriteIcon(nextDamageItemTypeId);
 					weaponNameLbl.text = nextDamageItemTypeId.ToName();

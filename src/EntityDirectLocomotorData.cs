@@ -68,7 +68,7 @@ public class EntityDirectLocomotorData : EntityDataComponent
 				Game.instance.floorData.GetLandLayer(previousCoord).RemoveSoftOccupier(entity);
 			}
 			FloorTileLayer landLayer = Game.instance.floorData.GetLandLayer(currentCoord);
-			landLayer.AddOccupier(entity, FloorTileLayer.OccupierType.SOFT, replace: false);
+			landLayer.AddOccupier(entity, FloorTileLayer.OccupierType.SOFT, false);
 			fogOfWar = landLayer.parentTile.GetFogOfWar(Player.me);
 		}
 		if (fogOfWar != prevFogOfWar)

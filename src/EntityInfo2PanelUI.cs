@@ -1837,7 +1837,7 @@ public class EntityInfo2PanelUI : DraggablePanel
             case Section.FLAG_RULES:
                 if(entity is Flag)
                 {
-                    flagRulesUI.Init(entity as Flag);
+                    flagRulesUI.Init(entity as Flag, null);
                 }
                 else if(entity is Building)
                 {
@@ -2349,7 +2349,7 @@ public class EntityInfo2PanelUI : DraggablePanel
         EntityRender entityRender;
         if(item.TryGetRender(out entityRender))
         {
-            Highlighter highlighter = (entityRender as ItemRender).AddHighlighterOverlay(item, isSelected);
+            InWorldItemHighlighterOverlayUI highlighter = (entityRender as ItemRender).AddHighlighterOverlay(item, isSelected);
             if(highlighter != null)
             {
                 // Only items that actually received a highlighter are tracked, so Close knows
@@ -2364,7 +2364,7 @@ public class EntityInfo2PanelUI : DraggablePanel
         EntityRender entityRender;
         if(item.TryGetRender(out entityRender))
         {
-            Highlighter highlighter = (entityRender as ItemRender).AddHighlighterOverlay(item, isSelected);
+            InWorldItemHighlighterOverlayUI highlighter = (entityRender as ItemRender).AddHighlighterOverlay(item, isSelected);
             if(highlighter != null)
             {
                 activeHighlightItemHash.Add(item);

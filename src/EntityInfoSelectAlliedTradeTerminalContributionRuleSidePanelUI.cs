@@ -109,7 +109,7 @@ public class EntityInfoSelectAlliedTradeTerminalContributionRuleSidePanelUI : Dr
 			}
 		}
 		itemNameLbl.text = ((nameBld.Length > 0) ? nameBld.ToString() : "EntityInfoSelectResources".Loc());
-		currentTypeLbl.text = currentType.GetName();
+		currentTypeLbl.text = Lexicon.GetName(currentType);
 		// Zero shows as the localized maximum label, but ChangeAmount keeps the amount at 1 or
 		// more, so this branch shows only if zero gets set elsewhere.
 		currentAmountLbl.text = ((currentAmount != 0) ? currentAmount.ToString() : "MaximumShort".Loc().ToUpper());

@@ -104,7 +104,7 @@ public class EntityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelUI : Dra
 			}
 		}
 		itemNameLbl.text = ((nameBld.Length > 0) ? nameBld.ToString() : "EntityInfoSelectResources".Loc());
-		currentTypeLbl.text = currentType.GetName();
+		currentTypeLbl.text = Lexicon.GetName(currentType);
 		// Zero is a valid amount here and is shown as the localized any-amount label.
 		currentAmountLbl.text = ((currentAmount != 0) ? currentAmount.ToString() : "AnyAmount".Loc().ToUpper());
 		confirmBtn.interactable = selectedItemTypeIdHash.Count > 0;

@@ -198,7 +198,7 @@ public class EntityInfoSelectChurchTargetSidePanelUI : DraggablePanel
 			BuildingsPanelBuildingTypeRowUI buildingsPanelBuildingTypeRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<BuildingsPanelBuildingTypeRowUI>();
 			// The row is given the shared tempBuildings list, which is cleared for the next type
 			// right after.
-			buildingsPanelBuildingTypeRowUI.Init(item, age, tempBuildings);
+			buildingsPanelBuildingTypeRowUI.Init(item, age, tempBuildings, false);
 			buildingsPanelBuildingTypeRowUI.onClick += Row_onClick;
 			buildingsPanelBuildingTypeRowUI.Activate(rowHolder, true);
 			buildingTypeRows.Add(buildingsPanelBuildingTypeRowUI);
@@ -283,7 +283,7 @@ public class EntityInfoSelectChurchTargetSidePanelUI : DraggablePanel
 	public void OnRowClicked(EntityInfoSelectChurchTargetSidePanelRowUI rowUI)
 	{
 		OnSelect(rowUI.sourceBuilding, rowUI.targetBuilding);
-		rowUI.UpdateState(isSelectable: false);
+		rowUI.UpdateState(isEnabled: false);
 	}
 
 	private void OnSelect(Building sourceBuilding, Building targetBuilding)
@@ -300,7 +300,7 @@ public class EntityInfoSelectChurchTargetSidePanelUI : DraggablePanel
 	public void OnRemoveRowClicked(EntityInfoSelectChurchTargetSidePanelRowUI rowUI)
 	{
 		Game.instance.RecordUserCommand(new RemoveBuildingExportRuleUserCommand(sourceBuilding, rowUI.targetBuilding), sourceBuilding.ownerData.owner);
-		rowUI.UpdateState(isSelectable: true);
+		rowUI.UpdateState(isEnabled: true);
 	}
 
 	public void ClickClose()

@@ -88,7 +88,7 @@ public class EntityInfoSelectResourceExchangeRequestSidePanelUI : DraggablePanel
             }
         }
         itemNameLbl.text = nameBld.Length > 0 ? nameBld.ToString() : "EntityInfoSelectResources".Translate();
-        currentTypeLbl.text = currentType.GetName();
+        currentTypeLbl.text = Lexicon.GetName(currentType);
         // An amount of 0 is shown as "any amount".
         currentAmountLbl.text = currentAmount == 0 ? "AnyAmount".Translate().ToUpper() : currentAmount.ToString();
         confirmBtn.interactable = selectedItemTypeIdHash.Count > 0;

@@ -140,7 +140,7 @@ public class EntityInfoSelectTradeTerminalPurchaseOrderSidePanelUI : DraggablePa
         }
 
         itemNameLbl.text = nameBld.Length > 0 ? nameBld.ToString() : I2.Loc.ScriptLocalization.EntityInfoSelectResources;
-        currentTypeLbl.text = currentType.GetName();
+        currentTypeLbl.text = Lexicon.GetName(currentType);
         // An amount of zero is shown as "any amount" in capitals rather than as the number.
         currentAmountLbl.text = currentAmount == 0 ? I2.Loc.ScriptLocalization.AnyAmount.ToUpper() : currentAmount.ToString();
         confirmBtn.interactable = selectedItemTypeIdHash.Count > 0;

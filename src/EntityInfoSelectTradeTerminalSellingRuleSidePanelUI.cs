@@ -140,7 +140,7 @@ public class EntityInfoSelectTradeTerminalSellingRuleSidePanelUI : DraggablePane
         }
 
         itemNameLbl.text = nameBld.Length > 0 ? nameBld.ToString() : I2.Loc.ScriptLocalization.EntityInfoSelectResources;
-        currentTypeLbl.text = currentType.GetName();
+        currentTypeLbl.text = Lexicon.GetName(currentType);
         // Zero would read as the short "maximum" text, though the clamp below never lets the
         // amount reach zero.
         currentAmountLbl.text = currentAmount == 0 ? I2.Loc.ScriptLocalization.MaximumShort.ToUpper() : currentAmount.ToString();

@@ -140,7 +140,7 @@ public class EntityInfoSelectTradeTerminalSupplyRuleSidePanelUI : DraggablePanel
         }
 
         itemNameLbl.text = nameBld.Length > 0 ? nameBld.ToString() : I2.Loc.ScriptLocalization.EntityInfoSelectResources;
-        currentTypeLbl.text = currentType.GetName();
+        currentTypeLbl.text = Lexicon.GetName(currentType);
         currentAmountLbl.text = currentAmount == 0 ? I2.Loc.ScriptLocalization.MaximumShort.ToUpper() : currentAmount.ToString();
         confirmBtn.interactable = selectedItemTypeIdHash.Count > 0;
     }

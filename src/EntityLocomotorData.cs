@@ -126,7 +126,7 @@ public class EntityLocomotorData : EntityDataComponent
 		}
 		if (currentLayer != null)
 		{
-			currentLayer.AddOccupier(entity);
+			currentLayer.AddOccupier(entity, FloorTileLayer.OccupierType.SOFT);
 		}
 		else
 		{
@@ -396,7 +396,7 @@ public class EntityLocomotorData : EntityDataComponent
 			{
 				previousLayer.RemoveSoftOccupier(entity);
 			}
-			currentLayer.AddOccupier(entity);
+			currentLayer.AddOccupier(entity, FloorTileLayer.OccupierType.SOFT);
 			if (this.onNewLayer != null)
 			{
 				this.onNewLayer(currentLayer);
@@ -609,7 +609,7 @@ public class EntityLocomotorData : EntityDataComponent
 			DebugSphere debugSphere = ResourceSingleton<AssetPoolManager>.Instance.Get<DebugSphere>();
 			debugSphere.Activate();
 			debugSphere.transform.localScale = Vector3.one * 0.2f;
-			GameRender.instance.floorRender.SetGroundLocationRaycast(new Vector3(floorVector.x, 0f, floorVector.y), debugSphere.transform);
+			GameRender.instance.floorRender.SetGroundLocationRaycast(new Vector3(floorVector.x, 0f, floorVector.y), debugSphere.transform, 5000, false);
 		}
 	}
 

@@ -258,7 +258,7 @@ public class EntityPortExpeditionUI : EntitySubInfoUI
                 // Temporary storage takes priority when present; otherwise progress is read from
                 // the expedition storage.
                 entityBuildingGenericProgressRowUI.Init(harbour, harbour.temporaryStorageData ?? harbour.harbourExpeditionStorageData, ItemDemandBase.SourceType.Expedition, runningCost);
-                entityBuildingGenericProgressRowUI.Activate(progressRowHolderTfm, startResetAutomatically: true);
+                entityBuildingGenericProgressRowUI.Activate(progressRowHolderTfm, true);
 
                 progressRows.Add(entityBuildingGenericProgressRowUI);
             }
@@ -284,7 +284,7 @@ public class EntityPortExpeditionUI : EntitySubInfoUI
                 {
                     EntityBuildingGenericItemRequirementRowUI entityBuildingItemRequirementUI = ResourceSingleton<AssetPoolManager>.Instance.Get<EntityBuildingGenericItemRequirementRowUI>();
                     entityBuildingItemRequirementUI.Init(cost.itemTypeId, cost.quantity);
-                    entityBuildingItemRequirementUI.Activate(prepareRowHolderTfm, startResetAutomatically: true);
+                    entityBuildingItemRequirementUI.Activate(prepareRowHolderTfm, true);
 
                     prepareRows.Add(entityBuildingItemRequirementUI);
                 }
@@ -326,7 +326,7 @@ public class EntityPortExpeditionUI : EntitySubInfoUI
         {
             // The old row is deselected before being pooled, so a reused row does not come back
             // highlighted.
-            currentlySelectedExpeditionImportRowUI.SetSelected(selected: false);
+            currentlySelectedExpeditionImportRowUI.SetSelected(isOn: false);
             currentSelectedBuilding = currentlySelectedExpeditionImportRowUI.building;
         }
 

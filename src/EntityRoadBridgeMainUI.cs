@@ -242,7 +242,7 @@ public class EntityRoadBridgeMainUI : EntitySubInfoUI
 
     public void ClickConstructionYard ()
     {
-        CameraManager.instance.CentreOnFloorPosition(roadBridge.constructionDepot, animationTime: 0.35f);
+        CameraManager.instance.CentreOnFloorPosition(roadBridge.constructionDepot, 0.35f);
     }
     #endregion UI Triggers
 }

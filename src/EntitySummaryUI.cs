@@ -49,7 +49,7 @@ public class EntitySummaryUI : EntitySubInfoUI
 		// Island can't be destroyed
 		if (entity.type == EntityInfo.Type.BUILDING)
 		{
-			if(((Building)entity).typeId == BuildingTypeID.ISLAND_CAPITAL)
+			if(((Building)entity).typeId == BuildingID.Colony_Ship)
 			{
 				deconstructGrp.SetActive(false);
 				destroyBtn.gameObject.SetActive(false);
@@ -345,7 +345,7 @@ public class EntitySummaryUI : EntitySubInfoUI
 	{
 		if (Game.instance.scenarioData != null && Game.instance.scenarioData.scenarioId == ScenarioID.SCENARIO_A)
 		{
-			GameUI.instance.alertPanelUI.Init(LocalizationManager.GetTranslation("DismantlingDisabledTutorial"));
+			GameUI.instance.alertPanelUI.Init(LocalizationManager.GetTranslation("DismantlingDisabledTutorial"), null);
 			return false;
 		}
 
@@ -356,7 +356,7 @@ public class EntitySummaryUI : EntitySubInfoUI
 	{
 		if (Game.instance.scenarioData != null && Game.instance.scenarioData.scenarioId == ScenarioID.SCENARIO_A)
 		{
-			GameUI.instance.alertPanelUI.Init(LocalizationManager.GetTranslation("DestructionDisabledTutorial"));
+			GameUI.instance.alertPanelUI.Init(LocalizationManager.GetTranslation("DestructionDisabledTutorial"), null);
 			return false;
 		}
 

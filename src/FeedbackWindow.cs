@@ -19,7 +19,7 @@ public class FeedbackWindow : ProjectRomeWindow {
 		UnityEngine.Analytics.Analytics.CustomEvent("Click_Community");
 		// The community link opens only on the Steam platform; on other platforms the click
 		// records analytics and does nothing else.
-		if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.STEAM) {
+		if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam) {
 			UnityEngine.Application.OpenURL("https://studio.example/community");
 		}
 	}

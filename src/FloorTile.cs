@@ -611,7 +611,7 @@ public class FloorTile : ISerialisable {
 
         // Bridge corner offsets are rotated to match the bridge facing before being added to the
         // base height.
-        int[] localHeightChange = FloorIntVector2.Rotate(bridgeTypeId.ToInfo().baseOffsets[tileIndex].heightChanges, rotation.ToRotationInt());
+        int[] localHeightChange = FloorIntVector2.RotateCorners(bridgeTypeId.ToInfo().baseOffsets[tileIndex].heightChanges, rotation);
         bridgeLayer.upperHeightData = bridgeLayer.renderUpperHeightData = new int[] { height + localHeightChange[0], height + localHeightChange[1], height + localHeightChange[2], height + localHeightChange[3] };
         bridgeLayer.lowerHeightData = new int[] { height - depth, height - depth, height - depth, height - depth };
 

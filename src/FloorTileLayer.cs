@@ -1268,7 +1268,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 			if (!hasValidHeight)
 				continue;
 
-            var validLayers = ReusableData.GetLayerList();
+            List<FloorTileLayer> validLayers = ReusableData.GetLayerList();
 
 			// A free neighbour is bent to match this layer. An occupied one instead pulls this
 			// layer's edge to match the neighbour's.
@@ -4286,14 +4286,14 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 					if (CustomEnumExt.IsHarbour(buildingConn.startBuilding.typeId)) {
 						lastDestinationStartLayer = buildingConn.startBuilding.pierData.GetVisualPierLoadingLayer();
 					} else if (CustomEnumExt.IsTrainStation(buildingConn.startBuilding.typeId)) {
-						lastDestinationStartLayer = buildingConn.startBuilding.trainStationData.GetVisualPlatformLoadingLayer();
+						lastDestinationStartLayer = buildingConn.startBuilding.trainStationData.GetVisualPlatformLoadingLayer(0);
 					} else {
 						lastDestinationStartLayer = buildingConn.startBuilding.occupierData.mainBaseLayer;
 					}
 					if (CustomEnumExt.IsHarbour(buildingConn.endBuilding.typeId)) {
 						lastDestinationEndLayer = buildingConn.endBuilding.pierData.GetVisualPierLoadingLayer();
 					} else if (CustomEnumExt.IsTrainStation(buildingConn.endBuilding.typeId)) {
-						lastDestinationEndLayer = buildingConn.endBuilding.trainStationData.GetVisualPlatformLoadingLayer();
+						lastDestinationEndLayer = buildingConn.endBuilding.trainStationData.GetVisualPlatformLoadingLayer(0);
 					} else {
 						lastDestinationEndLayer = buildingConn.endBuilding.occupierData.mainBaseLayer;
 					}
@@ -4322,7 +4322,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 	        					lastDestinationEndLayer = endBuilding.pierData.GetVisualPierLoadingLayer();
 	        					hasHarbourOrTrainStation = true;
 	        				} else if (CustomEnumExt.IsTrainStation(endBuilding.typeId)) {
-	        					lastDestinationEndLayer = endBuilding.trainStationData.GetVisualPlatformLoadingLayer();
+	        					lastDestinationEndLayer = endBuilding.trainStationData.GetVisualPlatformLoadingLayer(0);
 	        					hasHarbourOrTrainStation = true;
 	        				} else {
 	        					lastDestinationEndLayer = endBuilding.occupierData.mainBaseLayer;
@@ -4336,7 +4336,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 	        					lastDestinationStartLayer = startBuilding.pierData.GetVisualPierLoadingLayer();
 	        					hasHarbourOrTrainStation = true;
 	        				} else if (CustomEnumExt.IsTrainStation(startBuilding.typeId)) {
-	        					lastDestinationStartLayer = startBuilding.trainStationData.GetVisualPlatformLoadingLayer();
+	        					lastDestinationStartLayer = startBuilding.trainStationData.GetVisualPlatformLoadingLayer(0);
 	        					hasHarbourOrTrainStation = true;
 	        				} else {
 	        					lastDestinationStartLayer = startBuilding.occupierData.mainBaseLayer;
@@ -4751,7 +4751,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 		if (Game.instance.mode == Game.Mode.MAP_EDITOR && Game.instance.startMode == Game.StartMode.LOAD && SaveGameManager.currentDeserialiseBundleVersion < 365) {
 			offset = DataEncoder.Decode(out landRouteTypeId, buffer, offset);
 			if (Game.instance.currentBundleVersion >= 141)
-				offset = DataEncoder.Decode<RoadPathNeighbourStatus>(out landRouteNeighbourStatus, buffer, offset);
+				offset = DataEncoder.Decode(out landRouteNeighbourStatus, buffer, offset);
 			if (Game.instance.currentBundleVersion >= 159)
 				offset = DataEncoder.Decode(out landRouteNeighbourRotation, buffer, offset);
 			pathDirectionHash = new HashSet<FloorIntVector2>(FloorIntVector2IDComparer.instance);

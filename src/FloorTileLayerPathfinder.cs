@@ -4501,7 +4501,7 @@ public class FloorTileLayerPathfinder
 
 
         if (Game.instance.IsValidStructurePosition(player, structureTypeId, orchard, startLayer, FloorIntVector2.DEFAULT_ROTATION,
-                   doNotBlock: false, ref ReusableData.tempValidityResult, futureCoordHash))
+                   false, ref ReusableData.tempValidityResult, futureCoordHash))
         {
             resultantFlagLayer = startLayer;
             return true;
@@ -4523,7 +4523,7 @@ public class FloorTileLayerPathfinder
                 FloorTileLayer neighbourLayer = buildClosestOrchardFieldNeighbours[i];
 
                 if (Game.instance.IsValidStructurePosition(player, structureTypeId, orchard, neighbourLayer, FloorIntVector2.DEFAULT_ROTATION,
-                   doNotBlock: false, ref ReusableData.tempValidityResult, futureCoordHash))
+                   false, ref ReusableData.tempValidityResult, futureCoordHash))
                 {
                     resultantFlagLayer = neighbourLayer;
                     return true;

@@ -192,7 +192,7 @@ public class Flora : Entity
    public override bool ProcessAction(int action)
    {
       bool ret = base.ProcessAction(action);
-      switch (action)
+      switch ((TimestampAction)action)
       {
          case TimestampAction.FLORA_COMPLETE_GROWTH:
             CompleteGrowth();
@@ -253,7 +253,7 @@ public class Flora : Entity
             int startedTimestamp;
             // Progress is elapsed ticks over the span from the backdated start to the completion
             // tick; -1 means no completion timestamp exists.
-            if(timestampData.actionTimestampDict.TryGetValue(TimestampAction.FLORA_COMPLETE_GROWTH, out startedTimestamp))
+            if(timestampData.actionTimestampDict.TryGetValue((int)TimestampAction.FLORA_COMPLETE_GROWTH, out startedTimestamp))
                return (float)(Game.instance.gameTick - startedGrowthTimestamp) / (float)(startedTimestamp - startedGrowthTimestamp);
             break;
       }

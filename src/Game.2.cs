@@ -519,7 +519,7 @@ public partial class Game
         scenarioTerrainData = new ScenarioTerrainData();
         scenarioTerrainData.floorData = floorData;
         
-        scenarioTerrainData.Deserialise(scenarioTerrainDataBuffer);
+        scenarioTerrainData.Deserialise(scenarioTerrainDataBuffer, 0);
         
         floras = new List<Flora>(scenarioTerrainData.floras);
         waterContents = new List<WaterContent>(scenarioTerrainData.fishes);
@@ -558,7 +558,7 @@ public partial class Game
             {
                 for (int j = 0; j < floorData.height; j++)
                 {
-                    floorData.tiles[i, j].UpdateOwnerPower(Player.me.headquarters);
+                    floorData.tiles[i, j].UpdateOwnerPower(Player.me.headquarters, 1f);
                 }
             }
 

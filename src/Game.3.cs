@@ -1093,7 +1093,7 @@ public partial class Game
         // The test boat is built at the port's main tile and rotation, gets one carrier as crew,
         // and is docked straight away.
         var transportBoat = (TransportBoat)CreateBoat(BoatID.Lugger, port.occupierData.mainBaseLayer, port.occupierData.rotation, port.ownerData.owner, Boat.State.UNDER_CONSTRUCTION);
-        var carrierUnit = CreateUnit(UnitID.CARRIER, port.occupierData.mainBaseLayer, port.ownerData.owner); 
+        var carrierUnit = CreateUnit(UnitID.CARRIER, port.occupierData.mainBaseLayer, port.ownerData.owner, port, -1); 
 
         carrierUnit.SetParentEntity(transportBoat);
         transportBoat.AddWorkerUnit(carrierUnit);

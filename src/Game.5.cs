@@ -113,7 +113,7 @@ public partial class Game
 		}
 		if (isInfoGotEntrance)
 		{
-			entranceCoord += buildingRotation.Reverse();
+			entranceCoord += FloorIntVector2.Reverse(buildingRotation);
 		}
 		FloorTileLayer entranceFloorTileLayer = floorData.GetLandLayer(entranceCoord);
 
@@ -179,7 +179,7 @@ public partial class Game
 		// main base layer and owner.
 		CreateAdditionalBuildingStructures(building);
 		building.OnPostCreation();
-		player.OnAddBuilding(building);
+		player.OnAddBuilding(building, true, false);
 
 		if (initialState != Building.State.AUTO_UPGRADED)
 		{
@@ -631,7 +631,7 @@ public partial class Game
 			// Only the first target location is checked. When the player has available military
 			// coordinates, the spot must be one of them; otherwise only coordinates marked as
 			// banned are refused.
-			FloorIntVector2 buildingTerritoryCoord = useFloorTileLayer.coord + buildingRotation.Reverse() + FloorIntVector2.Rotate(buildingMilitaryDataInfo.targetLocations[0].coord, buildingRotation);
+			FloorIntVector2 buildingTerritoryCoord = useFloorTileLayer.coord + FloorIntVector2.Reverse(buildingRotation) + FloorIntVector2.Rotate(buildingMilitaryDataInfo.targetLocations[0].coord, buildingRotation);
 			if (player.availableMilitaryCoordHash.Count > 0)
 			{
 				if (player.availableMilitaryCoordHash.Contains(buildingTerritoryCoord) == false)

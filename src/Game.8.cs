@@ -674,7 +674,7 @@ public partial class Game {
                     tempOffset = FloorIntVector2.Rotate(tempOffset, FloorIntVector2.Reverse(tempRotation));
                     FloorIntVector2 tempCoord = mountainNaturalResourceMine.occupierData.mainBaseLayer.coord + tempOffset;
                     ReusableData.tempValidityResult.Reset();
-                    if (IsValidBuildingPosition(Player.mapEditor, floorData.GetLandLayer(tempCoord), BuildingID.Shaft_Mine, Age.LEVEL_2, tempRotation, isFlipped, 0, TerritoryOwnershipRequirementType.Any, false, ref ReusableData.tempValidityResult, landTilesOnlyFlag: true)) {
+                    if (IsValidBuildingPosition(Player.mapEditor, floorData.GetLandLayer(tempCoord), BuildingID.Shaft_Mine, Age.LEVEL_2, tempRotation, isFlipped, 0, TerritoryOwnershipRequirementType.Any, false, ref ReusableData.tempValidityResult)) {
                         isReachable = true;
                         break;
                     }

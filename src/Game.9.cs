@@ -168,7 +168,7 @@ public partial class Game
 					BugReportManager.RegisterBug(exception, false, "");
 				}
 			}
-			ReusableData.Release<List<PlayerActionTimestamp>>(list2);
+			ReusableData.Release(list2);
 			this.playerActionTimestampDict.Remove(this.gameTick);
 		}
 		List<ItemDemand> list3;
@@ -195,7 +195,7 @@ public partial class Game
 				}
 			}
 			list3.Clear();
-			ReusableData.Release<List<ItemDemand>>(list3);
+			ReusableData.Release(list3);
 			this.itemDemandTimestampDict.Remove(this.gameTick);
 		}
 		List<ItemCategoryDemand> list4;
@@ -210,7 +210,7 @@ public partial class Game
 				}
 			}
 			list4.Clear();
-			ReusableData.Release<List<ItemCategoryDemand>>(list4);
+			ReusableData.Release(list4);
 			this.itemCategoryDemandTimestamps.Remove(this.gameTick);
 		}
 		List<UnitDemand> list5;
@@ -297,7 +297,7 @@ public partial class Game
 					entityActionTimestamp.Release();
 				}
 			}
-			ReusableData.Release<List<EntityActionTimestamp>>(list6);
+			ReusableData.Release(list6);
 			this.entityActionTimestampDict.Remove(this.gameTick);
 		}
 		try

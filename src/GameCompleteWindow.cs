@@ -297,10 +297,10 @@ public class GameCompleteWindow : ProjectRomeWindow
 				bestTimeLbl.text = currentBestScoreTime.FormatGameTimeRoundedWordy();
 			}
 
-			// On builds that aren't production Steam, a player without a valid name is asked for
+			// On builds that aren't Steam, a player without a valid name is asked for
 			// one before a score is shown. The rank is filled in later through the popup's
 			// closeFunc.
-			if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType != ProjectRomeSettings.PlatformType.PRODUCTION_STEAM &&
+			if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType != ProjectRomeSettings.PlatformType.Steam &&
 				!Game.instance.scenarioData.IsMilitary() && // military never prompts
 				!Game.instance.isSandbox && // Finally, is it a map we're allowed to set a high score on ?
 				!ProjectRomeUser.me.HasValidName())
@@ -315,7 +315,7 @@ public class GameCompleteWindow : ProjectRomeWindow
 
 			scenariosBtn.gameObject.SetActive(true);
 		}
-		else if (Game.instance.publishedFileId > 0 && ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.PRODUCTION_STEAM  && !Game.instance.isSandbox)
+		else if (Game.instance.publishedFileId > 0 && ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam  && !Game.instance.isSandbox)
 		{
 			if (ResourceSingleton<WorkshopManager>.Instance.TryGetDetailExists(Game.instance.publishedFileId, out Steamworks.SteamUGCDetails_t steamUGCDetails_t))
 			{

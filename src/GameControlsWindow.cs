@@ -186,7 +186,7 @@ public class GameControlsWindow : ProjectRomeWindow
   /// </summary>
   private void OnRefreshUsername()
   {
-    if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.STEAM)
+    if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam)
     {
       this.usernameGrp.SetActive(false);
     }

@@ -85,8 +85,8 @@ public class GameMenuWindow : ProjectRomeWindow
 
   private void DoSaveGame()
   {
-    // The train tutorial cannot be saved, so an alert is shown instead of the save window.
-    if (Game.instance.scenarioData.scenarioId == ScenarioGame.Id._0_CHALLENGE_Tutorial_Trains)
+    // The tutorial of challenge 0 cannot be saved, so an alert is shown instead of the save window.
+    if (Game.instance.scenarioData.scenarioId == ChallengeData.challengeScenarioDict[0])
       WindowManager.instance.OpenWindow<AlertWindow>((WindowParams) new AlertWindowParams()
       {
         message = LocalizationManager.GetTranslation("TutorialCantSave")
@@ -225,7 +225,7 @@ public class GameMenuWindow : ProjectRomeWindow
     // A published file id of 0 means there is no workshop item to rate.
     this.rateMapBtn.gameObject.SetActive(Game.instance.publishedFileId != 0UL);
     this.returnToMapEditorBtn.gameObject.SetActive(Game.instance.isScenarioTest);
-    this.replayBtn.gameObject.SetActive(Game.instance.networkMode == Game.NetworkMode.LOCAL && (ResourceSingleton<DevTools>.Instance.isOn || ResourceSingleton<ProjectRomeSettings>.Instance.buildType != ProjectRomeSettings.BuildType.LIVE));
+    this.replayBtn.gameObject.SetActive(Game.instance.networkMode == Game.NetworkMode.LOCAL && (ResourceSingleton<DevTools>.Instance.isOn || ResourceSingleton<ProjectRomeSettings>.Instance.buildType != ProjectRomeSettings.BuildType.Release));
     // Concede is offered only in networked games to players not yet defeated, and in team mode
     // only when more than one team exists.
     this.concedeGameGrp.SetActive(Game.instance.networkMode == Game.NetworkMode.NETWORKED && Player.me.gameplayState != Player.GameplayState.Defeated && (!Game.instance.playerManager.isTeamMode || Game.instance.playerManager.teams.Count > 1));

@@ -6,6 +6,7 @@ using UnityEngine;
 public class GameOverBot : BaseMonoBehaviour {
     public SkinnedMeshRenderer skinnedMeshRenderer;
     public BotFace botFace;
+    public int faceIndex;
 
     public Animation anim;
     public AnimationClip winClip;
@@ -29,7 +30,7 @@ public class GameOverBot : BaseMonoBehaviour {
 
        
         anim.Play(animStateName);
-        botFace.ChangeFaceSpecial(isWin ? BotFace.FaceType.DEFAULT : BotFace.FaceType.SAD, skinnedMeshRenderer);
+        botFace.ChangeFaceSpecial(isWin ? BotFace.FaceType.DEFAULT : BotFace.FaceType.SAD, skinnedMeshRenderer, faceIndex);
     }
 
     public void SetColour(PlayerColourId playerColourId) {
@@ -37,7 +38,7 @@ public class GameOverBot : BaseMonoBehaviour {
 	    // not carry into this one.
 	    MaterialPropertyBlock propertyBlock = EntityRender.propertyBlock;
         propertyBlock.Clear();
-        playerColourId.PopulatePropertyBlockWithPlayerColour(propertyBlock);
+        propertyBlock.PopulatePropertyBlockWithPlayerColour(playerColourId);
         skinnedMeshRenderer.SetPropertyBlock(propertyBlock, 0);
     }
 
@@ -58,12 +59,12 @@ public class GameOverBot : BaseMonoBehaviour {
 			    // Once per loop of the win clip the face turns happy between 20% and 50%, then
 			    // returns to default after 90%, and faceState stops it from switching every frame.
 			    if (animPercentage > 0.2f && animPercentage <0.5f) {
-				    botFace.ChangeFaceSpecial(BotFace.FaceType.HAPPY,skinnedMeshRenderer);
+				    botFace.ChangeFaceSpecial(BotFace.FaceType.HAPPY,skinnedMeshRenderer, faceIndex);
 				    faceState = FaceState.Happy;
 			    }
 		    } else {
 			    if (animPercentage > 0.9f ) {
-				    botFace.ChangeFaceSpecial(BotFace.FaceType.DEFAULT,skinnedMeshRenderer);
+				    botFace.ChangeFaceSpecial(BotFace.FaceType.DEFAULT,skinnedMeshRenderer, faceIndex);
 				    faceState = FaceState.Default;
 			    }
 		    }

@@ -658,7 +658,7 @@ public class GameRender : BaseMonoBehaviour {
         DebugPathfindingPoint point = ResourceSingleton<AssetPoolManager>.Instance.Get<DebugPathfindingPoint>();
         point.Activate();
         // Raycasts from 5000 units up to find the ground under the layer's coordinate.
-        floorRender.SetGroundLocationRaycast(layer.coord, point.transform, 5000f);
+        floorRender.SetGroundLocationRaycast(layer.coord, point.transform, 5000f, false);
     }
 
     private Stack<Projector> availableReligousProjectors = new Stack<Projector>();

@@ -43,7 +43,7 @@ public class GameSpeedWidgetMultiplayerSpeedRequestsRowUI : AssetPoolItem
     public void ClickAgree()
     {
         // Agreeing re-sends the same speed index as this player's own request.
-        GameNetworkManager.instance.SendSpeedRequest(speedIndex);
+        GameNetworkManager.instance.SendSpeedRequest(speedIndex, 0);
     }
 
 }

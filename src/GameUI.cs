@@ -1111,7 +1111,7 @@ public class GameUI : BaseMonoBehaviour
             // string is not formatted every frame.
             if (InputManager.instance.currentHighlightFloorTileLayer != null && InputManager.instance.currentHighlightFloorTileLayer.coord != lastDebugLayerCoord)
             {
-                debugBarBRLbl.text = ReusableData.FormatString<int, string>("{0}__{1}", InputManager.instance.currentMouseLayer, InputManager.instance.currentHighlightFloorTileLayer.parentTile.PrintLayers(), null, null);
+                debugBarBRLbl.text = ReusableData.FormatString<int, string>("{0}__{1}", InputManager.instance.currentMouseLayer, InputManager.instance.currentHighlightFloorTileLayer.parentTile.PrintLayers());
                 lastDebugLayerCoord = InputManager.instance.currentHighlightFloorTileLayer.coord;
             }
 
@@ -1327,7 +1327,7 @@ public class GameUI : BaseMonoBehaviour
 
         // The image is added to the Steam screenshot library only on the Steam platform. On other
         // platforms the PNG stays in the Screenshots folder only.
-        if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.STEAM)
+        if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam)
         {
             var steamScreenshotHande = Steamworks.SteamScreenshots.AddScreenshotToLibrary(tempScreenshotFilename, null, Screen.width, Screen.height);
             Debug.Log("----steam screenshot:" + steamScreenshotHande);

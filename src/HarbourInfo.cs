@@ -35,7 +35,7 @@ public class HarbourInfo : BasePortInfo
 					},
 					autoAdjustType = BuildingBaseOffset.AutoAdjustType.ONLY_DOWN,
 					layerTypeToCreate = FloorTileLayer.Type.PIER,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -59,7 +59,7 @@ public class HarbourInfo : BasePortInfo
 					},
 					autoAdjustType = BuildingBaseOffset.AutoAdjustType.ONLY_DOWN,
 					layerTypeToCreate = FloorTileLayer.Type.PIER,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -83,7 +83,7 @@ public class HarbourInfo : BasePortInfo
 					},
 					autoAdjustType = BuildingBaseOffset.AutoAdjustType.ONLY_DOWN,
 					layerTypeToCreate = FloorTileLayer.Type.PIER,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -104,7 +104,7 @@ public class HarbourInfo : BasePortInfo
 					autoAdjustType = BuildingBaseOffset.AutoAdjustType.ONLY_DOWN,
 					layerTypeToCreate = FloorTileLayer.Type.PIER,
 					isBypassVerify = true,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -125,7 +125,7 @@ public class HarbourInfo : BasePortInfo
 					autoAdjustType = BuildingBaseOffset.AutoAdjustType.ONLY_DOWN,
 					layerTypeToCreate = FloorTileLayer.Type.PIER,
 					isBypassVerify = true,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -143,7 +143,7 @@ public class HarbourInfo : BasePortInfo
 					autoAdjustType = BuildingBaseOffset.AutoAdjustType.ONLY_DOWN,
 					layerTypeToCreate = FloorTileLayer.Type.PIER,
 					isBypassVerify = true,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -160,7 +160,7 @@ public class HarbourInfo : BasePortInfo
 					autoAdjustType = BuildingBaseOffset.AutoAdjustType.ONLY_DOWN,
 					layerTypeToCreate = FloorTileLayer.Type.PIER,
 					isBypassVerify = true,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -182,7 +182,7 @@ public class HarbourInfo : BasePortInfo
 					autoAdjustType = BuildingBaseOffset.AutoAdjustType.ONLY_DOWN,
 					layerTypeToCreate = FloorTileLayer.Type.PIER,
 					isBypassVerify = true,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -204,7 +204,7 @@ public class HarbourInfo : BasePortInfo
 					autoAdjustType = BuildingBaseOffset.AutoAdjustType.ONLY_DOWN,
 					layerTypeToCreate = FloorTileLayer.Type.PIER,
 					isBypassVerify = true,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -226,7 +226,7 @@ public class HarbourInfo : BasePortInfo
 					isBypassVerify = true,
 					isOccupy = false,
 					isOwnedTerritoryRequired = false,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -244,7 +244,7 @@ public class HarbourInfo : BasePortInfo
 					isBypassVerify = true,
 					isOccupy = false,
 					isOwnedTerritoryRequired = false,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -262,7 +262,7 @@ public class HarbourInfo : BasePortInfo
 					isBypassVerify = true,
 					isOccupy = false,
 					isOwnedTerritoryRequired = false,
-					heightOccupation = 12u
+					heightOccupation = 12
 				},
 				new BuildingBaseOffset
 				{
@@ -282,7 +282,7 @@ public class HarbourInfo : BasePortInfo
 					isBypassVerify = true,
 					isOccupy = true,
 					isOwnedTerritoryRequired = false,
-					heightOccupation = 0u
+					heightOccupation = 0
 				},
 				new BuildingBaseOffset
 				{
@@ -299,7 +299,7 @@ public class HarbourInfo : BasePortInfo
 					isBypassVerify = true,
 					isOccupy = true,
 					isOwnedTerritoryRequired = false,
-					heightOccupation = 0u
+					heightOccupation = 0
 				},
 				new BuildingBaseOffset
 				{
@@ -316,7 +316,7 @@ public class HarbourInfo : BasePortInfo
 					isBypassVerify = true,
 					isOccupy = true,
 					isOwnedTerritoryRequired = false,
-					heightOccupation = 0u
+					heightOccupation = 0
 				}
 			},
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>

@@ -59,11 +59,11 @@ public class HostMultiplayerChooseScenarioRowUI : AssetPoolItem
         // numbered mission.
         if (ResourceSingleton<ScenarioManager>.Instance.IsCoreMultiplayerScenario(scenarioId))
         {
-            titleLbl.text = "{0}".FormatString(scenarioId.GetName());
+            titleLbl.text = "{0}".FormatString(Lexicon.GetName(scenarioId));
         }
         else
         {
-            titleLbl.text = "{0} {1} - {2}".FormatString(I2.Loc.LocalizationManager.GetTranslation("Mission"), ResourceSingleton<ScenarioManager>.Instance.GetScenarioIdNumber(scenarioId), scenarioId.GetName());
+            titleLbl.text = "{0} {1} - {2}".FormatString(I2.Loc.LocalizationManager.GetTranslation("Mission"), ResourceSingleton<ScenarioManager>.Instance.GetScenarioIdNumber(scenarioId), Lexicon.GetName(scenarioId));
         }
 
         UpdatePlayerCount(scenario.scenarioData);

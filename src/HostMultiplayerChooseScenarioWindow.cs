@@ -368,7 +368,7 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
     param = (HostMultiplayerChooseScenarioWindowParams) parameters;
     togglesGrp.SetActive(true);
 
-    if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType != ProjectRomeSettings.PlatformType.WINDOWS_STEAM)
+    if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType != ProjectRomeSettings.PlatformType.Steam)
     {
       workshopTgl.gameObject.SetActive(false);
     }

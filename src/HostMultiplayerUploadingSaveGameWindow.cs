@@ -329,7 +329,7 @@ public class HostMultiplayerUploadingSaveGameWindow : ProjectRomeWindow
         // back afterwards so the settings object is left unchanged.
         var modIdsSwap = param.multiplayerGameSettings.modIds;
         param.multiplayerGameSettings.modIds = correctModIds;
-        var bytesSize = param.multiplayerGameSettings.GetSerialisation(buffer);
+        var bytesSize = SerialiseUtils.GetSerialisation(param.multiplayerGameSettings, buffer);
         param.multiplayerGameSettings.modIds = modIdsSwap;
         // The shared buffer may be larger than the data written, so only bytesSize bytes are
         // copied before Base64 encoding.

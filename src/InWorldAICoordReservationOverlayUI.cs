@@ -44,7 +44,7 @@ public class InWorldAICoordReservationOverlayUI : InWorldOverlayUI
         myPos.x = coordReservation.coord.x + 0.5f;
         myPos.z = coordReservation.coord.y + 0.5f;
         FloorTileLayer layer = Game.instance.floorData.GetLandLayer(coordReservation.coord);
-        myPos.y = FloorRender.GetLayerHeight(in myPos, layer);
+        myPos.y = FloorRender.GetLayerHeight(myPos, layer);
 
         DrawEntries();
     }

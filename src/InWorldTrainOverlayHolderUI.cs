@@ -264,7 +264,7 @@ public class InWorldTrainOverlayHolderUI : InWorldOverlayUI, IPointerDownHandler
 	private static InWorldEntityOverlayBaseUI AddTrainTransportRuleOverlay<T>(InWorldEntityOverlayBaseUI.Type type, Train train, ItemID itemTypeId, TransportRuleType transportRuleType, int priority) where T : InWorldEntityOverlayTransportRuleUI
 	{
 		T val = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
-		val.Init(train, priority, itemTypeId, transportRuleType);
+		val.Init(train, priority, itemTypeId, transportRuleType, TransportRuleDirection._Unset);
 		return val;
 	}
 

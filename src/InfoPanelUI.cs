@@ -943,7 +943,7 @@ public class InfoPanelUI : CorePanelUI
                 {
                     useDefaultModReloadCodex = true;
                 }
-                modRowUI.Init(modEntry);
+                modRowUI.Init(modEntry, modInstance.id);
                 modRowUI.Activate(modRowHolderTfm);
                 ++modCount;
             }

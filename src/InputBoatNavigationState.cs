@@ -80,7 +80,7 @@ public class InputBoatNavigationState : InputBaseState
         return layer != null &&
                layer.type == FloorTileLayer.Type.WATER &&
                layer.layerAbove == null &&
-               layer.parentTile.GetFogOfWar(Player.me) != FogOfWarState.HIDDEN;
+               layer.parentTile.GetFogOfWar(Player.me) != FloorTile.FogOfWar.HIDDEN;
     }
 
     private void RefreshSelectedLayer ()

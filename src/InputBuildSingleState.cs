@@ -37,11 +37,11 @@ public class InputBuildSingleState : InputBuildState
 
         this.boat = boat;
 
-        // A beach landing harbour uses the Collector territory rule; every other type requires
+        // A beach landing harbour may also go on unowned land; every other type requires
         // owned land.
-        this.territoryOwnershipRequirementType = buildingTypeId == BuildingID.Harbour_Beach_Landing ? TerrainData.TerritoryOwnershipRequirementType.Collector : TerrainData.TerritoryOwnershipRequirementType.Owned;
+        this.territoryOwnershipRequirementType = buildingTypeId == BuildingID.Harbour_Beach_Landing ? TerritoryOwnershipRequirementType.PlayerOwnerOrUnowned : TerritoryOwnershipRequirementType.PlayerOwned;
         CreateTempBuilding();
-        UpdateBuilding(forceUpdate: true);
+        UpdateBuilding(isForce: true);
     }
     protected override CreateBuildingUserCommand BuildDeployCommand(FloorTileLayer useFloorTileLayer, bool isFlipped, bool isCreateFlag)
     {

@@ -106,8 +106,8 @@ public class InputBuildState : InputBaseState {
     }
 
     public override void Enter() {
-        GameEventAggregator.Listen<Building>(CoreManager.instance, GameEventAggregator.EventName.meBuildingCreated, Instance_onBuildingCreated);
-        GameEventAggregator.Listen(CoreManager.instance, GameEventAggregator.EventName.meBuildingCreationStarted, Instance_onBuildingCreationStarted);
+        GameEventAggregator.Listen<Building>(CoreManager.instance, "meBuildingCreated", Instance_onBuildingCreated);
+        GameEventAggregator.Listen(CoreManager.instance, "meBuildingCreationStarted", Instance_onBuildingCreationStarted);
 
         if (this.modificationMode == ModificationMode.Unset) {
             this.UpdateModificationMode();
@@ -122,8 +122,8 @@ public class InputBuildState : InputBaseState {
 
     public override void Exit() {
         base.Exit();
-        GameEventAggregator.StopListening(CoreManager.instance, GameEventAggregator.EventName.meBuildingCreated);
-        GameEventAggregator.StopListening(CoreManager.instance, GameEventAggregator.EventName.meBuildingCreationStarted);
+        GameEventAggregator.StopListening(CoreManager.instance, "meBuildingCreated");
+        GameEventAggregator.StopListening(CoreManager.instance, "meBuildingCreationStarted");
 
         if (this.tempBuilding != null) {
             this.previousIsFlippedDict[this.tempBuilding.typeId] = this.tempBuilding.tempOccupierData.isFlipped;

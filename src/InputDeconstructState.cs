@@ -195,7 +195,7 @@ public class InputDeconstructState : InputBaseState
         // On the first tutorial scenario dismantling shows an alert and never removes anything.
         if (Game.instance.scenarioData != null && Game.instance.scenarioData.scenarioId == ScenarioID.SCENARIO_A)
         {
-            GameUI.instance.alertPanelUI.Init(LocalizationManager.GetTranslation("DismantlingDisabledTutorial"));
+            GameUI.instance.alertPanelUI.Init(LocalizationManager.GetTranslation("DismantlingDisabledTutorial"), null);
         }
         else if (focusEntity != null)
         {

@@ -458,7 +458,7 @@ public class InputGodPaintFloraState : InputBaseState
 
     private void StartMoving()
     {
-        if (currentFloraInfo.occupierType == FloorTileLayer.OccupierType.NONE)
+        if (currentFloraInfo.occupierType == FloorTileLayer.OccupierType.HARD)
             return;
 
         isMoving = true;
@@ -481,7 +481,7 @@ public class InputGodPaintFloraState : InputBaseState
             if (movingNewFloorTileLayer == null)
                 return;
             var occupierType = currentFloraInfo.occupierType;
-            if (occupierType != FloorTileLayer.OccupierType.NONE || movingNewFloorTileLayer.IsUnoccupied())
+            if (occupierType != FloorTileLayer.OccupierType.HARD || movingNewFloorTileLayer.IsUnoccupied())
             {
                 if (occupierType != FloorTileLayer.OccupierType.ENVIRONMENT || movingNewFloorTileLayer.environmentOccupiers.Count <= 5)
                 {
@@ -737,7 +737,7 @@ public class InputGodPaintFloraState : InputBaseState
                     // These rejections mirror the validity chain in UpdateHighlights. Both must
                     // change together, or the preview will show placements that fail, or the
                     // reverse.
-                    if (occupierType == FloorTileLayer.OccupierType.NONE && useFloorTileLayer.IsUnoccupied() == false)
+                    if (occupierType == FloorTileLayer.OccupierType.HARD && useFloorTileLayer.IsUnoccupied() == false)
                     {
                         return;
                     }
@@ -880,7 +880,7 @@ public class InputGodPaintFloraState : InputBaseState
         if (useFloorTileLayer != null)
         {
             var occupierType = currentFloraInfo.occupierType;
-            if (occupierType != FloorTileLayer.OccupierType.NONE || useFloorTileLayer.IsUnoccupied())
+            if (occupierType != FloorTileLayer.OccupierType.HARD || useFloorTileLayer.IsUnoccupied())
             {
                 if (occupierType != FloorTileLayer.OccupierType.ENVIRONMENT || useFloorTileLayer.environmentOccupiers.Count <= 5)
                 {

@@ -249,7 +249,7 @@ public class InputPathState : InputBaseState
         }
 
         FloorTileLayerLandRoutePlacementError reason = ReusableData.tempFloorTileLayerLandRoutePlacementError;
-        bool isStartValid = Game.instance.floorData.IsValidPathStartLayer(Player.me, currentFloorTileLayer, TerritoryOwnershipRequirementType.PlayerOwned, out reason);
+        bool isStartValid = Game.instance.floorData.IsValidPathStartLayer(Player.me, currentFloorTileLayer, TerritoryOwnershipRequirementType.PlayerOwned, ref reason);
 
         // A non-empty filter limits valid starts to the listed coords; an empty list means no
         // limit.
@@ -318,7 +318,7 @@ public class InputPathState : InputBaseState
         }
 
         FloorTileLayerLandRoutePlacementError reason = ReusableData.tempFloorTileLayerLandRoutePlacementError;
-        bool isStartValid = Game.instance.floorData.IsValidPathStartLayer(Player.me, currentFloorTileLayer, TerritoryOwnershipRequirementType.PlayerOwned, out reason);
+        bool isStartValid = Game.instance.floorData.IsValidPathStartLayer(Player.me, currentFloorTileLayer, TerritoryOwnershipRequirementType.PlayerOwned, ref reason);
 
         if (filteredCoords.Count > 0)
         {
@@ -368,7 +368,7 @@ public class InputPathState : InputBaseState
 
         FloorTileLayerLandRoutePlacementError reason = ReusableData.tempFloorTileLayerLandRoutePlacementError;
 
-        if( Game.instance.floorData.IsValidRoadWaypoint(currentFloorTileLayer, out reason))
+        if( Game.instance.floorData.IsValidRoadWaypoint(currentFloorTileLayer, ref reason))
         {
             Game.instance.SetPathWaypoint(currentFloorTileLayer);
             lastWaypoint = currentFloorTileLayer;
@@ -434,7 +434,7 @@ public class InputPathState : InputBaseState
     {
         if (ShouldCompletePath())
         {
-            bool isSuccessful = Game.instance.TryCompletePathDraw(currentPathType, Player.me, currentFloorTileLayer, out ReusableData.tempValidityResult);
+            bool isSuccessful = Game.instance.TryCompletePathDraw(currentPathType, Player.me, currentFloorTileLayer, ref ReusableData.tempValidityResult);
 
             // Only a draw that is still active and succeeded resets the highlights and plays the
             // end sound.

@@ -121,9 +121,9 @@ public class InputRoadState : InputBaseState
 			validCanSetWaypointMsg = ReusableData.FormatString("{0}\n\n{1}\n{2}", validEndRoadMsg, setWaypointMsg, placeAndContinueMsg);
 		}
 
-		main1OverlayGroup = GameRender.instance.floorRender.highlightOverlayRenderManager.GetOverlayGroup(HighlightOverlayType.Main1);
-		main2OverlayGroup = GameRender.instance.floorRender.highlightOverlayRenderManager.GetOverlayGroup(HighlightOverlayType.Main2);
-		main3OverlayGroup = GameRender.instance.floorRender.highlightOverlayRenderManager.GetOverlayGroup(HighlightOverlayType.Main3);
+		main1OverlayGroup = GameRender.instance.floorRender.highlightOverlayRenderManager.GetOverlayGroup(0);
+		main2OverlayGroup = GameRender.instance.floorRender.highlightOverlayRenderManager.GetOverlayGroup(1);
+		main3OverlayGroup = GameRender.instance.floorRender.highlightOverlayRenderManager.GetOverlayGroup(2);
 
 		// Overlay groups must be fetched before anything is added to them here. Exit releases them
 		// and sets them to null.
@@ -747,7 +747,7 @@ public class InputRoadState : InputBaseState
 		if (isDrawing) {
 			t = Game.instance.tempDrawingLandRoute.layers [Game.instance.tempDrawingLandRoute.layers.Count - 1];
 		}
-		gridOverlayId = GameRender.instance.floorRender.gridOverlayRenderManager.DrawOverlay(GridOverlayRender.Type.ConstructionGrid, t.coord, true);
+		gridOverlayId = GameRender.instance.floorRender.gridOverlayRenderManager.DrawOverlay(GridOverlayRender.Type.ConstructionGrid, t.coord, true, 3);
 	}
 
 	/// <summary>

@@ -92,7 +92,7 @@ public class InputTrackState : InputBaseState {
 
 		GameUI.instance.ShowAllTrackHeightOverlays(Player.me);
 		GameRender.instance.SetTrackUnconnectionMarkersVisibility(true);
-		mainOverlayGroup = GameRender.instance.floorRender.highlightOverlayRenderManager.GetOverlayGroup(OverlayGroupID.Main);
+		mainOverlayGroup = GameRender.instance.floorRender.highlightOverlayRenderManager.GetOverlayGroup(0);
 	}
 
 	/// <summary>

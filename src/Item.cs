@@ -177,20 +177,20 @@ public class Item : Entity
 			// post-load setup, without back references.
 			foreach (TransportConnection destinationTransportConnection in destinationTransportConnections)
 			{
-				destinationTransportConnection.OnPostDeserialise(performBackReference: false);
+				destinationTransportConnection.OnPostDeserialise(shouldReport: false);
 			}
 		}
 		if (nextTransportConnection != null)
 		{
-			nextTransportConnection.OnPostDeserialise(performBackReference: false);
+			nextTransportConnection.OnPostDeserialise(shouldReport: false);
 		}
 		if (nextAfterTransportConnection != null)
 		{
-			nextAfterTransportConnection.OnPostDeserialise(performBackReference: false);
+			nextAfterTransportConnection.OnPostDeserialise(shouldReport: false);
 		}
 		if (previousTransportConnection != null)
 		{
-			previousTransportConnection.OnPostDeserialise(performBackReference: false);
+			previousTransportConnection.OnPostDeserialise(shouldReport: false);
 		}
 		// Resolving the uids runs after the object fix-ups above, so in newer saves these fields
 		// end up holding the owner's connections.
@@ -480,7 +480,7 @@ public class Item : Entity
 	{
 		if (assignedUnit != null)
 		{
-			assignedUnit.UnsetTargetItem(forceLetGo: true);
+			assignedUnit.UnsetTargetItem(shouldResetUnit: true);
 		}
 		if (nextStorageLocation != null && nextStorageLocation.storageBlock == storageBlock)
 		{
@@ -632,7 +632,7 @@ public class Item : Entity
 			// The starting tile is the pier's loading layer, otherwise the station platform,
 			// otherwise the main base layer; a building under deconstruction always uses its base
 			// layer.
-			FloorTileLayer fromLayer = ((fromBuilding.pierData != null && !fromBuilding.IsUnderDeconstruction()) ? fromBuilding.pierData.GetVisualPierLoadingLayer() : ((fromBuilding.trainStationData == null || fromBuilding.IsUnderDeconstruction()) ? fromBuilding.occupierData.mainBaseLayer : fromBuilding.trainStationData.GetVisualPlatformLoadingLayer()));
+			FloorTileLayer fromLayer = ((fromBuilding.pierData != null && !fromBuilding.IsUnderDeconstruction()) ? fromBuilding.pierData.GetVisualPierLoadingLayer() : ((fromBuilding.trainStationData == null || fromBuilding.IsUnderDeconstruction()) ? fromBuilding.occupierData.mainBaseLayer : fromBuilding.trainStationData.GetVisualPlatformLoadingLayer(0)));
 			FloorTileLayerPathfinder.CalculateFloorTileLayerRouteOverLandRoutes(layerList2, fromLayer, currentFlag.layer);
 			foreach (FloorTileLayer item in layerList2)
 			{
@@ -705,7 +705,7 @@ public class Item : Entity
 				}
 				else if (building2.trainStationData != null && !building2.IsUnderDeconstruction())
 				{
-					floorTileLayer2 = building2.trainStationData.GetVisualPlatformLoadingLayer();
+					floorTileLayer2 = building2.trainStationData.GetVisualPlatformLoadingLayer(0);
 				}
 				else
 				{

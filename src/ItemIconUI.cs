@@ -26,11 +26,11 @@ public class ItemIconUI : AssetPoolItem {
 		}else if (itemCreationSource is FloraItemCreationSource) {
             titleLbl.text = ((FloraItemCreationSource)itemCreationSource).floraId.ToName();
 		} else if (itemCreationSource is FloraCategoryItemCreationSource) {
-			titleLbl.text = Game.Lexicon.GetName(((FloraCategoryItemCreationSource)itemCreationSource).category);
+			titleLbl.text = Lexicon.GetName(((FloraCategoryItemCreationSource)itemCreationSource).category);
 		} else if (itemCreationSource is FishItemCreationSource) {
-            titleLbl.text = Game.Lexicon.GetName(Game.MiscellaneousCategory.FISH);
+            titleLbl.text = Lexicon.GetName(Game.MiscellaneousCategory.FISH);
 		} else if (itemCreationSource is WaterItemCreationSource) {
-			titleLbl.text = Game.Lexicon.GetName(Game.MiscellaneousCategory.WATER_SOURCE);
+			titleLbl.text = Lexicon.GetName(Game.MiscellaneousCategory.WATER_SOURCE);
 		} else if (itemCreationSource is StructureItemCreationSource) {
 			titleLbl.text = ((StructureItemCreationSource)itemCreationSource).structureId.ToName();
 		}

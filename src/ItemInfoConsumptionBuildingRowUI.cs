@@ -54,7 +54,7 @@ public class ItemInfoConsumptionBuildingRowUI : AssetPoolItem
 
  				   // The prioritise button shows only inside a scenario and for buildings with a
  				   // real entity type.
- 				   prioritisationBtn.gameObject.SetActive(Game.instance.scenarioData.scenarioId != ScenarioData.Id._NONE && building.typeId != EntityType._NONE);
+ 				   prioritisationBtn.gameObject.SetActive(Game.instance.scenarioData.scenarioId != ScenarioID._NO_SCENARIO && building.typeId != BuildingID.None);
 				prioritisationButtonOnImg.gameObject.SetActive(building.isPrioritised);
 				prioritisationButtonOffImg.gameObject.SetActive(!building.isPrioritised);
 				   
@@ -294,7 +294,7 @@ public class ItemInfoConsumptionBuildingRowUI : AssetPoolItem
 		{
 				ClearIcons();
 
-				InWorldEntityOverlayHolderUI.GetOverlays(icons, building);
+				InWorldEntityOverlayHolderUI.GetOverlays(icons, building, InWorldEntityOverlayHolderUI.RefreshTypes._ALL);
 				
 				icons.Sort((InWorldEntityOverlayBaseUI o1, InWorldEntityOverlayBaseUI o2) =>
 				{

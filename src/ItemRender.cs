@@ -221,10 +221,10 @@ public class ItemRender : EntityRender {
 				}
 			}
 
-			// Incoming storage of the QUEEN_CASTLE building is raised by a further 0.6.
+			// Incoming storage of the colony ship is raised by a further 0.6.
 			if (storageLocation.storageBlock.entityStorage.type == EntityStorageData.StorageType.Incoming
 				&& storageLocation.storageBlock.entityStorage.entity.type == EntityInfo.Type.BUILDING
-				&& (storageLocation.storageBlock.entityStorage.entity as Building).typeId == BuildingTypeID.QUEEN_CASTLE ) {
+				&& (storageLocation.storageBlock.entityStorage.entity as Building).typeId == BuildingID.Colony_Ship ) {
 				pos.y += 0.6f;
 			}
 		}

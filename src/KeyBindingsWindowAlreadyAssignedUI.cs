@@ -25,7 +25,7 @@ public class KeyBindingsWindowAlreadyAssignedUI : MonoBehaviour
     /// </summary>
     public void Init(KeyCode keyCode, HotKeyID hotKeyId)
     {
-        mainLbl.text = "{0} already assigned to <hotkey>{1}</hotkey>".FormatString(keyCode.ToString(), hotKeyId.GetName()).ParseGameText();
+        mainLbl.text = "{0} already assigned to <hotkey>{1}</hotkey>".FormatString(keyCode.ToString(), Lexicon.GetName(hotKeyId)).ParseGameText();
 
         if (showCo != null)
         {

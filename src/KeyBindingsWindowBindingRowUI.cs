@@ -42,7 +42,7 @@ public class KeyBindingsWindowBindingRowUI : AssetPoolItem
         this.parentWindow = parentWindow;
         this.hotKeyId = hotKeyId;
 
-        titleLbl.text = hotKeyId.GetName();
+        titleLbl.text = Lexicon.GetName(hotKeyId);
 
         editGrp.SetActive(true);
         editingGrp.SetActive(false);

@@ -82,7 +82,7 @@ public class LandRoute : Entity
 				routeType = RouteType.Road;
 			}
 		}
-		ownerData.owner.OnAddLandRoute(this, isRestore: true);
+		ownerData.owner.OnAddLandRoute(this, isPostDeserialise: true);
 		if (ppFlag1UId > -1)
 		{
 			flag1 = Game.instance.GetEntityByUId<Flag>(ppFlag1UId);

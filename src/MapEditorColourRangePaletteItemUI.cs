@@ -27,7 +27,7 @@ public class MapEditorColourRangePaletteItemUI : AssetPoolItem
         mainTgl.isOn = isSelected;
         iconHalf1Img.color = colourRange.minCol;
         iconHalf2Img.color = colourRange.maxCol;
-        nameLbl.text = colourRange.id.GetName();
+        nameLbl.text = Lexicon.GetName(colourRange.id);
     }
 
     public override void Deactivate()

@@ -67,7 +67,7 @@ public class MapEditorModManagerWindow : ProjectRomeWindow
             }
             
             ModBrowserManageRowUI modUI = ResourceSingleton<AssetPoolManager>.Instance.Get<ModBrowserManageRowUI>();
-            modUI.Init(modEntry);
+            modUI.Init(modEntry, true, false, modId);
             // Pooled rows are reused, and a handler is added every time one is drawn, so a row
             // that kept an earlier handler would call RowOnonSelect more than once per click.
             modUI.onSelect += RowOnonSelect;
@@ -110,7 +110,7 @@ public class MapEditorModManagerWindow : ProjectRomeWindow
                 continue;
             }
             ModBrowserManageRowUI modUI = ResourceSingleton<AssetPoolManager>.Instance.Get<ModBrowserManageRowUI>();
-            modUI.Init(mod);
+            modUI.Init(mod, false);
             modUI.onSelect += RowOnonSelect;
             modUI.Activate(manageAvailableRowHolderTfm);
             availableRowUIs.Add(modUI);
@@ -132,7 +132,7 @@ public class MapEditorModManagerWindow : ProjectRomeWindow
             }
             
             ModBrowserManageRowUI modUI = ResourceSingleton<AssetPoolManager>.Instance.Get<ModBrowserManageRowUI>();
-            modUI.Init(mod);
+            modUI.Init(mod, false);
             modUI.onSelect += RowOnonSelect;
             modUI.Activate(manageAvailableRowHolderTfm);
             availableRowUIs.Add(modUI);

@@ -357,7 +357,7 @@ public class MarketData : ISerialisable
 
         // Saves older than RELEASE_2_3 hold only the item dictionary, so contracts and the counter
         // keep their defaults.
-        if (Game.instance.currentBundleVersion >= GameController.BundleVersion.RELEASE_2_3)
+        if (Game.instance.currentBundleVersion >= 213)
         {
             offset = DataEncoder.DecodeList(out this.activeContracts, buffer, offset);
             offset = DataEncoder.Decode(out this.currentContractUIdCounter, buffer, offset);
@@ -444,7 +444,7 @@ public class MarketItemData : ISerialisable
 
         // Before RELEASE_2_3 the layout held six ints, purchase prices first, in place of the
         // three float prices.
-        if (Game.instance.currentBundleVersion < GameController.BundleVersion.RELEASE_2_3)
+        if (Game.instance.currentBundleVersion < 213)
         {
             offset = DataEncoder.Decode(out this.zzz_origPurchasePrice, buffer, offset);
             offset = DataEncoder.Decode(out this.zzz_currentPurchasePrice, buffer, offset);
@@ -465,7 +465,7 @@ public class MarketItemData : ISerialisable
 
         // availabilityType exists only in saves from RELEASE_4_0 on. Older saves keep the value
         // set at creation.
-        if (Game.instance.currentBundleVersion >= GameController.BundleVersion.RELEASE_4_0)
+        if (Game.instance.currentBundleVersion >= 1151)
         {
             offset = DataEncoder.Decode(out this.availabilityType, buffer, offset);
         }

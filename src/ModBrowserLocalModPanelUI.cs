@@ -108,7 +108,7 @@ public class ModBrowserLocalModPanelUI : MonoBehaviour
 
         // Publishing is only offered on the Steam build, never for a core mod on any
         // tab, and never when the metadata failed to load.
-        bool showPublishButton = ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.STEAM;
+        bool showPublishButton = ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam;
         if(modEntry.type == ModEntry.Type.Core)
         {
             showPublishButton = false;

@@ -121,7 +121,7 @@ public class ModBrowserWorkshopModPanelUI : MonoBehaviour
     /// </summary>
     void Update()
     {
-        if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.STEAM)
+        if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam)
         {
             bool isDownloading = ResourceSingleton<WorkshopManager>.Instance.CheckItemState(workshopDetails.m_nPublishedFileId.m_PublishedFileId, EItemState.k_EItemStateDownloading);
             bool isDownloadPending = ResourceSingleton<WorkshopManager>.Instance.CheckItemState(workshopDetails.m_nPublishedFileId.m_PublishedFileId, EItemState.k_EItemStateDownloadPending);

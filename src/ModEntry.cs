@@ -1686,7 +1686,7 @@ public class ModEntry
 										case "tradeterminal":
 											{
 												var gameObject2 = UnityEngine.Object.Instantiate(gameObject);
-												PrefabManager.instance.AddTradeTerminalPrefab((BuildingID)type, gameObject2, fetch: true);
+												PrefabManager.instance.AddTradeTerminalPrefab((BuildingID)type, gameObject2, isCustom: true);
 												instantiatedGameObjects.Add(gameObject2);
 												break;
 											}
@@ -1698,7 +1698,7 @@ public class ModEntry
 									if (type2 != EntityInfo.Type._NONE)
 									{
 										var gameObject3 = UnityEngine.Object.Instantiate(gameObject);
-										PrefabManager.instance.AddPrefab(type2, type, gameObject3, fetch: true);
+										PrefabManager.instance.AddPrefab(type2, type, gameObject3, isCustom: true);
 										instantiatedGameObjects.Add(gameObject3);
 										Debug.LogFormat("#MOD# Successfully added GameObject: {0}", ((UnityEngine.Object)gameObject).name);
 									}

@@ -88,7 +88,7 @@ public class ModManagerWindow : ProjectRomeWindow
 
             // On Steam, a mod whose published id is no longer in the published set has its id
             // reset to 0, so it shows as unpublished.
-            if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.STEAM &&
+            if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam &&
                 mod.workshopPublishedFileId != 0
                 && !ResourceSingleton<WorkshopManager>.Instance.publishedFieldHash.Contains(new Steamworks.PublishedFileId_t(mod.workshopPublishedFileId)))
             {
@@ -145,8 +145,8 @@ public class ModManagerWindow : ProjectRomeWindow
     {
         emptyLbl.gameObject.SetActive(false);
         modLocalModPanelUI.gameObject.SetActive(false);
-        publishGrp.SetActive(ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.STEAM 
-            && ResourceSingleton<ProjectRomeSettings>.Instance.buildType == ProjectRomeSettings.BuildType.DEV);
+        publishGrp.SetActive(ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam 
+            && ResourceSingleton<ProjectRomeSettings>.Instance.buildType == ProjectRomeSettings.BuildType.Dev);
         return base.ProcessOpen(parameters);
     }
 

@@ -35,10 +35,10 @@ public class MountainNaturalResourceMine : Mountain
             FloorTileLayer layer = Game.instance.floorData.GetLandLayer(mainBaseLayer.coord + rotatedPos);
             if (layer != null)
             {
-               layer.SetCoreCornerHeight(0.AdvanceCornerIndex(rotation.ToRotationInt()), layer.lowHeight, true, false);
-               layer.SetCoreCornerHeight(1.AdvanceCornerIndex(rotation.ToRotationInt()), layer.lowHeight, true, false);
-               layer.SetCoreCornerHeight(2.AdvanceCornerIndex(rotation.ToRotationInt()), layer.lowHeight, false, false);
-               layer.SetCoreCornerHeight(3.AdvanceCornerIndex(rotation.ToRotationInt()), layer.lowHeight, false, false);
+               layer.SetCoreCornerHeight(FloorIntVector2.AdvanceCornerIndex(0, rotation.ToRotationInt()), layer.lowHeight, true, false);
+               layer.SetCoreCornerHeight(FloorIntVector2.AdvanceCornerIndex(1, rotation.ToRotationInt()), layer.lowHeight, true, false);
+               layer.SetCoreCornerHeight(FloorIntVector2.AdvanceCornerIndex(2, rotation.ToRotationInt()), layer.lowHeight, false, false);
+               layer.SetCoreCornerHeight(FloorIntVector2.AdvanceCornerIndex(3, rotation.ToRotationInt()), layer.lowHeight, false, false);
                affectedLandLayerCoords.Add(layer.coord);
             }
          }

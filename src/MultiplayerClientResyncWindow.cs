@@ -1,5 +1,6 @@
 using BestHTTP;
 using MiroRix.Network;
+using MiroRix.UI;
 using I2.Loc;
 using System;
 using System.Collections;
@@ -230,7 +231,7 @@ public class MultiplayerClientResyncWindow : ProjectRomeWindow
             byte[] getSettingsBytes = System.Convert.FromBase64String(gameSettingsString);
 
             MultiplayerGameSettings multiplayerGameSettings = new MultiplayerGameSettings();
-            multiplayerGameSettings.Deserialise(getSettingsBytes);
+            multiplayerGameSettings.Deserialise(getSettingsBytes, 0);
 
             CoreManager.instance.CreateGame(global::Game.Mode.GAME);
             Game.instance.networkMode = Game.NetworkMode.NETWORKED;
@@ -247,7 +248,7 @@ public class MultiplayerClientResyncWindow : ProjectRomeWindow
 
             // The downloaded save is loaded with the settings read from the room, not the ones
             // passed to this window.
-            yield return CoreManager.instance.StartCoroutine(Game.instance.LoadSaveGameCo(ResourceSingleton<MultiplayerManager>.Instance.activeSaveGame, false, multiplayerGameSettings));
+            yield return CoreManager.instance.StartCoroutine(Game.instance.LoadMultiplayerSaveGameCo(multiplayerGameSettings, ResourceSingleton<MultiplayerManager>.Instance.activeSaveGame));
 
             progressImg.fillAmount = 0.8f;
 

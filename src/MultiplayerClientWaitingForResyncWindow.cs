@@ -1,5 +1,6 @@
 using BestHTTP;
 using MiroRix.Network;
+using MiroRix.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;

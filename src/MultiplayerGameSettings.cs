@@ -81,7 +81,7 @@ public class MultiplayerGameSettings : ISerialisable
 		fogOfWar = GameSettingFogOfWar.ON;
 
 		scenarioId = scenarioData.scenarioId;
-		scenarioName = scenarioId.GetName();
+		scenarioName = Lexicon.GetName(scenarioId);
 
 		hostUId = ProjectRomeUser.me.GetUniqueId();
 
@@ -143,7 +143,7 @@ public class MultiplayerGameSettings : ISerialisable
 		{
 			victoryConditionGroups.Add(new ScenarioVictoryConditionGroup());
 
-			foreach (var victoryConditionInfo in scenarioData.GetVictoryConditions()) 
+			foreach (var victoryConditionInfo in scenarioData.GetVictoryConditions(difficulty)) 
 				victoryConditionGroups[0].victoryConditionInfos.Add(victoryConditionInfo.Clone());
 		}
 	}
@@ -237,7 +237,7 @@ public class MultiplayerGameSettings : ISerialisable
 			case ScenarioGame.Type.Core_Multiplayer_Coop1:
 			case ScenarioGame.Type.Core_DLC1:
 			case ScenarioGame.Type.Core_Multiplayer:
-				return scenarioId.GetName();
+				return Lexicon.GetName(scenarioId);
 			case ScenarioGame.Type.Random:
 				return I2.Loc.LocalizationManager.GetTranslation("NewScenario_TerrainTypeRandom");
 		}

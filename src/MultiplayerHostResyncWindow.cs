@@ -365,7 +365,7 @@ public class MultiplayerHostResyncWindow : ProjectRomeWindow
 	
 		progressImg.fillAmount = 0.7f;
 		
-		yield return CoreManager.instance.StartCoroutine(Game.instance.LoadSaveGameCo(saveGame, false, multiplayerGameSettings));
+		yield return CoreManager.instance.StartCoroutine(Game.instance.LoadMultiplayerSaveGameCo(multiplayerGameSettings, saveGame));
 		
 		progressImg.fillAmount = 0.8f;
 		

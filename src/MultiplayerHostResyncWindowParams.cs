@@ -1,4 +1,5 @@
 using MiroRix.Network;
+using MiroRix.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

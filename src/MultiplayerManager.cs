@@ -271,7 +271,7 @@ public class MultiplayerManager : ResourceSingleton<MultiplayerManager>
         // Serialises into a buffer shared through SaveGameManager; only the first finalBufferSize
         // bytes are written.
         var buffer = ResourceSingleton<SaveGameManager>.Instance.tempMultiplayerSettingsBuffer;
-        var finalBufferSize = multiplayerGameSettings.GetSerialisation(buffer);
+        var finalBufferSize = SerialiseUtils.GetSerialisation(multiplayerGameSettings, buffer);
 
         Debug.Log("#SAVE MANAGER# - write save - finalBufferSize:" + finalBufferSize);
         var finalFilename = Path.Combine(dir, "multiplayer.colonistsdat");
@@ -363,7 +363,7 @@ public class MultiplayerManager : ResourceSingleton<MultiplayerManager>
                 {
                     activeScenarioGame = new ScenarioGame();
                     SaveGameManager.Decompress(new FileInfo(scenarioPath), ref ResourceSingleton<SaveGameManager>.Instance.tempSaveGameBuffer);
-                    activeScenarioGame.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempSaveGameBuffer);
+                    activeScenarioGame.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempSaveGameBuffer, 0);
 
                     Debug.LogFormat("DOWNLOAD - SaveGameManager.Instance.tempGameBuffer: {0}", ResourceSingleton<SaveGameManager>.Instance.tempGameBuffer.Length);
                 }
@@ -375,7 +375,7 @@ public class MultiplayerManager : ResourceSingleton<MultiplayerManager>
                 {
                     activeMultiplayerGameSettings = new MultiplayerGameSettings();
                     SaveGameManager.Decompress(new FileInfo(settingsPath), ref ResourceSingleton<SaveGameManager>.Instance.tempMultiplayerSettingsBuffer);
-                    activeMultiplayerGameSettings.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempMultiplayerSettingsBuffer);
+                    activeMultiplayerGameSettings.Deserialise(ResourceSingleton<SaveGameManager>.Instance.tempMultiplayerSettingsBuffer, 0);
                     Debug.LogFormat("activeMultiplayerGameSettings.serverRegion: {0}", activeMultiplayerGameSettings.serverRegion);
                 }
             }

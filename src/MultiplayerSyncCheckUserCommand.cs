@@ -52,7 +52,7 @@ public class MultiplayerSyncCheckUserCommand : UserCommand
             return true;
         }
 
-        if (Game.instance.networkMode == NetworkMode.Offline)
+        if (Game.instance.networkMode == Game.NetworkMode.LOCAL)
         {
             return true;
         }

@@ -93,8 +93,8 @@ public class Notification : ISerialisable
         if (entity != null && entity.occupierData != null)
         {
             FloorTileLayer layer = entity.occupierData.mainBaseLayer;
-            FloorIntVector2 position = GameRender.instance.floorRender.GetGroundLocation(layer);
-            CameraManager.instance.CentreOnFloorPosition(position, duration:0.35f);
+            Vector3 position = GameRender.instance.floorRender.GetGroundLocation(layer);
+            CameraManager.instance.CentreOnFloorPosition(position, yOffset:0.35f);
 
             GameUI.instance.SelectEntity(entity, EntityInfo2PanelUI.Section._AUTO);
         }
@@ -103,7 +103,7 @@ public class Notification : ISerialisable
             CameraManager.instance.CentreOnFloorPosition
             (
                 GameRender.instance.floorRender.GetGroundLocation(focusLayer),
-                duration:0.35f
+                yOffset:0.35f
             );
         }
     }
@@ -136,12 +136,12 @@ public class Notification : ISerialisable
 
         // Saves older than RELEASE_2_0 have no focus layer or focus player. In that case
         // ppFocusPlayerGameId stays 0 rather than 254.
-        if (Game.instance.currentBundleVersion >= GameController.BundleVersion.RELEASE_2_0)
+        if (Game.instance.currentBundleVersion >= 51)
         {
             offset = DataEncoder.DecodeFloorTileLayer(out this.ppFocusLayerRef, buffer, offset);
         }
 
-        if (Game.instance.currentBundleVersion >= GameController.BundleVersion.RELEASE_2_0)
+        if (Game.instance.currentBundleVersion >= 51)
         {
             offset = DataEncoder.Decode(out this.ppFocusPlayerGameId, buffer, offset);
         }

@@ -163,8 +163,8 @@ public class Notification2 : IExtSerialisable, ISerialisable
                 if (entity.occupierData != null)
                 {
                     FloorTileLayer layer = entity.occupierData.mainBaseLayer;
-                    FloorIntVector2 position = GameRender.instance.floorRender.GetGroundLocation(layer);
-                    CameraManager.instance.CentreOnFloorPosition(position, duration:0.35f);
+                    Vector3 position = GameRender.instance.floorRender.GetGroundLocation(layer);
+                    CameraManager.instance.CentreOnFloorPosition(position, yOffset:0.35f);
                     GameUI.instance.SelectEntity(entity, EntityInfo2PanelUI.Section._AUTO);
                     // Returns early so that focusCoord does not move the camera away from the
                     // selected entity.
@@ -173,8 +173,8 @@ public class Notification2 : IExtSerialisable, ISerialisable
                 else if (entity.type == EntityInfo.Type.UNIT)
                 {
                     FloorTileLayer layer = entity.locomotorData.currentLayer;
-                    FloorIntVector2 position = GameRender.instance.floorRender.GetGroundLocation(layer);
-                    CameraManager.instance.CentreOnFloorPosition(position, duration:0.35f);
+                    Vector3 position = GameRender.instance.floorRender.GetGroundLocation(layer);
+                    CameraManager.instance.CentreOnFloorPosition(position, yOffset:0.35f);
                 }
                 else if (entity.type == EntityInfo.Type.BOAT)
                 {
@@ -192,8 +192,8 @@ public class Notification2 : IExtSerialisable, ISerialisable
                         // segments also gives index 2.
                         RoadBridgeSegment midSeg = bridge.segments[Mathf.FloorToInt(bridge.segments.Count/2.0f)];
                         FloorTileLayer layer = midSeg.occupierData.mainBaseLayer;
-                        FloorIntVector2 position = GameRender.instance.floorRender.GetGroundLocation(layer);
-                        CameraManager.instance.CentreOnFloorPosition(position, duration:0.35f);
+                        Vector3 position = GameRender.instance.floorRender.GetGroundLocation(layer);
+                        CameraManager.instance.CentreOnFloorPosition(position, yOffset:0.35f);
                     }
                 }
             }
@@ -228,7 +228,7 @@ public class Notification2 : IExtSerialisable, ISerialisable
 
         // Saves older than RELEASE_3_0 stored a layer reference. It is read only to skip past it,
         // and focusCoord stays at its default.
-        if (Game.instance.currentBundleVersion < GameController.BundleVersion.RELEASE_3_0)
+        if (Game.instance.currentBundleVersion < 538)
         {
             offset = DataEncoder.DecodeFloorTileLayer(out this.zzz_ppFocusLayerRef, buffer, offset);
         }

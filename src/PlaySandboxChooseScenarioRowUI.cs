@@ -84,12 +84,12 @@ public class PlaySandboxChooseScenarioRowUI : AssetPoolItem {
                 }
 
                 if (scenarioGame.type == ScenarioGame.Type.Core_Multiplayer || scenarioGame.type == ScenarioGame.Type.Core_Multiplayer_DLC1) {
-                    titleLbl.text = scenarioId.GetName();
+                    titleLbl.text = Lexicon.GetName(scenarioId);
                 }
                 else {
                     // Non-multiplayer built-ins get a numbered title built from "Mission", the
                     // scenario number and its name.
-                    titleLbl.text = ReusableData.FormatString("{0} {1} - {2}", I2.Loc.LocalizationManager.GetTranslation("Mission"), ResourceSingleton<ScenarioManager>.Instance.GetScenarioIdNumber(scenarioId), scenarioId.GetName());
+                    titleLbl.text = ReusableData.FormatString("{0} {1} - {2}", I2.Loc.LocalizationManager.GetTranslation("Mission"), ResourceSingleton<ScenarioManager>.Instance.GetScenarioIdNumber(scenarioId), Lexicon.GetName(scenarioId));
                 }
 
                 scenarioFilename = scenarioFile.filename;

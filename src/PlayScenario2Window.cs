@@ -51,7 +51,7 @@ public class PlayScenario2Window : ProjectRomeWindow
 	protected override IEnumerator ProcessOpen(WindowParams parameters)
 	{
 		// The unlock-all button is shown in every build type except RELEASE.
-		unlockAllBtn.gameObject.SetActive(ResourceSingleton<ProjectRomeSettings>.Instance.buildType != ProjectRomeSettings.BuildType.RELEASE);
+		unlockAllBtn.gameObject.SetActive(ResourceSingleton<ProjectRomeSettings>.Instance.buildType != ProjectRomeSettings.BuildType.Release);
 
 		// Restores the last saved choice, defaulting to scenario 0 when nothing has been saved
 		// yet.

@@ -367,8 +367,8 @@ public class PlayScenario3Window : ProjectRomeWindow
 
     void RefreshPanel()
     {
-        titleLbl.text = selectedScenarioGame.scenarioData.scenarioId.GetName();
-        bodyLbl.text = selectedScenarioGame.scenarioData.scenarioId.GetDescription();
+        titleLbl.text = Lexicon.GetName(selectedScenarioGame.scenarioData.scenarioId);
+        bodyLbl.text = Lexicon.GetDescription(selectedScenarioGame.scenarioData.scenarioId);
         completedGrp.SetActive(ProjectRomeUser.me.HasCompletedScenario(selectedScenarioGame.scenarioData.scenarioId));
 
         militaryInfoGrp.SetActive(ResourceSingleton<ScenarioManager>.Instance.IsMilitaryScenario(selectedScenarioGame.scenarioData.scenarioId));
@@ -680,7 +680,7 @@ public class PlayScenario3Window : ProjectRomeWindow
 
     public void ClickPlayScenario()
     {
-        SetCloseFunc(() => CoreManager.instance.PlayScenario(selectedScenarioGame, currentScenarioDifficulty));
+        SetCloseFunc(() => CoreManager.instance.PlayScenario(selectedScenarioGame, currentScenarioDifficulty, false));
         CloseSelf();
     }
 

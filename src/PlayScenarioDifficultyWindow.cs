@@ -43,7 +43,7 @@ public class PlayScenarioDifficultyWindow : ProjectRomeWindow
 	{
 		// Fills one group per difficulty; groups, descriptionLabels and bestTimeLabels must each
 		// hold at least three entries, in CASUAL, NORMAL, HARD order.
-		titleLbl.text = param.scenarioGame.scenarioData.scenarioId.GetName();
+		titleLbl.text = Lexicon.GetName(param.scenarioGame.scenarioData.scenarioId);
 
 		var allDifficulties = new List<ScenarioDifficulty>(){ScenarioDifficulty.CASUAL, ScenarioDifficulty.NORMAL, ScenarioDifficulty.HARD};
 
@@ -165,19 +165,19 @@ public class PlayScenarioDifficultyWindow : ProjectRomeWindow
 	public void ClickPlayCasual()
 	{
 		// The game starts from the close callback, after this window has closed.
-		SetCloseFunc(() => CoreManager.instance.PlayScenario(param.scenarioGame, ScenarioDifficulty.CASUAL));
+		SetCloseFunc(() => CoreManager.instance.PlayScenario(param.scenarioGame, ScenarioDifficulty.CASUAL, false));
 		CloseSelf();
 	}
 
 	public void ClickPlayNormal()
 	{
-		SetCloseFunc(() => CoreManager.instance.PlayScenario(param.scenarioGame, ScenarioDifficulty.NORMAL));
+		SetCloseFunc(() => CoreManager.instance.PlayScenario(param.scenarioGame, ScenarioDifficulty.NORMAL, false));
 		CloseSelf();
 	}
 	
 	public void ClickPlayHard()
 	{
-		SetCloseFunc(() => CoreManager.instance.PlayScenario(param.scenarioGame, ScenarioDifficulty.HARD));
+		SetCloseFunc(() => CoreManager.instance.PlayScenario(param.scenarioGame, ScenarioDifficulty.HARD, false));
 		CloseSelf();
 	}
 

@@ -64,7 +64,7 @@ public class PlayScenarioWindow : ProjectRomeWindow
 			
 			var row = ResourceSingleton<AssetPoolManager>.Instance.Get<PlayScenarioGameRowUI>();
 
-			row.Init(fileDetails);
+			row.Init(fileDetails, true);
 			// Subscribed after Init on a pooled row; relies on the pool reset clearing earlier
 			// handlers so one click does not start several games.
 			row.onSelect += ScenarioButton_onClick;
@@ -77,7 +77,7 @@ public class PlayScenarioWindow : ProjectRomeWindow
 	
 	private void ScenarioButton_onClick(ScenarioFile scenarioFile)
 	{
-		CoreManager.instance.PlayScenario(ResourceSingleton<ScenarioManager>.Instance.LoadScenarioGame(scenarioFile));
+		CoreManager.instance.PlayScenario(ResourceSingleton<ScenarioManager>.Instance.LoadScenarioGame(scenarioFile), ScenarioDifficulty.NORMAL, false);
 	}
 
 	public override void FinaliseDestroy()

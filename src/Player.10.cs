@@ -185,7 +185,7 @@ public partial class Player : ISerialisable
 
         // Tile owner colours are only refreshed with fog of war on. Otherwise ownership borders
         // are not re-rendered here.
-        bool updateTileOwner = Game.instance.settings.fogOfWarSetting == FogOfWarSetting.On;
+        bool updateTileOwner = Game.instance.settings.fogOfWarSetting == GameSettingFogOfWar.ON;
         if (updateTileOwner)
         {
             // changedLayers is rented and released but never filled here. It must still be

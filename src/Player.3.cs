@@ -384,7 +384,7 @@ public partial class Player : ISerialisable
 	{
 		foreach (TransportConnection transportConnection in transportConnections)
 		{
-			transportConnection.OnPostDeserialise(isPlayerLoaded: true);
+			transportConnection.OnPostDeserialise(shouldReport: true);
 			transportConnectionUIdDict[transportConnection.uid] = transportConnection;
 		}
 	}
@@ -706,7 +706,7 @@ public partial class Player : ISerialisable
 				FloorTile floorTile = floorData.tiles[x, y];
 				// Only tiles that are fully visible to this player and have a water content
 				// occupier are counted.
-				if (floorTile.GetFogOfWar(this) != FloorTile.FogOfWar.VISIBLE || !floorTile.GetTopWaterLayer().TryGetEnvironmentOccupier<WaterContent>(out var occupier))
+				if (floorTile.GetFogOfWar(this) != FloorTile.FogOfWar.VISIBLE || !floorTile.GetTopWaterLayer().TryGetEnvironmentOccupier(out WaterContent occupier))
 				{
 					continue;
 				}

@@ -778,7 +778,7 @@ public partial class Player : ISerialisable
 					{						
 						// Networked games pause rather than stop, so other players' simulation is
 						// not desynchronised by a local speed change.
-						CoreManager.instance.SetGameSpeed((int)CoreManager.GameSpeed.PAUSED, true);
+						CoreManager.instance.SetGameSpeed(0, true);
 
 						GameUI.instance.OnGameComplete();
 					}
@@ -799,7 +799,7 @@ public partial class Player : ISerialisable
 
 					if (Game.instance.networkMode == Game.NetworkMode.NETWORKED)
 					{
-						CoreManager.instance.SetGameSpeed((int)CoreManager.GameSpeed.PAUSED, true);
+						CoreManager.instance.SetGameSpeed(0, true);
 
 						CameraManager.instance.OnGameComplete(finalEntity != null ? finalEntity : me.headquarters);
 

@@ -350,7 +350,7 @@ public partial class Player : ISerialisable {
 
 	public int vCount;
 
-	Age zzz_currentAge = null;
+	Age zzz_currentAge = Age._NONE;
 	
 	Dictionary<Age, int> zzz_militarySizeAgeDict = null;
 

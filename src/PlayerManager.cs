@@ -286,7 +286,7 @@ public class PlayerManager : ISerialisable
             for (int i = 0; i < scenarioData.players.Count; i++)
             {
                 ScenarioPlayer scenarioPlayer = scenarioData.players[i];
-                if (scenarioPlayer.isPlayer || sandboxGameSettings == null || sandboxGameSettings.aiSetting != SandboxAISetting.NO_AI)
+                if (scenarioPlayer.isPlayer || sandboxGameSettings == null || sandboxGameSettings.aiSetting != GameSettingAI.OFF)
                     useScenarioPlayers.Add(scenarioPlayer);
             }
 
@@ -351,7 +351,7 @@ public class PlayerManager : ISerialisable
             else
             {
                 bool isValidAI = true;
-                if (sandboxGameSettings != null && sandboxGameSettings.aiSetting == SandboxAISetting.NO_AI)
+                if (sandboxGameSettings != null && sandboxGameSettings.aiSetting == GameSettingAI.OFF)
                     isValidAI = false;
                 Debug.LogFormat("***isValid: {0}, scenarioPlayer.aiConfig: {1}, Game.instance.settings.seed: {2}", isValidAI, scenarioPlayer.aiConfig, Game.instance.settings.seed);
                 if (isValidAI)
@@ -473,7 +473,7 @@ public class PlayerManager : ISerialisable
     public void ReplaceNetworkPlayerWithAI(int playerNumber)
     {
         players[playerNumber].uid2 = "_AI" + playerNumber.ToString();
-        players[playerNumber].CreateAI();
+        players[playerNumber].CreateAI(null);
 
         players[playerNumber].InitName(ReusableData.FormatString(LocalizationManager.GetTranslation("AI_Player_Name"), aiPlayerCount + 1));
         aiPlayerCount++;

@@ -40,7 +40,7 @@ public class PostcardModePanelUI : BaseMonoBehaviour
 	public void Init() 
     {
 		// Without a local player there is no colony name, so the panel stays closed.
-		if (!Player.me)
+		if (Player.me == null)
 			return;
 
 		// The colony name is used only the first time, so a title edited earlier survives
@@ -61,7 +61,7 @@ public class PostcardModePanelUI : BaseMonoBehaviour
 
 		// On Steam the overlay shows screenshots, so the view-existing button is only shown on
 		// other platforms.
-		this.viewExistingBtn.gameObject.SetActive(ResourceSingleton<ProjectRomeSettings>.Instance.platformType != ProjectRomeSettings.PlatformType.STEAM);
+		this.viewExistingBtn.gameObject.SetActive(ResourceSingleton<ProjectRomeSettings>.Instance.platformType != ProjectRomeSettings.PlatformType.Steam);
 
 		GameEventAggregator.Listen(this, "POSTCARD_CAPTURED", this.OnPostcardCaptured);
 		// Mode toggles ignore events until this point, so the initial toggle state set while
@@ -217,7 +217,7 @@ public class PostcardModePanelUI : BaseMonoBehaviour
 	{
 		CoreManager.instance.PauseGame();
 
-		if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.STEAM)
+		if (ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam)
 			Steamworks.SteamFriends.ActivateGameOverlay("Screenshots");
 		else
 		{

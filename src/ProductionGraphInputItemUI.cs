@@ -117,7 +117,7 @@ public class ProductionGraphInputItemUI : BaseMonoBehaviour {
                 itemIconUI.Init(building, building.incomingStorageData, sourceType, productionRequirement.itemTypeId);
                 supplyRequiredLbl.text = productionRequirement.amount.ToString();
             }
-            else if (productionRequirement.itemCategory != ItemCategory._NONE) {
+            else if (productionRequirement.itemCategory != Item.Category._NONE) {
 
                 rateGrp.SetActive(true);
 
@@ -173,7 +173,7 @@ public class ProductionGraphInputItemUI : BaseMonoBehaviour {
                     rateLbl.text = consumptionStat.consumptionRate.ToString("0.0") + I2.Loc.LocalizationManager.GetTranslation("PerDayShort");
                 }
             }
-            else if (fuelRequirement.itemCategory != ItemCategory._NONE) {
+            else if (fuelRequirement.itemCategory != Item.Category._NONE) {
 
                 var consumptionStat = building.GetItemConsumptionStat(fuelRequirement.itemCategory);
                 if (consumptionStat != null) {
@@ -184,7 +184,7 @@ public class ProductionGraphInputItemUI : BaseMonoBehaviour {
             if (fuelRequirement.itemTypeId != ItemID._NONE) {
                 itemIconUI.Init(building, building.incomingStorageData, building.fuelConsumptionData.customSourceType, fuelRequirement.itemTypeId);
             }
-            else if (fuelRequirement.itemCategory != ItemCategory._NONE) {
+            else if (fuelRequirement.itemCategory != Item.Category._NONE) {
                 itemIconUI.Init(building, building.incomingStorageData, building.fuelConsumptionData.customSourceType, fuelRequirement.itemCategory);
             }
 
@@ -443,7 +443,7 @@ public class ProductionGraphInputItemUI : BaseMonoBehaviour {
 
         if (productionRequirement != null) {
 
-            if (productionRequirement.itemTypeId != ItemID._NONE || productionRequirement.itemCategory != ItemCategory._NONE) {
+            if (productionRequirement.itemTypeId != ItemID._NONE || productionRequirement.itemCategory != Item.Category._NONE) {
                 supplyRequiredLbl.text = productionRequirement.amount.ToString();
             }
             else if (productionRequirement.naturalResourceTypeId != NaturalResourceID._NONE) {
@@ -477,8 +477,8 @@ public class ProductionGraphInputItemUI : BaseMonoBehaviour {
 
                 switch (productionRequirement.miscCatTypeId) {
 
-                    case MiscellaneousCategory.WOOD:
-                    case MiscellaneousCategory.HERBS:
+                    case MiscellaneousCategory.FISH:
+                    case MiscellaneousCategory.WATER_SOURCE:
 
                         infinityGrp.SetActive(true);
                         supplyRequiredLbl.text = "";
@@ -539,7 +539,7 @@ public class ProductionGraphInputItemUI : BaseMonoBehaviour {
 
         if (productionRequirement != null) {
 
-            if (productionRequirement.itemTypeId != ItemID._NONE || productionRequirement.itemCategory != ItemCategory._NONE) {
+            if (productionRequirement.itemTypeId != ItemID._NONE || productionRequirement.itemCategory != Item.Category._NONE) {
 
                 // Staggered production skips the stock count and falls through to the structure or
                 // plain normal marker below.
@@ -554,7 +554,7 @@ public class ProductionGraphInputItemUI : BaseMonoBehaviour {
                         currentAmount += building.productionIncomingStorageData.GetStoredAmountOfItem(productionRequirement.itemTypeId);
 
                     }
-                    else if (productionRequirement.itemCategory != ItemCategory._NONE) {
+                    else if (productionRequirement.itemCategory != Item.Category._NONE) {
                         currentAmount = building.incomingStorageData.GetStoredAmountOfItem(productionRequirement.itemCategory);
                         currentAmount += building.productionIncomingStorageData.GetStoredAmountOfItem(productionRequirement.itemCategory);
                     }

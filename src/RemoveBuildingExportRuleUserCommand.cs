@@ -98,11 +98,11 @@ public class RemoveBuildingExportRuleUserCommand : UserCommand
         // With neither storage present nothing is removed, yet the command still reports success.
         if (sourceBuilding.temporaryStorageData != null)
         {
-            sourceBuilding.temporaryStorageData.RemoveExportBuildingRule(targetBuilding);
+            sourceBuilding.temporaryStorageData.RemoveExportBuildingRule(targetBuilding, false);
         }
         else if (sourceBuilding.outgoingStorageData != null)
         {
-            sourceBuilding.outgoingStorageData.RemoveExportBuildingRule(targetBuilding);
+            sourceBuilding.outgoingStorageData.RemoveExportBuildingRule(targetBuilding, false);
         }
 
         return true;

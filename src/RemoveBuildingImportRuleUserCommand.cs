@@ -144,25 +144,25 @@ public class RemoveBuildingImportRuleUserCommand  : UserCommand
             {
                 if (sourceBuilding.temporaryStorageData != null)
                 {
-                    sourceBuilding.temporaryStorageData.RemoveImportBuildingRule(targetBuilding);
+                    sourceBuilding.temporaryStorageData.RemoveImportBuildingRule(targetBuilding, false);
                 }
                 else if (sourceBuilding.incomingStorageData != null)
                 {
-                    sourceBuilding.incomingStorageData.RemoveImportBuildingRule(targetBuilding);
+                    sourceBuilding.incomingStorageData.RemoveImportBuildingRule(targetBuilding, false);
                 }
                 break;
             }
             case EntityStorageData.StorageType.Temporary:
-                sourceBuilding.temporaryStorageData.RemoveImportBuildingRule(targetBuilding);
+                sourceBuilding.temporaryStorageData.RemoveImportBuildingRule(targetBuilding, false);
                 break;
             case EntityStorageData.StorageType.Incoming:
-                sourceBuilding.incomingStorageData.RemoveImportBuildingRule(targetBuilding);
+                sourceBuilding.incomingStorageData.RemoveImportBuildingRule(targetBuilding, false);
                 break;
             case EntityStorageData.StorageType.Construction_Incoming:
-                sourceBuilding.constructionIncomingStorageData.RemoveImportBuildingRule(targetBuilding);
+                sourceBuilding.constructionIncomingStorageData.RemoveImportBuildingRule(targetBuilding, false);
                 break;
             case EntityStorageData.StorageType.Harbour_Expedition:
-                sourceBuilding.harbourExpeditionStorageData.RemoveImportBuildingRule(targetBuilding);
+                sourceBuilding.harbourExpeditionStorageData.RemoveImportBuildingRule(targetBuilding, false);
                 break;
         }
         

@@ -53,7 +53,7 @@ public class RoadBridge : Entity
         SetOwner(owner);
         var floorTileLayers = new List<FloorTileLayer>();
         foreach (var layerResult in layerResults) {
-            var layer = Game.instance.floorData.GetFloorTile(layerResult.coord).AddRoadBridgeLayer(layerResult.height);
+            var layer = Game.instance.floorData.GetFloorTile(layerResult.coord).AddRoadBridgeLayer(layerResult.height, 4);
             floorTileLayers.Add(layer);
             var segment = Game.instance.CreateRoadBridgeSegment(owner, this, RoadBridgeSegmentID.Default, layer, direction, isAutoConstruction);
             segments.Add(segment);

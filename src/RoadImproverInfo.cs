@@ -133,7 +133,7 @@ public class RoadImproverInfo : BuildingInfo
 					}
 				},
 				{
-					1,
+					Age.LEVEL_2,
 					new List<EntityDataComponentInfo>()
 					{
 						new BuildingConstructionDataInfo()

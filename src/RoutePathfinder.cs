@@ -319,7 +319,7 @@ public class RoutePathfinder {
 
         transportConnectionFrontier.Clear();
 
-        ItemCategory itemCategory = itemCategoryDemand.category;
+        Item.Category itemCategory = itemCategoryDemand.category;
 
         FloorIntVector2 itemDemandSourcingBuildingCoord = itemCategoryDemand.sourcingBuilding.occupierData.mainBaseLayer.coord;
 

@@ -41,7 +41,7 @@ public class RoutePathfinderResult
 			this.priority += (15 - itemConsumptionSourceTypePriority) * 1_000_000;
 			
 			// Construction
-			if (this.itemDemandBase.sourceType == ConsumerSourceType.CONSTRUCTION)
+			if (this.itemDemandBase.sourceType == ItemDemandBase.SourceType.Construction)
 			{
 				// Construction priority 255 adds 11,000 and priority 0 adds 266,000. Throws if the
 				// building type has no entry in the dictionary.

@@ -148,7 +148,7 @@ public class Runestone : Flora
       if (controllingPlayer != null)
       {
          int nextTimestamp;
-         if (timestampData.actionTimestampDict.TryGetValue(TimestampAction.RUNESTONE_REGISTER_POINT, out nextTimestamp)) {
+         if (timestampData.actionTimestampDict.TryGetValue((int)TimestampAction.RUNESTONE_REGISTER_POINT, out nextTimestamp)) {
             // After a boost change, progress continues from the saved fraction over the remaining
             // span; equal ticks mean the span is zero, so it reports full instead of dividing by
             // zero.
@@ -181,7 +181,7 @@ public class Runestone : Flora
    public override bool ProcessAction(int action)
    {
       bool ret = base.ProcessAction(action);
-      switch (action)
+      switch ((TimestampAction)action)
       {
          case TimestampAction.RUNESTONE_REGISTER_POINT:
             RegisterPoint();

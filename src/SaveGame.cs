@@ -29,6 +29,11 @@ public class SaveGame : ISerialisable
 	public bool isNetworkGame;
 	public bool isMetaOnly;
 
+	public int GetSerialisation(byte[] buffer)
+	{
+		return Serialise(buffer, 0);
+	}
+
 	public int Serialise(byte[] buffer, int offset)
 	{
 		SaveGameManager saveGameManager = ResourceSingleton<SaveGameManager>.Instance;

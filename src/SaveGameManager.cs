@@ -341,7 +341,7 @@ public class SaveGameManager : ResourceSingleton<SaveGameManager>
       try
       {
         SaveGame saveGame = new SaveGame();
-        int sizee = saveGame.Deserialise(tempSaveGameBuffer);
+        int sizee = saveGame.Deserialise(tempSaveGameBuffer, 0);
 
         Debug.Log("_______end:" + sizee + ",  + tempGameBuffer.Length:" + tempSaveGameBuffer.Length);
         saveGame.filename = fi.Name;
@@ -374,7 +374,7 @@ public class SaveGameManager : ResourceSingleton<SaveGameManager>
     SaveGame saveGame = new SaveGame();
     saveGame.isMetaOnly = true;
     // Fewer than 16 bytes consumed is treated as an unreadable header and yields null.
-    if ( saveGame.Deserialise( tempSaveGameMetaBuffer ) < 16 )
+    if ( saveGame.Deserialise( tempSaveGameMetaBuffer, 0 ) < 16 )
     {
       return null;
     }

@@ -431,7 +431,7 @@ public class ScenarioData : ISerialisable {
             tempEntries.Add(kvp.Value);
         }
 
-        coordOverlayGridId = GameRender.instance.floorRender.gridOverlayRenderManager.DrawOverlay(GridOverlayRender.Type.CoordOverlay, tempEntries, true, GridOverlayMesh.TriangleType.ABC);
+        coordOverlayGridId = GameRender.instance.floorRender.gridOverlayRenderManager.DrawOverlay(GridOverlayRender.Type.CoordOverlay, tempEntries, true, 3);
     }
 
     /// <summary>

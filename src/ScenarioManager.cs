@@ -22,7 +22,6 @@ public class ScenarioManager : ResourceSingleton<ScenarioManager>
 		Core_Multiplayer,
 		Core_Multiplayer_Coop1,
 		Core_Multiplayer_DLC1,
-		Change,
 	}
 
 	/// <summary>

@@ -140,7 +140,7 @@ public class ScenarioManagerRowUI : AssetPoolItem
 		// HasUnpublishedChanges returns.
 		unpublishedChangedIcon.SetActive(scenarioGame.HasUnpublishedChanges() && scenarioGame.workshopPublishedFileId != 0);
 		publishedNoChangesIcon.SetActive(!scenarioGame.HasUnpublishedChanges() && scenarioGame.workshopPublishedFileId != 0);
-		publishedGrp.SetActive(ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.MODS);
+		publishedGrp.SetActive(ResourceSingleton<ProjectRomeSettings>.Instance.platformType == ProjectRomeSettings.PlatformType.Steam);
 	}
 
     /// <summary>

@@ -407,7 +407,7 @@ public class ScenarioManagerWindow : ProjectRomeWindow {
     /// Change steps the view type by the given amount; label and list are then redrawn to match.
     /// </summary>
     private void ChangeViewType(int change) {
-        currentViewType = currentViewType.Change(change);
+        currentViewType = EnumUtil.Change(currentViewType, change);
 
         RefreshViewType();
         DrawMaps();

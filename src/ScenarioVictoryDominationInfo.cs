@@ -47,7 +47,7 @@ public class ScenarioVictoryDominationInfo : ScenarioVictoryConditionInfo
         // state.
         foreach (Team otherTeam in Game.instance.playerManager.teams)
         {
-            if (otherTeam != team && otherTeam.gameplayState == Player.GameplayState.Active)
+            if (otherTeam != team && otherTeam.gameplayState == Team.GameplayState.Active)
             {
                 return false;
             }

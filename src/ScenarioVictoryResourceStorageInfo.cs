@@ -75,7 +75,7 @@ public class ScenarioVictoryResourceStorageInfo : ScenarioVictoryConditionInfo
 	{
 		// Replaces each "!xxxName" token with a fallback custom name when one exists; unmatched
 		// tokens stay as written.
-		string tag1 = Regex.Replace("{0} {1}".Format(amount, itemTypeId.ToName()), @"!(\w+Name)",
+		string tag1 = Regex.Replace(string.Format("{0} {1}", amount, itemTypeId.ToName()), @"!(\w+Name)",
 			m =>
 			{
 				if (fallbackCustomEntityNameDict != null && fallbackCustomEntityNameDict.TryGetValue(m.Groups[1].Value, out var customEntityName))
@@ -86,7 +86,7 @@ public class ScenarioVictoryResourceStorageInfo : ScenarioVictoryConditionInfo
 			}
 		);
 
-		return Lexicon.GetDescription(typeId, useEnglishOverride).Format(tag1);
+		return string.Format(Lexicon.GetDescription(typeId, useEnglishOverride), tag1);
 	}
 
 	// Serialise

@@ -37,7 +37,7 @@ public class SelectBuildingTypeWindow : ProjectRomeWindow {
 
         foreach (var info in codex.GetAlphabeticalBuildings()) {
             // Unavailable buildings and the _NONE entry are never listed.
-            if (info.isAvailable && info.typeId != BuildingTypeID._NONE) {
+            if (info.isAvailable && info.typeId != BuildingID.None) {
                 foreach (var kvp in info.ageComponentsDict) {
                     SelectBuildingTypeRowUI selectBuildingTypeRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<SelectBuildingTypeRowUI>();
 

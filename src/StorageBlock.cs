@@ -210,7 +210,7 @@ public class StorageBlock : ISerialisable
         int i = storedItems.Count;
 		while (i-- > 0)
 		{
-			Game.instance.DestroyItem(owner, storedItems[i], dropOutDeliveries: true);
+			Game.instance.DestroyItem(owner, storedItems[i], shouldRedemand: true);
 		}
         i = destinedItems.Count;
 		while (i-- > 0)

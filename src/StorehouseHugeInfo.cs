@@ -24,7 +24,7 @@ public class StorehouseHugeInfo : BuildingInfo
 		// StorehouseHugeInfo itself is seen by the rest of the game.
 		BuildingInfo info = new BuildingInfo()
 		{
-			typeId = (ushort)BuildingID.Storehouse_Huge,
+			typeId = BuildingID.Storehouse_Huge,
             category = Building.Category.Storage
         };
 
@@ -185,13 +185,13 @@ public class StorehouseHugeInfo : BuildingInfo
                                 // The cost list can hold several entries; each one is a separate
                                 // ITEM requirement keyed by item type id.
                                 type = Cost.Type.ITEM,
-                                itemTypeId = (ushort)ItemID.LOGS,
+                                itemTypeId = ItemID.LOGS,
                                 quantity = 2,
                             },
                             new Cost()
                             {
                                 type = Cost.Type.ITEM,
-                                itemTypeId = (ushort)ItemID.STONE,
+                                itemTypeId = ItemID.STONE,
                                 quantity = 4
                             }
                         },
@@ -399,7 +399,7 @@ public class StorehouseHugeInfo : BuildingInfo
             {
                 // The ushort casts here and above must match the id width the game uses for type
                 // lookups.
-                unitTypeId = (ushort)UnitID.UTILITY,
+                unitTypeId = UnitID.UTILITY,
                 isInitial = true,
                 homeLayerOffset = new FloorIntVector2SubLocation
                 {
@@ -410,7 +410,7 @@ public class StorehouseHugeInfo : BuildingInfo
             },
             new UnitPositionInfo()
             {
-                unitTypeId = (ushort)UnitID.UTILITY,
+                unitTypeId = UnitID.UTILITY,
                 isInitial = true,
                 homeLayerOffset = new FloorIntVector2SubLocation
                 {
@@ -421,7 +421,7 @@ public class StorehouseHugeInfo : BuildingInfo
             },
             new UnitPositionInfo()
             {
-                unitTypeId = (ushort)UnitID.UTILITY,
+                unitTypeId = UnitID.UTILITY,
                 isInitial = true,
                 homeLayerOffset = new FloorIntVector2SubLocation
                 {
@@ -432,7 +432,7 @@ public class StorehouseHugeInfo : BuildingInfo
             },
             new UnitPositionInfo()
             {
-                unitTypeId = (ushort)UnitID.UTILITY,
+                unitTypeId = UnitID.UTILITY,
                 isInitial = true,
                 homeLayerOffset = new FloorIntVector2SubLocation
                 {

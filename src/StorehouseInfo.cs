@@ -19,7 +19,7 @@ public class StorehouseInfo : BuildingInfo
 		List<BuildingInfo> buildings = Buildings.buildings;
 		BuildingInfo info = new BuildingInfo()
 		{
-			typeId = (ushort)BuildingID.Storehouse,
+			typeId = BuildingID.Storehouse,
             category = Building.Category.Storage
         };
 
@@ -103,13 +103,13 @@ public class StorehouseInfo : BuildingInfo
                             new Cost()
                             {
                                 type = Cost.Type.ITEM,
-                                itemTypeId = (ushort)ItemID.LOGS,
+                                itemTypeId = ItemID.LOGS,
                                 quantity = 2,
                             },
                             new Cost()
                             {
                                 type = Cost.Type.ITEM,
-                                itemTypeId = (ushort)ItemID.STONE,
+                                itemTypeId = ItemID.STONE,
                                 quantity = 4
                             }
                         },
@@ -206,8 +206,7 @@ public class StorehouseInfo : BuildingInfo
         {
             new UnitPositionInfo()
             {
-                // Unit type must be a UnitID value cast to the ushort id width.
-                unitTypeId = (ushort)UnitID.UTILITY,
+                unitTypeId = UnitID.UTILITY,
                 isInitial = true,
                 homeLayerOffset = new FloorIntVector2SubLocation
                 {
@@ -218,7 +217,7 @@ public class StorehouseInfo : BuildingInfo
             },
             new UnitPositionInfo()
             {
-                unitTypeId = (ushort)UnitID.UTILITY,
+                unitTypeId = UnitID.UTILITY,
                 isInitial = true,
                 homeLayerOffset = new FloorIntVector2SubLocation
                 {
@@ -229,7 +228,7 @@ public class StorehouseInfo : BuildingInfo
             },
             new UnitPositionInfo()
             {
-                unitTypeId = (ushort)UnitID.UTILITY,
+                unitTypeId = UnitID.UTILITY,
                 isInitial = true,
                 homeLayerOffset = new FloorIntVector2SubLocation
                 {

@@ -110,7 +110,7 @@ public class Team : ISerialisable
 
 	/// <summary>
 	/// Each order takes at most what is stored: asking for 10 with 4 in storage takes 4 and leaves
-	/// 0. Only permanent orders have their remaining amount reduced. Returns false, without raising
+	/// 0. Only one-off orders have their remaining amount reduced. Returns false, without raising
 	/// the change event, when no ordered item type was stored.
 	/// </summary>
 	public bool TryWithdrawItems(Player player, List<BuildingAlliedTradeTerminalWithdrawalOrder> withdrawalOrders, ref List<ItemStack> withdrawnItems)
@@ -129,9 +129,9 @@ public class Team : ISerialisable
 					num2
 				});
 				this.availableItemDict[buildingAlliedTradeTerminalWithdrawalOrder.itemTypeId] = num - num2;
-				if (buildingAlliedTradeTerminalWithdrawalOrder.type == WithdrawalType.PERMANENT)
+				if (buildingAlliedTradeTerminalWithdrawalOrder.type == BuildingAlliedTradeTerminalWithdrawalOrder.Type.ONE_OFF)
 				{
-					// A permanent order keeps its remaining target across calls, so repeated
+					// A one-off order keeps its remaining amount across calls, so repeated
 					// withdrawals count down toward it.
 					buildingAlliedTradeTerminalWithdrawalOrder.currentAmount -= num2;
 				}
@@ -213,10 +213,10 @@ public class Team : ISerialisable
 	{
 		offset = DataEncoder.Encode(this.id, buffer, offset);
 		offset = DataEncoder.Encode(this.name, buffer, offset);
-		offset = DataEncoder.Encode((int)this.colourId, buffer, offset);
+		offset = DataEncoder.Encode(this.colourId, buffer, offset);
 		offset = DataEncoder.EncodePlayers(this.players, buffer, offset);
-		offset = DataEncoder.Encode((int)this.gameplayState, buffer, offset);
-		offset = DataEncoder.Encode<ItemID, int>(this.availableItemDict, buffer, offset);
+		offset = DataEncoder.Encode(this.gameplayState, buffer, offset);
+		offset = DataEncoder.Encode(this.availableItemDict, buffer, offset);
 		offset = DataEncoder.Encode(this.minFogOfWarX, buffer, offset);
 		offset = DataEncoder.Encode(this.maxFogOfWarX, buffer, offset);
 		offset = DataEncoder.Encode(this.minFogOfWarY, buffer, offset);

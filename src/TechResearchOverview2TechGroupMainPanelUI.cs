@@ -53,7 +53,7 @@ public class TechResearchOverview2TechGroupMainPanelUI : BaseMonoBehaviour {
             if(fuelReq.itemTypeId != ItemID._NONE) {
                 fuelIconImg.sprite = IconManager.instance.GetSpriteIcon(fuelReq.itemTypeId);
             }
-            else if(fuelReq.itemCategory != ItemCategory._NONE) {
+            else if(fuelReq.itemCategory != Item.Category._NONE) {
                 fuelIconImg.sprite = IconManager.instance.GetSpriteIcon(fuelReq.itemCategory);
             }
         }

@@ -640,7 +640,7 @@ public class TerrainGen14 : TerrainGen
             }
         }
 
-        CachedList<NaturalResourceID> naturalResourceTypeIds = Game.instance.codex.GetNaturalResourceTypeIds();
+        List<NaturalResourceID> naturalResourceTypeIds = Game.instance.codex.GetNaturalResourceTypeIds();
 
         foreach (NaturalResourceID resTypeId in naturalResourceTypeIds)
         {

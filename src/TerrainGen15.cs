@@ -1632,7 +1632,7 @@ public class TerrainGen15 : TerrainGen
 								if ( mountainMine != null )
 								{
 									FloorIntVector2 rotation = mountainMine.rotation;
-									FloraIsValidResult result = Game.instance.IsValidFloraPosition( null, FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, currLayer, rotation );
+									EntityDeployResult result = Game.instance.IsValidFloraPosition( null, FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, currLayer, rotation );
 									if ( result.isSuccess )
 									{
 										( Game.instance.CreateFlora( FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, currLayer, rotation, new Vector3( 0f, 0f, -3f ), 0f, 1f, mountainMine.color, 1f, default( Color ) ) // special case
@@ -1646,7 +1646,7 @@ public class TerrainGen15 : TerrainGen
 									if ( flora != null )
 									{
 										FloorIntVector2 rotation = FloorIntVector2.DEFAULT_ROTATION;
-										FloraIsValidResult result = Game.instance.IsValidFloraPosition( null, flora.floraTypeId, currLayer, rotation );
+										EntityDeployResult result = Game.instance.IsValidFloraPosition( null, flora.floraTypeId, currLayer, rotation );
 										if ( result.isSuccess )
 										{
 											Game.instance.CreateFlora( flora.floraTypeId, currLayer, rotation, new Vector3( flora.offsetX, flora.offsetY, flora.offsetZ ), flora.subRotation, flora.scale, flora.color, 0f, default( Color ) );

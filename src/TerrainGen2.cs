@@ -1215,31 +1215,31 @@ public class TerrainGen2 : TerrainGen {
             case BiomeId.Default: {
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Sand,
-                    terrainTileBorderType = BorderType.Platform,
+                    terrainTileBorderType = TerrainTileBorderType.SharedGround,
                     height = 0
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Grass,
-                    terrainTileBorderType = BorderType.Platform,
+                    terrainTileBorderType = TerrainTileBorderType.SharedGround,
                     height = 4 + FloorData.seaLevel
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Meadow,
-                    terrainTileBorderType = BorderType.Platform,
+                    terrainTileBorderType = TerrainTileBorderType.SharedGround,
                     height = 16 + FloorData.seaLevel
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Rock,
-                    terrainTileBorderType = BorderType.Ledge,
+                    terrainTileBorderType = TerrainTileBorderType.SharedMountain,
                     height = 23 + FloorData.seaLevel
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Snow,
-                    terrainTileBorderType = BorderType.Ledge,
+                    terrainTileBorderType = TerrainTileBorderType.SharedMountain,
                     height = 70 + FloorData.seaLevel
                 });
 
@@ -1247,25 +1247,25 @@ public class TerrainGen2 : TerrainGen {
             } case BiomeId.Snow: {
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Grass,
-                    terrainTileBorderType = BorderType.Platform,
+                    terrainTileBorderType = TerrainTileBorderType.SharedGround,
                     height = 0
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Snow,
-                    terrainTileBorderType = BorderType.Ledge,
+                    terrainTileBorderType = TerrainTileBorderType.SharedMountain,
                     height = 9 + FloorData.seaLevel
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Rock,
-                    terrainTileBorderType = BorderType.Ledge,
+                    terrainTileBorderType = TerrainTileBorderType.SharedMountain,
                     height = 23 + FloorData.seaLevel
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Snow,
-                    terrainTileBorderType = BorderType.Ledge,
+                    terrainTileBorderType = TerrainTileBorderType.SharedMountain,
                     height = 50 + FloorData.seaLevel
                 });
 
@@ -1273,25 +1273,25 @@ public class TerrainGen2 : TerrainGen {
             } case BiomeId.Desert: {
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Sand,
-                    terrainTileBorderType = BorderType.Platform,
+                    terrainTileBorderType = TerrainTileBorderType.SharedGround,
                     height = 0
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Desert2,
-                    terrainTileBorderType = BorderType.Ledge,
+                    terrainTileBorderType = TerrainTileBorderType.SharedMountain,
                     height = 4 + FloorData.seaLevel
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Meadow,
-                    terrainTileBorderType = BorderType.Ledge,
+                    terrainTileBorderType = TerrainTileBorderType.SharedMountain,
                     height = 13 + FloorData.seaLevel
                 });
 
                 floorData.layerHeightBoundaries.Add(new TerrainHeightBoundary() {
                     terrainId = TerrainId.Desert3,
-                    terrainTileBorderType = BorderType.Ledge,
+                    terrainTileBorderType = TerrainTileBorderType.SharedMountain,
                     height = 23 + FloorData.seaLevel
                 });
 

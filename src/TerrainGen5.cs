@@ -830,20 +830,20 @@ public class TerrainGen5 : TerrainGen
                                             foreach (var mineOffset in info.baseOffsets)
                                             {
                                                 FloorIntVector2 coordAdj = FloorIntVector2.Rotate(mineOffset.coord, direction.ToRotationInt());
-                                                FloorIntVector2 coord = tileData.coord + coordAdj;
+                                                FloorIntVector2 offsetCoord = tileData.coord + coordAdj;
                                                 // No bounds check is needed here, because every
                                                 // footprint tile was checked to be on the map above.
-                                                TerrainGenTileData data = tileDatas[coord.x, coord.y];
+                                                TerrainGenTileData data = tileDatas[offsetCoord.x, offsetCoord.y];
                                                 data.AddOccupier(new TerrainGenOccupierSubOccupier());
                                                 data.hasMountainMine = true;
                                             }
                                             foreach (var ofs in baseOffsets1)
                                             {
                                                 FloorIntVector2 adjustedCoord = FloorIntVector2.Rotate(ofs, direction.ToRotationInt());
-                                                FloorIntVector2 coord = tileData.coord + adjustedCoord;
-                                                if (coord.x >= 0 && coord.y >= 0 && coord.x < width && coord.y < height)
+                                                FloorIntVector2 offsetCoord = tileData.coord + adjustedCoord;
+                                                if (offsetCoord.x >= 0 && offsetCoord.y >= 0 && offsetCoord.x < width && offsetCoord.y < height)
                                                 {
-                                                    TerrainGenTileData tileData4 = tileDatas[coord.x, coord.y];
+                                                    TerrainGenTileData tileData4 = tileDatas[offsetCoord.x, offsetCoord.y];
                                                     tileData4.isFreeReserved = true;
                                                 }
                                             }
@@ -851,10 +851,10 @@ public class TerrainGen5 : TerrainGen
                                             foreach (var ofs in intersectionCoords)
                                             {
                                                 FloorIntVector2 adjustedCoord = FloorIntVector2.Rotate(ofs, direction.ToRotationInt());
-                                                FloorIntVector2 coord = tileData.coord + adjustedCoord;
-                                                if (coord.x >= 0 && coord.y >= 0 && coord.x < width && coord.y < height)
+                                                FloorIntVector2 offsetCoord = tileData.coord + adjustedCoord;
+                                                if (offsetCoord.x >= 0 && offsetCoord.y >= 0 && offsetCoord.x < width && offsetCoord.y < height)
                                                 {
-                                                    TerrainGenTileData tileData4 = tileDatas[coord.x, coord.y];
+                                                    TerrainGenTileData tileData4 = tileDatas[offsetCoord.x, offsetCoord.y];
                                                     // Clears any earlier occupier on the tile before a
                                                     // rock may be placed there, so each intersection
                                                     // tile ends up with at most the new rock.
@@ -862,7 +862,7 @@ public class TerrainGen5 : TerrainGen
                                                     bool isFree = true;
                                                     foreach (var smallRockOfs in baseOffsets3)
                                                     {
-                                                        FloorIntVector2 smallRockCoord = new FloorIntVector2(coord.x + smallRockOfs.coord.x, coord.y + smallRockOfs.coord.y);
+                                                        FloorIntVector2 smallRockCoord = new FloorIntVector2(offsetCoord.x + smallRockOfs.coord.x, offsetCoord.y + smallRockOfs.coord.y);
                                                         if (smallRockCoord.x < 0 || smallRockCoord.y < 0 || smallRockCoord.x >= width || smallRockCoord.y >= height)
                                                         {
                                                             isFree = false;
@@ -893,13 +893,13 @@ public class TerrainGen5 : TerrainGen
                                             foreach (var ofs in baseOffsets1)
                                             {
                                                 FloorIntVector2 adjustedCoord = FloorIntVector2.Rotate(ofs, direction.ToRotationInt());
-                                                FloorIntVector2 coord = tileData.coord + adjustedCoord;
+                                                FloorIntVector2 offsetCoord = tileData.coord + adjustedCoord;
                                                 // No bounds check is needed here, because all of
                                                 // baseOffsets1 was checked to be on the map above.
                                                 // Removing occupiers here takes out any rocks just
                                                 // placed on intersection tiles that overlap the
                                                 // approach.
-                                                tileDatas[coord.x, coord.y].occupiers = null;
+                                                tileDatas[offsetCoord.x, offsetCoord.y].occupiers = null;
                                             }
                                             break;
                                         }

@@ -263,7 +263,7 @@ public class TerrainGen8 : TerrainGen
 				// only on the seed and the land mass id. Later segment lengths come from
 				// UnityEngine.Random.
 				this.xxHash.SetSeed(this.seed + terrainGenLandMass.id);
-				int segmentRemaining = this.xxHash.Range(20 * sizeFactor, 30 * sizeFactor, new int[0]);
+				int segmentRemaining = this.xxHash.Range(20 * sizeFactor, 30 * sizeFactor);
 				int nextFishStep = 0;
 				int fishGroupSize = 0;
 				int segmentStep = 0;

@@ -29,14 +29,14 @@ public class TrainEngine : TrainEntity
 		
 		TrainEngineInfo info = this.GetInfo<TrainEngineInfo>();
 		
-		this.driverUnit = Game.instance.CreateUnit(info.driverUnitTypeId, initTrack.occupierData.mainBaseLayer, this.ownerData.owner, null);
+		this.driverUnit = Game.instance.CreateUnit(info.driverUnitTypeId, initTrack.occupierData.mainBaseLayer, this.ownerData.owner, null, -1);
 		this.driverUnit.SetParentEntity(this);
 
 		// A custom name is kept; otherwise the name is rebuilt from the localized format using the
 		// driver's short name and the current train name.
 		if(!parentTrain.HasCustomName())
 		{
-			parentTrain.SetName(ReusableData.FormatString(LocalizationManager.GetTranslation("EntityNameFormat"), this.driverUnit.GetShortName(), parentTrain.GetName()));
+			parentTrain.SetName(ReusableData.FormatString(LocalizationManager.GetTranslation("EntityNameFormat"), this.driverUnit.GetShortName(), parentTrain.GetName()), false);
 		}
 	}
 

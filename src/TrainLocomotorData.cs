@@ -408,7 +408,7 @@ public class TrainLocomotorData : EntityDataComponent
             var sphere = ResourceSingleton<AssetPoolManager>.Instance.Get<DebugSphere>();
             sphere.Activate();
             sphere.transform.localScale = Vector3.one * 0.2f;
-            GameRender.instance.floorRender.SetGroundLocationRaycast(new Vector3(worldCoord.x, 0, worldCoord.y), sphere.transform);
+            GameRender.instance.floorRender.SetGroundLocationRaycast(new Vector3(worldCoord.x, 0, worldCoord.y), sphere.transform, 5000, false);
         }
     }
 

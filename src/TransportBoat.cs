@@ -335,7 +335,7 @@ public class TransportBoat : Boat
                 }
                 ReusableData.Release(items);
 
-                Game.instance.DemandUnit(UnitID.BUILDER, dockedPort, dockedPort.ownerData.owner);
+                Game.instance.DemandUnit(UnitID.BUILDER, dockedPort, dockedPort.ownerData.owner, -1);
 
                 // With a known home port the boat is given a two-stop round between the new
                 // harbour and home. Without one it just returns to normal service.

@@ -68,6 +68,14 @@ public class TransportPriorityPanel : CorePanelUI {
         }
     }
 
+    public void Toggle() {
+        if (isOpen) {
+            GameUI.instance.CloseTopLeftPanel();
+        } else {
+            GameUI.instance.OpenTopLeftPanel(this);
+        }
+    }
+
     protected override void CustomRefresh() {
         Draw();
     }

@@ -15,7 +15,7 @@ public class TreeStump : Flora {
       // Removal only happens when the base did not handle the action; this override always returns
       // false, even after removal.
       if (!ret) {
-         switch (action) {
+         switch ((TimestampAction)action) {
             case TimestampAction.FLORA_TREE_STUMP_REMOVE:
                Game.instance.DestroyFlora(this);
                return true;

@@ -149,7 +149,7 @@ public class Tunnel : Entity
                         int[] cornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(FloorIntVector2.Reverse(sideDir));
                         foreach (int cornerIndex in cornerIndices)
                         {
-                            sideLayer1.SetCornerHeight(owner, cornerIndex, ceilingHeight);
+                            sideLayer1.SetCornerHeight(owner, cornerIndex, ceilingHeight, false, false, false);
                             sideLayer1.ConfirmUpperHeights();
                         }
                     }
@@ -161,7 +161,7 @@ public class Tunnel : Entity
                         int[] cornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(FloorIntVector2.Reverse(sideDir));
                         foreach (int cornerIndex in cornerIndices)
                         {
-                            sideLayer1.SetCornerHeight(owner, cornerIndex, ceilingHeight);
+                            sideLayer1.SetCornerHeight(owner, cornerIndex, ceilingHeight, false, false, false);
                             sideLayer1.ConfirmUpperHeights();
                         }
                     }
@@ -297,7 +297,7 @@ public class Tunnel : Entity
         Debug.LogFormat("= cornerIndices1: {0}", cornerIndices1.PrintInlineList());
         foreach (int i in cornerIndices1)
         {
-            adjLayer.SetCornerHeight(owner, i, baseHeight);
+            adjLayer.SetCornerHeight(owner, i, baseHeight, false, false, false);
             adjLayer.ConfirmUpperHeights();
             Debug.LogFormat("=== [0] SET [{0}] corner:{1}, to: {2}", adjLayer.coord, i, baseHeight);
 
@@ -359,7 +359,7 @@ public class Tunnel : Entity
             Debug.LogFormat("matchingDir: {0}", matchingDir);
             FloorTileLayer matchingLayer1 = Game.instance.floorData.GetFloorTileLayerByType(coord + matchingDir, FloorTileLayer.Type.LAND);
             // No null check: a missing land layer at coord + matchingDir would throw here.
-            matchingLayer1.SetCornerHeight(owner, matchingCornerIndex1, baseHeight);
+            matchingLayer1.SetCornerHeight(owner, matchingCornerIndex1, baseHeight, false, false, false);
             matchingLayer1.ConfirmUpperHeights();
             Debug.LogFormat("SET [{0}] corner:{1}, to: {2}", matchingLayer1.coord, matchingCornerIndex1, baseHeight);
 

@@ -13,6 +13,7 @@ public class UIManager : BaseMonoBehaviour
 	public CanvasScaler canvasScaler;
 	public GameObject background;
 	public GameUI gameUI;
+	public ScenarioUI scenarioUI;
 	public MapEditorUI mapEditorUI;
 	public Tooltip2UI tooltip2UI;
 	public TextMeshProUGUI debugLbl;
@@ -28,6 +29,7 @@ public class UIManager : BaseMonoBehaviour
 		instance = this;
 		
 		GameUI.instance = gameUI;
+		ScenarioUI.instance = scenarioUI;
 		MapEditorUI.instance = mapEditorUI;
 		
 		gameUI.gameObject.SetActive(false);

@@ -378,7 +378,7 @@ public class UnitRender : EntityRender {
         UnitEnergySuppliedEffectRender vfx = ResourceSingleton<AssetPoolManager>.Instance.Get<UnitEnergySuppliedEffectRender>();
         vfx.Activate(head, true);
         vfx.AutoPlayAndDestroy();
-        MasterAudio.PlaySound3DAtTransformAndForget(energySuppliedSFX, transform, 1f, gameSpeedPitch: CoreManager.instance.GetAudioGameSpeed());
+        MasterAudio.PlaySound3DAtTransformAndForget(energySuppliedSFX, transform, 1f, pitch: CoreManager.instance.GetAudioGameSpeed());
     }
 
     protected virtual bool IsValidEnergyEffect() {

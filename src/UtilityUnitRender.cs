@@ -75,7 +75,7 @@ public class UtilityUnitRender : UnitRender, IUnitRenderItemHolder {
 
 	void OnStartPickUpItemUtilityB(Item item) {
 		OnCompletePickUpItem(item);
-		MasterAudio.PlaySound3DAtVector3AndForget(utilityDropSFX, transform.position, 1f, gameSpeedPitch: CoreManager.instance.GetAudioGameSpeed());
+		MasterAudio.PlaySound3DAtVector3AndForget(utilityDropSFX, transform.position, 1f, pitch: CoreManager.instance.GetAudioGameSpeed());
 	}
 
 	protected virtual void OnCompletePickUpItem(Item item) {
@@ -125,7 +125,7 @@ public class UtilityUnitRender : UnitRender, IUnitRenderItemHolder {
 		}
 		// The lift sound is skipped while the camera culls bot voices.
 		if (!CameraManager.instance.shouldCullBotVoices) {
-			MasterAudio.PlaySound3DAtVector3AndForget(utilityLiftSFX, transform.position, 1f, gameSpeedPitch: CoreManager.instance.GetAudioGameSpeed());
+			MasterAudio.PlaySound3DAtVector3AndForget(utilityLiftSFX, transform.position, 1f, pitch: CoreManager.instance.GetAudioGameSpeed());
 		}
 	}
 	

@@ -218,7 +218,7 @@ public class VictoryData : ISerialisable
 		bool playerExists = false;
 		foreach(var p in Game.instance.playerManager.players)
         {
-			if(player != p && (p.gameplayState == Player.State.Normal))
+			if(player != p && (p.gameplayState == Player.GameplayState.Active))
             {
 				playerExists = true;
 				break;

@@ -166,8 +166,8 @@ public class zzzTutorialManager : ISerialisable
         // The write order (active, then complete) must match Deserialise exactly, or the lists
         // load swapped or misaligned. The returned offset is the first byte after the written
         // data.
-        offset = DataEncoder.Encode<List<TutorialObjective.Type>>(this.activeTypes, buffer, offset);
-        offset = DataEncoder.Encode<List<TutorialObjective.Type>>(this.completeTypes, buffer, offset);
+        offset = DataEncoder.Encode(this.activeTypes, buffer, offset);
+        offset = DataEncoder.Encode(this.completeTypes, buffer, offset);
 
         return offset;
     }
@@ -175,8 +175,8 @@ public class zzzTutorialManager : ISerialisable
     {
         // The decoded lists replace the existing instances rather than merging into them, and no
         // refresh event is raised.
-        offset = DataEncoder.Decode<List<TutorialObjective.Type>>(out this.activeTypes, buffer, offset);
-        offset = DataEncoder.Decode<List<TutorialObjective.Type>>(out this.completeTypes, buffer, offset);
+        offset = DataEncoder.Decode(out this.activeTypes, buffer, offset);
+        offset = DataEncoder.Decode(out this.completeTypes, buffer, offset);
 
         return offset;
     }

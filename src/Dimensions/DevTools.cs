@@ -55,7 +55,7 @@ using System.Collections.Generic;
 		private void Toggle() {
 			// Release builds return before any change, so debug mode cannot be switched there and
 			// no toggle event fires.
-			if( ResourceSingleton< ProjectRomeSettings >.Instance.buildType == ProjectRomeSettings.BuildType.RELEASE )
+			if( ResourceSingleton< ProjectRomeSettings >.Instance.buildType == ProjectRomeSettings.BuildType.Release )
 				return;
 
 			isOn = !isOn;
@@ -73,7 +73,7 @@ using System.Collections.Generic;
 			// are not told.
 			if( ResourceSingleton< ProjectRomeSettings >.Instance.buildType == ProjectRomeSettings.BuildType.DEMO ||
 				Application.platform == RuntimePlatform.WindowsEditor ) {
-				if( ResourceSingleton< ProjectRomeSettings >.Instance.buildType != ProjectRomeSettings.BuildType.RELEASE )
+				if( ResourceSingleton< ProjectRomeSettings >.Instance.buildType != ProjectRomeSettings.BuildType.Release )
 					ResourceSingleton< DevTools >.Instance.isOn = true;
 			}
 		}

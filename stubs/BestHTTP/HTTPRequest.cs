@@ -1,7 +1,8 @@
 // Stand-in for BestHTTP's HTTPRequest, over System.Net.Http: sends on a worker and calls back on the main thread
-// (through the frame pump). Only this machine is reached: a request to any host other than a loopback one
-// (localhost, 127.x.x.x, ::1) fails at once with an "offline" error response; redirects are not followed;
-// file:// addresses are read from disk.
+// (through the frame pump). Only this machine is reached: a request to another host than a loopback one (localhost,
+// 127.x.x.x, ::1) goes to the local stand-in of the game's servers (GameServerAddress: <base><host>/<path>?<query>),
+// which is started in this process when nothing listens there; anything that would leave the machine fails at once
+// with an "offline" error response. Redirects are not followed; file:// addresses are read from disk.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,26 +71,23 @@ namespace BestHTTP
 		public HTTPRequest Send()
 		{
 			MainThreadPump.EnsureRunning();
-			if (!IsOnThisMachine(Uri))
+			Uri target = GameServerAddress.ToLocal(Uri);
+			if (target == null)
 			{
 				UnityEngine.Debug.LogWarning("HTTP request not sent (offline: only this machine is reached): " + Uri);
 				MainThreadPump.Post(() => Callback?.Invoke(this, new HTTPResponse(0, "offline", null)));
 				return this;
 			}
-			Task.Run(Run);
+			Task.Run(() => Run(target));
 			return this;
 		}
 
-		static bool IsOnThisMachine(Uri uri)
-			=> uri != null && uri.IsAbsoluteUri && uri.IsLoopback
-				&& (uri.IsFile || uri.Scheme == System.Uri.UriSchemeHttp || uri.Scheme == System.Uri.UriSchemeHttps);
-
-		async Task Run()
+		async Task Run(Uri target)
 		{
 			string error;
 			try
 			{
-				HTTPResponse response = Uri.IsFile ? await ReadFile() : await SendHttp();
+				HTTPResponse response = target.IsFile ? await ReadFile(target) : await SendHttp(target);
 				MainThreadPump.Post(() => Callback?.Invoke(this, response));
 				return;
 			}
@@ -109,17 +107,31 @@ namespace BestHTTP
 			});
 		}
 
-		async Task<HTTPResponse> ReadFile()
+		async Task<HTTPResponse> ReadFile(Uri target)
 		{
-			byte[] data = await File.ReadAllBytesAsync(Uri.LocalPath);
+			byte[] data = await File.ReadAllBytesAsync(target.LocalPath);
 			ReportDownload(data.Length, data.Length);
 			return new HTTPResponse(200, "OK", data);
 		}
 
-		async Task<HTTPResponse> SendHttp()
+		/// <summary>Sends once; when nothing listens on the game servers' local base, starts their stand-in and retries once.</summary>
+		async Task<HTTPResponse> SendHttp(Uri target)
+		{
+			try
+			{
+				return await SendHttpOnce(target);
+			}
+			catch (HttpRequestException e) when (e.HttpRequestError == HttpRequestError.ConnectionError && GameServerAddress.IsOnBase(target))
+			{
+				LocalGameServer.TryStart();
+				return await SendHttpOnce(target);
+			}
+		}
+
+		async Task<HTTPResponse> SendHttpOnce(Uri target)
 		{
 			using var cancel = new CancellationTokenSource(Timeout);
-			using var message = new HttpRequestMessage(ToHttpMethod(MethodType), Uri);
+			using var message = new HttpRequestMessage(ToHttpMethod(MethodType), target);
 			if (m_Fields.Count > 0 && MethodType != HTTPMethods.Get)
 				message.Content = await BuildContent(cancel.Token);
 

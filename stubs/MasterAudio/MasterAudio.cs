@@ -34,7 +34,7 @@ namespace DarkTonic.MasterAudio
 			return Play(sType, volumePercentage, pitch);
 		}
 
-		public static bool PlaySoundAndForget(string sType, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f, string variationName = null)
+		public static bool PlaySoundAndForget(string sType, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f, string variationName = null, double? timeToSchedulePlay = null)
 		{
 			return Play(sType, volumePercentage, pitch) != null;
 		}

@@ -72,9 +72,22 @@ namespace Steamworks
 		static readonly Dictionary<ulong, Update> s_Updates = new Dictionary<ulong, Update>();
 		static ulong s_NextHandle = 1;
 		static StateFile s_State;
+		static string s_StatePath;
 
 		static string StatePath => Path.Combine(SteamLocal.WorkshopFolder, "state.json");
-		static StateFile State => s_State ??= SteamLocal.ReadJson<StateFile>(StatePath);
+		// Read again when the data folder has changed (a new run in the same process).
+		static StateFile State
+		{
+			get
+			{
+				if (s_State == null || s_StatePath != StatePath)
+				{
+					s_StatePath = StatePath;
+					s_State = SteamLocal.ReadJson<StateFile>(StatePath);
+				}
+				return s_State;
+			}
+		}
 		static void SaveState() => SteamLocal.WriteJson(StatePath, State);
 
 		static string ContentFolder(ulong id) => Path.Combine(SteamLocal.WorkshopFolder, id.ToString());

@@ -14,13 +14,27 @@ namespace Steamworks
 		}
 
 		static StatsFile s_Stats;
+		static string s_StatsPath;
 
 		static string FilePath => Path.Combine(SteamLocal.Root, "userstats.json");
 
-		static StatsFile Stats => s_Stats ??= SteamLocal.ReadJson<StatsFile>(FilePath);
+		// Read again when the data folder has changed (a new run in the same process).
+		static StatsFile Stats
+		{
+			get
+			{
+				if (s_Stats == null || s_StatsPath != FilePath)
+				{
+					s_StatsPath = FilePath;
+					s_Stats = SteamLocal.ReadJson<StatsFile>(FilePath);
+				}
+				return s_Stats;
+			}
+		}
 
 		public static bool RequestCurrentStats()
 		{
+			s_StatsPath = FilePath;
 			s_Stats = SteamLocal.ReadJson<StatsFile>(FilePath);
 			SteamDispatch.Post(new UserStatsReceived_t { m_eResult = EResult.k_EResultOK, m_steamIDUser = SteamLocal.LocalUser });
 			return true;

@@ -91,6 +91,7 @@ namespace UnityEngine
 		public Material[] materials { get => (Material[])m_Materials.Clone(); set => m_Materials = value ?? new Material[0]; }
 		MaterialPropertyBlock m_Block;
 		public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block = properties; }
+		public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { m_Block = properties; }
 	}
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
