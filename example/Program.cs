@@ -63,7 +63,7 @@ public static class Program
 		EngineLoop.RegisterScene("Core", () => BlankObjects.BuildScene(typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(CameraManager), typeof(GameNetworkManager)));
 		EngineLoop.RegisterScene("GameRender", () => BlankObjects.BuildScene(typeof(GameRender)));
-		EngineLoop.LoadFirstScene("InitLoad");
+		UnityEngine.SceneManagement.SceneManager.LoadScene("InitLoad");
 
 	}
 
@@ -108,7 +108,7 @@ public static class Program
 		Type type = typeof(CoreManager).Assembly.GetType(path.Substring(0, dot)) ?? typeof(CoreManager).Assembly.GetTypes()
 			.FirstOrDefault(t => t.Name == path.Substring(0, dot));
 		string member = path.Substring(dot + 1);
-		Object target = type == null ? null : Object.FindObjectsOfType(type).FirstOrDefault();
+		UnityEngine.Object target = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault();
 		if (target == null) { Console.WriteLine("  nothing open of " + path.Substring(0, dot)); return; }
 
 		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

@@ -54,8 +54,9 @@ namespace I2.Loc
 		/// </summary>
 		public static string GetTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)
 		{
+			// A missing term gives no text.
 			TryGetTranslation(Term, out string translation, overrideLanguage);
-			return translation;
+			return translation ?? "";
 		}
 
 		public static bool TryGetTranslation(string Term, out string Translation, string overrideLanguage = null)
