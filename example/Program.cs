@@ -1,6 +1,6 @@
 // The start: does the engine's part and no more. It sets the data folders, runs the load-time statics, registers
 // the scene builders, loads InitLoad and runs frames until the game is idle; each argument after the options is a
-// click (Window.Method(args) or Window.buttonField), delivered as the engine would, after which it prints what a
+// click (Window.Method(args), Window.buttonField, Window.inputField=text or tile=x,y for the terrain), delivered as the engine would, after which it prints what a
 // person would see.
 using System;
 using System.Collections.Generic;
@@ -39,6 +39,11 @@ public static class Program
 			{
 				for (int n = int.Parse(click.Substring(7)); n > 0 && !EngineLoop.quitRequested; n--) EngineLoop.Frame();
 			}
+			else if (click.StartsWith("tile="))
+			{
+				PointAtTile(click.Substring(5));
+				RunUntilIdle(maxFrames);
+			}
 			else
 			{
 				Click(click);
@@ -60,11 +65,35 @@ public static class Program
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
 		EngineLoop.RegisterScene("UI", () => BlankObjects.BuildScene(typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem)));
-		EngineLoop.RegisterScene("Core", () => BlankObjects.BuildScene(typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
-			typeof(CameraManager), typeof(GameNetworkManager)));
-		EngineLoop.RegisterScene("GameRender", () => BlankObjects.BuildScene(typeof(GameRender)));
+		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
+			typeof(CameraManager), typeof(GameNetworkManager))));
+		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(typeof(GameRender))[0]));
 		UnityEngine.SceneManagement.SceneManager.LoadScene("InitLoad");
 
+	}
+
+	/// <summary>The scene's building prefab list: a building whose entity has a render class of its own (the headquarters)
+	/// gets a blank prefab of that render, as its prefab in the scene would carry it.</summary>
+	static void AddEntityRenderPrefabs(Component[] roots)
+	{
+		PrefabManager prefabManager = roots.OfType<PrefabManager>().First();
+		foreach (BuildingID id in Enum.GetValues(typeof(BuildingID)))
+		{
+			Type entityType = SerialiseFactory.Create<Building>((byte)id).GetType();
+			Type renderType = typeof(BuildingRender).Assembly.GetType(entityType.Name + "Render");
+			if (entityType == typeof(Building) || renderType == null || !typeof(BuildingRender).IsAssignableFrom(renderType)) continue;
+			prefabManager.AddPrefab(EntityInfo.Type.BUILDING, (int)id, ((Component)Resources.Load(id.ToString(), renderType)).gameObject);
+		}
+	}
+
+	// Scene data: the floor chunk prefab's colliders sit on the layers the input manager picks the terrain with.
+	static void SetFloorColliderLayers(GameRender gameRender)
+	{
+		FloorChunkRender chunk = gameRender.floorRender.floorChunkPrefab.GetComponent<FloorChunkRender>();
+		chunk.landCollider.gameObject.layer = LayerMask.NameToLayer("Floor");
+		chunk.wallCollider.gameObject.layer = LayerMask.NameToLayer("Wall");
+		chunk.waterCollider.gameObject.layer = LayerMask.NameToLayer("CustomWater");
+		chunk.waterMarshCollider.gameObject.layer = LayerMask.NameToLayer("CustomWater");
 	}
 
 	public static string FindRoot()
@@ -98,8 +127,40 @@ public static class Program
 		return "mode: " + CoreManager.instance?.mode + "\nwindows: " + windows;
 	}
 
+	/// <summary>
+	/// `tile=x,y[,frames[,key]]`: moves the mouse over the terrain tile (x,y) as the camera sees it, holds the left
+	/// button for the given frames (1 by default; with an optional key such as LeftShift held) and lets go.
+	/// </summary>
+	public static void PointAtTile(string args)
+	{
+		string[] a = args.Split(',', StringSplitOptions.TrimEntries);
+		int x = int.Parse(a[0]), y = int.Parse(a[1]);
+		int hold = a.Length > 2 ? int.Parse(a[2]) : 1;
+		KeyCode key = a.Length > 3 ? Enum.Parse<KeyCode>(a[3], true) : KeyCode.None;
+		FloorTile tile = Game.instance?.floorData?.GetFloorTile(x, y);
+		Camera cam = CameraManager.instance?.cam;
+		if (tile == null || cam == null) { Console.WriteLine("  no tile " + x + "," + y); return; }
+		FloorTileLayer top = tile.layers[tile.layers.Count - 1];
+		Input.mousePosition = cam.ViewportToScreenPoint(cam.WorldToViewportPoint(new Vector3(x + 0.5f, top.topHeight * 0.1f, y + 0.5f)));
+		EngineLoop.Frame();
+		if (key != KeyCode.None) EngineLoop.SetKey(key, true);
+		EngineLoop.SetKey(KeyCode.Mouse0, true);
+		for (int i = 0; i < hold; i++) EngineLoop.Frame();
+		EngineLoop.SetKey(KeyCode.Mouse0, false);
+		if (key != KeyCode.None) EngineLoop.SetKey(key, false);
+		EngineLoop.Frame();
+	}
+
 	public static void Click(string click)
 	{
+		// Typing: `Type.inputField=text` fills a text field as the user would type it.
+		int equals = click.IndexOf('=');
+		string typed = null;
+		if (equals > 0 && (click.IndexOf('(') < 0 || equals < click.IndexOf('(')))
+		{
+			typed = click.Substring(equals + 1);
+			click = click.Substring(0, equals);
+		}
 		int paren = click.IndexOf('(');
 		string path = paren < 0 ? click : click.Substring(0, paren);
 		string[] callArgs = paren < 0 ? new string[0] :
@@ -113,6 +174,13 @@ public static class Program
 
 		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 		object value = type.GetField(member, all)?.GetValue(target);
+		if (typed != null)
+		{
+			if (value is TMPro.TMP_InputField tmpField) tmpField.text = typed;
+			else if (value is InputField field) field.text = typed;
+			else Console.WriteLine("  no text field " + member + " on " + type.Name);
+			return;
+		}
 		if (value is Button button) { button.onClick.Invoke(); return; }
 		if (value is Toggle toggle) { toggle.isOn = !toggle.isOn; return; }
 		MethodInfo method = type.GetMethods(all).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == callArgs.Length);
@@ -132,6 +200,15 @@ public static class Program
 	{
 		Console.WriteLine(Screen());
 		Game game = Game.instance;
+		ScenarioGame map = game?.editorCurrentScenarioGame;
+		if (map != null && CoreManager.instance.mode == CoreManager.Mode.SCENARIO_EDITOR)
+		{
+			game.RefreshScenarioEditorMapVerification();
+			Console.WriteLine("map: " + map.title + " (" + map.filename + "), size " + game.floorData?.width + ", teams " + map.scenarioData.teams.Count
+				+ ", players " + (map.scenarioData.players.Count + map.scenarioData.teams.Sum(t => t.players.Count)) + ", victory conditions " + map.scenarioData.victoryConditionGroups.Sum(g => g.victoryConditionInfos.Count)
+				+ ", playable " + map.isVerifiedPlayable);
+			Console.WriteLine("  verification: " + string.Join(", ", map.tempVerificationErrors.Select(e => e.type)));
+		}
 		if (game == null || game.playerManager == null) return;
 		Console.WriteLine("tick: " + game.gameTick);
 		foreach (Player player in game.playerManager.players)

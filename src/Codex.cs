@@ -93,7 +93,9 @@ public class Codex : ISerialisable
     {
         globalInfo = new GlobalInfo();
         terrainInfo = new TerrainInfo();
+        terrainInfo.Init();
         marketInfo = new MarketInfo();
+        marketInfo.Init();
         playerInfo = new PlayerInfo();
         portExpeditionsInfo = new PortExpeditionsInfo();
         genericBuildingInfo = new GenericBuildingInfo();
@@ -916,7 +918,9 @@ public class Codex : ISerialisable
         string directory = Path.Combine(Application.persistentDataPath, "CodexExport");
         Directory.CreateDirectory(directory);
 
-        JsonSerializerSettings jsonSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+        // The same settings the mod files are written with (ModEntry.RefreshMeta): vectors answer
+        // themselves through their derived properties, which would otherwise be taken for a loop.
+        JsonSerializerSettings jsonSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
 
         WriteJson(directory, "animals.json", new AnimalsOverrideInfo { animals = GetInfos<AnimalInfo>(EntityInfo.Type.ANIMAL) }, jsonSettings);
         WriteJson(directory, "boats.json", new BoatsOverrideInfo { boats = GetInfos<BoatInfo>(EntityInfo.Type.BOAT) }, jsonSettings);

@@ -2011,12 +2011,12 @@ public class CoreManager : BaseMonoBehaviour
 
 	public string GetLatestActiveFrontierId()
 	{
-		return latestFrontier.id;
+		return latestFrontier?.id;
 	}
 
 	public string GetLatestActiveFrontierVersion()
 	{
-		return latestFrontier.version;
+		return latestFrontier?.version;
 	}
 
 	public List<ServerFrontier> GetFrontiers()

@@ -21,7 +21,8 @@ public class Coroutine<T>
 		{
 			if (exception != null)
 			{
-				throw exception;
+				// Rethrown with the stack of the original failure.
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(exception).Throw();
 			}
 			if (!isDone)
 			{

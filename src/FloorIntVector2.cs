@@ -4,7 +4,9 @@ using UnityEngine;
 /// <summary>
 /// A tile coordinate or a tile step on the floor grid. x runs west to east and y runs south to
 /// north, one unit per tile. Rotations are quarter turns clockwise seen from above, counted from
-/// NORTH (0) through EAST (1), SOUTH (2) and WEST (3). It is a value type: copies can be rotated
+/// SOUTH (0) through WEST (1), NORTH (2) and EAST (3): offsets in infos are authored with the
+/// entrance to the south (y -1), and a building's entrance lies one step along its rotation from
+/// its main tile. It is a value type: copies can be rotated
 /// or flipped in place without touching the original.
 /// Corner indices of a tile: 0 north-west, 1 north-east, 2 south-west, 3 south-east.
 /// </summary>
@@ -37,10 +39,10 @@ public struct FloorIntVector2 : ISerialisable
 	/// <summary>
 	/// The facing of rotation int 0; offsets in infos are authored for this facing.
 	/// </summary>
-	public static FloorIntVector2 DEFAULT_ROTATION = NORTH;
+	public static FloorIntVector2 DEFAULT_ROTATION = SOUTH;
 
 	/// <summary>
-	/// The four sides, indexed by rotation int (see DirectionType).
+	/// The four sides, clockwise from north (rotation int 2).
 	/// </summary>
 	public static FloorIntVector2[] directions = new FloorIntVector2[4] { NORTH, EAST, SOUTH, WEST };
 
@@ -63,10 +65,10 @@ public struct FloorIntVector2 : ISerialisable
 	/// </summary>
 	private static int[][] sideCorners = new int[4][]
 	{
-		new int[2] { 0, 1 },
-		new int[2] { 1, 3 },
 		new int[2] { 3, 2 },
-		new int[2] { 2, 0 }
+		new int[2] { 2, 0 },
+		new int[2] { 0, 1 },
+		new int[2] { 1, 3 }
 	};
 
 	/// <summary>
@@ -209,13 +211,13 @@ public struct FloorIntVector2 : ISerialisable
 	{
 		if (Mathf.Abs(x) > Mathf.Abs(y))
 		{
-			return (x > 0) ? 1 : 3;
+			return (x > 0) ? 3 : 1;
 		}
-		return (y >= 0) ? 0 : 2;
+		return (y >= 0) ? 2 : 0;
 	}
 
 	/// <summary>
-	/// The rotation counted the other way round from south: 0 south, 1 east, 2 north, 3 west. For
+	/// The rotation counted the other way round from north: 0 north, 1 west, 2 south, 3 east. For
 	/// a facing f, Reverse(f).ToAltRotationInt() is the quarter turn that undoes f.
 	/// </summary>
 	public int ToAltRotationInt()
@@ -235,7 +237,7 @@ public struct FloorIntVector2 : ISerialisable
 
 	public static FloorIntVector2 CreateFromRotationInt(int rotationInt)
 	{
-		return directions[rotationInt & 3];
+		return directions[(rotationInt + 2) & 3];
 	}
 
 	public static int GetOppositeRotationInt(int rotationInt)

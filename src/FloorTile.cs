@@ -868,13 +868,13 @@ public class FloorTile : ISerialisable {
 
     public void SortLayers() {
         layers.Sort(delegate (FloorTileLayer layer1, FloorTileLayer layer2) {
-            // The comparer puts the higher top first, then the higher bottom, then the higher type
-            // value.
-            if (layer1.topHeight > layer2.topHeight) return -1;
-            if (layer1.topHeight < layer2.topHeight) return 1;
-            if (layer1.lowHeight > layer2.lowHeight) return -1;
-            if (layer1.lowHeight < layer2.lowHeight) return 1;
-            return layer2.type.CompareTo(layer1.type);
+            // The comparer puts the lower top first, then the lower bottom, then the lower type
+            // value, so the list rises in height from index 0.
+            if (layer1.topHeight < layer2.topHeight) return -1;
+            if (layer1.topHeight > layer2.topHeight) return 1;
+            if (layer1.lowHeight < layer2.lowHeight) return -1;
+            if (layer1.lowHeight > layer2.lowHeight) return 1;
+            return layer1.type.CompareTo(layer2.type);
         });
 
         // Neighbour links follow list order: the below link points to i-1 and the above link to

@@ -54,9 +54,17 @@ public class GameColours : ResourceSingleton<GameColours> {
     public Color32 GUM_TREE_2 = new Color32(0, 100, 20, 255);
 
     [Header("Colour Palettes")]
-    public List<ColourRange> floraColourList;
+    public List<ColourRange> floraColourList = new List<ColourRange> {
+        new ColourRange { id = ColourRangeID.FLORA_2, minCol = new Color32(40, 110, 35, 255), maxCol = new Color32(20, 90, 25, 255) },
+        new ColourRange { id = ColourRangeID.FLORA_3, minCol = new Color32(10, 105, 25, 255), maxCol = new Color32(0, 100, 20, 255) },
+        new ColourRange { id = ColourRangeID.FLORA_8, minCol = new Color32(90, 140, 60, 255), maxCol = new Color32(70, 120, 45, 255) },
+    };
     public Dictionary<ColourRangeID, ColourRange> floraColourDict = new Dictionary<ColourRangeID, ColourRange>();
-    public List<ColourRange> rocksColourList;
+    public List<ColourRange> rocksColourList = new List<ColourRange> {
+        new ColourRange { id = ColourRangeID.ROCK_5, minCol = new Color32(130, 125, 120, 255), maxCol = new Color32(110, 105, 100, 255) },
+        new ColourRange { id = ColourRangeID.ROCK_6, minCol = new Color32(115, 110, 105, 255), maxCol = new Color32(95, 90, 85, 255) },
+        new ColourRange { id = ColourRangeID.ROCK_7, minCol = new Color32(100, 95, 90, 255), maxCol = new Color32(80, 75, 70, 255) },
+    };
     public Dictionary<ColourRangeID, ColourRange> rocksColourDict = new Dictionary<ColourRangeID, ColourRange>();
 
     //ENVIRONMENT//

@@ -36,11 +36,6 @@ public class ScenarioManager : ResourceSingleton<ScenarioManager>
 	public const string CORE_SCENARIOS_FOLDER = "Scenarios";
 	public const string USER_SCENARIOS_FOLDER = "Scenarios";
 
-	/// <summary>
-	/// Scratch buffer the editor game is serialised into before it is written into a map file.
-	/// </summary>
-	private const int SCENARIO_TERRAIN_BUFFER_SIZE = 64 * 1024 * 1024;
-
 	public HashSet<global::ScenarioID> economicScenariosHash = new HashSet<global::ScenarioID>();
 	public HashSet<global::ScenarioID> campaignEconomicScenariosHash = new HashSet<global::ScenarioID>();
 	public HashSet<global::ScenarioID> campaignMilitaryScenariosHash = new HashSet<global::ScenarioID>();
@@ -407,7 +402,11 @@ public class ScenarioManager : ResourceSingleton<ScenarioManager>
 		}
 		scenarioGame.type = type;
 		scenarioGame.filename = fileName;
-		scenarioGame.title = filename;
+		// The title is set in the info panel; a map without one is named after its file.
+		if (string.IsNullOrEmpty(scenarioGame.title))
+		{
+			scenarioGame.title = filename;
+		}
 		scenarioGame.bundleVersion = ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion;
 		scenarioGame.modifiedTimestamp = DateTime.Now;
 		if (scenarioGame.createdTimestamp == default(DateTime))
@@ -425,15 +424,10 @@ public class ScenarioManager : ResourceSingleton<ScenarioManager>
 			publishedFileId = scenarioGame.workshopPublishedFileId,
 		};
 
-		if (ScenarioGame.scenarioTerrainDataBuffer == null)
-		{
-			ScenarioGame.scenarioTerrainDataBuffer = new byte[SCENARIO_TERRAIN_BUFFER_SIZE];
-		}
-		int gameLength = game.GetSerialisation(ScenarioGame.scenarioTerrainDataBuffer);
-
+		// The editor game is written straight into the game buffer: its Serialise fills
+		// ScenarioGame.scenarioTerrainDataBuffer with the terrain on the way.
 		SaveGameManager saveGameManager = ResourceSingleton<SaveGameManager>.Instance;
-		Array.Copy(ScenarioGame.scenarioTerrainDataBuffer, saveGameManager.tempGameBuffer, gameLength);
-		saveGameManager.lastTempGameBufferLength = gameLength;
+		saveGameManager.lastTempGameBufferLength = game.GetSerialisation(saveGameManager.tempGameBuffer);
 
 		WriteSave(scenarioGame);
 		RefreshScenarios(type);

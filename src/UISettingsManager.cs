@@ -20,7 +20,22 @@ public class UISettingsManager : ResourceSingleton<UISettingsManager>
 	}
 
 	[SerializeField]
-	public BuildingCategoryUISpec defaultBuildCategorySpec;
+	public BuildingCategoryUISpec defaultBuildCategorySpec = new BuildingCategoryUISpec{ buildCategoryIds = new List<ConstructionPanelUI.BuildCategory>{
+			ConstructionPanelUI.BuildCategory.Path,
+			ConstructionPanelUI.BuildCategory.Residential,
+			ConstructionPanelUI.BuildCategory.FoodWater,
+			ConstructionPanelUI.BuildCategory.FoodWater2,
+			ConstructionPanelUI.BuildCategory.Production,
+			ConstructionPanelUI.BuildCategory.Collection,
+			ConstructionPanelUI.BuildCategory.Military,
+			ConstructionPanelUI.BuildCategory.Transport,
+			ConstructionPanelUI.BuildCategory.Tracks,
+			ConstructionPanelUI.BuildCategory.RoadBridges,
+			ConstructionPanelUI.BuildCategory.Storage,
+			ConstructionPanelUI.BuildCategory.Research,
+			ConstructionPanelUI.BuildCategory.Misc
+		}
+	};
 	[HideInInspector]
 	public BuildingCategoryUISpec globalBuildCategorySpec;
 	[HideInInspector]

@@ -132,10 +132,8 @@ namespace DarkTonic.MasterAudio
 
 		static PlaySoundResult Play(string sType, float volumePercentage, float? pitch)
 		{
-			if (string.IsNullOrEmpty(sType))
-			{
-				return null;
-			}
+			// The sound group names come from scene data the repository lacks (headless they are empty), so every
+			// request gets a variation holding its values.
 			return new PlaySoundResult(new SoundGroupVariation(volumePercentage, pitch ?? 1f));
 		}
 	}

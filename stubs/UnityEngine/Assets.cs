@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's asset access (engine not rebuilt): Resources (the repository has no engine assets, so a blank
-// asset of the asked type is given: a prefab object outside every scene, a ScriptableObject, a texture, an empty TextAsset),
-// TextAsset, AssetBundle (none load), WWW (offline), JsonUtility (public and [SerializeField] fields, over Newtonsoft.Json).
+// asset of the asked type is given: a prefab object outside every scene, a ScriptableObject, a texture, a TextAsset from <dataPath>/Resources/<path>.txt or an empty one),
+// TextAsset, AssetBundle (none load), WWW (through the BestHTTP stand-in: local addresses only), JsonUtility (public and [SerializeField] fields, over Newtonsoft.Json).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,9 +30,14 @@ namespace UnityEngine
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) { var so = ScriptableObject.CreateInstance(type); so.name = name; return so; }
 			if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(2, 2) { name = name };
-			if (type == typeof(TextAsset)) return new TextAsset("") { name = name };
+			// A text asset the repository keeps as data: <dataPath>/Resources/<path>.txt.
+			if (type == typeof(TextAsset))
+			{
+				string file = System.IO.Path.Combine(Application.dataPath, "Resources", path + ".txt");
+				return new TextAsset(System.IO.File.Exists(file) ? System.IO.File.ReadAllText(file) : "") { name = name };
+			}
 			if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(2, 2) { name = name }, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
-			if (type == typeof(GameObject) || type == typeof(Object)) return GameObject.CreateAsset(name);
+			if (type == typeof(GameObject) || type == typeof(Object)) { GameObject prefab = GameObject.CreateAsset(name); prefab.m_IsBlank = true; return prefab; }
 			if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
 			{
 				GameObject go = GameObject.CreateAsset(name);
@@ -40,6 +45,14 @@ namespace UnityEngine
 				Component c = go.AddComponent(type);
 				BlankObjects.FillPrefab(c);
 				return c;
+			}
+			// Other assets (materials, shaders, meshes, clips...) come as blank ones of their type.
+			if (type == typeof(Material)) return new Material((Shader)null) { name = name };
+			if (!type.IsAbstract && type != typeof(Object) && type.GetConstructor(Type.EmptyTypes) != null)
+			{
+				var asset = (Object)Activator.CreateInstance(type);
+				asset.name = name;
+				return asset;
 			}
 			return null;
 		}
@@ -72,17 +85,46 @@ namespace UnityEngine
 		public virtual void Reset() { }
 	}
 
-	/// <summary>Nothing goes off the machine: every request ends at once with the error "offline".</summary>
+	/// <summary>A GET sent through the BestHTTP stand-in, so the same rule holds: the game's remote hosts reach the local
+	/// stand-in of its servers, loopback and file addresses are reached as they are, anything else ends with "offline".
+	/// Done when the answer has come back to the main thread; error is null for a 2xx answer.</summary>
 	public class WWW : CustomYieldInstruction
 	{
-		public WWW(string url) { this.url = url; }
+		BestHTTP.HTTPResponse m_Response;
+
+		public WWW(string url)
+		{
+			this.url = url;
+			if (!Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
+			{
+				isDone = true;
+				error = "malformed URL";
+				return;
+			}
+			new BestHTTP.HTTPRequest(uri, BestHTTP.HTTPMethods.Get, (request, response) =>
+			{
+				m_Response = response;
+				error = response == null ? "Cannot connect to destination host"
+					: response.IsSuccess ? null
+					: response.StatusCode == 0 ? response.Message : response.StatusCode + " " + response.Message;
+				isDone = true;
+			}).Send();
+		}
 		public string url { get; }
-		public bool isDone => true;
-		public string error => "offline";
-		public string text => "";
-		public byte[] bytes => new byte[0];
-		public Texture2D texture => new Texture2D(2, 2);
-		public override bool keepWaiting => false;
+		public bool isDone { get; private set; }
+		public string error { get; private set; }
+		public string text => m_Response?.DataAsText ?? "";
+		public byte[] bytes => m_Response?.Data ?? new byte[0];
+		public Texture2D texture
+		{
+			get
+			{
+				var t = new Texture2D(2, 2);
+				if (bytes.Length > 0) t.LoadImage(bytes);
+				return t;
+			}
+		}
+		public override bool keepWaiting => !isDone;
 	}
 
 	public static class JsonUtility

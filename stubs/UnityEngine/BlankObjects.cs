@@ -1,6 +1,7 @@
 // Stand-in for the engine's scene and prefab data (not a Unity type): the repository holds no scenes or prefabs, so a
 // scene root or a missing prefab is built as a blank object of the asked component whose inspector references are
-// filled with blank objects of their declared types (a child per reference, one element per array of references),
+// filled with blank objects of their declared types (a child per reference, a few elements per array of references; an
+// abstract type gets its one concrete subtype),
 // as the engine would have deserialised them from a scene or prefab. Singletons (classes with a static field of
 // their own type) are not created for a reference: it points at the one built alongside, if any, else stays null.
 using System;
@@ -12,6 +13,9 @@ namespace UnityEngine
 	public static class BlankObjects
 	{
 		const int MaxDepth = 6;
+		// The prefab's own count is not known: an array of references gets a few elements, enough for the fixed rows the
+		// UI code indexes (e.g. five rating stars).
+		const int ArrayLength = 5;
 
 		/// <summary>Builds the root objects of a scene, one per component type, wires their references and activates them.</summary>
 		public static Component[] BuildScene(params Type[] rootTypes)
@@ -20,7 +24,7 @@ namespace UnityEngine
 			var built = new List<Component>();
 			for (int i = 0; i < rootTypes.Length; i++)
 			{
-				var go = new GameObject(rootTypes[i].Name);
+				var go = new GameObject(rootTypes[i].Name) { m_IsBlank = true };
 				go.SetActive(false);
 				roots[i] = go.AddComponent(rootTypes[i]);
 				built.Add(roots[i]);
@@ -46,8 +50,9 @@ namespace UnityEngine
 					{
 						object one = Reference(ft.GetElementType(), f.Name, c, built, path, depth);
 						if (one == null) continue;
-						Array a = Array.CreateInstance(ft.GetElementType(), 1);
+						Array a = Array.CreateInstance(ft.GetElementType(), ArrayLength);
 						a.SetValue(one, 0);
+						for (int n = 1; n < ArrayLength; n++) a.SetValue(Reference(ft.GetElementType(), f.Name, c, built, path, depth), n);
 						f.SetValue(c, a);
 					}
 					else if (typeof(Object).IsAssignableFrom(ft) && (f.GetValue(c) as Object) == null)
@@ -71,21 +76,37 @@ namespace UnityEngine
 			if (type == typeof(GameObject)) return Child(owner, name).gameObject;
 			if (!typeof(Component).IsAssignableFrom(type))
 				return typeof(Object).IsAssignableFrom(type) && type != typeof(Object) ? Resources.Load(name, type) : null;
-			if (type.IsAbstract || type.ContainsGenericParameters || depth >= MaxDepth) return null;
+			if (type.IsAbstract) type = OnlyConcrete(type);
+			if (type == null || type.ContainsGenericParameters || depth >= MaxDepth) return null;
 			Transform child = Child(owner, name);
 			if (type == typeof(Transform)) return child;
 			Component c = child.gameObject.AddComponent(type);
+			// An Animation's default clip is an inspector reference too.
+			if (c is Animation anim) anim.clip = new AnimationClip { name = name + "Clip" };
 			built.Add(c);
 			Fill(c, built, path, depth + 1);
 			return c;
 		}
 
+		/// <summary>An abstract reference (e.g. TMP_Text) holds the one concrete type its library derives from it, if just one.</summary>
+		static Type OnlyConcrete(Type type)
+		{
+			Type found = null;
+			foreach (Type t in type.Assembly.GetTypes())
+				if (!t.IsAbstract && !t.ContainsGenericParameters && type.IsAssignableFrom(t))
+				{
+					if (found != null) return null;
+					found = t;
+				}
+			return found;
+		}
+
 		static Transform Child(Component owner, string name)
 		{
-			var go = new GameObject(name, true, null, owner.gameObject.m_IsAsset);
-			go.transform.SetParent(owner.transform, false);
-			// A reference named as a prefab stands for an asset, not a live child.
-			if (name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0) go.SetActive(false);
+			// A reference named as a prefab stands for an asset (active, outside every scene, copied by Instantiate), not a live child.
+			bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+			var go = new GameObject(name, true, null, owner.gameObject.m_IsAsset || prefab) { m_IsBlank = true };
+			if (!prefab) go.transform.SetParent(owner.transform, false);
 			return go.transform;
 		}
 

@@ -43,7 +43,7 @@ namespace UnityEngine
 		{
 			var go = new GameObject(src.name, false, src.m_Transform is RectTransform ? new[] { typeof(RectTransform) } : null);
 			go.m_ActiveSelf = false;
-			go.layer = src.layer; go.tag = src.tag;
+			go.layer = src.layer; go.tag = src.tag; go.m_IsBlank = src.m_IsBlank;
 			map[src] = go;
 			map[src.m_Transform] = go.m_Transform;
 			CopyFields(src.m_Transform, go.m_Transform, map);

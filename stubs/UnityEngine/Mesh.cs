@@ -6,10 +6,10 @@ namespace UnityEngine
 {
 	public sealed class Mesh : Object
 	{
-		Vector3[] m_Vertices = new Vector3[0];
+		internal Vector3[] m_Vertices = new Vector3[0];
 		Vector3[] m_Normals = new Vector3[0];
 		Color[] m_Colors = new Color[0];
-		readonly List<int[]> m_Triangles = new List<int[]> { new int[0] };
+		internal readonly List<int[]> m_Triangles = new List<int[]> { new int[0] };
 		readonly Vector4[][] m_UVs = new Vector4[8][];
 		Bounds m_Bounds;
 

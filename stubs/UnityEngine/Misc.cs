@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine's physics, audio, profiler, analytics and UI-space helpers (engine not rebuilt): there are no
-// colliders to hit (Raycast answers false), no sound, no sampling; Analytics sends nothing.
+// Stand-in for UnityEngine's physics, audio, profiler, analytics and UI-space helpers (engine not rebuilt): a raycast hits
+// the triangles of active mesh colliders on the masked layers (other colliders are not hit), no sound, no sampling;
+// Analytics sends nothing.
 using System;
 
 namespace UnityEngine
@@ -15,11 +16,66 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+		const int DefaultRaycastLayers = ~(1 << 2);
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Cast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Cast(ray.origin, ray.direction, out hitInfo, maxDistance, DefaultRaycastLayers);
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Cast(ray.origin, ray.direction, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) => Cast(origin, direction, out hitInfo, maxDistance, layerMask);
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Cast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
+
+		// The nearest triangle of an active, enabled mesh collider on a masked layer, tested in the collider's local space.
+		static bool Cast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+		{
+			hitInfo = default;
+			direction = direction.normalized;
+			float best = maxDistance;
+			bool hit = false;
+			foreach (GameObject go in EngineLoop.AllGameObjects())
+			{
+				if ((layerMask & (1 << go.layer)) == 0 || !go.activeInHierarchy) continue;
+				foreach (Component c in go.m_Components)
+				{
+					if (!(c is MeshCollider mc) || !mc.enabled || mc.sharedMesh == null) continue;
+					Transform t = mc.transform;
+					Vector3 o = t.InverseTransformPoint(origin);
+					Vector3 d = t.InverseTransformPoint(origin + direction) - o;
+					Vector3[] v = mc.sharedMesh.m_Vertices;
+					foreach (int[] tris in mc.sharedMesh.m_Triangles)
+						for (int i = 0; i + 2 < tris.Length; i += 3)
+						{
+							if (!IntersectTriangle(o, d, v[tris[i]], v[tris[i + 1]], v[tris[i + 2]], out float u)) continue;
+							Vector3 p = t.TransformPoint(o + d * u);
+							float dist = Vector3.Distance(origin, p);
+							if (dist > best) continue;
+							best = dist;
+							hit = true;
+							Vector3 n = Vector3.Cross(v[tris[i + 1]] - v[tris[i]], v[tris[i + 2]] - v[tris[i]]);
+							hitInfo = new RaycastHit { point = p, distance = dist, collider = mc, normal = (t.rotation * n).normalized };
+						}
+				}
+			}
+			return hit;
+		}
+
+		// Möller-Trumbore, both faces; u is the ray parameter of the hit.
+		static bool IntersectTriangle(Vector3 o, Vector3 d, Vector3 a, Vector3 b, Vector3 c, out float u)
+		{
+			u = 0f;
+			Vector3 e1 = b - a, e2 = c - a;
+			Vector3 p = Vector3.Cross(d, e2);
+			float det = Vector3.Dot(e1, p);
+			if (Mathf.Abs(det) < 1e-9f) return false;
+			float inv = 1f / det;
+			Vector3 s = o - a;
+			float x = Vector3.Dot(s, p) * inv;
+			if (x < 0f || x > 1f) return false;
+			Vector3 q = Vector3.Cross(s, e1);
+			float y = Vector3.Dot(d, q) * inv;
+			if (y < 0f || x + y > 1f) return false;
+			u = Vector3.Dot(e2, q) * inv;
+			return u >= 0f;
+		}
 	}
 
 	public sealed class AudioClip : Object

@@ -92,6 +92,8 @@ namespace UnityEngine
 		[NonSerialized] internal bool m_ActiveSelf = true;
 		[NonSerialized] internal int m_Scene;
 		[NonSerialized] internal bool m_IsAsset;
+		// Built blank for missing scene or prefab data: the components the data would hold are added blank when asked for.
+		[NonSerialized] internal bool m_IsBlank;
 		public int layer;
 		public string tag = "Untagged";
 
@@ -173,12 +175,24 @@ namespace UnityEngine
 		public T GetComponent<T>()
 		{
 			foreach (Component c in m_Components) if (c is T t) return t;
-			return default;
+			return m_IsBlank ? (T)(object)BlankComponent(typeof(T)) : default;
 		}
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in m_Components) if (type.IsInstanceOfType(c)) return c;
-			return null;
+			return m_IsBlank ? BlankComponent(type) : null;
+		}
+		Component BlankComponent(Type type)
+		{
+			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || m_Destroyed) return null;
+			// Filled before it wakes, as the data would be.
+			bool active = m_ActiveSelf;
+			m_ActiveSelf = false;
+			Component c = AddComponent(type);
+			BlankObjects.FillPrefab(c);
+			m_ActiveSelf = active;
+			if (activeInHierarchy) Lifecycle.Activate(c);
+			return c;
 		}
 		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }

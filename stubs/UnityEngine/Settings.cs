@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Screen, QualitySettings, Cursor, ScreenCapture, GUIUtility and TextEditor (engine not rebuilt):
-// a fixed screen that stores what is set, quality values kept, the clipboard kept in memory, screenshots written blank.
+// a screen that keeps what is set (in PlayerPrefs, as the engine does), quality values kept, the clipboard kept in memory, screenshots written blank.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,7 +16,30 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		static Resolution s_Current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+		// As the engine does, the chosen resolution and mode are kept in PlayerPrefs and read back at the next start.
+		const string WidthKey = "Screenmanager Resolution Width", HeightKey = "Screenmanager Resolution Height";
+		const string RefreshKey = "Screenmanager Resolution Refresh Rate", ModeKey = "Screenmanager Fullscreen mode";
+		static Resolution? s_Stored;
+		static FullScreenMode s_Mode;
+		static Resolution s_Current
+		{
+			get
+			{
+				if (s_Stored == null)
+				{
+					s_Stored = new Resolution { width = PlayerPrefs.GetInt(WidthKey, 1920), height = PlayerPrefs.GetInt(HeightKey, 1080), refreshRate = PlayerPrefs.GetInt(RefreshKey, 60) };
+					s_Mode = (FullScreenMode)PlayerPrefs.GetInt(ModeKey, (int)FullScreenMode.FullScreenWindow);
+				}
+				return s_Stored.Value;
+			}
+			set
+			{
+				s_Stored = value;
+				PlayerPrefs.SetInt(WidthKey, value.width);
+				PlayerPrefs.SetInt(HeightKey, value.height);
+				PlayerPrefs.SetInt(RefreshKey, value.refreshRate);
+			}
+		}
 		public static int width => s_Current.width;
 		public static int height => s_Current.height;
 		public static Resolution currentResolution => s_Current;
@@ -26,7 +49,11 @@ namespace UnityEngine
 			new Resolution { width = 1600, height = 900, refreshRate = 60 },
 			new Resolution { width = 1920, height = 1080, refreshRate = 60 },
 		};
-		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+		public static FullScreenMode fullScreenMode
+		{
+			get { _ = s_Current; return s_Mode; }
+			set { _ = s_Current; s_Mode = value; PlayerPrefs.SetInt(ModeKey, (int)value); }
+		}
 		public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate)
 		{
 			s_Current = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : s_Current.refreshRate };

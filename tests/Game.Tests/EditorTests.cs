@@ -1,0 +1,72 @@
+using System.IO;
+using System.Linq;
+using MiroRix.UI;
+using Xunit;
+
+/// <summary>
+/// The map editor (new map, players, start position, victory conditions, save, load) and the test-play rule that
+/// guards scenario play of an editor map.
+/// </summary>
+[Collection("Game")]
+public class EditorTests
+{
+	static void ToMainMenu()
+	{
+		Harness.Boot();
+		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
+		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
+		{
+			CoreManager.instance.QuitGame();
+			Program.RunUntilIdle(Harness.MaxFrames);
+		}
+		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.NotNull(Harness.Open<MainMenuWindow>());
+	}
+
+	static ScenarioGame NewMapWithTeam()
+	{
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario");
+		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
+		Harness.Click("MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddTeam");
+		return Game.instance.editorCurrentScenarioGame;
+	}
+
+	[Fact]
+	public void MapIsMadeSavedAndLoadedInTheEditor()
+	{
+		ScenarioGame map = NewMapWithTeam();
+		Harness.Click("MapEditorPlayersPanelRowUI.ClickSetStartingLocation");
+		Program.PointAtTile("60,60");
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("MapEditorUI.OnToggleVictoryConditionsPanel(true)", "MapEditorVictoryConditionsPanelUI.ClickAddCondition",
+			"SelectVictoryConditionTypeRowUI.Click", "MapEditorUI.OnToggleInfoPanel(true)", "MapEditorInfoPanelUI.OnTitleEndEdit(Editor test)",
+			"MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=editortest", "SaveScenarioWindow.ClickSave");
+		ScenarioPlayer player = map.scenarioData.teams[0].players[0];
+		Assert.Equal(new FloorIntVector2(60, 60), player.GetStartMarker().occupierData.mainBaseLayer.coord);
+		Assert.True(File.Exists(Path.Combine(Harness.DataPath, "Scenarios", "editortest.colonistsmap")));
+
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickExistingScenarios", "ScenarioManagerRowUI.Select(true)",
+			"ScenarioManagerPanel.ClickEdit");
+		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
+		ScenarioGame loaded = Game.instance.editorCurrentScenarioGame;
+		Assert.Equal("Editor test", loaded.title);
+		Assert.Equal(new FloorIntVector2(60, 60), loaded.scenarioData.teams.Single().players.Single().GetStartMarker().occupierData.mainBaseLayer.coord);
+		Assert.Single(loaded.scenarioData.victoryConditionGroups.Single().victoryConditionInfos);
+		Assert.Equal(160, Game.instance.floorData.width);
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void TestPlayIsRefusedWhileAPlayerHasNoStartPosition()
+	{
+		ScenarioGame map = NewMapWithTeam();
+		Harness.Click("MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickTestScenario");
+		Assert.Contains(map.tempVerificationErrors, e => e.type == ScenarioGameVerificationError.Type.Unset_Starting_Player_Position);
+		Assert.NotNull(Harness.Open<AlertWindow>());
+		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
+		ToMainMenu();
+	}
+}
