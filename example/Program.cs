@@ -1,6 +1,6 @@
 // The start: does the engine's part and no more. It sets the data folders, runs the load-time statics, registers
 // the scene builders, loads InitLoad and runs frames until the game is idle; each argument after the options is a
-// click (Window.Method(args), Window.buttonField, Window.inputField=text or tile=x,y for the terrain), delivered as the engine would, after which it prints what a
+// click (Window.Method(args), Window.buttonField, Window.inputField=text, tile=x,y for the terrain, or wait=Window.member for another player), delivered as the engine would, after which it prints what a
 // person would see.
 using System;
 using System.Collections.Generic;
@@ -38,6 +38,11 @@ public static class Program
 			if (click.StartsWith("frames="))
 			{
 				for (int n = int.Parse(click.Substring(7)); n > 0 && !EngineLoop.quitRequested; n--) EngineLoop.Frame();
+			}
+			else if (click.StartsWith("wait="))
+			{
+				WaitFor(click.Substring(5));
+				RunUntilIdle(maxFrames);
 			}
 			else if (click.StartsWith("tile="))
 			{
@@ -128,6 +133,35 @@ public static class Program
 	}
 
 	/// <summary>
+	/// `wait=Type.member`: runs frames, in real time, until the member of the first live object of that type is true
+	/// (a Button that can be clicked, a bool field, property or method) or two minutes have passed; another program
+	/// on this machine (a second player) has that time to act. `wait=N` runs frames for N seconds.
+	/// </summary>
+	public static void WaitFor(string what)
+	{
+		var watch = System.Diagnostics.Stopwatch.StartNew();
+		if (double.TryParse(what, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double seconds))
+		{
+			while (watch.Elapsed.TotalSeconds < seconds && !EngineLoop.quitRequested) { EngineLoop.Frame(); System.Threading.Thread.Sleep(1); }
+			return;
+		}
+		int dot = what.LastIndexOf('.');
+		Type type = typeof(CoreManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == what.Substring(0, dot) || t.FullName == what.Substring(0, dot));
+		string member = what.Substring(dot + 1);
+		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+		while (watch.Elapsed.TotalMinutes < 2 && !EngineLoop.quitRequested)
+		{
+			UnityEngine.Object target = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault();
+			object value = target == null ? null : type.GetField(member, all)?.GetValue(target) ?? type.GetProperty(member, all)?.GetValue(target)
+				?? type.GetMethods(all).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == 0)?.Invoke(target, null);
+			if (value is Selectable selectable ? selectable.interactable && selectable.gameObject.activeInHierarchy : value is bool b && b) return;
+			EngineLoop.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
+		Console.WriteLine("  waited in vain for " + what);
+	}
+
+	/// <summary>
 	/// `tile=x,y[,frames[,key]]`: moves the mouse over the terrain tile (x,y) as the camera sees it, holds the left
 	/// button for the given frames (1 by default; with an optional key such as LeftShift held) and lets go.
 	/// </summary>
@@ -141,7 +175,16 @@ public static class Program
 		Camera cam = CameraManager.instance?.cam;
 		if (tile == null || cam == null) { Console.WriteLine("  no tile " + x + "," + y); return; }
 		FloorTileLayer top = tile.layers[tile.layers.Count - 1];
-		Input.mousePosition = cam.ViewportToScreenPoint(cam.WorldToViewportPoint(new Vector3(x + 0.5f, top.topHeight * 0.1f, y + 0.5f)));
+		// Aims at the tile's centre, then corrects by where the pointer lands on the terrain, as a person would.
+		Vector3 aim = new Vector3(x + 0.5f, top.topHeight * 0.1f, y + 0.5f);
+		for (int i = 0; i < 4; i++)
+		{
+			Input.mousePosition = cam.ViewportToScreenPoint(cam.WorldToViewportPoint(aim));
+			if (!Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, 4000f)) break;
+			Vector3 miss = new Vector3(x + 0.5f - hit.point.x, 0f, y + 0.5f - hit.point.z);
+			if (Mathf.Abs(miss.x) < 0.25f && Mathf.Abs(miss.z) < 0.25f) break;
+			aim += miss;
+		}
 		EngineLoop.Frame();
 		if (key != KeyCode.None) EngineLoop.SetKey(key, true);
 		EngineLoop.SetKey(KeyCode.Mouse0, true);

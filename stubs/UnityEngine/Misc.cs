@@ -41,6 +41,7 @@ namespace UnityEngine
 					Vector3 o = t.InverseTransformPoint(origin);
 					Vector3 d = t.InverseTransformPoint(origin + direction) - o;
 					Vector3[] v = mc.sharedMesh.m_Vertices;
+					if (!HitsBox(BoundsOf(v), o, d)) continue;
 					foreach (int[] tris in mc.sharedMesh.m_Triangles)
 						for (int i = 0; i + 2 < tris.Length; i += 3)
 						{
@@ -56,6 +57,34 @@ namespace UnityEngine
 				}
 			}
 			return hit;
+		}
+
+		// Vertex bounds, kept per vertex array (a mesh gets a new array whenever its vertices are set).
+		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Vector3[], object> s_Bounds = new System.Runtime.CompilerServices.ConditionalWeakTable<Vector3[], object>();
+		static Bounds BoundsOf(Vector3[] v)
+		{
+			if (s_Bounds.TryGetValue(v, out object b)) return (Bounds)b;
+			var bounds = new Bounds(v.Length > 0 ? v[0] : Vector3.zero, Vector3.zero);
+			foreach (Vector3 p in v) bounds.Encapsulate(p);
+			s_Bounds.AddOrUpdate(v, bounds);
+			return bounds;
+		}
+
+		// Slab test of the ray against the box, a little widened.
+		static bool HitsBox(Bounds b, Vector3 o, Vector3 d)
+		{
+			float near = float.NegativeInfinity, far = float.PositiveInfinity;
+			for (int i = 0; i < 3; i++)
+			{
+				float lo = b.min[i] - 0.01f, hi = b.max[i] + 0.01f;
+				if (Mathf.Abs(d[i]) < 1e-9f) { if (o[i] < lo || o[i] > hi) return false; continue; }
+				float t1 = (lo - o[i]) / d[i], t2 = (hi - o[i]) / d[i];
+				if (t1 > t2) (t1, t2) = (t2, t1);
+				near = Mathf.Max(near, t1);
+				far = Mathf.Min(far, t2);
+				if (near > far) return false;
+			}
+			return far >= 0f;
 		}
 
 		// Möller-Trumbore, both faces; u is the ray parameter of the hit.

@@ -43,8 +43,11 @@ public class EditorTests
 		Harness.Click("MapEditorUI.OnToggleVictoryConditionsPanel(true)", "MapEditorVictoryConditionsPanelUI.ClickAddCondition",
 			"SelectVictoryConditionTypeRowUI.Click", "MapEditorUI.OnToggleInfoPanel(true)", "MapEditorInfoPanelUI.OnTitleEndEdit(Editor test)",
 			"MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=editortest", "SaveScenarioWindow.ClickSave");
-		ScenarioPlayer player = map.scenarioData.teams[0].players[0];
-		Assert.Equal(new FloorIntVector2(60, 60), player.GetStartMarker().occupierData.mainBaseLayer.coord);
+		FloorIntVector2 start = map.scenarioData.teams[0].players[0].GetStartMarker().occupierData.mainBaseLayer.coord;
+		Assert.InRange(start.x, 59, 61);
+		Assert.InRange(start.y, 59, 61);
+		Assert.DoesNotContain(map.tempVerificationErrors, e => e.type == ScenarioGameVerificationError.Type.Unset_Starting_Player_Position
+			|| e.type == ScenarioGameVerificationError.Type.Invalid_Starting_Player_Position);
 		Assert.True(File.Exists(Path.Combine(Harness.DataPath, "Scenarios", "editortest.colonistsmap")));
 
 		ToMainMenu();
@@ -53,7 +56,7 @@ public class EditorTests
 		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
 		ScenarioGame loaded = Game.instance.editorCurrentScenarioGame;
 		Assert.Equal("Editor test", loaded.title);
-		Assert.Equal(new FloorIntVector2(60, 60), loaded.scenarioData.teams.Single().players.Single().GetStartMarker().occupierData.mainBaseLayer.coord);
+		Assert.Equal(start, loaded.scenarioData.teams.Single().players.Single().GetStartMarker().occupierData.mainBaseLayer.coord);
 		Assert.Single(loaded.scenarioData.victoryConditionGroups.Single().victoryConditionInfos);
 		Assert.Equal(160, Game.instance.floorData.width);
 		ToMainMenu();

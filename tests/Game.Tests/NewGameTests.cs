@@ -15,7 +15,7 @@ public class NewGameTests
 	{
 		Application.logMessageReceived += (message, stackTrace, type) =>
 		{
-			if (type == LogType.Exception) exceptions.Add(message);
+			if (type == LogType.Exception) exceptions.Add(message + "\n" + stackTrace);
 		};
 	}
 
@@ -52,7 +52,7 @@ public class NewGameTests
 		StartRandomGame();
 
 		Game game = Game.instance;
-		Assert.True(game.gameTick > 0);
+		Assert.True(game.gameTick > 0, "tick " + game.gameTick + ", hq " + Player.me.headquarters?.state + ", " + string.Join(" | ", exceptions.Distinct().Take(3)));
 		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
 		Assert.NotEqual(Vector3.zero, game.environmentVariables.gameStartCamPosition);
 		Assert.NotEmpty(Player.me.units);
