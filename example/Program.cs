@@ -1,6 +1,6 @@
 // The start: does the engine's part and no more. It sets the data folders, runs the load-time statics, registers
 // the scene builders, loads InitLoad and runs frames until the game is idle; each argument after the options is a
-// click (Window.Method(args), Window.buttonField, Window.inputField=text, tile=x,y for the terrain, or wait=Window.member for another player), delivered as the engine would, after which it prints what a
+// click (Window.Method(args), Window.buttonField, Window[n].Method for the n-th one, Window.inputField=text, tile=x,y for the terrain, key=K for a key, or wait=Window.member for another player), delivered as the engine would, after which it prints what a
 // person would see.
 using System;
 using System.Collections.Generic;
@@ -44,6 +44,14 @@ public static class Program
 				WaitFor(click.Substring(5));
 				RunUntilIdle(maxFrames);
 			}
+			else if (click.StartsWith("key="))
+			{
+				// `key=Space`: presses a key for one frame and lets go.
+				EngineLoop.SetKey(Enum.Parse<KeyCode>(click.Substring(4), true), true);
+				EngineLoop.Frame();
+				EngineLoop.SetKey(Enum.Parse<KeyCode>(click.Substring(4), true), false);
+				RunUntilIdle(maxFrames);
+			}
 			else if (click.StartsWith("tile="))
 			{
 				PointAtTile(click.Substring(5));
@@ -68,11 +76,12 @@ public static class Program
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
-		EngineLoop.RegisterScene("UI", () => BlankObjects.BuildScene(typeof(UIManager), typeof(WindowManager), typeof(IconManager),
-			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem)));
+		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(typeof(UIManager), typeof(WindowManager), typeof(IconManager),
+			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
 		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
-			typeof(CameraManager), typeof(GameNetworkManager))));
-		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(typeof(GameRender))[0]));
+			typeof(GameNetworkManager))));
+		// The camera (with its intro sequencer, which the landing removes) belongs to the game's scene: a fresh one per game.
+		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(typeof(GameRender), typeof(CameraManager))[0]));
 		UnityEngine.SceneManagement.SceneManager.LoadScene("InitLoad");
 
 	}
@@ -89,6 +98,13 @@ public static class Program
 			if (entityType == typeof(Building) || renderType == null || !typeof(BuildingRender).IsAssignableFrom(renderType)) continue;
 			prefabManager.AddPrefab(EntityInfo.Type.BUILDING, (int)id, ((Component)Resources.Load(id.ToString(), renderType)).gameObject);
 		}
+	}
+
+	// Scene data: the game-complete screen sits beside the game UI, not in it (GameUI hides itself while the screen shows).
+	static void SetGameCompleteBesideGameUI(Component[] roots)
+	{
+		GameUI gameUI = roots.OfType<GameUI>().First();
+		gameUI.gameCompleteUI.transform.SetParent(roots.OfType<UIManager>().First().transform, false);
 	}
 
 	// Scene data: the floor chunk prefab's colliders sit on the layers the input manager picks the terrain with.
@@ -135,30 +151,40 @@ public static class Program
 	/// <summary>
 	/// `wait=Type.member`: runs frames, in real time, until the member of the first live object of that type is true
 	/// (a Button that can be clicked, a bool field, property or method) or two minutes have passed; another program
-	/// on this machine (a second player) has that time to act. `wait=N` runs frames for N seconds.
+	/// on this machine (a second player) has that time to act. `wait=Type` waits for a live object of the type,
+	/// `wait=N` runs frames for N seconds.
 	/// </summary>
 	public static void WaitFor(string what)
 	{
 		var watch = System.Diagnostics.Stopwatch.StartNew();
+		int firstFrame = Time.frameCount;
 		if (double.TryParse(what, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double seconds))
 		{
-			while (watch.Elapsed.TotalSeconds < seconds && !EngineLoop.quitRequested) { EngineLoop.Frame(); System.Threading.Thread.Sleep(1); }
+			while (watch.Elapsed.TotalSeconds < seconds && !EngineLoop.quitRequested) PacedFrame(watch, firstFrame);
 			return;
 		}
 		int dot = what.LastIndexOf('.');
-		Type type = typeof(CoreManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == what.Substring(0, dot) || t.FullName == what.Substring(0, dot));
-		string member = what.Substring(dot + 1);
+		string typeName = dot < 0 ? what : what.Substring(0, dot);
+		Type type = typeof(CoreManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName || t.FullName == typeName);
+		string member = dot < 0 ? null : what.Substring(dot + 1);
 		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 		while (watch.Elapsed.TotalMinutes < 2 && !EngineLoop.quitRequested)
 		{
 			UnityEngine.Object target = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault();
-			object value = target == null ? null : type.GetField(member, all)?.GetValue(target) ?? type.GetProperty(member, all)?.GetValue(target)
+			object value = target == null || member == null ? target != null : type.GetField(member, all)?.GetValue(target) ?? type.GetProperty(member, all)?.GetValue(target)
 				?? type.GetMethods(all).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == 0)?.Invoke(target, null);
 			if (value is Selectable selectable ? selectable.interactable && selectable.gameObject.activeInHierarchy : value is bool b && b) return;
-			EngineLoop.Frame();
-			System.Threading.Thread.Sleep(1);
+			PacedFrame(watch, firstFrame);
 		}
 		Console.WriteLine("  waited in vain for " + what);
+	}
+
+	// A frame at the engine's pace (one fixed step of real time), so that game time keeps up with the other program.
+	static void PacedFrame(System.Diagnostics.Stopwatch watch, int firstFrame)
+	{
+		EngineLoop.Frame();
+		double ahead = (Time.frameCount - firstFrame) * (double)Time.Step - watch.Elapsed.TotalSeconds;
+		if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
 	}
 
 	/// <summary>
@@ -209,10 +235,13 @@ public static class Program
 		string[] callArgs = paren < 0 ? new string[0] :
 			click.Substring(paren + 1).TrimEnd(')').Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 		int dot = path.LastIndexOf('.');
-		Type type = typeof(CoreManager).Assembly.GetType(path.Substring(0, dot)) ?? typeof(CoreManager).Assembly.GetTypes()
-			.FirstOrDefault(t => t.Name == path.Substring(0, dot));
+		// `Type[n].Method`: the n-th live object of the type (0 is the first), e.g. the third row of a list.
+		string typeName = path.Substring(0, dot).Split('[')[0];
+		int nth = path.IndexOf('[') > 0 && path.IndexOf('[') < dot ? int.Parse(path.Substring(path.IndexOf('[') + 1, path.IndexOf(']') - path.IndexOf('[') - 1)) : 0;
+		Type type = typeof(CoreManager).Assembly.GetType(typeName) ?? typeof(CoreManager).Assembly.GetTypes()
+			.FirstOrDefault(t => t.Name == typeName);
 		string member = path.Substring(dot + 1);
-		UnityEngine.Object target = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault();
+		UnityEngine.Object target = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).ElementAtOrDefault(nth);
 		if (target == null) { Console.WriteLine("  nothing open of " + path.Substring(0, dot)); return; }
 
 		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

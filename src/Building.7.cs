@@ -459,6 +459,13 @@ public partial class Building : Entity
 				CheckNearestExports();
 				return true;
 
+			case TimestampAction.BUILDING_COMPLETE_CONSTRUCTION:
+				if (state == State.UNDER_FREE_CONSTRUCTION)
+				{
+					CompleteConstruction(State.UNDER_FREE_CONSTRUCTION, State.ACTIVE);
+				}
+				return true;
+
 			case TimestampAction.BUILDING_COMPLETE_DESTRUCTION_1:
 				CompleteDestruction1();
 				return true;

@@ -143,6 +143,17 @@ public partial class Building : Entity {
         this.isFlipped = isFlipped;
         base.SetOwner(owner);
         base.SetOccupier(FloorTileLayer.OccupierType.HARD, mainBaseLayer, mainBaseCoord, rotation, additionalBaseLayers, entranceLayers);
+        // A demand cache exists for every resource and every category before any component can
+        // raise a demand, and before the flag connections: items rerouted there ask this building.
+        List<ItemID> resourceIds = Game.instance.codex.GetResourceIds();
+        int numResources = resourceIds.Count;
+        while(numResources-- > 0) {
+            this.CreateItemDemandCache(resourceIds[numResources]);
+        }
+        List<Item.Category> categories = Game.instance.codex.GetResourceCategories();
+        foreach(Item.Category category in categories) {
+            this.CreateItemCategoryDemandCache(category);
+        }
         // With preset flags the building takes those flags directly. Otherwise the owner searches
         // for connections from the first entrance tile, and a building with no entrance gets
         // neither.
@@ -157,17 +168,6 @@ public partial class Building : Entity {
             {
                 ownerData.owner.RecheckBuildingTransportConnectionsFromLayer(this.occupierData.entranceLayers[0]);
             }
-        }
-        // A demand cache exists for every resource and every category before any component can
-        // raise a demand.
-        List<ItemID> resourceIds = Game.instance.codex.GetResourceIds();
-        int numResources = resourceIds.Count;
-        while(numResources-- > 0) {
-            this.CreateItemDemandCache(resourceIds[numResources]);
-        }
-        List<Item.Category> categories = Game.instance.codex.GetResourceCategories();
-        foreach(Item.Category category in categories) {
-            this.CreateItemCategoryDemandCache(category);
         }
         List<EntityDataComponent> dataComponents = new List<EntityDataComponent>();
         // Base components come first, then age components. A missing age entry only logs, and the

@@ -110,6 +110,11 @@ public class BuildingConstructionData : EntityDataComponent
 
             Game.instance.DemandUnit(UnitID.BUILDER, building, building.ownerData.owner, -1);
         }
+        else if (building.state == Building.State.UNDER_FREE_CONSTRUCTION && Game.instance.isFreeConstruction)
+        {
+            // Free construction asks for no items and no builder: the building completes on the next tick.
+            building.timestampData.MarkNextTimestamp(TimestampAction.BUILDING_COMPLETE_CONSTRUCTION, 1);
+        }
     }
 
     public override void OnPostDeserialise(Entity entity)

@@ -1016,7 +1016,12 @@ public class Codex : ISerialisable
             new CoalTrainEngineInfo
             {
                 typeId = TrainEngineID.COAL,
-                componentInfos = new List<EntityDataComponentInfo> { new TrainLocomotorDataInfo() }
+                // Every train entity creates a storage (TrainEntity.OnCreation), which needs at least one block.
+                componentInfos = new List<EntityDataComponentInfo>
+                {
+                    new EntityStorageDataInfo { storageOffsets = new List<StorageOffset> { new StorageOffset { coord = new FloorIntVector2(0, 0), height = 2 } } },
+                    new TrainLocomotorDataInfo()
+                }
             }
         };
     }
@@ -1028,7 +1033,12 @@ public class Codex : ISerialisable
             new TrainHopperInfo
             {
                 typeId = TrainHopperID.BASIC_WOODEN,
-                componentInfos = new List<EntityDataComponentInfo> { new TrainLocomotorDataInfo() }
+                // One stack of two, raised to three by STEAM_ENGINE_2 (Train.AddHopper).
+                componentInfos = new List<EntityDataComponentInfo>
+                {
+                    new EntityStorageDataInfo { storageOffsets = new List<StorageOffset> { new StorageOffset { coord = new FloorIntVector2(0, 0), height = 2 } } },
+                    new TrainLocomotorDataInfo()
+                }
             }
         };
     }

@@ -102,11 +102,14 @@ public struct FloorVector2 : ISerialisable
 	}
 
 	/// <summary>
-	/// Turns a movement delta into its unit direction, so it can be scaled by speed each tick.
+	/// Turns a movement delta into a direction one tile (WORLD_SCALE locomotor units) long, so that
+	/// scaled by a speed in tiles per tick (e.g. 0.05) it gives the step in locomotor units.
 	/// </summary>
 	public void NormaliseMovement()
 	{
 		Normalise();
+		x *= WORLD_SCALE;
+		y *= WORLD_SCALE;
 	}
 
 	public FloorVector3 ToFloorVector3()

@@ -471,7 +471,7 @@ public partial class Game
         startMode = StartMode.CREATE;
 
         currentBundleVersion = saveGame.bundleVersion;
-        SaveGameManager.currentDeserialiseBundleVersion = currentBundleVersion;
+        CoreManager.instance.currentDeserialiseBundleVersion = SaveGameManager.currentDeserialiseBundleVersion = currentBundleVersion;
 
         byte[] gameBuffer = ResourceSingleton<SaveGameManager>.Instance.tempGameBuffer;
 
@@ -600,7 +600,14 @@ public partial class Game
             settings.terrainSize = multiplayerGameSettings.mapGenerationSettings.GetSize();
 
             // Run in place so an error in the nested start reaches this coroutine's caller.
-            IEnumerator nestedCo = PlayRandomGameCo(multiplayerGameSettings.mapGenerationSettings, "", multiplayerGameSettings.fogOfWar == GameSettingFogOfWar.ON, multiplayerGameSettings.modIds, multiplayerGameSettings.isDLC1Enabled);
+            // Every multiplayer match gets the MP core mod, and the teams mod when there are teams.
+            List<string> randomModIds = new List<string>(multiplayerGameSettings.modIds) { "**Core_MP_Core" };
+            if (multiplayerGameSettings.teamSpecs.Count > 0)
+            {
+                randomModIds.Add("**Core_MP_Teams");
+            }
+
+            IEnumerator nestedCo = PlayRandomGameCo(multiplayerGameSettings.mapGenerationSettings, "", multiplayerGameSettings.fogOfWar == GameSettingFogOfWar.ON, randomModIds, multiplayerGameSettings.isDLC1Enabled);
             while (nestedCo.MoveNext())
             {
                 yield return nestedCo.Current;
@@ -699,15 +706,44 @@ public partial class Game
             playerDatas = playerDatas.FindAll(_playerData => _playerData.playerId == 0);
         }
 
-        playerManager.CreateRandomPlayers(playerDatas, mapGenerationSettings.playerOverrideInfo, playerOverridesInfo);
-
-        // Every start other than the local player's is played by the AI (in a networked game
-        // the other starts belong to the room's players).
-        for (int i = 0; i < playerManager.players.Count && networkMode != NetworkMode.NETWORKED; i++)
+        if (networkMode == NetworkMode.NETWORKED)
         {
-            if (!playerManager.players[i].IsMe())
+            // The room's seats take the generated starts in order; the scenario players carry the
+            // seats to the players, as on a scenario map.
+            int start = 0;
+            if (multiplayerGameSettings.teamSpecs.Count > 0)
             {
-                playerManager.ReplaceNetworkPlayerWithAI(i);
+                foreach (MultiplayerTeamSpec teamSpec in multiplayerGameSettings.teamSpecs)
+                {
+                    ScenarioTeam scenarioTeam = new ScenarioTeam();
+                    for (int p = 0; p < teamSpec.playerSpecs.Count; p++)
+                    {
+                        scenarioTeam.players.Add(CreateRandomScenarioPlayer(playerDatas[start++]));
+                    }
+                    scenarioData.teams.Add(scenarioTeam);
+                }
+            }
+            else
+            {
+                for (int p = 0; p < multiplayerGameSettings.playerSpecs.Count; p++)
+                {
+                    scenarioData.players.Add(CreateRandomScenarioPlayer(playerDatas[start++]));
+                }
+            }
+
+            playerManager.CreateScenarioPlayers(scenarioData, false, null, playerOverridesInfo);
+        }
+        else
+        {
+            playerManager.CreateRandomPlayers(playerDatas, mapGenerationSettings.playerOverrideInfo, playerOverridesInfo);
+
+            // Every start other than the local player's is played by the AI.
+            for (int i = 0; i < playerManager.players.Count; i++)
+            {
+                if (!playerManager.players[i].IsMe())
+                {
+                    playerManager.ReplaceNetworkPlayerWithAI(i);
+                }
             }
         }
 
@@ -768,6 +804,20 @@ public partial class Game
     }
 
     /// <summary>
+    /// A seat's start on a generated map: the headquarters site the terrain generation chose.
+    /// </summary>
+    ScenarioPlayer CreateRandomScenarioPlayer(TerrainGenPlayerData playerData)
+    {
+        return new ScenarioPlayer
+        {
+            name = "Player " + (playerData.playerId + 1),
+            colourId = (PlayerColourId)playerData.playerId,
+            hqStartingLayerRef = floorData.GetLandLayer(playerData.coord).GetRef(),
+            hqRotation = playerData.rotation,
+        };
+    }
+
+    /// <summary>
     /// The sandbox options that the scenario and map set-up do not cover.
     /// </summary>
     void ApplySandboxSettings(SandboxGameSettings sandboxGameSettings)
@@ -813,7 +863,7 @@ public partial class Game
         startMode = StartMode.LOAD;
 
         currentBundleVersion = saveGame.bundleVersion;
-        SaveGameManager.currentDeserialiseBundleVersion = currentBundleVersion;
+        CoreManager.instance.currentDeserialiseBundleVersion = SaveGameManager.currentDeserialiseBundleVersion = currentBundleVersion;
 
         lastLoadFileName = saveGame.filename ?? "";
 

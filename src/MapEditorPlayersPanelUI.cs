@@ -2,14 +2,17 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Map editor panel listing the scenario's teams, each with its players; teams can be added and
-/// the list redraws whenever the scenario's teams or players change.
+/// Map editor panel listing the scenario's players outside teams and its teams, each with its players;
+/// players and teams can be added and the list redraws whenever the scenario's teams or players change.
 /// </summary>
 public class MapEditorPlayersPanelUI : BaseMonoBehaviour
 {
 	public Transform teamRowHolderTfm;
 	public GameObject addTeamGrp;
+	public Transform playerRowHolderTfm;
+	public GameObject addPlayerGrp;
 
+	private List<MapEditorPlayersPanelRowUI> playerRowUIs = new List<MapEditorPlayersPanelRowUI>();
 	private List<MapEditorPlayersPanelTeamRowUI> teamRowUIs = new List<MapEditorPlayersPanelTeamRowUI>();
 	private ScenarioData scenarioData;
 
@@ -24,7 +27,7 @@ public class MapEditorPlayersPanelUI : BaseMonoBehaviour
 	private void OnDisable()
 	{
 		Listen(null);
-		ClearTeams();
+		ClearRows();
 	}
 
 	private void Listen(ScenarioData newScenarioData)
@@ -54,7 +57,7 @@ public class MapEditorPlayersPanelUI : BaseMonoBehaviour
 		Draw();
 	}
 
-	private void ClearTeams()
+	private void ClearRows()
 	{
 		int i = teamRowUIs.Count;
 		while (i-- > 0)
@@ -62,15 +65,30 @@ public class MapEditorPlayersPanelUI : BaseMonoBehaviour
 			ResourceSingleton<AssetPoolManager>.Instance.ResetItem(teamRowUIs[i]);
 		}
 		teamRowUIs.Clear();
+
+		i = playerRowUIs.Count;
+		while (i-- > 0)
+		{
+			ResourceSingleton<AssetPoolManager>.Instance.ResetItem(playerRowUIs[i]);
+		}
+		playerRowUIs.Clear();
 	}
 
 	private void Draw()
 	{
-		ClearTeams();
+		ClearRows();
 
 		if (scenarioData == null)
 		{
 			return;
+		}
+
+		for (int i = 0; i < scenarioData.players.Count; i++)
+		{
+			MapEditorPlayersPanelRowUI playerRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<MapEditorPlayersPanelRowUI>();
+			playerRowUI.Init(scenarioData.players[i], scenarioData.players.Count, null);
+			playerRowUI.Activate(playerRowHolderTfm, true);
+			playerRowUIs.Add(playerRowUI);
 		}
 
 		for (int i = 0; i < scenarioData.teams.Count; i++)
@@ -82,6 +100,12 @@ public class MapEditorPlayersPanelUI : BaseMonoBehaviour
 		}
 
 		addTeamGrp.SetActive(scenarioData.teams.Count < 8);
+		addPlayerGrp.SetActive(scenarioData.players.Count < 8);
+	}
+
+	public void ClickAddPlayer()
+	{
+		scenarioData.AddPlayer();
 	}
 
 	public void ClickAddTeam()

@@ -233,7 +233,7 @@ public class MultiplayerClientResyncWindow : ProjectRomeWindow
             MultiplayerGameSettings multiplayerGameSettings = new MultiplayerGameSettings();
             multiplayerGameSettings.Deserialise(getSettingsBytes, 0);
 
-            CoreManager.instance.CreateGame(global::Game.Mode.GAME);
+            CoreManager.instance.CreateGame(global::Game.Mode.GAME, null, false);
             Game.instance.networkMode = Game.NetworkMode.NETWORKED;
 
             AsyncOperation async = SceneManager.LoadSceneAsync("GameRender", LoadSceneMode.Additive);

@@ -394,6 +394,8 @@ public class MultiplayerGameSettings : ISerialisable
 		// Published statically so nested decoders can branch on the sender's format while this
 		// object is still being read.
 		currentDeserialiseBundleVersion = bundleVersion;
+		// The nested map generation settings read the version from CoreManager.
+		CoreManager.instance.currentDeserialiseBundleVersion = bundleVersion;
 
 		// Fields added after the first format are read only when the sender's bundleVersion is at
 		// least the version that introduced them. Older streams leave these fields at their

@@ -537,7 +537,7 @@ public class SaveGameManager : ResourceSingleton<SaveGameManager>
     {
       using ( DeflateStream df = new DeflateStream( fileStreamIn, CompressionMode.Decompress ) )
       {
-        return df.Read( outputBuffer, 0, customLength == -1 ? outputBuffer.Length : customLength );
+        return df.ReadAtLeast( new System.Span<byte>( outputBuffer, 0, customLength == -1 ? outputBuffer.Length : customLength ), customLength == -1 ? outputBuffer.Length : customLength, false );
       }
     }
   }
@@ -546,7 +546,7 @@ public class SaveGameManager : ResourceSingleton<SaveGameManager>
   {
     using ( DeflateStream df = new DeflateStream( fileStream, CompressionMode.Decompress ) )
     {
-      return df.Read( outputBuffer, 0, customLength == -1 ? outputBuffer.Length : customLength );
+      return df.ReadAtLeast( new System.Span<byte>( outputBuffer, 0, customLength == -1 ? outputBuffer.Length : customLength ), customLength == -1 ? outputBuffer.Length : customLength, false );
     }
   }
 }

@@ -717,7 +717,8 @@ public class Unit : Entity {
 			return;
 		}
 		SetState(overrideState);
-		FloorTileLayerSubLocation hubLoc = GetWorkerHomeSubLoc();
+		// Builders have no unit position of their own (buildingUnitId -1): they wait at the construction site's idle spot.
+		FloorTileLayerSubLocation hubLoc = typeId == UnitID.BUILDER ? GetBuilderHomeSubLoc() : GetWorkerHomeSubLoc();
 		FloorTileLayerPathfinder.isDebug = showDebug;
 		List<FloorTileLayer> routeLayers = null;
 		if (typeId == UnitID.UTILITY) {

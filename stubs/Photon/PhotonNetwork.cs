@@ -109,8 +109,10 @@ namespace Photon.Pun
 			}
 		}
 
-		/// <summary>Round trip to the relay when connecting, in milliseconds.</summary>
-		public static int GetPing() => s_Ping;
+		/// <summary>Round trip to the relay when connecting, in milliseconds. A reply reaches the game on a later frame
+		/// at the earliest, so the round trip the game sees is at least one frame (the engine's fixed step), however
+		/// near the relay is.</summary>
+		public static int GetPing() => Math.Max(s_Ping, (int)Math.Ceiling(1000 * UnityEngine.Time.Step));
 
 		static int Port => int.TryParse(Environment.GetEnvironmentVariable(PortVariable), out int port) && port > 0 && port < 65536 ? port : DefaultPort;
 

@@ -1,6 +1,6 @@
 // Stand-in for the engine's scene and prefab data (not a Unity type): the repository holds no scenes or prefabs, so a
 // scene root or a missing prefab is built as a blank object of the asked component whose inspector references are
-// filled with blank objects of their declared types (a child per reference, a few elements per array of references; an
+// filled with blank objects of their declared types (a child per reference, a few elements per array of references or of engine values such as curves; an
 // abstract type gets its one concrete subtype),
 // as the engine would have deserialised them from a scene or prefab. Singletons (classes with a static field of
 // their own type) are not created for a reference: it points at the one built alongside, if any, else stays null.
@@ -46,7 +46,7 @@ namespace UnityEngine
 					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 					Type ft = f.FieldType;
-					if (ft.IsArray && f.GetValue(c) is Array arr && arr.Length == 0)
+					if (ft.IsArray && ((f.GetValue(c) as Array)?.Length ?? 0) == 0)
 					{
 						object one = Reference(ft.GetElementType(), f.Name, c, built, path, depth);
 						if (one == null) continue;
@@ -74,6 +74,9 @@ namespace UnityEngine
 				return null;
 			}
 			if (type == typeof(GameObject)) return Child(owner, name).gameObject;
+			// An engine value kept in the inspector (an AnimationCurve, a Gradient) comes blank.
+			if (!typeof(Object).IsAssignableFrom(type) && type.Assembly == typeof(Object).Assembly && type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
+				return Activator.CreateInstance(type);
 			if (!typeof(Component).IsAssignableFrom(type))
 				return typeof(Object).IsAssignableFrom(type) && type != typeof(Object) ? Resources.Load(name, type) : null;
 			if (type.IsAbstract) type = OnlyConcrete(type);

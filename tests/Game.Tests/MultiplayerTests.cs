@@ -1,0 +1,98 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using MiroRix.Network;
+using MiroRix.UI;
+using Xunit;
+
+/// <summary>
+/// Multiplayer: a host and a client, two programs of the start on this machine, play a generated map in lockstep,
+/// change speed together and resync after the client's desync; a join to a room that doesn't exist is refused.
+/// </summary>
+[Collection("Game")]
+public class MultiplayerTests
+{
+	static int FreePort()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+
+	/// <summary>Starts the start program with the clicks, on the relay and game server ports given.</summary>
+	static Process Start(string name, int relayPort, int serverPort, params string[] clicks)
+	{
+		var info = new ProcessStartInfo("dotnet") { WorkingDirectory = Program.FindRoot(), RedirectStandardOutput = true, RedirectStandardError = true };
+		info.ArgumentList.Add(typeof(Program).Assembly.Location);
+		info.ArgumentList.Add("--data");
+		info.ArgumentList.Add(Path.Combine(Path.GetTempPath(), "mp-test-" + name + "-" + Guid.NewGuid().ToString("N")));
+		foreach (string click in clicks) info.ArgumentList.Add(click);
+		info.Environment["PHOTON_LOCAL_PORT"] = relayPort.ToString();
+		info.Environment["PROJECT_ROME_SERVER_URL"] = "http://127.0.0.1:" + serverPort + "/";
+		info.Environment["PROJECT_ROME_SERVER_FOLDER"] = Path.Combine(Path.GetTempPath(), "mp-test-server-" + relayPort);
+		return Process.Start(info);
+	}
+
+	[Fact]
+	public void HostAndClientPlayInLockstepChangeSpeedAndResync()
+	{
+		int relayPort = FreePort(), serverPort = FreePort();
+		Process host = Start("host", relayPort, serverPort, "EarlyAccessWindow.ClickOk", "MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk",
+			"MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPublicGame", "HostMultiplayerMenuWindow.ClickHostCustomGame",
+			"HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleFilterRandom(true)",
+			"HostMultiplayerChooseScenarioWindow.ClickIncreasePvPPlayerCount", "HostMultiplayerChooseScenarioWindow.ClickIncreasePvPPlayerCount",
+			"RandomGamePanelUI.ClickDecSize", "RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "HostMultiplayerWindow.ClickHostGame",
+			"wait=PlayMultiplayerRoomWindow.startBtn", "PlayMultiplayerRoomWindow.ClickStart", "wait=10", "GameSpeedWidgetUI.ClickIncSpeed", "wait=30");
+		var hostOutput = host.StandardOutput.ReadToEndAsync();
+		System.Threading.Thread.Sleep(4000);
+		Process client = Start("client", relayPort, serverPort, "EarlyAccessWindow.ClickOk", "MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk",
+			"MultiplayerMenuWindow.ClickFreePlay", "wait=PlayMultiplayerPublicGameRowUI", "PlayMultiplayerPublicGameRowUI.ClickJoin", "wait=10",
+			"GameSpeedWidgetUI.ClickIncSpeed", "wait=4", "GameNetworkManager.RegisterTimingDesync", "wait=12");
+		string clientLog = client.StandardOutput.ReadToEnd();
+		client.WaitForExit();
+		string hostLog = hostOutput.Result;
+		host.WaitForExit();
+
+		// Both saw each other, loaded the same map and started together; the client's commands reached the host.
+		Assert.Contains("PLAYER 2 is ready", hostLog);
+		Assert.Contains("#MULTIPLAYER SYNC CHECK# [3] Client Has Passed!", clientLog);
+		// Both asked for the next speed: the sync checks after it are scheduled at the faster speed on both.
+		Assert.Contains("#MULTIPLAYER SYNC CHECK# [1005] Client Has Passed!", clientLog);
+		// The client's desync reached the host, which resynced everyone from its game; play went on in step.
+		Assert.Contains("OnDesyncReceivedFromClient", hostLog);
+		Assert.Contains("OnAllClientsResyncsReady", hostLog);
+		string afterResync = clientLog.Substring(clientLog.IndexOf("OnResyncProceed", StringComparison.Ordinal));
+		Assert.Contains("Client Has Passed!", afterResync);
+		Assert.DoesNotContain("DESYNC!!!", clientLog);
+		Assert.Contains("mode: GAMEPLAY", clientLog.Substring(clientLog.LastIndexOf("> wait=", StringComparison.Ordinal)));
+		Assert.Matches(@"tick: [1-9]\d*", clientLog.Substring(clientLog.LastIndexOf("mode:", StringComparison.Ordinal)));
+	}
+
+	[Fact]
+	public void JoiningARoomThatDoesNotExistIsRefused()
+	{
+		Environment.SetEnvironmentVariable("PHOTON_LOCAL_PORT", FreePort().ToString());
+		Harness.Boot();
+		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
+		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
+		{
+			CoreManager.instance.QuitGame();
+			Program.RunUntilIdle(Harness.MaxFrames);
+		}
+		WindowManager.instance.OpenWindow<MultiplayerMenuWindow>();
+		Harness.Click("MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.joinNameIpt=nosuch7", "PlayMultiplayerWindow.ClickJoinGame");
+		Program.WaitFor("AlertWindow");
+
+		Assert.NotNull(Harness.Open<AlertWindow>());
+		Assert.Null(Harness.Open<PlayMultiplayerRoomWindow>());
+		Assert.False(GameNetworkManager.instance.IsConnected());
+
+		WindowManager.instance.OpenWindow<MainMenuWindow>();
+		Program.RunUntilIdle(Harness.MaxFrames);
+	}
+}

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using MiroRix.UI;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Saving a game under a name, loading it back from the main menu, replaying it from its start, loading a bug report's
+/// save and replaying its commands on top, and the refusal of damaged or too-new save files.
+/// </summary>
+[Collection("Game")]
+public class SavesTests
+{
+	static SavesTests()
+	{
+		Application.logMessageReceived += (message, stackTrace, type) =>
+		{
+			if (type == LogType.Exception) exceptions.Add(message + " " + stackTrace);
+			if (type == LogType.Error) errors.Add(message);
+		};
+	}
+
+	static readonly List<string> exceptions = new List<string>();
+	static readonly List<string> errors = new List<string>();
+
+	/// <summary>What a player sees of a game: its tick, players, buildings, stock and the game's own hash.</summary>
+	static string State()
+	{
+		Game game = Game.instance;
+		var state = new List<string> { "tick " + game.gameTick, "hash " + game.GetHash() };
+		foreach (Player player in game.playerManager.players)
+		{
+			state.Add(player.name + " '" + player.colonyName + "': buildings " + player.buildings.Count + ", units " + player.units.Count + ", stock "
+				+ (player.team == null ? "-" : string.Join(",", player.team.availableItemDict.Where(kv => kv.Value > 0).OrderBy(kv => kv.Key.ToString()).Select(kv => kv.Key + " " + kv.Value))));
+		}
+		return string.Join("\n", state);
+	}
+
+	static void ToMainMenu()
+	{
+		Harness.Boot();
+		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
+		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
+		{
+			CoreManager.instance.QuitGame();
+			Program.RunUntilIdle(Harness.MaxFrames);
+		}
+		while (Harness.Open<AlertWindow>() != null) Harness.Click("AlertWindow.ClickOK");
+		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.NotNull(Harness.Open<MainMenuWindow>());
+		exceptions.Clear();
+		errors.Clear();
+	}
+
+	/// <summary>A random game from the main menu, played through the colony ship's landing into play, then paused.</summary>
+	static void StartRandomGameAndPause(int frames)
+	{
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickRandomGame", "PlayRandomGameWindow.DoPlay");
+		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+		Harness.Frames(800 + frames);
+		Assert.True(Game.instance.gameTick > 0, Program.Screen() + " tick " + Game.instance.gameTick + " speed " + CoreManager.instance.GetGameSpeed() + " hq " + Player.me.headquarters?.state + " " + string.Join(" | ", exceptions.Distinct().Take(3)));
+		Harness.Click("CoreManager.TogglePauseGame");
+	}
+
+	/// <summary>Saves under the name through the game menu's save window; the game stays paused.</summary>
+	static string SaveAs(string name)
+	{
+		Assert.True(CoreManager.instance.IsPaused());
+		Harness.Click("UIManager.OpenMenuWindow", "GameMenuWindow.ClickSaveGame", "SaveGameWindow.nameIpt=" + name, "SaveGameWindow.ClickSave");
+		if (Harness.Open<AlertWindow>() != null) Harness.Click("AlertWindow.ClickYes");
+		Assert.Null(Harness.Open<SaveGameWindow>());
+		Assert.True(CoreManager.instance.IsPaused());
+		string path = Path.Combine(Harness.DataPath, "SaveGames", name + SaveGameManager.SAVE_FILE_EXTENSION);
+		Assert.True(File.Exists(path), path);
+		return path;
+	}
+
+	static void QuitToMainMenu()
+	{
+		Harness.Click("UIManager.OpenMenuWindow", "GameMenuWindow.ClickQuit");
+		if (Harness.Open<AlertWindow>() != null) Harness.Click("AlertWindow.ClickYes");
+		Assert.Equal(CoreManager.Mode.MAIN_MENU, CoreManager.instance.mode);
+	}
+
+	/// <summary>The row of the open save list (load or replay window) that shows the file.</summary>
+	static SaveGameRowUI Row(string path)
+	{
+		SaveGameRowUI row = UnityEngine.Object.FindObjectsOfType<SaveGameRowUI>()
+			.FirstOrDefault(r => r.saveGameFile != null && r.saveGameFile.filename == Path.GetFileName(path));
+		Assert.True(row != null, Path.GetFileName(path) + " not in " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<SaveGameRowUI>().Select(r => r.saveGameFile?.filename)) + "; " + Program.Screen());
+		return row;
+	}
+
+	/// <summary>Runs the replay until it has used up its recorded commands (it then pauses with an alert).</summary>
+	static void RunReplay()
+	{
+		for (int f = 0; f < Harness.MaxFrames && Game.instance.playbackMode == Game.PlaybackMode.REPLAY; f++) EngineLoop.Frame();
+		Assert.Equal(Game.PlaybackMode.DEFAULT, Game.instance.playbackMode);
+		Assert.True(CoreManager.instance.IsPaused());
+		Assert.NotNull(Harness.Open<AlertWindow>());
+		Harness.Click("AlertWindow.ClickOK");
+	}
+
+	[Fact]
+	public void SavedGameLoadsFromTheMainMenuAsTheSameGameAndPlaysOn()
+	{
+		StartRandomGameAndPause(200);
+		string path = SaveAs("saves round trip");
+		string saved = State();
+		QuitToMainMenu();
+
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row(path).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+
+		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+		Assert.Equal(Game.StartMode.LOAD, Game.instance.startMode);
+		Assert.Equal(saved, State());
+		int tick = Game.instance.gameTick;
+		Harness.Click("CoreManager.TogglePauseGame");
+		Harness.Frames(120);
+		Assert.True(Game.instance.gameTick > tick);
+		Assert.Empty(exceptions);
+
+		// Continue on the main menu loads the most recent save: this one.
+		QuitToMainMenu();
+		Harness.Click("MainMenuWindow.ClickContinueGame");
+		Assert.Equal(saved, State());
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void ReplayRerunsTheRecordedCommandsToTheSameStateWithoutDesync()
+	{
+		StartRandomGameAndPause(1100);
+		// A command recorded while paused, then one more tick: the replay runs out of commands at that tick's end.
+		Program.Click("ColonyNameUI.OnEndEdit(Replayed Haven)");
+		Assert.Equal("Replayed Haven", Player.me.colonyName);
+		int tick = Game.instance.gameTick;
+		CoreManager.instance.DoStep(1);
+		Harness.Frames(1);
+		Assert.Equal(tick + 1, Game.instance.gameTick);
+		string path = SaveAs("saves replay");
+		string saved = State();
+		QuitToMainMenu();
+
+		Harness.Click("MainMenuWindow.ClickReplayGame");
+		Row(path).ClickReplay();
+		RunReplay();
+
+		Assert.Equal(saved, State());
+		Assert.DoesNotContain(errors, e => e.Contains("DESYNC"));
+		Assert.Empty(exceptions);
+		ToMainMenu();
+	}
+
+	/// <summary>Writes a save file as the game writes one (Deflate over a DataEncoder buffer) and lists it, as a start would.</summary>
+	static string WriteSaveFile(string name, Func<byte[], int> encode)
+	{
+		var buffer = new byte[1024];
+		int length = encode(buffer);
+		string path = Path.Combine(ResourceSingleton<SaveGameManager>.Instance.GetUserSaveGameDirectory(), name + SaveGameManager.SAVE_FILE_EXTENSION);
+		SaveGameManager.Compress(buffer, length, new FileStream(path, FileMode.Create, FileAccess.Write));
+		ResourceSingleton<SaveGameManager>.Instance.RefreshSaveGames();
+		return path;
+	}
+
+	[Fact]
+	public void DamagedSaveIsRefusedWithTheEncodersWrongTagError()
+	{
+		ToMainMenu();
+		// The version is followed by a string where the save's metadata object belongs.
+		string path = WriteSaveFile("saves damaged", buffer =>
+		{
+			int offset = DataEncoder.Encode(ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion, buffer, 0);
+			return DataEncoder.Encode("not a save", buffer, offset);
+		});
+
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row(path).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+
+		Assert.Contains(errors, e => e.Contains("Expected"));
+		Assert.Equal(CoreManager.Mode.MAIN_MENU, CoreManager.instance.mode);
+		Assert.Null(Game.instance);
+		Assert.NotNull(Harness.Open<AlertWindow>());
+		Harness.Click("AlertWindow.ClickOK");
+		Assert.NotNull(Harness.Open<MainMenuWindow>());
+		File.Delete(path);
+		ResourceSingleton<SaveGameManager>.Instance.RefreshSaveGames();
+	}
+
+	[Fact]
+	public void SaveFromANewerBuildIsRefused()
+	{
+		ToMainMenu();
+		string path = WriteSaveFile("saves too new", buffer => DataEncoder.Encode(ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion + 1, buffer, 0));
+
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row(path).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+
+		Assert.Equal(GameSettings.ErrorType.GAME_FROM_NEWER_VERSION, GameSettings.errorType);
+		AlertWindow alert = Harness.Open<AlertWindow>();
+		Assert.NotNull(alert);
+		Harness.Click("AlertWindow.ClickOK");
+		Assert.Equal(CoreManager.Mode.MAIN_MENU, CoreManager.instance.mode);
+		Assert.NotNull(Harness.Open<MainMenuWindow>());
+		File.Delete(path);
+		ResourceSingleton<SaveGameManager>.Instance.RefreshSaveGames();
+	}
+}

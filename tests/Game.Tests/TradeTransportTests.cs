@@ -1,0 +1,153 @@
+using System.Collections.Generic;
+using System.Linq;
+using MiroRix.UI;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>
+/// Trains, boats and ports, research, trade and military in a sandbox game started from the main menu with the
+/// sandbox's own options (free construction, techs researched), the commands recorded as the input states and panels
+/// record them.
+/// </summary>
+[Collection("Game")]
+public class TradeTransportTests
+{
+	readonly ITestOutputHelper output;
+	public TradeTransportTests(ITestOutputHelper output) { this.output = output; }
+
+	static void ToMainMenu()
+	{
+		Harness.Boot();
+		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
+		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
+		{
+			CoreManager.instance.QuitGame();
+			Program.RunUntilIdle(Harness.MaxFrames);
+		}
+		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.NotNull(Harness.Open<MainMenuWindow>());
+	}
+
+	/// <summary>A sandbox game on a generated map with free construction, and with every tech researched when asked,
+	/// played through the colony ship's landing.</summary>
+	static Game SandboxGame(bool allTechs)
+	{
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterRandom(true)",
+			"RandomGamePanelUI.ClickConfirm", "PlaySandboxWindow.ClickFreeConstructionOn(true)",
+			allTechs ? "PlaySandboxWindow.ClickTechResearchAll(true)" : "PlaySandboxWindow.ClickTechResearchNone(true)", "PlaySandboxWindow.ClickPlay");
+		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+		Harness.Frames(800);
+		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
+		return Game.instance;
+	}
+
+	/// <summary>The first spot near the headquarters where the game's own check lets the player build.</summary>
+	static FloorTileLayer FindValidSpot(Game game, BuildingID id, out int rotation, out ValidityResultType lastError)
+	{
+		FloorIntVector2 c = Player.me.headquarters.occupierData.mainBaseLayer.coord;
+		ValidityResult vr = new ValidityResult();
+		lastError = ValidityResultType.Success;
+		for (int r = 3; r < 20; r++)
+			for (int dx = -r; dx <= r; dx++)
+				for (int dy = -r; dy <= r; dy++)
+				{
+					if (System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dy)) != r) continue;
+					FloorTileLayer layer = game.floorData.GetLandLayer(new FloorIntVector2(c.x + dx, c.y + dy));
+					if (layer == null) continue;
+					for (rotation = 0; rotation < 4; rotation++)
+					{
+						vr.Reset();
+						if (game.IsValidBuildingPosition(Player.me, layer, id, Age.LEVEL_1, FloorIntVector2.CreateFromRotationInt(rotation), false, 0,
+							TerritoryOwnershipRequirementType.PlayerOwned, false, ref vr)) return layer;
+						lastError = vr.type;
+					}
+				}
+		rotation = 0;
+		return null;
+	}
+
+	/// <summary>Places a building as InputBuildState.DeployBuilding does in a free-construction sandbox.</summary>
+	static Building Build(Game game, BuildingID id)
+	{
+		FloorTileLayer spot = FindValidSpot(game, id, out int rotation, out ValidityResultType error);
+		Assert.True(spot != null, id + ": " + error);
+		var cmd = new CreateBuildingUserCommand(id, Age.LEVEL_1, rotation, false, 0, spot, TerritoryOwnershipRequirementType.PlayerOwned,
+			game.isFreeConstruction ? Building.State.UNDER_FREE_CONSTRUCTION : Building.State.UNDER_CONSTRUCTION);
+		game.RecordUserCommand(cmd, Player.me);
+		Assert.NotNull(cmd.createdBuilding);
+		return cmd.createdBuilding;
+	}
+
+	static void RunUntil(System.Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++) Harness.Frames(1);
+	}
+
+	/// <summary>The next straight piece at a free end of a track, placed as InputTrackState proposes it (the
+	/// proposal worked out as EntityDebugTrackUI shows it).</summary>
+	static TrackProposal ProposeStraight(Track track)
+	{
+		FloorIntVector2 end = track.neighbourTrackLocalConnections.ContainsKey(FloorIntVector2.NORTH) ? FloorIntVector2.SOUTH : FloorIntVector2.NORTH;
+		TrackInfo info = track.GetInfo();
+		var proposal = new TrackProposal { trackTypeId = TrackID.STANDARD, landMode = TrackLandMode.LAND };
+		FloorIntVector2 localOffset;
+		if (end == FloorIntVector2.NORTH)
+		{
+			proposal.worldRotation = FloorIntVector2.Rotate(track.occupierData.rotation, info.endRotation);
+			localOffset = info.endOffset;
+			proposal.height = track.startHeight + info.endHeightChange;
+		}
+		else
+		{
+			proposal.worldRotation = track.occupierData.rotation;
+			localOffset = FloorIntVector2.SOUTH;
+			proposal.height = track.startHeight;
+		}
+		proposal.layer = Game.instance.floorData.GetTopSolidLayer(track.occupierData.mainBaseLayer.coord + FloorIntVector2.Rotate(localOffset, track.occupierData.rotation));
+		return proposal;
+	}
+
+	[Fact]
+	public void ATrainIsBoughtAtAStationGivenAStopAndItsTrackExtended()
+	{
+		Game game = SandboxGame(true);
+		Player me = Player.me;
+		Building station = Build(game, BuildingID.Small_Train_Station);
+		Harness.Frames(3);
+		Assert.Equal(Building.State.ACTIVE, station.state);
+		List<Track> platformTracks = new List<Track>();
+		station.trainStationData.GetTracks(platformTracks);
+		Assert.NotEmpty(platformTracks);
+
+		// Track: the player picks an open end of the platform line and lays the next straight piece.
+		Track end = platformTracks.First(t => t.neighbourTrackLocalConnections.Count < 2);
+		TrackProposal proposal = ProposeStraight(end);
+		ValidityResult vr = new ValidityResult();
+		Assert.True(game.IsValidTrackPosition(me, proposal.trackTypeId, proposal.worldRotation, end, proposal.height, proposal.layer, false, ref vr), vr.type.ToString());
+		var trackCmd = new CreateTrackUserCommand(proposal.trackTypeId, proposal.layer, proposal.worldRotation.ToRotationInt(), proposal.worldRotation.ToRotationInt(),
+			proposal.height, proposal.landMode, end, proposal.bridgeTypeId);
+		game.RecordUserCommand(trackCmd, me);
+		Assert.NotNull(trackCmd.createdTrack);
+		Assert.Contains(end, trackCmd.createdTrack.neighbourTrackLocalConnections.Values);
+
+		// Train: bought at the station's first platform, as the create-train side panel does.
+		var trainCmd = new CreateTrainUserCommand(station, 0, TrainID.STANDARD);
+		game.RecordUserCommand(trainCmd, station.ownerData.owner);
+		Train train = trainCmd.createdTrain;
+		Assert.NotNull(train);
+		Assert.Same(station, train.dockedStation);
+		Assert.Contains(train, station.trainStationData.dockedTrains);
+
+		// Stops: modify, add the station, confirm, as the vehicle stops panel does.
+		game.RecordUserCommand(new ChangeVehicleStopsModificationStateUserCommand(train.uid, true), me);
+		train.AddModifyingVehicleStop(station);
+		game.RecordUserCommand(new ConfirmTrainModifiedVehicleStops2UserCommand(train, train.modifyingVehicleStops), me);
+		Harness.Frames(5);
+		Assert.Single(train.vehicleStops);
+		Assert.False(train.isModifyingVehicleStops);
+		ToMainMenu();
+	}
+}
