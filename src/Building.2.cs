@@ -825,7 +825,8 @@ public partial class Building {
         int id = 100;
         if (!unitHomeOffsetsDict.ContainsKey(id)) {
             FloorTileLayerSubLocation layerSubLocation = new FloorTileLayerSubLocation();
-            FloorIntVector2SubLocation homeOffset = GetInfo<BuildingInfo>().constructionSiteIdleLoc;
+            // Without an idle spot of its own the site's builders wait on its main base layer, as they work there.
+            FloorIntVector2SubLocation homeOffset = GetInfo<BuildingInfo>().constructionSiteIdleLoc ?? new FloorIntVector2SubLocation();
             FloorIntVector2 offset = homeOffset.coord;
             if (isFlipped) {
                 offset.Flip();

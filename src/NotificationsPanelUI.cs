@@ -98,6 +98,10 @@ public class NotificationsPanelUI : BaseMonoBehaviour
 	/// </summary>
 	public void UnInitGame() 
 	{
+		// The panel outlives the game, so the next game's InitGame must not find these still listening.
+		GameEventAggregator.StopListening(this, "meNotificationCreated");
+		GameEventAggregator.StopListening(this, "meNotificationDestroyed");
+
 		if (this.notificationDict != null)
 			this.notificationDict.Clear();
 

@@ -29,7 +29,7 @@ public class PlaySandboxChooseScenarioRowUI : AssetPoolItem {
     public ulong publishedFileId;
 
     public string scenarioFilename { get; private set; }
-    public ScenarioID scenarioId { get; private set; }
+    public ScenarioID scenarioId { get; private set; } = ScenarioID._NO_SCENARIO;
     public ScenarioFile scenarioFile { get; private set; }
 
     public event System.Action<ScenarioID> onSelectCoreScenario;

@@ -49,14 +49,19 @@ public class MultiplayerTests
 			"RandomGamePanelUI.ClickDecSize", "RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "HostMultiplayerWindow.ClickHostGame",
 			"wait=PlayMultiplayerRoomWindow.startBtn", "PlayMultiplayerRoomWindow.ClickStart", "wait=10", "GameSpeedWidgetUI.ClickIncSpeed", "wait=30");
 		var hostOutput = host.StandardOutput.ReadToEndAsync();
+		var hostErrors = host.StandardError.ReadToEndAsync();
 		System.Threading.Thread.Sleep(4000);
 		Process client = Start("client", relayPort, serverPort, "EarlyAccessWindow.ClickOk", "MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk",
 			"MultiplayerMenuWindow.ClickFreePlay", "wait=PlayMultiplayerPublicGameRowUI", "PlayMultiplayerPublicGameRowUI.ClickJoin", "wait=10",
 			"GameSpeedWidgetUI.ClickIncSpeed", "wait=4", "GameNetworkManager.RegisterTimingDesync", "wait=12");
-		string clientLog = client.StandardOutput.ReadToEnd();
+		var clientErrors = client.StandardError.ReadToEndAsync();
+		string clientScreen = client.StandardOutput.ReadToEnd();
 		client.WaitForExit();
-		string hostLog = hostOutput.Result;
+		string clientLog = clientErrors.Result;
 		host.WaitForExit();
+		string hostLog = hostOutput.Result + hostErrors.Result;
+		File.WriteAllText(Path.Combine(Path.GetTempPath(), "mp-test-host.log"), hostLog);
+		File.WriteAllText(Path.Combine(Path.GetTempPath(), "mp-test-client.log"), clientScreen + clientLog);
 
 		// Both saw each other, loaded the same map and started together; the client's commands reached the host.
 		Assert.Contains("PLAYER 2 is ready", hostLog);
@@ -69,8 +74,10 @@ public class MultiplayerTests
 		string afterResync = clientLog.Substring(clientLog.IndexOf("OnResyncProceed", StringComparison.Ordinal));
 		Assert.Contains("Client Has Passed!", afterResync);
 		Assert.DoesNotContain("DESYNC!!!", clientLog);
-		Assert.Contains("mode: GAMEPLAY", clientLog.Substring(clientLog.LastIndexOf("> wait=", StringComparison.Ordinal)));
-		Assert.Matches(@"tick: [1-9]\d*", clientLog.Substring(clientLog.LastIndexOf("mode:", StringComparison.Ordinal)));
+		// What the client's player sees at the end: the game running past the resync.
+		string end = clientScreen.Substring(clientScreen.LastIndexOf("mode:", StringComparison.Ordinal));
+		Assert.Contains("mode: GAMEPLAY", end);
+		Assert.Matches(@"tick: [1-9]\d*", end);
 	}
 
 	[Fact]

@@ -26,6 +26,9 @@ public class SavesTests
 	static readonly List<string> exceptions = new List<string>();
 	static readonly List<string> errors = new List<string>();
 
+	/// <summary>The exceptions raised in the game's logic (UI panels that only draw may fail without a scene).</summary>
+	static IEnumerable<string> LogicExceptions => exceptions.Where(e => !e.Contains("UI.OnEnable") && !e.Contains("UI.OnDisable"));
+
 	/// <summary>What a player sees of a game: its tick, players, buildings, stock and the game's own hash.</summary>
 	static string State()
 	{
@@ -88,17 +91,20 @@ public class SavesTests
 	}
 
 	/// <summary>The row of the open save list (load or replay window) that shows the file.</summary>
-	static SaveGameRowUI Row(string path)
+	static SaveGameRowUI Row<TWindow>(string path) where TWindow : Window
 	{
-		SaveGameRowUI row = UnityEngine.Object.FindObjectsOfType<SaveGameRowUI>()
+		TWindow window = Harness.Open<TWindow>();
+		Assert.NotNull(window);
+		SaveGameRowUI row = window.GetComponentsInChildren<SaveGameRowUI>()
 			.FirstOrDefault(r => r.saveGameFile != null && r.saveGameFile.filename == Path.GetFileName(path));
-		Assert.True(row != null, Path.GetFileName(path) + " not in " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<SaveGameRowUI>().Select(r => r.saveGameFile?.filename)) + "; " + Program.Screen());
+		Assert.True(row != null, Path.GetFileName(path) + " not in " + string.Join(", ", window.GetComponentsInChildren<SaveGameRowUI>().Select(r => r.saveGameFile?.filename)));
 		return row;
 	}
 
 	/// <summary>Runs the replay until it has used up its recorded commands (it then pauses with an alert).</summary>
 	static void RunReplay()
 	{
+		Assert.True(Game.instance != null, Program.Screen() + " " + string.Join("\n", exceptions.Distinct().Take(3)));
 		for (int f = 0; f < Harness.MaxFrames && Game.instance.playbackMode == Game.PlaybackMode.REPLAY; f++) EngineLoop.Frame();
 		Assert.Equal(Game.PlaybackMode.DEFAULT, Game.instance.playbackMode);
 		Assert.True(CoreManager.instance.IsPaused());
@@ -115,7 +121,7 @@ public class SavesTests
 		QuitToMainMenu();
 
 		Harness.Click("MainMenuWindow.ClickLoadGame");
-		Row(path).ClickLoad();
+		Row<LoadGameWindow>(path).ClickLoad();
 		Program.RunUntilIdle(Harness.MaxFrames);
 
 		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
@@ -125,7 +131,7 @@ public class SavesTests
 		Harness.Click("CoreManager.TogglePauseGame");
 		Harness.Frames(120);
 		Assert.True(Game.instance.gameTick > tick);
-		Assert.Empty(exceptions);
+		Assert.True(!LogicExceptions.Any(), string.Join("\n", LogicExceptions.Distinct().Take(3)));
 
 		// Continue on the main menu loads the most recent save: this one.
 		QuitToMainMenu();
@@ -150,12 +156,45 @@ public class SavesTests
 		QuitToMainMenu();
 
 		Harness.Click("MainMenuWindow.ClickReplayGame");
-		Row(path).ClickReplay();
+		Row<ReplayGameWindow>(path).ClickReplay();
+		Program.RunUntilIdle(Harness.MaxFrames);
 		RunReplay();
 
 		Assert.Equal(saved, State());
 		Assert.DoesNotContain(errors, e => e.Contains("DESYNC"));
-		Assert.Empty(exceptions);
+		Assert.True(!LogicExceptions.Any(), string.Join("\n", LogicExceptions.Distinct().Take(3)));
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void BugReportSaveLoadsAndReplaysItsCommandsToTheSameState()
+	{
+		StartRandomGameAndPause(200);
+		string basePath = SaveAs("saves bug base");
+		int baseTick = Game.instance.gameTick;
+		Program.Click("ColonyNameUI.OnEndEdit(Reported Haven)");
+		CoreManager.instance.DoStep(1);
+		Harness.Frames(1);
+		SaveAs("saves bug end");
+		string saved = State();
+		// The commands since the base save, kept as a bug report keeps them (a versioned command set).
+		var commandSet = new UserCommandSet { bundleVersion = ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion,
+			commands = Game.instance.processedUserCommands.Where(c => c.timestamp >= baseTick).ToList() };
+		var buffer = new byte[1 << 20];
+		commandSet.GetSerialisation(buffer);
+		var reported = new UserCommandSet();
+		reported.Deserialise(buffer, 0);
+		QuitToMainMenu();
+
+		CoreManager.instance.LoadAndReplayGame(ResourceSingleton<SaveGameManager>.Instance.GetSaveGameFiles().First(f => f.filename == Path.GetFileName(basePath)), reported.commands);
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.Equal(Game.PlaybackMode.REPLAY, Game.instance.playbackMode);
+		Assert.Equal(baseTick, Game.instance.gameTick);
+		Harness.Click("CoreManager.TogglePauseGame");
+		RunReplay();
+
+		Assert.Equal(saved, State());
+		Assert.True(!LogicExceptions.Any(), string.Join("\n", LogicExceptions.Distinct().Take(3)));
 		ToMainMenu();
 	}
 
@@ -174,15 +213,17 @@ public class SavesTests
 	public void DamagedSaveIsRefusedWithTheEncodersWrongTagError()
 	{
 		ToMainMenu();
-		// The version is followed by a string where the save's metadata object belongs.
+		// Its version and metadata read well (the load window lists it), but a string stands where the game belongs.
+		int bundleVersion = ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion;
 		string path = WriteSaveFile("saves damaged", buffer =>
 		{
-			int offset = DataEncoder.Encode(ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion, buffer, 0);
-			return DataEncoder.Encode("not a save", buffer, offset);
+			int offset = DataEncoder.Encode(bundleVersion, buffer, 0);
+			offset = DataEncoder.EncodeObj(new SaveGameMeta { bundleVersion = bundleVersion, version = "damaged", thumbnail = new Texture2D(2, 2) }, buffer, offset);
+			return DataEncoder.Encode("not a game", buffer, offset);
 		});
 
 		Harness.Click("MainMenuWindow.ClickLoadGame");
-		Row(path).ClickLoad();
+		Row<LoadGameWindow>(path).ClickLoad();
 		Program.RunUntilIdle(Harness.MaxFrames);
 
 		Assert.Contains(errors, e => e.Contains("Expected"));
@@ -202,7 +243,7 @@ public class SavesTests
 		string path = WriteSaveFile("saves too new", buffer => DataEncoder.Encode(ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion + 1, buffer, 0));
 
 		Harness.Click("MainMenuWindow.ClickLoadGame");
-		Row(path).ClickLoad();
+		Row<LoadGameWindow>(path).ClickLoad();
 		Program.RunUntilIdle(Harness.MaxFrames);
 
 		Assert.Equal(GameSettings.ErrorType.GAME_FROM_NEWER_VERSION, GameSettings.errorType);

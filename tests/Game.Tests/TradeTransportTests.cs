@@ -3,19 +3,15 @@ using System.Linq;
 using MiroRix.UI;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>
-/// Trains, boats and ports, research, trade and military in a sandbox game started from the main menu with the
+/// Trains and research in a sandbox game started from the main menu with the
 /// sandbox's own options (free construction, techs researched), the commands recorded as the input states and panels
 /// record them.
 /// </summary>
 [Collection("Game")]
 public class TradeTransportTests
 {
-	readonly ITestOutputHelper output;
-	public TradeTransportTests(ITestOutputHelper output) { this.output = output; }
-
 	static void ToMainMenu()
 	{
 		Harness.Boot();
@@ -50,7 +46,7 @@ public class TradeTransportTests
 		FloorIntVector2 c = Player.me.headquarters.occupierData.mainBaseLayer.coord;
 		ValidityResult vr = new ValidityResult();
 		lastError = ValidityResultType.Success;
-		for (int r = 3; r < 20; r++)
+		for (int r = 3; r < 32; r++)
 			for (int dx = -r; dx <= r; dx++)
 				for (int dy = -r; dy <= r; dy++)
 				{
@@ -70,9 +66,11 @@ public class TradeTransportTests
 	}
 
 	/// <summary>Places a building as InputBuildState.DeployBuilding does in a free-construction sandbox.</summary>
-	static Building Build(Game game, BuildingID id)
+	static Building Build(Game game, BuildingID id) => Build(game, id, out _);
+
+	static Building Build(Game game, BuildingID id, out FloorTileLayer spot)
 	{
-		FloorTileLayer spot = FindValidSpot(game, id, out int rotation, out ValidityResultType error);
+		spot = FindValidSpot(game, id, out int rotation, out ValidityResultType error);
 		Assert.True(spot != null, id + ": " + error);
 		var cmd = new CreateBuildingUserCommand(id, Age.LEVEL_1, rotation, false, 0, spot, TerritoryOwnershipRequirementType.PlayerOwned,
 			game.isFreeConstruction ? Building.State.UNDER_FREE_CONSTRUCTION : Building.State.UNDER_CONSTRUCTION);
@@ -141,13 +139,57 @@ public class TradeTransportTests
 		Assert.Same(station, train.dockedStation);
 		Assert.Contains(train, station.trainStationData.dockedTrains);
 
-		// Stops: modify, add the station, confirm, as the vehicle stops panel does.
+		// Stops: modify, add both stations, confirm, as the vehicle stops panel does. The second station is not joined
+		// by track, so the track pathfinder finds no route and the train waits, stuck, at its station.
+		Building other = Build(game, BuildingID.Small_Train_Station);
+		Harness.Frames(3);
 		game.RecordUserCommand(new ChangeVehicleStopsModificationStateUserCommand(train.uid, true), me);
+		Assert.True(train.isModifyingVehicleStops);
 		train.AddModifyingVehicleStop(station);
+		train.AddModifyingVehicleStop(other);
 		game.RecordUserCommand(new ConfirmTrainModifiedVehicleStops2UserCommand(train, train.modifyingVehicleStops), me);
 		Harness.Frames(5);
-		Assert.Single(train.vehicleStops);
+		Assert.Equal(new[] { station, other }, train.vehicleStops.Select(v => v.building));
 		Assert.False(train.isModifyingVehicleStops);
+		Assert.True(train.isStuck);
+		Assert.Same(station, train.dockedStation);
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void ResearchStartsAtAnActiveWorkshopProgressesAndIsCancelled()
+	{
+		Game game = SandboxGame(false);
+		Player me = Player.me;
+		Building workshop = Build(game, BuildingID.Workshop, out FloorTileLayer spot);
+		// Free construction completes the workshop on the next tick; it is then joined to the headquarters by a path.
+		Harness.Frames(3);
+		Assert.Equal(Building.State.ACTIVE, workshop.state);
+		FloorTileLayer hqFlag = me.headquarters.flag.layer;
+		ValidityResult vr = new ValidityResult();
+		game.StartLandRouteDraw(me.GetCurrentPathTypeId(), spot);
+		game.UpdatePathEnd(me, hqFlag, null);
+		Assert.True(game.TryCompletePathDraw(me.GetCurrentPathTypeId(), me, hqFlag, ref vr), vr.type.ToString());
+
+		// A tech the workshop may research whose costs the colony's stock (no stone at the start) can supply.
+		TechInfo tech = Techs.techs.First(t => workshop.techResearchData.CanStartTechResearch(t.typeId)
+			&& t.costs.All(c => me.items.Count(i => i.typeId == c.itemTypeId) >= c.quantity));
+		game.RecordUserCommand(new StartTechResearchUserCommand(workshop, tech.typeId), me);
+		Assert.True(me.IsResearchingTech(tech.typeId));
+		BuildingTechResearchProject project = workshop.techResearchData.GetActiveResearchProject();
+		Assert.Equal(tech.typeId, project.techId);
+
+		// The project asks the colony for its costs at once; carriers bring them and the researcher works them.
+		Assert.Contains(project.runningCosts, rc => workshop.GetItemDemandCountForItem(rc.cost.itemTypeId, ItemDemandBase.SourceType.Research) > 0);
+		CoreManager.instance.SetGameSpeed(3);
+		RunUntil(() => project.runningCosts.Any(rc => rc.currentAmount > 0), 3000);
+		CoreManager.instance.SetGameSpeed(1);
+		Assert.True(project.runningCosts.Any(rc => rc.currentAmount > 0 || workshop.incomingStorageData.GetAmountOfItem(rc.cost.itemTypeId) > 0), "nothing delivered by tick " + game.gameTick);
+
+		game.RecordUserCommand(new CancelTechResearchUserCommand(workshop), me);
+		Assert.False(me.IsResearchingTech(tech.typeId));
+		Assert.Null(workshop.techResearchData.GetActiveResearchProject());
+		Assert.False(me.HasResearchedTech(tech.typeId));
 		ToMainMenu();
 	}
 }

@@ -1,0 +1,140 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MiroRix.UI;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// AI opponents: a map made in the editor with a second, AI player is played from My Scenarios, and the AI places its
+/// first buildings through its own jobs (Player.ProcessAction → AI2LogicData.ProcessJob → CreateBuildingUserCommand);
+/// the sandbox on that map creates its AI at the AI level chosen.
+/// </summary>
+[Collection("Game")]
+public class AITests
+{
+	static AITests()
+	{
+		Application.logMessageReceived += (message, stackTrace, type) =>
+		{
+			if (type == LogType.Exception) exceptions.Add(message + "\n" + stackTrace);
+		};
+	}
+
+	static readonly List<string> exceptions = new List<string>();
+
+	/// <summary>The exceptions raised in the game's logic (UI panels that only draw may fail without a scene).</summary>
+	static IEnumerable<string> LogicExceptions => exceptions.Where(e => !e.Contains("UI.OnEnable") && !e.Contains("UI.OnDisable"));
+
+	static void ToMainMenu()
+	{
+		Harness.Boot();
+		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
+		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
+		{
+			CoreManager.instance.QuitGame();
+			Program.RunUntilIdle(Harness.MaxFrames);
+		}
+		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.NotNull(Harness.Open<MainMenuWindow>());
+	}
+
+	/// <summary>
+	/// Makes (once per run) a two-player map in the editor, the second player added being an AI player, with an unmet
+	/// storage condition so the game keeps running, and saves it to My Scenarios.
+	/// </summary>
+	static void EnsureMapWithAnAIPlayer()
+	{
+		Harness.Boot();
+		if (File.Exists(Path.Combine(Harness.DataPath, "Scenarios", MapName + ".colonistsmap"))) return;
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario",
+			"MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddPlayer", "MapEditorPlayersPanelUI.ClickAddPlayer");
+		List<ScenarioPlayer> scenarioPlayers = Game.instance.editorCurrentScenarioGame.scenarioData.players;
+		Assert.Equal(new[] { true, false }, scenarioPlayers.Select(p => p.isPlayer));
+		Harness.Click("MapEditorPlayersPanelRowUI[0].ClickSetStartingLocation");
+		Program.PointAtTile("50,50");
+		Harness.Click("MapEditorPlayersPanelRowUI[1].ClickSetStartingLocation");
+		Program.PointAtTile("110,110");
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.All(scenarioPlayers, p => Assert.NotNull(p.GetStartMarker()));
+		Harness.Click("MapEditorUI.OnToggleVictoryConditionsPanel(true)", "MapEditorVictoryConditionsPanelUI.ClickAddCondition",
+			"SelectVictoryConditionTypeRowUI[5].Click",
+			"MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=" + MapName, "SaveScenarioWindow.ClickSave");
+		ToMainMenu();
+	}
+
+	const string MapName = "aiopponent";
+
+	static void WaitForLanding()
+	{
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+		for (int i = 0; i < 30 && Game.instance.gameTick <= 0; i++) Harness.Frames(100);
+		Assert.True(Game.instance.gameTick > 0);
+	}
+
+	[Fact]
+	public void AIOpponentPlacesItsFirstBuildingsThroughItsJobs()
+	{
+		EnsureMapWithAnAIPlayer();
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMyScenarios");
+		Object.FindObjectsOfType<PlayScenarioGameRowUI>().First(r => r.scenarioGameFile.filename.StartsWith(MapName + ".")).Click();
+		WaitForLanding();
+		exceptions.Clear();
+
+		Game game = Game.instance;
+		Assert.Equal(2, game.playerManager.players.Count);
+		Assert.Null(Player.me.ai2);
+		Player ai = game.playerManager.players.Single(p => p != Player.me);
+		Assert.NotNull(ai.ai2);
+		Assert.NotNull(ai.headquarters);
+
+		// The AI runs its jobs on its own timestamps and records its commands as its player.
+		Harness.Click("GameSpeedWidgetUI.ClickIncSpeed", "GameSpeedWidgetUI.ClickIncSpeed", "GameSpeedWidgetUI.ClickIncSpeed");
+		List<Building> placed = new List<Building>();
+		for (int i = 0; i < 40 && placed.Count < 3; i++)
+		{
+			Harness.Frames(100);
+			placed = game.processedUserCommands.OfType<CreateBuildingUserCommand>().Where(c => c.playerId == ai.gameId && c.createdBuilding != null)
+				.Select(c => c.createdBuilding).ToList();
+		}
+		Assert.True(placed.Count >= 3, "AI buildings placed: " + placed.Count);
+		Assert.Contains(game.processedUserCommands, c => c.playerId == ai.gameId && (c is CreateRoadUserCommand || c is CreatePathUserCommand));
+		foreach (Building building in placed)
+		{
+			Assert.Same(ai, building.ownerData.owner);
+			Assert.Contains(building, ai.buildings);
+			// The entrance lies one step along the rotation from the main tile, on the AI's own land.
+			FloorTile entranceTile = game.floorData.GetFloorTile(building.occupierData.mainBaseLayer.coord + building.occupierData.rotation);
+			Assert.Same(ai, entranceTile.owner);
+		}
+		Assert.DoesNotContain(game.processedUserCommands, c => c.playerId == Player.me.gameId && c is CreateBuildingUserCommand);
+		// Their builders come to the sites and go idle there.
+		Harness.Frames(1500);
+		Assert.Empty(LogicExceptions);
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void SandboxOnAnAIMapCreatesItsAIAtTheChosenLevel()
+	{
+		EnsureMapWithAnAIPlayer();
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
+		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(MapName + ".")).Click();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("PlaySandboxWindow.ClickAIHard(true)", "PlaySandboxWindow.ClickPlay");
+		WaitForLanding();
+
+		Game game = Game.instance;
+		Assert.True(game.isSandbox);
+		Assert.Equal(2, game.playerManager.players.Count);
+		Player ai = game.playerManager.players.Single(p => p != Player.me);
+		Assert.NotNull(ai.ai2);
+		Assert.Equal(ScenarioDifficulty.HARD, ai.ai2.scenarioDifficulty);
+		ToMainMenu();
+	}
+}
