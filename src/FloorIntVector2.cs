@@ -204,7 +204,7 @@ public struct FloorIntVector2 : ISerialisable
 	}
 
 	/// <summary>
-	/// 0 for north, 1 east, 2 south, 3 west. A vector that is not a side direction takes the side
+	/// 0 for south, 1 west, 2 north, 3 east. A vector that is not a side direction takes the side
 	/// of its larger component (north or south when both are equal).
 	/// </summary>
 	public int ToRotationInt()

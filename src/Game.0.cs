@@ -376,6 +376,10 @@ public partial class Game
             {
                 yield return nestedCo.Current;
             }
+
+            // The scenario file's own flags were decoded over these; the game stays a sandbox.
+            isSandbox = true;
+            this.sandboxGameSettings = sandboxGameSettings;
         }
         else
         {

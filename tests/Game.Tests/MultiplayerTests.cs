@@ -24,10 +24,13 @@ public class MultiplayerTests
 		return port;
 	}
 
+	// The repository (with StreamingAssets) that this file is in: the folder the start runs from.
+	static string Root([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
+
 	/// <summary>Starts the start program with the clicks, on the relay and game server ports given.</summary>
 	static Process Start(string name, int relayPort, int serverPort, params string[] clicks)
 	{
-		var info = new ProcessStartInfo("dotnet") { WorkingDirectory = Program.FindRoot(), RedirectStandardOutput = true, RedirectStandardError = true };
+		var info = new ProcessStartInfo("dotnet") { WorkingDirectory = Root(), RedirectStandardOutput = true, RedirectStandardError = true };
 		info.ArgumentList.Add(typeof(Program).Assembly.Location);
 		info.ArgumentList.Add("--data");
 		info.ArgumentList.Add(Path.Combine(Path.GetTempPath(), "mp-test-" + name + "-" + Guid.NewGuid().ToString("N")));
@@ -39,7 +42,7 @@ public class MultiplayerTests
 	}
 
 	[Fact]
-	public void HostAndClientPlayInLockstepChangeSpeedAndResync()
+	public async System.Threading.Tasks.Task HostAndClientPlayInLockstepChangeSpeedAndResync()
 	{
 		int relayPort = FreePort(), serverPort = FreePort();
 		Process host = Start("host", relayPort, serverPort, "EarlyAccessWindow.ClickOk", "MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk",
@@ -50,18 +53,16 @@ public class MultiplayerTests
 			"wait=PlayMultiplayerRoomWindow.startBtn", "PlayMultiplayerRoomWindow.ClickStart", "wait=10", "GameSpeedWidgetUI.ClickIncSpeed", "wait=30");
 		var hostOutput = host.StandardOutput.ReadToEndAsync();
 		var hostErrors = host.StandardError.ReadToEndAsync();
-		System.Threading.Thread.Sleep(4000);
+		await System.Threading.Tasks.Task.Delay(4000);
 		Process client = Start("client", relayPort, serverPort, "EarlyAccessWindow.ClickOk", "MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk",
 			"MultiplayerMenuWindow.ClickFreePlay", "wait=PlayMultiplayerPublicGameRowUI", "PlayMultiplayerPublicGameRowUI.ClickJoin", "wait=10",
 			"GameSpeedWidgetUI.ClickIncSpeed", "wait=4", "GameNetworkManager.RegisterTimingDesync", "wait=12");
 		var clientErrors = client.StandardError.ReadToEndAsync();
-		string clientScreen = client.StandardOutput.ReadToEnd();
-		client.WaitForExit();
-		string clientLog = clientErrors.Result;
-		host.WaitForExit();
-		string hostLog = hostOutput.Result + hostErrors.Result;
-		File.WriteAllText(Path.Combine(Path.GetTempPath(), "mp-test-host.log"), hostLog);
-		File.WriteAllText(Path.Combine(Path.GetTempPath(), "mp-test-client.log"), clientScreen + clientLog);
+		string clientScreen = await client.StandardOutput.ReadToEndAsync();
+		await client.WaitForExitAsync();
+		string clientLog = await clientErrors;
+		await host.WaitForExitAsync();
+		string hostLog = await hostOutput + await hostErrors;
 
 		// Both saw each other, loaded the same map and started together; the client's commands reached the host.
 		Assert.Contains("PLAYER 2 is ready", hostLog);

@@ -66,7 +66,7 @@ public class SavesTests
 		Harness.Click("MainMenuWindow.ClickRandomGame", "PlayRandomGameWindow.DoPlay");
 		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
 		Harness.Frames(800 + frames);
-		Assert.True(Game.instance.gameTick > 0, Program.Screen() + " tick " + Game.instance.gameTick + " speed " + CoreManager.instance.GetGameSpeed() + " hq " + Player.me.headquarters?.state + " " + string.Join(" | ", exceptions.Distinct().Take(3)));
+		Assert.True(Game.instance.gameTick > 0, "tick " + Game.instance.gameTick + ": " + string.Join(" | ", LogicExceptions.Distinct().Take(3)));
 		Harness.Click("CoreManager.TogglePauseGame");
 	}
 
