@@ -78,7 +78,7 @@ public static class Program
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
 		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
-		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
+		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(AddUnitRenderPrefabs, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
 		// The camera (with its intro sequencer, which the landing removes) belongs to the game's scene: a fresh one per game.
 		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(typeof(GameRender), typeof(CameraManager))[0]));
@@ -97,6 +97,20 @@ public static class Program
 			Type renderType = typeof(BuildingRender).Assembly.GetType(entityType.Name + "Render");
 			if (entityType == typeof(Building) || renderType == null || !typeof(BuildingRender).IsAssignableFrom(renderType)) continue;
 			prefabManager.AddPrefab(EntityInfo.Type.BUILDING, (int)id, ((Component)Resources.Load(id.ToString(), renderType)).gameObject);
+		}
+	}
+
+	/// <summary>The scene's unit prefab list: a unit whose entity has a render class of its own (the boat captain, kept on
+	/// its boat) gets a blank prefab of that render.</summary>
+	static void AddUnitRenderPrefabs(Component[] roots)
+	{
+		PrefabManager prefabManager = roots.OfType<PrefabManager>().First();
+		foreach (UnitID id in Enum.GetValues(typeof(UnitID)))
+		{
+			Type entityType = Entity.GenerateObject<Unit>((byte)id)?.GetType();
+			Type renderType = entityType == null ? null : typeof(UnitRender).Assembly.GetType(entityType.Name + "Render");
+			if (renderType == null || renderType == typeof(UnitRender) || !typeof(UnitRender).IsAssignableFrom(renderType)) continue;
+			prefabManager.units.Add(new UnitPrefabReference { id = id, prefab = (UnitRender)Resources.Load(id.ToString(), renderType) });
 		}
 	}
 

@@ -18,7 +18,11 @@ namespace UnityEngine
 		const int ArrayLength = 5;
 
 		/// <summary>Builds the root objects of a scene, one per component type, wires their references and activates them.</summary>
-		public static Component[] BuildScene(params Type[] rootTypes)
+		public static Component[] BuildScene(params Type[] rootTypes) => BuildScene(null, rootTypes);
+
+		/// <summary>Builds the scene; <paramref name="sceneData"/> sets the roots' inspector data (as the scene file holds
+		/// it) before they wake.</summary>
+		public static Component[] BuildScene(Action<Component[]> sceneData, params Type[] rootTypes)
 		{
 			var roots = new Component[rootTypes.Length];
 			var built = new List<Component>();
@@ -30,6 +34,7 @@ namespace UnityEngine
 				built.Add(roots[i]);
 			}
 			foreach (Component c in roots) Fill(c, built, new List<Component>(), 0);
+			sceneData?.Invoke(roots);
 			foreach (Component c in roots) c.gameObject.SetActive(true);
 			return roots;
 		}

@@ -163,4 +163,216 @@ public class CommandsTests
 		Assert.NotNull(spot.flag);
 		Assert.Contains(cmd, game.processedUserCommands);
 	}
+
+	// ---- Building in a free-construction sandbox with every tech: roads, bridges, tunnels, sculpting, upgrades,
+	// deconstruction, and the logistics rules and priorities.
+
+	static Game Sandbox()
+	{
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterRandom(true)",
+			"RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)",
+			"PlaySandboxWindow.ClickFogOfWarOff(true)", "PlaySandboxWindow.ClickPlay");
+		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+		Harness.Frames(800);
+		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
+		return Game.instance;
+	}
+
+	/// <summary>Owned land layers around the headquarters, nearest rings first.</summary>
+	static IEnumerable<FloorTileLayer> OwnedLayersNearHeadquarters(Game game, int maxRadius)
+	{
+		FloorIntVector2 c = Player.me.headquarters.occupierData.mainBaseLayer.coord;
+		for (int r = 1; r <= maxRadius; r++)
+			for (int dx = -r; dx <= r; dx++)
+				for (int dy = -r; dy <= r; dy++)
+				{
+					if (System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dy)) != r) continue;
+					FloorTileLayer layer = game.floorData.GetLandLayer(new FloorIntVector2(c.x + dx, c.y + dy));
+					if (layer != null && layer.parentTile.owner == Player.me) yield return layer;
+				}
+	}
+
+	/// <summary>Places a building as InputBuildState.DeployBuilding does in a free-construction sandbox, where it
+	/// completes on the next tick.</summary>
+	static Building BuildFree(Game game, BuildingID id)
+	{
+		FloorTileLayer spot = FindValidSpot(game, id, out int rotation);
+		Assert.True(spot != null, id.ToString());
+		var cmd = new CreateBuildingUserCommand(id, Age.LEVEL_1, rotation, false, 0, spot, TerritoryOwnershipRequirementType.PlayerOwned, Building.State.UNDER_FREE_CONSTRUCTION);
+		game.RecordUserCommand(cmd, Player.me);
+		Assert.NotNull(cmd.createdBuilding);
+		Harness.Frames(3);
+		Assert.Equal(Building.State.ACTIVE, cmd.createdBuilding.state);
+		return cmd.createdBuilding;
+	}
+
+	[Fact]
+	public void ARoadABridgeAndATunnelAreLaidWhereTheGameAllowsThem()
+	{
+		Game game = Sandbox();
+		Player me = Player.me;
+
+		// Road: drawn from the headquarters' flag as InputRoadState does, to the first cursor tile whose drawn road
+		// has a length the game accepts.
+		FloorTileLayer hqFlag = me.headquarters.flag.layer;
+		var error = new FloorTileLayerLandRoutePlacementError();
+		Assert.True(game.floorData.IsValidRoadStartLayer(me, hqFlag, ref error), error.type.ToString());
+		int routes = game.landRoutes.Count;
+		game.StartLandRouteDraw(LandRouteID.DIRT_ROAD, hqFlag);
+		FloorTileLayer end = null;
+		foreach (FloorTileLayer cursor in OwnedLayersNearHeadquarters(game, 8))
+		{
+			FloorTileLayer last = game.UpdateRoadEnd(me, cursor, null);
+			int length = game.tempDrawingLandRoute.layers.Count;
+			var e2 = new FloorTileLayerLandRoutePlacementError();
+			System.IO.File.AppendAllText("/tmp/building2-diag.txt", "road cursor " + cursor.coord + " last " + last.coord + " len " + length + " validEnd " + game.floorData.IsValidRoadEndLayer(me, cursor, ref e2) + " " + e2.type + " flag " + hqFlag.coord + "\n");
+			if (last == cursor && length >= game.minFixedRoadLength && length <= game.maxFixedRoadLength) { end = cursor; break; }
+		}
+		Assert.NotNull(end);
+		ValidityResult vr = new ValidityResult();
+		Assert.True(game.TryCompleteRoadDraw(LandRouteID.DIRT_ROAD, me, out FloorTileLayer roadEnd, ref vr), vr.type.ToString());
+		Assert.Equal(routes + 1, game.landRoutes.Count);
+		Assert.Contains(game.processedUserCommands, c => c is CreateRoadUserCommand);
+		Assert.True(end.landRouteTypeId.IsRoad());
+		Assert.NotNull(end.flag);
+
+		// Road bridge: a wooden bridge from the first start and direction whose span ValidateRoadBridge accepts, the
+		// deck height found by the state's own search (2, 4, ... 12); a diagonal drag is refused with its reason.
+		RoadBridgeInfo info = RoadBridgeID.Wood.ToInfo();
+		var segments = new List<RoadBridgeSegmentLayerResult>();
+		FloorTileLayer start = null, bridgeEnd = null;
+		int height = 0;
+		foreach (FloorTileLayer layer in OwnedLayersNearHeadquarters(game, 12))
+		{
+			foreach (FloorIntVector2 dir in new[] { FloorIntVector2.NORTH, FloorIntVector2.EAST, FloorIntVector2.SOUTH, FloorIntVector2.WEST })
+				for (int len = System.Math.Max(1, info.minLength); len <= info.maxLength && bridgeEnd == null; len++)
+				{
+					FloorTileLayer target = game.floorData.GetLandLayer(layer.coord + new FloorIntVector2(dir.x * len, dir.y * len));
+					if (target == null) continue;
+					for (int h = 2; h <= 12 && bridgeEnd == null; h += 2)
+					{
+						game.ValidateRoadBridge(me, RoadBridgeID.Wood, layer, target, true, h, out _, out _, ref segments, ref vr);
+						if (vr.type == ValidityResultType.Success) { start = layer; bridgeEnd = target; height = h; }
+					}
+				}
+			if (bridgeEnd != null) break;
+		}
+		System.IO.File.AppendAllText("/tmp/building2-diag.txt", "bridge " + start?.coord + " -> " + bridgeEnd?.coord + " h" + height + " road end " + end.coord + "\n");
+		Assert.NotNull(bridgeEnd);
+		var bridgeCmd = new CreateRoadBridgeUserCommand(RoadBridgeID.Wood, FloorIntVector2.Normalise(bridgeEnd.coord - start.coord), start, bridgeEnd, height, false);
+		game.RecordUserCommand(bridgeCmd, me);
+		Assert.Contains(bridgeCmd, game.processedUserCommands);
+		Assert.Contains(game.roadBridges, b => b.ownerData.owner == me);
+
+		FloorTileLayer diagonal = game.floorData.GetLandLayer(hqFlag.coord + new FloorIntVector2(3, 3));
+		game.ValidateRoadBridge(me, RoadBridgeID.Wood, hqFlag, diagonal, false, 2, out _, out _, ref segments, ref vr);
+		Assert.NotEqual(ValidityResultType.Success, vr.type);
+
+		// Tunnel: IsValidTunnel refuses a tunnel from flat ground; the first start on explored land from which the
+		// check finds a run under a hill and out again is recorded as InputTrainTunnelState records it.
+		var coords = new List<FloorIntVector2>();
+		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, hqFlag, 0, ref coords, out _, out _));
+		int tunnels = game.tunnels.Count;
+		bool tunnelled = false;
+		for (int x = 1; x < game.floorData.width - 1 && !tunnelled; x++)
+			for (int y = 1; y < game.floorData.height - 1 && !tunnelled; y++)
+			{
+				FloorTileLayer layer = game.floorData.GetLandLayer(new FloorIntVector2(x, y));
+				if (layer == null || layer.type != FloorTileLayer.Type.LAND || layer.IsBelowWater() || layer.parentTile.GetFogOfWar(me) == FloorTile.FogOfWar.HIDDEN) continue;
+				for (int rot = 0; rot < 2 && !tunnelled; rot++)
+					if (game.IsValidTunnel(me, TunnelID.Brick, layer, rot, ref coords, out int baseHeight, out int ceilingHeight))
+					{
+						var tunnelCmd = new CreateTunnelUserCommand(TunnelID.Brick, rot, coords, baseHeight, ceilingHeight);
+						game.RecordUserCommand(tunnelCmd, me);
+						Assert.Contains(tunnelCmd, game.processedUserCommands);
+						Assert.Equal(tunnels + 1, game.tunnels.Count);
+						tunnelled = true;
+						System.IO.File.AppendAllText("/tmp/building2-diag.txt", "tunnel " + layer.coord + " " + coords.Count + "\n");
+					}
+			}
+		Assert.True(tunnelled);
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void GroundIsSculptedASideMatchedAndResetAsTheSculptToolsDo()
+	{
+		Game game = Sandbox();
+		Player me = Player.me;
+		FloorTileLayer hqLayer = me.headquarters.occupierData.mainBaseLayer;
+		Assert.False(game.IsValidSideSculpt(me, hqLayer, 0));
+
+		// Raise a free tile by one step as InputSculptWholeState does.
+		FloorTileLayer layer = OwnedLayersNearHeadquarters(game, 12).First(l => l.CanSculpt() && l.occupier == null && l.flag == null
+			&& l.GetRoadCount() == 0 && Enumerable.Range(0, 4).All(i => l.CanAdjustCornerHeight(me, i, l.upperHeightData[i] + 1)));
+		int[] before = layer.upperHeightData.ToArray();
+		int[] raised = before.Select(h => h + 1).ToArray();
+		game.RecordUserCommand(new DoSculptUserCommand(new List<FloorTileLayerHeightRef> { new FloorTileLayerHeightRef { layerRef = layer.GetRef(), cornerHeights = raised } }), me);
+		Assert.Equal(raised, layer.upperHeightData.ToArray());
+
+		// Match its north side to the neighbour's edge as InputSculptSideResetState does.
+		int side = Enumerable.Range(0, 4).First(s => game.IsValidSideSculpt(me, layer, s));
+		game.RecordUserCommand(new DoSculptSideResetUserCommand(layer, side), me);
+		Assert.False(game.IsValidSideSculpt(me, layer, side));
+
+		// Back to the original heights as InputSculptResetState does.
+		game.RecordUserCommand(new DoSculptResetUserCommand(layer), me);
+		Assert.Equal(before, layer.upperHeightData.ToArray());
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void AnUpgradeStartsAndIsCancelledADeconstructionStartsAndADestructionRemoves()
+	{
+		Game game = Sandbox();
+		Player me = Player.me;
+		Building hut = BuildFree(game, BuildingID.Lumberjack_Hut);
+		Assert.True(hut.CanUpgrade());
+		game.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(hut, true), me);
+		Assert.True(hut.IsUpgrading());
+		Assert.Equal(Age.LEVEL_2, hut.GetUpgradeAge());
+		game.RecordUserCommand(new ChangeBuildingUpgradeUserCommand(hut, false), me);
+		Assert.False(hut.IsUpgrading());
+		Assert.Equal(Age.LEVEL_1, hut.age);
+
+		game.RecordUserCommand(new StartBuildingDeconstructionUserCommand(hut), me);
+		Assert.Contains(hut, me.buildings);
+		Assert.NotEqual(Building.State.ACTIVE, hut.state);
+
+		Building other = BuildFree(game, BuildingID.Lumberjack_Hut);
+		game.RecordUserCommand(new DestroyBuildingUserCommand(other), me);
+		Harness.Frames(3);
+		Assert.DoesNotContain(other, me.buildings);
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void StorageRulesExportRulesAndPrioritiesTakeEffect()
+	{
+		Game game = Sandbox();
+		Player me = Player.me;
+		Building store = BuildFree(game, BuildingID.Storehouse);
+		Building other = BuildFree(game, BuildingID.Storehouse);
+		Assert.NotNull(store.temporaryStorageData);
+
+		// A storage rule makes the storehouse ask the colony for the item.
+		game.RecordUserCommand(new AddBuildingStorageRuleUserCommand(store, ItemID.LOGS, 10), me);
+		Assert.True(store.temporaryStorageData.HasRule(ItemID.LOGS));
+		Assert.True(store.GetItemDemandCountForItem(ItemID.LOGS, ItemDemandBase.SourceType.Storage) > 0);
+
+		// An export rule from one storehouse to the other.
+		game.RecordUserCommand(new AddBuildingExportRuleUserCommand(store, other), me);
+		Assert.Contains(game.processedUserCommands, c => c is AddBuildingExportRuleUserCommand);
+
+		// Construction priority: the lumberjack's hut moved to the top of the player's list.
+		game.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Lumberjack_Hut, 0), me);
+		Assert.Equal(BuildingID.Lumberjack_Hut, me.GetOrderedBuildingConstructionPrioritiesList()[0]);
+		Assert.Equal(0, me.buildingConstructionPriorityDict[BuildingID.Lumberjack_Hut]);
+
+		// Transport priority: logs moved to the top.
+		game.RecordUserCommand(new ChangeItemTransportPriorityUserCommand { itemId = ItemID.LOGS, newIndex = 0 }, me);
+		Assert.Contains(game.processedUserCommands, c => c is ChangeItemTransportPriorityUserCommand);
+		ToMainMenu();
+	}
 }

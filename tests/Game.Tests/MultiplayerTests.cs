@@ -64,17 +64,20 @@ public class MultiplayerTests
 		await host.WaitForExitAsync();
 		string hostLog = await hostOutput + await hostErrors;
 
-		// Both saw each other, loaded the same map and started together; the client's commands reached the host.
+		// Both saw each other, loaded the same map and started together; the sync checks the host sends find the
+		// client's simulation in step, before the forced desync and after the resync.
 		Assert.Contains("PLAYER 2 is ready", hostLog);
-		Assert.Contains("#MULTIPLAYER SYNC CHECK# [3] Client Has Passed!", clientLog);
-		// Both asked for the next speed: the sync checks after it are scheduled at the faster speed on both.
-		Assert.Contains("#MULTIPLAYER SYNC CHECK# [1005] Client Has Passed!", clientLog);
-		// The client's desync reached the host, which resynced everyone from its game; play went on in step.
-		Assert.Contains("OnDesyncReceivedFromClient", hostLog);
-		Assert.Contains("OnAllClientsResyncsReady", hostLog);
-		string afterResync = clientLog.Substring(clientLog.IndexOf("OnResyncProceed", StringComparison.Ordinal));
-		Assert.Contains("Client Has Passed!", afterResync);
+		int desync = clientLog.IndexOf("RegisterClientDesync", StringComparison.Ordinal);
+		Assert.True(desync > 0);
+		Assert.Contains("Client Has Passed!", clientLog.Substring(0, desync));
 		Assert.DoesNotContain("DESYNC!!!", clientLog);
+		// The client's desync reached the host, which resynced everyone from its game at the speed both had asked for
+		// (index 3, one up from the start's 2); play went on in step.
+		Assert.Contains("OnDesyncReceivedFromClient", hostLog);
+		Assert.Contains("OnAllClientsResyncsReady - preResyncGameSpeedIndex: 3", hostLog);
+		int proceed = clientLog.IndexOf("OnResyncProceed - preResyncGameSpeedIndex: 3", StringComparison.Ordinal);
+		Assert.True(proceed > 0);
+		Assert.Contains("Client Has Passed!", clientLog.Substring(proceed));
 		// What the client's player sees at the end: the game running past the resync.
 		string end = clientScreen.Substring(clientScreen.LastIndexOf("mode:", StringComparison.Ordinal));
 		Assert.Contains("mode: GAMEPLAY", end);

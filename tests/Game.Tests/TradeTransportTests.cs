@@ -40,6 +40,21 @@ public class TradeTransportTests
 		return Game.instance;
 	}
 
+	/// <summary>A free-construction sandbox with every tech on the generated map of seed 1, whose headquarters stand on a
+	/// coast, with the market on and space ports unlimited.</summary>
+	static Game CoastalSandboxGame()
+	{
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterRandom(true)",
+			"RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "PlaySandboxWindow.ClickFreeConstructionOn(true)",
+			"PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickMarketOn(true)", "PlaySandboxWindow.ClickUnlimitedSpacePortsOn(true)", "PlaySandboxWindow.ClickFogOfWarOff(true)",
+			"PlaySandboxWindow.ClickPlay");
+		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+		Harness.Frames(800);
+		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
+		return Game.instance;
+	}
+
 	/// <summary>The first spot near the headquarters where the game's own check lets the player build.</summary>
 	static FloorTileLayer FindValidSpot(Game game, BuildingID id, out int rotation, out ValidityResultType lastError)
 	{
@@ -106,6 +121,80 @@ public class TradeTransportTests
 		}
 		proposal.layer = Game.instance.floorData.GetTopSolidLayer(track.occupierData.mainBaseLayer.coord + FloorIntVector2.Rotate(localOffset, track.occupierData.rotation));
 		return proposal;
+	}
+
+	[Fact]
+	public void ABoatIsBuiltAtABoatYardGivenARouteAndAHarbourExpedition()
+	{
+		Game game = CoastalSandboxGame();
+		Player me = Player.me;
+		Building harbour = Build(game, BuildingID.Harbour);
+		Building yard = Build(game, BuildingID.Boat_Yard);
+		Harness.Frames(3);
+		Assert.Equal(Building.State.ACTIVE, harbour.state);
+		Assert.Equal(Building.State.ACTIVE, yard.state);
+
+		// Boat: built at the yard's dock as the docks panel's Build button does; free construction launches it at once.
+		BoatYardDock dock = yard.boatyardDocksData.docks[0];
+		game.RecordUserCommand(new StartBoatConstructionUserCommand(yard, dock.dockIndex, dock.selectedBoatTypeId, false), me);
+		TransportBoat boat = Assert.Single(me.boats.OfType<TransportBoat>());
+		Assert.Equal(dock.selectedBoatTypeId, boat.typeId);
+		Assert.Same(me, boat.ownerData.owner);
+
+		// Route: the harbour as its stop, confirmed as the vehicle stops panel does, and a load rule at that stop.
+		game.RecordUserCommand(new ChangeVehicleStopsModificationStateUserCommand(boat.uid, true), me);
+		boat.AddModifyingVehicleStop(harbour);
+		game.RecordUserCommand(new ConfirmBoatModifiedVehicleStops2UserCommand(boat, boat.modifyingVehicleStops), me);
+		VehicleStop stop = Assert.Single(boat.vehicleStops);
+		Assert.Same(harbour, stop.building);
+		var rule = new AddBoatTransportRuleUserCommand(boat, stop, ItemID.LOGS, TransportRuleType.WHITELIST_FULL);
+		game.RecordUserCommand(rule, me);
+		Assert.Contains(rule, game.processedUserCommands);
+		FloorTileLayer launched = boat.boatLocomotorData.currentLayer;
+		Harness.Frames(60);
+		Assert.NotSame(launched, boat.boatLocomotorData.currentLayer);
+
+		// Expedition: the harbour's provisions are asked for and the boat assigned as its colony ship.
+		game.RecordUserCommand(new PrepareColonyShipExpeditionProvisionsUserCommand(harbour, harbour.portExpeditionData.expeditionId), me);
+		Assert.NotEmpty(harbour.portExpeditionData.colonyProvisionRunningCosts);
+		game.RecordUserCommand(new AssignHarbourExpeditionShipUserCommand(harbour, 0, boat), me);
+		Assert.Same(boat, harbour.portExpeditionData.targetBoat);
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void AMarketContractIsEngagedAtASpacePortWithAPurchaseOrderAndAnExchangeRequest()
+	{
+		Game game = CoastalSandboxGame();
+		Player me = Player.me;
+		// The market offers no contract of its own (MarketData.CheckContracts spawns "0 - active" of them, as the first
+		// commit has it): one is rolled by MarketData for the colony's reputation, as an older save would hold it.
+		game.marketData.CreateContract();
+		Building port = Build(game, BuildingID.Space_Port);
+		Harness.Frames(3);
+		Assert.Equal(Building.State.ACTIVE, port.state);
+
+		// Contract: engaged for one of its goods as the contract side panel's row does, then unengaged.
+		MarketContract contract = game.marketData.activeContracts[0];
+		ItemID good = contract.runningCosts[0].cost.itemTypeId;
+		var engage = new EngageMarketContractUserCommand(port, contract.uid, good);
+		game.RecordUserCommand(engage, me);
+		Assert.Contains(engage, game.processedUserCommands);
+		Assert.Contains(port.tradeTerminalData.marketContractItemEngagements, e => e.marketContract == contract && e.itemTypeId == good);
+		game.RecordUserCommand(new UnengageMarketContractUserCommand(port, contract.uid, good), me);
+		Assert.DoesNotContain(port.tradeTerminalData.marketContractItemEngagements, e => e.marketContract == contract);
+
+		// Trade terminal: a one-off purchase order, as the purchase order side panel confirms it.
+		game.RecordUserCommand(new AddTradeTerminalPurchaseOrderUserCommand(port, BuildingTradeTerminalPurchaseOrder.Type.ONE_OFF, ItemID.LOGS, 10), me);
+		Assert.Contains(port.tradeTerminalData.purchaseOrders, o => o.itemTypeId == ItemID.LOGS);
+
+		// Resource exchange: a request for planks.
+		Building exchange = Build(game, BuildingID.Resource_Exchange);
+		Harness.Frames(3);
+		game.RecordUserCommand(new AddResourceExchangeRequestUserCommand(exchange, BuildingResourceExchangeRequest.Type.ONE_OFF, ItemID.PLANKS, 10), me);
+		Assert.Contains(exchange.resourceExchangeData.requests, r => r.itemTypeId == ItemID.PLANKS);
+		Harness.Frames(60);
+		ToMainMenu();
 	}
 
 	[Fact]
