@@ -610,13 +610,9 @@ public class MultiplayerManager : ResourceSingleton<MultiplayerManager>
         using (var compressionStream = new System.IO.Compression.DeflateStream(fileStream, System.IO.Compression.CompressionLevel.Optimal))
             compressionStream.Write(data, 0, length);
     }
-    /// <summary>
-    /// A single Read may return fewer bytes than the buffer holds, and the count it returns is not
-    /// checked.
-    /// </summary>
     public static void Decompress(FileStream fileToDecompress, byte[] outputBuffer)
     {
         using (var decompressionStream = new System.IO.Compression.DeflateStream(fileToDecompress, System.IO.Compression.CompressionMode.Decompress))
-            decompressionStream.Read(outputBuffer, 0, outputBuffer.Length);
+            decompressionStream.ReadAtLeast(outputBuffer, outputBuffer.Length, false);
     }
 }

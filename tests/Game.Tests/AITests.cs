@@ -44,7 +44,7 @@ public class AITests
 	/// Makes (once per run) a two-player map in the editor, the second player added being an AI player, with an unmet
 	/// storage condition so the game keeps running, and saves it to My Scenarios.
 	/// </summary>
-	static void EnsureMapWithAnAIPlayer()
+	internal static void EnsureMapWithAnAIPlayer()
 	{
 		Harness.Boot();
 		if (File.Exists(Path.Combine(Harness.DataPath, "Scenarios", MapName + ".colonistsmap"))) return;
@@ -65,7 +65,7 @@ public class AITests
 		ToMainMenu();
 	}
 
-	const string MapName = "aiopponent";
+	internal const string MapName = "aiopponent";
 
 	static void WaitForLanding()
 	{

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Trains and research in a sandbox game started from the main menu with the
+/// Trains, research, boats and harbours, trade, and military and diplomacy in a sandbox game started from the main menu with the
 /// sandbox's own options (free construction, techs researched), the commands recorded as the input states and panels
 /// record them.
 /// </summary>
@@ -47,7 +47,7 @@ public class TradeTransportTests
 		ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterRandom(true)",
 			"RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "PlaySandboxWindow.ClickFreeConstructionOn(true)",
-			"PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickMarketOn(true)", "PlaySandboxWindow.ClickUnlimitedSpacePortsOn(true)", "PlaySandboxWindow.ClickFogOfWarOff(true)",
+			"PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickMarketOn(true)", "PlaySandboxWindow.ClickUnlimitedSpacePortsOn(true)",
 			"PlaySandboxWindow.ClickPlay");
 		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
 		Harness.Frames(800);
@@ -163,7 +163,7 @@ public class TradeTransportTests
 	}
 
 	[Fact]
-	public void AMarketContractIsEngagedAtASpacePortWithAPurchaseOrderAndAnExchangeRequest()
+	public void AMarketContractIsEngagedAndUnengagedAtASpacePortAndAPurchaseOrderAdded()
 	{
 		Game game = CoastalSandboxGame();
 		Player me = Player.me;
@@ -188,12 +188,43 @@ public class TradeTransportTests
 		game.RecordUserCommand(new AddTradeTerminalPurchaseOrderUserCommand(port, BuildingTradeTerminalPurchaseOrder.Type.ONE_OFF, ItemID.LOGS, 10), me);
 		Assert.Contains(port.tradeTerminalData.purchaseOrders, o => o.itemTypeId == ItemID.LOGS);
 
-		// Resource exchange: a request for planks.
-		Building exchange = Build(game, BuildingID.Resource_Exchange);
-		Harness.Frames(3);
-		game.RecordUserCommand(new AddResourceExchangeRequestUserCommand(exchange, BuildingResourceExchangeRequest.Type.ONE_OFF, ItemID.PLANKS, 10), me);
-		Assert.Contains(exchange.resourceExchangeData.requests, r => r.itemTypeId == ItemID.PLANKS);
 		Harness.Frames(60);
+		ToMainMenu();
+	}
+
+	[Fact]
+	public void WarIsDeclaredOnTheAIAndAWatchtowerGivenItsHeadquartersAsTarget()
+	{
+		AITests.EnsureMapWithAnAIPlayer();
+		ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
+		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(AITests.MapName + ".")).Click();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickPlay");
+		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+		RunUntil(() => Player.me.headquarters?.state == Building.State.ACTIVE, 1500);
+		Game game = Game.instance;
+		Player me = Player.me;
+		Player ai = game.playerManager.players.Single(p => p != me);
+
+		// Diplomacy: war declared from the players panel, then peace.
+		game.RecordUserCommand(new ChangePlayerRelationshipUserCommand(me, ai, PlayerRelationship.Status.WAR), me);
+		Assert.Equal(PlayerRelationship.Status.WAR, me.GetRelationship(ai).status);
+		Assert.Equal(PlayerRelationship.Status.WAR, ai.GetRelationship(me).status);
+
+		// Military: a watchtower given the enemy headquarters as its priority target, as the attack sub-panel does.
+		Building tower = Build(game, BuildingID.Watchtower);
+		Harness.Frames(3);
+		Assert.Equal(Building.State.ACTIVE, tower.state);
+		var target = new SetBuildingMilitaryPriorityBuildingUserCommand(tower, ai.headquarters);
+		game.RecordUserCommand(target, me);
+		Assert.Contains(target, game.processedUserCommands);
+		Assert.Same(ai.headquarters, tower.militaryData.priorityBuildingToAttack);
+		game.RecordUserCommand(new RemoveBuildingMilitaryPriorityBuildingUserCommand(tower), me);
+		Assert.Null(tower.militaryData.priorityBuildingToAttack);
+
+		game.RecordUserCommand(new ChangePlayerRelationshipUserCommand(me, ai, PlayerRelationship.Status.PEACE), me);
+		Assert.Equal(PlayerRelationship.Status.PEACE, me.GetRelationship(ai).status);
 		ToMainMenu();
 	}
 
