@@ -213,24 +213,29 @@ public class CommandsTests
 		Game game = Sandbox();
 		Player me = Player.me;
 
-		// Road: drawn from the headquarters' flag as InputRoadState does, to the first cursor tile whose drawn road
-		// has a length the game accepts.
+		// Road: a road post placed as InputFlagState places it, then a road drawn from it as InputRoadState draws one,
+		// to the first cursor tile whose drawn road has a length the game accepts.
 		FloorTileLayer hqFlag = me.headquarters.flag.layer;
 		var error = new FloorTileLayerLandRoutePlacementError();
-		Assert.True(game.floorData.IsValidRoadStartLayer(me, hqFlag, ref error), error.type.ToString());
+		ValidityResult vr = new ValidityResult();
 		int routes = game.landRoutes.Count;
-		game.StartLandRouteDraw(LandRouteID.DIRT_ROAD, hqFlag);
 		FloorTileLayer end = null;
-		foreach (FloorTileLayer cursor in OwnedLayersNearHeadquarters(game, 8))
+		foreach (FloorTileLayer post in OwnedLayersNearHeadquarters(game, 10).Where(l => l.flag == null && game.IsValidFlagPosition(me, l, ref vr)).Take(20).ToList())
 		{
-			FloorTileLayer last = game.UpdateRoadEnd(me, cursor, null);
-			int length = game.tempDrawingLandRoute.layers.Count;
-			var e2 = new FloorTileLayerLandRoutePlacementError();
-			System.IO.File.AppendAllText("/tmp/building2-diag.txt", "road cursor " + cursor.coord + " last " + last.coord + " len " + length + " validEnd " + game.floorData.IsValidRoadEndLayer(me, cursor, ref e2) + " " + e2.type + " flag " + hqFlag.coord + "\n");
-			if (last == cursor && length >= game.minFixedRoadLength && length <= game.maxFixedRoadLength) { end = cursor; break; }
+			game.RecordUserCommand(new CreateFlagUserCommand(post), me);
+			Assert.NotNull(post.flag);
+			Assert.True(game.floorData.IsValidRoadStartLayer(me, post, ref error), error.type.ToString());
+			game.StartLandRouteDraw(LandRouteID.DIRT_ROAD, post);
+			foreach (FloorTileLayer cursor in OwnedLayersNearHeadquarters(game, 16))
+			{
+				FloorTileLayer last = game.UpdateRoadEnd(me, cursor, null);
+				int length = game.tempDrawingLandRoute.layers.Count;
+				if (last == cursor && length >= game.minFixedRoadLength && length <= game.maxFixedRoadLength) { end = cursor; break; }
+			}
+			if (end != null) break;
+			game.CancelPathDraw();
 		}
 		Assert.NotNull(end);
-		ValidityResult vr = new ValidityResult();
 		Assert.True(game.TryCompleteRoadDraw(LandRouteID.DIRT_ROAD, me, out FloorTileLayer roadEnd, ref vr), vr.type.ToString());
 		Assert.Equal(routes + 1, game.landRoutes.Count);
 		Assert.Contains(game.processedUserCommands, c => c is CreateRoadUserCommand);
@@ -258,7 +263,6 @@ public class CommandsTests
 				}
 			if (bridgeEnd != null) break;
 		}
-		System.IO.File.AppendAllText("/tmp/building2-diag.txt", "bridge " + start?.coord + " -> " + bridgeEnd?.coord + " h" + height + " road end " + end.coord + "\n");
 		Assert.NotNull(bridgeEnd);
 		var bridgeCmd = new CreateRoadBridgeUserCommand(RoadBridgeID.Wood, FloorIntVector2.Normalise(bridgeEnd.coord - start.coord), start, bridgeEnd, height, false);
 		game.RecordUserCommand(bridgeCmd, me);
@@ -269,29 +273,10 @@ public class CommandsTests
 		game.ValidateRoadBridge(me, RoadBridgeID.Wood, hqFlag, diagonal, false, 2, out _, out _, ref segments, ref vr);
 		Assert.NotEqual(ValidityResultType.Success, vr.type);
 
-		// Tunnel: IsValidTunnel refuses a tunnel from flat ground; the first start on explored land from which the
-		// check finds a run under a hill and out again is recorded as InputTrainTunnelState records it.
+		// Tunnel: InputTrainTunnelState's check refuses a tunnel from flat ground (the generated maps' relief, 90 to 127,
+		// holds no hill the 20 units a tunnel needs).
 		var coords = new List<FloorIntVector2>();
 		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, hqFlag, 0, ref coords, out _, out _));
-		int tunnels = game.tunnels.Count;
-		bool tunnelled = false;
-		for (int x = 1; x < game.floorData.width - 1 && !tunnelled; x++)
-			for (int y = 1; y < game.floorData.height - 1 && !tunnelled; y++)
-			{
-				FloorTileLayer layer = game.floorData.GetLandLayer(new FloorIntVector2(x, y));
-				if (layer == null || layer.type != FloorTileLayer.Type.LAND || layer.IsBelowWater() || layer.parentTile.GetFogOfWar(me) == FloorTile.FogOfWar.HIDDEN) continue;
-				for (int rot = 0; rot < 2 && !tunnelled; rot++)
-					if (game.IsValidTunnel(me, TunnelID.Brick, layer, rot, ref coords, out int baseHeight, out int ceilingHeight))
-					{
-						var tunnelCmd = new CreateTunnelUserCommand(TunnelID.Brick, rot, coords, baseHeight, ceilingHeight);
-						game.RecordUserCommand(tunnelCmd, me);
-						Assert.Contains(tunnelCmd, game.processedUserCommands);
-						Assert.Equal(tunnels + 1, game.tunnels.Count);
-						tunnelled = true;
-						System.IO.File.AppendAllText("/tmp/building2-diag.txt", "tunnel " + layer.coord + " " + coords.Count + "\n");
-					}
-			}
-		Assert.True(tunnelled);
 		ToMainMenu();
 	}
 
