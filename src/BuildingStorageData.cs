@@ -428,9 +428,8 @@ public class BuildingStorageData : EntityStorageData, IBuildingEntityDataCompone
 			itemTypeId = itemTypeId,
 			maxAmount = maxAmount
 		};
-		// The counter is increased, but the new rule is never given its value, so removing a rule
-		// by uid only finds rules whose uid was set elsewhere.
 		zzz_currentRuleUId += 1;
+		newRule.zzz_uid = zzz_currentRuleUId;
 		rules.Add (newRule);
 		acceptedItemTypeIdHash.Add (itemTypeId);
 		hasRules = true;
