@@ -300,7 +300,7 @@ public static class Program
 		foreach (Player player in game.playerManager.players)
 		{
 			Console.WriteLine("player " + player.name + ": buildings " + player.buildings.Count + ", units " + player.units.Count);
-			var stock = player.team?.availableItemDict.Where(kv => kv.Value > 0).Select(kv => kv.Key + " " + kv.Value);
+			var stock = player.itemQuantityDict?.Where(kv => kv.Value > 0).Select(kv => kv.Key + " " + kv.Value);
 			if (stock != null) Console.WriteLine("  stock: " + string.Join(", ", stock));
 		}
 	}
