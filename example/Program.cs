@@ -81,7 +81,7 @@ public static class Program
 		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(AddUnitRenderPrefabs, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
 		// The camera (with its intro sequencer, which the landing removes) belongs to the game's scene: a fresh one per game.
-		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(typeof(GameRender), typeof(CameraManager))[0]));
+		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(SetCameraBesideCameraManager, typeof(GameRender), typeof(CameraManager))[0]));
 		UnityEngine.SceneManagement.SceneManager.LoadScene("InitLoad");
 
 	}
@@ -96,7 +96,10 @@ public static class Program
 			Type entityType = SerialiseFactory.Create<Building>((byte)id).GetType();
 			Type renderType = typeof(BuildingRender).Assembly.GetType(entityType.Name + "Render");
 			if (entityType == typeof(Building) || renderType == null || !typeof(BuildingRender).IsAssignableFrom(renderType)) continue;
-			prefabManager.AddPrefab(EntityInfo.Type.BUILDING, (int)id, ((Component)Resources.Load(id.ToString(), renderType)).gameObject);
+			Component prefab = (Component)Resources.Load(id.ToString(), renderType);
+			// Prefab data: the landing's close-up camera mount sits above and behind the colony ship.
+			if (prefab is HeadquartersRender hq) hq.camCloseUp.localPosition = new Vector3(0f, 6f, -10f);
+			prefabManager.AddPrefab(EntityInfo.Type.BUILDING, (int)id, prefab.gameObject);
 		}
 	}
 
@@ -119,6 +122,14 @@ public static class Program
 	{
 		GameUI gameUI = roots.OfType<GameUI>().First();
 		gameUI.gameCompleteUI.transform.SetParent(roots.OfType<UIManager>().First().transform, false);
+	}
+
+	// Scene data: the camera is the camera manager's own object (its intro sequencer turns that object), not a child of it.
+	static void SetCameraBesideCameraManager(Component[] roots)
+	{
+		CameraManager cameraManager = roots.OfType<CameraManager>().First();
+		UnityEngine.Object.Destroy(cameraManager.cam.gameObject);
+		cameraManager.cam = cameraManager.gameObject.AddComponent<Camera>();
 	}
 
 	// Scene data: the floor chunk prefab's colliders sit on the layers the input manager picks the terrain with.
@@ -153,6 +164,13 @@ public static class Program
 			last = now;
 			if (same >= IdleFrames) return;
 		}
+	}
+
+	static string HierarchyOrder(UnityEngine.Object o)
+	{
+		var indices = new List<string>();
+		for (Transform t = (o as Component)?.transform ?? (o as GameObject)?.transform; t != null; t = t.parent) indices.Insert(0, t.GetSiblingIndex().ToString("D6"));
+		return string.Join(".", indices);
 	}
 
 	public static string Screen()
@@ -255,7 +273,9 @@ public static class Program
 		Type type = typeof(CoreManager).Assembly.GetType(typeName) ?? typeof(CoreManager).Assembly.GetTypes()
 			.FirstOrDefault(t => t.Name == typeName);
 		string member = path.Substring(dot + 1);
-		UnityEngine.Object target = type == null ? null : UnityEngine.Object.FindObjectsOfType(type).ElementAtOrDefault(nth);
+		UnityEngine.Object[] live = type == null ? new UnityEngine.Object[0] : UnityEngine.Object.FindObjectsOfType(type);
+		// The n-th as a person sees them: in the order of the hierarchy (a row taken back from a pool sits where it is drawn now).
+		UnityEngine.Object target = path.IndexOf('[') > 0 && path.IndexOf('[') < dot ? live.OrderBy(HierarchyOrder, StringComparer.Ordinal).ElementAtOrDefault(nth) : live.FirstOrDefault();
 		if (target == null) { Console.WriteLine("  nothing open of " + path.Substring(0, dot)); return; }
 
 		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -300,6 +320,10 @@ public static class Program
 		foreach (Player player in game.playerManager.players)
 		{
 			Console.WriteLine("player " + player.name + ": buildings " + player.buildings.Count + ", units " + player.units.Count);
+			if (player == Player.me) Console.WriteLine("  " + string.Join(", ", player.buildings.Select(b => b.typeId + " " + b.state + " at " + b.occupierData.mainBaseLayer?.coord
+				+ " flag " + b.flag?.layer?.coord)) + "; input " + InputManager.instance?.currentInputState?.inputMode + ", shown: " + GameUI.instance?.lastErrorMessage
+				+ (InputManager.instance?.currentInputState is InputBuildState build ? " (" + typeof(InputBuildState)
+				.GetField("validityResult", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(build) + ")" : ""));
 			var stock = player.itemQuantityDict?.Where(kv => kv.Value > 0).Select(kv => kv.Key + " " + kv.Value);
 			if (stock != null) Console.WriteLine("  stock: " + string.Join(", ", stock));
 		}

@@ -40,7 +40,7 @@ namespace UnityEngine
 			if (type == typeof(GameObject) || type == typeof(Object)) { GameObject prefab = GameObject.CreateAsset(name); prefab.m_IsBlank = true; return prefab; }
 			if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
 			{
-				GameObject go = GameObject.CreateAsset(name);
+				GameObject go = GameObject.CreateAsset(name); go.m_IsBlank = true;
 				if (type == typeof(Transform)) return go.transform;
 				Component c = go.AddComponent(type);
 				BlankObjects.FillPrefab(c);
