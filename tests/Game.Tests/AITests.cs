@@ -13,33 +13,6 @@ using Xunit;
 [Collection("Game")]
 public class AITests
 {
-	static AITests()
-	{
-		Application.logMessageReceived += (message, stackTrace, type) =>
-		{
-			if (type == LogType.Exception) exceptions.Add(message + "\n" + stackTrace);
-		};
-	}
-
-	static readonly List<string> exceptions = new List<string>();
-
-	/// <summary>The exceptions raised in the game's logic (UI panels that only draw may fail without a scene).</summary>
-	static IEnumerable<string> LogicExceptions => exceptions.Where(e => !e.Contains("UI.OnEnable") && !e.Contains("UI.OnDisable"));
-
-	static void ToMainMenu()
-	{
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
-		Program.RunUntilIdle(Harness.MaxFrames);
-		Assert.NotNull(Harness.Open<MainMenuWindow>());
-	}
-
 	/// <summary>
 	/// Makes (once per run) a two-player map in the editor, the second player added being an AI player, with an unmet
 	/// storage condition so the game keeps running, and saves it to My Scenarios.
@@ -48,7 +21,7 @@ public class AITests
 	{
 		Harness.Boot();
 		if (File.Exists(Path.Combine(Harness.DataPath, "Scenarios", MapName + ".colonistsmap"))) return;
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario",
 			"MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddPlayer", "MapEditorPlayersPanelUI.ClickAddPlayer");
 		List<ScenarioPlayer> scenarioPlayers = Game.instance.editorCurrentScenarioGame.scenarioData.players;
@@ -62,28 +35,20 @@ public class AITests
 		Harness.Click("MapEditorUI.OnToggleVictoryConditionsPanel(true)", "MapEditorVictoryConditionsPanelUI.ClickAddCondition",
 			"SelectVictoryConditionTypeRowUI[5].Click",
 			"MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=" + MapName, "SaveScenarioWindow.ClickSave");
-		ToMainMenu();
+		Harness.ToMainMenu();
 	}
 
 	internal const string MapName = "aiopponent";
-
-	static void WaitForLanding()
-	{
-		Program.RunUntilIdle(Harness.MaxFrames);
-		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
-		for (int i = 0; i < 30 && Game.instance.gameTick <= 0; i++) Harness.Frames(100);
-		Assert.True(Game.instance.gameTick > 0);
-	}
 
 	[Fact]
 	public void AIOpponentPlacesItsFirstBuildingsThroughItsJobs()
 	{
 		EnsureMapWithAnAIPlayer();
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickMyScenarios");
 		Object.FindObjectsOfType<PlayScenarioGameRowUI>().First(r => r.scenarioGameFile.filename.StartsWith(MapName + ".")).Click();
-		WaitForLanding();
-		exceptions.Clear();
+		Harness.WaitForTicks();
+		Harness.Exceptions.Clear();
 
 		Game game = Game.instance;
 		Assert.Equal(2, game.playerManager.players.Count);
@@ -114,20 +79,20 @@ public class AITests
 		Assert.DoesNotContain(game.processedUserCommands, c => c.playerId == Player.me.gameId && c is CreateBuildingUserCommand);
 		// Their builders come to the sites and go idle there.
 		Harness.Frames(1500);
-		Assert.Empty(LogicExceptions);
-		ToMainMenu();
+		Assert.Empty(Harness.LogicExceptions);
+		Harness.ToMainMenu();
 	}
 
 	[Fact]
 	public void SandboxOnAnAIMapCreatesItsAIAtTheChosenLevel()
 	{
 		EnsureMapWithAnAIPlayer();
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
 		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(MapName + ".")).Click();
 		Program.RunUntilIdle(Harness.MaxFrames);
 		Harness.Click("PlaySandboxWindow.ClickAIHard(true)", "PlaySandboxWindow.ClickPlay");
-		WaitForLanding();
+		Harness.WaitForTicks();
 
 		Game game = Game.instance;
 		Assert.True(game.isSandbox);
@@ -135,6 +100,6 @@ public class AITests
 		Player ai = game.playerManager.players.Single(p => p != Player.me);
 		Assert.NotNull(ai.ai2);
 		Assert.Equal(ScenarioDifficulty.HARD, ai.ai2.scenarioDifficulty);
-		ToMainMenu();
+		Harness.ToMainMenu();
 	}
 }

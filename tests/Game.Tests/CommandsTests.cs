@@ -11,79 +11,19 @@ using Xunit;
 [Collection("Game")]
 public class CommandsTests
 {
-	static void ToMainMenu()
-	{
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
-		Program.RunUntilIdle(Harness.MaxFrames);
-	}
-
-	/// <summary>A running generated game whose colony ship has landed (the headquarters active).</summary>
-	static Game RunningGame()
-	{
-		if (Game.instance == null || CoreManager.instance.mode != CoreManager.Mode.GAMEPLAY || Player.me?.headquarters?.state != Building.State.ACTIVE)
-		{
-			ToMainMenu();
-			Harness.Click("MainMenuWindow.ClickRandomGame", "PlayRandomGameWindow.DoPlay");
-			Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
-			Harness.Frames(800);
-		}
-		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
-		return Game.instance;
-	}
-
-	/// <summary>The first spot near the headquarters where the game's own check lets the player build, as the build
-	/// state finds it while the mouse moves.</summary>
-	static FloorTileLayer FindValidSpot(Game game, BuildingID id, out int rotation)
-	{
-		FloorIntVector2 c = Player.me.headquarters.occupierData.mainBaseLayer.coord;
-		ValidityResult vr = new ValidityResult();
-		for (int r = 3; r < 14; r++)
-			for (int dx = -r; dx <= r; dx++)
-				for (int dy = -r; dy <= r; dy++)
-				{
-					FloorTileLayer layer = game.floorData.GetLandLayer(new FloorIntVector2(c.x + dx, c.y + dy));
-					if (layer == null) continue;
-					for (rotation = 0; rotation < 4; rotation++)
-					{
-						vr.Reset();
-						if (game.IsValidBuildingPosition(Player.me, layer, id, Age.LEVEL_1, FloorIntVector2.CreateFromRotationInt(rotation), false, 0,
-							TerritoryOwnershipRequirementType.PlayerOwned, false, ref vr)) return layer;
-					}
-				}
-		rotation = 0;
-		return null;
-	}
-
 	/// <summary>Places a building as InputBuildState.DeployBuilding does, then draws a path from its entrance to the
 	/// headquarters' flag as InputPathState does.</summary>
 	static Building BuildJoinedToHeadquarters(Game game, BuildingID id)
 	{
-		FloorTileLayer spot = FindValidSpot(game, id, out int rotation);
-		Assert.NotNull(spot);
-		var cmd = new CreateBuildingUserCommand(id, Age.LEVEL_1, rotation, false, 0, spot);
-		game.RecordUserCommand(cmd, Player.me);
-		Building building = cmd.createdBuilding;
-		Assert.NotNull(building);
-
-		FloorTileLayer hqFlag = Player.me.headquarters.flag.layer;
-		ValidityResult vr = new ValidityResult();
-		game.StartLandRouteDraw(Player.me.GetCurrentPathTypeId(), spot);
-		game.UpdatePathEnd(Player.me, hqFlag, null);
-		Assert.True(game.TryCompletePathDraw(Player.me.GetCurrentPathTypeId(), Player.me, hqFlag, ref vr), vr.type.ToString());
+		Building building = Harness.Build(game, id, out FloorTileLayer spot);
+		Harness.JoinToHeadquarters(game, spot);
 		return building;
 	}
 
 	[Fact]
 	public void BuildingIsPlacedJoinedAndDeconstructed()
 	{
-		Game game = RunningGame();
+		Game game = Harness.RandomGame(playOn: true);
 		Player me = Player.me;
 		int count = me.buildings.Count;
 
@@ -101,7 +41,7 @@ public class CommandsTests
 	[Fact]
 	public void AnInvalidSpotIsRefusedWithItsReasonAndNothingIsPlaced()
 	{
-		Game game = RunningGame();
+		Game game = Harness.RandomGame(playOn: true);
 		Player me = Player.me;
 		FloorTileLayer onHeadquarters = me.headquarters.occupierData.mainBaseLayer;
 		ValidityResult vr = new ValidityResult();
@@ -120,7 +60,7 @@ public class CommandsTests
 	[Fact]
 	public void BuildersWalkToANewBuildingAndCarriersBringItsLogs()
 	{
-		Game game = RunningGame();
+		Game game = Harness.RandomGame(playOn: true);
 		Building building = BuildJoinedToHeadquarters(game, BuildingID.Workshop);
 		RunningCost logs = building.constructionData.runningCosts.Single(rc => rc.cost.itemTypeId == ItemID.LOGS);
 		CoreManager.instance.SetGameSpeed(3);
@@ -134,7 +74,7 @@ public class CommandsTests
 	[Fact]
 	public void ResearchNeedsAnActiveWorkshop()
 	{
-		Game game = RunningGame();
+		Game game = Harness.RandomGame(playOn: true);
 		Building workshop = BuildJoinedToHeadquarters(game, BuildingID.Workshop);
 		Assert.NotNull(workshop.techResearchData);
 		TechID tech = Techs.techs.First(t => t.researchBuildingAges.Any(a => a.buildingTypeId == BuildingID.Workshop)).typeId;
@@ -148,7 +88,7 @@ public class CommandsTests
 	[Fact]
 	public void ACommandQueuedForALaterTickRunsAtThatTick()
 	{
-		Game game = RunningGame();
+		Game game = Harness.RandomGame(playOn: true);
 		CoreManager.instance.SetGameSpeed(1);
 		FloorIntVector2 c = Player.me.headquarters.occupierData.mainBaseLayer.coord;
 		ValidityResult vr = new ValidityResult();
@@ -167,18 +107,6 @@ public class CommandsTests
 	// ---- Building in a free-construction sandbox with every tech: roads, bridges, tunnels, sculpting, upgrades,
 	// deconstruction, and the logistics rules and priorities.
 
-	static Game Sandbox()
-	{
-		ToMainMenu();
-		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterRandom(true)",
-			"RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)",
-			"PlaySandboxWindow.ClickFogOfWarOff(true)", "PlaySandboxWindow.ClickPlay");
-		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
-		Harness.Frames(800);
-		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
-		return Game.instance;
-	}
-
 	/// <summary>Owned land layers around the headquarters, nearest rings first.</summary>
 	static IEnumerable<FloorTileLayer> OwnedLayersNearHeadquarters(Game game, int maxRadius)
 	{
@@ -193,24 +121,19 @@ public class CommandsTests
 				}
 	}
 
-	/// <summary>Places a building as InputBuildState.DeployBuilding does in a free-construction sandbox, where it
-	/// completes on the next tick.</summary>
+	/// <summary>Places a building in the free-construction sandbox, where it completes on the next tick.</summary>
 	static Building BuildFree(Game game, BuildingID id)
 	{
-		FloorTileLayer spot = FindValidSpot(game, id, out int rotation);
-		Assert.True(spot != null, id.ToString());
-		var cmd = new CreateBuildingUserCommand(id, Age.LEVEL_1, rotation, false, 0, spot, TerritoryOwnershipRequirementType.PlayerOwned, Building.State.UNDER_FREE_CONSTRUCTION);
-		game.RecordUserCommand(cmd, Player.me);
-		Assert.NotNull(cmd.createdBuilding);
+		Building building = Harness.Build(game, id, out _);
 		Harness.Frames(3);
-		Assert.Equal(Building.State.ACTIVE, cmd.createdBuilding.state);
-		return cmd.createdBuilding;
+		Assert.Equal(Building.State.ACTIVE, building.state);
+		return building;
 	}
 
 	[Fact]
 	public void ARoadABridgeAndATunnelAreLaidWhereTheGameAllowsThem()
 	{
-		Game game = Sandbox();
+		Game game = Harness.FreeSandbox();
 		Player me = Player.me;
 
 		// Road: a road post placed as InputFlagState places it, then a road drawn from it as InputRoadState draws one,
@@ -277,13 +200,12 @@ public class CommandsTests
 		// holds no hill the 20 units a tunnel needs).
 		var coords = new List<FloorIntVector2>();
 		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, hqFlag, 0, ref coords, out _, out _));
-		ToMainMenu();
 	}
 
 	[Fact]
 	public void GroundIsSculptedASideMatchedAndResetAsTheSculptToolsDo()
 	{
-		Game game = Sandbox();
+		Game game = Harness.FreeSandbox();
 		Player me = Player.me;
 		FloorTileLayer hqLayer = me.headquarters.occupierData.mainBaseLayer;
 		Assert.False(game.IsValidSideSculpt(me, hqLayer, 0));
@@ -304,13 +226,12 @@ public class CommandsTests
 		// Back to the original heights as InputSculptResetState does.
 		game.RecordUserCommand(new DoSculptResetUserCommand(layer), me);
 		Assert.Equal(before, layer.upperHeightData.ToArray());
-		ToMainMenu();
 	}
 
 	[Fact]
 	public void AnUpgradeStartsAndIsCancelledADeconstructionStartsAndADestructionRemoves()
 	{
-		Game game = Sandbox();
+		Game game = Harness.FreeSandbox();
 		Player me = Player.me;
 		Building hut = BuildFree(game, BuildingID.Lumberjack_Hut);
 		Assert.True(hut.CanUpgrade());
@@ -329,13 +250,12 @@ public class CommandsTests
 		game.RecordUserCommand(new DestroyBuildingUserCommand(other), me);
 		Harness.Frames(3);
 		Assert.DoesNotContain(other, me.buildings);
-		ToMainMenu();
 	}
 
 	[Fact]
 	public void StorageRulesExportRulesAndPrioritiesTakeEffect()
 	{
-		Game game = Sandbox();
+		Game game = Harness.FreeSandbox();
 		Player me = Player.me;
 		Building store = BuildFree(game, BuildingID.Storehouse);
 		Building other = BuildFree(game, BuildingID.Storehouse);
@@ -358,6 +278,5 @@ public class CommandsTests
 		// Transport priority: logs moved to the top.
 		game.RecordUserCommand(new ChangeItemTransportPriorityUserCommand { itemId = ItemID.LOGS, newIndex = 0 }, me);
 		Assert.Contains(game.processedUserCommands, c => c is ChangeItemTransportPriorityUserCommand);
-		ToMainMenu();
 	}
 }

@@ -10,23 +10,9 @@ using Xunit;
 [Collection("Game")]
 public class EditorTests
 {
-	static void ToMainMenu()
-	{
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
-		Program.RunUntilIdle(Harness.MaxFrames);
-		Assert.NotNull(Harness.Open<MainMenuWindow>());
-	}
-
 	static ScenarioGame NewMapWithTeam()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario");
 		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
 		Harness.Click("MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddTeam");
@@ -50,7 +36,7 @@ public class EditorTests
 			|| e.type == ScenarioGameVerificationError.Type.Invalid_Starting_Player_Position);
 		Assert.True(File.Exists(Path.Combine(Harness.DataPath, "Scenarios", "editortest.colonistsmap")));
 
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickExistingScenarios", "ScenarioManagerRowUI.Select(true)",
 			"ScenarioManagerPanel.ClickEdit");
 		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
@@ -59,7 +45,7 @@ public class EditorTests
 		Assert.Equal(start, loaded.scenarioData.teams.Single().players.Single().GetStartMarker().occupierData.mainBaseLayer.coord);
 		Assert.Single(loaded.scenarioData.victoryConditionGroups.Single().victoryConditionInfos);
 		Assert.Equal(160, Game.instance.floorData.width);
-		ToMainMenu();
+		Harness.ToMainMenu();
 	}
 
 	[Fact]
@@ -70,6 +56,6 @@ public class EditorTests
 		Assert.Contains(map.tempVerificationErrors, e => e.type == ScenarioGameVerificationError.Type.Unset_Starting_Player_Position);
 		Assert.NotNull(Harness.Open<AlertWindow>());
 		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
-		ToMainMenu();
+		Harness.ToMainMenu();
 	}
 }

@@ -16,32 +16,6 @@ using Xunit;
 [Collection("Game")]
 public class MenusTests
 {
-	static MenusTests()
-	{
-		Application.logMessageReceived += (message, stackTrace, type) =>
-		{
-			if (type == LogType.Exception) exceptions.Add(message);
-		};
-	}
-
-	static readonly List<string> exceptions = new List<string>();
-
-	/// <summary>Brings the game to the main menu: past the early access window of a first run, out of a game.</summary>
-	static void ToMainMenu()
-	{
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
-		Program.RunUntilIdle(Harness.MaxFrames);
-		Assert.NotNull(Harness.Open<MainMenuWindow>());
-		exceptions.Clear();
-	}
-
 	/// <summary>What the next start does with the profile: the engine keeps PlayerPrefs, the game loads the profile again.</summary>
 	static void ReloadProfile()
 	{
@@ -81,7 +55,7 @@ public class MenusTests
 	[Fact]
 	public void BootsToTheMainMenuAndASecondStartReadsTheProfileBack()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Assert.Equal(CoreManager.Mode.MAIN_MENU, CoreManager.instance.mode);
 		Assert.True(File.Exists(Path.Combine(Harness.DataPath, "PlayerData", "player_data.dat")));
 		ProjectRomeUser.me.ChangeZoomSensitivityFactor(0.75f);
@@ -96,7 +70,7 @@ public class MenusTests
 	[Fact]
 	public void AnAchievementIsKeptInTheProfileAndSteamAndAScoreReachesTheGameServer()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		ProjectRomeUser.me.RegisterAchievement(AchievementID.CARRYBOT_WAVE);
 		string stats = File.ReadAllText(Path.Combine(Harness.DataPath, "Steam", "userstats.json"));
 		Assert.Contains(nameof(AchievementID.CARRYBOT_WAVE), stats);
@@ -114,13 +88,13 @@ public class MenusTests
 		ResourceSingleton<HighScoreManager>.Instance.FetchScores(ScenarioID.SCENARIO_A, r => fetched = r).Send();
 		FramesUntil(() => fetched != null);
 		Assert.True(fetched.isSuccess, fetched.message);
-		Assert.Empty(exceptions);
+		Assert.Empty(Harness.Exceptions);
 	}
 
 	[Fact]
 	public void SettingsChangedThroughTheirWindowsPersistAcrossARestart()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickOptions",
 			"OptionsWindow.ClickVisualSettings", "VisualSettingsWindow.ClickFullScreen", "FullScreenModeRowUI.Click",
 			"VisualSettingsWindow.ClickCursorConstrained", "VisualSettingsWindow.ClickApply", "ResolutionVerifyWindow.ClickKeep",
@@ -149,7 +123,7 @@ public class MenusTests
 		HotKeyID rebound = binding.hotKeyId;
 		Harness.Click("KeyBindingsWindow.ClickConfirm", "OptionsWindow.ClickClose");
 		Assert.NotNull(Harness.Open<MainMenuWindow>());
-		Assert.Empty(exceptions);
+		Assert.Empty(Harness.Exceptions);
 
 		ReloadProfile();
 		Assert.Equal(FullScreenMode.ExclusiveFullScreen, Screen.fullScreenMode);
@@ -172,13 +146,13 @@ public class MenusTests
 	[Fact]
 	public void ABugReportFromTheGameMenuIsZippedUploadedToTheGameServerAndListedBack()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickOptions", "OptionsWindow.ClickFeedback", "FeedbackWindow.ClickDoCommunity", "FeedbackWindow.ClickDoBack",
 			"OptionsWindow.ClickClose", "MainMenuWindow.ClickBugReportsGame", "BugReportsWindow.ClickClose");
 
-		// A game to report from (the new-game path is another job's: only what follows is checked for exceptions).
+		// A game to report from (the new-game path is another job's: only what follows is checked for Harness.Exceptions).
 		Harness.Click("MainMenuWindow.ClickRandomGame", "RandomGamePanelUI.ClickConfirm");
-		exceptions.Clear();
+		Harness.Exceptions.Clear();
 		Harness.Click("UIManager.OpenMenuWindow", "GameMenuWindow.ClickReportBug");
 		Assert.NotNull(Harness.Open<BugCaughtWindow>());
 		string zip = new DirectoryInfo(BugReportManager.GetUserBugReportDirectory()).GetFiles("GAME_*.zip").OrderBy(f => f.LastWriteTimeUtc).Last().FullName;
@@ -197,14 +171,14 @@ public class MenusTests
 			FramesUntil(() => BugReportManager.bugReportResults != null);
 			return BugReportManager.bugReportResults.results.Any(r => r.filename == name + ".zip");
 		});
-		Assert.Empty(exceptions);
+		Assert.Empty(Harness.Exceptions);
 		Assert.NotNull(Harness.Open<MainMenuWindow>());
 	}
 
 	[Fact]
 	public void DevToolsCannotBeToggledInTheReleaseBuild()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Assert.Equal(ProjectRomeSettings.BuildType.Release, ResourceSingleton<ProjectRomeSettings>.Instance.buildType);
 		bool toggled = false;
 		Action<bool> listener = isOn => toggled = true;
@@ -222,7 +196,7 @@ public class MenusTests
 	[Fact]
 	public void TheOtherMainMenuWindowsOpenAndClose()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickCredits", "CreditsWindow.ClickRich", "CreditsWindow.ClickClose",
 			"MainMenuWindow.ClickDLC1Locked", "DLC1Window.ClickClose",
 			"MainMenuWindow.ClickPatchNotes", "MainMenuWindow.ClickDiscord", "MainMenuWindow.ClickSoundtrack");
@@ -231,6 +205,6 @@ public class MenusTests
 		// The DLC stays not owned: only the locked button shows.
 		Assert.False(ProjectRomeUser.me.HasDLC1());
 		Assert.False(ProjectRomeUser.me.HasOST());
-		Assert.Empty(exceptions);
+		Assert.Empty(Harness.Exceptions);
 	}
 }

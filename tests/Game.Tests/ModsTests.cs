@@ -15,31 +15,6 @@ using Xunit;
 [Collection("Game")]
 public class ModsTests
 {
-	static ModsTests()
-	{
-		Application.logMessageReceived += (message, stackTrace, type) =>
-		{
-			if (type == LogType.Error || type == LogType.Exception) errors.Add(message);
-		};
-	}
-
-	static readonly List<string> errors = new List<string>();
-
-	static void ToMainMenu()
-	{
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
-		Program.RunUntilIdle(Harness.MaxFrames);
-		Assert.NotNull(Harness.Open<MainMenuWindow>());
-		errors.Clear();
-	}
-
 	/// <summary>A mod folder written by hand: meta.json and one building taken from the base codex export, changed.</summary>
 	static string WriteLumberjackMod(string root, string id, float time, int logs)
 	{
@@ -88,7 +63,7 @@ public class ModsTests
 	[Fact]
 	public void LocalModChangesTheCodexOfANewGame()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		string dir = WriteLumberjackMod(ResourceSingleton<ModManager>.Instance.GetLocalModDirectory(), "test_cheap_lumberjack", 7f, 1);
 		try
 		{
@@ -112,14 +87,14 @@ public class ModsTests
 		{
 			ClearChosenMods();
 			Directory.Delete(dir, true);
-			ToMainMenu();
+			Harness.ToMainMenu();
 		}
 	}
 
 	[Fact]
 	public void BrokenModJsonIsReportedAndTheGameStillStarts()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		string dir = Path.Combine(ResourceSingleton<ModManager>.Instance.GetLocalModDirectory(), "test_broken_mod");
 		Directory.CreateDirectory(dir);
 		File.WriteAllText(Path.Combine(dir, "meta.json"), "{\"title\":\"Broken\",\"version\":\"1.0\",\"versionBundle\":1}");
@@ -129,7 +104,7 @@ public class ModsTests
 			ChooseMods("test_broken_mod");
 			Harness.Click("RandomGamePanelUI.ClickConfirm");
 
-			Assert.Contains(errors, e => e.StartsWith("#MOD# ***** Processing failed") && e.Contains("JsonSerializationException"));
+			Assert.Contains(Harness.Errors, e => e.StartsWith("#MOD# ***** Processing failed") && e.Contains("JsonSerializationException"));
 			Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
 			Assert.Equal(5f, LumberjackConstruction(Game.instance.codex).time);
 		}
@@ -137,7 +112,7 @@ public class ModsTests
 		{
 			ClearChosenMods();
 			Directory.Delete(dir, true);
-			ToMainMenu();
+			Harness.ToMainMenu();
 		}
 	}
 
@@ -149,7 +124,7 @@ public class ModsTests
 	[Fact]
 	public void ExportedBaseCodexReadsBackAsAModUnchanged()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickModManager", "ModsMenuWindow.ClickMyMods", "ModBrowserWindow.ClickExportBaseCodex");
 		Assert.NotNull(Harness.Open<AlertWindow>());
 		string export = Path.Combine(Application.persistentDataPath, "CodexExport");
@@ -162,9 +137,9 @@ public class ModsTests
 			ModEntry mod = ResourceSingleton<ModManager>.Instance.GetLocalMod("test_export");
 			Codex modded = new Codex();
 			modded.Init();
-			errors.Clear();
+			Harness.Errors.Clear();
 			mod.ProcessContent(modded);
-			Assert.Empty(errors);
+			Assert.Empty(Harness.Errors);
 			modded.ExportDefaultToJson();
 
 			foreach (string file in Directory.GetFiles(dir).Where(f => f.EndsWith(".json") && !f.EndsWith("meta.json") && !f.EndsWith("player.json")))
@@ -174,14 +149,14 @@ public class ModsTests
 		{
 			Directory.Delete(dir, true);
 			ResourceSingleton<ModManager>.Instance.RefreshMods();
-			ToMainMenu();
+			Harness.ToMainMenu();
 		}
 	}
 
 	[Fact]
 	public void PublishedModIsBrowsedSubscribedAndPlayed()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		ModManager modManager = ResourceSingleton<ModManager>.Instance;
 		string dir = WriteLumberjackMod(modManager.GetLocalModDirectory(), "test_workshop_mod", 9f, 2);
 		ulong id = 0;
@@ -221,7 +196,7 @@ public class ModsTests
 			Harness.Frames(3);
 			Directory.Delete(dir, true);
 			modManager.RefreshMods();
-			ToMainMenu();
+			Harness.ToMainMenu();
 		}
 	}
 }

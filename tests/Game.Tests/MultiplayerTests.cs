@@ -88,13 +88,7 @@ public class MultiplayerTests
 	public void JoiningARoomThatDoesNotExistIsRefused()
 	{
 		Environment.SetEnvironmentVariable("PHOTON_LOCAL_PORT", FreePort().ToString());
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
+		Harness.ToMainMenu();
 		WindowManager.instance.OpenWindow<MultiplayerMenuWindow>();
 		Harness.Click("MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.joinNameIpt=nosuch7", "PlayMultiplayerWindow.ClickJoinGame");
 		Program.WaitFor("AlertWindow");

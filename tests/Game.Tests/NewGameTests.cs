@@ -11,81 +11,37 @@ using Xunit;
 [Collection("Game")]
 public class NewGameTests
 {
-	static NewGameTests()
-	{
-		Application.logMessageReceived += (message, stackTrace, type) =>
-		{
-			if (type == LogType.Exception) exceptions.Add(message + "\n" + stackTrace);
-		};
-	}
-
-	static readonly List<string> exceptions = new List<string>();
-
-	/// <summary>The exceptions raised in the game's logic (UI panels that only draw may fail without a scene).</summary>
-	static IEnumerable<string> LogicExceptions => exceptions.Where(e => !e.Contains("UI.OnEnable") && !e.Contains("UI.OnDisable"));
-
-	/// <summary>Brings the game to the main menu: past the early access window of a first run, out of a game.</summary>
-	static void ToMainMenu()
-	{
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
-		Program.RunUntilIdle(Harness.MaxFrames);
-		Assert.NotNull(Harness.Open<MainMenuWindow>());
-		exceptions.Clear();
-	}
-
-	/// <summary>A random game from the main menu, played through the colony ship's landing (about 11 s) into play.</summary>
-	static void StartRandomGame()
-	{
-		ToMainMenu();
-		Harness.Click("MainMenuWindow.ClickRandomGame", "PlayRandomGameWindow.DoPlay");
-		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
-		Harness.Frames(800);
-	}
-
 	[Fact]
 	public void RandomGameLandsTheColonyShipAndPlays()
 	{
-		StartRandomGame();
+		Harness.RandomGame();
 
 		Game game = Game.instance;
 		Assert.True(game.gameTick > 0);
 		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
+		// The start camera is taken when the intro hands over to play, a little after the landing.
+		for (int i = 0; i < 20 && game.environmentVariables.gameStartCamPosition == Vector3.zero; i++) Harness.Frames(50);
 		Assert.NotEqual(Vector3.zero, game.environmentVariables.gameStartCamPosition);
 		Assert.NotEmpty(Player.me.units);
-		Assert.Empty(LogicExceptions);
-		ToMainMenu();
+		Assert.Empty(Harness.LogicExceptions);
 	}
 
 	[Fact]
 	public void SandboxOnAGeneratedMapStartsWithItsOptions()
 	{
-		ToMainMenu();
-		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterRandom(true)",
-			"RandomGamePanelUI.ClickConfirm", "PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickPlay");
-		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
-		Harness.Frames(800);
-
-		Game game = Game.instance;
+		Game game = Harness.FreeSandbox();
 		Assert.True(game.isSandbox);
 		Assert.NotNull(game.mapGenerationSettings);
 		Assert.Equal(GameSettingFreeConstruction.ON, game.sandboxGameSettings.freeConstructionSetting);
 		Assert.True(game.gameTick > 0);
 		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
-		Assert.Empty(LogicExceptions);
-		ToMainMenu();
+		Assert.Empty(Harness.LogicExceptions);
 	}
 
 	[Fact]
 	public void SpeedButtonsPauseAndStepDriveTheTicks()
 	{
-		StartRandomGame();
+		Harness.RandomGame(playOn: true);
 		GameSpeedWidgetUI widget = Object.FindObjectOfType<GameSpeedWidgetUI>();
 
 		Harness.Click("GameSpeedWidgetUI.ClickIncSpeed");
@@ -114,14 +70,13 @@ public class NewGameTests
 
 		CoreManager.instance.TogglePauseGame();
 		Assert.Equal(1, CoreManager.instance.GetGameSpeed());
-		Assert.Empty(LogicExceptions);
-		ToMainMenu();
+		Assert.Empty(Harness.LogicExceptions);
 	}
 
 	[Fact]
 	public void ColonyNameColourAndEntityNameChangeThroughCommands()
 	{
-		StartRandomGame();
+		Harness.RandomGame(playOn: true);
 		Player me = Player.me;
 
 		Program.Click("ColonyNameUI.OnEndEdit(New Haven)");
@@ -140,7 +95,6 @@ public class NewGameTests
 		Game.instance.RecordUserCommand(new ChangeEntityNameUserCommand(me.headquarters, "Home Base"), me);
 		Harness.Frames(2);
 		Assert.Equal("Home Base", me.headquarters.GetName());
-		Assert.Empty(LogicExceptions);
-		ToMainMenu();
+		Assert.Empty(Harness.LogicExceptions);
 	}
 }

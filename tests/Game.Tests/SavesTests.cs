@@ -14,21 +14,6 @@ using Xunit;
 [Collection("Game")]
 public class SavesTests
 {
-	static SavesTests()
-	{
-		Application.logMessageReceived += (message, stackTrace, type) =>
-		{
-			if (type == LogType.Exception) exceptions.Add(message + " " + stackTrace);
-			if (type == LogType.Error) errors.Add(message);
-		};
-	}
-
-	static readonly List<string> exceptions = new List<string>();
-	static readonly List<string> errors = new List<string>();
-
-	/// <summary>The exceptions raised in the game's logic (UI panels that only draw may fail without a scene).</summary>
-	static IEnumerable<string> LogicExceptions => exceptions.Where(e => !e.Contains("UI.OnEnable") && !e.Contains("UI.OnDisable"));
-
 	/// <summary>What a player sees of a game: its tick, players, buildings, stock and the game's own hash.</summary>
 	static string State()
 	{
@@ -42,31 +27,12 @@ public class SavesTests
 		return string.Join("\n", state);
 	}
 
-	static void ToMainMenu()
-	{
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		while (Harness.Open<AlertWindow>() != null) Harness.Click("AlertWindow.ClickOK");
-		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
-		Program.RunUntilIdle(Harness.MaxFrames);
-		Assert.NotNull(Harness.Open<MainMenuWindow>());
-		exceptions.Clear();
-		errors.Clear();
-	}
-
 	/// <summary>A random game from the main menu, played through the colony ship's landing into play, then paused.</summary>
 	static void StartRandomGameAndPause(int frames)
 	{
-		ToMainMenu();
-		Harness.Click("MainMenuWindow.ClickRandomGame", "PlayRandomGameWindow.DoPlay");
-		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
-		Harness.Frames(800 + frames);
-		Assert.True(Game.instance.gameTick > 0, "tick " + Game.instance.gameTick + ": " + string.Join(" | ", LogicExceptions.Distinct().Take(3)));
+		Harness.RandomGame();
+		Harness.Frames(frames);
+		Assert.True(Game.instance.gameTick > 0, "tick " + Game.instance.gameTick + ": " + string.Join(" | ", Harness.LogicExceptions.Distinct().Take(3)));
 		Harness.Click("CoreManager.TogglePauseGame");
 	}
 
@@ -104,7 +70,7 @@ public class SavesTests
 	/// <summary>Runs the replay until it has used up its recorded commands (it then pauses with an alert).</summary>
 	static void RunReplay()
 	{
-		Assert.True(Game.instance != null, Program.Screen() + " " + string.Join("\n", exceptions.Distinct().Take(3)));
+		Assert.True(Game.instance != null, Program.Screen() + " " + string.Join("\n", Harness.Exceptions.Distinct().Take(3)));
 		for (int f = 0; f < Harness.MaxFrames && Game.instance.playbackMode == Game.PlaybackMode.REPLAY; f++) EngineLoop.Frame();
 		Assert.Equal(Game.PlaybackMode.DEFAULT, Game.instance.playbackMode);
 		Assert.True(CoreManager.instance.IsPaused());
@@ -131,13 +97,13 @@ public class SavesTests
 		Harness.Click("CoreManager.TogglePauseGame");
 		Harness.Frames(120);
 		Assert.True(Game.instance.gameTick > tick);
-		Assert.True(!LogicExceptions.Any(), string.Join("\n", LogicExceptions.Distinct().Take(3)));
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
 
 		// Continue on the main menu loads the most recent save: this one.
 		QuitToMainMenu();
 		Harness.Click("MainMenuWindow.ClickContinueGame");
 		Assert.Equal(saved, State());
-		ToMainMenu();
+		Harness.ToMainMenu();
 	}
 
 	[Fact]
@@ -161,9 +127,9 @@ public class SavesTests
 		RunReplay();
 
 		Assert.Equal(saved, State());
-		Assert.DoesNotContain(errors, e => e.Contains("DESYNC"));
-		Assert.True(!LogicExceptions.Any(), string.Join("\n", LogicExceptions.Distinct().Take(3)));
-		ToMainMenu();
+		Assert.DoesNotContain(Harness.Errors, e => e.Contains("DESYNC"));
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Harness.ToMainMenu();
 	}
 
 	[Fact]
@@ -194,8 +160,8 @@ public class SavesTests
 		RunReplay();
 
 		Assert.Equal(saved, State());
-		Assert.True(!LogicExceptions.Any(), string.Join("\n", LogicExceptions.Distinct().Take(3)));
-		ToMainMenu();
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Harness.ToMainMenu();
 	}
 
 	/// <summary>Writes a save file as the game writes one (Deflate over a DataEncoder buffer) and lists it, as a start would.</summary>
@@ -212,7 +178,7 @@ public class SavesTests
 	[Fact]
 	public void DamagedSaveIsRefusedWithTheEncodersWrongTagError()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		// Its version and metadata read well (the load window lists it), but a string stands where the game belongs.
 		int bundleVersion = ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion;
 		string path = WriteSaveFile("saves damaged", buffer =>
@@ -226,7 +192,7 @@ public class SavesTests
 		Row<LoadGameWindow>(path).ClickLoad();
 		Program.RunUntilIdle(Harness.MaxFrames);
 
-		Assert.Contains(errors, e => e.Contains("Expected"));
+		Assert.Contains(Harness.Errors, e => e.Contains("Expected"));
 		Assert.Equal(CoreManager.Mode.MAIN_MENU, CoreManager.instance.mode);
 		Assert.Null(Game.instance);
 		Assert.NotNull(Harness.Open<AlertWindow>());
@@ -239,7 +205,7 @@ public class SavesTests
 	[Fact]
 	public void SaveFromANewerBuildIsRefused()
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		string path = WriteSaveFile("saves too new", buffer => DataEncoder.Encode(ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion + 1, buffer, 0));
 
 		Harness.Click("MainMenuWindow.ClickLoadGame");

@@ -10,38 +10,22 @@ using Xunit;
 [Collection("Game")]
 public class ScenarioTests
 {
-	static void ToMainMenu()
-	{
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
-		Program.RunUntilIdle(Harness.MaxFrames);
-	}
-
 	/// <summary>Makes a single-player map in the editor with the given victory setup, saves it and plays it from My Scenarios.</summary>
 	static void PlayNewMap(string name, params string[] victorySetup)
 	{
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario",
 			"MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddPlayer", "MapEditorPlayersPanelRowUI.ClickSetStartingLocation");
 		Program.PointAtTile("60,60");
 		Program.RunUntilIdle(Harness.MaxFrames);
 		Harness.Click(victorySetup);
 		Harness.Click("MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=" + name, "SaveScenarioWindow.ClickSave");
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickMyScenarios");
 		PlayScenarioGameRowUI rowUI = Object.FindObjectsOfType<PlayScenarioGameRowUI>().First(r => r.scenarioGameFile.filename.StartsWith(name + "."));
 		rowUI.Click();
-		Program.RunUntilIdle(Harness.MaxFrames);
-		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
 		// The headquarters' landing ends the intro and starts the game.
-		for (int i = 0; i < 30 && Game.instance.gameTick <= 0; i++) Harness.Frames(100);
-		Assert.True(Game.instance.gameTick > 0);
+		Harness.WaitForTicks();
 	}
 
 	[Fact]
@@ -62,7 +46,7 @@ public class ScenarioTests
 		EngineLoop.SetKey(KeyCode.Space, false);
 		Program.RunUntilIdle(Harness.MaxFrames);
 		Assert.NotNull(Harness.Open<GameCompleteWindow>());
-		ToMainMenu();
+		Harness.ToMainMenu();
 	}
 
 	[Fact]
@@ -78,6 +62,6 @@ public class ScenarioTests
 		Assert.False(me.gameCompleteData.HasFinished());
 		Assert.True(Game.instance.gameTick > tick);
 		Assert.Null(Harness.Open<GameCompleteWindow>());
-		ToMainMenu();
+		Harness.ToMainMenu();
 	}
 }

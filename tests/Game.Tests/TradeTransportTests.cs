@@ -12,87 +12,8 @@ using Xunit;
 [Collection("Game")]
 public class TradeTransportTests
 {
-	static void ToMainMenu()
-	{
-		Harness.Boot();
-		if (Harness.Open<EarlyAccessWindow>() != null) Harness.Click("EarlyAccessWindow.ClickOk");
-		if (CoreManager.instance.mode != CoreManager.Mode.MAIN_MENU)
-		{
-			CoreManager.instance.QuitGame();
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		if (Harness.Open<MainMenuWindow>() == null) WindowManager.instance.OpenWindow<MainMenuWindow>();
-		Program.RunUntilIdle(Harness.MaxFrames);
-		Assert.NotNull(Harness.Open<MainMenuWindow>());
-	}
-
-	/// <summary>A sandbox game on a generated map with free construction, and with every tech researched when asked,
-	/// played through the colony ship's landing.</summary>
-	static Game SandboxGame(bool allTechs)
-	{
-		ToMainMenu();
-		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterRandom(true)",
-			"RandomGamePanelUI.ClickConfirm", "PlaySandboxWindow.ClickFreeConstructionOn(true)",
-			allTechs ? "PlaySandboxWindow.ClickTechResearchAll(true)" : "PlaySandboxWindow.ClickTechResearchNone(true)", "PlaySandboxWindow.ClickPlay");
-		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
-		Harness.Frames(800);
-		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
-		return Game.instance;
-	}
-
-	/// <summary>A free-construction sandbox with every tech on the generated map of seed 1, whose headquarters stand on a
-	/// coast, with the market on and space ports unlimited.</summary>
-	static Game CoastalSandboxGame()
-	{
-		ToMainMenu();
-		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterRandom(true)",
-			"RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "PlaySandboxWindow.ClickFreeConstructionOn(true)",
-			"PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickMarketOn(true)", "PlaySandboxWindow.ClickUnlimitedSpacePortsOn(true)",
-			"PlaySandboxWindow.ClickPlay");
-		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
-		Harness.Frames(800);
-		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
-		return Game.instance;
-	}
-
-	/// <summary>The first spot near the headquarters where the game's own check lets the player build.</summary>
-	static FloorTileLayer FindValidSpot(Game game, BuildingID id, out int rotation, out ValidityResultType lastError)
-	{
-		FloorIntVector2 c = Player.me.headquarters.occupierData.mainBaseLayer.coord;
-		ValidityResult vr = new ValidityResult();
-		lastError = ValidityResultType.Success;
-		for (int r = 3; r < 32; r++)
-			for (int dx = -r; dx <= r; dx++)
-				for (int dy = -r; dy <= r; dy++)
-				{
-					if (System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dy)) != r) continue;
-					FloorTileLayer layer = game.floorData.GetLandLayer(new FloorIntVector2(c.x + dx, c.y + dy));
-					if (layer == null) continue;
-					for (rotation = 0; rotation < 4; rotation++)
-					{
-						vr.Reset();
-						if (game.IsValidBuildingPosition(Player.me, layer, id, Age.LEVEL_1, FloorIntVector2.CreateFromRotationInt(rotation), false, 0,
-							TerritoryOwnershipRequirementType.PlayerOwned, false, ref vr)) return layer;
-						lastError = vr.type;
-					}
-				}
-		rotation = 0;
-		return null;
-	}
-
 	/// <summary>Places a building as InputBuildState.DeployBuilding does in a free-construction sandbox.</summary>
-	static Building Build(Game game, BuildingID id) => Build(game, id, out _);
-
-	static Building Build(Game game, BuildingID id, out FloorTileLayer spot)
-	{
-		spot = FindValidSpot(game, id, out int rotation, out ValidityResultType error);
-		Assert.True(spot != null, id + ": " + error);
-		var cmd = new CreateBuildingUserCommand(id, Age.LEVEL_1, rotation, false, 0, spot, TerritoryOwnershipRequirementType.PlayerOwned,
-			game.isFreeConstruction ? Building.State.UNDER_FREE_CONSTRUCTION : Building.State.UNDER_CONSTRUCTION);
-		game.RecordUserCommand(cmd, Player.me);
-		Assert.NotNull(cmd.createdBuilding);
-		return cmd.createdBuilding;
-	}
+	static Building Build(Game game, BuildingID id) => Harness.Build(game, id, out _);
 
 	static void RunUntil(System.Func<bool> done, int frames)
 	{
@@ -126,7 +47,7 @@ public class TradeTransportTests
 	[Fact]
 	public void ABoatIsBuiltAtABoatYardGivenARouteAndAHarbourExpedition()
 	{
-		Game game = CoastalSandboxGame();
+		Game game = Harness.FreeSandbox();
 		Player me = Player.me;
 		Building harbour = Build(game, BuildingID.Harbour);
 		Building yard = Build(game, BuildingID.Boat_Yard);
@@ -159,13 +80,12 @@ public class TradeTransportTests
 		Assert.NotEmpty(harbour.portExpeditionData.colonyProvisionRunningCosts);
 		game.RecordUserCommand(new AssignHarbourExpeditionShipUserCommand(harbour, 0, boat), me);
 		Assert.Same(boat, harbour.portExpeditionData.targetBoat);
-		ToMainMenu();
 	}
 
 	[Fact]
 	public void AMarketContractIsEngagedAndUnengagedAtASpacePortAndAPurchaseOrderAdded()
 	{
-		Game game = CoastalSandboxGame();
+		Game game = Harness.FreeSandbox();
 		Player me = Player.me;
 		// The market offers no contract of its own (MarketData.CheckContracts spawns "0 - active" of them, as the first
 		// commit has it): one is rolled by MarketData for the colony's reputation, as an older save would hold it.
@@ -189,14 +109,13 @@ public class TradeTransportTests
 		Assert.Contains(port.tradeTerminalData.purchaseOrders, o => o.itemTypeId == ItemID.LOGS);
 
 		Harness.Frames(60);
-		ToMainMenu();
 	}
 
 	[Fact]
 	public void WarIsDeclaredOnTheAIAndAWatchtowerGivenItsHeadquartersAsTarget()
 	{
 		AITests.EnsureMapWithAnAIPlayer();
-		ToMainMenu();
+		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
 		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(AITests.MapName + ".")).Click();
 		Program.RunUntilIdle(Harness.MaxFrames);
@@ -225,13 +144,13 @@ public class TradeTransportTests
 
 		game.RecordUserCommand(new ChangePlayerRelationshipUserCommand(me, ai, PlayerRelationship.Status.PEACE), me);
 		Assert.Equal(PlayerRelationship.Status.PEACE, me.GetRelationship(ai).status);
-		ToMainMenu();
+		Harness.ToMainMenu();
 	}
 
 	[Fact]
 	public void ATrainIsBoughtAtAStationGivenAStopAndItsTrackExtended()
 	{
-		Game game = SandboxGame(true);
+		Game game = Harness.FreeSandbox();
 		Player me = Player.me;
 		Building station = Build(game, BuildingID.Small_Train_Station);
 		Harness.Frames(3);
@@ -273,23 +192,18 @@ public class TradeTransportTests
 		Assert.False(train.isModifyingVehicleStops);
 		Assert.True(train.isStuck);
 		Assert.Same(station, train.dockedStation);
-		ToMainMenu();
 	}
 
 	[Fact]
 	public void ResearchStartsAtAnActiveWorkshopProgressesAndIsCancelled()
 	{
-		Game game = SandboxGame(false);
+		Game game = Harness.Sandbox(Harness.Seed, "PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchNone(true)");
 		Player me = Player.me;
-		Building workshop = Build(game, BuildingID.Workshop, out FloorTileLayer spot);
+		Building workshop = Harness.Build(game, BuildingID.Workshop, out FloorTileLayer spot);
 		// Free construction completes the workshop on the next tick; it is then joined to the headquarters by a path.
 		Harness.Frames(3);
 		Assert.Equal(Building.State.ACTIVE, workshop.state);
-		FloorTileLayer hqFlag = me.headquarters.flag.layer;
-		ValidityResult vr = new ValidityResult();
-		game.StartLandRouteDraw(me.GetCurrentPathTypeId(), spot);
-		game.UpdatePathEnd(me, hqFlag, null);
-		Assert.True(game.TryCompletePathDraw(me.GetCurrentPathTypeId(), me, hqFlag, ref vr), vr.type.ToString());
+		Harness.JoinToHeadquarters(game, spot);
 
 		// A tech the workshop may research whose costs the colony's stock (no stone at the start) can supply.
 		TechInfo tech = Techs.techs.First(t => workshop.techResearchData.CanStartTechResearch(t.typeId)
@@ -310,6 +224,6 @@ public class TradeTransportTests
 		Assert.False(me.IsResearchingTech(tech.typeId));
 		Assert.Null(workshop.techResearchData.GetActiveResearchProject());
 		Assert.False(me.HasResearchedTech(tech.typeId));
-		ToMainMenu();
+		Harness.ToMainMenu();
 	}
 }
