@@ -53,21 +53,30 @@ public class FloorTileLayerAdjustment : ObjectCacheItem
 		{
 			return;
 		}
-		if (cornerIndex > -1)
-		{
-			targetLayer.SetCornerHeight(player, cornerIndex, height, isTemp, isBypassVerify, isDoNeighbours);
-		}
-		else if (height >= 0)
+		if (height >= 0 && cornerIndex == -1)
 		{
 			targetLayer.SetTileHeight(autoAdjustType, height, isTemp, isBypassVerify);
+			return;
 		}
-		else
+		// SetCornerHeight moves only the rendered corners; a lasting change is confirmed on the
+		// layer and on the neighbours that followed it.
+		List<FloorTileLayer> changedLayers = ReusableData.GetLayerList();
+		for (int i = 0; i < 4; i++)
 		{
-			for (int i = 0; i < 4; i++)
+			if (cornerIndex == -1 || cornerIndex == i)
 			{
-				targetLayer.SetCornerHeight(player, i, heightCorners[i], isTemp, isBypassVerify, isDoNeighbours);
+				targetLayer.SetCornerHeight(player, i, cornerIndex == -1 ? heightCorners[i] : height, isTemp, isDoNeighbours, isBypassVerify, ref changedLayers);
 			}
 		}
+		if (!isTemp)
+		{
+			targetLayer.ConfirmUpperHeights();
+			foreach (FloorTileLayer changedLayer in changedLayers)
+			{
+				changedLayer.ConfirmUpperHeights();
+			}
+		}
+		ReusableData.Release(changedLayers);
 	}
 
 	public override void Release()

@@ -32,10 +32,26 @@ public class CommandsTests
 		Assert.Contains(building, me.buildings);
 		Assert.Equal(count + 1, me.buildings.Count);
 		Assert.Contains(game.processedUserCommands, c => c is CreatePathUserCommand);
+		Harness.Frames(5);
+		Assert.Same(me.headquarters.flag, building.flag);
 
 		game.RecordUserCommand(new DestroyBuildingUserCommand(building), me);
 		Harness.Frames(5);
 		Assert.DoesNotContain(building, me.buildings.Where(b => b.state == Building.State.UNDER_CONSTRUCTION));
+	}
+
+	[Fact]
+	public void AnEntranceIsLevelledToItsBuildingSoAPathOnTheCoastJoinsTheHeadquarters()
+	{
+		Game game = Harness.FreeSandbox();
+		Building headquarters = Player.me.headquarters;
+		FloorTileLayer entrance = headquarters.occupierData.entranceLayers[0];
+		int ground = headquarters.occupierData.mainBaseLayer.topHeight;
+		Assert.All(FloorIntVector2.GetEntranceCornerIndicesFromRotation(headquarters.occupierData.rotation), c => Assert.Equal(ground, entrance.upperHeightData[c]));
+
+		Building building = BuildJoinedToHeadquarters(game, BuildingID.Lumberjack_Hut);
+		Harness.Frames(5);
+		Assert.Same(headquarters.flag, building.flag);
 	}
 
 	[Fact]
