@@ -73,10 +73,12 @@ public static class Program
 	{
 		EngineLoop.Init(root, data, Path.Combine(root, "StreamingAssets"));
 		EngineLoop.RunInitializeOnLoadMethods(typeof(CoreManager).Assembly);
+		// Prefab data: the challenge rows and the challenge-complete window hold one medal row per achievement of a challenge.
+		BlankObjects.ArrayLengths[typeof(ChallengeWindowChallengeAchievementRowUI)] = ChallengeData.challengeAchievementDict[0].Count;
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
-		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(typeof(UIManager), typeof(WindowManager), typeof(IconManager),
+		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(SetAchievementIcons, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
 		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(AddUnitRenderPrefabs, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
@@ -122,6 +124,20 @@ public static class Program
 	{
 		GameUI gameUI = roots.OfType<GameUI>().First();
 		gameUI.gameCompleteUI.transform.SetParent(roots.OfType<UIManager>().First().transform, false);
+	}
+
+	// Scene data: the icon manager holds an achieved and an unachieved icon per achievement, each named with a five-letter
+	// prefix and the achievement's number, as its Awake reads them.
+	static void SetAchievementIcons(Component[] roots)
+	{
+		IconManager iconManager = roots.OfType<IconManager>().First();
+		foreach (AchievementID id in Enum.GetValues(typeof(AchievementID)))
+		{
+			iconManager.unachievedAchievementSpriteIconsTextures.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
+			iconManager.unachievedAchievementSpriteIconsTextures[^1].name = "icon_" + (int)id;
+			iconManager.achievedAchievementSpriteIconsTextures.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
+			iconManager.achievedAchievementSpriteIconsTextures[^1].name = "icon_" + (int)id;
+		}
 	}
 
 	// Scene data: the camera is the camera manager's own object (its intro sequencer turns that object), not a child of it.

@@ -17,6 +17,10 @@ namespace UnityEngine
 		// UI code indexes (e.g. five rating stars).
 		const int ArrayLength = 5;
 
+		/// <summary>Prefab data the start knows: how many elements an inspector array of this element type holds (e.g. one
+		/// row per item of the game's own list); other arrays get <see cref="ArrayLength"/>.</summary>
+		public static readonly Dictionary<Type, int> ArrayLengths = new Dictionary<Type, int>();
+
 		/// <summary>Builds the root objects of a scene, one per component type, wires their references and activates them.</summary>
 		public static Component[] BuildScene(params Type[] rootTypes) => BuildScene(null, rootTypes);
 
@@ -55,9 +59,10 @@ namespace UnityEngine
 					{
 						object one = Reference(ft.GetElementType(), f.Name, c, built, path, depth);
 						if (one == null) continue;
-						Array a = Array.CreateInstance(ft.GetElementType(), ArrayLength);
+						if (!ArrayLengths.TryGetValue(ft.GetElementType(), out int length)) length = ArrayLength;
+						Array a = Array.CreateInstance(ft.GetElementType(), length);
 						a.SetValue(one, 0);
-						for (int n = 1; n < ArrayLength; n++) a.SetValue(Reference(ft.GetElementType(), f.Name, c, built, path, depth), n);
+						for (int n = 1; n < length; n++) a.SetValue(Reference(ft.GetElementType(), f.Name, c, built, path, depth), n);
 						f.SetValue(c, a);
 					}
 					else if (typeof(Object).IsAssignableFrom(ft) && (f.GetValue(c) as Object) == null)
