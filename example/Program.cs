@@ -46,10 +46,7 @@ public static class Program
 			}
 			else if (click.StartsWith("key="))
 			{
-				// `key=Space`: presses a key for one frame and lets go.
-				EngineLoop.SetKey(Enum.Parse<KeyCode>(click.Substring(4), true), true);
-				EngineLoop.Frame();
-				EngineLoop.SetKey(Enum.Parse<KeyCode>(click.Substring(4), true), false);
+				PressKey(click.Substring(4));
 				RunUntilIdle(maxFrames);
 			}
 			else if (click.StartsWith("tile="))
@@ -76,7 +73,7 @@ public static class Program
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
-		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(typeof(UIManager), typeof(WindowManager), typeof(IconManager),
+		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(AddMapEditorModeIcons, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
 		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(AddUnitRenderPrefabs, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
@@ -122,6 +119,26 @@ public static class Program
 	{
 		GameUI gameUI = roots.OfType<GameUI>().First();
 		gameUI.gameCompleteUI.transform.SetParent(roots.OfType<UIManager>().First().transform, false);
+	}
+
+	// Scene data: the map editor's top menu holds one toggle icon per editor input mode, god selection first (the editor
+	// takes the first toggle for it).
+	static void AddMapEditorModeIcons(Component[] roots)
+	{
+		ToggleGroup group = roots.OfType<MapEditorUI>().First().menuIconsTglGrp;
+		foreach (InputManager.InputMode mode in new[] { InputManager.InputMode.GOD_SELECT, InputManager.InputMode.GOD_SCULPT, InputManager.InputMode.GOD_BLOCK_SCULPT,
+			InputManager.InputMode.SCULPT_RESET, InputManager.InputMode.GOD_PAINT_TERRAIN, InputManager.InputMode.GOD_PAINT_DETAIL, InputManager.InputMode.GOD_PAINT_FLORA,
+			InputManager.InputMode.GOD_PAINT_NATURAL_RESOURCES, InputManager.InputMode.GOD_PAINT_MOUNTAIN_MINES, InputManager.InputMode.GOD_PAINT_FISH,
+			InputManager.InputMode.GOD_PAINT_WATER, InputManager.InputMode.GOD_PAINT_ICE, InputManager.InputMode.GOD_CLEAR_ENTITIES, InputManager.InputMode.GOD_PAINT_RUNESTONES })
+		{
+			var go = new GameObject(mode.ToString());
+			go.transform.SetParent(group.transform, false);
+			MapEditorInputModeIcon icon = go.AddComponent<MapEditorInputModeIcon>();
+			icon.inputMode = mode;
+			icon.mainTgl = go.AddComponent<Toggle>();
+			icon.mainTgl.SetIsOnWithoutNotify(mode == InputManager.InputMode.GOD_SELECT);
+			icon.mainTgl.group = group;
+		}
 	}
 
 	// Scene data: the camera is the camera manager's own object (its intro sequencer turns that object), not a child of it.
@@ -252,6 +269,14 @@ public static class Program
 		EngineLoop.Frame();
 	}
 
+	/// <summary>`key=Space`: presses a key for one frame and lets go.</summary>
+	public static void PressKey(string key)
+	{
+		EngineLoop.SetKey(Enum.Parse<KeyCode>(key, true), true);
+		EngineLoop.Frame();
+		EngineLoop.SetKey(Enum.Parse<KeyCode>(key, true), false);
+	}
+
 	public static void Click(string click)
 	{
 		// Typing: `Type.inputField=text` fills a text field as the user would type it.
@@ -312,7 +337,7 @@ public static class Program
 			game.RefreshScenarioEditorMapVerification();
 			Console.WriteLine("map: " + map.title + " (" + map.filename + "), size " + game.floorData?.width + ", teams " + map.scenarioData.teams.Count
 				+ ", players " + (map.scenarioData.players.Count + map.scenarioData.teams.Sum(t => t.players.Count)) + ", victory conditions " + map.scenarioData.victoryConditionGroups.Sum(g => g.victoryConditionInfos.Count)
-				+ ", playable " + map.isVerifiedPlayable);
+				+ ", playable " + map.isVerifiedPlayable + "; input " + InputManager.instance?.currentInputState?.inputMode);
 			Console.WriteLine("  verification: " + string.Join(", ", map.tempVerificationErrors.Select(e => e.type)));
 		}
 		if (game == null || game.playerManager == null) return;

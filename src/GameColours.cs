@@ -53,17 +53,33 @@ public class GameColours : ResourceSingleton<GameColours> {
     public Color32 GUM_TREE_1 = new Color32(10, 105, 25, 255);
     public Color32 GUM_TREE_2 = new Color32(0, 100, 20, 255);
 
+    // The asset's palettes: the ten flora and ten rock ranges the editor's flora panel offers (FLORA_1 and ROCK_1 are its
+    // first choices); the colours are placeholders.
     [Header("Colour Palettes")]
     public List<ColourRange> floraColourList = new List<ColourRange> {
+        new ColourRange { id = ColourRangeID.FLORA_1, minCol = new Color32(30, 100, 30, 255), maxCol = new Color32(15, 80, 20, 255) },
         new ColourRange { id = ColourRangeID.FLORA_2, minCol = new Color32(40, 110, 35, 255), maxCol = new Color32(20, 90, 25, 255) },
         new ColourRange { id = ColourRangeID.FLORA_3, minCol = new Color32(10, 105, 25, 255), maxCol = new Color32(0, 100, 20, 255) },
+        new ColourRange { id = ColourRangeID.FLORA_4, minCol = new Color32(50, 120, 40, 255), maxCol = new Color32(30, 100, 30, 255) },
+        new ColourRange { id = ColourRangeID.FLORA_5, minCol = new Color32(60, 125, 45, 255), maxCol = new Color32(40, 105, 35, 255) },
+        new ColourRange { id = ColourRangeID.FLORA_6, minCol = new Color32(70, 130, 50, 255), maxCol = new Color32(50, 110, 40, 255) },
+        new ColourRange { id = ColourRangeID.FLORA_7, minCol = new Color32(80, 135, 55, 255), maxCol = new Color32(60, 115, 40, 255) },
         new ColourRange { id = ColourRangeID.FLORA_8, minCol = new Color32(90, 140, 60, 255), maxCol = new Color32(70, 120, 45, 255) },
+        new ColourRange { id = ColourRangeID.FLORA_9, minCol = new Color32(110, 130, 60, 255), maxCol = new Color32(90, 110, 45, 255) },
+        new ColourRange { id = ColourRangeID.FLORA_10, minCol = new Color32(130, 120, 60, 255), maxCol = new Color32(110, 100, 45, 255) },
     };
     public Dictionary<ColourRangeID, ColourRange> floraColourDict = new Dictionary<ColourRangeID, ColourRange>();
     public List<ColourRange> rocksColourList = new List<ColourRange> {
+        new ColourRange { id = ColourRangeID.ROCK_1, minCol = new Color32(190, 185, 180, 255), maxCol = new Color32(170, 165, 160, 255) },
+        new ColourRange { id = ColourRangeID.ROCK_2, minCol = new Color32(175, 170, 165, 255), maxCol = new Color32(155, 150, 145, 255) },
+        new ColourRange { id = ColourRangeID.ROCK_3, minCol = new Color32(160, 155, 150, 255), maxCol = new Color32(140, 135, 130, 255) },
+        new ColourRange { id = ColourRangeID.ROCK_4, minCol = new Color32(145, 140, 135, 255), maxCol = new Color32(125, 120, 115, 255) },
         new ColourRange { id = ColourRangeID.ROCK_5, minCol = new Color32(130, 125, 120, 255), maxCol = new Color32(110, 105, 100, 255) },
         new ColourRange { id = ColourRangeID.ROCK_6, minCol = new Color32(115, 110, 105, 255), maxCol = new Color32(95, 90, 85, 255) },
         new ColourRange { id = ColourRangeID.ROCK_7, minCol = new Color32(100, 95, 90, 255), maxCol = new Color32(80, 75, 70, 255) },
+        new ColourRange { id = ColourRangeID.ROCK_8, minCol = new Color32(85, 80, 75, 255), maxCol = new Color32(65, 60, 55, 255) },
+        new ColourRange { id = ColourRangeID.ROCK_9, minCol = new Color32(140, 120, 95, 255), maxCol = new Color32(120, 100, 80, 255) },
+        new ColourRange { id = ColourRangeID.ROCK_10, minCol = new Color32(120, 95, 75, 255), maxCol = new Color32(100, 75, 60, 255) },
     };
     public Dictionary<ColourRangeID, ColourRange> rocksColourDict = new Dictionary<ColourRangeID, ColourRange>();
 
