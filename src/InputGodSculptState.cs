@@ -15,10 +15,11 @@ public class InputGodSculptState : InputBaseState
     public float currentBrushSize { get; private set; } = 1.5f;
     public float currentFlowAmount { get; private set; } = 0.5f;
 
-    private const float MIN_BRUSH_SIZE = 0.5f;
+    // The ranges of the sculpt panel's sliders: brush size 1 to 10, flow 0.1 to 5.
+    private const float MIN_BRUSH_SIZE = 1f;
     private const float MAX_BRUSH_SIZE = 10f;
     private const float MIN_FLOW_AMOUNT = 0.1f;
-    private const float MAX_FLOW_AMOUNT = 1f;
+    private const float MAX_FLOW_AMOUNT = 5f;
     /// <summary>
     /// Strokes a second at full flow.
     /// </summary>
@@ -124,20 +125,14 @@ public class InputGodSculptState : InputBaseState
         Vector2 centre = new Vector2(currentTerrainInputPosition.x, currentTerrainInputPosition.z);
         foreach (FloorTileLayer layer in brushLayers)
         {
-            int[] heights = (int[])layer.upperHeightData.Clone();
-            bool isChanged = false;
             for (int i = 0; i < 4; i++)
             {
                 Vector2 cornerPos = new Vector2(layer.coord.x + (i == 1 || i == 3 ? 1f : 0f), layer.coord.y + (i == 0 || i == 1 ? 1f : 0f));
-                if (Vector2.Distance(cornerPos, centre) <= currentBrushSize && heights[i] + amount >= 0)
+                if (Vector2.Distance(cornerPos, centre) <= currentBrushSize && layer.upperHeightData[i] + amount >= 0)
                 {
-                    heights[i] += amount;
-                    isChanged = true;
+                    // With auto terrain on (the sculpt panel's toggle), the tile's terrain follows its new height.
+                    layer.SetCoreCornerHeight(i, layer.upperHeightData[i] + amount, false, MapEditorUI.instance.isAutoTerrain);
                 }
-            }
-            if (isChanged)
-            {
-                layer.ConfirmUpperHeights(heights, true);
             }
         }
     }

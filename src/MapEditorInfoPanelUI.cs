@@ -1,7 +1,7 @@
 using TMPro;
 
 /// <summary>
-/// Map editor panel for the scenario's title and description.
+/// Map editor panel for the scenario's title, description and thumbnail.
 /// </summary>
 public class MapEditorInfoPanelUI : BaseMonoBehaviour
 {
@@ -25,5 +25,13 @@ public class MapEditorInfoPanelUI : BaseMonoBehaviour
 	public void OnDescriptionEndEdit(string description)
 	{
 		Game.instance.editorCurrentScenarioGame.description = description;
+	}
+
+	/// <summary>
+	/// The map's thumbnail is taken from the camera's current view.
+	/// </summary>
+	public void ClickCaptureThumbnail()
+	{
+		StartCoroutine(GameRender.instance.CaptureScenarioThumbnailCo());
 	}
 }

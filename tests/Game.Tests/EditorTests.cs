@@ -19,6 +19,62 @@ public class EditorTests
 		return Game.instance.editorCurrentScenarioGame;
 	}
 
+	static FloorTileLayer Land(int x, int y) => Game.instance.floorData.GetLandLayer(new FloorIntVector2(x, y));
+
+	/// <summary>Presses a key (the editor's mode hotkeys) and points at tiles holding the left button for the given frames.</summary>
+	static void KeyAndTiles(string key, params string[] tiles)
+	{
+		Program.PressKey(key);
+		Program.RunUntilIdle(Harness.MaxFrames);
+		foreach (string tile in tiles)
+		{
+			Program.PointAtTile(tile);
+			Program.RunUntilIdle(Harness.MaxFrames);
+		}
+	}
+
+	[Fact]
+	public void PaintedAndSculptedMapKeepsItsChangesThroughSaveAndLoad()
+	{
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario");
+		TerrainId ground = Land(40, 40).terrainType1;
+		int height = Land(50, 50).upperHeightData[0];
+		KeyAndTiles("Alpha2");
+		Harness.Click("MapEditorTerrainTypeItemUI[3].Click");
+		TerrainId paint = ((InputGodPaintTerrainState)InputManager.instance.currentInputState).currentTerrainId;
+		Assert.NotEqual(ground, paint);
+		KeyAndTiles("Alpha2", "40,40,3");
+		KeyAndTiles("Alpha1", "50,50,3");
+		KeyAndTiles("Alpha3", "70,70,2");
+		KeyAndTiles("Alpha5");
+		Harness.Click("MapEditorNaturalResourcePaletteItemUI[1].OnToggle(true)");
+		NaturalResourceID resource = ((InputGodPaintNaturalResourcesState)InputManager.instance.currentInputState).currentNaturalResourceTypeId;
+		KeyAndTiles("Alpha5", "80,80,3");
+		Assert.Equal(paint, Land(40, 40).terrainType1);
+		Assert.Equal(Enumerable.Repeat(height + 1, 4), Land(50, 50).upperHeightData);
+		Assert.True(Land(70, 70).HasOccupier(out Flora flora));
+		Assert.True(Land(80, 80).HasOccupier(out NaturalResource deposit));
+		Assert.Equal(resource, deposit.typeId);
+		int amount = deposit.amount;
+		Assert.Empty(Harness.LogicExceptions);
+
+		Harness.Click("MapEditorUI.OnToggleInfoPanel(true)", "MapEditorInfoPanelUI.OnTitleEndEdit(Painted)", "MapEditorUI.ClickMenu",
+			"ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=painted", "SaveScenarioWindow.ClickSave");
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickExistingScenarios", "ScenarioManagerRowUI[0].Select(true)",
+			"ScenarioManagerPanel.ClickEdit");
+		Assert.Equal("Painted", Game.instance.editorCurrentScenarioGame.title);
+		Assert.Equal(paint, Land(40, 40).terrainType1);
+		Assert.Equal(Enumerable.Repeat(height + 1, 4), Land(50, 50).upperHeightData);
+		Assert.True(Land(70, 70).HasOccupier(out Flora loadedFlora));
+		Assert.Equal(flora.typeId, loadedFlora.typeId);
+		Assert.True(Land(80, 80).HasOccupier(out NaturalResource loadedDeposit));
+		Assert.Equal(resource, loadedDeposit.typeId);
+		Assert.Equal(amount, loadedDeposit.amount);
+		Harness.ToMainMenu();
+	}
+
 	[Fact]
 	public void MapIsMadeSavedAndLoadedInTheEditor()
 	{
@@ -37,7 +93,7 @@ public class EditorTests
 		Assert.True(File.Exists(Path.Combine(Harness.DataPath, "Scenarios", "editortest.colonistsmap")));
 
 		Harness.ToMainMenu();
-		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickExistingScenarios", "ScenarioManagerRowUI.Select(true)",
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickExistingScenarios", "ScenarioManagerRowUI[0].Select(true)",
 			"ScenarioManagerPanel.ClickEdit");
 		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
 		ScenarioGame loaded = Game.instance.editorCurrentScenarioGame;
