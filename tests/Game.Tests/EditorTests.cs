@@ -34,6 +34,42 @@ public class EditorTests
 	}
 
 	[Fact]
+	public void NewMapOnGeneratedTerrain()
+	{
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickToggleRandom(true)",
+			"NewScenarioWindow.OnEndEdit(" + Harness.Seed + ")", "NewScenarioWindow.ClickCreateScenario");
+		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
+		Game game = Game.instance;
+		Assert.NotEmpty(game.floras);
+		Assert.NotEmpty(game.naturalResources);
+		Assert.True(Enumerable.Range(0, game.floorData.width).Select(x => Land(x, x)?.topHeight).Distinct().Count() > 3);
+		Assert.Empty(Harness.LogicExceptions);
+		// The creation settings outlive the window: back to a flat map for the other tests.
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickToggleFlat(true)", "NewScenarioWindow.ClickClose");
+	}
+
+	[Fact]
+	public void TestPlayOfAValidMapStartsTheSandbox()
+	{
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario",
+			"MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddPlayer", "MapEditorPlayersPanelRowUI.ClickSetStartingLocation");
+		Program.PointAtTile("60,60");
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("MapEditorUI.OnToggleVictoryConditionsPanel(true)", "MapEditorVictoryConditionsPanelUI.ClickAddCondition",
+			"SelectVictoryConditionTypeRowUI[1].Click", "MapEditorUI.OnToggleInfoPanel(true)", "MapEditorInfoPanelUI.OnTitleEndEdit(Test play)",
+			"MapEditorInfoPanelUI.ClickCaptureThumbnail", "MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickTestScenario", "TestScenarioSandboxWindow.ClickPlay");
+		Game game = Harness.Landed();
+		Assert.True(game.isSandbox && game.isScenarioTest);
+		Assert.InRange(Player.me.headquarters.occupierData.mainBaseLayer.coord.x, 58, 62);
+		Assert.InRange(Player.me.headquarters.occupierData.mainBaseLayer.coord.y, 58, 62);
+		Assert.Empty(Harness.LogicExceptions);
+		Harness.ToMainMenu();
+	}
+
+	[Fact]
 	public void PaintedAndSculptedMapKeepsItsChangesThroughSaveAndLoad()
 	{
 		Harness.ToMainMenu();
