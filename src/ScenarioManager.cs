@@ -425,7 +425,9 @@ public class ScenarioManager : ResourceSingleton<ScenarioManager>
 		};
 
 		// The editor game is written straight into the game buffer: its Serialise fills
-		// ScenarioGame.scenarioTerrainDataBuffer with the terrain on the way.
+		// ScenarioGame.scenarioTerrainDataBuffer with the terrain on the way, with the entity uid counter, so a game
+		// played on the map gives its new entities uids past those of the map's flora and deposits.
+		game.scenarioTerrainData.currentEntityUId = game.currentEntityUId;
 		SaveGameManager saveGameManager = ResourceSingleton<SaveGameManager>.Instance;
 		saveGameManager.lastTempGameBufferLength = game.GetSerialisation(saveGameManager.tempGameBuffer);
 

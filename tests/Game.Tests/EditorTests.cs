@@ -50,12 +50,14 @@ public class EditorTests
 		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickToggleFlat(true)", "NewScenarioWindow.ClickClose");
 	}
 
+	/// <summary>The map's flora keeps its uid in the game, so the game's own entities need uids past it.</summary>
 	[Fact]
-	public void TestPlayOfAValidMapStartsTheSandbox()
+	public void TestPlayOfAValidMapStartsTheSandboxAndReturnsToTheEditor()
 	{
 		Harness.ToMainMenu();
-		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario",
-			"MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddPlayer", "MapEditorPlayersPanelRowUI.ClickSetStartingLocation");
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario");
+		KeyAndTiles("Alpha3", "70,70");
+		Harness.Click("MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddPlayer", "MapEditorPlayersPanelRowUI.ClickSetStartingLocation");
 		Program.PointAtTile("60,60");
 		Program.RunUntilIdle(Harness.MaxFrames);
 		Harness.Click("MapEditorUI.OnToggleVictoryConditionsPanel(true)", "MapEditorVictoryConditionsPanelUI.ClickAddCondition",
@@ -65,7 +67,13 @@ public class EditorTests
 		Assert.True(game.isSandbox && game.isScenarioTest);
 		Assert.InRange(Player.me.headquarters.occupierData.mainBaseLayer.coord.x, 58, 62);
 		Assert.InRange(Player.me.headquarters.occupierData.mainBaseLayer.coord.y, 58, 62);
+		Assert.True(Land(70, 70).HasOccupier(out Flora _));
 		Assert.Empty(Harness.LogicExceptions);
+
+		Harness.Click("UIManager.OpenMenuWindow", "GameMenuWindow.ClickBackToMapEditor");
+		Assert.Equal(CoreManager.Mode.SCENARIO_EDITOR, CoreManager.instance.mode);
+		Assert.Equal("Test play", Game.instance.editorCurrentScenarioGame.title);
+		Assert.True(Land(70, 70).HasOccupier(out Flora _));
 		Harness.ToMainMenu();
 	}
 
