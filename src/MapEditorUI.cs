@@ -346,7 +346,7 @@ public class MapEditorUI : BaseMonoBehaviour
 	{
 		// The stored value defaults to 1, so auto terrain starts on when nothing has been saved
 		// yet.
-		this.isAutoTerrain = PlayerPrefs.GetInt("PP_LAST_AUTO_SAVE_ID", 1) == 1;
+		this.isAutoTerrain = PlayerPrefs.GetInt(ProjectRomeUser.PP_AUTO_TERRAIN, 1) == 1;
 	}
 
 	//Events
@@ -355,7 +355,7 @@ public class MapEditorUI : BaseMonoBehaviour
 		if (isAutoTerrain == isOn)
 			return;
 		isAutoTerrain = isOn;
-		PlayerPrefs.SetInt("PP_LAST_AUTO_SAVE_ID", isAutoTerrain ? 1 : 0);
+		PlayerPrefs.SetInt(ProjectRomeUser.PP_AUTO_TERRAIN, isAutoTerrain ? 1 : 0);
 	}
 
 	public void TestScenario()
