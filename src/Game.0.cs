@@ -334,13 +334,16 @@ public partial class Game
 
     /// <summary>
     /// A sandbox game on a scenario map, or on a generated map when no scenario is given. The
-    /// sandbox options are folded into the scenario data before the shared scenario set-up runs,
-    /// then the flags the scenario set-up does not know about are applied.
+    /// sandbox options are folded into the scenario data before the shared scenario set-up runs;
+    /// the flags the scenario set-up does not know about are set first, the techs and colour after.
     /// </summary>
     public IEnumerator PlaySandbox(ScenarioGame scenarioGame, SandboxGameSettings sandboxGameSettings, ulong publishedFileId, List<string> activeModIds, bool isScenarioTest)
     {
         isSandbox = true;
         this.sandboxGameSettings = sandboxGameSettings;
+
+        // Set before the players are created: their building limits are taken from these flags.
+        ApplySandboxFlags(sandboxGameSettings);
 
         bool isSandboxFogOfWar = sandboxGameSettings.fogOfWarSetting == GameSettingFogOfWar.ON;
         bool isSandboxDLC1Enabled = sandboxGameSettings.dlc1EnabledSetting == GameSettingDLC1Enabled.ON;
@@ -822,9 +825,9 @@ public partial class Game
     }
 
     /// <summary>
-    /// The sandbox options that the scenario and map set-up do not cover.
+    /// The sandbox flags that the scenario and map set-up do not cover.
     /// </summary>
-    void ApplySandboxSettings(SandboxGameSettings sandboxGameSettings)
+    void ApplySandboxFlags(SandboxGameSettings sandboxGameSettings)
     {
         isFreeConstruction = sandboxGameSettings.freeConstructionSetting == GameSettingFreeConstruction.ON;
         isFreeLandRoutes = sandboxGameSettings.freeLandRoutesSetting == GameSettingFreeLandRoutes.ON;
@@ -832,7 +835,13 @@ public partial class Game
         isMonumentUnlimited = sandboxGameSettings.unlimitedMonumentsSetting == GameSettingUnlimitedMonuments.ON;
         isElevatedRailUnrestricted = sandboxGameSettings.unrestrictedElevatedRail == GameSettingUnrestrictedElevatedRail.ON;
         isFreeResourceCreation = sandboxGameSettings.freeResourceCreation == GameSettingFreeResourceCreation.ON;
+    }
 
+    /// <summary>
+    /// The sandbox options applied to the players once they exist: the techs and the local colour.
+    /// </summary>
+    void ApplySandboxSettings(SandboxGameSettings sandboxGameSettings)
+    {
         if (sandboxGameSettings.techResearchSetting == GameSettingTechResearch.ALL)
         {
             foreach (TechInfo techInfo in codex.GetTechs())
