@@ -235,6 +235,13 @@ public static class Program
 		FloorTileLayer top = tile.layers[tile.layers.Count - 1];
 		// Aims at the tile's centre, then corrects by where the pointer lands on the terrain, as a person would.
 		Vector3 aim = new Vector3(x + 0.5f, top.topHeight * 0.1f, y + 0.5f);
+		// A tile out of view is brought into view first, as a person pans the camera to it.
+		Vector3 view = cam.WorldToViewportPoint(aim);
+		if (view.z <= 0f || view.x < 0f || view.x > 1f || view.y < 0f || view.y > 1f)
+		{
+			CameraManager.instance.CentreOnLocation(new Vector3(aim.x, 10000f, aim.z));
+			EngineLoop.Frame();
+		}
 		for (int i = 0; i < 4; i++)
 		{
 			Input.mousePosition = cam.ViewportToScreenPoint(cam.WorldToViewportPoint(aim));
