@@ -197,7 +197,7 @@ public class CommandsTests
 		Assert.NotEqual(ValidityResultType.Success, vr.type);
 
 		// Tunnel: InputTrainTunnelState's check refuses a tunnel from flat ground (the generated maps' relief, 90 to 127,
-		// holds no hill the 20 units a tunnel needs).
+		// holds no hill the 20 units a tunnel needs; AHillIsRaisedWithTheSculptToolsAndATunnelLaidThroughIt raises one).
 		var coords = new List<FloorIntVector2>();
 		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, hqFlag, 0, ref coords, out _, out _));
 	}
@@ -226,6 +226,70 @@ public class CommandsTests
 		// Back to the original heights as InputSculptResetState does.
 		game.RecordUserCommand(new DoSculptResetUserCommand(layer), me);
 		Assert.Equal(before, layer.upperHeightData.ToArray());
+	}
+
+	/// <summary>Moves one corner (or, with corner -1, the whole tile) of an owned tile by one step per click, as
+	/// InputSculptCornerState and InputSculptWholeState do: each step checked by CanAdjustCornerHeight, then recorded.</summary>
+	static void SculptTo(Game game, FloorTileLayer layer, int corner, int height)
+	{
+		while ((corner < 0 ? layer.upperHeightData.Max() : layer.upperHeightData[corner]) != height)
+		{
+			int step = (corner < 0 ? layer.upperHeightData.Max() : layer.upperHeightData[corner]) < height ? 1 : -1;
+			int[] heights = layer.upperHeightData.ToArray();
+			for (int i = 0; i < 4; i++)
+				if (corner < 0 || i == corner)
+				{
+					heights[i] += step;
+					Assert.True(layer.CanAdjustCornerHeight(Player.me, i, heights[i]), "corner " + i + " of " + layer.coord + " to " + heights[i]);
+				}
+			game.RecordUserCommand(new DoSculptUserCommand(new List<FloorTileLayerHeightRef> { new FloorTileLayerHeightRef { layerRef = layer.GetRef(), cornerHeights = heights } }), Player.me);
+		}
+	}
+
+	[Fact]
+	public void AHillIsRaisedWithTheSculptToolsAndATunnelLaidThroughIt()
+	{
+		Game game = Harness.FreeSandbox();
+		Player me = Player.me;
+		// Three free tiles in a row going north, well above the sea: the entrance, the hill and the exit, near the lowest corner of the hill.
+		bool Free(FloorTileLayer l) => l != null && l.parentTile.owner == me && l.occupier == null && l.flag == null && l.GetRoadCount() == 0
+			&& l.CanSculpt() && !l.IsBelowWater() && l.upperHeightData.SequenceEqual(l.origHeightData);
+		FloorTileLayer start = null, hill = null, exit = null;
+		int floor = 0;
+		foreach (FloorTileLayer layer in OwnedLayersNearHeadquarters(game, 14))
+		{
+			hill = game.floorData.GetLandLayer(layer.coord + FloorIntVector2.NORTH);
+			exit = game.floorData.GetLandLayer(layer.coord + FloorIntVector2.NORTH * 2);
+			if (!Free(layer) || !Free(hill) || !Free(exit)) continue;
+			floor = hill.lowHeight - hill.lowHeight % 2;
+			if (layer.upperHeightData.Concat(exit.upperHeightData).All(h => System.Math.Abs(h - floor) <= 4 && h >= FloorData.seaLevel + 8)) { start = layer; break; }
+		}
+		Assert.NotNull(start);
+
+		// The hill is raised as far as the sculpt tools allow (20 steps), the entrance sloped up towards it (its two
+		// high corners give InputTrainTunnelState's direction, its low ones the tunnel's floor) and the exit dug below that floor.
+		var coords = new List<FloorIntVector2>();
+		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, start, 0, ref coords, out _, out _));
+		SculptTo(game, hill, -1, hill.upperHeightData.Max() + FloorData.maxAdjustFromCoreHeight);
+		Assert.True(hill.lowHeight >= floor + game.codex.globalInfo.minTunnelHeight);
+		for (int corner = 0; corner < 4; corner++) SculptTo(game, start, corner, corner < 2 ? floor + 2 : floor);
+		SculptTo(game, exit, -1, exit.upperHeightData.Max() - System.Math.Max(1, System.Math.Max(exit.upperHeightData[0], exit.upperHeightData[1]) - floor + 1));
+
+		// The tunnel tool's check, then its command, as InputTrainTunnelState.MakeTunnel records it.
+		Assert.True(game.IsValidTunnel(me, TunnelID.Brick, start, 0, ref coords, out int baseHeight, out int ceilingHeight));
+		Assert.Equal(new[] { start.coord, hill.coord, exit.coord }, coords);
+		Assert.Equal(floor, baseHeight);
+		int tunnels = game.tunnels.Count;
+		var cmd = new CreateTunnelUserCommand(TunnelID.Brick, 0, coords, baseHeight, ceilingHeight);
+		game.RecordUserCommand(cmd, me);
+		Assert.Contains(cmd, game.processedUserCommands);
+		Assert.Equal(tunnels + 1, game.tunnels.Count);
+		Assert.Same(me, game.tunnels.Last().ownerData.owner);
+		Assert.True(hill.parentTile.HasLayer(FloorTileLayer.Type.TUNNEL));
+		// The same line again is refused: the tunnel is already there.
+		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, start, 0, ref coords, out _, out _));
+		Harness.Frames(30);
+		Assert.Empty(Harness.LogicExceptions);
 	}
 
 	[Fact]
