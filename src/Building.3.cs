@@ -548,6 +548,9 @@ public partial class Building : Entity {
                 tradeTerminalData.OnCompleteWorkerAction(item); //if we are a trade terminal, let this building handle the action concerning the item because other Import/Export Variables need to updated
             } else if (alliedTradeTerminalData != null) {
                 alliedTradeTerminalData.OnCompleteWorkerAction(item);
+            } else if (resourceExchangeData != null && item.ownerData.owner != ownerData.owner) {
+                // An item the neighbour's half of the exchange carried over becomes this owner's.
+                resourceExchangeData.OnExchangeItem(item, ownerData.owner);
             }
 
             CheckStoredItemForDestination(item); //this check should happen after storage operations

@@ -959,6 +959,14 @@ public partial class Building : Entity
                 return true;
             }
         }
+        if (this.resourceExchangeData != null)
+        {
+            if (this.resourceExchangeData.OnIdleUnit(unit))
+            {
+                unit.SetSleeping(false);
+                return true;
+            }
+        }
         if (this.boatyardDocksData != null)
         {
             if (this.boatyardDocksData.OnIdleUtilityUnit(unit))

@@ -138,7 +138,7 @@ public class BuildingResourceExchangeData : EntityDataComponent
 		buildingResourceExchangeRequest.OnCreation(type, itemTypeId, targetAmount);
 		requests.Add(buildingResourceExchangeRequest);
 		requestDict.Add(itemTypeId, buildingResourceExchangeRequest);
-		ItemConsumptionStat stat = default(ItemConsumptionStat);
+		ItemConsumptionStat stat = new ItemConsumptionStat();
 		stat.sourceType = ItemDemandBase.SourceType.Resource_Exchange;
 		stat.itemTypeId = itemTypeId;
 		stat.building = building;
@@ -186,7 +186,7 @@ public class BuildingResourceExchangeData : EntityDataComponent
 		requests.Remove(request);
 		requestDict.Remove(itemTypeId);
 		matchBuilding.OnRemoveConsumptionStats(ItemDemandBase.SourceType.Resource_Exchange, itemTypeId);
-		matchBuilding.ownerData.owner.RemoveItemDemands(ItemDemandBase.SourceType.Resource_Exchange, building, itemTypeId);
+		matchBuilding.ownerData.owner.RemoveItemDemands(ItemDemandBase.SourceType.Resource_Exchange, matchBuilding, itemTypeId);
 		List<Item> itemList = ReusableData.GetItemList();
 		matchBuilding.incomingStorageData.GetAllStoredItems(itemList);
 		foreach (Item item in itemList)
@@ -246,7 +246,7 @@ public class BuildingResourceExchangeData : EntityDataComponent
 		// reached if a save or SetTargetAmount stored zero.
 		if (request.type == BuildingResourceExchangeRequest.Type.RECURRING && request.recurringTargetAmount == 0)
 		{
-			matchBuilding.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Resource_Exchange, building, itemTypeId, building.incomingStorageData.capacity);
+			matchBuilding.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Resource_Exchange, matchBuilding, itemTypeId, building.incomingStorageData.capacity);
 		}
 		else
 		{
@@ -270,7 +270,7 @@ public class BuildingResourceExchangeData : EntityDataComponent
 			Debug.LogFormat("UpdateRequest() - amount: {0}, stored: {1}, demandAmount: {2}", amount, building.incomingStorageData.GetAmountOfItem(itemTypeId), demandAmount);
 			if (demandAmount > 0)
 			{
-				matchBuilding.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Resource_Exchange, building, itemTypeId, demandAmount);
+				matchBuilding.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Resource_Exchange, matchBuilding, itemTypeId, demandAmount);
 			}
 			else if (itemDemand != null)
 			{

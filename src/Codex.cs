@@ -203,7 +203,7 @@ public class Codex : ISerialisable
             if (HasComp<BuildingProductionForestryDataInfo>(info)) treePlanterBuildingHash.Add(id);
             if (HasComp<BuildingProductionFishingHutDataInfo>(info)) fishingStationBuildingHash.Add(id);
             if (HasComp<BuildingProductionBlessingBestowerDataInfo>(info)) churchBuildingHash.Add(id);
-            if (HasComp<BuildingStorageDataInfo>(info, _storage => _storage.isStorehouse)) storageBuildingHash.Add(id);
+            if (HasComp<BuildingStorageTemporaryDataInfo>(info, _storage => _storage.isStorehouse)) storageBuildingHash.Add(id);
             if (HasComp<BuildingPortExpeditionDataInfo>(info)) harbourBuildingHash.Add(id);
             if (HasComp<BuildingTrainStationDataInfo>(info)) trainStationBuildingHash.Add(id);
             if (HasComp<BuildingProductionRoadBridgeConstructionDepotDataInfo>(info)) roadBridgeConstructionBuildingHash.Add(id);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using MiroRix.UI;
 using UnityEngine;
@@ -145,6 +146,134 @@ public class TradeTransportTests
 		game.RecordUserCommand(new ChangePlayerRelationshipUserCommand(me, ai, PlayerRelationship.Status.PEACE), me);
 		Assert.Equal(PlayerRelationship.Status.PEACE, me.GetRelationship(ai).status);
 		Harness.ToMainMenu();
+	}
+
+	/// <summary>
+	/// Makes (once per run) a map in the editor with a second, AI player whose headquarters stand close enough for the two
+	/// territories to meet, and saves it to My Scenarios.
+	/// </summary>
+	static void EnsureMapWithANeighbour()
+	{
+		Harness.Boot();
+		if (File.Exists(Path.Combine(Harness.DataPath, "Scenarios", NeighbourMap + ".colonistsmap"))) return;
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario",
+			"MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddPlayer", "MapEditorPlayersPanelUI.ClickAddPlayer");
+		Harness.Click("MapEditorPlayersPanelRowUI[0].ClickSetStartingLocation");
+		Program.PointAtTile("60,60");
+		Harness.Click("MapEditorPlayersPanelRowUI[1].ClickSetStartingLocation");
+		Program.PointAtTile("60,85");
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.All(Game.instance.editorCurrentScenarioGame.scenarioData.players, p => Assert.NotNull(p.GetStartMarker()));
+		Harness.Click("MapEditorUI.OnToggleVictoryConditionsPanel(true)", "MapEditorVictoryConditionsPanelUI.ClickAddCondition",
+			"SelectVictoryConditionTypeRowUI[5].Click",
+			"MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=" + NeighbourMap, "SaveScenarioWindow.ClickSave");
+		Harness.ToMainMenu();
+	}
+
+	const string NeighbourMap = "neighbours";
+
+	/// <summary>
+	/// The resource exchange and the allied space port are in the codex but not available (the multiplayer teams core mod,
+	/// which doesn't ship, enables them): a local mod enables them as a mod's buildings.json does, and is chosen in the
+	/// mod browser of the window given.
+	/// </summary>
+	static string ChooseModEnablingAlliedBuildings(string chooseModsClick)
+	{
+		string dir = Path.Combine(ResourceSingleton<ModManager>.Instance.GetLocalModDirectory(), "test_allied_buildings");
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(Path.Combine(dir, "meta.json"), "{\"title\":\"test_allied_buildings\",\"description\":\"test\",\"version\":\"1.0\",\"versionBundle\":1}");
+		File.WriteAllText(Path.Combine(dir, "buildings.json"), "{\"enabledBuildingIds\":[" + (int)BuildingID.Allied_Space_Port + "," + (int)BuildingID.Resource_Exchange + "]}");
+		Harness.Click(chooseModsClick, "ModBrowserWindow.ClickRefresh");
+		Object.FindObjectsOfType<ModBrowserManageRowUI>().First(r => r.isActiveAndEnabled && r.modEntry?.GetUniqueId() == "test_allied_buildings").ClickActiveToggle(true);
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("ModBrowserWindow.ClickClose");
+		return dir;
+	}
+
+	static void ClearChosenMods(string dir)
+	{
+		ProjectRomeUser.me.GetLastSelectedModIds().Clear();
+		ProjectRomeUser.me.Save();
+		Directory.Delete(dir, true);
+	}
+
+	[Fact]
+	public void AResourceExchangeIsBuiltAtTheBorderWithItsNeighboursAndGoodsAreRequested()
+	{
+		EnsureMapWithANeighbour();
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
+		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(NeighbourMap + ".")).Click();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		string mod = ChooseModEnablingAlliedBuildings("PlaySandboxWindow.ClickChooseMods");
+		try
+		{
+			Harness.Click("PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickFogOfWarOff(true)", "PlaySandboxWindow.ClickPlay");
+			Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+			Game game = Game.instance;
+			Player me = Player.me;
+			Player neighbour = game.playerManager.players.Single(p => p != me);
+			RunUntil(() => me.headquarters?.state == Building.State.ACTIVE && neighbour.headquarters?.state == Building.State.ACTIVE, 1500);
+			Assert.Contains(BuildingID.Resource_Exchange, me.buildingAvailabilityHash);
+
+			// The player's half at the border, its far rows on the neighbour's land; the neighbour's half placed facing it by the
+			// neighbour's own command (as its client records it), where every match tile of it lies on the player's half, as
+			// InputBuildState.UpdateMatchBuilding snaps it. Each half then knows the other.
+			Building exchange = Build(game, BuildingID.Resource_Exchange);
+			Harness.Frames(3);
+			FloorTileLayer spot = null;
+			int rotation = 0;
+			ValidityResult vr = new ValidityResult();
+			FloorIntVector2 c = exchange.occupierData.mainBaseLayer.coord;
+			BuildingInfo info = BuildingID.Resource_Exchange.ToInfo();
+			for (int dx = -5; dx <= 5 && spot == null; dx++) for (int dy = -5; dy <= 5 && spot == null; dy++) for (int r = 0; r < 4 && spot == null; r++)
+			{
+				FloorTileLayer l = game.floorData.GetLandLayer(new FloorIntVector2(c.x + dx, c.y + dy));
+				FloorIntVector2 rot = FloorIntVector2.CreateFromRotationInt(r);
+				bool matches = info.baseOffsets.Where(o => o.isMatchBuilding).All(o => game.floorData.GetLandLayer(l.coord - rot + FloorIntVector2.Rotate(o.coord, rot)).occupier == exchange);
+				if (matches && game.IsValidBuildingPosition(neighbour, l, BuildingID.Resource_Exchange, Age.LEVEL_1, rot, false, 0, TerritoryOwnershipRequirementType.PlayerOwned, false, ref vr)) { spot = l; rotation = r; }
+			}
+			Assert.NotNull(spot);
+			var partnerCmd = new CreateBuildingUserCommand(BuildingID.Resource_Exchange, Age.LEVEL_1, rotation, false, 0, spot, TerritoryOwnershipRequirementType.PlayerOwned, Building.State.UNDER_FREE_CONSTRUCTION);
+			game.RecordUserCommand(partnerCmd, neighbour);
+			Building partner = partnerCmd.createdBuilding;
+			Assert.NotNull(partner);
+			Harness.Frames(3);
+			Assert.Same(exchange, partner.resourceExchangeData.matchBuilding);
+			Assert.Same(partner, exchange.resourceExchangeData.matchBuilding);
+
+			// Request: ten logs from the neighbour, as the exchange's request side panel confirms it. The neighbour's colony is
+			// asked to bring them to its half; its workers carry each over to this half, where the log becomes the player's.
+			var request = new AddResourceExchangeRequestUserCommand(exchange, BuildingResourceExchangeRequest.Type.ONE_OFF, ItemID.LOGS, 10);
+			game.RecordUserCommand(request, me);
+			Assert.Contains(request, game.processedUserCommands);
+			Assert.True(exchange.resourceExchangeData.HasRequest(ItemID.LOGS));
+			Assert.Equal(10, partner.GetItemDemandCountForItem(ItemID.LOGS, ItemDemandBase.SourceType.Resource_Exchange));
+			var stored = new List<Item>();
+			bool Arrived() { stored.Clear(); exchange.outgoingStorageData.GetAllStoredItems(stored); return stored.Any(x => x.typeId == ItemID.LOGS); }
+			CoreManager.instance.SetGameSpeed(3);
+			RunUntil(Arrived, 6000);
+			CoreManager.instance.SetGameSpeed(1);
+			Item log = stored.Single(x => x.typeId == ItemID.LOGS);
+			Assert.Same(me, log.ownerData.owner);
+			Assert.Equal(9, exchange.resourceExchangeData.requestDict[ItemID.LOGS].currentAmount);
+
+			// The amount raised by five from the exchange's request row, then the request removed: the neighbour's colony is
+			// asked for the rest and then for nothing; the player's half never asks.
+			game.RecordUserCommand(new ChangeResourceExchangeRequestAmountUserCommand(exchange, ItemID.LOGS, 5), me);
+			Assert.Equal(14, exchange.resourceExchangeData.requestDict[ItemID.LOGS].currentAmount);
+			Assert.True(partner.GetItemDemandCountForItem(ItemID.LOGS, ItemDemandBase.SourceType.Resource_Exchange) > 0);
+			Assert.Equal(0, exchange.GetItemDemandCountForItem(ItemID.LOGS, ItemDemandBase.SourceType.Resource_Exchange));
+			game.RecordUserCommand(new RemoveResourceExchangeRequestUserCommand(exchange, ItemID.LOGS), me);
+			Assert.False(exchange.resourceExchangeData.HasRequest(ItemID.LOGS));
+			Assert.Equal(0, partner.GetItemDemandCountForItem(ItemID.LOGS, ItemDemandBase.SourceType.Resource_Exchange));
+		}
+		finally
+		{
+			ClearChosenMods(mod);
+			Harness.ToMainMenu();
+		}
 	}
 
 	[Fact]
