@@ -28,6 +28,11 @@ public class ScenarioVictoryResourceStorageInfo : ScenarioVictoryConditionInfo
 
 	// State
 
+	public override ScenarioVictoryConditionInfo Clone()
+	{
+		return new ScenarioVictoryResourceStorageInfo() { itemTypeId = itemTypeId, amount = amount, timeLimitTicks = timeLimitTicks };
+	}
+
 	public override bool HasMet(Player player)
 	{
 		int totalAmount = 0;

@@ -15,7 +15,7 @@ using Xunit;
 [Collection("Game")]
 public class MultiplayerTests
 {
-	static int FreePort()
+	internal static int FreePort()
 	{
 		var listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();

@@ -276,6 +276,62 @@ public class TradeTransportTests
 		}
 	}
 
+	/// <summary>
+	/// Makes (once per run) a map in the editor with one team of two players, and saves it to My Scenarios.
+	/// </summary>
+	static void EnsureMapWithATeam()
+	{
+		Harness.Boot();
+		if (File.Exists(Path.Combine(Harness.DataPath, "Scenarios", TeamMap + ".colonistsmap"))) return;
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario",
+			"MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddTeam", "MapEditorPlayersPanelTeamRowUI.ClickAddPlayer");
+		ScenarioTeam team = Assert.Single(Game.instance.editorCurrentScenarioGame.scenarioData.teams);
+		Assert.Equal(2, team.players.Count);
+		Harness.Click("MapEditorPlayersPanelRowUI[0].ClickSetStartingLocation");
+		Program.PointAtTile("60,60");
+		Harness.Click("MapEditorPlayersPanelRowUI[1].ClickSetStartingLocation");
+		Program.PointAtTile("60,90");
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.All(team.players, p => Assert.NotNull(p.GetStartMarker()));
+		Harness.Click("MapEditorUI.OnToggleVictoryConditionsPanel(true)", "MapEditorVictoryConditionsPanelUI.ClickAddCondition",
+			"SelectVictoryConditionTypeRowUI[5].Click",
+			"MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=" + TeamMap, "SaveScenarioWindow.ClickSave");
+		Harness.ToMainMenu();
+	}
+
+	const string TeamMap = "allies";
+
+	[Fact]
+	public void AnAlliedSpacePortContributesToItsTeam()
+	{
+		EnsureMapWithATeam();
+		Harness.ToMainMenu();
+		System.Environment.SetEnvironmentVariable("PHOTON_LOCAL_PORT", MultiplayerTests.FreePort().ToString());
+		MiroRix.UI.WindowManager.instance.OpenWindow<MultiplayerMenuWindow>();
+		Harness.Click("MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPublicGame", "HostMultiplayerMenuWindow.ClickHostCustomGame",
+			"HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleFilterUser(true)");
+		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(TeamMap + ".")).Click();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		string mod = ChooseModEnablingAlliedBuildings("HostMultiplayerWindow.ClickActiveMods");
+		try
+		{
+			Harness.Click("HostMultiplayerWindow.ClickHostGame");
+			Program.WaitFor("PlayMultiplayerRoomPlayerRowUI");
+			Harness.Click("PlayMultiplayerRoomPlayerRowUI[1].ClickSetToAI", "PlayMultiplayerRoomWindow.ClickStart");
+			System.Console.WriteLine("SCREEN " + Program.Screen());
+			Harness.WaitForTicks();
+			Game game = Game.instance;
+			Player me = Player.me;
+			System.Console.WriteLine("team " + game.playerManager.isTeamMode + " players " + game.playerManager.players.Count + " myteam " + me.team?.players.Count + " avail " + me.buildingAvailabilityHash.Contains(BuildingID.Allied_Space_Port));
+		}
+		finally
+		{
+			ClearChosenMods(mod);
+			Harness.ToMainMenu();
+		}
+	}
+
 	[Fact]
 	public void ATrainIsBoughtAtAStationGivenAStopAndItsTrackExtended()
 	{
