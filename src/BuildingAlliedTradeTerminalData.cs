@@ -728,6 +728,10 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 				{
 					this.OnItemContributed(item.typeId);
 				}
+				else if (alliedTradeTerminalWorkerAction.type == AlliedTradeTerminalWorkerAction.Type.Withdraw)
+				{
+					this.OnItemWithdrawn(item.typeId);
+				}
 				this.activeWorkerActions[num2].item.onDestroyed -= this.ItemOnonDestroyed;
 				this.activeWorkerActions.RemoveAt(num2);
 				return;

@@ -277,7 +277,8 @@ public class TradeTransportTests
 	}
 
 	/// <summary>
-	/// Makes (once per run) a map in the editor with one team of two players, and saves it to My Scenarios.
+	/// Makes (once per run) a map in the editor with one team of two players, and saves it to My Scenarios. Teams play only
+	/// in multiplayer (PlayerManager sets team mode for a networked game with team seats).
 	/// </summary>
 	static void EnsureMapWithATeam()
 	{
@@ -302,8 +303,10 @@ public class TradeTransportTests
 
 	const string TeamMap = "allies";
 
+	/// <summary>Allied trade: a multiplayer game on the team map hosted alone, the ally's seat played by the AI, as the room
+	/// window starts it.</summary>
 	[Fact]
-	public void AnAlliedSpacePortContributesToItsTeam()
+	public void AnAlliedSpacePortContributesToItsTeamAndWithdrawsFromIt()
 	{
 		EnsureMapWithATeam();
 		Harness.ToMainMenu();
@@ -319,11 +322,43 @@ public class TradeTransportTests
 			Harness.Click("HostMultiplayerWindow.ClickHostGame");
 			Program.WaitFor("PlayMultiplayerRoomPlayerRowUI");
 			Harness.Click("PlayMultiplayerRoomPlayerRowUI[1].ClickSetToAI", "PlayMultiplayerRoomWindow.ClickStart");
-			System.Console.WriteLine("SCREEN " + Program.Screen());
 			Harness.WaitForTicks();
 			Game game = Game.instance;
 			Player me = Player.me;
-			System.Console.WriteLine("team " + game.playerManager.isTeamMode + " players " + game.playerManager.players.Count + " myteam " + me.team?.players.Count + " avail " + me.buildingAvailabilityHash.Contains(BuildingID.Allied_Space_Port));
+			Assert.True(game.playerManager.isTeamMode);
+			Assert.Equal(2, me.team.players.Count);
+
+			// The allied space port (it costs nothing; builders raise it), joined to the headquarters by a path.
+			Building port = Harness.Build(game, BuildingID.Allied_Space_Port, out FloorTileLayer spot);
+			Harness.JoinToHeadquarters(game, spot);
+			int TeamLogs() => me.team.availableItemDict.TryGetValue(ItemID.LOGS, out int n) ? n : 0;
+
+			// Contribution: two logs once, as the contribution rule side panel confirms it. The port asks the colony for them;
+			// its workers load them onto the next allied ship, and at its departure they are the team's.
+			var rule = new AddAlliedTradeTerminalContributionRuleUserCommand(port, BuildingAlliedTradeTerminalContributionRule.Type.ONE_OFF, ItemID.LOGS, 2);
+			game.RecordUserCommand(rule, me);
+			Assert.Contains(rule, game.processedUserCommands);
+			Assert.True(port.alliedTradeTerminalData.HasContributionRule(ItemID.LOGS));
+			Assert.Equal(2, port.GetItemDemandCountForItem(ItemID.LOGS, ItemDemandBase.SourceType.Team_Storage));
+			Harness.Click("GameSpeedWidgetUI.ClickIncSpeed", "GameSpeedWidgetUI.ClickIncSpeed", "GameSpeedWidgetUI.ClickIncSpeed");
+			RunUntil(() => TeamLogs() == 2, 6000);
+			Assert.Equal(2, TeamLogs());
+			Assert.Equal(Building.State.ACTIVE, port.state);
+			Assert.False(port.alliedTradeTerminalData.HasContributionRule(ItemID.LOGS));
+
+			// Withdrawal: one log back, as the withdrawal order side panel confirms it; the next ship takes it from the team.
+			var order = new AddAlliedTradeTerminalWithdrawalOrderUserCommand(port, BuildingAlliedTradeTerminalWithdrawalOrder.Type.ONE_OFF, ItemID.LOGS, 1);
+			game.RecordUserCommand(order, me);
+			Assert.True(port.alliedTradeTerminalData.HasWithdrawalOrder(ItemID.LOGS));
+			RunUntil(() => TeamLogs() == 1, 6000);
+			Assert.Equal(1, TeamLogs());
+			// Its workers unload the log into the colony's side of the port; the order is then done, and the ship after takes
+			// nothing more from the team.
+			RunUntil(() => port.alliedTradeTerminalData.shipState == BuildingAlliedTradeTerminalData.ShipState.WAITING_FOR_SHIP, 6000);
+			Assert.False(port.alliedTradeTerminalData.HasWithdrawalOrder(ItemID.LOGS));
+			RunUntil(() => port.alliedTradeTerminalData.shipState != BuildingAlliedTradeTerminalData.ShipState.WAITING_FOR_SHIP, 6000);
+			RunUntil(() => port.alliedTradeTerminalData.shipState == BuildingAlliedTradeTerminalData.ShipState.WAITING_FOR_SHIP, 6000);
+			Assert.Equal(1, TeamLogs());
 		}
 		finally
 		{
