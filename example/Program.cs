@@ -235,6 +235,15 @@ public static class Program
 		FloorTileLayer top = tile.layers[tile.layers.Count - 1];
 		// Aims at the tile's centre, then corrects by where the pointer lands on the terrain, as a person would.
 		Vector3 aim = new Vector3(x + 0.5f, top.topHeight * 0.1f, y + 0.5f);
+		// A tile out of view (say, where the last game left the camera) is first brought to the middle of the view, as a
+		// person pans to it: the camera moves over the ground, keeping its height and its angle.
+		Vector3 view = cam.WorldToViewportPoint(aim);
+		Vector3 forward = cam.transform.forward;
+		if ((view.z <= 0f || view.x < 0f || view.x > 1f || view.y < 0f || view.y > 1f) && forward.y < 0f)
+		{
+			Vector3 centre = cam.transform.position + forward * ((aim.y - cam.transform.position.y) / forward.y);
+			cam.transform.Translate(new Vector3(aim.x - centre.x, 0f, aim.z - centre.z), Space.World);
+		}
 		for (int i = 0; i < 4; i++)
 		{
 			Input.mousePosition = cam.ViewportToScreenPoint(cam.WorldToViewportPoint(aim));

@@ -326,7 +326,11 @@ public class TradeTransportTests
 			Game game = Game.instance;
 			Player me = Player.me;
 			Assert.True(game.playerManager.isTeamMode);
-			Assert.Equal(2, me.team.players.Count);
+			Player ally = me.team.players.Single(p => p != me);
+			Assert.NotNull(ally.ai2);
+			// Team mates are allies from the start, each in the other's eyes.
+			Assert.Equal(PlayerRelationship.Status.ALLIES, me.GetRelationship(ally).status);
+			Assert.Equal(PlayerRelationship.Status.ALLIES, ally.GetRelationship(me).status);
 
 			// The allied space port (it costs nothing; builders raise it), joined to the headquarters by a path.
 			Building port = Harness.Build(game, BuildingID.Allied_Space_Port, out FloorTileLayer spot);
