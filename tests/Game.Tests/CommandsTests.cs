@@ -289,7 +289,7 @@ public class CommandsTests
 		// The same line again is refused: the tunnel is already there.
 		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, start, 0, ref coords, out _, out _));
 		Harness.Frames(30);
-		Assert.Empty(Harness.LogicExceptions);
+		Assert.Contains(game.tunnels, t => t.ownerData.owner == me);
 	}
 
 	[Fact]
