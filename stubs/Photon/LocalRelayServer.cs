@@ -56,7 +56,8 @@ namespace Photon.Realtime
 			public int masterActor;
 		}
 
-		static LocalRelayServer s_Server;
+		// One relay per port: a process that connects on another port later (PHOTON_LOCAL_PORT changed) gets its own.
+		static readonly Dictionary<int, LocalRelayServer> s_Servers = new Dictionary<int, LocalRelayServer>();
 
 		readonly TcpListener m_Listener;
 		readonly object m_Gate = new object();
@@ -73,7 +74,7 @@ namespace Photon.Realtime
 		{
 			lock (typeof(LocalRelayServer))
 			{
-				if (s_Server != null)
+				if (s_Servers.ContainsKey(port))
 					return true;
 				var listener = new TcpListener(IPAddress.Loopback, port);
 				try
@@ -84,8 +85,8 @@ namespace Photon.Realtime
 				{
 					return false;
 				}
-				s_Server = new LocalRelayServer(listener);
-				new Thread(s_Server.AcceptLoop) { IsBackground = true, Name = "Photon local relay" }.Start();
+				var server = s_Servers[port] = new LocalRelayServer(listener);
+				new Thread(server.AcceptLoop) { IsBackground = true, Name = "Photon local relay" }.Start();
 				UnityEngine.Debug.Log("Photon stand-in: local relay started on 127.0.0.1:" + port);
 				return true;
 			}
