@@ -393,8 +393,9 @@ public partial class DataEncoder
 	}
 
 	/// <summary>
-	/// Only each StorageBlock's id is written, not the block itself. Reading this record back gives
-	/// ItemID-to-int pairs, and rebuilding the blocks from those ids happens elsewhere.
+	/// Only each StorageBlock's id is written, not the block itself, -1 for none (a type whose blocks
+	/// are all full). Reading this record back gives ItemID-to-int pairs, and rebuilding the blocks
+	/// from those ids happens elsewhere.
 	/// </summary>
 	public static int EncodeStorageBlockDict(Dictionary<ItemID, StorageBlock> dict, byte[] buffer, int offset)
 	{
@@ -403,7 +404,7 @@ public partial class DataEncoder
 		foreach (KeyValuePair<ItemID, StorageBlock> item in dict)
 		{
 			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value.id, buffer, offset);
+			offset = Encode(item.Value != null ? item.Value.id : -1, buffer, offset);
 		}
 		return offset;
 	}

@@ -164,6 +164,34 @@ public class SavesTests
 		Harness.ToMainMenu();
 	}
 
+	[Fact]
+	public void GameSavesWhileAFarmsOutgoingSlotForOneItemIsFull()
+	{
+		// A sheep farm's outgoing slots each hold one item; once the meat slot is full the storage keeps no next block for
+		// meat, as a long game reaches when carriers fall behind (an autosave then failed).
+		Game game = Harness.FreeSandbox();
+		Building farm = Harness.Build(game, BuildingID.Sheep_Farm, out _);
+		Harness.Frames(5);
+		Assert.Equal(Building.State.ACTIVE, farm.state);
+		while (farm.outgoingStorageData.HasRoom(ItemID.MEAT)) farm.outgoingStorageData.AutoAddItem(game.CreateItem(ItemID.MEAT, Player.me, farm, null));
+		Assert.Null(farm.outgoingStorageData.nextAvailableStorageBlockItemDict[ItemID.MEAT]);
+		Harness.Click("CoreManager.TogglePauseGame");
+		SaveAs("saves full slot");
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		QuitToMainMenu();
+
+		// Loaded back, the slot is still full and still keeps no next block for meat.
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row<LoadGameWindow>(Path.Combine(Harness.DataPath, "SaveGames", "saves full slot" + SaveGameManager.SAVE_FILE_EXTENSION)).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Building loaded = Game.instance.GetEntityByUId<Building>(farm.uid);
+		Assert.Equal(BuildingID.Sheep_Farm, loaded.typeId);
+		Assert.Null(loaded.outgoingStorageData.nextAvailableStorageBlockItemDict[ItemID.MEAT]);
+		Assert.NotNull(loaded.outgoingStorageData.nextAvailableStorageBlockItemDict[ItemID.WOOL]);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Harness.ToMainMenu();
+	}
+
 	/// <summary>Writes a save file as the game writes one (Deflate over a DataEncoder buffer) and lists it, as a start would.</summary>
 	static string WriteSaveFile(string name, Func<byte[], int> encode)
 	{
