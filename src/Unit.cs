@@ -2360,12 +2360,14 @@ public class Unit : Entity {
 		List<FloorIntVector2SubLocation> workerSites = workerBuilding.GetInfo().constructionSiteWorkerSubLocs;
 		if (workerSites.Count > 0) {
 			// The site is chosen with the owner's random range keyed by uid, so the pick repeats
-			// for the same unit. A flipped building mirrors the site offset.
+			// for the same unit. A flipped building mirrors the site offset (a copy: the site is the
+			// building type's own).
 			FloorIntVector2SubLocation site = workerSites[ownerData.owner.GetRandomRange(0, workerSites.Count, uid)];
+			FloorIntVector2 siteCoord = site.coord;
 			if (workerBuilding.isFlipped) {
-				site.coord = FloorIntVector2.Flip(site.coord);
+				siteCoord.Flip();
 			}
-			FloorTileLayer adjacentLayer = workerBuilding.occupierData.GetAdditionalLayerByOffset(site.coord);
+			FloorTileLayer adjacentLayer = workerBuilding.occupierData.GetAdditionalLayerByOffset(siteCoord);
 			var route = FloorTileLayerPathfinder.CalculateFloorTileLayerRoute(locomotorData.currentLayer, adjacentLayer, 25000, false);
 			FloorTileLayerSubLocation workLayer = ReusableData.GetLayerSubLocation();
 			workLayer.layer = adjacentLayer;
@@ -2392,10 +2394,11 @@ public class Unit : Entity {
 		List<FloorIntVector2SubLocation> workerSites = workerBuilding.GetInfo().constructionSiteWorkerSubLocs;
 		if (workerSites.Count > 0) {
 			FloorIntVector2SubLocation site = workerSites[ownerData.owner.GetRandomRange(0, workerSites.Count, uid)];
+			FloorIntVector2 siteCoord = site.coord;
 			if (workerBuilding.isFlipped) {
-				site.coord = FloorIntVector2.Flip(site.coord);
+				siteCoord.Flip();
 			}
-			FloorTileLayer adjacentLayer = workerBuilding.occupierData.GetAdditionalLayerByOffset(site.coord);
+			FloorTileLayer adjacentLayer = workerBuilding.occupierData.GetAdditionalLayerByOffset(siteCoord);
 			var route = FloorTileLayerPathfinder.CalculateFloorTileLayerRoute(locomotorData.currentLayer, adjacentLayer, 25000, false);
 			FloorTileLayerSubLocation workLayer = ReusableData.GetLayerSubLocation();
 			workLayer.layer = adjacentLayer;

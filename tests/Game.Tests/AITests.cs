@@ -84,6 +84,35 @@ public class AITests
 	}
 
 	[Fact]
+	public void BuildersOfAFlippedBuildingLeaveTheWorkSitesOfItsTypeAsTheyAre()
+	{
+		// The AI places mirrored buildings; a builder heading to a mirrored site once turned the type's own work site, so
+		// builders at the next sites of that type (mirrored or not) looked for a tile outside their building (tick ~32500).
+		EnsureMapWithAnAIPlayer();
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMyScenarios");
+		Object.FindObjectsOfType<PlayScenarioGameRowUI>().First(r => r.scenarioGameFile.filename.StartsWith(MapName + ".")).Click();
+		Harness.WaitForTicks();
+		Game game = Game.instance;
+		List<FloorIntVector2> sites = BuildingID.Residence.ToInfo().constructionSiteWorkerSubLocs.Select(s => s.coord).ToList();
+
+		Building flipped = Harness.Build(game, BuildingID.Residence, out FloorTileLayer spot, true);
+		Harness.JoinToHeadquarters(game, spot);
+		Building plain = Harness.Build(game, BuildingID.Residence, out spot);
+		Harness.JoinToHeadquarters(game, spot);
+		Assert.True(flipped.isFlipped);
+		Harness.Click("GameSpeedWidgetUI.ClickIncSpeed", "GameSpeedWidgetUI.ClickIncSpeed", "GameSpeedWidgetUI.ClickIncSpeed");
+		for (int i = 0; i < 60 && !(flipped.state == Building.State.ACTIVE && plain.state == Building.State.ACTIVE) && !Harness.LogicExceptions.Any(); i++)
+			Harness.Frames(100);
+
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Assert.Equal(Building.State.ACTIVE, flipped.state);
+		Assert.Equal(Building.State.ACTIVE, plain.state);
+		Assert.Equal(sites, BuildingID.Residence.ToInfo().constructionSiteWorkerSubLocs.Select(s => s.coord));
+		Harness.ToMainMenu();
+	}
+
+	[Fact]
 	public void SandboxOnAnAIMapCreatesItsAIAtTheChosenLevel()
 	{
 		EnsureMapWithAnAIPlayer();

@@ -139,8 +139,8 @@ public static class Harness
 	}
 
 	/// <summary>The first spot near the headquarters, nearest rings first, where the game's own check lets the player build,
-	/// as the build state finds it while the mouse moves.</summary>
-	public static FloorTileLayer FindValidSpot(Game game, BuildingID id, out int rotation)
+	/// as the build state finds it while the mouse moves (mirrored with isFlipped, as the flip key places it).</summary>
+	public static FloorTileLayer FindValidSpot(Game game, BuildingID id, out int rotation, bool isFlipped = false)
 	{
 		FloorIntVector2 c = Player.me.headquarters.occupierData.mainBaseLayer.coord;
 		ValidityResult vr = new ValidityResult();
@@ -155,7 +155,7 @@ public static class Harness
 					for (rotation = 0; rotation < 4; rotation++)
 					{
 						vr.Reset();
-						if (game.IsValidBuildingPosition(Player.me, layer, id, Age.LEVEL_1, FloorIntVector2.CreateFromRotationInt(rotation), false, 0,
+						if (game.IsValidBuildingPosition(Player.me, layer, id, Age.LEVEL_1, FloorIntVector2.CreateFromRotationInt(rotation), isFlipped, 0,
 							TerritoryOwnershipRequirementType.PlayerOwned, false, ref vr)) return layer;
 						lastError = vr.type;
 					}
@@ -167,10 +167,10 @@ public static class Harness
 
 	/// <summary>Places a building at the first valid spot as InputBuildState.DeployBuilding does (in a free-construction
 	/// sandbox it completes on the next tick).</summary>
-	public static Building Build(Game game, BuildingID id, out FloorTileLayer spot)
+	public static Building Build(Game game, BuildingID id, out FloorTileLayer spot, bool isFlipped = false)
 	{
-		spot = FindValidSpot(game, id, out int rotation);
-		var cmd = new CreateBuildingUserCommand(id, Age.LEVEL_1, rotation, false, 0, spot, TerritoryOwnershipRequirementType.PlayerOwned,
+		spot = FindValidSpot(game, id, out int rotation, isFlipped);
+		var cmd = new CreateBuildingUserCommand(id, Age.LEVEL_1, rotation, isFlipped, 0, spot, TerritoryOwnershipRequirementType.PlayerOwned,
 			game.isFreeConstruction ? Building.State.UNDER_FREE_CONSTRUCTION : Building.State.UNDER_CONSTRUCTION);
 		game.RecordUserCommand(cmd, Player.me);
 		Assert.NotNull(cmd.createdBuilding);
