@@ -137,8 +137,11 @@ public partial class Game
 
         victoryData = new VictoryData(); 
         // Victory conditions and medal boundaries are always read at NORMAL. The chosen difficulty
-        // is passed separately for VictoryData to apply.
-        victoryData.OnCreation(difficulty, scenarioData.GetVictoryConditions(ScenarioDifficulty.NORMAL), multiplayerGameSettings?.GetVictoryConditionGroups(), scenarioData.GetVictoryMeasurements(), scenarioData.GetVictoryMedalBoundaries(ScenarioDifficulty.NORMAL));
+        // is passed separately for VictoryData to apply. A local game with a time limit takes the
+        // scenario's time-limit groups, as the multiplayer settings give them, for the time-up ranking.
+        victoryData.OnCreation(difficulty, scenarioData.GetVictoryConditions(ScenarioDifficulty.NORMAL),
+            multiplayerGameSettings != null ? multiplayerGameSettings.GetVictoryConditionGroups() : scenarioData.timeLimitInMonths > 0 ? scenarioData.timeLimitVictoryConditionGroups : null,
+            scenarioData.GetVictoryMeasurements(), scenarioData.GetVictoryMedalBoundaries(ScenarioDifficulty.NORMAL));
 
         marketData = new MarketData();
         marketData.OnCreation();

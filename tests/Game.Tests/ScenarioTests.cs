@@ -57,6 +57,42 @@ public class ScenarioTests
 	}
 
 	[Fact]
+	public void TimeUpOnAMapWithAnAIRanksThePlayersByCash()
+	{
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario",
+			"MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddPlayer", "MapEditorPlayersPanelUI.ClickAddPlayer",
+			"MapEditorPlayersPanelRowUI[0].ClickSetStartingLocation");
+		Program.PointAtTile("50,50");
+		Harness.Click("MapEditorPlayersPanelRowUI[1].ClickSetStartingLocation");
+		Program.PointAtTile("110,110");
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("MapEditorUI.OnToggleSettingsPanel(true)", "MapEditorSettingsPanelUI.OnToggleMarket(true)",
+			"MapEditorUI.OnToggleVictoryConditionsPanel(true)", "MapEditorVictoryConditionsPanelUI.ClickIncreaseTimeLimit",
+			"MapEditorVictoryConditionsPanelUI.ClickAddCondition", "SelectVictoryConditionTypeRowUI[0].Click",
+			"MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=scenarioaimonth", "SaveScenarioWindow.ClickSave");
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMyScenarios");
+		Object.FindObjectsOfType<PlayScenarioGameRowUI>().First(r => r.scenarioGameFile.filename.StartsWith("scenarioaimonth.")).Click();
+		Harness.WaitForTicks();
+
+		Game game = Game.instance;
+		Assert.Equal(2, game.playerManager.players.Count);
+		Assert.Contains(game.playerManager.players, p => p.ai2 != null);
+		Assert.Equal(50400, game.gameTickLimit);
+		Assert.Contains(game.victoryData.victoryConditionGroups, g => g.victoryConditionInfos.Any(c => c.typeId == ScenarioVictoryID.Most_Cash_Money));
+		// The month is played on from its last ticks (a whole month with an AI takes a minute here).
+		game.gameTickLimit = game.gameTick + 200;
+		Harness.Frames(300);
+
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Assert.All(game.playerManager.players, p => Assert.True(p.gameCompleteData.HasFinished()));
+		Player winner = game.playerManager.players.Single(p => p.gameCompleteData.IsWinner());
+		Assert.All(game.playerManager.players, p => Assert.True(winner.cashMoneyData.GetAmount() >= p.cashMoneyData.GetAmount()));
+		Harness.ToMainMenu();
+	}
+
+	[Fact]
 	public void UnmetVictoryConditionKeepsTheGameRunning()
 	{
 		// The editor's default storage condition: one apple in store, which a new colony does not have.
