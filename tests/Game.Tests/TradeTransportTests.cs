@@ -194,6 +194,7 @@ public class TradeTransportTests
 	static void ClearChosenMods(string dir)
 	{
 		ProjectRomeUser.me.GetLastSelectedModIds().Clear();
+		ProjectRomeUser.me.GetLastSelectedMultiplayerModIds().Clear();
 		ProjectRomeUser.me.Save();
 		Directory.Delete(dir, true);
 	}
