@@ -130,10 +130,11 @@ public static class Program
 		IconManager iconManager = roots.OfType<IconManager>().First();
 		foreach (AchievementID id in Enum.GetValues(typeof(AchievementID)))
 		{
-			iconManager.unachievedAchievementSpriteIconsTextures.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
-			iconManager.unachievedAchievementSpriteIconsTextures[^1].name = "icon_" + (int)id;
-			iconManager.achievedAchievementSpriteIconsTextures.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
-			iconManager.achievedAchievementSpriteIconsTextures[^1].name = "icon_" + (int)id;
+			foreach (var icons in new[] { iconManager.unachievedAchievementSpriteIconsTextures, iconManager.achievedAchievementSpriteIconsTextures })
+			{
+				icons.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
+				icons[^1].name = "icon_" + (int)id;
+			}
 		}
 	}
 
@@ -295,9 +296,10 @@ public static class Program
 	/// <summary>`key=Space`: presses a key for one frame and lets go.</summary>
 	public static void PressKey(string key)
 	{
-		EngineLoop.SetKey(Enum.Parse<KeyCode>(key, true), true);
+		KeyCode code = Enum.Parse<KeyCode>(key, true);
+		EngineLoop.SetKey(code, true);
 		EngineLoop.Frame();
-		EngineLoop.SetKey(Enum.Parse<KeyCode>(key, true), false);
+		EngineLoop.SetKey(code, false);
 	}
 
 	public static void Click(string click)

@@ -134,6 +134,21 @@ public partial class Building : Entity {
             return null;
         }
     }
+    /// <summary>
+    /// A demand cache for every resource and every resource category.
+    /// </summary>
+    void CreateItemDemandCaches() {
+        List<ItemID> resourceIds = Game.instance.codex.GetResourceIds();
+        int numResources = resourceIds.Count;
+        while(numResources-- > 0) {
+            this.CreateItemDemandCache(resourceIds[numResources]);
+        }
+        List<Item.Category> categories = Game.instance.codex.GetResourceCategories();
+        foreach(Item.Category category in categories) {
+            this.CreateItemCategoryDemandCache(category);
+        }
+    }
+
     public virtual void OnCustomCreation(Player owner, Age age, Building.State initialState, FloorIntVector2 rotation, FloorTileLayer mainBaseLayer, FloorIntVector2 mainBaseCoord, List<FloorTileLayer> additionalBaseLayers, List<FloorTileLayer> entranceLayers, bool isFlipped, List<Flag> presetFlags, bool isConstructionPaused) {
         this.age = age;
         this.state = initialState;
@@ -145,15 +160,7 @@ public partial class Building : Entity {
         base.SetOccupier(FloorTileLayer.OccupierType.HARD, mainBaseLayer, mainBaseCoord, rotation, additionalBaseLayers, entranceLayers);
         // A demand cache exists for every resource and every category before any component can
         // raise a demand, and before the flag connections: items rerouted there ask this building.
-        List<ItemID> resourceIds = Game.instance.codex.GetResourceIds();
-        int numResources = resourceIds.Count;
-        while(numResources-- > 0) {
-            this.CreateItemDemandCache(resourceIds[numResources]);
-        }
-        List<Item.Category> categories = Game.instance.codex.GetResourceCategories();
-        foreach(Item.Category category in categories) {
-            this.CreateItemCategoryDemandCache(category);
-        }
+        this.CreateItemDemandCaches();
         // With preset flags the building takes those flags directly. Otherwise the owner searches
         // for connections from the first entrance tile, and a building with no entrance gets
         // neither.
@@ -415,15 +422,7 @@ public partial class Building : Entity {
                 ownerData.owner.OnAddItemConsumptionStat(this, cStat, true);
             }
         }
-        List<ItemID> resourceIds = Game.instance.codex.GetResourceIds();
-        int numResources = resourceIds.Count;
-        while(numResources-- > 0) {
-            this.CreateItemDemandCache(resourceIds[numResources]);
-        }
-        List<Item.Category> categories = Game.instance.codex.GetResourceCategories();
-        foreach(Item.Category category in categories) {
-            this.CreateItemCategoryDemandCache(category);
-        }
+        this.CreateItemDemandCaches();
         // Doorway refs are only kept for this load phase and are emptied here.
         this.ppDoorwayRefs.Clear();
         // Buildings with no owner, or owned by Player.noone, are not registered with any player.
