@@ -1,16 +1,19 @@
 // Stand-in for the game's own web servers (version check, scores, bug reports, multiplayer game files), which are not
 // rebuilt: a plain HttpListener on the base address's loopback port (GameServerAddress). It answers "no newer
-// version", empty score lists, and "success" to uploads, which it stores under its folder (env
+// version" with the newest active frontier of the shipped StreamingAssets/Frontiers/frontiers_latest.json, score
+// lists ranked from the scores sent to it, and "success" to uploads; what is sent it stores under its folder (env
 // PROJECT_ROME_SERVER_FOLDER, else persistentDataPath/GameServer/) and serves back. The first game process whose
 // request finds nothing listening starts it on a background thread; a second one on this machine then finds it.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace PlatformStubs
 {
@@ -18,13 +21,13 @@ namespace PlatformStubs
 	{
 		const string FolderVariable = "PROJECT_ROME_SERVER_FOLDER";
 
-		// Bundle 0 on every platform: no update is flagged; no featured maps and no active frontier.
+		// Bundle 0 on every platform: no update is flagged; no featured maps. The latest frontier follows.
 		const string LatestVersion = "{\"latest_steam_dev_bundle\":0,\"latest_steam_dev_version\":\"\","
 			+ "\"latest_steam_dev_multiplayer_bundle\":0,\"latest_steam_dev_multiplayer_version\":\"\","
 			+ "\"latest_steam_prod_bundle\":0,\"latest_steam_prod_version\":\"\","
 			+ "\"latest_gog_dev_bundle\":0,\"latest_gog_dev_version\":\"\","
 			+ "\"latest_gog_prod_bundle\":0,\"latest_gog_prod_version\":\"\","
-			+ "\"featured_maps\":[],\"latest_frontier\":{\"id\":null,\"bundle\":0,\"version\":\"\"}}";
+			+ "\"featured_maps\":[],\"latest_frontier\":";
 
 		static LocalGameServer s_Server;
 
@@ -122,20 +125,44 @@ namespace PlatformStubs
 			}
 			else if (last == "latest")
 			{
-				ReplyText(response, 200, "application/json", LatestVersion);
+				JObject frontier = LatestFrontier();
+				ReplyText(response, 200, "application/json", LatestVersion
+					+ JsonConvert.SerializeObject(new { id = (string)frontier?["id"], bundle = (int?)frontier?["minBundle"] ?? 0, version = "" }) + "}");
 			}
-			else if (last == "scores_player" || last == "scores")
+			else if (last == "scores")
 			{
-				ReplyText(response, 200, "application/json", "[]");
+				List<ScoreEntry> board = Leaderboard(request.QueryString["scenarioID"]);
+				int offset = int.TryParse(request.QueryString["offset"], out int skip) ? skip : 0;
+				int limit = int.TryParse(request.QueryString["limit"], out int take) ? take : board.Count;
+				ReplyText(response, 200, "application/json", JsonConvert.SerializeObject(board.Skip(offset).Take(limit)));
+			}
+			else if (last == "scores_player")
+			{
+				string player = request.QueryString["playerID"];
+				var mine = new List<ScoreEntry>();
+				foreach (string scenarioId in StoredScores().Select(s => s.ScenarioID).Distinct())
+					mine.AddRange(Leaderboard(scenarioId).Where(s => s.PlayerID == player || s.Player2ID == player).Take(1));
+				ReplyText(response, 200, "application/json", JsonConvert.SerializeObject(mine));
 			}
 			else if (post && last == "submit_score")
 			{
 				Form form = Form.Read(request);
 				string name = DateTime.UtcNow.ToString("yyyyMMddHHmmssfff") + "_" + Guid.NewGuid().ToString("N").Substring(0, 8);
-				Store(ScoreFolder, name + ".json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(form.fields, Formatting.Indented)));
-				if (form.files.TryGetValue("ScoreData", out byte[] scoreData))
-					Store(ScoreFolder, name + ".zip", scoreData);
-				ReplyText(response, 200, "application/json", "{\"Success\":true,\"Updated\":false}");
+				form.fields["Created"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff");
+				ScoreEntry sent = JsonConvert.DeserializeObject<ScoreEntry>(JsonConvert.SerializeObject(form.fields));
+				lock (m_WriteGate)
+				{
+					// Updated only when the score beats the best stored for the player (or pair) on that map.
+					ScoreEntry best = Leaderboard(sent.ScenarioID).Find(s => s.PlayerID == sent.PlayerID && s.Player2ID == sent.Player2ID);
+					Store(ScoreFolder, name + ".json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(form.fields, Formatting.Indented)));
+					if (form.files.TryGetValue("ScoreData", out byte[] scoreData))
+						Store(ScoreFolder, name + ".zip", scoreData);
+					if (best != null && long.Parse(best.Score) <= long.Parse(sent.Score))
+						ReplyText(response, 200, "application/json", "{\"Success\":true,\"Updated\":false}");
+					else
+						ReplyText(response, 200, "application/json", JsonConvert.SerializeObject(new { Success = true, Updated = true, sent.Score,
+							Leaderboard(sent.ScenarioID).Find(s => s.PlayerID == sent.PlayerID && s.Player2ID == sent.Player2ID).Rank }));
+				}
 			}
 			else if (post && last == "upload_multiplayer.php")
 			{
@@ -157,6 +184,46 @@ namespace PlatformStubs
 			{
 				ReplyText(response, 404, "text/plain", "not found");
 			}
+		}
+
+		/// <summary>A score sent to submit_score, in the shape of the game's HighScoreEntry.</summary>
+		sealed class ScoreEntry
+		{
+			public string Created, ScenarioID, ScenarioName, PlayerID, PlayerName, Player2ID, Player2Name, Score;
+			public int Rank;
+		}
+
+		List<ScoreEntry> StoredScores()
+		{
+			var scores = new List<ScoreEntry>();
+			lock (m_WriteGate)
+				if (Directory.Exists(ScoreFolder))
+					foreach (string path in Directory.GetFiles(ScoreFolder, "*.json"))
+						scores.Add(JsonConvert.DeserializeObject<ScoreEntry>(File.ReadAllText(path)));
+			return scores;
+		}
+
+		/// <summary>A map's leaderboard: the best score of each player (or pair), best first, ranked from 1. A lower score is
+		/// better on every kind of map: the game sends a time, or int.MaxValue less the money or points it measures.</summary>
+		List<ScoreEntry> Leaderboard(string scenarioId)
+		{
+			List<ScoreEntry> board = StoredScores().Where(s => s.ScenarioID == scenarioId)
+				.OrderBy(s => long.Parse(s.Score)).ThenBy(s => s.Created, StringComparer.Ordinal)
+				.GroupBy(s => (s.PlayerID, s.Player2ID)).Select(g => g.First()).ToList();
+			for (int i = 0; i < board.Count; i++)
+				board[i].Rank = i + 1;
+			return board;
+		}
+
+		/// <summary>The newest ACTIVE frontier of the shipped frontiers_latest.json (CoreManager.LoadFrontiers reads it), or null.</summary>
+		static JObject LatestFrontier()
+		{
+			string path = Path.Combine(UnityEngine.Application.streamingAssetsPath ?? "", "Frontiers", "frontiers_latest.json");
+			if (!File.Exists(path))
+				return null;
+			// status is CoreManager.ServerFrontier.Status as the engine's JsonUtility writes it: ACTIVE is 0.
+			return JObject.Parse(File.ReadAllText(path))["frontiers"]?.Children<JObject>().Where(f => (int)f["status"] == 0)
+				.OrderByDescending(f => (string)f["id"], StringComparer.Ordinal).FirstOrDefault();
 		}
 
 		/// <summary>A multipart upload of ZipData named by GameID, stored as GameID + extension; answers "success".</summary>
