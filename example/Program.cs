@@ -69,6 +69,8 @@ public static class Program
 	public static void Boot(string root, string data)
 	{
 		EngineLoop.Init(root, data, Path.Combine(root, "StreamingAssets"));
+		// The network: what the game asks of its servers reaches their stand-in on this machine (GameServerAddress).
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		EngineLoop.RunInitializeOnLoadMethods(typeof(CoreManager).Assembly);
 		// Prefab data: the challenge rows and the challenge-complete window hold one medal row per achievement of a challenge.
 		BlankObjects.ArrayLengths[typeof(ChallengeWindowChallengeAchievementRowUI)] = ChallengeData.challengeAchievementDict[0].Count;
