@@ -68,7 +68,7 @@ public class MenusTests
 	}
 
 	[Fact]
-	public void AnAchievementIsKeptInTheProfileAndSteamAndAScoreReachesTheGameServer()
+	public void AnAchievementIsKeptInTheProfileAndSteamAndAScoreIsRankedOnTheGameServer()
 	{
 		Harness.ToMainMenu();
 		ProjectRomeUser.me.RegisterAchievement(AchievementID.CARRYBOT_WAVE);
@@ -79,15 +79,38 @@ public class MenusTests
 		ReloadProfile();
 		Assert.True(ProjectRomeUser.me.HasAchievement(AchievementID.CARRYBOT_WAVE));
 
-		ServerResponse submitted = null;
-		ResourceSingleton<HighScoreManager>.Instance.SubmitHighScore(ScenarioID.SCENARIO_A, 123456, "", "", "", r => submitted = r).Send();
-		FramesUntil(() => submitted != null);
-		Assert.True(submitted.isSuccess, submitted.message);
-
-		ServerResponse fetched = null;
-		ResourceSingleton<HighScoreManager>.Instance.FetchScores(ScenarioID.SCENARIO_A, r => fetched = r).Send();
-		FramesUntil(() => fetched != null);
-		Assert.True(fetched.isSuccess, fetched.message);
+		// Scores (lower is better) for a map new to the game server, as a won workshop map sends them: a better one replaces the
+		// player's best at rank 1, a worse one leaves it; the map's leaderboard and the player's own scores list it, a map with
+		// no score lists none.
+		HighScoreManager scores = ResourceSingleton<HighScoreManager>.Instance;
+		string mapId = DateTime.UtcNow.Ticks.ToString();
+		JSONWrapper Submit(int score)
+		{
+			ServerResponse submitted = null;
+			scores.SubmitHighScore(mapId, score, "", "", "", r => submitted = r).Send();
+			FramesUntil(() => submitted != null);
+			Assert.True(submitted.isSuccess, submitted.message);
+			return submitted.json;
+		}
+		HighScoreEntry[] Fetch(string id)
+		{
+			ServerResponse fetched = null;
+			scores.FetchScores(id, r => fetched = r).Send();
+			FramesUntil(() => fetched != null);
+			Assert.True(fetched.isSuccess, fetched.message);
+			return scores.GetScoresByScenario(id);
+		}
+		Assert.True(Submit(60000).GetBool("Updated"));
+		JSONWrapper better = Submit(50400);
+		Assert.True(better.GetBool("Updated"));
+		Assert.Equal(("50400", 1), (better.GetString("Score"), better.GetInt("Rank")));
+		Assert.False(Submit(70000).GetBool("Updated"));
+		HighScoreEntry best = Assert.Single(Fetch(mapId));
+		Assert.Equal(("50400", 1), (best.Score, best.Rank));
+		Assert.Empty(Fetch(mapId + "0"));
+		scores.Init();
+		FramesUntil(() => scores.GetMyScore(mapId)?.isNew == false);
+		Assert.Equal(("50400", 1), (scores.GetMyScore(mapId).Score, scores.GetMyScore(mapId).Rank));
 		Assert.Empty(Harness.Exceptions);
 	}
 

@@ -38,6 +38,34 @@ public class NewGameTests
 		Assert.Empty(Harness.LogicExceptions);
 	}
 
+	/// <summary>The frontiers window lists the shipped latest frontier, which the game server names the latest active one, and
+	/// plays it on its generated map with its victory condition and tick limit; its archive row loads the ended one.</summary>
+	[Fact]
+	public void TheLatestFrontierIsListedAndPlayedAndTheArchiveListsTheEndedOne()
+	{
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickFrontiers");
+		CoreManager.ServerFrontier frontier = Assert.Single(CoreManager.instance.GetFrontiers());
+		Assert.Equal(frontier.id, CoreManager.instance.GetLatestActiveFrontierId());
+		Assert.Single(Object.FindObjectsOfType<FrontiersWindowFrontierHeaderRowUI>());
+		Harness.Click("FrontiersWindowFrontierHeaderRowUI.ClickPlay");
+		Harness.WaitForTicks();
+		Game game = Game.instance;
+		Assert.Equal(frontier.id, game.activeFrontierId);
+		Assert.Equal(frontier.tickLimit, game.gameTickLimit);
+		Assert.Equal(ScenarioVictoryID.Construct_Building, Assert.Single(game.victoryData.victoryConditions).typeId);
+		int tick = game.gameTick;
+		Harness.Frames(20);
+		Assert.True(game.gameTick > tick);
+		Assert.Empty(Harness.LogicExceptions);
+
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickFrontiers", "FrontiersWindowLoadArchiveRowUI.ClickLoad");
+		Assert.Equal(CoreManager.ServerFrontier.Status.ENDED, Assert.Single(CoreManager.instance.GetArchivedFrontiers()).status);
+		Assert.Equal(2, Object.FindObjectsOfType<FrontiersWindowFrontierHeaderRowUI>().Length);
+		Assert.Empty(Harness.LogicExceptions);
+	}
+
 	[Fact]
 	public void SpeedButtonsPauseAndStepDriveTheTicks()
 	{

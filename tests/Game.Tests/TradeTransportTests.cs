@@ -174,9 +174,9 @@ public class TradeTransportTests
 	const string NeighbourMap = "neighbours";
 
 	/// <summary>
-	/// The resource exchange and the allied space port are in the codex but not available (the multiplayer teams core mod,
-	/// which doesn't ship, enables them): a local mod enables them as a mod's buildings.json does, and is chosen in the
-	/// mod browser of the window given.
+	/// The resource exchange and the allied space port are in the codex but not available (the multiplayer teams core mod
+	/// enables them in a team game): a local mod enables them as a mod's buildings.json does, and is chosen in the mod
+	/// browser of the window given.
 	/// </summary>
 	static string ChooseModEnablingAlliedBuildings(string chooseModsClick)
 	{
@@ -305,7 +305,7 @@ public class TradeTransportTests
 	const string TeamMap = "allies";
 
 	/// <summary>Allied trade: a multiplayer game on the team map hosted alone, the ally's seat played by the AI, as the room
-	/// window starts it.</summary>
+	/// window starts it; its core mods, found, make the allied space port available.</summary>
 	[Fact]
 	public void AnAlliedSpacePortContributesToItsTeamAndWithdrawsFromIt()
 	{
@@ -317,7 +317,6 @@ public class TradeTransportTests
 			"HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleFilterUser(true)");
 		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(TeamMap + ".")).Click();
 		Program.RunUntilIdle(Harness.MaxFrames);
-		string mod = ChooseModEnablingAlliedBuildings("HostMultiplayerWindow.ClickActiveMods");
 		try
 		{
 			Harness.Click("HostMultiplayerWindow.ClickHostGame");
@@ -327,6 +326,8 @@ public class TradeTransportTests
 			Game game = Game.instance;
 			Player me = Player.me;
 			Assert.True(game.playerManager.isTeamMode);
+			Assert.DoesNotContain(Harness.Errors, e => e.StartsWith("Mod not found"));
+			Assert.Contains(BuildingID.Allied_Space_Port, me.buildingAvailabilityHash);
 			Player ally = me.team.players.Single(p => p != me);
 			Assert.NotNull(ally.ai2);
 			// Team mates are allies from the start, each in the other's eyes.
@@ -367,7 +368,6 @@ public class TradeTransportTests
 		}
 		finally
 		{
-			ClearChosenMods(mod);
 			Harness.ToMainMenu();
 		}
 	}
