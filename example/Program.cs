@@ -72,6 +72,8 @@ public static class Program
 		EngineLoop.RunInitializeOnLoadMethods(typeof(CoreManager).Assembly);
 		// Prefab data: the challenge rows and the challenge-complete window hold one medal row per achievement of a challenge.
 		BlankObjects.ArrayLengths[typeof(ChallengeWindowChallengeAchievementRowUI)] = ChallengeData.challengeAchievementDict[0].Count;
+		// Prefab data: the info panel's timestamps panel starts inactive; its Init gives it the entity its OnEnable subscribes to, then activates it.
+		BlankObjects.StartInactive.Add(typeof(EntityDebugTimestampsUI));
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
@@ -90,6 +92,7 @@ public static class Program
 	static void AddEntityRenderPrefabs(Component[] roots)
 	{
 		PrefabManager prefabManager = roots.OfType<PrefabManager>().First();
+		RemoveProductionRender(prefabManager.defaultBuildingRender);
 		foreach (BuildingID id in Enum.GetValues(typeof(BuildingID)))
 		{
 			Type entityType = SerialiseFactory.Create<Building>((byte)id).GetType();
@@ -98,8 +101,18 @@ public static class Program
 			Component prefab = (Component)Resources.Load(id.ToString(), renderType);
 			// Prefab data: the landing's close-up camera mount sits above and behind the colony ship.
 			if (prefab is HeadquartersRender hq) hq.camCloseUp.localPosition = new Vector3(0f, 6f, -10f);
+			AddAnimTriggerGroups<Building.State>(((BuildingRender)prefab).animTriggerGroups, (group, state) => group.buildingState = state);
+			RemoveProductionRender((BuildingRender)prefab);
 			prefabManager.AddPrefab(EntityInfo.Type.BUILDING, (int)id, prefab.gameObject);
 		}
+	}
+
+	// Prefab data: a blank building has no production child (ProcessChildren makes a production render from one, for the
+	// workers it animates), so its render holds no production render.
+	static void RemoveProductionRender(BuildingRender render)
+	{
+		UnityEngine.Object.Destroy(render.productionRender.gameObject);
+		render.productionRender = null;
 	}
 
 	/// <summary>The scene's unit prefab list: a unit whose entity has a render class of its own (the boat captain, kept on
@@ -113,6 +126,19 @@ public static class Program
 			Type renderType = entityType == null ? null : typeof(UnitRender).Assembly.GetType(entityType.Name + "Render");
 			if (renderType == null || renderType == typeof(UnitRender) || !typeof(UnitRender).IsAssignableFrom(renderType)) continue;
 			prefabManager.units.Add(new UnitPrefabReference { id = id, prefab = (UnitRender)Resources.Load(id.ToString(), renderType) });
+			AddAnimTriggerGroups<Unit.State>(prefabManager.units[^1].prefab.animTriggerGroups, (group, state) => group.unitState = state);
+		}
+	}
+
+	// Prefab data: a render's animation trigger groups, one for each state its trigger dictionary is keyed by, each with a
+	// blank clip and one blank trigger (a group reads its first trigger at once).
+	static void AddAnimTriggerGroups<TState>(List<AnimationTriggerGroup> groups, Action<AnimationTriggerGroup, TState> setState) where TState : struct, Enum
+	{
+		foreach (TState state in Enum.GetValues<TState>())
+		{
+			var group = new AnimationTriggerGroup { animClip = new AnimationClip(), triggers = new[] { new AnimationTrigger { triggerSFX = "" } } };
+			setState(group, state);
+			groups.Add(group);
 		}
 	}
 

@@ -21,6 +21,10 @@ namespace UnityEngine
 		/// row per item of the game's own list); other arrays get <see cref="ArrayLength"/>.</summary>
 		public static readonly Dictionary<Type, int> ArrayLengths = new Dictionary<Type, int>();
 
+		/// <summary>Prefab data the start knows: components whose object starts inactive in its prefab or scene (e.g. a panel
+		/// that its Init activates once it has what its OnEnable reads); other blank objects start active.</summary>
+		public static readonly HashSet<Type> StartInactive = new HashSet<Type>();
+
 		/// <summary>Builds the root objects of a scene, one per component type, wires their references and activates them.</summary>
 		public static Component[] BuildScene(params Type[] rootTypes) => BuildScene(null, rootTypes);
 
@@ -87,6 +91,9 @@ namespace UnityEngine
 			// An engine value kept in the inspector (an AnimationCurve, a Gradient) comes blank.
 			if (!typeof(Object).IsAssignableFrom(type) && type.Assembly == typeof(Object).Assembly && type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
 				return Activator.CreateInstance(type);
+			// A blank clip is a placeholder as a new clip is: no name and no length, so a render that tells its clips apart by
+			// name (e.g. a process-once production clip) finds none of them set.
+			if (type == typeof(AnimationClip)) return new AnimationClip();
 			if (!typeof(Component).IsAssignableFrom(type))
 				return typeof(Object).IsAssignableFrom(type) && type != typeof(Object) ? Resources.Load(name, type) : null;
 			if (type.IsAbstract) type = OnlyConcrete(type);
@@ -94,8 +101,9 @@ namespace UnityEngine
 			Transform child = Child(owner, name);
 			if (type == typeof(Transform)) return child;
 			Component c = child.gameObject.AddComponent(type);
+			if (StartInactive.Contains(type)) child.gameObject.SetActive(false);
 			// An Animation's default clip is an inspector reference too.
-			if (c is Animation anim) anim.clip = new AnimationClip { name = name + "Clip" };
+			if (c is Animation anim) anim.clip = new AnimationClip();
 			built.Add(c);
 			Fill(c, built, path, depth + 1);
 			return c;

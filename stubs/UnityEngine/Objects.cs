@@ -447,11 +447,11 @@ namespace UnityEngine
 		internal static T FindInChildren<T>(Transform t, bool includeInactive)
 		{
 			if (!includeInactive && !t.m_GameObject.activeInHierarchy) return default;
-			T r = t.m_GameObject.GetComponent<T>();
-			if (r != null) return r;
+			// A search finds the components there are: a blank object adds none for it (its callers look for one that may be missing).
+			foreach (Component own in t.m_GameObject.m_Components) if (own is T found) return found;
 			foreach (Transform c in t.m_Children)
 			{
-				r = FindInChildren<T>(c, includeInactive);
+				T r = FindInChildren<T>(c, includeInactive);
 				if (r != null) return r;
 			}
 			return default;
