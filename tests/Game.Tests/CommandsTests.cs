@@ -88,6 +88,26 @@ public class CommandsTests
 	}
 
 	[Fact]
+	public void ALumberjackMovesIntoHisHutAndFellsATreeWithoutAnException()
+	{
+		Game game = Harness.FreeSandbox();
+		Building hut = BuildJoinedToHeadquarters(game, BuildingID.Lumberjack_Hut);
+		CoreManager.instance.SetGameSpeed(3);
+		Unit lumberjack = null;
+		bool processed = false;
+		for (int i = 0; i < 5000 && !(processed && lumberjack.state != Unit.State.WORKER_PROCESSING); i++)
+		{
+			Harness.Frames(1);
+			lumberjack ??= Player.me.units.FirstOrDefault(u => u.typeId == UnitID.LUMBERJACK && u.workerBuilding == hut);
+			processed |= lumberjack?.state == Unit.State.WORKER_PROCESSING;
+		}
+		CoreManager.instance.SetGameSpeed(1);
+
+		Assert.True(processed, "no lumberjack at work by tick " + game.gameTick + ": " + lumberjack?.state);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+	}
+
+	[Fact]
 	public void ResearchNeedsAnActiveWorkshop()
 	{
 		Game game = Harness.RandomGame(playOn: true);

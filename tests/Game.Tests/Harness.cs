@@ -53,8 +53,8 @@ public static class Harness
 	public static readonly List<string> Exceptions = new List<string>();
 	public static readonly List<string> Errors = new List<string>();
 
-	/// <summary>The exceptions raised in the game's logic (UI panels that only draw may fail without a scene).</summary>
-	public static IEnumerable<string> LogicExceptions => Exceptions.Where(e => !e.Contains("UI.OnEnable") && !e.Contains("UI.OnDisable"));
+	/// <summary>The exceptions raised in the game, its UI panels' OnEnable and OnDisable included.</summary>
+	public static IEnumerable<string> LogicExceptions => Exceptions;
 
 	/// <summary>Brings the game to the main menu whatever the last test left: past the early access window of a first run,
 	/// out of a game or the editor, past any alert, at normal speed; clears the logged exceptions and errors.</summary>
