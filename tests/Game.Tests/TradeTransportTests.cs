@@ -417,6 +417,7 @@ public class TradeTransportTests
 		Assert.False(train.isModifyingVehicleStops);
 		Assert.True(train.isStuck);
 		Assert.Same(station, train.dockedStation);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
 	}
 
 	[Fact]
