@@ -75,7 +75,7 @@ public static class Program
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
-		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
+		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); SetTrackIcons(roots); AddInfoPanelSectionToggles(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
 		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(AddUnitRenderPrefabs, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
@@ -135,6 +135,34 @@ public static class Program
 				icons.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
 				icons[^1].name = "icon_" + (int)id;
 			}
+		}
+	}
+
+	// Scene data: the icon manager holds a blank icon per track and per structure type (the track category draws the
+	// signs too), each named with a five-letter prefix and the type's number, as its Awake reads them.
+	static void SetTrackIcons(Component[] roots)
+	{
+		IconManager iconManager = roots.OfType<IconManager>().First();
+		foreach ((List<Sprite> icons, Type ids) in new[] { (iconManager.trackSpriteIconsTextures, typeof(TrackID)), (iconManager.structureSpriteIconsTextures, typeof(StructureID)) })
+			foreach (object id in Enum.GetValues(ids).Cast<object>().Distinct())
+			{
+				icons.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
+				icons[^1].name = "icon_" + System.Convert.ToInt32(id);
+			}
+	}
+
+	// Scene data: the entity info panel holds one section toggle per section (not the _NONE and _AUTO markers) in its tab
+	// holder and toggle group, as its Awake reads them.
+	static void AddInfoPanelSectionToggles(Component[] roots)
+	{
+		EntityInfo2PanelUI panel = roots.OfType<GameUI>().First().entityInfoPanel2UI;
+		foreach (EntityInfo2PanelUI.Section section in Enum.GetValues(typeof(EntityInfo2PanelUI.Section)))
+		{
+			if (section == EntityInfo2PanelUI.Section._NONE || section == EntityInfo2PanelUI.Section._AUTO) continue;
+			EntityInfo2SectionToggleUI toggle = UnityEngine.Object.Instantiate(Resources.Load<EntityInfo2SectionToggleUI>(section.ToString()), panel.tabHolder);
+			toggle.section = section;
+			toggle.mainTgl.group = panel.sectionToggleGrp;
+			panel.sectionMenuToggles.Add(toggle);
 		}
 	}
 
@@ -330,20 +358,27 @@ public static class Program
 
 		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 		object value = type.GetField(member, all)?.GetValue(target);
-		if (typed != null)
+		// As the engine's event system does, an exception from what the click reaches is logged and the frames go on.
+		try
 		{
-			if (value is TMPro.TMP_InputField tmpField) tmpField.text = typed;
-			else if (value is InputField field) field.text = typed;
-			else Console.WriteLine("  no text field " + member + " on " + type.Name);
-			return;
+			if (typed != null)
+			{
+				if (value is TMPro.TMP_InputField tmpField) tmpField.text = typed;
+				else if (value is InputField field) field.text = typed;
+				// A dropdown: `Type.dropdownField=entry` picks the entry of that text, or of that number (0 is the first).
+				else if (value is Dropdown dropdown) dropdown.value = dropdown.options.FindIndex(o => o.text == typed) is int i && i >= 0 ? i : int.Parse(typed);
+				else Console.WriteLine("  no text field " + member + " on " + type.Name);
+				return;
+			}
+			if (value is Button button) { button.onClick.Invoke(); return; }
+			if (value is Toggle toggle) { toggle.isOn = !toggle.isOn; return; }
+			MethodInfo method = type.GetMethods(all).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == callArgs.Length);
+			if (method == null) { Console.WriteLine("  no " + member + " on " + type.Name); return; }
+			object[] values = method.GetParameters().Select((p, i) => Convert(callArgs[i], p.ParameterType)).ToArray();
+			object result = method.Invoke(target, values);
+			if (result is System.Collections.IEnumerator co) ((MonoBehaviour)target).StartCoroutine(co);
 		}
-		if (value is Button button) { button.onClick.Invoke(); return; }
-		if (value is Toggle toggle) { toggle.isOn = !toggle.isOn; return; }
-		MethodInfo method = type.GetMethods(all).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == callArgs.Length);
-		if (method == null) { Console.WriteLine("  no " + member + " on " + type.Name); return; }
-		object[] values = method.GetParameters().Select((p, i) => Convert(callArgs[i], p.ParameterType)).ToArray();
-		object result = method.Invoke(target, values);
-		if (result is System.Collections.IEnumerator co) ((MonoBehaviour)target).StartCoroutine(co);
+		catch (Exception e) { Debug.LogException(e is TargetInvocationException ? e.InnerException : e); }
 	}
 
 	static object Convert(string text, Type type)
