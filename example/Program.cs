@@ -75,7 +75,7 @@ public static class Program
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
-		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); SetTrackIcons(roots); AddInfoPanelSectionToggles(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
+		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); SetTrackIcons(roots); AddInfoPanelSectionToggles(roots); AddTechTreeColumns(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
 		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(AddUnitRenderPrefabs, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
@@ -163,6 +163,18 @@ public static class Program
 			toggle.section = section;
 			toggle.mainTgl.group = panel.sectionToggleGrp;
 			panel.sectionMenuToggles.Add(toggle);
+		}
+	}
+
+	// Scene data: the tech tree holds one column per age that techs are researched at, as its draw reads them.
+	static void AddTechTreeColumns(Component[] roots)
+	{
+		TechResearchOverview2PanelUI tree = roots.OfType<GameUI>().First().techResearchOverview2PanelUI;
+		foreach (Age age in Techs.techs.SelectMany(t => t.researchBuildingAges).Select(b => b.age).Distinct().OrderBy(a => a))
+		{
+			TechResearchOverview2TechGroupMainPanelUI column = UnityEngine.Object.Instantiate(Resources.Load<TechResearchOverview2TechGroupMainPanelUI>(age.ToString()), tree.techItemHolderTfm);
+			column.age = age;
+			tree.techGroupPanels.Add(column);
 		}
 	}
 
