@@ -1,6 +1,6 @@
 // The start: does the engine's part and no more. It sets the data folders, runs the load-time statics, registers
 // the scene builders, loads InitLoad and runs frames until the game is idle; each argument after the options is a
-// click (Window.Method(args), Window.buttonField, Window[n].Method for the n-th one, Window.inputField=text, tile=x,y for the terrain, key=K for a key, or wait=Window.member for another player), delivered as the engine would, after which it prints what a
+// click (Window.Method(args), Window.buttonField, Window[n].Method for the n-th one, Window.inputField=text, Window.dropdownField=entry, tile=x,y for the terrain, unit=Type[n] for a unit such as a boat, key=K for a key, or wait=Window.member for another player), delivered as the engine would, after which it prints what a
 // person would see.
 using System;
 using System.Collections.Generic;
@@ -54,6 +54,11 @@ public static class Program
 				PointAtTile(click.Substring(5));
 				RunUntilIdle(maxFrames);
 			}
+			else if (click.StartsWith("unit="))
+			{
+				PointAtUnit(click.Substring(5));
+				RunUntilIdle(maxFrames);
+			}
 			else
 			{
 				Click(click);
@@ -77,7 +82,7 @@ public static class Program
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
 		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); SetTrackIcons(roots); AddInfoPanelSectionToggles(roots); AddTechTreeColumns(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
-		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(AddUnitRenderPrefabs, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
+		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(roots => { AddUnitRenderPrefabs(roots); AddBoatRenderPrefabs(roots); }, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
 		// The camera (with its intro sequencer, which the landing removes) belongs to the game's scene: a fresh one per game.
 		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(SetCameraBesideCameraManager, typeof(GameRender), typeof(CameraManager))[0]));
@@ -113,6 +118,21 @@ public static class Program
 			Type renderType = entityType == null ? null : typeof(UnitRender).Assembly.GetType(entityType.Name + "Render");
 			if (renderType == null || renderType == typeof(UnitRender) || !typeof(UnitRender).IsAssignableFrom(renderType)) continue;
 			prefabManager.units.Add(new UnitPrefabReference { id = id, prefab = (UnitRender)Resources.Load(id.ToString(), renderType) });
+		}
+	}
+
+	/// <summary>The scene's boat prefab list: each boat gets a blank boat render whose box collider sits on the layer the input
+	/// states pick entities on, as its prefab carries one.</summary>
+	static void AddBoatRenderPrefabs(Component[] roots)
+	{
+		PrefabManager prefabManager = roots.OfType<PrefabManager>().First();
+		foreach (BoatID id in Enum.GetValues(typeof(BoatID)))
+		{
+			if (id == BoatID.None) continue;
+			var prefab = (BoatRender)Resources.Load(id.ToString(), typeof(BoatRender));
+			prefab.gameObject.AddComponent<BoxCollider>();
+			prefab.gameObject.layer = LayerMask.NameToLayer("Content");
+			prefabManager.boats.Add(new BoatPrefabReference { id = id, prefab = prefab });
 		}
 	}
 
@@ -324,6 +344,41 @@ public static class Program
 			if (Mathf.Abs(miss.x) < 0.25f && Mathf.Abs(miss.z) < 0.25f) break;
 			aim += miss;
 		}
+		Press(hold, key);
+	}
+
+	/// <summary>
+	/// `unit=Type[n]`: moves the mouse over the n-th (0 the first, in the order they were made) unit of that class, such as
+	/// `TransportBoat`, where the camera sees its collider, and clicks; the game's own raycast picks what is under the pointer.
+	/// </summary>
+	public static void PointAtUnit(string what)
+	{
+		string typeName = what.Split('[')[0];
+		int nth = what.IndexOf('[') > 0 ? int.Parse(what.Substring(what.IndexOf('[') + 1).TrimEnd(']')) : 0;
+		EntityRender render = UnityEngine.Object.FindObjectsOfType<EntityRender>().Where(r => r.entity != null && IsOf(r.entity.GetType(), typeName))
+			.OrderBy(r => r.entity.uid).ElementAtOrDefault(nth);
+		Camera cam = CameraManager.instance?.cam;
+		if (render == null || cam == null) { Console.WriteLine("  no unit " + what); return; }
+		Vector3 aim = render.GetComponentInChildren<Collider>() is BoxCollider box ? box.transform.TransformPoint(box.center) : render.transform.position;
+		Vector3 view = cam.WorldToViewportPoint(aim);
+		if (view.z <= 0f || view.x < 0f || view.x > 1f || view.y < 0f || view.y > 1f)
+		{
+			CameraManager.instance.CentreOnLocation(new Vector3(aim.x, 10000f, aim.z));
+			EngineLoop.Frame();
+		}
+		Input.mousePosition = cam.ViewportToScreenPoint(cam.WorldToViewportPoint(aim));
+		Press(1, KeyCode.None);
+	}
+
+	static bool IsOf(Type type, string name)
+	{
+		for (; type != null; type = type.BaseType) if (type.Name == name) return true;
+		return false;
+	}
+
+	// Holds the left button for the given frames (with the key, if any, held too) where the mouse is, and lets go.
+	static void Press(int hold, KeyCode key)
+	{
 		EngineLoop.Frame();
 		if (key != KeyCode.None) EngineLoop.SetKey(key, true);
 		EngineLoop.SetKey(KeyCode.Mouse0, true);

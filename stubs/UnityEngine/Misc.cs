@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's physics, audio, profiler, analytics and UI-space helpers (engine not rebuilt): a raycast hits
-// the triangles of active mesh colliders on the masked layers (other colliders are not hit), no sound, no sampling;
+// the triangles of active mesh colliders and the boxes of box colliders on the masked layers (other colliders are not hit), no sound, no sampling;
 // Analytics sends nothing.
 using System;
 
@@ -24,7 +24,7 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) => Cast(origin, direction, out hitInfo, maxDistance, layerMask);
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Cast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
 
-		// The nearest triangle of an active, enabled mesh collider on a masked layer, tested in the collider's local space.
+		// The nearest triangle of an active, enabled mesh collider (or face of a box collider) on a masked layer, tested in the collider's local space.
 		static bool Cast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
 			hitInfo = default;
@@ -36,6 +36,22 @@ namespace UnityEngine
 				if ((layerMask & (1 << go.layer)) == 0 || !go.activeInHierarchy) continue;
 				foreach (Component c in go.m_Components)
 				{
+					if (c is BoxCollider bc && bc.enabled)
+					{
+						Transform bt = bc.transform;
+						Vector3 bo = bt.InverseTransformPoint(origin);
+						Vector3 bd = bt.InverseTransformPoint(origin + direction) - bo;
+						if (!EntersBox(new Bounds(bc.center, bc.size), bo, bd, out float bu, out int axis)) continue;
+						Vector3 bp = bt.TransformPoint(bo + bd * bu);
+						float bdist = Vector3.Distance(origin, bp);
+						if (bdist > best) continue;
+						best = bdist;
+						hit = true;
+						Vector3 bn = Vector3.zero;
+						bn[axis] = bd[axis] > 0f ? -1f : 1f;
+						hitInfo = new RaycastHit { point = bp, distance = bdist, collider = bc, normal = (bt.rotation * bn).normalized };
+						continue;
+					}
 					if (!(c is MeshCollider mc) || !mc.enabled || mc.sharedMesh == null) continue;
 					Transform t = mc.transform;
 					Vector3 o = t.InverseTransformPoint(origin);
@@ -85,6 +101,25 @@ namespace UnityEngine
 				if (near > far) return false;
 			}
 			return far >= 0f;
+		}
+
+		// Slab test of a ray starting outside the box: u is the ray parameter where it enters, axis the face's axis.
+		static bool EntersBox(Bounds b, Vector3 o, Vector3 d, out float u, out int axis)
+		{
+			float near = 0f, far = float.PositiveInfinity;
+			u = 0f;
+			axis = 1;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Mathf.Abs(d[i]) < 1e-9f) { if (o[i] < b.min[i] || o[i] > b.max[i]) return false; continue; }
+				float t1 = (b.min[i] - o[i]) / d[i], t2 = (b.max[i] - o[i]) / d[i];
+				if (t1 > t2) (t1, t2) = (t2, t1);
+				if (t1 > near) { near = t1; axis = i; }
+				far = Mathf.Min(far, t2);
+				if (near > far) return false;
+			}
+			u = near;
+			return near > 0f;
 		}
 
 		// Möller-Trumbore, both faces; u is the ray parameter of the hit.
