@@ -1,6 +1,6 @@
 // The start: does the engine's part and no more. It sets the data folders, runs the load-time statics, registers
 // the scene builders, loads InitLoad and runs frames until the game is idle; each argument after the options is a
-// click (Window.Method(args), Window.buttonField, Window[n].Method for the n-th one, Window.inputField=text, tile=x,y for the terrain, key=K for a key, or wait=Window.member for another player), delivered as the engine would, after which it prints what a
+// click (Window.Method(args), Window.buttonField, Window[n].Method for the n-th one, Window.inputField=text, Window.dropdownField=entry, tile=x,y for the terrain, unit=Type[n] for a unit such as a boat, key=K for a key, or wait=Window.member for another player), delivered as the engine would, after which it prints what a
 // person would see.
 using System;
 using System.Collections.Generic;
@@ -54,6 +54,11 @@ public static class Program
 				PointAtTile(click.Substring(5));
 				RunUntilIdle(maxFrames);
 			}
+			else if (click.StartsWith("unit="))
+			{
+				PointAtUnit(click.Substring(5));
+				RunUntilIdle(maxFrames);
+			}
 			else
 			{
 				Click(click);
@@ -79,9 +84,9 @@ public static class Program
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
-		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
+		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); SetTrackIcons(roots); AddInfoPanelSectionToggles(roots); AddTechTreeColumns(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
-		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(AddUnitRenderPrefabs, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
+		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(roots => { AddUnitRenderPrefabs(roots); AddBoatRenderPrefabs(roots); }, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
 		// The camera (with its intro sequencer, which the landing removes) belongs to the game's scene: a fresh one per game.
 		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(SetCameraBesideCameraManager, typeof(GameRender), typeof(CameraManager))[0]));
@@ -144,6 +149,21 @@ public static class Program
 		}
 	}
 
+	/// <summary>The scene's boat prefab list: each boat gets a blank boat render whose box collider sits on the layer the input
+	/// states pick entities on, as its prefab carries one.</summary>
+	static void AddBoatRenderPrefabs(Component[] roots)
+	{
+		PrefabManager prefabManager = roots.OfType<PrefabManager>().First();
+		foreach (BoatID id in Enum.GetValues(typeof(BoatID)))
+		{
+			if (id == BoatID.None) continue;
+			var prefab = (BoatRender)Resources.Load(id.ToString(), typeof(BoatRender));
+			prefab.gameObject.AddComponent<BoxCollider>();
+			prefab.gameObject.layer = LayerMask.NameToLayer("Content");
+			prefabManager.boats.Add(new BoatPrefabReference { id = id, prefab = prefab });
+		}
+	}
+
 	// Scene data: the game-complete screen sits beside the game UI, not in it (GameUI hides itself while the screen shows).
 	static void SetGameCompleteBesideGameUI(Component[] roots)
 	{
@@ -163,6 +183,46 @@ public static class Program
 				icons.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
 				icons[^1].name = "icon_" + (int)id;
 			}
+		}
+	}
+
+	// Scene data: the icon manager holds a blank icon per track and per structure type (the track category draws the
+	// signs too), each named with a five-letter prefix and the type's number, as its Awake reads them.
+	static void SetTrackIcons(Component[] roots)
+	{
+		IconManager iconManager = roots.OfType<IconManager>().First();
+		foreach ((List<Sprite> icons, Type ids) in new[] { (iconManager.trackSpriteIconsTextures, typeof(TrackID)), (iconManager.structureSpriteIconsTextures, typeof(StructureID)) })
+			foreach (object id in Enum.GetValues(ids).Cast<object>().Distinct())
+			{
+				icons.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
+				icons[^1].name = "icon_" + System.Convert.ToInt32(id);
+			}
+	}
+
+	// Scene data: the entity info panel holds one section toggle per section (not the _NONE and _AUTO markers) in its tab
+	// holder and toggle group, as its Awake reads them.
+	static void AddInfoPanelSectionToggles(Component[] roots)
+	{
+		EntityInfo2PanelUI panel = roots.OfType<GameUI>().First().entityInfoPanel2UI;
+		foreach (EntityInfo2PanelUI.Section section in Enum.GetValues(typeof(EntityInfo2PanelUI.Section)))
+		{
+			if (section == EntityInfo2PanelUI.Section._NONE || section == EntityInfo2PanelUI.Section._AUTO) continue;
+			EntityInfo2SectionToggleUI toggle = UnityEngine.Object.Instantiate(Resources.Load<EntityInfo2SectionToggleUI>(section.ToString()), panel.tabHolder);
+			toggle.section = section;
+			toggle.mainTgl.group = panel.sectionToggleGrp;
+			panel.sectionMenuToggles.Add(toggle);
+		}
+	}
+
+	// Scene data: the tech tree holds one column per age that techs are researched at, as its draw reads them.
+	static void AddTechTreeColumns(Component[] roots)
+	{
+		TechResearchOverview2PanelUI tree = roots.OfType<GameUI>().First().techResearchOverview2PanelUI;
+		foreach (Age age in Techs.techs.SelectMany(t => t.researchBuildingAges).Select(b => b.age).Distinct().OrderBy(a => a))
+		{
+			TechResearchOverview2TechGroupMainPanelUI column = UnityEngine.Object.Instantiate(Resources.Load<TechResearchOverview2TechGroupMainPanelUI>(age.ToString()), tree.techItemHolderTfm);
+			column.age = age;
+			tree.techGroupPanels.Add(column);
 		}
 	}
 
@@ -312,6 +372,41 @@ public static class Program
 			if (Mathf.Abs(miss.x) < 0.25f && Mathf.Abs(miss.z) < 0.25f) break;
 			aim += miss;
 		}
+		Press(hold, key);
+	}
+
+	/// <summary>
+	/// `unit=Type[n]`: moves the mouse over the n-th (0 the first, in the order they were made) unit of that class, such as
+	/// `TransportBoat`, where the camera sees its collider, and clicks; the game's own raycast picks what is under the pointer.
+	/// </summary>
+	public static void PointAtUnit(string what)
+	{
+		string typeName = what.Split('[')[0];
+		int nth = what.IndexOf('[') > 0 ? int.Parse(what.Substring(what.IndexOf('[') + 1).TrimEnd(']')) : 0;
+		EntityRender render = UnityEngine.Object.FindObjectsOfType<EntityRender>().Where(r => r.entity != null && IsOf(r.entity.GetType(), typeName))
+			.OrderBy(r => r.entity.uid).ElementAtOrDefault(nth);
+		Camera cam = CameraManager.instance?.cam;
+		if (render == null || cam == null) { Console.WriteLine("  no unit " + what); return; }
+		Vector3 aim = render.GetComponentInChildren<Collider>() is BoxCollider box ? box.transform.TransformPoint(box.center) : render.transform.position;
+		Vector3 view = cam.WorldToViewportPoint(aim);
+		if (view.z <= 0f || view.x < 0f || view.x > 1f || view.y < 0f || view.y > 1f)
+		{
+			CameraManager.instance.CentreOnLocation(new Vector3(aim.x, 10000f, aim.z));
+			EngineLoop.Frame();
+		}
+		Input.mousePosition = cam.ViewportToScreenPoint(cam.WorldToViewportPoint(aim));
+		Press(1, KeyCode.None);
+	}
+
+	static bool IsOf(Type type, string name)
+	{
+		for (; type != null; type = type.BaseType) if (type.Name == name) return true;
+		return false;
+	}
+
+	// Holds the left button for the given frames (with the key, if any, held too) where the mouse is, and lets go.
+	static void Press(int hold, KeyCode key)
+	{
 		EngineLoop.Frame();
 		if (key != KeyCode.None) EngineLoop.SetKey(key, true);
 		EngineLoop.SetKey(KeyCode.Mouse0, true);
@@ -358,20 +453,27 @@ public static class Program
 
 		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 		object value = type.GetField(member, all)?.GetValue(target);
-		if (typed != null)
+		// As the engine's event system does, an exception from what the click reaches is logged and the frames go on.
+		try
 		{
-			if (value is TMPro.TMP_InputField tmpField) tmpField.text = typed;
-			else if (value is InputField field) field.text = typed;
-			else Console.WriteLine("  no text field " + member + " on " + type.Name);
-			return;
+			if (typed != null)
+			{
+				if (value is TMPro.TMP_InputField tmpField) tmpField.text = typed;
+				else if (value is InputField field) field.text = typed;
+				// A dropdown: `Type.dropdownField=entry` picks the entry of that text, or of that number (0 is the first).
+				else if (value is Dropdown dropdown) dropdown.value = dropdown.options.FindIndex(o => o.text == typed) is int i && i >= 0 ? i : int.Parse(typed);
+				else Console.WriteLine("  no text field " + member + " on " + type.Name);
+				return;
+			}
+			if (value is Button button) { button.onClick.Invoke(); return; }
+			if (value is Toggle toggle) { toggle.isOn = !toggle.isOn; return; }
+			MethodInfo method = type.GetMethods(all).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == callArgs.Length);
+			if (method == null) { Console.WriteLine("  no " + member + " on " + type.Name); return; }
+			object[] values = method.GetParameters().Select((p, i) => Convert(callArgs[i], p.ParameterType)).ToArray();
+			object result = method.Invoke(target, values);
+			if (result is System.Collections.IEnumerator co) ((MonoBehaviour)target).StartCoroutine(co);
 		}
-		if (value is Button button) { button.onClick.Invoke(); return; }
-		if (value is Toggle toggle) { toggle.isOn = !toggle.isOn; return; }
-		MethodInfo method = type.GetMethods(all).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == callArgs.Length);
-		if (method == null) { Console.WriteLine("  no " + member + " on " + type.Name); return; }
-		object[] values = method.GetParameters().Select((p, i) => Convert(callArgs[i], p.ParameterType)).ToArray();
-		object result = method.Invoke(target, values);
-		if (result is System.Collections.IEnumerator co) ((MonoBehaviour)target).StartCoroutine(co);
+		catch (Exception e) { Debug.LogException(e is TargetInvocationException ? e.InnerException : e); }
 	}
 
 	static object Convert(string text, Type type)
