@@ -72,6 +72,7 @@ public static class Program
 		EngineLoop.RunInitializeOnLoadMethods(typeof(CoreManager).Assembly);
 		// Prefab data: the challenge rows and the challenge-complete window hold one medal row per achievement of a challenge.
 		BlankObjects.ArrayLengths[typeof(ChallengeWindowChallengeAchievementRowUI)] = ChallengeData.challengeAchievementDict[0].Count;
+		AddCampaignMissionIcons();
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
@@ -83,6 +84,24 @@ public static class Program
 		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(SetCameraBesideCameraManager, typeof(GameRender), typeof(CameraManager))[0]));
 		UnityEngine.SceneManagement.SceneManager.LoadScene("InitLoad");
 
+	}
+
+	/// <summary>Prefab data: the campaign window holds one mission icon per mission of each of its campaigns, in id order.</summary>
+	static void AddCampaignMissionIcons()
+	{
+		PlayScenario3Window window = Resources.Load<PlayScenario3Window>("Windows/" + nameof(PlayScenario3Window));
+		var icon = Resources.Load<PlayScenario3WindowScenarioItemUI>(nameof(PlayScenario3WindowScenarioItemUI));
+		foreach (ScenarioID id in Enum.GetValues(typeof(ScenarioID)))
+		{
+			List<PlayScenario3WindowScenarioSpec> specs = id.GetScenarioGameType() switch
+			{
+				ScenarioGame.Type.Core => window.baseScenarioSpecs,
+				ScenarioGame.Type.Core_DLC1 => window.dlc1ScenarioSpecs,
+				ScenarioGame.Type.Core_Multiplayer_Coop1 => window.mpCoop1ScenarioSpecs,
+				_ => null,
+			};
+			specs?.Add(new PlayScenario3WindowScenarioSpec { scenarioId = id, iconUI = UnityEngine.Object.Instantiate(icon, window.transform) });
+		}
 	}
 
 	/// <summary>The scene's building prefab list: a building whose entity has a render class of its own (the headquarters)
@@ -338,7 +357,8 @@ public static class Program
 			return;
 		}
 		if (value is Button button) { button.onClick.Invoke(); return; }
-		if (value is Toggle toggle) { toggle.isOn = !toggle.isOn; return; }
+		// A toggle takes the click as the engine hands it over: one that can't be clicked (locked) stays as it is.
+		if (value is Toggle toggle) { toggle.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)); return; }
 		MethodInfo method = type.GetMethods(all).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == callArgs.Length);
 		if (method == null) { Console.WriteLine("  no " + member + " on " + type.Name); return; }
 		object[] values = method.GetParameters().Select((p, i) => Convert(callArgs[i], p.ParameterType)).ToArray();

@@ -122,7 +122,8 @@ public class ScenarioManager : ResourceSingleton<ScenarioManager>
 					{
 						continue;
 					}
-					file.type = scenarioGame.type;
+					// The core kinds share the folder; a core map's kind is that of its scenario id.
+					file.type = scenarioGame.type = scenarioGame.scenarioData.scenarioId.GetScenarioGameType();
 					coreScenarios.Add(scenarioGame);
 					coreScenarioDict[scenarioGame.scenarioData.scenarioId] = scenarioGame;
 				}
