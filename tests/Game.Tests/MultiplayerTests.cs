@@ -10,7 +10,8 @@ using Xunit;
 
 /// <summary>
 /// Multiplayer: a host and a client, two programs of the start on this machine, play a generated map in lockstep,
-/// change speed together and resync after the client's desync; a join to a room that doesn't exist is refused.
+/// change speed together and resync after the client's desync; a join to a room that doesn't exist is refused; an official
+/// map is hosted with an AI seat and played.
 /// </summary>
 [Collection("Game")]
 public class MultiplayerTests
@@ -99,5 +100,28 @@ public class MultiplayerTests
 
 		WindowManager.instance.OpenWindow<MainMenuWindow>();
 		Program.RunUntilIdle(Harness.MaxFrames);
+	}
+
+	[Fact]
+	public void AnOfficialMapIsHostedWithAnAISeatAndPlayed()
+	{
+		Harness.ToMainMenu();
+		Environment.SetEnvironmentVariable("PHOTON_LOCAL_PORT", FreePort().ToString());
+		Harness.Click("MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk", "MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPrivateGame");
+		var rows = UnityEngine.Object.FindObjectsOfType<PlayMultiplayerCompetitiveWindowRowUI>();
+		Assert.Equal(ResourceSingleton<MultiplayerManager>.Instance.competitiveMultiplayerPresets.Count, rows.Length);
+		Harness.Click("PlayMultiplayerCompetitiveWindowRowUI[0].ClickHostGame");
+		Program.WaitFor("PlayMultiplayerRoomWindow");
+		Harness.Frames(30);
+		Harness.Click("PlayMultiplayerRoomPlayerRowUI[1].ClickSetToAI");
+		Program.WaitFor("PlayMultiplayerRoomWindow.startBtn");
+		Harness.Click("PlayMultiplayerRoomWindow.ClickStart");
+		for (int i = 0; i < 60 && !(CoreManager.instance.mode == CoreManager.Mode.GAMEPLAY && Game.instance.gameTick > 0); i++) Program.WaitFor("1");
+		Player ai = Game.instance.playerManager.players.Single(p => p.ai2 != null);
+		int buildings = ai.buildings.Count;
+		for (int i = 0; i < 40 && ai.buildings.Count <= buildings; i++) Harness.Frames(100);
+		Assert.True(ai.buildings.Count > buildings);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Harness.ToMainMenu();
 	}
 }

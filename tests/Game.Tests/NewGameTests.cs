@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// A new game on a generated map and a sandbox game, started from the main menu, the game speed controls, and the
+/// A new game on a generated map and a sandbox game (on a generated map, or on the default core map), started from the main menu, the game speed controls, and the
 /// colony's name and colour.
 /// </summary>
 [Collection("Game")]
@@ -36,6 +36,20 @@ public class NewGameTests
 		Assert.True(game.gameTick > 0);
 		Assert.Equal(Building.State.ACTIVE, Player.me.headquarters.state);
 		Assert.Empty(Harness.LogicExceptions);
+	}
+
+	[Fact]
+	public void SandboxWithNoMapChosenStartsOnTheDefaultCoreMap()
+	{
+		Harness.ToMainMenu();
+		// A user who never chose a sandbox map.
+		ProjectRomeUser.me.sandboxGameSettings = new SandboxGameSettings();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickPlay");
+		Game game = Harness.Landed();
+		Assert.True(game.isSandbox);
+		Assert.Equal(ScenarioID.SCENARIO_B, game.scenarioData.scenarioId);
+		Assert.Empty(Harness.LogicExceptions);
+		Harness.ToMainMenu();
 	}
 
 	[Fact]
