@@ -387,6 +387,8 @@ public static class Program
 		}
 		if (game == null || game.playerManager == null) return;
 		Console.WriteLine("tick: " + game.gameTick);
+		TutorialManager2 tutorial = game.tutorialManager2;
+		if (tutorial != null && tutorial.IsActive()) Console.WriteLine("tutorial: step " + (tutorial.currentSegmentIndex + 1) + " of " + tutorial.currentTutorial.segments.Count);
 		foreach (Player player in game.playerManager.players)
 		{
 			Console.WriteLine("player " + player.name + ": buildings " + player.buildings.Count + ", units " + player.units.Count);
