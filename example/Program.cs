@@ -86,21 +86,22 @@ public static class Program
 
 	}
 
-	/// <summary>Prefab data: the campaign window holds one mission icon per mission of each of its campaigns, in id order.</summary>
+	/// <summary>Prefab data: the campaign window holds one mission icon per mission of each of its campaigns, in id order,
+	/// in that campaign's content group.</summary>
 	static void AddCampaignMissionIcons()
 	{
 		PlayScenario3Window window = Resources.Load<PlayScenario3Window>("Windows/" + nameof(PlayScenario3Window));
 		var icon = Resources.Load<PlayScenario3WindowScenarioItemUI>(nameof(PlayScenario3WindowScenarioItemUI));
 		foreach (ScenarioID id in Enum.GetValues(typeof(ScenarioID)))
 		{
-			List<PlayScenario3WindowScenarioSpec> specs = id.GetScenarioGameType() switch
+			(List<PlayScenario3WindowScenarioSpec> specs, GameObject group) = id.GetScenarioGameType() switch
 			{
-				ScenarioGame.Type.Core => window.baseScenarioSpecs,
-				ScenarioGame.Type.Core_DLC1 => window.dlc1ScenarioSpecs,
-				ScenarioGame.Type.Core_Multiplayer_Coop1 => window.mpCoop1ScenarioSpecs,
-				_ => null,
+				ScenarioGame.Type.Core => (window.baseScenarioSpecs, window.baseContentGrp),
+				ScenarioGame.Type.Core_DLC1 => (window.dlc1ScenarioSpecs, window.dlc1ContentGrp),
+				ScenarioGame.Type.Core_Multiplayer_Coop1 => (window.mpCoop1ScenarioSpecs, window.mpCoop1ContentGrp),
+				_ => (null, null),
 			};
-			specs?.Add(new PlayScenario3WindowScenarioSpec { scenarioId = id, iconUI = UnityEngine.Object.Instantiate(icon, window.transform) });
+			specs?.Add(new PlayScenario3WindowScenarioSpec { scenarioId = id, iconUI = UnityEngine.Object.Instantiate(icon, group.transform) });
 		}
 	}
 
