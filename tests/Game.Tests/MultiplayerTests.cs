@@ -48,9 +48,8 @@ public class MultiplayerTests
 		int relayPort = FreePort(), serverPort = FreePort();
 		Process host = Start("host", relayPort, serverPort, "EarlyAccessWindow.ClickOk", "MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk",
 			"MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPublicGame", "HostMultiplayerMenuWindow.ClickHostCustomGame",
-			"HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleFilterRandom(true)",
-			"HostMultiplayerChooseScenarioWindow.ClickIncreasePvPPlayerCount", "HostMultiplayerChooseScenarioWindow.ClickIncreasePvPPlayerCount",
-			"RandomGamePanelUI.ClickDecSize", "RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "HostMultiplayerWindow.ClickHostGame",
+			// The generated map keeps the seats of the window's default map (the two of MP B).
+			"HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleFilterRandom(true)", "RandomGamePanelUI.ClickDecSize", "RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "HostMultiplayerWindow.ClickHostGame",
 			"wait=PlayMultiplayerRoomWindow.startBtn", "PlayMultiplayerRoomWindow.ClickStart", "wait=10", "GameSpeedWidgetUI.ClickIncSpeed", "wait=30");
 		var hostOutput = host.StandardOutput.ReadToEndAsync();
 		var hostErrors = host.StandardError.ReadToEndAsync();
