@@ -72,7 +72,6 @@ public static class Program
 		EngineLoop.RunInitializeOnLoadMethods(typeof(CoreManager).Assembly);
 		// Prefab data: the challenge rows and the challenge-complete window hold one medal row per achievement of a challenge.
 		BlankObjects.ArrayLengths[typeof(ChallengeWindowChallengeAchievementRowUI)] = ChallengeData.challengeAchievementDict[0].Count;
-		AddCampaignMissionIcons();
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
@@ -82,6 +81,7 @@ public static class Program
 			typeof(GameNetworkManager))));
 		// The camera (with its intro sequencer, which the landing removes) belongs to the game's scene: a fresh one per game.
 		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(SetCameraBesideCameraManager, typeof(GameRender), typeof(CameraManager))[0]));
+		AddCampaignMissionIcons();
 		UnityEngine.SceneManagement.SceneManager.LoadScene("InitLoad");
 
 	}
