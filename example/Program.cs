@@ -90,8 +90,28 @@ public static class Program
 			typeof(GameNetworkManager))));
 		// The camera (with its intro sequencer, which the landing removes) belongs to the game's scene: a fresh one per game.
 		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(SetCameraBesideCameraManager, typeof(GameRender), typeof(CameraManager))[0]));
+		AddCampaignMissionIcons();
 		UnityEngine.SceneManagement.SceneManager.LoadScene("InitLoad");
 
+	}
+
+	/// <summary>Prefab data: the campaign window holds one mission icon per mission of each of its campaigns, in id order,
+	/// in that campaign's content group.</summary>
+	static void AddCampaignMissionIcons()
+	{
+		PlayScenario3Window window = Resources.Load<PlayScenario3Window>("Windows/" + nameof(PlayScenario3Window));
+		var icon = Resources.Load<PlayScenario3WindowScenarioItemUI>(nameof(PlayScenario3WindowScenarioItemUI));
+		foreach (ScenarioID id in Enum.GetValues(typeof(ScenarioID)))
+		{
+			(List<PlayScenario3WindowScenarioSpec> specs, GameObject group) = id.GetScenarioGameType() switch
+			{
+				ScenarioGame.Type.Core => (window.baseScenarioSpecs, window.baseContentGrp),
+				ScenarioGame.Type.Core_DLC1 => (window.dlc1ScenarioSpecs, window.dlc1ContentGrp),
+				ScenarioGame.Type.Core_Multiplayer_Coop1 => (window.mpCoop1ScenarioSpecs, window.mpCoop1ContentGrp),
+				_ => (null, null),
+			};
+			specs?.Add(new PlayScenario3WindowScenarioSpec { scenarioId = id, iconUI = UnityEngine.Object.Instantiate(icon, group.transform) });
+		}
 	}
 
 	/// <summary>The scene's building prefab list: a building whose entity has a render class of its own (the headquarters)
@@ -466,7 +486,8 @@ public static class Program
 				return;
 			}
 			if (value is Button button) { button.onClick.Invoke(); return; }
-			if (value is Toggle toggle) { toggle.isOn = !toggle.isOn; return; }
+			// A toggle takes the click as the engine hands it over: one that can't be clicked (locked) stays as it is.
+			if (value is Toggle toggle) { toggle.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)); return; }
 			MethodInfo method = type.GetMethods(all).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == callArgs.Length);
 			if (method == null) { Console.WriteLine("  no " + member + " on " + type.Name); return; }
 			object[] values = method.GetParameters().Select((p, i) => Convert(callArgs[i], p.ParameterType)).ToArray();
@@ -497,6 +518,8 @@ public static class Program
 		}
 		if (game == null || game.playerManager == null) return;
 		Console.WriteLine("tick: " + game.gameTick);
+		TutorialManager2 tutorial = game.tutorialManager2;
+		if (tutorial != null && tutorial.IsActive()) Console.WriteLine("tutorial: step " + (tutorial.currentSegmentIndex + 1) + " of " + tutorial.currentTutorial.segments.Count);
 		foreach (Player player in game.playerManager.players)
 		{
 			Console.WriteLine("player " + player.name + ": buildings " + player.buildings.Count + ", units " + player.units.Count);
