@@ -55,11 +55,15 @@ public class BuildingProductionForestryData : BuildingProductionData {
     public override void OnCreation(Entity entity) {
         base.OnCreation(entity);
 
-        // Uses the first plantable flora for the current age, and keeps the default if that list
-        // is empty.
-        List<BuildingProductionForestryDataPlantableFloraSpec> flora_specs = ((BuildingProductionForestryDataInfo)this.GetInfo()).plantableFloraSpecs;
-        if (flora_specs.Count > 0) {
-            this.SetTreeTypeId(flora_specs[0].floraTypeId);
+        // The tutorial scenario always uses palm trees. Other scenarios use the first plantable
+        // flora for the current age, and keep the default if that list is empty.
+        if (Game.instance.scenarioData.scenarioId == ScenarioID.SCENARIO_A) {
+            this.SetTreeTypeId(FloraID.PALM_TREE);
+        } else {
+            List<BuildingProductionForestryDataPlantableFloraSpec> flora_specs = ((BuildingProductionForestryDataInfo)this.GetInfo()).plantableFloraSpecs;
+            if (flora_specs.Count > 0) {
+                this.SetTreeTypeId(flora_specs[0].floraTypeId);
+            }
         }
     }
 

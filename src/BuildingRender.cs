@@ -1293,7 +1293,7 @@ public class BuildingRender : EntityRender
 
     protected override void OnEventCreation()
     {
-        if (building.preparedState == Building.PreparedState.Prepared)
+        if (building.preparedState == Building.PreparedState.Default)
         {
             var layerCount = building.occupierData.additionalBaseLayers.Count;
             for (int layerIdx = 0; layerIdx < layerCount; ++layerIdx)

@@ -154,7 +154,7 @@ public class CreateBuildingUserCommand : UserCommand {
 
 		if (createdBuilding != null) {
 			// Tells the building whether a preview already stood in for it.
-			createdBuilding.preparedState = hadPrepared ? Building.PreparedState.Prepared : Building.PreparedState.Default;
+			createdBuilding.preparedState = hadPrepared ? Building.PreparedState.PostPrepared : Building.PreparedState.Default;
 
 			if (queuedCmd != null) {
 				if (player.IsMe()) {

@@ -97,9 +97,9 @@ public class EntityBuildingConstructionUI : EntitySubInfoUI
         pausedGrp.SetActive(building.IsUnderConstruction() && isPausedConstruction);
 
         // Pause and resume are offered only for paid construction, not free construction, and
-        // at most one of the two is shown.
-        pauseConstructionBtn.gameObject.SetActive(building.state == Building.State.UNDER_CONSTRUCTION && !isPausedConstruction);
-        resumeConstructionBtn.gameObject.SetActive(building.state == Building.State.UNDER_CONSTRUCTION && isPausedConstruction);
+        // never in the economy trainer scenario; at most one of the two is shown.
+        pauseConstructionBtn.gameObject.SetActive(Game.instance.scenarioData.scenarioId != ScenarioID.SCENARIO_A && building.state == Building.State.UNDER_CONSTRUCTION && !isPausedConstruction);
+        resumeConstructionBtn.gameObject.SetActive(Game.instance.scenarioData.scenarioId != ScenarioID.SCENARIO_A && building.state == Building.State.UNDER_CONSTRUCTION && isPausedConstruction);
     }
 
     private void ClearRows()

@@ -21,13 +21,13 @@ public class EntityInfo2CommandPanelUI : BaseMonoBehaviour
     EntityInfo2PanelUI.Section section;
 
     /// <summary>
-    /// Buildings get the prioritise buttons and listen for prioritisation changes; everything
-    /// else hides the panel.
+    /// Buildings outside the tutorial get the prioritise buttons and listen for prioritisation
+    /// changes; everything else hides the panel.
     /// </summary>
     public void Init(Entity entity, EntityInfo2PanelUI.Section section) {
         UnInit();
         this.entity = entity;
-        if (entity.type == EntityInfo.Type.BUILDING) {
+        if (entity.type == EntityInfo.Type.BUILDING && Game.instance.scenarioData.scenarioId != ScenarioID.SCENARIO_A) {
             RefreshPrioritise();
             ((Building) entity).onPrioritisationChanged += EntityInfo2CommandPanelUI_onPrioritisationChanged;
             GameEventAggregator.Listen(this, "mePrioritisedBuildingsChanged", RefreshPrioritise);
@@ -38,12 +38,12 @@ public class EntityInfo2CommandPanelUI : BaseMonoBehaviour
     }
 
     /// <summary>
-    /// Uses the same building test as Init, so only the handler that was added gets
+    /// Uses the same building and tutorial test as Init, so only the handler that was added gets
     /// removed.
     /// </summary>
     public void UnInit() {
         if (entity != null) {
-            if (entity.type == EntityInfo.Type.BUILDING) {
+            if (entity.type == EntityInfo.Type.BUILDING && Game.instance.scenarioData.scenarioId != ScenarioID.SCENARIO_A) {
                 ((Building) entity).onPrioritisationChanged -= EntityInfo2CommandPanelUI_onPrioritisationChanged;
             }
         }

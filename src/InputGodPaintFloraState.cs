@@ -458,9 +458,6 @@ public class InputGodPaintFloraState : InputBaseState
 
     private void StartMoving()
     {
-        if (currentFloraInfo.occupierType == FloorTileLayer.OccupierType.HARD)
-            return;
-
         isMoving = true;
         EntityRender entityRender;
         if (GetEntityRenderAtInputPosition(out entityRender))

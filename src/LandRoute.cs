@@ -106,7 +106,9 @@ public class LandRoute : Entity
 			layers.Add(floorTileLayerByRef);
 		}
 		layerTileCount = layers.Count;
-		// Both directions are collected so that recorded costs apply to both connections.
+		// Both directions are collected so that recorded costs apply to both connections. A
+		// building entrance's one-tile flag route is saved with no flags, so only a route whose
+		// saved flags are lost is reported.
 		if (flag1 != null && flag2 != null)
 		{
 			RoadConnection item = flag1.GetTransportConnection(flag2) as RoadConnection;
@@ -114,7 +116,7 @@ public class LandRoute : Entity
 			RoadConnection item2 = flag2.GetTransportConnection(flag1) as RoadConnection;
 			roadConnections.Add(item2);
 		}
-		else
+		else if (ppFlag1UId > -1 || ppFlag2UId > -1)
 		{
 			Debug.Log("ROAD HAS NO FLAGS! - flag1:" + flag1?.ToString() + ", flag2:" + flag2?.ToString());
 		}

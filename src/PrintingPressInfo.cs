@@ -291,12 +291,12 @@ public class PrintingPressInfo : BuildingInfo
 								// Two tech requirements are listed. The ids are cast to int
 								// because targetId holds ids of any target type.
 								type=Requirement.Type.Tech_Researched,
-								targetId=(int)TechID.PRINTING_1,
+								targetId=(int)TechID.PRINTING_1a,
 							},
 							new Requirement
 							{
 								type=Requirement.Type.Tech_Researched,
-								targetId=(int)TechID.PRINTING_2,
+								targetId=(int)TechID.PRINTING_2a,
 							},
 						},
 					},

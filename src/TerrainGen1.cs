@@ -185,13 +185,10 @@ public class TerrainGen1 : TerrainGen {
 
         foreach (TerrainGenLandMass landMass in landMasses) {
             // With "Lots" of water every mass with at least one shore tile qualifies. With other
-            // settings a mass needs more than 10 or 50 shore tiles.
+            // settings a mass needs more than 50 shore tiles.
             int shoreMin = 0;
 
             switch (settings.waterAmountType) {
-                case MapGenerationSettings.WaterAmountType.Lots:
-                    shoreMin = 10;
-                    break;
                 case MapGenerationSettings.WaterAmountType.Little:
                 case MapGenerationSettings.WaterAmountType.Some:
                     shoreMin = 50;

@@ -1920,7 +1920,7 @@ public class TerrainGen20 : TerrainGen
     /// </summary>
     private void ProcessLandMassLandGroups()
     {
-        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
+        if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Lots || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
         {
             foreach (var landMass in landMasses)
             {

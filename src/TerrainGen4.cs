@@ -161,13 +161,10 @@ public class TerrainGen4 : TerrainGen {
 		foreach (TerrainGenLandMass landMass in landMasses) {
 
 			// Lots of water leaves the threshold at 0, so every mass with any shore gets rocks.
-			// None needs more than 10 shore tiles, and Some or Little need more than 50.
+			// Some or Little need more than 50 shore tiles.
 			int threshold = 0;
 
 			switch (settings.waterAmountType) {
-				case MapGenerationSettings.WaterAmountType.Lots:
-					threshold = 10;
-					break;
 				case MapGenerationSettings.WaterAmountType.Some:
 				case MapGenerationSettings.WaterAmountType.Little:
 					threshold = 50;

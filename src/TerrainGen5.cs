@@ -203,11 +203,6 @@ public class TerrainGen5 : TerrainGen
             int requiredShoreTilesAmount = 0;
             switch (settings.waterAmountType)
             {
-                case MapGenerationSettings.WaterAmountType.Lots:
-                    {
-                        requiredShoreTilesAmount = 10;
-                        break;
-                    }
                 case MapGenerationSettings.WaterAmountType.Little:
                 case MapGenerationSettings.WaterAmountType.Some:
                     {

@@ -286,9 +286,6 @@ public class TerrainGen6 : TerrainGen
 
             switch (settings.waterAmountType)
             {
-                case WaterAmountType.Lots:
-                    minShoreTilesForFish = 10;
-                    break;
                 case WaterAmountType.Little:
                     minShoreTilesForFish = 50;
                     break;
