@@ -102,6 +102,18 @@ public class CommandsTests
 	}
 
 	[Fact]
+	public void ThePrintingPressIsOfferedAndBuiltOnceItsTechsAreResearched()
+	{
+		// The sandbox's research-all option researches every tech the codex registers.
+		Game game = Harness.FreeSandbox();
+		Assert.True(Player.me.CanPlaceBuildingAtAge(BuildingID.Printing_Press, Age.LEVEL_1));
+
+		Building press = Harness.Build(game, BuildingID.Printing_Press, out _);
+		Harness.Frames(5);
+		Assert.Equal(Building.State.ACTIVE, press.state);
+	}
+
+	[Fact]
 	public void ACommandQueuedForALaterTickRunsAtThatTick()
 	{
 		Game game = Harness.RandomGame(playOn: true);
