@@ -134,11 +134,11 @@ public partial class Game
 			foreach (FloorTileLayer floorTileLayer in usedEntranceFloorTileLayers)
 			{
 				// Tiles that are already roads keep their road. Every other used entrance tile
-				// gets a flag, reusing one that is already there, plus a single-tile Flag route.
+				// gets a flag, reusing one that is already there, plus a single-tile dirt road.
 				if (floorTileLayer.landRouteTypeId.IsRoad() == false)
 				{
 					reusedFlags.Add(floorTileLayer.flag ?? CreateFlag(floorTileLayer, player));
-					CreateRoad(LandRouteID._INTERNAL, new List<FloorTileLayer> { floorTileLayer }, player, false);
+					CreateRoad(LandRouteID.DIRT_ROAD, new List<FloorTileLayer> { floorTileLayer }, player, false);
 				}
 			}
 		}
