@@ -101,6 +101,8 @@ namespace UnityEngine
 			Transform child = Child(owner, name);
 			if (type == typeof(Transform)) return child;
 			Component c = child.gameObject.AddComponent(type);
+			// A UI element (one that needs a UI transform) sits under a UI transform in a prefab, so its parent gets one too.
+			if (c.transform is RectTransform && !(owner.transform is RectTransform)) owner.gameObject.AddComponent(typeof(RectTransform));
 			if (StartInactive.Contains(type)) child.gameObject.SetActive(false);
 			// An Animation's default clip is an inspector reference too.
 			if (c is Animation anim) anim.clip = new AnimationClip();
