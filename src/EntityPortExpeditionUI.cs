@@ -523,9 +523,9 @@ public class EntityPortExpeditionUI : EntitySubInfoUI
             // at index 0.
             TransportBoat targetBoat = availableBoats[targetBoatDrp.value] as TransportBoat;
 
-            if (targetBoat.state != Boat.State.IDLE)
+            if (targetBoat.state != Boat.State.UNDER_CONSTRUCTION)
             {
-                // The command is recorded only when the chosen boat is not idle.
+                // The command is recorded only when the chosen boat has been launched.
                 Game.instance.RecordUserCommand(new AssignHarbourExpeditionShipUserCommand (harbour, 0, targetBoat), Player.me);
             }
         }

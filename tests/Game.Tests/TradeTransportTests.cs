@@ -84,6 +84,28 @@ public class TradeTransportTests
 	}
 
 	[Fact]
+	public void AnIdleBoatPickedInTheHarboursExpeditionPanelIsAssignedAsItsColonyShip()
+	{
+		Game game = Harness.FreeSandbox();
+		Player me = Player.me;
+		Building harbour = Build(game, BuildingID.Harbour);
+		Building yard = Build(game, BuildingID.Boat_Yard);
+		Harness.Frames(3);
+		BoatYardDock dock = yard.boatyardDocksData.docks[0];
+		game.RecordUserCommand(new StartBoatConstructionUserCommand(yard, dock.dockIndex, dock.selectedBoatTypeId, false), me);
+		TransportBoat boat = Assert.Single(me.boats.OfType<TransportBoat>());
+		Harness.Frames(3);
+		Assert.Equal(Boat.State.IDLE, boat.state);
+
+		// The harbour's expedition tab: provisions asked for, the boat picked in the dropdown and assigned.
+		GameUI.instance.entityInfoPanel2UI.Activate(harbour, EntityInfo2PanelUI.Section.BUILDING_PORT_COLONY_SHIP);
+		Harness.Click("EntityPortExpeditionUI.ClickPrepareColonyShipProvisions", "EntityPortExpeditionUI.targetBoatDrp=1", "EntityPortExpeditionUI.ClickAssignColonyShip");
+		Assert.Same(boat, harbour.portExpeditionData.targetBoat);
+		Assert.True(boat.isColonyShip);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+	}
+
+	[Fact]
 	public void AMarketContractIsEngagedAndUnengagedAtASpacePortAndAPurchaseOrderAdded()
 	{
 		Game game = Harness.FreeSandbox();
