@@ -87,7 +87,8 @@ namespace UnityEngine
 		public int sortingOrder { get; set; }
 		public Bounds bounds => new Bounds(transform.position, Vector3.zero);
 		public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set => m_Materials = new[] { value }; }
-		public Material material { get => sharedMaterial; set => sharedMaterial = value; }
+		// A renderer with no material gets its own instance of the engine's default material when its material is read.
+		public Material material { get => sharedMaterial ?? (sharedMaterial = new Material(Shader.Find("Standard"))); set => sharedMaterial = value; }
 		public Material[] materials { get => (Material[])m_Materials.Clone(); set => m_Materials = value ?? new Material[0]; }
 		MaterialPropertyBlock m_Block;
 		public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block = properties; }
