@@ -43,6 +43,7 @@ public class EntityBuildingMilitaryUI : EntitySubInfoUI
 		subPanelAttackUI.Init (building);
 		subPanelRepairUI.Init (building);
 		RefreshParabolaTargets ();
+		DrawRangeBuildings ();
 		Open ();
 	}
 	
@@ -92,6 +93,7 @@ public class EntityBuildingMilitaryUI : EntitySubInfoUI
 	{
 		subPanelAttackUI.RefreshMilitaryTargets();
 		RefreshParabolaTargets ();
+		DrawRangeBuildings ();
 	}
 	
 	/// <summary>
