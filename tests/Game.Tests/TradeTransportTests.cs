@@ -170,6 +170,58 @@ public class TradeTransportTests
 		Harness.ToMainMenu();
 	}
 
+	/// <summary>A watchtower placed by the player's own command (free construction) at the valid spot nearest a point.</summary>
+	static Building BuildTowerNear(Game game, Player owner, FloorIntVector2 near)
+	{
+		var vr = new ValidityResult();
+		for (int r = 0; r < 12; r++)
+			for (int dx = -r; dx <= r; dx++)
+				for (int dy = -r; dy <= r; dy++)
+				{
+					FloorTileLayer layer = System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dy)) == r ? game.floorData.GetLandLayer(new FloorIntVector2(near.x + dx, near.y + dy)) : null;
+					for (int rotation = 0; layer != null && rotation < 4; rotation++)
+						if (game.IsValidBuildingPosition(owner, layer, BuildingID.Watchtower, Age.LEVEL_1, FloorIntVector2.CreateFromRotationInt(rotation), false, 0, TerritoryOwnershipRequirementType.PlayerOwned, false, ref vr))
+						{
+							var cmd = new CreateBuildingUserCommand(BuildingID.Watchtower, Age.LEVEL_1, rotation, false, 0, layer, TerritoryOwnershipRequirementType.PlayerOwned, Building.State.UNDER_FREE_CONSTRUCTION);
+							game.RecordUserCommand(cmd, owner);
+							return cmd.createdBuilding;
+						}
+				}
+		return null;
+	}
+
+	[Fact]
+	public void WarIsDeclaredFromAWatchtowersPanelAndTheNeighboursTowerInRangeGivenAsTarget()
+	{
+		EnsureMapWithANeighbour();
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
+		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(NeighbourMap + ".")).Click();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickPlay");
+		Game game = Game.instance;
+		Player me = Player.me;
+		Player neighbour = game.playerManager.players.Single(p => p != me);
+		RunUntil(() => me.headquarters?.state == Building.State.ACTIVE && neighbour.headquarters?.state == Building.State.ACTIVE, 1500);
+		Building tower = BuildTowerNear(game, me, new FloorIntVector2(60, 72));
+		Building enemyTower = BuildTowerNear(game, neighbour, new FloorIntVector2(60, 72));
+		Harness.Frames(3);
+		Assert.Equal(Building.State.ACTIVE, enemyTower.state);
+
+		// The tower's panel: attacking switched off and on again rescans its range; the neighbour's row declares war (if the
+		// neighbour has not) and the neighbour's tower is picked as the target; then the row starts the attacks on the neighbour.
+		GameUI.instance.entityInfoPanel2UI.Activate(tower, EntityInfo2PanelUI.Section.BUILDING_MILITARY);
+		Harness.Click("EntityBuildingMilitarySubPanelAttackUI.ClickDisableAttacking", "EntityBuildingMilitarySubPanelAttackUI.ClickEnableAttacking",
+			"EntityBuildingMilitaryDataEnemyPlayerBuildingsListUI.ClickDeclareWar", "EntityBuildingMilitarySubPanelAttackUI.ClickSelectTargetBuilding",
+			"EntityInfoSelectMilitaryTargetSidePanelRowUI.Click");
+		Assert.Equal(PlayerRelationship.Status.WAR, me.GetRelationship(neighbour).status);
+		Assert.Same(enemyTower, tower.militaryData.priorityBuildingToAttack);
+		Harness.Click("EntityBuildingMilitaryDataEnemyPlayerBuildingsListUI.ClickStartAttacking");
+		Assert.True(tower.militaryData.IsAttackingPlayer(neighbour));
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Harness.ToMainMenu();
+	}
+
 	/// <summary>
 	/// Makes (once per run) a map in the editor with a second, AI player whose headquarters stand close enough for the two
 	/// territories to meet, and saves it to My Scenarios.
