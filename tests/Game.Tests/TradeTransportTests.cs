@@ -84,6 +84,27 @@ public class TradeTransportTests
 	}
 
 	[Fact]
+	public void AnIdleBoatPickedInTheHarboursExpeditionPanelIsAssignedAsItsColonyShip()
+	{
+		Game game = Harness.FreeSandbox();
+		Player me = Player.me;
+		Building harbour = Build(game, BuildingID.Harbour);
+		Building yard = Build(game, BuildingID.Boat_Yard);
+		Harness.Frames(3);
+		BoatYardDock dock = yard.boatyardDocksData.docks[0];
+		game.RecordUserCommand(new StartBoatConstructionUserCommand(yard, dock.dockIndex, dock.selectedBoatTypeId, false), me);
+		TransportBoat boat = Assert.Single(me.boats.OfType<TransportBoat>());
+		Harness.Frames(3);
+		Assert.Equal(Boat.State.IDLE, boat.state);
+
+		// The harbour's expedition tab: provisions asked for, the boat picked in the dropdown and assigned.
+		GameUI.instance.entityInfoPanel2UI.Activate(harbour, EntityInfo2PanelUI.Section.BUILDING_PORT_COLONY_SHIP);
+		Harness.Click("EntityPortExpeditionUI.ClickPrepareColonyShipProvisions", "EntityPortExpeditionUI.targetBoatDrp=1", "EntityPortExpeditionUI.ClickAssignColonyShip");
+		Assert.Same(boat, harbour.portExpeditionData.targetBoat);
+		Assert.True(boat.isColonyShip);
+	}
+
+	[Fact]
 	public void AMarketContractIsEngagedAndUnengagedAtASpacePortAndAPurchaseOrderAdded()
 	{
 		Game game = Harness.FreeSandbox();
@@ -145,6 +166,58 @@ public class TradeTransportTests
 
 		game.RecordUserCommand(new ChangePlayerRelationshipUserCommand(me, ai, PlayerRelationship.Status.PEACE), me);
 		Assert.Equal(PlayerRelationship.Status.PEACE, me.GetRelationship(ai).status);
+		Harness.ToMainMenu();
+	}
+
+	/// <summary>A watchtower placed by the player's own command (free construction) at the valid spot nearest a point.</summary>
+	static Building BuildTowerNear(Game game, Player owner, FloorIntVector2 near)
+	{
+		var vr = new ValidityResult();
+		for (int r = 0; r < 12; r++)
+			for (int dx = -r; dx <= r; dx++)
+				for (int dy = -r; dy <= r; dy++)
+				{
+					FloorTileLayer layer = System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dy)) == r ? game.floorData.GetLandLayer(new FloorIntVector2(near.x + dx, near.y + dy)) : null;
+					for (int rotation = 0; layer != null && rotation < 4; rotation++)
+						if (game.IsValidBuildingPosition(owner, layer, BuildingID.Watchtower, Age.LEVEL_1, FloorIntVector2.CreateFromRotationInt(rotation), false, 0, TerritoryOwnershipRequirementType.PlayerOwned, false, ref vr))
+						{
+							var cmd = new CreateBuildingUserCommand(BuildingID.Watchtower, Age.LEVEL_1, rotation, false, 0, layer, TerritoryOwnershipRequirementType.PlayerOwned, Building.State.UNDER_FREE_CONSTRUCTION);
+							game.RecordUserCommand(cmd, owner);
+							return cmd.createdBuilding;
+						}
+				}
+		return null;
+	}
+
+	[Fact]
+	public void WarIsDeclaredFromAWatchtowersPanelAndTheNeighboursTowerInRangeGivenAsTarget()
+	{
+		EnsureMapWithANeighbour();
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
+		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(NeighbourMap + ".")).Click();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickPlay");
+		Game game = Game.instance;
+		Player me = Player.me;
+		Player neighbour = game.playerManager.players.Single(p => p != me);
+		RunUntil(() => me.headquarters?.state == Building.State.ACTIVE && neighbour.headquarters?.state == Building.State.ACTIVE, 1500);
+		Building tower = BuildTowerNear(game, me, new FloorIntVector2(60, 72));
+		Building enemyTower = BuildTowerNear(game, neighbour, new FloorIntVector2(60, 72));
+		Harness.Frames(3);
+		Assert.Equal(Building.State.ACTIVE, enemyTower.state);
+
+		// The tower's panel: attacking switched off and on again rescans its range; the neighbour's row declares war (if the
+		// neighbour has not) and the neighbour's tower is picked as the target; then the row starts the attacks on the neighbour.
+		GameUI.instance.entityInfoPanel2UI.Activate(tower, EntityInfo2PanelUI.Section.BUILDING_MILITARY);
+		Harness.Click("EntityBuildingMilitarySubPanelAttackUI.ClickDisableAttacking", "EntityBuildingMilitarySubPanelAttackUI.ClickEnableAttacking",
+			"EntityBuildingMilitaryDataEnemyPlayerBuildingsListUI.ClickDeclareWar", "EntityBuildingMilitarySubPanelAttackUI.ClickSelectTargetBuilding",
+			"EntityInfoSelectMilitaryTargetSidePanelRowUI.Click");
+		Assert.Equal(PlayerRelationship.Status.WAR, me.GetRelationship(neighbour).status);
+		Assert.Same(enemyTower, tower.militaryData.priorityBuildingToAttack);
+		Harness.Click("EntityBuildingMilitaryDataEnemyPlayerBuildingsListUI.ClickStartAttacking");
+		Assert.True(tower.militaryData.IsAttackingPlayer(neighbour));
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
 		Harness.ToMainMenu();
 	}
 
