@@ -199,10 +199,7 @@ public static class Program
 		foreach (AchievementID id in Enum.GetValues(typeof(AchievementID)))
 		{
 			foreach (var icons in new[] { iconManager.unachievedAchievementSpriteIconsTextures, iconManager.achievedAchievementSpriteIconsTextures })
-			{
-				icons.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
-				icons[^1].name = "icon_" + (int)id;
-			}
+				AddBlankIcon(icons, (int)id);
 		}
 	}
 
@@ -213,10 +210,14 @@ public static class Program
 		IconManager iconManager = roots.OfType<IconManager>().First();
 		foreach ((List<Sprite> icons, Type ids) in new[] { (iconManager.trackSpriteIconsTextures, typeof(TrackID)), (iconManager.structureSpriteIconsTextures, typeof(StructureID)) })
 			foreach (object id in Enum.GetValues(ids).Cast<object>().Distinct())
-			{
-				icons.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
-				icons[^1].name = "icon_" + System.Convert.ToInt32(id);
-			}
+				AddBlankIcon(icons, System.Convert.ToInt32(id));
+	}
+
+	// A blank icon named as the icon manager's Awake reads it: "icon_" and the type's number.
+	static void AddBlankIcon(List<Sprite> icons, int number)
+	{
+		icons.Add(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
+		icons[^1].name = "icon_" + number;
 	}
 
 	// Scene data: the entity info panel holds one section toggle per section (not the _NONE and _AUTO markers) in its tab

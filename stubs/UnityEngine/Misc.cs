@@ -41,7 +41,8 @@ namespace UnityEngine
 						Transform bt = bc.transform;
 						Vector3 bo = bt.InverseTransformPoint(origin);
 						Vector3 bd = bt.InverseTransformPoint(origin + direction) - bo;
-						if (!EntersBox(new Bounds(bc.center, bc.size), bo, bd, out float bu, out int axis)) continue;
+						// A ray starting outside the box: it enters at bu.
+						if (!Slab(new Bounds(bc.center, bc.size), 0f, bo, bd, out float bu, out _, out int axis) || bu <= 0f) continue;
 						Vector3 bp = bt.TransformPoint(bo + bd * bu);
 						float bdist = Vector3.Distance(origin, bp);
 						if (bdist > best) continue;
@@ -57,7 +58,7 @@ namespace UnityEngine
 					Vector3 o = t.InverseTransformPoint(origin);
 					Vector3 d = t.InverseTransformPoint(origin + direction) - o;
 					Vector3[] v = mc.sharedMesh.m_Vertices;
-					if (!HitsBox(BoundsOf(v), o, d)) continue;
+					if (!Slab(BoundsOf(v), 0.01f, o, d, out _, out float far, out _) || far < 0f) continue;
 					foreach (int[] tris in mc.sharedMesh.m_Triangles)
 						for (int i = 0; i + 2 < tris.Length; i += 3)
 						{
@@ -86,40 +87,24 @@ namespace UnityEngine
 			return bounds;
 		}
 
-		// Slab test of the ray against the box, a little widened.
-		static bool HitsBox(Bounds b, Vector3 o, Vector3 d)
+		// Slab test of the line through o along d against the box widened by widen on each side: near and far are the ray
+		// parameters where the line enters and leaves it, axis the axis of the face it enters by.
+		static bool Slab(Bounds b, float widen, Vector3 o, Vector3 d, out float near, out float far, out int axis)
 		{
-			float near = float.NegativeInfinity, far = float.PositiveInfinity;
-			for (int i = 0; i < 3; i++)
-			{
-				float lo = b.min[i] - 0.01f, hi = b.max[i] + 0.01f;
-				if (Mathf.Abs(d[i]) < 1e-9f) { if (o[i] < lo || o[i] > hi) return false; continue; }
-				float t1 = (lo - o[i]) / d[i], t2 = (hi - o[i]) / d[i];
-				if (t1 > t2) (t1, t2) = (t2, t1);
-				near = Mathf.Max(near, t1);
-				far = Mathf.Min(far, t2);
-				if (near > far) return false;
-			}
-			return far >= 0f;
-		}
-
-		// Slab test of a ray starting outside the box: u is the ray parameter where it enters, axis the face's axis.
-		static bool EntersBox(Bounds b, Vector3 o, Vector3 d, out float u, out int axis)
-		{
-			float near = 0f, far = float.PositiveInfinity;
-			u = 0f;
+			near = float.NegativeInfinity;
+			far = float.PositiveInfinity;
 			axis = 1;
 			for (int i = 0; i < 3; i++)
 			{
-				if (Mathf.Abs(d[i]) < 1e-9f) { if (o[i] < b.min[i] || o[i] > b.max[i]) return false; continue; }
-				float t1 = (b.min[i] - o[i]) / d[i], t2 = (b.max[i] - o[i]) / d[i];
+				float lo = b.min[i] - widen, hi = b.max[i] + widen;
+				if (Mathf.Abs(d[i]) < 1e-9f) { if (o[i] < lo || o[i] > hi) return false; continue; }
+				float t1 = (lo - o[i]) / d[i], t2 = (hi - o[i]) / d[i];
 				if (t1 > t2) (t1, t2) = (t2, t1);
 				if (t1 > near) { near = t1; axis = i; }
 				far = Mathf.Min(far, t2);
 				if (near > far) return false;
 			}
-			u = near;
-			return near > 0f;
+			return true;
 		}
 
 		// Möller-Trumbore, both faces; u is the ray parameter of the hit.
