@@ -80,6 +80,8 @@ public class ScenarioManager : ResourceSingleton<ScenarioManager>
 		RefreshScenarios(ScenarioGame.Type.Core);
 		RefreshScenarios(ScenarioGame.Type.User);
 		RefreshScenarios(ScenarioGame.Type.Workshop);
+		// A map subscribed while the game runs is listed once Steam has installed it.
+		WorkshopManager.onInstallEvent += _id => RefreshScenarios(ScenarioGame.Type.Workshop);
 	}
 
 	/// <summary>

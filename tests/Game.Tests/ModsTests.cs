@@ -199,4 +199,36 @@ public class ModsTests
 			Harness.ToMainMenu();
 		}
 	}
+
+	[Fact]
+	public void PublishedMapIsSubscribedAndPlayedInOneVisitToTheBrowser()
+	{
+		// A one-player map made in the editor and published.
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickNewScenario", "NewScenarioWindow.ClickCreateScenario",
+			"MapEditorUI.OnTogglePlayersPanel(true)", "MapEditorPlayersPanelUI.ClickAddPlayer", "MapEditorPlayersPanelRowUI.ClickSetStartingLocation");
+		Program.PointAtTile("60,60");
+		Harness.Click("MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioWindow.nameIpt=workshopmap", "SaveScenarioWindow.ClickSave");
+		Harness.ToMainMenu();
+		ScenarioFile file = ResourceSingleton<ScenarioManager>.Instance.GetUserScenarioFiles().First(f => f.filename == "workshopmap.colonistsmap");
+		ResourceSingleton<WorkshopManager>.Instance.PublishMap(file, 0, "");
+		Program.RunUntilIdle(Harness.MaxFrames);
+		ulong id = file.publishedFileId;
+		try
+		{
+			// Browse, subscribe and play without leaving the browser.
+			Harness.Click("MainMenuWindow.ClickCustomMaps", "ScenarioBrowserWindow.SetSearchType_All(true)");
+			UnityEngine.Object.FindObjectsOfType<ScenarioBrowserRowUI>().First(r => r.isActiveAndEnabled && r.scenarioDetails.m_nPublishedFileId.m_PublishedFileId == id).Select();
+			Harness.Click("ScenarioBrowserPanel.ClickSubscribe", "ScenarioBrowserPanel.ClickPlay");
+			Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+			Assert.Empty(Harness.LogicExceptions);
+		}
+		finally
+		{
+			ResourceSingleton<WorkshopManager>.Instance.UnsubscribeItem(id);
+			Harness.Frames(3);
+			File.Delete(Path.Combine(file.rootDirectory, file.filename));
+			Harness.ToMainMenu();
+		}
+	}
 }
