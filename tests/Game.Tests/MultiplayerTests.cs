@@ -11,7 +11,7 @@ using Xunit;
 /// <summary>
 /// Multiplayer: a host and a client, two programs of the start on this machine, play a generated map in lockstep,
 /// change speed together and resync after the client's desync; a join to a room that doesn't exist is refused; an official
-/// map is hosted with an AI seat and played.
+/// map is hosted with an AI seat and played; a generated map in team mode is hosted with the AI as the ally and started.
 /// </summary>
 [Collection("Game")]
 public class MultiplayerTests
@@ -121,6 +121,33 @@ public class MultiplayerTests
 		for (int i = 0; i < 40 && ai.buildings.Count <= buildings; i++) Harness.Frames(100);
 		Assert.True(ai.buildings.Count > buildings);
 		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Harness.ToMainMenu();
+	}
+
+	[Fact]
+	public void AGeneratedTeamMapIsHostedWithAnAIAllyAndStarted()
+	{
+		Harness.ToMainMenu();
+		Environment.SetEnvironmentVariable("PHOTON_LOCAL_PORT", FreePort().ToString());
+		Harness.Click("MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk", "MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPrivateGame",
+			"HostMultiplayerMenuWindow.ClickHostCustomGame", "HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleFilterRandom(true)",
+			// Team mode starts with one team of two seats.
+			"HostMultiplayerChooseScenarioWindow.OnToggleTeamModeTeam(true)", "RandomGamePanelUI.ClickDecSize", "RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm",
+			"HostMultiplayerWindow.ClickHostGame");
+		Program.WaitFor("PlayMultiplayerRoomPlayerRowUI");
+		Harness.Click("PlayMultiplayerRoomPlayerRowUI[1].ClickSetToAI");
+		Program.WaitFor("PlayMultiplayerRoomWindow.startBtn");
+		Harness.Click("PlayMultiplayerRoomWindow.ClickStart");
+		for (int i = 0; i < 60 && !(CoreManager.instance.mode == CoreManager.Mode.GAMEPLAY && Game.instance.gameTick > 0); i++) Program.WaitFor("1");
+
+		// Each seat of the team got a start of the generated map: the host and its AI ally play from their own headquarters.
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+		var players = Game.instance.playerManager.players;
+		Assert.Equal(2, players.Count);
+		Assert.NotNull(players[0].team);
+		Assert.Same(players[0].team, players[1].team);
+		Assert.NotNull(players.Single(p => p.ai2 != null).headquarters);
 		Harness.ToMainMenu();
 	}
 }
