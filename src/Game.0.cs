@@ -606,6 +606,14 @@ public partial class Game
             settings.seed = multiplayerGameSettings.mapGenerationSettings.seed;
             settings.terrainSize = multiplayerGameSettings.mapGenerationSettings.GetSize();
 
+            // The confirm gives the generator a start per free-for-all seat only; each team seat gets its start here.
+            List<MultiplayerPlayerSpec> seats = new List<MultiplayerPlayerSpec>();
+            PlayMultiplayerRoomWindow.GetSeats(multiplayerGameSettings, seats);
+            while (multiplayerGameSettings.mapGenerationSettings.playerSpecs.Count < seats.Count)
+            {
+                multiplayerGameSettings.mapGenerationSettings.playerSpecs.Add(new MapGenerationSettings.PlayerSpec());
+            }
+
             // Run in place so an error in the nested start reaches this coroutine's caller.
             // Every multiplayer match gets the MP core mod, and the teams mod when there are teams.
             List<string> randomModIds = new List<string>(multiplayerGameSettings.modIds) { "**Core_MP_Core" };

@@ -344,17 +344,10 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
     // here is what makes the next open start on the Random filter.
     param.multiplayerGameSettings.mapGenerationSettings = ProjectRomeUser.me.mapGenerationSettings;
     param.multiplayerGameSettings.scenarioGameType = ScenarioGame.Type.Random;
-    // One generation player spec is added per free-for-all player spec and per team player spec.
+    // One generation player spec is added per free-for-all player spec. Team specs add none.
     foreach (var playerSpecs in param.multiplayerGameSettings.playerSpecs)
     {
       ProjectRomeUser.me.mapGenerationSettings.playerSpecs.Add(new MapGenerationSettings.PlayerSpec());
-    }
-    foreach (var teamSpec in param.multiplayerGameSettings.teamSpecs)
-    {
-      foreach (var playerSpec in teamSpec.playerSpecs)
-      {
-        ProjectRomeUser.me.mapGenerationSettings.playerSpecs.Add(new MapGenerationSettings.PlayerSpec());
-      }
     }
     WindowManager.instance.OpenWindow<HostMultiplayerWindow>();
   }
