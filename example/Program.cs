@@ -86,7 +86,7 @@ public static class Program
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
 		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); SetTrackIcons(roots); AddInfoPanelSectionToggles(roots); AddTechTreeColumns(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
-		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(roots => { AddUnitRenderPrefabs(roots); AddBoatRenderPrefabs(roots); }, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
+		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(roots => { AddUnitRenderPrefabs(roots); AddBoatRenderPrefabs(roots); AddTradeTerminalShipRenderPrefabs(roots); }, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
 		// The camera (with its intro sequencer, which the landing removes) belongs to the game's scene: a fresh one per game.
 		EngineLoop.RegisterScene("GameRender", () => SetFloorColliderLayers((GameRender)BlankObjects.BuildScene(SetCameraBesideCameraManager, typeof(GameRender), typeof(CameraManager))[0]));
@@ -181,6 +181,18 @@ public static class Program
 			prefab.gameObject.AddComponent<BoxCollider>();
 			prefab.gameObject.layer = LayerMask.NameToLayer("Content");
 			prefabManager.boats.Add(new BoatPrefabReference { id = id, prefab = prefab });
+		}
+	}
+
+	/// <summary>The scene's trade ship prefab list: each building with trade terminal data (own or allied) gets a blank ship
+	/// render, as the scene holds one per trade terminal.</summary>
+	static void AddTradeTerminalShipRenderPrefabs(Component[] roots)
+	{
+		PrefabManager prefabManager = roots.OfType<PrefabManager>().First();
+		foreach (BuildingInfo info in Buildings.buildings)
+		{
+			if (!info.componentInfos.Any(c => c is BuildingTradeTerminalDataInfo || c is BuildingAlliedTradeTerminalDataInfo)) continue;
+			prefabManager.tradeTerminalShipRenders.Add(new TradeTerminalShipPrefabReference { id = info.typeId, prefab = Resources.Load<TradeTerminalShipRender>(info.typeId.ToString()) });
 		}
 	}
 
