@@ -102,6 +102,7 @@ public class TradeTransportTests
 		Harness.Click("EntityPortExpeditionUI.ClickPrepareColonyShipProvisions", "EntityPortExpeditionUI.targetBoatDrp=1", "EntityPortExpeditionUI.ClickAssignColonyShip");
 		Assert.Same(boat, harbour.portExpeditionData.targetBoat);
 		Assert.True(boat.isColonyShip);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
 	}
 
 	[Fact]
