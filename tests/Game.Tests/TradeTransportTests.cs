@@ -132,6 +132,7 @@ public class TradeTransportTests
 		Assert.Contains(port.tradeTerminalData.purchaseOrders, o => o.itemTypeId == ItemID.LOGS);
 
 		Harness.Frames(60);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
 	}
 
 	[Fact]
