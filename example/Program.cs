@@ -79,8 +79,9 @@ public static class Program
 		EngineLoop.RunInitializeOnLoadMethods(typeof(CoreManager).Assembly);
 		// Prefab data: the challenge rows and the challenge-complete window hold one medal row per achievement of a challenge.
 		BlankObjects.ArrayLengths[typeof(ChallengeWindowChallengeAchievementRowUI)] = ChallengeData.challengeAchievementDict[0].Count;
-		// Prefab data: the info panel's timestamps panel starts inactive; its Init gives it the entity its OnEnable subscribes to, then activates it.
-		BlankObjects.StartInactive.Add(typeof(EntityDebugTimestampsUI));
+		// Prefab data: the info panel's section panels start inactive; the Init of the section shown gives it its entity (the
+		// timestamps panel's OnEnable subscribes to it, a vehicle's stops panel adds stops to it), then activates it.
+		foreach (Type section in typeof(EntitySubInfoUI).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(EntitySubInfoUI)))) BlankObjects.StartInactive.Add(section);
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));

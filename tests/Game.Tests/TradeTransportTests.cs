@@ -52,6 +52,7 @@ public class TradeTransportTests
 		Player me = Player.me;
 		Building harbour = Build(game, BuildingID.Harbour);
 		Building yard = Build(game, BuildingID.Boat_Yard);
+		Build(game, BuildingID.Harbour);
 		Harness.Frames(3);
 		Assert.Equal(Building.State.ACTIVE, harbour.state);
 		Assert.Equal(Building.State.ACTIVE, yard.state);
@@ -63,16 +64,19 @@ public class TradeTransportTests
 		Assert.Equal(dock.selectedBoatTypeId, boat.typeId);
 		Assert.Same(me, boat.ownerData.owner);
 
-		// Route: the harbour as its stop, confirmed as the vehicle stops panel does, and a load rule at that stop.
-		game.RecordUserCommand(new ChangeVehicleStopsModificationStateUserCommand(boat.uid, true), me);
-		boat.AddModifyingVehicleStop(harbour);
-		game.RecordUserCommand(new ConfirmBoatModifiedVehicleStops2UserCommand(boat, boat.modifyingVehicleStops), me);
+		// Route: from the boat's own panel (its ready tab's Create route, with two harbours), the harbour picked from the
+		// stop list and confirmed; then a load rule at that stop.
+		FloorTileLayer launched = boat.boatLocomotorData.currentLayer;
+		GameUI.instance.entityInfoPanel2UI.Activate(boat, EntityInfo2PanelUI.Section._AUTO);
+		Assert.True(GameUI.instance.entityInfoPanel2UI.transportBoatReadyUI.createRouteBtn.interactable);
+		Harness.Click("EntityTransportBoatReadyUI.ClickCreateRoute", "EntityTransportVehicleStopsUI.ClickAddVehicleStop");
+		Object.FindObjectsOfType<EntityInfoSelectVehicleStopBuildingSidePanelRowUI>().Single(r => r.targetBuilding == harbour).ClickAdd();
+		Harness.Click("EntityTransportVehicleStopsUI.ClickConfirmModifications");
 		VehicleStop stop = Assert.Single(boat.vehicleStops);
 		Assert.Same(harbour, stop.building);
 		var rule = new AddBoatTransportRuleUserCommand(boat, stop, ItemID.LOGS, TransportRuleType.WHITELIST_FULL);
 		game.RecordUserCommand(rule, me);
 		Assert.Contains(rule, game.processedUserCommands);
-		FloorTileLayer launched = boat.boatLocomotorData.currentLayer;
 		Harness.Frames(60);
 		Assert.NotSame(launched, boat.boatLocomotorData.currentLayer);
 
