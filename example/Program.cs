@@ -523,11 +523,13 @@ public static class Program
 		if (tutorial != null && tutorial.IsActive()) Console.WriteLine("tutorial: step " + (tutorial.currentSegmentIndex + 1) + " of " + tutorial.currentTutorial.segments.Count);
 		foreach (Player player in game.playerManager.players)
 		{
-			Console.WriteLine("player " + player.name + ": buildings " + player.buildings.Count + ", units " + player.units.Count);
+			Console.WriteLine("player " + player.name + ": buildings " + player.buildings.Count + ", units " + player.units.Count + ", tracks " + player.tracks.Count);
 			if (player == Player.me) Console.WriteLine("  " + string.Join(", ", player.buildings.Select(b => b.typeId + " " + b.state + " at " + b.occupierData.mainBaseLayer?.coord
 				+ " flag " + b.flag?.layer?.coord)) + "; input " + InputManager.instance?.currentInputState?.inputMode + ", shown: " + GameUI.instance?.lastErrorMessage
 				+ (InputManager.instance?.currentInputState is InputBuildState build ? " (" + typeof(InputBuildState)
-				.GetField("validityResult", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(build) + ")" : ""));
+				.GetField("validityResult", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(build) + ")" : "")
+				+ (InputManager.instance?.currentInputState is InputTrackState track ? " (" + track.validityResult + ")" : ""));
+			if (player == Player.me && player.trains.Count > 0) Console.WriteLine("  trains: " + string.Join(", ", player.trains.Select(t => t.typeId + " at " + t.dockedStation?.occupierData.mainBaseLayer.coord + " stops " + string.Join(" ", t.vehicleStops.Select(v => v.building.occupierData.mainBaseLayer.coord)))));
 			var stock = player.itemQuantityDict?.Where(kv => kv.Value > 0).Select(kv => kv.Key + " " + kv.Value);
 			if (stock != null) Console.WriteLine("  stock: " + string.Join(", ", stock));
 		}

@@ -61,8 +61,6 @@ public class EntityDebugTrackUI : EntitySubInfoUI {
 			stb.AppendFormat ("[{0}]:{1}", keyVal.Key, keyVal.Value.ToString());
 		}
 
-		TrackInfo sourceInfo = track.GetInfo ();
-
 		// Only NORTH and SOUTH are open ends. An end already linked in
 		// neighbourTrackLocalConnections is removed, so an empty list means both ends are taken.
 		List<FloorIntVector2> possableNextLocalDirs = new List<FloorIntVector2>{FloorIntVector2.NORTH, FloorIntVector2.SOUTH };
@@ -94,75 +92,13 @@ public class EntityDebugTrackUI : EntitySubInfoUI {
 
 				TrackProposal trackProposal = availableNextTrackTypes [c];
 
+				FloorIntVector2 sourceCoordOffset;
+				FloorIntVector2 endOffset;
+				FloorIntVector2 worldCoordOffset;
+				InputTrackState.ProposeFromSourceTrack (trackProposal, track, nextLocalDir, out sourceCoordOffset, out endOffset, out worldCoordOffset);
+				FloorIntVector2 localCoordOffset = sourceCoordOffset + endOffset;
 				TrackInfo trackPropInfo = trackProposal.trackTypeId.ToInfo ();
-
-				FloorIntVector2 localCoordOffset = FloorIntVector2.ZERO;
-				// At the north end the proposal starts from the track rotation plus the source end
-				// rotation. At the south end it starts from the track rotation alone.
-				if (nextLocalDir == FloorIntVector2.NORTH) {
-					trackProposal.worldRotation = FloorIntVector2.Rotate (track.occupierData.rotation, sourceInfo.endRotation);
-					if (trackProposal.localConnectionPoint == FloorIntVector2.NORTH) {
-						trackProposal.worldRotation.Rotate (FloorIntVector2.ReverseRotationInt (trackPropInfo.endRotation));
-					}
-					localCoordOffset = sourceInfo.endOffset;
-				} else if (nextLocalDir == FloorIntVector2.SOUTH) {
-					trackProposal.worldRotation = track.occupierData.rotation;
-					if (trackProposal.localConnectionPoint == FloorIntVector2.SOUTH) {
-						trackProposal.worldRotation.Rotate (FloorIntVector2.ReverseRotationInt (trackPropInfo.endRotation));
-					} else if (trackPropInfo.endRotation == 1 || trackPropInfo.endRotation == 3) {
-						trackProposal.worldRotation.Rotate (FloorIntVector2.ReverseRotationInt (trackPropInfo.endRotation));
-					} else {
-						trackProposal.worldRotation.Rotate (trackPropInfo.endRotation);
-					}
-					localCoordOffset = FloorIntVector2.SOUTH;
-				}
-
-				// The offset is saved before the proposal's own end offset is added, so both
-				// values can be printed.
-				FloorIntVector2 sourceCoordOffset = localCoordOffset;
-				FloorIntVector2 endOffset = FloorIntVector2.ZERO;
-				// The proposal's size offset is added only when it joins at its own north end,
-				// since its base then sits that far back.
-				if (trackProposal.localConnectionPoint == FloorIntVector2.NORTH) {
-					if (nextLocalDir == FloorIntVector2.NORTH) {
-						if (trackPropInfo.endRotation == 1 || trackPropInfo.endRotation == 3) {
-							endOffset = FloorIntVector2.Rotate (trackPropInfo.sizeOffset, FloorIntVector2.ReverseRotationInt (trackPropInfo.endRotation));
-						} else {
-							endOffset = FloorIntVector2.Rotate (trackPropInfo.sizeOffset, trackPropInfo.endRotation);
-						}
-					} else if (nextLocalDir == FloorIntVector2.SOUTH) {
-						if (trackPropInfo.endRotation == 1 || trackPropInfo.endRotation == 3) {
-							endOffset = FloorIntVector2.Rotate (trackPropInfo.sizeOffset, trackPropInfo.endRotation);
-						} else {
-							endOffset = FloorIntVector2.Rotate (trackPropInfo.sizeOffset, FloorIntVector2.ReverseRotationInt (trackPropInfo.endRotation));
-						}
-					}
-					localCoordOffset += endOffset;
-				}
-
-				// get world coordinate offset relative to this track
-				FloorIntVector2 worldCoordOffset = FloorIntVector2.Rotate(localCoordOffset, track.occupierData.rotation);
-
-                // get world coordinate with that world coord offset
-				FloorIntVector2 worldCoord = track.occupierData.mainBaseLayer.coord + worldCoordOffset;
-
-				// get floor layer from world coordinate of that track placement
-				trackProposal.layer = Game.instance.floorData.GetTopSolidLayer(worldCoord);
-
-				// get world height from source track
-				int heightChangeFromSourceTrack = track.startHeight;
-				// Height starts at the source start height. It gains the source end change on the
-				// north side and loses the proposal's end change when the proposal joins at its
-				// north end.
-				if (nextLocalDir == FloorIntVector2.NORTH) {
-					heightChangeFromSourceTrack += sourceInfo.endHeightChange;
-				}
-				if (trackProposal.localConnectionPoint == FloorIntVector2.NORTH) {
-					heightChangeFromSourceTrack -= trackPropInfo.endHeightChange;
-				}
-
-				trackProposal.height = heightChangeFromSourceTrack;
-
+				int heightChangeFromSourceTrack = trackProposal.height;
 
 				stb.AppendLine ();
 				stb.AppendLine ();
