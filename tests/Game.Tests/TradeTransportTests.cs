@@ -21,30 +21,6 @@ public class TradeTransportTests
 		for (int i = 0; i < frames && !done(); i++) Harness.Frames(1);
 	}
 
-	/// <summary>The next straight piece at a free end of a track, placed as InputTrackState proposes it (the
-	/// proposal worked out as EntityDebugTrackUI shows it).</summary>
-	static TrackProposal ProposeStraight(Track track)
-	{
-		FloorIntVector2 end = track.neighbourTrackLocalConnections.ContainsKey(FloorIntVector2.NORTH) ? FloorIntVector2.SOUTH : FloorIntVector2.NORTH;
-		TrackInfo info = track.GetInfo();
-		var proposal = new TrackProposal { trackTypeId = TrackID.STANDARD, landMode = TrackLandMode.LAND };
-		FloorIntVector2 localOffset;
-		if (end == FloorIntVector2.NORTH)
-		{
-			proposal.worldRotation = FloorIntVector2.Rotate(track.occupierData.rotation, info.endRotation);
-			localOffset = info.endOffset;
-			proposal.height = track.startHeight + info.endHeightChange;
-		}
-		else
-		{
-			proposal.worldRotation = track.occupierData.rotation;
-			localOffset = FloorIntVector2.SOUTH;
-			proposal.height = track.startHeight;
-		}
-		proposal.layer = Game.instance.floorData.GetTopSolidLayer(track.occupierData.mainBaseLayer.coord + FloorIntVector2.Rotate(localOffset, track.occupierData.rotation));
-		return proposal;
-	}
-
 	[Fact]
 	public void ABoatIsBuiltAtABoatYardGivenARouteAndAHarbourExpedition()
 	{
@@ -457,16 +433,29 @@ public class TradeTransportTests
 		station.trainStationData.GetTracks(platformTracks);
 		Assert.NotEmpty(platformTracks);
 
-		// Track: the player picks an open end of the platform line and lays the next straight piece.
+		// Track: laid as the player lays it, through the construction panel's tracks category: the open end of the platform line
+		// is picked (as a click on it in the track mode picks it), and the track panel's place button lays the proposed straight
+		// piece at the line's free end.
 		Track end = platformTracks.First(t => t.neighbourTrackLocalConnections.Count < 2);
-		TrackProposal proposal = ProposeStraight(end);
-		ValidityResult vr = new ValidityResult();
-		Assert.True(game.IsValidTrackPosition(me, proposal.trackTypeId, proposal.worldRotation, end, proposal.height, proposal.layer, false, ref vr), vr.type.ToString());
-		var trackCmd = new CreateTrackUserCommand(proposal.trackTypeId, proposal.layer, proposal.worldRotation.ToRotationInt(), proposal.worldRotation.ToRotationInt(),
-			proposal.height, proposal.landMode, end, proposal.bridgeTypeId);
-		game.RecordUserCommand(trackCmd, me);
-		Assert.NotNull(trackCmd.createdTrack);
-		Assert.Contains(end, trackCmd.createdTrack.neighbourTrackLocalConnections.Values);
+		Harness.Click("ConstructionPanelUI.ClickChangeModeBuild(true)", "ConstructionPanelBuildCategoryEntryUI[8].ClickToggle(true)", "ConstructionEntityIconUI[0].Toggle(true)");
+		InputTrackState trackState = InputManager.instance.GetInputState<InputTrackState>(InputManager.InputMode.TRACK);
+		Assert.Same(trackState, InputManager.instance.currentInputState);
+		trackState.SetSourceTrack(end);
+		Harness.Click("TrackConstructionPanel2UI.ClickPlace");
+		Track laid = trackState.GetSourceTrack();
+		Assert.NotSame(end, laid);
+		Assert.Contains(end, laid.neighbourTrackLocalConnections.Values);
+		// The new piece is the selection, so placing again continues the line, until a piece is refused: no track is laid and
+		// the state says why.
+		int count;
+		do
+		{
+			count = me.tracks.Count;
+			Harness.Click("TrackConstructionPanel2UI.ClickPlace");
+		} while (me.tracks.Count > count && count < 40);
+		Assert.Equal(count, me.tracks.Count);
+		Assert.False(trackState.isValidTrackPlacement);
+		Assert.NotEqual(ValidityResultType.Success, trackState.validityResult.type);
 
 		// Train: bought at the station's first platform, as the create-train side panel does.
 		var trainCmd = new CreateTrainUserCommand(station, 0, TrainID.STANDARD);
