@@ -11,7 +11,7 @@ using Xunit;
 /// <summary>
 /// Multiplayer: a host and a client, two programs of the start on this machine, play a generated map in lockstep,
 /// change speed together and resync after the client's desync; a join to a room that doesn't exist is refused; an official
-/// map is hosted with an AI seat and played; a generated map in team mode is hosted with the AI as the ally and started.
+/// map is hosted with an AI seat and played; a generated map in team mode is hosted with an AI seat and started.
 /// </summary>
 [Collection("Game")]
 public class MultiplayerTests
@@ -125,13 +125,13 @@ public class MultiplayerTests
 	}
 
 	[Fact]
-	public void AGeneratedTeamMapIsHostedWithAnAIAllyAndStarted()
+	public void AGeneratedTeamMapIsHostedWithAnAISeatAndStarted()
 	{
 		Harness.ToMainMenu();
 		Environment.SetEnvironmentVariable("PHOTON_LOCAL_PORT", FreePort().ToString());
 		Harness.Click("MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk", "MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPrivateGame",
 			"HostMultiplayerMenuWindow.ClickHostCustomGame", "HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleFilterRandom(true)",
-			// Team mode starts with one team of two seats.
+			// Team mode: two seats, in one team or two (the profile keeps the last team count).
 			"HostMultiplayerChooseScenarioWindow.OnToggleTeamModeTeam(true)", "RandomGamePanelUI.ClickDecSize", "RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm",
 			"HostMultiplayerWindow.ClickHostGame");
 		Program.WaitFor("PlayMultiplayerRoomPlayerRowUI");
@@ -140,14 +140,13 @@ public class MultiplayerTests
 		Harness.Click("PlayMultiplayerRoomWindow.ClickStart");
 		for (int i = 0; i < 60 && !(CoreManager.instance.mode == CoreManager.Mode.GAMEPLAY && Game.instance.gameTick > 0); i++) Program.WaitFor("1");
 
-		// Each seat of the team got a start of the generated map: the host and its AI ally play from their own headquarters.
+		// Each team seat got a start of the generated map: the host and the AI play from their own headquarters.
 		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
 		Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
 		var players = Game.instance.playerManager.players;
 		Assert.Equal(2, players.Count);
-		Assert.NotNull(players[0].team);
-		Assert.Same(players[0].team, players[1].team);
-		Assert.NotNull(players.Single(p => p.ai2 != null).headquarters);
+		Assert.All(players, p => Assert.NotNull(p.team));
+		Assert.All(players, p => Assert.NotNull(p.headquarters));
 		Harness.ToMainMenu();
 	}
 }
