@@ -415,10 +415,9 @@ public static class Program
 	/// </summary>
 	public static void PointAtUnit(string what)
 	{
-		string typeName = what.Split('[')[0];
-		int nth = what.IndexOf('[') > 0 ? int.Parse(what.Substring(what.IndexOf('[') + 1).TrimEnd(']')) : 0;
+		string typeName = ParseNth(what, out int? nth);
 		EntityRender render = UnityEngine.Object.FindObjectsOfType<EntityRender>().Where(r => r.entity != null && IsOf(r.entity.GetType(), typeName))
-			.OrderBy(r => r.entity.uid).ElementAtOrDefault(nth);
+			.OrderBy(r => r.entity.uid).ElementAtOrDefault(nth ?? 0);
 		Camera cam = CameraManager.instance?.cam;
 		if (render == null || cam == null) { Console.WriteLine("  no unit " + what); return; }
 		Vector3 aim = render.GetComponentInChildren<Collider>() is BoxCollider box ? box.transform.TransformPoint(box.center) : render.transform.position;
@@ -430,6 +429,14 @@ public static class Program
 		}
 		Input.mousePosition = cam.ViewportToScreenPoint(cam.WorldToViewportPoint(aim));
 		Press(1, KeyCode.None);
+	}
+
+	// `Type[n]`: the type's name, and n (null where no [n] is given).
+	static string ParseNth(string what, out int? nth)
+	{
+		int open = what.IndexOf('[');
+		nth = open > 0 ? int.Parse(what.Substring(open + 1, what.IndexOf(']') - open - 1)) : null;
+		return open > 0 ? what.Substring(0, open) : what;
 	}
 
 	static bool IsOf(Type type, string name)
@@ -475,14 +482,13 @@ public static class Program
 			click.Substring(paren + 1).TrimEnd(')').Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 		int dot = path.LastIndexOf('.');
 		// `Type[n].Method`: the n-th live object of the type (0 is the first), e.g. the third row of a list.
-		string typeName = path.Substring(0, dot).Split('[')[0];
-		int nth = path.IndexOf('[') > 0 && path.IndexOf('[') < dot ? int.Parse(path.Substring(path.IndexOf('[') + 1, path.IndexOf(']') - path.IndexOf('[') - 1)) : 0;
+		string typeName = ParseNth(path.Substring(0, dot), out int? nth);
 		Type type = typeof(CoreManager).Assembly.GetType(typeName) ?? typeof(CoreManager).Assembly.GetTypes()
 			.FirstOrDefault(t => t.Name == typeName);
 		string member = path.Substring(dot + 1);
 		UnityEngine.Object[] live = type == null ? new UnityEngine.Object[0] : UnityEngine.Object.FindObjectsOfType(type);
 		// The n-th as a person sees them: in the order of the hierarchy (a row taken back from a pool sits where it is drawn now).
-		UnityEngine.Object target = path.IndexOf('[') > 0 && path.IndexOf('[') < dot ? live.OrderBy(HierarchyOrder, StringComparer.Ordinal).ElementAtOrDefault(nth) : live.FirstOrDefault();
+		UnityEngine.Object target = nth != null ? live.OrderBy(HierarchyOrder, StringComparer.Ordinal).ElementAtOrDefault(nth.Value) : live.FirstOrDefault();
 		if (target == null) { Console.WriteLine("  nothing open of " + path.Substring(0, dot)); return; }
 
 		const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

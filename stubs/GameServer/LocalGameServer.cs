@@ -131,7 +131,7 @@ namespace PlatformStubs
 			}
 			else if (last == "scores")
 			{
-				List<ScoreEntry> board = Leaderboard(request.QueryString["scenarioID"]);
+				List<ScoreEntry> board = Leaderboard(StoredScores(), request.QueryString["scenarioID"]);
 				int offset = int.TryParse(request.QueryString["offset"], out int skip) ? skip : 0;
 				int limit = int.TryParse(request.QueryString["limit"], out int take) ? take : board.Count;
 				ReplyText(response, 200, "application/json", JsonConvert.SerializeObject(board.Skip(offset).Take(limit)));
@@ -140,8 +140,9 @@ namespace PlatformStubs
 			{
 				string player = request.QueryString["playerID"];
 				var mine = new List<ScoreEntry>();
-				foreach (string scenarioId in StoredScores().Select(s => s.ScenarioID).Distinct())
-					mine.AddRange(Leaderboard(scenarioId).Where(s => s.PlayerID == player || s.Player2ID == player).Take(1));
+				List<ScoreEntry> stored = StoredScores();
+				foreach (string scenarioId in stored.Select(s => s.ScenarioID).Distinct())
+					mine.AddRange(Leaderboard(stored, scenarioId).Where(s => s.PlayerID == player || s.Player2ID == player).Take(1));
 				ReplyText(response, 200, "application/json", JsonConvert.SerializeObject(mine));
 			}
 			else if (post && last == "submit_score")
@@ -153,7 +154,7 @@ namespace PlatformStubs
 				lock (m_WriteGate)
 				{
 					// Updated only when the score beats the best stored for the player (or pair) on that map.
-					ScoreEntry best = Leaderboard(sent.ScenarioID).Find(s => s.PlayerID == sent.PlayerID && s.Player2ID == sent.Player2ID);
+					ScoreEntry best = Leaderboard(StoredScores(), sent.ScenarioID).Find(s => s.PlayerID == sent.PlayerID && s.Player2ID == sent.Player2ID);
 					Store(ScoreFolder, name + ".json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(form.fields, Formatting.Indented)));
 					if (form.files.TryGetValue("ScoreData", out byte[] scoreData))
 						Store(ScoreFolder, name + ".zip", scoreData);
@@ -161,7 +162,7 @@ namespace PlatformStubs
 						ReplyText(response, 200, "application/json", "{\"Success\":true,\"Updated\":false}");
 					else
 						ReplyText(response, 200, "application/json", JsonConvert.SerializeObject(new { Success = true, Updated = true, sent.Score,
-							Leaderboard(sent.ScenarioID).Find(s => s.PlayerID == sent.PlayerID && s.Player2ID == sent.Player2ID).Rank }));
+							Leaderboard(StoredScores(), sent.ScenarioID).Find(s => s.PlayerID == sent.PlayerID && s.Player2ID == sent.Player2ID).Rank }));
 				}
 			}
 			else if (post && last == "upload_multiplayer.php")
@@ -203,11 +204,11 @@ namespace PlatformStubs
 			return scores;
 		}
 
-		/// <summary>A map's leaderboard: the best score of each player (or pair), best first, ranked from 1. A lower score is
+		/// <summary>A map's leaderboard from the stored scores: the best score of each player (or pair), best first, ranked from 1. A lower score is
 		/// better on every kind of map: the game sends a time, or int.MaxValue less the money or points it measures.</summary>
-		List<ScoreEntry> Leaderboard(string scenarioId)
+		static List<ScoreEntry> Leaderboard(List<ScoreEntry> stored, string scenarioId)
 		{
-			List<ScoreEntry> board = StoredScores().Where(s => s.ScenarioID == scenarioId)
+			List<ScoreEntry> board = stored.Where(s => s.ScenarioID == scenarioId)
 				.OrderBy(s => long.Parse(s.Score)).ThenBy(s => s.Created, StringComparer.Ordinal)
 				.GroupBy(s => (s.PlayerID, s.Player2ID)).Select(g => g.First()).ToList();
 			for (int i = 0; i < board.Count; i++)
