@@ -50,12 +50,12 @@ public class MultiplayerTests
 			"MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPublicGame", "HostMultiplayerMenuWindow.ClickHostCustomGame",
 			// The generated map keeps the seats of the window's default map (the two of MP B).
 			"HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleFilterRandom(true)", "RandomGamePanelUI.ClickDecSize", "RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm", "HostMultiplayerWindow.ClickHostGame",
-			"wait=PlayMultiplayerRoomWindow.startBtn", "PlayMultiplayerRoomWindow.ClickStart", "wait=10", "GameSpeedWidgetUI.ClickIncSpeed", "wait=30");
+			"wait=PlayMultiplayerRoomWindow.startBtn", "PlayMultiplayerRoomWindow.ClickStart", "wait=GameSpeedWidgetUI", "wait=2", "GameSpeedWidgetUI.ClickIncSpeed", "wait=30");
 		var hostOutput = host.StandardOutput.ReadToEndAsync();
 		var hostErrors = host.StandardError.ReadToEndAsync();
 		await System.Threading.Tasks.Task.Delay(4000);
 		Process client = Start("client", relayPort, serverPort, "EarlyAccessWindow.ClickOk", "MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk",
-			"MultiplayerMenuWindow.ClickFreePlay", "wait=PlayMultiplayerPublicGameRowUI", "PlayMultiplayerPublicGameRowUI.ClickJoin", "wait=10",
+			"MultiplayerMenuWindow.ClickFreePlay", "wait=PlayMultiplayerPublicGameRowUI", "PlayMultiplayerPublicGameRowUI.ClickJoin", "wait=GameSpeedWidgetUI", "wait=8",
 			"GameSpeedWidgetUI.ClickIncSpeed", "wait=4", "GameNetworkManager.RegisterTimingDesync", "wait=12");
 		var clientErrors = client.StandardError.ReadToEndAsync();
 		string clientScreen = await client.StandardOutput.ReadToEndAsync();
