@@ -21,7 +21,6 @@ public class TrackConstructionPanel2UI : BaseMonoBehaviour
 	private TrackElevationMode elevationMode = TrackElevationMode.FLAT;
 	private TrackStepMode stepMode = TrackStepMode._NONE;
 	private TrackSpecialMode specialMode = TrackSpecialMode._NONE;
-	private TrackLandMode landMode = TrackLandMode.LAND;
 
 	private InputTrackState inputTrackState;
 
@@ -54,7 +53,6 @@ public class TrackConstructionPanel2UI : BaseMonoBehaviour
 
 	private void InputTrackState_onLandModeChanged(TrackLandMode trackLandMode)
 	{
-		landMode = trackLandMode;
 		ProposeTrack();
 	}
 
@@ -100,8 +98,8 @@ public class TrackConstructionPanel2UI : BaseMonoBehaviour
 			return;
 		}
 
-		chosenProposal.landMode = landMode;
-		chosenProposal.bridgeTypeId = landMode == TrackLandMode.LAND ? BridgeID._NONE : chosenProposal.trackTypeId.ToBridgeTypeId();
+		chosenProposal.landMode = inputTrackState.proposedTrackLandMode;
+		chosenProposal.bridgeTypeId = chosenProposal.landMode == TrackLandMode.LAND ? BridgeID._NONE : chosenProposal.trackTypeId.ToBridgeTypeId();
 		InputTrackState.ProposeFromSourceTrack(chosenProposal, sourceTrack, freeEnd, out _, out _, out _);
 		inputTrackState.SetProposedTrack(chosenProposal);
 	}
