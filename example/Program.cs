@@ -549,6 +549,7 @@ public static class Program
 				.GetField("validityResult", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(build) + ")" : "")
 				+ (InputManager.instance?.currentInputState is InputTrackState track ? " (" + track.validityResult + ")" : ""));
 			if (player == Player.me && player.trains.Count > 0) Console.WriteLine("  trains: " + string.Join(", ", player.trains.Select(t => t.typeId + " at " + t.dockedStation?.occupierData.mainBaseLayer.coord + " stops " + string.Join(" ", t.vehicleStops.Select(v => v.building.occupierData.mainBaseLayer.coord)))));
+			if (player == Player.me && player.boats.Count > 0) Console.WriteLine("  boats: " + string.Join(", ", player.boats.OfType<TransportBoat>().Select(b => b.typeId + " at " + b.boatLocomotorData.currentLayer?.coord + " docked " + b.dockedPort?.occupierData.mainBaseLayer.coord + " stops " + string.Join(" ", b.vehicleStops.Select(v => v.building.occupierData.mainBaseLayer.coord)))));
 			var stock = player.itemQuantityDict?.Where(kv => kv.Value > 0).Select(kv => kv.Key + " " + kv.Value);
 			if (stock != null) Console.WriteLine("  stock: " + string.Join(", ", stock));
 		}

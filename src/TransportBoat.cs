@@ -404,10 +404,10 @@ public class TransportBoat : Boat
 
         if (!isColonyShip)
         {
-            // Schedules the first departure check one tick past the default maximum dock length.
+            // Schedules the first departure check one second past the default maximum dock length.
             // MarkNextTimestamp returns -1 when scheduling fails, and the log then shows the
             // stored timestamp.
-            departureTick = timestampData.MarkNextTimestamp(TimestampAction.TRANSPORT_BOAT_CHECK_DEPART, this.GetInfo<BoatInfo>().defaultMaximumDockedLength + 1);
+            departureTick = timestampData.MarkNextTimestamp(TimestampAction.TRANSPORT_BOAT_CHECK_DEPART, this.GetInfo<BoatInfo>().defaultMaximumDockedLength + 1f);
             if (departureTick == -1)
             {
                 Debug.Log("[" + Game.instance.gameTick + "]---departureTick:" + departureTick + ", timestampData.actionTimestamps[(int) TimestampAction.TRANSPORT_BOAT_CHECK_DEPART]:" + timestampData.actionTimestampDict[(int)TimestampAction.TRANSPORT_BOAT_CHECK_DEPART]);

@@ -28,7 +28,7 @@ public class TradeTransportTests
 		Player me = Player.me;
 		Building harbour = Build(game, BuildingID.Harbour);
 		Building yard = Build(game, BuildingID.Boat_Yard);
-		Build(game, BuildingID.Harbour);
+		Building harbour2 = Build(game, BuildingID.Harbour);
 		Harness.Frames(3);
 		Assert.Equal(Building.State.ACTIVE, harbour.state);
 		Assert.Equal(Building.State.ACTIVE, yard.state);
@@ -41,20 +41,24 @@ public class TradeTransportTests
 		Assert.Same(me, boat.ownerData.owner);
 
 		// Route: from the boat's own panel (its ready tab's Create route, with two harbours), the harbour picked from the
-		// stop list and confirmed; then a load rule at that stop.
+		// stop list and the other after it, confirmed; then a load rule at the first stop.
 		FloorTileLayer launched = boat.boatLocomotorData.currentLayer;
 		GameUI.instance.entityInfoPanel2UI.Activate(boat, EntityInfo2PanelUI.Section._AUTO);
 		Assert.True(GameUI.instance.entityInfoPanel2UI.transportBoatReadyUI.createRouteBtn.interactable);
 		Harness.Click("EntityTransportBoatReadyUI.ClickCreateRoute", "EntityTransportVehicleStopsUI.ClickAddVehicleStop");
-		Object.FindObjectsOfType<EntityInfoSelectVehicleStopBuildingSidePanelRowUI>().Single(r => r.targetBuilding == harbour).ClickAdd();
+		foreach (Building h in new[] { harbour, harbour2 })
+			Object.FindObjectsOfType<EntityInfoSelectVehicleStopBuildingSidePanelRowUI>().Single(r => r.targetBuilding == h).ClickAdd();
 		Harness.Click("EntityTransportVehicleStopsUI.ClickConfirmModifications");
-		VehicleStop stop = Assert.Single(boat.vehicleStops);
-		Assert.Same(harbour, stop.building);
+		Assert.Equal(new[] { harbour, harbour2 }, boat.vehicleStops.Select(v => v.building));
+		VehicleStop stop = boat.vehicleStops[0];
 		var rule = new AddBoatTransportRuleUserCommand(boat, stop, ItemID.LOGS, TransportRuleType.WHITELIST_FULL);
 		game.RecordUserCommand(rule, me);
 		Assert.Contains(rule, game.processedUserCommands);
 		Harness.Frames(60);
 		Assert.NotSame(launched, boat.boatLocomotorData.currentLayer);
+		// It docks at the first stop, stays its time and sails on to dock at the second.
+		RunUntil(() => boat.dockedPort == harbour2, 6000);
+		Assert.Same(harbour2, boat.dockedPort);
 
 		// Expedition: the harbour's provisions are asked for and the boat assigned as its colony ship.
 		game.RecordUserCommand(new PrepareColonyShipExpeditionProvisionsUserCommand(harbour, harbour.portExpeditionData.expeditionId), me);
