@@ -82,10 +82,12 @@ public static class Program
 		// Prefab data: the info panel's section panels start inactive; the Init of the section shown gives it its entity (the
 		// timestamps panel's OnEnable subscribes to it, a vehicle's stops panel adds stops to it), then activates it.
 		foreach (Type section in typeof(EntitySubInfoUI).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(EntitySubInfoUI)))) BlankObjects.StartInactive.Add(section);
+		// Prefab data: a scenario panel's cash balance row starts inactive; its Init gives it the victory condition it draws, then activates it.
+		BlankObjects.StartInactive.Add(typeof(GameScenarioPanelCashMoneyBalanceUI));
 		EngineLoop.RegisterScene("InitLoad", () => BlankObjects.BuildScene(typeof(InitLoad)));
 		EngineLoop.RegisterScene("Loading", () => BlankObjects.BuildScene(typeof(LoadingManager)));
 		EngineLoop.RegisterScene("Audio", () => BlankObjects.BuildScene(typeof(AudioManager)));
-		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); SetTrackIcons(roots); AddInfoPanelSectionToggles(roots); AddTechTreeColumns(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
+		EngineLoop.RegisterScene("UI", () => SetGameCompleteBesideGameUI(BlankObjects.BuildScene(roots => { SetAchievementIcons(roots); AddMapEditorModeIcons(roots); SetTrackIcons(roots); AddInfoPanelSectionToggles(roots); AddTechTreeColumns(roots); AddTopLeftButtonsAndPanels(roots); }, typeof(UIManager), typeof(WindowManager), typeof(IconManager),
 			typeof(GameUI), typeof(ScenarioUI), typeof(MapEditorUI), typeof(Tooltip2UI), typeof(UnityEngine.EventSystems.EventSystem))));
 		EngineLoop.RegisterScene("Core", () => AddEntityRenderPrefabs(BlankObjects.BuildScene(roots => { AddUnitRenderPrefabs(roots); AddBoatRenderPrefabs(roots); AddTradeTerminalShipRenderPrefabs(roots); }, typeof(CoreManager), typeof(PrefabManager), typeof(InputManager),
 			typeof(GameNetworkManager))));
@@ -245,6 +247,23 @@ public static class Program
 			toggle.section = section;
 			toggle.mainTgl.group = panel.sectionToggleGrp;
 			panel.sectionMenuToggles.Add(toggle);
+		}
+	}
+
+	// Scene data: the game UI's top-left group holds one button per panel type that has a panel (as its OnEnable maps them),
+	// and lists the panels under its "Top Left Panels" header as its top-left panels (Reset hides them, InitGame starts them).
+	static void AddTopLeftButtonsAndPanels(Component[] roots)
+	{
+		GameUI gameUI = roots.OfType<GameUI>().First();
+		gameUI.topLeftPanels.AddRange(new CorePanelUI[] { gameUI.gameScenarioPanel, gameUI.transportPriorityPanel, gameUI.buildingConstructionPriorityPanel,
+			gameUI.multiplayerPlayersPanel, gameUI.marketPanel, gameUI.buildingsPanel, gameUI.boatsPanel, gameUI.colonyStatsPanel, gameUI.challengePanel,
+			gameUI.infoPanel, gameUI.advisorPanel, gameUI.debugAIPanel });
+		foreach (GameUI.TopLeftPanelType type in Enum.GetValues(typeof(GameUI.TopLeftPanelType)))
+		{
+			if (type == GameUI.TopLeftPanelType.Research || type == GameUI.TopLeftPanelType.Map) continue;
+			GameTopLeftButton button = UnityEngine.Object.Instantiate(Resources.Load<GameTopLeftButton>(type.ToString()), gameUI.topLeftButtonsGrp.transform);
+			button.panelType = type;
+			gameUI.topLeftButtons.Add(button);
 		}
 	}
 
@@ -538,6 +557,7 @@ public static class Program
 		}
 		if (game == null || game.playerManager == null) return;
 		Console.WriteLine("tick: " + game.gameTick);
+		Console.WriteLine("panels: " + string.Join(", ", GameUI.instance.topLeftPanels.Where(p => p.gameObject.activeSelf).Select(p => p.GetType().Name)));
 		TutorialManager2 tutorial = game.tutorialManager2;
 		if (tutorial != null && tutorial.IsActive()) Console.WriteLine("tutorial: step " + (tutorial.currentSegmentIndex + 1) + " of " + tutorial.currentTutorial.segments.Count);
 		foreach (Player player in game.playerManager.players)
@@ -550,7 +570,7 @@ public static class Program
 				+ (InputManager.instance?.currentInputState is InputTrackState track ? " (" + track.validityResult + ")" : ""));
 			if (player == Player.me && player.trains.Count > 0) Console.WriteLine("  trains: " + string.Join(", ", player.trains.Select(t => t.typeId + " at " + t.dockedStation?.occupierData.mainBaseLayer.coord + " stops " + string.Join(" ", t.vehicleStops.Select(v => v.building.occupierData.mainBaseLayer.coord)))));
 			var stock = player.itemQuantityDict?.Where(kv => kv.Value > 0).Select(kv => kv.Key + " " + kv.Value);
-			if (stock != null) Console.WriteLine("  stock: " + string.Join(", ", stock));
+			if (stock != null) Console.WriteLine("  stock: " + string.Join(", ", stock) + "; cash " + player.cashMoneyData?.GetAmount().ToString("0.##"));
 		}
 	}
 }

@@ -116,6 +116,26 @@ public class NewGameTests
 	}
 
 	[Fact]
+	public void EachTopLeftButtonOpensItsPanelAndEscapeClosesIt()
+	{
+		Game game = Harness.RandomGame(playOn: true);
+		// Escape reaches the panels once the intro has handed over to play.
+		for (int i = 0; i < 20 && game.environmentVariables.gameStartCamPosition == Vector3.zero; i++) Harness.Frames(50);
+		GameUI ui = GameUI.instance;
+		foreach ((string button, CorePanelUI panel) in new (string, CorePanelUI)[] { ("TransportPriorityPanel", ui.transportPriorityPanel),
+			("BuildingConstructionPriorityPanel", ui.buildingConstructionPriorityPanel), ("MarketPanel", ui.marketPanel), ("BuildingsPanel", ui.buildingsPanel),
+			("BoatsPanel", ui.boatsPanel), ("ColonyStatsPanel", ui.colonyStatsPanel), ("ChallengePanel", ui.challengePanel), ("AdvisorPanel", ui.advisorPanel), ("InfoPanel", ui.infoPanel) })
+		{
+			Harness.Click("GameUI.ClickOpen" + button);
+			Assert.Equal(new[] { panel }, ui.topLeftPanels.Where(p => p.gameObject.activeSelf));
+			Program.PressKey("Escape");
+			Program.RunUntilIdle(Harness.MaxFrames);
+			Assert.DoesNotContain(ui.topLeftPanels, p => p.gameObject.activeSelf);
+		}
+		Assert.Empty(Harness.LogicExceptions);
+	}
+
+	[Fact]
 	public void ColonyNameColourAndEntityNameChangeThroughCommands()
 	{
 		Harness.RandomGame(playOn: true);

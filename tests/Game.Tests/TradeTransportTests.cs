@@ -116,6 +116,37 @@ public class TradeTransportTests
 	}
 
 	[Fact]
+	public void LogsSoldAtASpacePortEarnCashThatALaterPurchaseOrderIsPaidFrom()
+	{
+		// A fresh sandbox of its own (free construction, every tech), as the start plays it: the shared one keeps what the tests before it built and ordered.
+		Game game = Harness.Sandbox(Harness.CoastSeed, "PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)");
+		Player me = Player.me;
+		Building port = Harness.Build(game, BuildingID.Space_Port, out FloorTileLayer spot);
+		Harness.Frames(3);
+		Harness.JoinToHeadquarters(game, spot);
+
+		// The port's orders section: a selling rule for logs (row 7); the ship's first visit buys the log the colony brings.
+		GameUI.instance.entityInfoPanel2UI.Activate(port, EntityInfo2PanelUI.Section.BUILDING_TRADE_TERMINAL_ORDERS);
+		Harness.Click("EntityTradeTerminalOrdersUI.ClickAddSellRule", "EntityInfoSelectTradeTerminalSellingRuleSidePanelRowUI[7].Click",
+			"EntityInfoSelectTradeTerminalSellingRuleSidePanelUI.ClickConfirm");
+		Assert.True(port.tradeTerminalData.HasSellingRule(ItemID.LOGS));
+		CoreManager.instance.SetGameSpeed(3);
+		RunUntil(() => me.cashMoneyData.GetAmount() > 0, 6000);
+		Assert.Equal(1, me.cashMoneyData.GetSoldCount(ItemID.LOGS));
+
+		// A one-off purchase order for logs (row 7, its type switched), paid from the cash on a later visit.
+		Harness.Click("EntityTradeTerminalOrdersUI.ClickAddPurchaseOrder", "EntityInfoSelectTradeTerminalPurchaseOrderSidePanelRowUI[7].Click",
+			"EntityInfoSelectTradeTerminalPurchaseOrderSidePanelUI.ClickIncType", "EntityInfoSelectTradeTerminalPurchaseOrderSidePanelUI.ClickConfirm");
+		Assert.Equal(BuildingTradeTerminalPurchaseOrder.Type.ONE_OFF, Assert.Single(port.tradeTerminalData.purchaseOrders).type);
+		float cash = 0f;
+		RunUntil(() => { bool bought = !port.tradeTerminalData.HasPurchaseOrder(ItemID.LOGS); if (!bought) cash = me.cashMoneyData.GetAmount(); return bought; }, 12000);
+		CoreManager.instance.SetGameSpeed(1);
+		Assert.False(port.tradeTerminalData.HasPurchaseOrder(ItemID.LOGS));
+		Assert.True(me.cashMoneyData.GetAmount() < cash);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+	}
+
+	[Fact]
 	public void WarIsDeclaredOnTheAIAndAWatchtowerGivenItsHeadquartersAsTarget()
 	{
 		AITests.EnsureMapWithAnAIPlayer();
