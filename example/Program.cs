@@ -557,7 +557,7 @@ public static class Program
 		}
 		if (game == null || game.playerManager == null) return;
 		Console.WriteLine("tick: " + game.gameTick);
-		Console.WriteLine("panels: " + string.Join(", ", GameUI.instance.topLeftPanels.Where(p => p.gameObject.activeSelf).Select(p => p.GetType().Name)));
+		Console.WriteLine("panels: " + string.Join(", ", GameUI.instance.topLeftPanels.Where(p => p.gameObject.activeInHierarchy).Select(p => p.GetType().Name)));
 		TutorialManager2 tutorial = game.tutorialManager2;
 		if (tutorial != null && tutorial.IsActive()) Console.WriteLine("tutorial: step " + (tutorial.currentSegmentIndex + 1) + " of " + tutorial.currentTutorial.segments.Count);
 		foreach (Player player in game.playerManager.players)
