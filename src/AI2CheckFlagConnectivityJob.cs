@@ -89,7 +89,7 @@ public class AI2CheckFlagConnectivityJob : AI2Job
 			currentBuildingCheckIndex = player.buildings.Count;
 		}
 
-		while (currentBuildingCheckIndex-- > 0 && doCount-- > 0)
+		while (doCount-- > 0 && currentBuildingCheckIndex-- > 0)
 		{
 			// The list may have shrunk since the index was set, so stale indices are skipped.
 			if (currentBuildingCheckIndex < player.buildings.Count)
