@@ -70,7 +70,10 @@ public class AI2CheckRedundantPathsJob : AI2Job
             // The saved index lets it resume after a load.
             currentTileCheckIndex++;
             if(currentTileCheckIndex >= tileCount)
+            {
                 currentTileCheckIndex = 0;
+                break;
+            }
         }
 
         return true;

@@ -98,11 +98,12 @@ public class AI2CheckSculptingJob : AI2Job
             }
 
             // Wraps to 0 after the last tile, so the scan keeps cycling through the owned
-            // territory.
+            // territory over successive runs.
             currentTileCheckIndex++;
             if(currentTileCheckIndex >= ccOwnedTileCoordsCount)
             {
                 currentTileCheckIndex = 0;
+                break;
             }
         }
 
