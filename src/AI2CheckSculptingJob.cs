@@ -27,8 +27,12 @@ public class AI2CheckSculptingJob : AI2Job
         int maxResetsPerTick = 10;
 
         int ccOwnedTileCoordsCount = player.ccOwnedTileCoords.Count;
-        // When the index is past the end, for example after owned tiles were lost, the loop does
-        // not run and the index is never reset.
+        // When the index is past the end, for example after owned tiles were lost, it is reset
+        // to 0 before the loop.
+        if(currentTileCheckIndex >= ccOwnedTileCoordsCount)
+        {
+            currentTileCheckIndex = 0;
+        }
         while(ccOwnedTileCoordsCount > 0 && tileProcessCountLeft-- > 0 && maxResetsPerTick > 0 && currentTileCheckIndex < ccOwnedTileCoordsCount)
         {
             FloorTileLayer layer = Game.instance.floorData.GetLandLayer(player.ccOwnedTileCoords[currentTileCheckIndex]);
