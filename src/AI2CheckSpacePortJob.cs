@@ -67,8 +67,9 @@ public class AI2CheckSpacePortJob : AI2Job
 
     private void ProcessSellPurchaseRules()
     {
-        List<Building> spacePorts = player.buildingsDict[BuildingID.Space_Port];
-        if(spacePorts.Count == 0)
+        List<Building> spacePorts;
+        player.buildingsDict.TryGetValue(BuildingID.Space_Port, out spacePorts);
+        if(spacePorts == null || spacePorts.Count == 0)
         {
             return;
         }
