@@ -68,7 +68,7 @@ public class AI2CowFarmPlacementSpec : AI2BuildingPlacementSpec
     {
         base.Reserve(logicData, entity);
 
-        // Starts at 1, so the first field layer is never reserved.
+        // Starts at 1: index 0 is buildingInitialFieldLayer, the search start, which is not a field.
         for (int i = 1; i < this.fieldLayers.Count; ++i)
         {
             FloorTileLayer fieldLayer = this.fieldLayers[i];
@@ -207,8 +207,8 @@ public class AI2CowFarmPlacementSpec : AI2BuildingPlacementSpec
         BuildingID buildingId = BuildingID.Cow_Farm;
         BuildingInfo info = buildingId.ToInfo();
         StructureInfo structureInfo = StructureID.Cow_Field.ToInfo();
-        // Unlike the allocation, this target is not multiplied by tiles per field.
-        int targetFieldCount = info.GetAgeCompInfo<BuildingStructuresDataInfo>(Age.LEVEL_1).structureAllowances[0].amount;
+        // As in the allocation, this target is multiplied by tiles per field.
+        int targetFieldCount = info.GetAgeCompInfo<BuildingStructuresDataInfo>(Age.LEVEL_1).structureAllowances[0].amount * structureInfo.baseOffsets.Count;
 
         this.tempFieldLayerHash.Clear();
         tempResultLayers.Clear();
@@ -221,12 +221,13 @@ public class AI2CowFarmPlacementSpec : AI2BuildingPlacementSpec
             this.tempResultMainLayers, this.tempResultMainLayerHash, this.tempResultAllLayers,
             -1, ref this.limitedReason
         );
-        // Only a result larger than the current list is taken, and its tiles are appended, so
-        // tiles already in fieldLayers can be added again.
+        // Only a result larger than the current list is taken, and only its tiles not already in
+        // fieldLayers are appended.
         if (tempFieldLayerHash.Count <= fieldLayers.Count) { return false; }
         // add new fields to main fieldLayers
         foreach (FloorTileLayer ll in tempFieldLayerHash)
         {
+            if (this.fieldLayers.Contains(ll)) continue;
             this.fieldLayers.Add(ll);
         }
         fieldCount = fieldLayers.Count;
