@@ -161,6 +161,12 @@ public class AI2LogicData : ISerialisable
             entry.Value.OnPostDeserialise();
         }
 
+        foreach (int entryUId in this.coordReservationEntryDict.Keys) {
+            if (entryUId >= this.currentCoordReservationEntryUId) {
+                this.currentCoordReservationEntryUId = entryUId + 1;
+            }
+        }
+
         foreach (AI2MilitaryExpansionTarget expansionTarget in this.militaryExpansionTargets) {
             expansionTarget.OnPostDeserialise(this.player);
             ReusableData.SetAITerritoryExpansionWeightingPool(expansionTarget);
