@@ -127,8 +127,8 @@ public class AI2OrchardPlacementSpec : AI2BuildingPlacementSpec
                         this.tempPathCoordsHash.Add(layer.coord);
                     }
                     this.tempResultMainLayers.Clear();
-                    // The field hash itself is not cleared here, so tiles found for earlier
-                    // candidates stay in it and add to the counts below.
+                    // The field hash is cleared here so each candidate is counted on its own.
+                    this.tempFieldLayerHash.Clear();
                     this.tempResultMainLayerHash.Clear();
                     this.tempResultAllLayers.Clear();
                     LimitedReason reason = LimitedReason._Unset;
@@ -146,12 +146,12 @@ public class AI2OrchardPlacementSpec : AI2BuildingPlacementSpec
                     if (tempFieldLayerHash.Count <= fieldAllLayers.Count) continue;
                     bool raceCheck = true;
                     // Fewer than 8 tiles is always rejected; between 8 and the target is accepted
-                    // only once a limiting reason has been stored.
+                    // only when the pathfinder reports a limiting reason.
                     if (tempFieldLayerHash.Count < 8)
                     {
                         raceCheck = false;
                     }
-                    else if (tempFieldLayerHash.Count < targetFieldCount && this.limitedReason == LimitedReason._Unset)
+                    else if (tempFieldLayerHash.Count < targetFieldCount && reason == LimitedReason._Unset)
                     {
                         raceCheck = false;
                     }

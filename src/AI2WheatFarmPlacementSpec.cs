@@ -129,6 +129,7 @@ public class AI2WheatFarmPlacementSpec : AI2BuildingPlacementSpec {
 					}
 
 					this.tempResultMainLayers.Clear();
+					this.tempFieldLayerHash.Clear();
 					this.tempResultMainLayerHash.Clear();
 					this.tempResultAllLayers.Clear();
 
