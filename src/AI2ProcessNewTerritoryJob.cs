@@ -89,9 +89,8 @@ public class AI2ProcessNewTerritoryJob : AI2Job
         if (activeProcessMilitaryBuilding != null)
         {
             ProcessAnglesOfNewBuilding(ref processLog);
-            // True only after the last quarter ends the walk. The queue can still hold buildings
-            // at that point.
-            return activeProcessMilitaryBuilding == null;
+            // True only after the last quarter ends the walk and no buildings remain queued.
+            return activeProcessMilitaryBuilding == null && newMilitaryBuildings.Count == 0;
         }
 
         if(newMilitaryBuildings.Count == 0)
