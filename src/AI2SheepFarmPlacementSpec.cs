@@ -143,12 +143,12 @@ public class AI2SheepFarmPlacementSpec : AI2BuildingPlacementSpec {
 					// The first field sits 4 tiles ahead of the entrance in the chosen rotation.
 					// For a rotation pointing down y, the offset (0,4) becomes (0,-4).
 					firstFieldRelativeCoord = FloorIntVector2.Rotate(firstFieldRelativeCoord, currRotation);
-					this.buildingInitialFieldLayer = Game.instance.floorData.GetLandLayer(entranceLayer.coord + firstFieldRelativeCoord);
+					FloorTileLayer currInitialFieldLayer = Game.instance.floorData.GetLandLayer(entranceLayer.coord + firstFieldRelativeCoord);
 
 					// NOTE: Add the first field layer to the 'tempFieldLayerHash' so that the 'CalculatePotentialSheepFieldLayers' function 
 					//   starts calculating from there.
 					this.tempFieldLayerHash.Clear();
-					this.tempFieldLayerHash.Add(this.buildingInitialFieldLayer);
+					this.tempFieldLayerHash.Add(currInitialFieldLayer);
 
 					this.tempResultLayers.Clear();
 
@@ -164,7 +164,7 @@ public class AI2SheepFarmPlacementSpec : AI2BuildingPlacementSpec {
 					}
 
                     AI2BuildingPlacementSpec.LimitedReason fieldCalcLimitedReason = LimitedReason._Unset;
-                    FloorTileLayerPathfinder.CalculatePotentialSheepFieldLayers(this.player, this.player.ai2, this.buildingInitialFieldLayer, this.tempTerrainCategoryHash, 
+                    FloorTileLayerPathfinder.CalculatePotentialSheepFieldLayers(this.player, this.player.ai2, currInitialFieldLayer, this.tempTerrainCategoryHash, 
                         requiredFieldsCount, 28, this.tempBuildingCoordsHash, this.tempPathCoordsHash, 
                         this.tempFieldLayerHash, this.tempResultLayers, -1, ref fieldCalcLimitedReason);
 					this.lastProcessTick = Game.instance.gameTick;
@@ -185,6 +185,7 @@ public class AI2SheepFarmPlacementSpec : AI2BuildingPlacementSpec {
 
                         if(shouldKeep){
 							this.buildingEntranceLayer = entranceLayer;
+							this.buildingInitialFieldLayer = currInitialFieldLayer;
 							this.limitedReason = fieldCalcLimitedReason;
 
 							this.buildingCoordHash.Clear();
@@ -270,9 +271,10 @@ public class AI2SheepFarmPlacementSpec : AI2BuildingPlacementSpec {
             requiredFieldsCount, 30, this.buildingCoordHash, this.pathCoordHash, this.tempFieldLayerHash, this.tempResultLayers, 
             -1, ref this.limitedReason);
         
-        // Found layers are appended to the existing list, not swapped in. This only happens when
+        // Found layers replace the existing list. This only happens when
         // the new set is larger than the list held now.
         if( this.tempFieldLayerHash.Count > this.fieldLayers.Count ) {
+            this.fieldLayers.Clear();
             foreach( FloorTileLayer fieldLayer in tempFieldLayerHash ) {
                 this.fieldLayers.Add( fieldLayer );
             }
