@@ -78,8 +78,8 @@ public class AI2WheatFarmPlacementSpec : AI2BuildingPlacementSpec {
 
 	/// <summary>
 	/// Same 3x3-by-direction search as the sheep farm, with two extra rules. A candidate needs at
-	/// least 8 field tiles. Below the required count, it is kept only if a limit reason is already
-	/// set.
+	/// least 8 field tiles. Below the required count, it is kept only if the field search reports
+	/// a limit reason.
 	/// </summary>
 	public bool TryAllocateBuilding() {
 		// NOTE: The main reason that I don't calculate the pasture building locations ahead of time and save them is because we would need 
@@ -147,7 +147,7 @@ public class AI2WheatFarmPlacementSpec : AI2BuildingPlacementSpec {
 						bool shouldKeep = true;
 						if(this.tempFieldLayerHash.Count < 8) {
 							shouldKeep = false;
-						} else if(this.tempFieldLayerHash.Count < requiredFieldsCount && this.limitedReason == LimitedReason._Unset) {
+						} else if(this.tempFieldLayerHash.Count < requiredFieldsCount && fieldCalcLimitedReason == LimitedReason._Unset) {
 							shouldKeep = false;
 						}
 
