@@ -297,9 +297,12 @@ public class AILogic : ISerialisable
 
         foreach (var ppLayerRef in ppDirtyFreedFloorTileLayerRefs)
         {
-            // Unlike the other queues there is no null check here, so an unresolved ref enqueues
-            // null.
-            dirtyFreedFloorTileLayers.Enqueue(ppLayerRef.GetLayer());
+            // Refs that no longer resolve are dropped, as with the other queues.
+            FloorTileLayer freedLayer = ppLayerRef.GetLayer();
+            if (freedLayer != null)
+            {
+                dirtyFreedFloorTileLayers.Enqueue(freedLayer);
+            }
         }
 
         foreach (var flagUId in ppDirtyConnectedCheckFlagUIds)
@@ -1355,7 +1358,7 @@ public class AILogic : ISerialisable
                         {
                             // Anchors on the second-to-last watchtower. This indexes Count - 2, so
                             // it needs at least two watchtowers.
-                            if (TryBuildBuildingClosestToLayer(BuildingID.Blast_Furnace, player.buildingsDict[BuildingID.Watchtower][player.buildingsDict[BuildingID.Watchtower].Count - 2].occupierData.GetMainEntranceLayer(), 15))
+                            if (player.buildingsDict[BuildingID.Watchtower].Count >= 2 && TryBuildBuildingClosestToLayer(BuildingID.Blast_Furnace, player.buildingsDict[BuildingID.Watchtower][player.buildingsDict[BuildingID.Watchtower].Count - 2].occupierData.GetMainEntranceLayer(), 15))
                             {
                             }
                         }
@@ -2279,8 +2282,8 @@ public class AILogic : ISerialisable
     }
 
     /// <summary>
-    /// Only surface mines are searched. The scan walks square rings of radius 0 up to maxDistance -
-    /// 1 around the target and tries each owned tile. Every other building type returns false.
+    /// The scan walks square rings of radius 0 up to maxDistance - 1 around the target and tries
+    /// each owned tile.
     /// </summary>
     bool TryPlaceBuildingClosestToLayer(BuildingID buildingTypeId, Age age, FloorTileLayer targetLayer, int maxDistance, ref FloorTileLayer resultantFlagLayer)
     {
@@ -2290,7 +2293,6 @@ public class AILogic : ISerialisable
             return false;
         }
 
-        if (buildingTypeId == BuildingID.Surface_Mine)
         {
             int max = maxDistance;
 
