@@ -51,9 +51,8 @@ public class AdviceItemRowUI : AssetPoolItem
 	void PlayerAdviceItem_onUpdated(PlayerAdviceItem obj)
 	{
 		Refresh();
-		// Redraws the extra rows even when collapsed, so they appear under a hidden group until
-		// the next collapse.
-		DrawExtraRows();
+		// Redraws the extra rows only when expanded, and clears them otherwise.
+		RefreshExtra();
 	}
 
 	public void Refresh()
@@ -119,8 +118,8 @@ public class AdviceItemRowUI : AssetPoolItem
 	{
 		ClearExtraRows();
 
-		// Assumes entities is non-null here, unlike Refresh which checks for null.
-		var count = playerAdviceItem.entities.Count;
+		// A null entities list draws no rows, as in Refresh.
+		var count = playerAdviceItem.entities != null ? playerAdviceItem.entities.Count : 0;
 
 		for (int i = 0; i < count; i++)
 		{
