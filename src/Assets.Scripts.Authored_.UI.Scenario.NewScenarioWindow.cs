@@ -140,11 +140,11 @@ public class NewScenarioWindow : ProjectRomeWindow {
 		}
 	}
 	/// <summary>
-	/// The buttons are enabled from the BiomeId's own numeric value rather than its position in the
-	/// list. These only agree when the list is in id order starting at 0.
+	/// The buttons are enabled from the biome's position in the spec's biome list, the same
+	/// position the biome steps use.
 	/// </summary>
 	void RefreshBiome() {
-		int biomeId = (int) CoreManager.instance.scenarioCreationSettings.biomeId;
+		int biomeId = (int) mapGenerationSpec.biomeIds.FindIndex(delegate (BiomeId _biomeId) {return _biomeId == CoreManager.instance.scenarioCreationSettings.biomeId;});
 		incBiomeBtn.interactable = biomeId < mapGenerationSpec.biomeIds.Count - 1;
 		decBiomeBtn.interactable = biomeId > 0;
 		// A missing translation is shown as the key with a leading "!" so that it stands out on
