@@ -129,7 +129,7 @@ public class BoatLocomotorData : EntityDataComponent
 		prevLayerSub?.OnPostDeserialise();
 		// Older saves did not store direction, so it is rebuilt from the last waypoint; this needs
 		// prevLayerSub to be non-null.
-		if (Game.instance.currentBundleVersion < 288)
+		if (Game.instance.currentBundleVersion < 288 && prevLayerSub != null)
 		{
 			direction = currentLayer.coord - prevLayerSub.layer.coord;
 		}
