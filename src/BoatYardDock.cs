@@ -579,8 +579,8 @@ public class BoatYardDock : ISerialisable
 		if (this.currentWorkers.Contains (unit)) {
 			currentWorkers.Remove (unit);
 
-			// The last pier access slot is never freed by this loop.
-			for (int i = 0; i < pierAccessLayers.Count - 1; i++) {
+			// Frees the pier access slot the worker is standing on.
+			for (int i = 0; i < pierAccessLayers.Count; i++) {
 				FloorTileLayer layer = pierAccessLayers [i];
 				if (unit.locomotorData.currentLayer == layer) {
 					occupiedPierLocations.Remove (i);
