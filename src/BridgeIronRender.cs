@@ -85,7 +85,7 @@ public class BridgeIronRender : BridgeRender
     {
         if ( isTemp == false )
         {
-            MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>( );
+            MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>( true );
             
             foreach ( MeshRenderer meshRenderer in meshRenderers )
             {
@@ -94,7 +94,7 @@ public class BridgeIronRender : BridgeRender
         }
         else
         {
-            MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>( );
+            MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>( true );
             
             foreach ( MeshRenderer meshRenderer in meshRenderers )
             {
