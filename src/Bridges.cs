@@ -390,7 +390,7 @@ public class Bridges {
 				},
 				new BridgeBaseOffset{
 					coord = new FloorIntVector2(0, 1),
-					heightChanges = new int[]{1,2,2,2},
+					heightChanges = new int[]{2,2,1,2},
 					inaccessibleNeighbourDirections = new List<FloorIntVector2>{
 						FloorIntVector2.SOUTH,
 						FloorIntVector2.EAST,
@@ -446,8 +446,8 @@ public class Bridges {
 					supports = new List<BridgeBaseOffsetSupportInfo>{
 						new BridgeBaseOffsetSupportInfo{ id = 4, cornerIndex = 0, heightChange = 4, },
 						new BridgeBaseOffsetSupportInfo{ id = 5, cornerIndex = 1, heightChange = 4, },
-						new BridgeBaseOffsetSupportInfo{ id = 6, cornerIndex = 2, heightChange = 3, },
-						new BridgeBaseOffsetSupportInfo{ id = 7, cornerIndex = 3, heightChange = 3, },
+						new BridgeBaseOffsetSupportInfo{ id = 6, cornerIndex = 2, heightChange = 2, },
+						new BridgeBaseOffsetSupportInfo{ id = 7, cornerIndex = 3, heightChange = 2, },
 					},
 				},
 			},
@@ -471,8 +471,8 @@ public class Bridges {
 					coord = new FloorIntVector2(0, 1),
 					heightChanges = new int[]{2,2,0,0},
 					supports = new List<BridgeBaseOffsetSupportInfo>{
-						new BridgeBaseOffsetSupportInfo{ id = 4, cornerIndex = 0, },
-						new BridgeBaseOffsetSupportInfo{ id = 5, cornerIndex = 1, },
+						new BridgeBaseOffsetSupportInfo{ id = 4, cornerIndex = 0, heightChange = 2, },
+						new BridgeBaseOffsetSupportInfo{ id = 5, cornerIndex = 1, heightChange = 2, },
 						new BridgeBaseOffsetSupportInfo{ id = 6, cornerIndex = 2, },
 						new BridgeBaseOffsetSupportInfo{ id = 7, cornerIndex = 3, },
 					},
