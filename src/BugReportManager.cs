@@ -147,9 +147,9 @@ public class BugReportManager {
 		if (ResourceSingleton<SaveGameManager>.Instance.TryGetLastAutosave(out autosaveFileName)) {
 			string autosaveFilePath = Path.Combine(ResourceSingleton<SaveGameManager>.Instance.GetUserSaveGameDirectory(), autosaveFileName + ".colonistsgame");
 			string lastAutosaveTempFilePath = Path.Combine(ResourceSingleton<SaveGameManager>.Instance.GetUserSaveGameDirectory(), LAST_AUTOSAVE_FILENAME + ".colonistsgame");
-			// File.Copy without overwrite throws if a copy from an earlier report is still
+			// File.Copy overwrites any copy from an earlier report that is still
 			// present, for example after a failed delete.
-			System.IO.File.Copy(autosaveFilePath, lastAutosaveTempFilePath);
+			System.IO.File.Copy(autosaveFilePath, lastAutosaveTempFilePath, true);
 			tempFilePaths.Add(lastAutosaveTempFilePath);
 			paths.Add(lastAutosaveTempFilePath);
 
@@ -164,7 +164,7 @@ public class BugReportManager {
 		if (ResourceSingleton<SaveGameManager>.Instance.TryGetOldestAutosave(out oldestAutosaveFileName)) {
 			string oldestAutosaveFilePath = Path.Combine(ResourceSingleton<SaveGameManager>.Instance.GetUserSaveGameDirectory(), oldestAutosaveFileName + ".colonistsgame");
 			string oldestAutosaveTempFilePath = Path.Combine(ResourceSingleton<SaveGameManager>.Instance.GetUserSaveGameDirectory(), OLDEST_AUTOSAVE_FILENAME + ".colonistsgame");
-			System.IO.File.Copy(oldestAutosaveFilePath, oldestAutosaveTempFilePath);
+			System.IO.File.Copy(oldestAutosaveFilePath, oldestAutosaveTempFilePath, true);
 			tempFilePaths.Add(oldestAutosaveTempFilePath);
 			paths.Add(oldestAutosaveTempFilePath);
 
