@@ -16,8 +16,7 @@ public class BugReportsWindow : ProjectRomeWindow
 
     void DoClose()
     {
-        // The list is cleared on close because ProcessOpen appends to it; without this, reopening
-        // would duplicate rows.
+        // The list is cleared on close so no stale entries are kept while the window is shut.
         bugReports.Clear();
         if (CoreManager.instance.mode == CoreManager.Mode.GAMEPLAY)
         {
@@ -74,6 +73,7 @@ public class BugReportsWindow : ProjectRomeWindow
 
     protected override System.Collections.IEnumerator ProcessOpen(WindowParams parameters)
     {
+        bugReports.Clear();
         DirectoryInfo d = new DirectoryInfo(BugReportManager.GetUserBugReportDirectory());
         foreach (var item in d.GetDirectories())
         {
