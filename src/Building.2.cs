@@ -940,7 +940,7 @@ public partial class Building {
         if (itemConsumptionStat.sourceType == ItemDemandBase.SourceType.None || itemConsumptionStat.sourceType == ItemDemandBase.SourceType.Upgrade || itemConsumptionStat.sourceType == ItemDemandBase.SourceType.Repair || itemConsumptionStat.sourceType == ItemDemandBase.SourceType.Boat_Construction) {
             itemConsumptionStat.isActive = true;
         } else {
-            itemConsumptionStat.isActive = isIdle;
+            itemConsumptionStat.isActive = !isIdle;
         }
 
         if (itemConsumptionStat.itemTypeId != ItemID._NONE) {
