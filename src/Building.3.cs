@@ -787,10 +787,10 @@ public partial class Building : Entity {
             //through and changing as we access it.
             incomingStorageData.GetAllStoredItems(ReusableData.tempItems);
             int totalTempItemsCount = ReusableData.tempItems.Count;
-            // This loop is bounded only by the size of the snapshot. amount is not changed inside
-            // it, and currentCapacity is not checked, so every matching free item in incoming
-            // storage can be added.
-            while (totalTempItemsCount-- > 0 && itemDemand.amount > 0) {
+            // As in RequestItem, this loop is capped for this storage by the demand amount and
+            // by currentCapacity.
+            int tradeReqCount = 0;
+            while (totalTempItemsCount-- > 0 && tradeReqCount < itemDemand.amount && tradeReqCount < currentCapacity) {
                 Item item = ReusableData.tempItems[totalTempItemsCount];
                 if (item.typeId == itemDemand.itemTypeId) {
                     //we want the items in incoming to be imported and then be moved into outgoing storage later, if a trade handling building has a selling rule for
@@ -799,6 +799,7 @@ public partial class Building : Entity {
                     if (!tradeTerminalData.HasSellingRule(itemDemand.itemTypeId) && item.NeedsDestination()) {
                         foundItems.Add(item);
                         requestCount++;
+                        tradeReqCount++;
                     }                
                 }
             }
