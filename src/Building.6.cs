@@ -54,7 +54,7 @@ public partial class Building : Entity
     /// <summary>
     /// An item is accepted unless a full ban covers it (by its own id or by _ALL_ITEMS), or unless
     /// an allow list exists and leaves it out. When both allow lists exist, only the first branch
-    /// runs, and there _ALL_ITEMS in either list lets nothing extra through. Example: full allow
+    /// runs, and there _ALL_ITEMS in the storage-only list lets nothing extra through. Example: full allow
     /// list {A}, storage-only list {B}; A and B pass, C is refused.
     /// </summary>
     bool _DoesAcceptOutgoingItemAtAll(ItemID itemTypeId)
@@ -72,6 +72,7 @@ public partial class Building : Entity
         if (outgoingAllowedFullItemTypeIds != null)
         {
             if (outgoingAllowedFullItemTypeIds.Contains(itemTypeId) ||
+                outgoingAllowedFullItemTypeIds.Contains(ItemID._ALL_ITEMS) ||
                 (outgoingAllowedOnlyStorageItemTypeIds != null && outgoingAllowedOnlyStorageItemTypeIds.Contains(itemTypeId)))
             {
                 // allow
@@ -628,6 +629,7 @@ public partial class Building : Entity
         if (incomingAllowedFullItemTypeIds != null)
         {
             if (incomingAllowedFullItemTypeIds.Contains(itemTypeId) ||
+                incomingAllowedFullItemTypeIds.Contains(ItemID._ALL_ITEMS) ||
                 (incomingAllowedOnlyStorageItemTypeIds != null && incomingAllowedOnlyStorageItemTypeIds.Contains(itemTypeId)))
             {
                 // allow

@@ -391,4 +391,19 @@ public class CommandsTests
 		game.RecordUserCommand(new ChangeItemTransportPriorityUserCommand { itemId = ItemID.LOGS, newIndex = 0 }, me);
 		Assert.Contains(game.processedUserCommands, c => c is ChangeItemTransportPriorityUserCommand);
 	}
+
+	[Fact]
+	public void AnAllowAllTransportRuleLetsEveryItemInAndOut()
+	{
+		Game game = Harness.FreeSandbox();
+		Player me = Player.me;
+		Building store = BuildFree(game, BuildingID.Storehouse);
+
+		// The rules panel's "all items" entry on the full allow list, incoming and outgoing.
+		game.RecordUserCommand(new AddBuildingTransportRuleUserCommand(store, ItemID._ALL_ITEMS, TransportRuleType.WHITELIST_FULL, TransportRuleDirection.Incoming), me);
+		game.RecordUserCommand(new AddBuildingTransportRuleUserCommand(store, ItemID._ALL_ITEMS, TransportRuleType.WHITELIST_FULL, TransportRuleDirection.Outgoing), me);
+		Assert.True(store.HasIncomingRuleFor(ItemID.LOGS));
+		Assert.True(store.DoesAcceptIncomingItemAtAll(ItemID.LOGS));
+		Assert.True(store.DoesAcceptOutgoingItemAtAll(ItemID.LOGS));
+	}
 }
