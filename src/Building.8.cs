@@ -347,10 +347,14 @@ public partial class Building : Entity
 		{
 			offset = DataEncoder.Decode( out this.isCaptured, buffer, offset );
 		}
-		// Read unconditionally although Serialise marks it as added in v301; it relies on older
-		// saves never reaching this point.
-		offset = DataEncoder.Decode( out this.hasWorkerUnitArrived, buffer, offset );
-		offset = DataEncoder.Decode( out this.wasUpgraded, buffer, offset );
+		if(Game.instance.currentBundleVersion >= 301)
+		{
+			offset = DataEncoder.Decode( out this.hasWorkerUnitArrived, buffer, offset );
+		}
+		if(Game.instance.currentBundleVersion >= 413)
+		{
+			offset = DataEncoder.Decode( out this.wasUpgraded, buffer, offset );
+		}
 		offset = DataEncoder.Decode( out this.ppDoorwayRefs, buffer, offset );
 
 		offset = DataEncoder.DecodeList<FloorIntVector2>( out this.ownedTileCoords, buffer, offset );
