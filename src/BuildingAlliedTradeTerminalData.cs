@@ -526,13 +526,18 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 	}
 
 	/// <summary>
-	/// Unlike contribution rules, a duplicate type is not refused. The dictionary keeps the new
-	/// order while the list keeps both.
+	/// Unlike contribution rules, a duplicate type is not refused. The new order replaces the old
+	/// one in both the dictionary and the list.
 	/// </summary>
 	public bool AddWithdrawalOrder(BuildingAlliedTradeTerminalWithdrawalOrder.Type type, ItemID itemTypeId, int amount)
 	{
 		BuildingAlliedTradeTerminalWithdrawalOrder buildingAlliedTradeTerminalWithdrawalOrder = new BuildingAlliedTradeTerminalWithdrawalOrder();
 		buildingAlliedTradeTerminalWithdrawalOrder.OnCreation(type, itemTypeId, amount);
+		BuildingAlliedTradeTerminalWithdrawalOrder existingOrder;
+		if (this.withdrawalOrdersDict.TryGetValue(itemTypeId, out existingOrder))
+		{
+			this.withdrawalOrders.Remove(existingOrder);
+		}
 		this.withdrawalOrdersDict[itemTypeId] = buildingAlliedTradeTerminalWithdrawalOrder;
 		this.withdrawalOrders.Add(buildingAlliedTradeTerminalWithdrawalOrder);
 		this.building.ForceUtilityIdleCheck();
