@@ -549,6 +549,8 @@ public class BuildingConstructionData : EntityDataComponent
             }
         }
 
+        runningCosts.RemoveAll(rc => rc.amountNeeded <= 0);
+
         {
             var count = runningCosts.Count;
             // Walks backwards so RemoveAt does not shift entries that have not been visited yet.
