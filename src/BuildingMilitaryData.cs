@@ -160,6 +160,15 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
             this.captureState = CaptureState.NONE;
         }
 
+        List<Player> otherPlayers = Game.instance.playerManager.GetOtherPlayers(this.building.ownerData.owner);
+        for (int i = 0; i < otherPlayers.Count; i++)
+        {
+            if (this.ppShouldAttackPlayerIdDict.TryGetValue((byte) otherPlayers[i].gameId, out bool shouldAttack))
+            {
+                this.shouldAttackPlayerDict[otherPlayers[i]] = shouldAttack;
+            }
+        }
+
         // References are restored from uids saved as -1 when unset. A uid that no longer resolves
         // leaves the field null.
         if (ppLoadedAttackItemUId > -1)
@@ -1656,9 +1665,9 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
             }
         }
 
-        // When there is nothing left to fetch, the state drops back to IDLE so the next idle check
-        // can prepare a fresh batch.
-        if (this.repairState == RepairState.PREPARING)
+        // When there is nothing left to fetch and no full batch is waiting in storage, the state
+        // drops back to IDLE so the next idle check can prepare a fresh batch.
+        if (this.repairState == RepairState.PREPARING && !TryRepairUnitHeadToProduction(unit))
         {
             this.SetRepairState(RepairState.IDLE);
         }

@@ -249,4 +249,35 @@ public class SavesTests
 		File.Delete(path);
 		ResourceSingleton<SaveGameManager>.Instance.RefreshSaveGames();
 	}
+
+	[Fact]
+	public void AWatchtowerStillFiresOnTheOpponentItWasToldToAfterTheSaveIsLoaded()
+	{
+		// The tower's attack row switched on for an opponent, as its panel records it; the save keeps the setting by game id.
+		AITests.EnsureMapWithAnAIPlayer();
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
+		UnityEngine.Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(AITests.MapName + ".")).Click();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickAINormal(true)",
+			"PlaySandboxWindow.ClickPlay");
+		Game game = Harness.Landed();
+		Building tower = Harness.Build(game, BuildingID.Watchtower, out _);
+		Harness.Frames(3);
+		Player other = game.playerManager.GetOtherPlayers(Player.me)[0];
+		game.RecordUserCommand(new ChangeBuildingMilitaryFireUserCommand(tower, other, true), Player.me);
+		Assert.True(tower.militaryData.IsAttackingPlayer(other));
+		Harness.Click("CoreManager.TogglePauseGame");
+		string path = SaveAs("saves tower fire");
+		QuitToMainMenu();
+
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row<LoadGameWindow>(path).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Building loaded = Game.instance.GetEntityByUId<Building>(tower.uid);
+		Assert.True(loaded.militaryData.IsAttackingPlayer(Game.instance.playerManager.GetPlayerByGameId(other.gameId)));
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Harness.ToMainMenu();
+	}
+
 }
