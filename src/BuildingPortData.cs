@@ -277,9 +277,8 @@ public class BuildingPortData: EntityDataComponent {
         while (copyBoatList.Count > 0) {
             TransportBoat boat = copyBoatList[0];
             copyBoatList.RemoveAt(0);
-            // Until one boat is released, boats that are checked but not released are not added
-            // back, so they leave the waiting list; only the boats after the released one stay
-            // queued.
+            // Until one boat is released, boats that cannot find a free pier yet are added back so
+            // they stay in the waiting list; the boats after the released one also stay queued.
             if (queueShifted == false) {
                 // The departing boat is never re-docked at once; boats that already have a target
                 // mode were directed elsewhere and are passed over.
@@ -290,6 +289,8 @@ public class BuildingPortData: EntityDataComponent {
                                 // The first waiting boat found will go into the docking pier.
                                 ClearQueueBuoysBoatEntry(boat);
                                 queueShifted = true;
+                            } else {
+                                markerBuoyBoatQueueList.Add(boat);
                             }
                         }
                     }
