@@ -71,6 +71,8 @@ public class BuildingPriorityEntitiesData : EntityDataComponent
                 priorityEntitiesHash.Add(priorityEntity);
             }
         }
+
+        VerifyPriorityIndex();
     }
     
     public override void OnDestroy()
