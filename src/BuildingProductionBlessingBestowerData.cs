@@ -78,6 +78,8 @@ public class BuildingProductionBlessingBestowerData : BuildingProductionData
             return false;
         }
         
+        if (activeTargetEntity != null)
+            activeTargetEntity.onDestroyed -= ActiveTargetEntityOnonDestroyed;
         activeTargetEntity = current;
         
         // Removing the handler before adding it keeps exactly one subscription, however many times
@@ -150,8 +152,6 @@ public class BuildingProductionBlessingBestowerData : BuildingProductionData
 
             Debug.LogFormat("*** productionItem: {0}", productionItem);
             
-            Game.instance.ConsumeItem(building.ownerData.owner, productionItem);
-
             var targetLayer = activeTargetEntity.occupierData.mainBaseLayer;
 
             workRoute.Clear();
@@ -162,7 +162,10 @@ public class BuildingProductionBlessingBestowerData : BuildingProductionData
             Debug.LogFormat("*** workRoute: {0}", workRoute.PrintCoordList());
             
             if (workRoute.Count > 0)
+            {
+                Game.instance.ConsumeItem(building.ownerData.owner, productionItem);
                 return true;
+            }
         }
 
         return false;
@@ -232,7 +235,7 @@ public class BuildingProductionBlessingBestowerData : BuildingProductionData
         if (activeTargetEntity != null) //This path is unrelated to unit reach work process
         {
             activeTargetEntity.GetDataComponent<BuildingBlessingReceiverData>(TypeID.Building_Blessing_Receiver)
-                            .RemoveActiveBlessing(unit.uid);
+                            ?.RemoveActiveBlessing(unit.uid);
             
             // Each removal advances the cursor, so every call moves to the next target.
             entity.GetDataComponent<BuildingPriorityEntitiesData>(TypeID.Building_Priority_Entities).AdvancePriorityIndex();
