@@ -1551,6 +1551,8 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
         int productionRecordsPerDay = Game.instance.codex.playerInfo.buildingProductionRecordsPerDay;
 
         bool isInIdleState = building.IsIdle();
+        int monthCount = countSinceLastMonthRecord;
+        int weekCount = countSinceLastWeekRecord;
         foreach (KeyValuePair<ItemID, float> kvp in optimalItemProductionRates)
         {
             if (!Mathf.Approximately(kvp.Value, 0f))
@@ -1565,9 +1567,9 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
                 optimalItemProductionRateDayHistories[kvp.Key].Dequeue();
             }
             float calcScore;
-            // The week and month counters advance once per produced item type on every call, not
-            // once per record. With two item types they therefore advance twice per call.
-            if (countSinceLastMonthRecord == 28)
+            // The week and month counters advance once per call, whatever the number of item
+            // types, so every item type records on the same calls.
+            if (monthCount == 28)
             {
                 countSinceLastMonthRecord = 0;
 
@@ -1595,10 +1597,10 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
             }
             else
             {
-                countSinceLastMonthRecord += 1;
+                countSinceLastMonthRecord = monthCount + 1;
             }
 
-            if (countSinceLastWeekRecord == 7)
+            if (weekCount == 7)
             {
                 countSinceLastWeekRecord = 0;
 
@@ -1624,7 +1626,7 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
             }
             else
             {
-                countSinceLastWeekRecord += 1;
+                countSinceLastWeekRecord = weekCount + 1;
             }
 
         }
