@@ -156,7 +156,7 @@ public class BuildingProductionFishingBoatData : BuildingProductionData {
 
     /// <summary>
     /// The current priority spot takes precedence. If it has no sea route, the method logs and
-    /// returns without falling back to the nearest spot, and the boat stays docked.
+    /// falls back to the nearest spot.
     /// </summary>
     private void CalculateRouteToFishingSpot() {
         // Routes are computed for the boat's height, so spots or passages this boat cannot clear
@@ -174,15 +174,16 @@ public class BuildingProductionFishingBoatData : BuildingProductionData {
                 // head out
                 this.building.pierData.UndockBoat(this.boat);
                 this.boat.HeadToWaterContentPreQueue(this.targetWaterContent, this.route);
+                return;
             } else {
                 Debug.LogFormat("Can't find route to designated fishing spot");
+                this.route.Clear();
             }
-            return;
         }
 
         // from all available areas, pick the closest fishing spot
         WaterContent nearest_wc = null;
-        // With no priority spot, the nearest spot owned by the player is searched, within a limit
+        // With no reachable priority spot, the nearest spot owned by the player is searched, within a limit
         // of 8000. An empty route means nothing reachable was found, and the boat stays docked.
         FloorTileLayerPathfinder.CalculateNearestWaterContent(this.building.ownerData.owner, this.boat.boatLocomotorData.currentLayer, 8000, route_height, ref nearest_wc, ref this.route);
 
