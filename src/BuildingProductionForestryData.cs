@@ -76,6 +76,8 @@ public class BuildingProductionForestryData : BuildingProductionData {
         if (this.currentValidTerrainCategoryHash.Count == 0) {
             this.OnChangeTreeType();
         }
+        // The height leeway is never saved, so it is always refreshed from the tree type.
+        this.currentTreeHeightLeewayNeeded = this.currentTreeTypeId.ToInfo().heightOccupation;
 
         this.plantingLayers.Clear();
         for (int i = 0; i < this.ppPlantingLayerFloorPositions.Count; i++) {
