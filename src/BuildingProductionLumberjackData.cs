@@ -264,8 +264,8 @@ public class BuildingProductionLumberjackData : BuildingProductionData
                 return false;
             }
 
-            // The steps below assume at least two route tiles; route[Count - 2] is read in both
-            // branches.
+            // The steps below read route[Count - 2] when the route has at least two tiles; a
+            // one-tile route uses no offset.
             if (route.Count > 0)
             {
                 lastTreeDistance = route.Count;
@@ -293,7 +293,7 @@ public class BuildingProductionLumberjackData : BuildingProductionData
                 }
                 else
                 {
-                    FloorIntVector2 tileEndPointPriorDiff = route[route.Count - 2].coord - route[route.Count - 1].coord;
+                    FloorIntVector2 tileEndPointPriorDiff = route.Count > 1 ? route[route.Count - 2].coord - route[route.Count - 1].coord : new FloorIntVector2(0, 0);
                     flsLocRouteComplete.layer = route[route.Count - 1];
                     flsLocRouteComplete.subX = tileEndPointPriorDiff.x / 2f;
                     flsLocRouteComplete.subY = tileEndPointPriorDiff.y / 2f;
