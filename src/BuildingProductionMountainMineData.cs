@@ -128,7 +128,7 @@ public class BuildingProductionMountainMineData : BuildingProductionData
         intoOutStartTick = Game.instance.gameTick;
         // Ticks to walk in: route tiles, plus one, plus the 0.4 sub-step, divided by speed; e.g. 3
         // tiles at speed 0.5 gives round(4.4*2) = 9.
-        int unitPreProcessTicksNeeded = Mathf.RoundToInt((layers.Count + 1 + 0.4f/*<-sub to move*/) * (1f / speedFactor));
+        int unitPreProcessTicksNeeded = Mathf.RoundToInt((((layers != null) ? layers.Count : 0) + 1 + 0.4f/*<-sub to move*/) * (1f / speedFactor));
         intoOutCompletionTick = intoOutStartTick + unitPreProcessTicksNeeded;
 
         building.SetDirty(EntityDirtyType.ANIMATION);
