@@ -261,6 +261,10 @@ public class BuildingProductionResourceCollectorData : BuildingProductionData
 			
 			if (route.Count > 0)
 			{
+				if (targetNaturalResource != null)
+				{
+					targetNaturalResource.onDestroyed -= TargetStoneResource_onDestroyed;
+				}
 				targetNaturalResource = _resource;
 				// Subscribes so a resource destroyed mid-job clears the target; CancelProduction
 				// and OnLose unsubscribe.
