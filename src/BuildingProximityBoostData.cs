@@ -191,7 +191,7 @@ public class BuildingProximityBoostData : EntityDataComponent, IBuildingEntityDa
     public void RecalculateTargetEntities()
     {
         checkEntities.Clear();
-        targetEntities.Clear();
+        RemoveAllTargets();
 
         int range = GetInfo().range;
         Building b;
