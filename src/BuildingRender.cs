@@ -524,11 +524,13 @@ public class BuildingRender : EntityRender
         if (botGeneratorRender != null)
         {
             Destroy(botGeneratorRender.gameObject);
+            botGeneratorRender = null;
         }
 
         if (tradeTerminalShipRender != null)
         {
             Destroy(tradeTerminalShipRender.gameObject);
+            tradeTerminalShipRender = null;
         }
         if (blessingVFX != null)
         {
