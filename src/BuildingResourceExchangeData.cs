@@ -370,8 +370,13 @@ public class BuildingResourceExchangeData : EntityDataComponent
 	public override int Deserialise(byte[] buffer, int offset)
 	{
 		offset = DataEncoder.DecodeEntity(out ppMatchBuildingUId, buffer, offset);
-		// Only the list is restored; requestDict is not rebuilt here from the loaded list.
+		// The list is restored and requestDict is rebuilt from the loaded list.
 		offset = DataEncoder.DecodeList(out requests, buffer, offset);
+		requestDict.Clear();
+		foreach (BuildingResourceExchangeRequest request in requests)
+		{
+			requestDict[request.itemTypeId] = request;
+		}
 		return base.Deserialise(buffer, offset);
 	}
 }

@@ -280,4 +280,20 @@ public class SavesTests
 		Harness.ToMainMenu();
 	}
 
+	[Fact]
+	public void AResourceExchangesLoadedRequestIsFoundByItsItem()
+	{
+		// A resource exchange's request written and read back as a save does: it is found by its item again.
+		Harness.FreeSandbox();
+		var saved = new BuildingResourceExchangeData();
+		var request = new BuildingResourceExchangeRequest();
+		request.OnCreation(BuildingResourceExchangeRequest.Type.ONE_OFF, ItemID.LOGS, 10);
+		saved.requests.Add(request);
+		var buffer = new byte[1024];
+		saved.Serialise(buffer, 0);
+		var loaded = new BuildingResourceExchangeData();
+		loaded.Deserialise(buffer, 0);
+		Assert.True(loaded.HasRequest(ItemID.LOGS));
+		Assert.Equal(10, loaded.requestDict[ItemID.LOGS].currentAmount);
+	}
 }
