@@ -556,6 +556,7 @@ public class BuildingTechResearchProject : ISerialisable
         {
             lastDayProductivityFactor = 0f;
             totalProductivityFactor = 0f;
+            building.timestampData.ReplaceNextTimestamp(TimestampAction.BUILDING_RESEARCH_UPDATE_SCORE, 90);
             return;
         }
         int num5 = 0;
