@@ -62,7 +62,11 @@ public class BuildingTrainStationData : EntityDataComponent
 		if (dockedTrainUIds != null)
 		{
 			foreach (int u in dockedTrainUIds)
-				dockedTrains.Add (Game.instance.GetEntityByUId<Train> (u));
+			{
+				Train t = Game.instance.GetEntityByUId<Train> (u);
+				if (t != null)
+					dockedTrains.Add (t);
+			}
 		}
 
 		if (building.structuresData != null)
