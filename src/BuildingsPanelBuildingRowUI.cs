@@ -205,8 +205,8 @@ public class BuildingsPanelBuildingRowUI : AssetPoolItem {
 
         foreach (InWorldEntityOverlayBaseUI entityOverlay in icons) {
             // Military overlays are fetched as part of _ALL but returned to the pool straight
-            // away, since the hit-point bar already shows that state. They stay in the icons list,
-            // so ClearIcons resets them again on the next rebuild.
+            // away, since the hit-point bar already shows that state. They are then removed from
+            // the icons list, so ClearIcons does not reset them again on the next rebuild.
             if (entityOverlay is InWorldEntityOverlayMilitaryUI) {
                 ResourceSingleton<AssetPoolManager>.Instance.ResetItem(entityOverlay);
             }
@@ -215,6 +215,8 @@ public class BuildingsPanelBuildingRowUI : AssetPoolItem {
                 entityOverlay.Activate(iconHolderTfm, true);
             }
         }
+
+        icons.RemoveAll(entityOverlay => entityOverlay is InWorldEntityOverlayMilitaryUI);
     }
 
     public void Refresh() {
