@@ -364,7 +364,7 @@ public class CarrierUnitRender : UnitRender , IUnitRenderItemHolder {
             GameRender.instance.xxHash.SetSeed(entity.uid);
             rndVictoryOffset = GameRender.instance.xxHash.Range(0, victoryDance1TickCount);
             
-            SetToAnim(idleDanceClp);
+            SetToAnim(victoryDance1Clp);
         }
     }
 
