@@ -84,8 +84,12 @@ public class ChangeBuildingStorageRuleUserCommand : UserCommand
 
     public override FloorTileLayer GetFocusLayer()
     {
-		// This relies on the building cached or resolved in Process. A command that has not been
-		// processed has no building here.
+		// The building is resolved from buildingUId here as well when it is not cached yet.
+		if (this.building == null)
+		{
+			this.building = Game.instance.GetEntityByUId<Building>(this.buildingUId);
+		}
+
 		return this.building.occupierData.mainBaseLayer;
     }
 
