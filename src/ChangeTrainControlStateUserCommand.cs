@@ -29,7 +29,8 @@ public class ChangeTrainControlStateUserCommand : UserCommand
 
     public override bool Process()
     {
-        return Game.instance.GetEntityByUId<Train>(this.trainUId).SetControlState(this.controlState);
+        Train train = Game.instance.GetEntityByUId<Train>(this.trainUId);
+        return train != null && train.SetControlState(this.controlState);
     }
 
     public override FloorTileLayer GetFocusLayer()
