@@ -26,7 +26,12 @@ public class ClearStructuresUserCommand : UserCommand
 
     public override bool Process()
     {
-        Game.instance.GetEntityByUId<Building>(this.buildingUId).structuresData.ClearAllStructures();
+        Building building = Game.instance.GetEntityByUId<Building>(this.buildingUId);
+        if (building == null || building.structuresData == null)
+        {
+            return false;
+        }
+        building.structuresData.ClearAllStructures();
         return true;
     }
 
