@@ -52,9 +52,10 @@ public class ConfirmBoatModifiedVehicleStopsUserCommand : UserCommand
 
     public override FloorTileLayer GetFocusLayer()
     {
-        // Uses the stored boat reference, which a decoded instance never has set, since
+        // Uses the stored boat reference, or looks the boat up by uid on a decoded instance, since
         // Deserialise only fills the uid and the stops.
-        return this.boat.boatLocomotorData.currentLayer;
+        TransportBoat transportBoat = this.boat ?? Game.instance.GetEntityByUId<TransportBoat>(this.boatUId);
+        return transportBoat.boatLocomotorData.currentLayer;
     }
 
     public override string ToString()
