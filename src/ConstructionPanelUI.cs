@@ -563,10 +563,10 @@ public class ConstructionPanelUI : BaseMonoBehaviour {
 		ForceToMode(Mode.Build);
 		buildingGridUI.ForceToLandRoutes();
 
-		// Selects the player's current path type rather than the exact route that was passed in.
+		// Selects the player's current path or road type rather than the exact route that was passed in.
 		if (landRouteTypeId.IsPath()) {
 			buildingGridUI.ForceSelect(Player.me.GetCurrentPathTypeId());
-		} else if (landRouteTypeId.IsPath()) {
+		} else if (landRouteTypeId.IsRoad()) {
 			buildingGridUI.ForceSelect(Player.me.GetCurrentRoadTypeId());
 		}
 	}
