@@ -123,11 +123,9 @@ public class CreateStructureUserCommand : UserCommand
 		base.Unprepare();
 
 		Building parentBuilding = Game.instance.GetEntityByUId<Building>(parentBuildingUId);
-		if (parentBuilding == null) {
-			return;
+		if (parentBuilding != null) {
+			parentBuilding.structuresData.RemoveAdditionStructurePreparedCommands(this);
 		}
-
-		parentBuilding.structuresData.RemoveAdditionStructurePreparedCommands(this);
 
         List<Entity> trackedEntities;
         if (Game.instance.preparedCommandUIdPreparedEntityDict.TryGetValue(preparedCommandUId, out trackedEntities))
@@ -170,7 +168,7 @@ public class CreateStructureUserCommand : UserCommand
         Structure structure = null;
         if(floorTileLayerRef != null) {
             var layer = floorTileLayerRef.GetLayer();
-            // Only the single-layer path checks the position before creating the structure.
+            // The position is checked before creating the structure.
             if (!Game.instance.IsValidStructurePosition(player, structureTypeId, parentBuilding, layer, FloorIntVector2.CreateFromRotationInt(rotation), parentBuilding.structuresData.structures.Count == 0, ref ReusableData.tempValidityResult)) {
                 return false;
             }
@@ -179,10 +177,17 @@ public class CreateStructureUserCommand : UserCommand
         }
         else if(floorTileLayerRefs != null)
         {
-            // In the list path, the result reflects only the last layer. An empty list leaves
+            // In the list path, the result reflects only the last structure created. An empty list leaves
             // structure null, so Process returns false.
             foreach(var layerRef in floorTileLayerRefs) {
-                structure = Game.instance.CreateStructure(structureTypeId, layerRef.GetLayer(), FloorIntVector2.CreateFromRotationInt(rotation), player, parentBuilding);
+                if (parentBuilding.structuresData.IsAtStructureLimit()) {
+                    break;
+                }
+                var layer = layerRef.GetLayer();
+                if (!Game.instance.IsValidStructurePosition(player, structureTypeId, parentBuilding, layer, FloorIntVector2.CreateFromRotationInt(rotation), parentBuilding.structuresData.structures.Count == 0, ref ReusableData.tempValidityResult)) {
+                    continue;
+                }
+                structure = Game.instance.CreateStructure(structureTypeId, layer, FloorIntVector2.CreateFromRotationInt(rotation), player, parentBuilding);
             }
         }
 
