@@ -194,9 +194,17 @@ public partial class DataEncoder
             System.Type t = arr[i].GetType();
             if (t.IsEnum)
             {
-                // Unboxing with (byte) only works when the enum's underlying type is byte. An enum
-                // backed by int or any other type throws InvalidCastException here.
-                offset = EncodeEnum((byte)arr[i], buffer, offset);
+                // Unboxing with (byte) only works when the enum's underlying type is byte, so other
+                // enums are unboxed as int. An enum backed by any other type throws
+                // InvalidCastException here.
+                if (System.Enum.GetUnderlyingType(t) == typeof(byte))
+                {
+                    offset = EncodeEnum((byte)arr[i], buffer, offset);
+                }
+                else
+                {
+                    offset = EncodeEnum((int)arr[i], buffer, offset);
+                }
             }
             else if (t.IsArray)
             {
