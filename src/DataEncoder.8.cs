@@ -512,6 +512,7 @@ public partial class DataEncoder
             offset = Decode(out typeId, buffer, offset);
             T output = SerialiseFactory.Create<T>(typeId);
             Debug.LogFormat("offset: {0}, T: {1}, typeId: {2}", offset, typeof(T), typeId);
+            offset = output.Deserialise(buffer, offset);
             objects.Add(output);
         }
         return offset;
