@@ -365,6 +365,7 @@ public class BuildingStructuresData:EntityDataComponent, IBuildingEntityDataComp
 		{
 			Game.instance.DestroyStructure(this.structures[i]);
 		}
+		this.OnStructuresChanged();
 		this.isRemovingStructures = false;
 	}
 
