@@ -83,7 +83,7 @@ public class EditVictoryFulfilSupplyTaskConditionRowUI : EditVictoryConditionRow
         bool limitReached = fulfilSupplyTaskInfo.itemStacks.Count == ITEM_STACK_LIMIT;
         limitReachedGrp.SetActive(limitReached);
 
-        addResourceBtn.gameObject.SetActive(false);
+        addResourceBtn.gameObject.SetActive(!limitReached);
     }
 
     /// <summary>
