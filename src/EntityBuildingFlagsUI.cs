@@ -44,8 +44,8 @@ public class EntityBuildingFlagsUI : EntitySubInfoUI
         infoLbl.text = building.flags.Count.ToString() + ((maxFlags >= 0) ? "/" + maxFlags.ToString() : "") + " FLAGS USED";
         
         // The add button shows only while the count is below the maximum; a negative maximum
-        // therefore always hides it.
-        editBtn.gameObject.SetActive(building.flags.Count < maxFlags);
+        // always shows it.
+        editBtn.gameObject.SetActive(maxFlags < 0 || building.flags.Count < maxFlags);
     }
     #endregion
 
