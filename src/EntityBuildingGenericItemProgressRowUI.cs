@@ -105,9 +105,14 @@ public class EntityBuildingGenericItemProgressRowUI : AssetPoolItem
     #region Event Handlers
     private void Building_onItemDemandAdded(ItemDemand newItemDemand)
     {
-        // The old demand is unsubscribed only when the new one matches this row's item and source
-        // type, yet the new demand is adopted in every case.
-        if (itemDemand != null && newItemDemand.itemTypeId == runningCost.cost.itemTypeId && newItemDemand.sourceType == sourceType)
+        // Only a demand matching this row's item and source type replaces the tracked one;
+        // others just trigger an icon refresh.
+        if (newItemDemand.itemTypeId != runningCost.cost.itemTypeId || newItemDemand.sourceType != sourceType)
+        {
+            itemUI.RefreshDemands();
+            return;
+        }
+        if (itemDemand != null)
         {
             itemDemand.onAmountChanged -= ItemDemand_onAmountChanged;
         }
