@@ -62,7 +62,7 @@ public class EntityBuildingMilitarySubPanelRepairUI : MonoBehaviour
         {
             // Up to two repair requirements are shown; more would have no slot and be ignored.
             int requirementCount = buildingMilitaryData.GetInfo().repairItemRequirements.Count;
-            int inputIterator = requirementCount;
+            int inputIterator = Mathf.Min(requirementCount, 2);
 
             // Input
             activeInputItems.Clear();
