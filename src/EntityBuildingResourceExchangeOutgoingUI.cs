@@ -44,6 +44,8 @@ public class EntityBuildingResourceExchangeOutgoingUI:EntitySubInfoUI
     
     private Building resourceExchangeYard;
 
+    private System.Action unsubscribeMatch;
+
     /// <summary>
     /// Lists the requests held by the matched yard, meaning goods leaving this yard.
     /// </summary>
@@ -67,21 +69,23 @@ public class EntityBuildingResourceExchangeOutgoingUI:EntitySubInfoUI
         resourceExchangeYard.resourceExchangeData.onRequestsChanged += OnonRequestsChanged;
 
         // The match may be missing, so it is checked before subscribing.
-        if (resourceExchangeYard.resourceExchangeData.matchBuilding != null) {
-            resourceExchangeYard.resourceExchangeData.matchBuilding.resourceExchangeData.onRequestsChanged += OnonRequestsChanged;
+        var match = resourceExchangeYard.resourceExchangeData.matchBuilding;
+        if (match != null) {
+            match.resourceExchangeData.onRequestsChanged += OnonRequestsChanged;
+            unsubscribeMatch = () => match.resourceExchangeData.onRequestsChanged -= OnonRequestsChanged;
         }
     }
 
     protected override void RemoveListeners()
     {
-        // Unsubscribing checks the match again; if the pairing changed while the panel was open,
-        // the handler stays on the old match.
+        // Unsubscribing uses the match that was subscribed, even if the pairing changed while the panel was open.
         if (resourceExchangeYard != null) {
             resourceExchangeYard.resourceExchangeData.onRequestsChanged -= OnonRequestsChanged;
+        }
 
-            if (resourceExchangeYard.resourceExchangeData.matchBuilding != null) {
-                resourceExchangeYard.resourceExchangeData.matchBuilding.resourceExchangeData.onRequestsChanged -= OnonRequestsChanged;
-            }
+        if (unsubscribeMatch != null) {
+            unsubscribeMatch();
+            unsubscribeMatch = null;
         }
     }
 
@@ -152,7 +156,11 @@ public class EntityBuildingResourceExchangeOutgoingUI:EntitySubInfoUI
     {
         Clear();
                 
-        // No check is made here, so the matched yard must be set when this runs.
+        // Without a matched yard there are no requests to list.
+        if (resourceExchangeYard.resourceExchangeData.matchBuilding == null) {
+            return;
+        }
+
         foreach (var req in resourceExchangeYard.resourceExchangeData.matchBuilding.resourceExchangeData.requests)
         {
             var requestRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<EntityBuildingResourceExchangeOutgoingRequestsRowUI>();

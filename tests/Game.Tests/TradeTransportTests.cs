@@ -313,6 +313,14 @@ public class TradeTransportTests
 			// InputBuildState.UpdateMatchBuilding snaps it. Each half then knows the other.
 			Building exchange = Build(game, BuildingID.Resource_Exchange);
 			Harness.Frames(3);
+
+			// Before its partner is placed, the player's half shows its outgoing section (goods leaving for the partner), empty.
+			Assert.Null(exchange.resourceExchangeData.matchBuilding);
+			GameUI.instance.SelectEntity(exchange, EntityInfo2PanelUI.Section.BUILDING_RESOURCE_EXCHANGE_OUTGOING);
+			Program.RunUntilIdle(Harness.MaxFrames);
+			Assert.True(GameUI.instance.entityInfoPanel2UI.resourceExchangeOutgoingUI.gameObject.activeInHierarchy);
+			Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+
 			FloorTileLayer spot = null;
 			int rotation = 0;
 			ValidityResult vr = new ValidityResult();
