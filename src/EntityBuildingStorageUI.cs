@@ -1266,6 +1266,8 @@ public class EntityBuildingStorageUI : EntitySubInfoUI
         if (building.harbourExpeditionStorageData is not null)
         {
             expeditionStorageGrp.SetActive(true);
+            items.Clear();
+            building.harbourExpeditionStorageData.GetStoredItemStacks(items);
             int quantity = 0;
             bool hasItems = items.Count > 0;
             expeditionEmptyGrp.SetActive(!hasItems);
