@@ -108,9 +108,9 @@ public class EntityBuildingStructuresUI : EntitySubInfoUI
 		{
 			this.infoLbl.text = preparedStructuresCount.ToString();
 		}
-		// With an amount of zero this divides by zero; a positive count then gives an infinite
-		// width. For example 3 of 4 prepared with a 200-unit bar gives 150.
-		this.progressImg.rectTransform.sizeDelta = new Vector2((float)preparedStructuresCount / (float)buildingStructureAllowanceDataInfo.amount * this.maxBarWidth, this.progressImg.rectTransform.sizeDelta.y);
+		// With an amount of zero or less the bar stays empty. For example 3 of 4 prepared with a
+		// 200-unit bar gives 150.
+		this.progressImg.rectTransform.sizeDelta = new Vector2((buildingStructureAllowanceDataInfo.amount > 0) ? ((float)preparedStructuresCount / (float)buildingStructureAllowanceDataInfo.amount * this.maxBarWidth) : 0f, this.progressImg.rectTransform.sizeDelta.y);
 		this.editButtonLbl.text = (isEditing ? LocalizationManager.GetTranslation("EntityStructuresEditingFinish", true, 0, true, false, null, null) : LocalizationManager.GetTranslation("EntityStructuresEditingChange", true, 0, true, false, null, null));
 		this.autoBtn.interactable = !this.building.structuresData.IsAtStructureLimit();
 		// The description shows only while editing; otherwise the label is blanked.
