@@ -18,10 +18,9 @@ public class EntityBuildingTechResearchSubPanelProgressUI : MonoBehaviour
 
 	public void Init(Building building, BuildingTechResearchProject techResearchProject)
 	{
-		// Events are subscribed only when no building is held yet, so repeated Init calls do not
-		// subscribe twice. Close does not clear building, so after one Close a new Init does not
-		// subscribe again.
-		if (this.building == null)
+		// Events are subscribed only when no project is held yet, so repeated Init calls do not
+		// subscribe twice. Close clears the project, so a new Init after Close subscribes again.
+		if (this.techResearchProject == null)
 		{
 			building.onUnitsUpdated += this.Building_onUnitsUpdated;
 			building.techResearchData.onStateChanged += this.TechResearchDataOnonStateChanged;
