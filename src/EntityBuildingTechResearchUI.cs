@@ -87,8 +87,8 @@ public class EntityBuildingTechResearchUI : EntitySubInfoUI
 	{
 		this.ClearRows();
 		BuildingTechResearchProject activeResearchProject = this.building.techResearchData.GetActiveResearchProject();
-		// The whole panel is hidden when there is no active project, so the start group in Refresh
-		// can only show while the panel is active.
+		// The whole panel is hidden when there is no active project; Open, which Init calls
+		// next, shows it again, so the start group in Refresh can be used to pick a tech.
 		base.gameObject.SetActive(activeResearchProject != null);
 		if (activeResearchProject != null)
 		{
@@ -136,6 +136,10 @@ public class EntityBuildingTechResearchUI : EntitySubInfoUI
 
 	public void ClickStartResearch()
 	{
+		if (this.selectedTechInfo == null)
+		{
+			return;
+		}
 		Game.instance.RecordUserCommand(new StartTechResearchUserCommand(this.building, this.selectedTechInfo.typeId), Player.me);
 		// The selection is cleared at once, though the command may not yet have run.
 		this.selectedTechInfo = null;
