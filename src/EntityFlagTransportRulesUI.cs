@@ -188,8 +188,8 @@ public class EntityFlagTransportRulesUI : EntitySubInfoUI
 
       // The allow lists may be null, in which case the section is skipped. The ban lists are read
       // without this check.
-      if ((flag != null && flag.allowedFullItemTypeIds != null)
-          || (building != null && building.outgoingAllowedFullItemTypeIds != null))
+      if (flag != null ? flag.allowedFullItemTypeIds != null
+          : (building != null && building.outgoingAllowedFullItemTypeIds != null))
       {
          orderItemTypeIds.Clear();
          if (flag != null)
@@ -220,8 +220,8 @@ public class EntityFlagTransportRulesUI : EntitySubInfoUI
 
       allowedFullAddRuleBtn.transform.SetAsLastSibling();
 
-      if ((flag != null && flag.allowedOnlyStorageItemTypeIds != null)
-          || (building != null && building.outgoingAllowedOnlyStorageItemTypeIds != null))
+      if (flag != null ? flag.allowedOnlyStorageItemTypeIds != null
+          : (building != null && building.outgoingAllowedOnlyStorageItemTypeIds != null))
       {
          orderItemTypeIds.Clear();
          if (flag != null)
