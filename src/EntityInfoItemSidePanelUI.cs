@@ -44,9 +44,11 @@ public class EntityInfoItemSidePanelUI : DraggablePanel {
     }
 
     void BuildingStorageData_onRulesChanged() {
-        // Redraws rows when rules change so items that gained a rule become disabled; selection
-        // survives through the hash set.
+        // Redraws rows when rules change so items that gained a rule become disabled; those items
+        // leave the selection, the rest survives through the hash set.
+        selectedItemTypeIdHash.RemoveWhere(id => buildingStorageData.HasPreparedRule(id));
         DrawItems();
+        Refresh();
     }
 
     public override void Close() {
