@@ -113,11 +113,15 @@ public class EntityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelUI : Dra
 	private void ChangeAmount(int change)
 	{
 		currentAmount += change;
-		// Amount is clamped to 0..200; e.g. 5 minus a shift step of 10 gives 0, shown as any
-		// amount.
+		// Amount is clamped to 0..200 (1..200 under ONE_OFF); e.g. 5 minus a shift step of 10
+		// gives 0, shown as any amount.
 		if (currentAmount < 0)
 		{
 			currentAmount = 0;
+		}
+		if (currentType == BuildingAlliedTradeTerminalWithdrawalOrder.Type.ONE_OFF && currentAmount == 0)
+		{
+			currentAmount = 1;
 		}
 		if (currentAmount > 200)
 		{
@@ -141,7 +145,7 @@ public class EntityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelUI : Dra
 			num2 = 0;
 		}
 		currentType = (BuildingAlliedTradeTerminalWithdrawalOrder.Type)num2;
-		// ALL with amount 0 is not allowed, so switching to ALL raises a zero amount to 1.
+		// ONE_OFF with amount 0 is not allowed, so switching to ONE_OFF raises a zero amount to 1.
 		if (currentType == BuildingAlliedTradeTerminalWithdrawalOrder.Type.ONE_OFF && currentAmount == 0)
 		{
 			currentAmount = 1;
