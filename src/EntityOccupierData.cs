@@ -69,7 +69,7 @@ public class EntityOccupierData : EntityDataComponent {
 
 		mainBaseLayer = Game.instance.floorData.GetFloorTileLayerByRef(ppMainBaseLayerRef);
 		if (mainBaseLayer != null) {
-			mainBaseLayer.AddOccupier(entity, occupierType, true);
+			mainBaseLayer.AddOccupier(entity, occupierType == FloorTileLayer.OccupierType.SEMI_HARD ? FloorTileLayer.OccupierType.HARD : occupierType, true);
 
 			for (int i = 0, iMax = ppAdditionalBaseLayersRefs.Count; i < iMax; ++i) {
 				FloorTileLayer layer = Game.instance.floorData.GetFloorTileLayerByRef(ppAdditionalBaseLayersRefs[i]);
@@ -88,7 +88,7 @@ public class EntityOccupierData : EntityDataComponent {
 			entranceLayers = new List<FloorTileLayer>();
 
 			if (ppEntranceLayersRefs == null || ppEntranceLayersRefs.Count == 0) {
-				FloorTile difTile = Game.instance.floorData.GetFloorTile(mainBaseLayer.coord + rotation);
+				FloorTile difTile = mainBaseLayer == null ? null : Game.instance.floorData.GetFloorTile(mainBaseLayer.coord + rotation);
 				if (difTile != null) {
 					entranceLayers.Add(difTile.GetLandLayer());
 				}

@@ -296,4 +296,25 @@ public class SavesTests
 		Assert.True(loaded.HasRequest(ItemID.LOGS));
 		Assert.Equal(10, loaded.requestDict[ItemID.LOGS].currentAmount);
 	}
+
+	[Fact]
+	public void ASemiHardRockIsHeldOnceOnItsMainTileAfterSaveAndLoadAsWhenItWasPlaced()
+	{
+		StartRandomGameAndPause(50);
+		// The semi-hard list of each rock's main tile holds the rock once (the tile is also one of its additional tiles).
+		List<Flora> Rocks() => Game.instance.floras.Where(f => f.occupierData?.occupierType == FloorTileLayer.OccupierType.SEMI_HARD).ToList();
+		int Held() => Rocks().Sum(f => f.occupierData.mainBaseLayer.semiHardOccupiers.Count(o => o == f));
+		Assert.NotEmpty(Rocks());
+		int held = Held();
+		Assert.Equal(Rocks().Count, held);
+		string path = SaveAs("semi hard rocks");
+		QuitToMainMenu();
+
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row<LoadGameWindow>(path).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.Equal(Game.StartMode.LOAD, Game.instance.startMode);
+		Assert.Equal(held, Held());
+		Harness.ToMainMenu();
+	}
 }
