@@ -68,11 +68,13 @@ public class EntityPortBoatsUI : EntitySubInfoUI
 
 	private void Port_onSeaConnectionRemoved(SeaConnection obj)
 	{
+		Draw();
 		RefreshRouteOverlay();
 	}
 
 	private void Port_onSeaConnectionAdded(SeaConnection obj)
 	{
+		Draw();
 		RefreshRouteOverlay();
 	}
 

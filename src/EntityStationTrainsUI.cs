@@ -72,10 +72,12 @@ public class EntityStationTrainsUI : EntitySubInfoUI
 	}
 	private void TrainStation_onSeaConnectionRemoved(TrackConnection obj)
 	{
+		Draw();
 		RefreshRouteOverlay();
 	}
 	private void TrainStation_onSeaConnectionAdded(TrackConnection obj)
 	{
+		Draw();
 		RefreshRouteOverlay();
 	}
 
