@@ -199,6 +199,21 @@ public class EntityStationTrainsUI : EntitySubInfoUI
                 floorLayers.Clear();
                 dirs.Clear();
 
+                // The route follows the tracks from this station's third platform track to the
+                // other station; a station with fewer tracks draws no route.
+                tracks.Clear();
+                trainStation.trainStationData.GetTracks(tracks);
+                if (tracks.Count > 2)
+                {
+                    Track startTrack = tracks[2];
+                    tracks.Clear();
+                    TrackPathfinder.CalculateFloorTileLayerTrackRoute(tracks, startTrack, (tc.startStation == trainStation ? tc.endStation : tc.startStation).trainStationData, 2);
+                    foreach (Track track in tracks)
+                    {
+                        floorLayers.Add(track.GetEndLayer());
+                    }
+                }
+
                 FloorTileLayer.ConvertListToDirections(floorLayers, dirs);
 
                 routeOverlayIds.Add(GameRender.instance.floorRender.routeOverlayRenderManager.DrawOverlay(routerType, dirs, 1f));
@@ -223,6 +238,7 @@ public class EntityStationTrainsUI : EntitySubInfoUI
 	public override void Close()
 	{
 		Clear();
+		ClearOverlays();
 
 		base.Close();
 
