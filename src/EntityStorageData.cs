@@ -148,10 +148,14 @@ public class EntityStorageData : EntityDataComponent {
 			}
 		}
 
-		// Older saves carry neither capacity nor storedItemCount, so the count is rebuilt from the
-		// blocks; capacity stays at its default here.
+		// Older saves carry neither capacity nor storedItemCount, so both are rebuilt from the
+		// blocks.
 		if (Game.instance.currentBundleVersion < 223) {
 			RefreshStoredItemCount();
+			capacity = 0;
+			foreach(var storageBlock in storageBlocks) {
+				capacity += storageBlock.capacity;
+			}
 		}
 	}
 
@@ -201,8 +205,9 @@ public class EntityStorageData : EntityDataComponent {
 	}
 
 	/// <summary>
-	/// Reserves and delivers in one step; wasAutoAdded suppresses the count-change hook and the
-	/// expect events, but onAddItem still fires.
+	/// Reserves and delivers in one step. Only the reservation is flagged auto-added, so it skips
+	/// the count-change hook and the expecting event; the delivery runs the hook and fires the
+	/// delivered event as usual.
 	/// </summary>
 	public void AutoAddItem(Item item) {
 		AllocateItem(item, true, null, true);
