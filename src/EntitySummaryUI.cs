@@ -386,8 +386,8 @@ public class EntitySummaryUI : EntitySubInfoUI
 
 		if (isCustomField)
 		{
-			// In that mode the single group is keyed by the building's uid. Tile layers are added
-			// to it on every update, even when the group is reused.
+			// In that mode the single group is keyed by the building's uid. A reused group is
+			// cleared, then filled again from the current structures.
 			HighlightOverlayGroup overlayGroup;
 			// They are ghosts...so we only need one overlay group for all structures
 			if (!existingStructureOverlayGroupDict.TryGetValue(entity.uid, out overlayGroup))
@@ -398,6 +398,7 @@ public class EntitySummaryUI : EntitySubInfoUI
 			else
 			{
 				tempRemainingOverlayHash.Remove(overlayGroup);
+				overlayGroup.Clear();
 			}
 
 			foreach (Structure level1Data in structuresData.structures)
