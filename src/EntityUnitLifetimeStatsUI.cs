@@ -89,12 +89,17 @@ public class EntityUnitLifetimeStatsUI : EntitySubInfoUI
 	}
 
 	/// <summary>
-	/// Sorts by quantity, largest first. Equal quantities return -1 both ways, so their order is
+	/// Sorts by quantity, largest first. Equal quantities compare as equal, so their order is
 	/// not fixed.
 	/// </summary>
 	int OrderItemStacks(ItemStack x, ItemStack y)
 	{
-		if(x.quantity >= y.quantity)
+		if(x.quantity == y.quantity)
+		{
+			return 0;
+		}
+
+		if(x.quantity > y.quantity)
 		{
 			return -1;
 		}
