@@ -20,10 +20,10 @@ public class FirTreeRender : TreeRender
     {
         // Materials is read, edited and written back as a whole; slot 0 is the trunk and slot 1
         // the pine, so the mesh needs at least two materials.
-        Material[] mats = mainMeshRenderer.materials;
+        Material[] mats = mainMeshRenderer.sharedMaterials;
         mats[0] = isOn ? ResourceSingleton<GlobalAssetManager>.Instance.trunkFadeMat : ResourceSingleton<GlobalAssetManager>.Instance.trunkNormalMat;
         mats[1] = isOn ? ResourceSingleton<GlobalAssetManager>.Instance.pineFadeMat : ResourceSingleton<GlobalAssetManager>.Instance.pineNormalMat;
-        mainMeshRenderer.materials = mats;
+        mainMeshRenderer.sharedMaterials = mats;
     }
 
     public override void Reset()

@@ -90,6 +90,7 @@ namespace UnityEngine
 		// A renderer with no material gets its own instance of the engine's default material when its material is read.
 		public Material material { get => sharedMaterial ?? (sharedMaterial = new Material(Shader.Find("Standard"))); set => sharedMaterial = value; }
 		public Material[] materials { get => (Material[])m_Materials.Clone(); set => m_Materials = value ?? new Material[0]; }
+		public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = value ?? new Material[0]; }
 		MaterialPropertyBlock m_Block;
 		public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block = properties; }
 		public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { m_Block = properties; }
