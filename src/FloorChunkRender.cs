@@ -515,7 +515,7 @@ public class FloorChunkRender : BaseMonoBehaviour
 			foreach (FloorChunkRender floorChunkRender in tileLayerRender.floorChunkRenders)
 			{
 				int[] wallIndices;
-				if (!floor.chunkRenderFloorTileLayerRenderWallIndicesDict.TryGetValue(uid + tileLayerRender.tileLayer.uid * 100000, out wallIndices))
+				if (!floor.chunkRenderFloorTileLayerRenderWallIndicesDict.TryGetValue(floorChunkRender.uid + tileLayerRender.tileLayer.uid * 100000, out wallIndices))
 				{
 					continue;
 				}
@@ -588,9 +588,19 @@ public class FloorChunkRender : BaseMonoBehaviour
 				tris.RemoveAt(triIndex);
 			}
 			// Later land quads have moved up, so their triangle entries are shifted to match.
-			for (int i = vertIndex; i < tris.Count; i++)
+			for (int i = triIndex; i < tris.Count; i++)
 			{
-				tris[i] -= 6;
+				tris[i] -= 4;
+			}
+			foreach (FloorTileLayerRender otherRender in tileLayerRenders)
+			{
+				int otherKey = this.uid + otherRender.tileLayer.uid * 100000;
+				int otherVertIndex;
+				if (floor.chunkRenderFloorTileLayerRenderVertIndicesDict.TryGetValue(otherKey, out otherVertIndex) && otherVertIndex > vertIndex)
+				{
+					floor.chunkRenderFloorTileLayerRenderVertIndicesDict[otherKey] = otherVertIndex - 4;
+					floor.chunkRenderFloorTileLayerRenderTriIndicesDict[otherKey] -= 6;
+				}
 			}
 			landMesh.SetTriangles(tris, 0, false);
 			landMesh.SetVertices(verts);
@@ -1061,6 +1071,8 @@ public class FloorChunkRender : BaseMonoBehaviour
 				case FloorTileLayer.Type.MARSH:
 				{
 					int waterMarshVertIndex = dirtyTileLayerRender.waterMarshVertIndex;
+					dirtyTileLayerRender.RefreshFloor();
+					marshChanged = true;
 					dirtyTileLayerRender.PopBaseUVs(ref waterMarshMeshUVs, waterMarshVertIndex);
 					dirtyTileLayerRender.PopOverlayUVs(ref waterMarshMeshUV3s, waterMarshVertIndex);
 					dirtyTileLayerRender.PopOwnerHighlightUVs(ref waterMarshMeshUV4s, waterMarshVertIndex);
