@@ -462,9 +462,9 @@ public class FloorData : ISerialisable
 		if (neighbourFloorTileA == null || neighbourFloorTileB == null)
 			return null;
 
-		FloorTileLayer abTileA = GetFloorTileLayerAbove(neighbourFloorTileA.coord, Mathf.RoundToInt(pos.y));
+		FloorTileLayer abTileA = GetFloorTileLayerAbove(neighbourFloorTileA.coord, Mathf.RoundToInt(pos.y / 0.1f));
 
-		FloorTileLayer abTileB = GetFloorTileLayerAbove(neighbourFloorTileB.coord, Mathf.RoundToInt(pos.y));
+		FloorTileLayer abTileB = GetFloorTileLayerAbove(neighbourFloorTileB.coord, Mathf.RoundToInt(pos.y / 0.1f));
 
 		if (abTileA.avgUpperHeight <= abTileB.avgUpperHeight)
 		{
