@@ -614,10 +614,9 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 			var removeList = new List<FloorIntVector2>();
 			foreach (var neighbourDirection in pathDirectionHash) {
 				bool shouldRemoveNeighbour = true;
-				// The neighbour is read without a null check, so every stored path direction must
-				// still resolve to a linked neighbour here.
+				// A stored path direction that no longer resolves to a linked neighbour is removed.
 				var neighbourLayer = GetNeighbour(neighbourDirection);
-				if (neighbourLayer.landRouteTypeId.IsRoad()) {
+				if (neighbourLayer != null && neighbourLayer.landRouteTypeId.IsRoad()) {
 					if (neighbourLayer.roads.Count > 0) {
 						if (neighbourLayer.roads[0].uid == roadUId) {
 							shouldRemoveNeighbour = false;
@@ -3193,7 +3192,7 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 							tempBorderCore = -tempBorderCore;
 						}
 						if (tempBorderCore < FloorData.maxNeighbourCornerAdjust) {
-							tileLayer.SetCornerHeight(player, neighbour.cornerIndex, newHeight, isTemp, false, isBypassVerify);
+							tileLayer.SetCornerHeight(player, neighbour.cornerIndex, newHeight, isTemp, isBypassVerify, false);
 							resultLayers.Add(tileLayer);
 						}
 					}
