@@ -1510,6 +1510,10 @@ public class FloorTileLayerPathfinder
             }
 
             numRequired--;
+            if (numRequired <= 0)
+            {
+                return;
+            }
         }
 
         frontier.Clear();
