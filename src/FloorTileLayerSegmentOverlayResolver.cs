@@ -79,7 +79,7 @@ public static class FloorTileLayerSegmentOverlayResolver
         { Key(2, 0), new[] {
             ". X 24 26 28 2A 2C 2E",
             ". . . . . . . .",
-            ". 04 . . . . . .",
+            ". 40 . . . . . .",
             ". 60 . . . . . .",
             ". 80 . . . . . .",
             ". A0 . . . . . .",
@@ -345,7 +345,7 @@ public static class FloorTileLayerSegmentOverlayResolver
             "B B B B . X AC AE",
             ". B B B B . . .",
             ". C0 C0 C0 C0 C0 . .",
-            ". C0 C0 C0 C0 C0 C0 ." } },
+            ". E0 E0 E0 E0 E0 E0 ." } },
         { Key(10, 2), new[] {
             ". . 02 02 02 02 B B",
             "A0 . X X X X AC AE",
