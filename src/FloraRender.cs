@@ -10,7 +10,7 @@ public class FloraRender : EntityRender
 {
 
     /// <summary>
-    /// Multiplies flora.scale and growth progress in OnPositionUpdated; CustomUpdate leaves it out.
+    /// Multiplies flora.scale and growth progress in OnPositionUpdated and CustomUpdate.
     /// </summary>
     public float scaleFactor = 1f; //in the prefab, sometimes a tree may require extra scaling/shrinking
     public List<MeshRenderer> meshRenderers;
@@ -217,7 +217,7 @@ public class FloraRender : EntityRender
         }
 
         //Scale update
-        float growthScale = (entity as Flora).scale * (entity as Flora).GetGrowthProgress();
+        float growthScale = (entity as Flora).scale * (entity as Flora).GetGrowthProgress() * scaleFactor;
 
         //Set scale
         transform.localScale = new Vector3(growthScale, growthScale, growthScale);
