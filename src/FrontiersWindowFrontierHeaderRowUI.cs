@@ -233,11 +233,11 @@ public class FrontiersWindowFrontierHeaderRowUI : AssetPoolItem
         var scoreNextMode = serverFrontier.settings.tickLimit > 0;
 
         scoreMode = 0; // time mode
-        if(serverFrontier.settings.victoryMeasurements.Exists((_mv) => _mv.typeId == ScenarioVictoryMeasurementId.VictoryPoints))
+        if(serverFrontier.settings.victoryMeasurements?.Exists((_mv) => _mv.typeId == ScenarioVictoryMeasurementId.VictoryPoints) == true)
         {
             scoreMode = 2; // vp mode
         }
-        else if(serverFrontier.settings.victoryMeasurements.Exists((_mv) => _mv.typeId == ScenarioVictoryMeasurementId.CashMoney))
+        else if(serverFrontier.settings.victoryMeasurements?.Exists((_mv) => _mv.typeId == ScenarioVictoryMeasurementId.CashMoney) == true)
         {
             scoreMode = 1; // money mode
         }
