@@ -808,11 +808,18 @@ public partial class Game
     {
         if (mpFutureUserCommandTimestampDict.TryGetValue(userCommandUId, out var userCommandTick))
         {
-            // When the cancelled command held the earliest tick, the marker is reset to
-            // Int32.MaxValue rather than recomputed from the remaining entries.
+            // When the cancelled command held the earliest tick, the marker is recomputed from
+            // the remaining entries. With none left it becomes Int32.MaxValue.
             if (userCommandTick == mpNextFutureUserCommandTick)
             {
                 mpNextFutureUserCommandTick = Int32.MaxValue;
+                foreach (var kvp in mpFutureUserCommandTimestampDict)
+                {
+                    if (kvp.Key != userCommandUId && kvp.Value < mpNextFutureUserCommandTick)
+                    {
+                        mpNextFutureUserCommandTick = kvp.Value;
+                    }
+                }
             }
             mpFutureUserCommandTimestampDict.Remove(userCommandUId);
         }
