@@ -153,10 +153,10 @@ public partial class Game
 				if (landLayer.HasAnyLandRoutes())
 				{
 					// A support must not cut off an existing path: each inaccessible direction is
-					// reversed and checked against the land layer's path neighbours.
+					// rotated, reversed and checked against the land layer's path neighbours.
 					foreach (FloorIntVector2 floorIntVector6 in bridgeBaseOffset.inaccessibleNeighbourDirections)
 					{
-						FloorIntVector2 floorIntVector7 = FloorIntVector2.Reverse(floorIntVector6);
+						FloorIntVector2 floorIntVector7 = FloorIntVector2.Reverse(FloorIntVector2.Rotate(floorIntVector6, rotation));
 						if (landLayer.HasPathNeighbour(floorIntVector7))
 						{
 							validityResult.type = ValidityResultType.Bridge_Invalid_Support_Break_Road;
