@@ -55,7 +55,7 @@ public partial class Game
 					_coord.Flip();
 				}
 				var rotatedCoord = FloorIntVector2.Rotate(_coord, buildingRotation);
-				var landLayerCoord = mainFloorTileLayer.coord + rotatedCoord;
+				var landLayerCoord = mainFloorTileLayer.coord - buildingRotation + rotatedCoord;
 				var landLayer = instance.floorData.GetLandLayer(landLayerCoord);
 				if (landLayer != null)
 				{
@@ -123,8 +123,8 @@ public partial class Game
 			? TerritoryOwnershipRequirementType.PlayerOwnerOrUnowned
 			: TerritoryOwnershipRequirementType.PlayerOwned;
 
-		// Paths are laid before the early null return below, so a building without an entrance
-		// tile can still leave paths behind.
+		// Paths are laid before the early null return below; without an entrance tile none are
+		// laid.
 		List<FloorTileLayer> usedEntranceFloorTileLayers = ProcessEntranceLayersAndPaths(player, territoryOwnershipRequirementType, entranceFloorTileLayer, info, buildingRotation, isFlipped);
 
 		List<Flag> reusedFlags = null;
@@ -143,8 +143,8 @@ public partial class Game
 			}
 		}
 
-		// The returned null means no building was created, even though paths and flags may already
-		// have been made.
+		// The returned null means no building was created; without an entrance tile no paths or
+		// flags were made.
 		if (entranceFloorTileLayer == null)
 		{
 			return null;
@@ -211,6 +211,10 @@ public partial class Game
 		// The returned list holds the tile in front of each entrance. Paths are drawn from each of
 		// those tiles to the tile the entrance faces.
 		List<FloorTileLayer> entranceLayers = new List<FloorTileLayer>();
+		if (mainBaseLayer == null)
+		{
+			return entranceLayers;
+		}
 
 		// With no custom entrances, the one entrance lies a single step along the rotation from
 		// the given layer, and its path leads back into that layer.
@@ -778,7 +782,7 @@ public partial class Game
 
 				// In the impermanent test, natural resources and trees do not block, because they
 				// can be cleared.
-				if ((isOccupierFound && isImpermanentOccupyTest && floorTileLayer.occupier.type != EntityInfo.Type.NATURAL_RESOURCE && floorTileLayer.occupier as Tree == null) || (isOccupierFound && !isImpermanentOccupyTest))
+				if ((isOccupierFound && isImpermanentOccupyTest && floorTileLayer.occupier?.type != EntityInfo.Type.NATURAL_RESOURCE && floorTileLayer.occupier as Tree == null) || (isOccupierFound && !isImpermanentOccupyTest))
 				{
 					bool isTrackLayerMachingFound = false;
 					// On a platform track offset, an existing Track whose rotation is one of the

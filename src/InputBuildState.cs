@@ -398,7 +398,7 @@ public class InputBuildState : InputBaseState {
                     targetOffset.Flip();
                 }
                 FloorIntVector2 adjustedOffset = FloorIntVector2.Rotate(targetOffset, this.tempBuilding.tempOccupierData.rotation);
-                FloorTileLayer targetLayer = Game.instance.floorData.GetLandLayer(floorTileLayer.coord + adjustedOffset);
+                FloorTileLayer targetLayer = Game.instance.floorData.GetLandLayer(floorTileLayer.coord - this.tempBuilding.tempOccupierData.rotation + adjustedOffset);
                 Building building;
                 if (targetLayer != null && targetLayer.HasOccupier(out building) && building.typeId == this.currentBuildingTypeId) {
                     if (this.matchBuilding == null) {
