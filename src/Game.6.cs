@@ -775,6 +775,8 @@ public partial class Game
 #pragma warning disable // Incorrect NRE warnings in part of the code
 
         FloorTile sideTile = floorData.GetFloorTile(currentFloorTileLayer.coord + sideCoord);
+        if (sideTile == null)
+            isValid = false;
         if (isValid)
         {
             FloorTileLayer sideTileLayer = sideTile.GetLandLayer();
