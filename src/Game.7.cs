@@ -29,13 +29,17 @@ public partial class Game
 			List<Requirement> combinedRequirements = new List<Requirement>();
 			List<Requirement> terrainRequirements = baseOffset.requirements.FindAll(_req => _req.type == Requirement.Type.Terrain_Type);
 			combinedRequirements.AddRange(baseOffset.requirements.FindAll(_req => _req.type != Requirement.Type.Terrain_Type));
+			// The search from the main layer to the offset coord is limited to 200.
+			baseFloorTileLayer = FloorTileLayerPathfinder.FindConnectedFloorTileLayerByCoord(mainFloorTileLayer, mainFloorTileLayer.coord + buildingBaseCoord, 200);
 			if (terrainRequirements.Count == 0)
 			{
-				// The search from the main layer to the offset coord is limited to 200.
-				baseFloorTileLayer = FloorTileLayerPathfinder.FindConnectedFloorTileLayerByCoord(mainFloorTileLayer, mainFloorTileLayer.coord + buildingBaseCoord, 200);
 				// When an offset lists no terrain requirement, a Terrain_Type requirement with
 				// targetId 0 is added so the terrain is still checked.
 				combinedRequirements.Add(new Requirement {type = Requirement.Type.Terrain_Type, targetId = 0});
+			}
+			else
+			{
+				combinedRequirements.AddRange(terrainRequirements);
 			}
 			if (baseFloorTileLayer == null)
 				return false;
@@ -878,6 +882,7 @@ public partial class Game
 			{
 				layerAdjustment.Release();
 			}
+			autoAdjustLandRouteConfirmedLayerAdjustments.Clear();
 		}
 		
 		return success;
