@@ -539,7 +539,7 @@ public partial class Game {
                         type = ScenarioGameVerificationError.Type.Unset_Starting_Player_Position,
                         scenarioPlayer = scenarioPlayer
                     });
-                } else if (IsValidUtilityPosition(UtilityID.Scenario_Player_Start_Marker, startMarker.occupierData.mainBaseLayer, startMarker.occupierData.rotation) == false || IsValidBuildingPosition(Player.mapEditor, startMarker.occupierData.mainBaseLayer, BuildingID.Colony_Ship, Age.LEVEL_1, startMarker.occupierData.rotation, false, 0, TerritoryOwnershipRequirementType.Any, false, ref ReusableData.tempValidityResult) == false) {
+                } else if (startMarker != null && (IsValidUtilityPosition(UtilityID.Scenario_Player_Start_Marker, startMarker.occupierData.mainBaseLayer, startMarker.occupierData.rotation) == false || IsValidBuildingPosition(Player.mapEditor, startMarker.occupierData.mainBaseLayer, BuildingID.Colony_Ship, Age.LEVEL_1, startMarker.occupierData.rotation, false, 0, TerritoryOwnershipRequirementType.Any, false, ref ReusableData.tempValidityResult) == false)) {
                     verificationErrors.Add(new ScenarioGameVerificationError {
                         type = ScenarioGameVerificationError.Type.Invalid_Starting_Player_Position,
                         scenarioPlayer = scenarioPlayer
@@ -561,7 +561,7 @@ public partial class Game {
                     type = ScenarioGameVerificationError.Type.Unset_Starting_Player_Position,
                     scenarioPlayer = scenarioPlayer
                 });
-            } else if (IsValidUtilityPosition(UtilityID.Scenario_Player_Start_Marker, startMarker.occupierData.mainBaseLayer, startMarker.occupierData.rotation) == false || IsValidBuildingPosition(Player.mapEditor, startMarker.occupierData.mainBaseLayer, BuildingID.Colony_Ship, Age.LEVEL_1, startMarker.occupierData.rotation, false, 0, TerritoryOwnershipRequirementType.Any, false, ref ReusableData.tempValidityResult) == false) {
+            } else if (startMarker != null && (IsValidUtilityPosition(UtilityID.Scenario_Player_Start_Marker, startMarker.occupierData.mainBaseLayer, startMarker.occupierData.rotation) == false || IsValidBuildingPosition(Player.mapEditor, startMarker.occupierData.mainBaseLayer, BuildingID.Colony_Ship, Age.LEVEL_1, startMarker.occupierData.rotation, false, 0, TerritoryOwnershipRequirementType.Any, false, ref ReusableData.tempValidityResult) == false)) {
                 verificationErrors.Add(new ScenarioGameVerificationError {
                     type = ScenarioGameVerificationError.Type.Invalid_Starting_Player_Position,
                     scenarioPlayer = scenarioPlayer
