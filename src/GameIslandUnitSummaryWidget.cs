@@ -65,7 +65,8 @@ public class GameIslandUnitSummaryWidget : BaseMonoBehaviour, IPointerEnterHandl
         
         // Any occupancy above 1 means demand exceeds capacity and starts the flash; at 1 or below
         // the flash stops.
-        demandImg.color = (percentOccupied > 1)? shortageCol : surplusCol;
+        demandCol = (percentOccupied > 1)? shortageCol : surplusCol;
+        demandImg.color = demandCol;
         if(percentOccupied > 1)
         {
             DoWarningFlash();
@@ -137,7 +138,7 @@ public class GameIslandUnitSummaryWidget : BaseMonoBehaviour, IPointerEnterHandl
         {
             iTween.Stop(gameObject);
             isWarningFlashing = false;
-            // Restores demandCol, the colour held by that field, not the surplus colour.
+            // Restores demandCol, the colour the last Refresh chose.
             demandImg.color = demandCol;
         }
     }
