@@ -275,12 +275,13 @@ public class GameRender : BaseMonoBehaviour {
         //process queued entity renders
         foreach (Entity entity in queuedHiddenEntities) {//hide
             if(entityRenderDict.TryGetValue(entity.uid, out EntityRender entityRender)) {
-                // A destroyed Unity object compares equal to null here, yet it is still passed on
+                // A destroyed Unity object compares equal to null here, so it is not passed on
                 // to be released.
                 if (entityRender == null) {//entity destroyed due LRU
                     Debug.Log("#RENDER# null for:" + entity.uid.ToString());
+                } else {
+                    ReleaseEntityRender(entityRender);
                 }
-                ReleaseEntityRender(entityRender);
                 entityRenderDict.Remove(entity.uid);
                 dirtyEntityRenders.Remove(entityRender);//maybe no need because release deactivates
                 queuedVisibleEntities.Remove(entity);//to be safe
@@ -322,7 +323,7 @@ public class GameRender : BaseMonoBehaviour {
     /// caller.
     /// </summary>
     public Texture2D CaptureScreen() {
-        RenderTexture activeRenderTexture = RenderTexture.GetTemporary(128, 128);
+        RenderTexture activeRenderTexture = RenderTexture.GetTemporary(128, 128, 24);
         CameraManager.instance.cam.targetTexture = activeRenderTexture;
         CameraManager.instance.cam.Render();
 
