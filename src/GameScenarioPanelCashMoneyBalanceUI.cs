@@ -35,7 +35,7 @@ public class GameScenarioPanelCashMoneyBalanceUI : BaseMonoBehaviour
     }
 
     /// <summary>
-    /// Listens while enabled, so cash changes before Init would call Refresh with no target set.
+    /// Listens while enabled; cash changes are ignored while no target is set.
     /// </summary>
     void OnEnable()
     {
@@ -49,6 +49,8 @@ public class GameScenarioPanelCashMoneyBalanceUI : BaseMonoBehaviour
 
     void CashMoneyData_onCashChanged()
     {
+        if (victoryCashMoneyBalanceInfo == null)
+            return;
         Refresh();
     }
 
