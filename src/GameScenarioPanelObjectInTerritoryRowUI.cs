@@ -30,6 +30,7 @@ public class GameScenarioPanelObjectInTerritoryRowUI : AssetPoolItem
 	public override void Activate()
 	{
 		base.Activate();
+		GameEventAggregator.Listen<Building>(this, "meBuildingCreated", Player_onBuildingConstructionCompleted);
 	}
 
 	public override void Deactivate()
