@@ -47,11 +47,15 @@ public class GameScenarioVictoryDominationRowUI : AssetPoolItem
 	}
 
 	/// <summary>
-	/// Only per-player rows are refreshed here, so in team mode this event changes nothing on
-	/// screen.
+	/// Per-player rows are refreshed in place; in team mode the team rows are drawn again.
 	/// </summary>
 	private void OnGameplayStateChanged()
 	{
+		if (teamRowUIs.Count > 0)
+		{
+			DrawRows();
+			return;
+		}
 		foreach (GameScenarioVictoryDominationRowEntryRowUI rowUI in rowUIs)
 		{
 			rowUI.RefreshState();
