@@ -49,7 +49,7 @@ public class GameScenarioVictoryMostVictoryPointsRowUI : AssetPoolItem
 
     /// <summary>
     /// The sum covers all players, not just the one affected by the event. It is pushed only to the
-    /// player rows. Team rows recompute their own totals on refresh.
+    /// player rows. Team rows are refreshed and recompute their own totals on refresh.
     /// </summary>
     private void OnRunestoneControlChanged(Runestone obj)
     {
@@ -66,6 +66,10 @@ public class GameScenarioVictoryMostVictoryPointsRowUI : AssetPoolItem
         foreach (GameScenarioVictoryMostVictoryPointsRowEntryRowUI rowUI in rowUIs)
         {
             rowUI.OnRunestoneControlChanged(totalSmallRunestonesControlled, totalLargeRunestonesControlled);
+        }
+        foreach (GameScenarioVictoryMostVictoryPointsRowEntryTeamRowUI teamRowUI in teamRowUIs)
+        {
+            teamRowUI.OnPointsChanged(null);
         }
     }
 
