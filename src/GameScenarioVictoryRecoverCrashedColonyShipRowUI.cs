@@ -45,11 +45,16 @@ public class GameScenarioVictoryRecoverCrashedColonyShipRowUI : AssetPoolItem
     }
 
     /// <summary>
-    /// Only top-level player rows are refreshed. Team member rows update when their team row
-    /// refreshes or activates.
+    /// Top-level player rows are refreshed; team rows are rebuilt. Team member rows update when
+    /// their team row refreshes or activates.
     /// </summary>
     void OnCrashedColonyShipRecovered()
     {
+        if (teamRowUIs.Count > 0)
+        {
+            DrawRows();
+            return;
+        }
         foreach (GameScenarioVictoryRecoverCrashedColonyShipRowEntryRowUI rowUI in rowUIs)
         {
             rowUI.RefreshState();
