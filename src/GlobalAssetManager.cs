@@ -202,8 +202,14 @@ public class GlobalAssetManager : ResourceSingleton<GlobalAssetManager>
 	[SerializeField]
 	public Texture2D customDetailTxr;
 
+	// The atlas built at runtime by InitGame, kept so it can be destroyed when replaced.
+	Texture2D createdDetailTxr;
+
 	[SerializeField]
 	Texture2D customBaseColourTxr;
+
+	// The colour texture built at runtime by InitGame, kept so it can be destroyed when replaced.
+	Texture2D createdBaseColourTxr;
 	#endregion
 
 	#region Object
@@ -493,7 +499,17 @@ public class GlobalAssetManager : ResourceSingleton<GlobalAssetManager>
 		customTerrainTypeDetailSpecs = null;
 		customFloorColliderUnitIdSpecs = null;
 		customFloorColliderUtilityUnitSpecificBuildingIdSpecs = null;
+		if (createdDetailTxr != null)
+		{
+			Destroy(createdDetailTxr);
+			createdDetailTxr = null;
+		}
         customDetailTxr = null;
+		if (createdBaseColourTxr != null)
+		{
+			Destroy(createdBaseColourTxr);
+			createdBaseColourTxr = null;
+		}
 		customBaseColourTxr = null;
 		customBotColourTxr = null;
 		customBotRampTxr = null;
@@ -544,7 +560,12 @@ public class GlobalAssetManager : ResourceSingleton<GlobalAssetManager>
 		// A copy of the base colour texture is painted, so the imported asset is left untouched.
 		// Point filtering keeps each 64 px cell a flat colour with no blending into its
 		// neighbours.
+		if (createdBaseColourTxr != null)
+		{
+			Destroy(createdBaseColourTxr);
+		}
 		customBaseColourTxr = new Texture2D(baseColourTxr.width, baseColourTxr.height, TextureFormat.ARGB32, true, true);
+		createdBaseColourTxr = customBaseColourTxr;
 		customBaseColourTxr.filterMode = FilterMode.Point;
 		customBaseColourTxr.SetPixels(baseColourTxr.GetPixels());
 
@@ -1072,7 +1093,12 @@ public class GlobalAssetManager : ResourceSingleton<GlobalAssetManager>
 		#region Make Pack Texture
 		// The atlas starts at the 8192 cap with mipmaps. Trilinear filtering and clamping are set
 		// before packing.
+		if (createdDetailTxr != null)
+		{
+			Destroy(createdDetailTxr);
+		}
 		customDetailTxr = new Texture2D(8192, 8192, TextureFormat.ARGB32, true);
+		createdDetailTxr = customDetailTxr;
 
 
 
