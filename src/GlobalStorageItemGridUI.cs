@@ -88,7 +88,9 @@ public class GlobalStorageItemGridUI : BaseMonoBehaviour {
                     })) {
                     GlobalItemIconUI newIconUI = ResourceSingleton<AssetPoolManager>.Instance.Get<GlobalItemIconUI>();
                     newIconUI.Init(type, groupSpec.entries[i]);
-                    newIconUI.mainBtn.interactable = clickableItemsFilterHash == null;
+                    newIconUI.mainBtn.interactable = clickableItemsFilterHash == null || clickableItemsFilterHash.Exists(delegate (UISettingsManager.GlobalStorageUIGroupEntry _spec) {
+                        return _spec.resourceId == groupSpec.entries[i].resourceId && _spec.resourceCategoryId == groupSpec.entries[i].resourceCategoryId;
+                    });
                     newIconUI.Activate(transform, true);
     
                     itemIconUIs.Add(newIconUI);
