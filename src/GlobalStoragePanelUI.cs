@@ -73,6 +73,12 @@ public class GlobalStoragePanelUI : BaseMonoBehaviour {
                     break;
                 }
             }
+            foreach (var resourceCategory in categoryIconUIs[a].resourceCategories) {
+                if (validItemCategories.Contains(resourceCategory)) {
+                    includeCategory = true;
+                    break;
+                }
+            }
             categoryIconUIs[a].gameObject.SetActive(includeCategory);
         }
     }
