@@ -110,7 +110,19 @@ public class HighScoreManager : ResourceSingleton<HighScoreManager>
             if (entry.ScenarioID == mapId)
             {
                 if (mapId == "frontier_202506")
-                    entry.Score = (int.Parse(entry.Score) + 302400).ToString();    // 5 week
+                    return new HighScoreEntry()
+                    {
+                        Created = entry.Created,
+                        ScenarioID = entry.ScenarioID,
+                        ScenarioName = entry.ScenarioName,
+                        PlayerID = entry.PlayerID,
+                        PlayerName = entry.PlayerName,
+                        Player2ID = entry.Player2ID,
+                        Player2Name = entry.Player2Name,
+                        Score = (int.Parse(entry.Score) + 302400).ToString(),    // 5 week
+                        Rank = entry.Rank,
+                        isNew = entry.isNew
+                    };
                 return entry;
             }
         }
@@ -209,11 +221,6 @@ public class HighScoreManager : ResourceSingleton<HighScoreManager>
         queuedSubmitReq.Callback = delegate (HTTPRequest retRequest, HTTPResponse retResponse)
         {
             OnReturnSubmitRequest(retRequest.GetFormFields().Find((HTTPFieldData f) => f.Name == "ScenarioID").Text, retRequest, retResponse, responseFunc);
-            responseFunc.Invoke(new ServerResponse()
-            {
-                isSuccess = retResponse.IsSuccess,
-                message = retResponse.DataAsText
-            });
         };
 
         HTTPRequest queuedReq = queuedSubmitReq;

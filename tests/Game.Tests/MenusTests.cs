@@ -230,4 +230,19 @@ public class MenusTests
 		Assert.False(ProjectRomeUser.me.HasOST());
 		Assert.Empty(Harness.Exceptions);
 	}
+
+	[Fact]
+	public void AQueuedScoreSubmittedAnswersItsCallerOnce()
+	{
+		Harness.ToMainMenu();
+		HighScoreManager scores = ResourceSingleton<HighScoreManager>.Instance;
+		scores.QueueSubmitHighScore(DateTime.UtcNow.Ticks.ToString(), 50400, "", "", "", null);
+		Assert.True(scores.HasQueuedHighScore());
+		int answers = 0;
+		scores.SubmitQueuedHighScore("", r => answers++).Send();
+		FramesUntil(() => answers > 0);
+		Harness.Frames(5);
+		Assert.Equal(1, answers);
+		Assert.Empty(Harness.Exceptions);
+	}
 }
