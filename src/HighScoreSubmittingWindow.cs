@@ -23,9 +23,11 @@ public class HighScoreSubmittingWindow : ProjectRomeWindow {
 
     protected override void Enable() {
         base.Enable();
+        ResourceSingleton<MultiplayerManager>.Instance.onUploadMultiplayerNewGameResult += InstanceOnonUploadMultiplayerNewGameResult;
     }
 
     protected override void Disable() {
+        ResourceSingleton<MultiplayerManager>.Instance.onUploadMultiplayerNewGameResult -= InstanceOnonUploadMultiplayerNewGameResult;
         base.Disable();
     }
 
