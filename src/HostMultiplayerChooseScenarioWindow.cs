@@ -298,9 +298,10 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
   protected override void Enable()
   {
     randomGamePanelUI.onConfirm += RandomGamePanelUI_onConfirm;
-    // Static event: it is unsubscribed in Disable so a closed window does not keep receiving query
-    // results.
+    // Static events: they are unsubscribed in Disable so a closed window does not keep receiving
+    // query and search results.
     WorkshopManager.onQueryItemCompleted += WorkshopManagerOnonQueryItemCompleted;
+    WorkshopManager.onSearchCompleted += WorkshopManagerOnonSearchCompleted;
     base.Enable();
   }
 
@@ -312,8 +313,10 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
       // arrive.
       Steamworks.SteamFriends.RequestUserInformation(new Steamworks.CSteamID(details.m_ulSteamIDOwner), true);
     }
-    // Each completed query lowers the pending count. When it reaches zero the loading panel hides
-    // and the rows are drawn once, with all metadata the manager now holds.
+    // While the Workshop filter awaits queries, each completed query lowers the pending count. When
+    // it reaches zero the loading panel hides and the rows are drawn once, with all metadata the
+    // manager now holds.
+    if (filterType != FilterType.Workshop || workshopRequiredQueryCount <= 0) return;
     workshopRequiredQueryCount--;
     if (workshopRequiredQueryCount == 0)
     {
@@ -333,6 +336,7 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
   {
     randomGamePanelUI.onConfirm -= RandomGamePanelUI_onConfirm;
     WorkshopManager.onQueryItemCompleted -= WorkshopManagerOnonQueryItemCompleted;
+    WorkshopManager.onSearchCompleted -= WorkshopManagerOnonSearchCompleted;
     base.Disable();
   }
 
@@ -353,14 +357,15 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
   }
 
   /// <summary>
-  /// Ignored unless the Workshop filter is showing. The rows are cleared and the scenario list
-  /// rescanned.
+  /// Ignored unless the Workshop filter is showing. The rows are cleared, the scenario list
+  /// rescanned and the rows drawn again.
   /// </summary>
   private void WorkshopManagerOnonSearchCompleted()
   {
     if (filterType != FilterType.Workshop) return;
     ClearScenarioRows();
     ResourceSingleton<ScenarioManager>.Instance.RefreshScenarios(ScenarioGame.Type.Workshop);
+    DrawScenarioRows();
   }
 
   protected override IEnumerator ProcessOpen(WindowParams parameters)
@@ -373,8 +378,6 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
       workshopTgl.gameObject.SetActive(false);
     }
 
-    // Subscribed on each open and never unsubscribed in the code shown.
-    WorkshopManager.onSearchCompleted += WorkshopManagerOnonSearchCompleted;
     // The Random toggle is hidden, but the Random filter can still be entered when the settings
     // already carry generation settings.
     randomTgl.gameObject.SetActive(false);
