@@ -268,6 +268,8 @@ public class HostMultiplayerMenuWindow : ProjectRomeWindow
         // that has finished querying.
         if(ResourceSingleton<WorkshopManager>.Instance.TryGetDetails(obj, out var details))
             SteamFriends.RequestUserInformation(new CSteamID(details.m_ulSteamIDOwner), true);
+        if (filterType != FilterType.Workshop || workshopRequiredQueryCount <= 0)
+            return;
         workshopRequiredQueryCount--;
         if (workshopRequiredQueryCount==0)
         {
