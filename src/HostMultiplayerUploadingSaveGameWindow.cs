@@ -101,10 +101,17 @@ public class HostMultiplayerUploadingSaveGameWindow : ProjectRomeWindow
     private void InstanceOnonUploadMultiplayerNewGameResult(MultiplayerManager.MultiplayerResult obj)
     {
         Debug.LogFormat("Upload MultiplayerResult - obj: {0}", obj.wasSuccessful);
-        // Live reuploads ignore wasSuccessful: they either finish a resync or reopen the room
-        // window.
+        // Live reuploads that succeed either finish a resync or reopen the room window; a failed
+        // one shows the error group.
         if (param.isLiveGame)
         {
+            if (!obj.wasSuccessful)
+            {
+                errorGrp.SetActive(true);
+                errorLbl.text = obj.error;
+                return;
+            }
+
             if(param.isResync)
             {
                 GameNetworkManager.instance.OnHostResyncUploadComplete();
