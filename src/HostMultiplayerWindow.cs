@@ -319,7 +319,14 @@ public class HostMultiplayerWindow : ProjectRomeWindow
 
     private void RowUIOnonRemove(HostMultiplayerVictoryConditionGroupRowUI obj)
     {
-        multiplayerGameSettings.victoryConditionGroups.Remove(obj.victoryConditionGroup);
+        if (multiplayerGameSettings.timeLimitInMonths > 0)
+        {
+            multiplayerGameSettings.timeLimitVictoryConditionGroups.Remove(obj.victoryConditionGroup);
+        }
+        else
+        {
+            multiplayerGameSettings.victoryConditionGroups.Remove(obj.victoryConditionGroup);
+        }
         DrawVictoryConditions();
     }
 
@@ -400,6 +407,10 @@ public class HostMultiplayerWindow : ProjectRomeWindow
         isSettingToggles = true;
         privatePrivateGrp.SetActive(multiplayerGameSettings.isPrivateGame);
         privatePublicGrp.SetActive(!multiplayerGameSettings.isPrivateGame);
+        privateOnTgl.SetIsOnWithoutNotify(multiplayerGameSettings.isPrivateGame);
+        privateOffTgl.SetIsOnWithoutNotify(!multiplayerGameSettings.isPrivateGame);
+        privatePasswordGrp.SetActive(multiplayerGameSettings.isPrivateGame);
+        privatePasswordValueLbl.text = multiplayerGameSettings.privateGamePassword;
         isSettingToggles = false;
     }
 

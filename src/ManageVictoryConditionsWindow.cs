@@ -97,7 +97,14 @@ public class ManageVictoryConditionsWindow : ProjectRomeWindow
     {
         // Removal, saving and redrawing happen in that order, so the redraw reflects the saved
         // list.
-        param.victoryConditionGroups.Remove(obj.victoryConditionGroup);
+        if (param.timeLimitInMonths > 0)
+        {
+            param.timeLimitVictoryConditionGroups.Remove(obj.victoryConditionGroup);
+        }
+        else
+        {
+            param.victoryConditionGroups.Remove(obj.victoryConditionGroup);
+        }
         ProjectRomeUser.me.Save();
         DrawVictoryConditions();
     }

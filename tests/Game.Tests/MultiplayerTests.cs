@@ -149,4 +149,25 @@ public class MultiplayerTests
 		Assert.All(players, p => Assert.NotNull(p.headquarters));
 		Harness.ToMainMenu();
 	}
+
+	/// <summary>With a time limit the victory conditions window shows the time-limit groups; removing one removes it from them.</summary>
+	[Fact]
+	public void ATimeLimitVictoryGroupIsRemovedFromTheTimeLimitGroups()
+	{
+		Harness.ToMainMenu();
+		Environment.SetEnvironmentVariable("PHOTON_LOCAL_PORT", FreePort().ToString());
+		Harness.Click("MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk", "MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPrivateGame",
+			"HostMultiplayerMenuWindow.ClickHostCustomGame", "HostMultiplayerWindow.ClickIncreaseTimeLimit", "HostMultiplayerWindow.ClickChangeVictoryConditions");
+		MultiplayerGameSettings settings = ProjectRomeUser.me.multiplayerGameSettings;
+		int timeLimitGroups = settings.timeLimitVictoryConditionGroups.Count, groups = settings.victoryConditionGroups.Count;
+		Assert.True(timeLimitGroups > 0);
+		UnityEngine.Object.FindObjectsOfType<HostMultiplayerVictoryConditionGroupRowUI>().First(r => r.removeBtn.gameObject.activeSelf).ClickRemove();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.Equal(timeLimitGroups - 1, settings.timeLimitVictoryConditionGroups.Count);
+		Assert.Equal(groups, settings.victoryConditionGroups.Count);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		settings.timeLimitInMonths--;
+		ProjectRomeUser.me.Save();
+		Harness.ToMainMenu();
+	}
 }
