@@ -341,11 +341,11 @@ public static class HotKeys
             return false;
         }
 
-        // Searches every binding, map editor ones included, so a key shared with a map editor ID
-        // is refused.
+        // Searches every binding except map editor ones, whose defaults already share keys with
+        // other IDs.
         foreach (var kvp in hotkeyDict)
         {
-            if (kvp.Value == keyCode && kvp.Key != hotKeyId)
+            if (kvp.Value == keyCode && kvp.Key != hotKeyId && !IsMapEditorHotKey(kvp.Key))
             {
                 existingHotKeyId = kvp.Key;
                 return false;
@@ -363,5 +363,10 @@ public static class HotKeys
         existingHotKeyId = HotKeyID._NONE;
 
         return true;
+    }
+
+    private static bool IsMapEditorHotKey (HotKeyID hotKeyId)
+    {
+        return hotKeyId.ToString().StartsWith("MapEditor", System.StringComparison.Ordinal);
     }
 }
