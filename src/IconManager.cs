@@ -458,12 +458,15 @@ public class IconManager : BaseMonoBehaviour
     }
 
     /// <summary>
-    /// Clears the static reference so callers do not keep using a destroyed registry. This runs
-    /// even when a different instance is the one stored.
+    /// Clears the static reference so callers do not keep using a destroyed registry. It is
+    /// cleared only when this instance is the one stored.
     /// </summary>
     private void OnDestroy()
     {
-        instance = null;
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
 
     /// <summary>
