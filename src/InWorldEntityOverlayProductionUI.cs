@@ -53,15 +53,16 @@ public class InWorldEntityOverlayProductionUI : InWorldEntityOverlayBaseUI {
 			return;
 		}
 
-		// Unlike Refresh, this indexer has no TryGetValue guard and throws KeyNotFoundException if
-		// the item has no rate entry.
+		// As in Refresh, a missing rate entry for the item is shown as "?".
 		float multiplier = 1f;
+		float rate;
+		string rateText = building.productionData.optimalItemProductionRates.TryGetValue(itemTypeId, out rate) ? (rate * multiplier).ToString("0.0") : "?";
 		GameUI.instance.uiTooltip2UI.Activate(
 			this,
 			"OverlayProduction".Loc().FormatString(itemTypeId.ToName()),
 			"OverlayProductionDetails".Loc().FormatString(
 				building.GetName().ToBuildingInstance(),
-				(building.productionData.optimalItemProductionRates[itemTypeId] * multiplier).ToString("0.0"),
+				rateText,
 				itemTypeId.ToName().ToItemName()
 			)
 		);
