@@ -161,9 +161,9 @@ public class InWorldFlagOverlayHolderUI : InWorldOverlayUI, IPointerDownHandler
 
     public void Expand()
     {
-        // A marker with rule icons is already visible. Only an empty marker needs showing here,
-        // unless a forced expand asks for it.
-        if (icons.Count == 0 || isForceExpand)
+        // A marker with rule icons is usually already visible. Only an empty or hidden marker needs
+        // showing here, unless a forced expand asks for it.
+        if (icons.Count == 0 || isForceExpand || gameObject.activeSelf == false)
         {
             Show();
         }
