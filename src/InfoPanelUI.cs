@@ -241,7 +241,7 @@ public class InfoPanelUI : CorePanelUI
                 randomSizeLbl.text = ReusableData.FormatString(
                     LocalizationManager.GetTranslation(ReusableData.FormatString("RandomMap_Size{0}", (int)Game.instance.mapGenerationSettings.sizeType)),
                     Game.instance.mapGenerationSettings.GetSize().ToString());
-                randomBiomeLbl.text = LocalizationManager.GetTranslation(ReusableData.FormatString("Biome{0}", (int)Game.instance.mapGenerationSettings.biomeType));
+                randomBiomeLbl.text = LocalizationManager.GetTranslation(ReusableData.FormatString("Biome_{0}", (int)Game.instance.mapGenerationSettings.biomeType));
                 randomWaterLbl.text = LocalizationManager.GetTranslation(ReusableData.FormatString("RandomMap_Water{0}", (int)Game.instance.mapGenerationSettings.waterAmountType));
                 randomTreesLbl.text = LocalizationManager.GetTranslation(ReusableData.FormatString("RandomMap_Trees{0}", (int)Game.instance.mapGenerationSettings.treeAmountType));
                 randomNaturalResourcesLbl.text = LocalizationManager.GetTranslation(ReusableData.FormatString("RandomMap_NaturalResources{0}", (int)Game.instance.mapGenerationSettings.naturalResourceAmountType));
