@@ -128,7 +128,7 @@ public class InputBaseState : Object
         {
             // While locked, the pointer position updates but the layer, hit type and terrain
             // position stay from the last accepted frame.
-            if (isFloorTileLayerChangeLocked) return;
+            if (isFloorTileLayerChangeLocked && Time.time - lastChangeTime < lastChangeTimeMin) return;
 
             if (Time.time - lastChangeTime < lastChangeTimeMin)
             {
