@@ -1157,7 +1157,7 @@ public class InputBuildState : InputBaseState {
         } else if (this.isTutorialLookoutDistanceCheck) {
             if (FloorIntVector2.Distance(Player.me.headquarters.occupierData.mainBaseLayer.coord, useFloorTileLayer.coord) > 9) {
                 if (useFloorTileLayer.coord.x > Player.me.headquarters.occupierData.mainBaseLayer.coord.x + 5) {
-                    isGood = true;
+                    isGood = Game.instance.IsValidBuildingPosition(Player.me, useFloorTileLayer, this.currentBuildingTypeId, this._currentAge, this.tempBuilding.tempOccupierData.rotation, this.tempBuilding.tempOccupierData.isFlipped, this.fixedHeightYChange, this.territoryOwnershipRequirementType, false, ref validityResult, null, null, false, this.matchTrackLayerDirections, this.matchBuilding);
                 } else {
                     GameUI.instance.lastErrorMessage = "";
                 }
@@ -1168,9 +1168,9 @@ public class InputBuildState : InputBaseState {
             if (Game.instance.IsValidBuildingPosition(Player.me, useFloorTileLayer, this.currentBuildingTypeId, this._currentAge, this.tempBuilding.tempOccupierData.rotation, this.tempBuilding.tempOccupierData.isFlipped, this.fixedHeightYChange, this.territoryOwnershipRequirementType, false, ref validityResult, null, null, false, this.matchTrackLayerDirections, this.matchBuilding)) {
                 isGood = true;
             }
-            // For attacking military buildings under a bounds filter, the bounds result replaces
-            // the validity result. A position outside the bounds is always refused, but one inside
-            // is accepted even if IsValidBuildingPosition failed.
+            // For attacking military buildings under a bounds filter, the bounds result is combined
+            // with the validity result. A position outside the bounds is always refused, and one
+            // inside is accepted only if IsValidBuildingPosition passed.
             if (this.isFilteringMinMaxCoord && this.currentBuildingTypeId.IsAttackingMilitaryBuilding()) {
                 var coreCoordOffset = this.currentBuildingInfo.GetAgeCompInfo<BuildingMilitaryDataInfo>(this.currentAge, EntityDataComponent.TypeID.Building_Military).targetLocations[0].coord;
                 var targetCoord = useFloorTileLayer.coord - this.tempBuilding.tempOccupierData.rotation + FloorIntVector2.Rotate(coreCoordOffset, this.tempBuilding.tempOccupierData.rotation);
@@ -1180,7 +1180,7 @@ public class InputBuildState : InputBaseState {
                         isSubGood = false;
                     }
                 }
-                isGood = isSubGood;
+                isGood = isGood && isSubGood;
             }
         }
 
