@@ -46,9 +46,8 @@ public class InputFlagState : InputBaseState
 
     private void TryPlaceFlag()
     {
-        // A tile under the cursor is required, because currentFloorTileLayer is used without a
-        // null check.
-        if (currentFloorTileLayer.IsUnoccupied())
+        // A tile under the cursor is required; without one, nothing is placed.
+        if (currentFloorTileLayer != null && currentFloorTileLayer.IsUnoccupied())
         {
             currentFloorTileLayer.HasAnyLandRoutes();
         }
