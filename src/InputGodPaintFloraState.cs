@@ -422,9 +422,8 @@ public class InputGodPaintFloraState : InputBaseState
     }
 
     /// <summary>
-    /// Cycles by raw enum index over the codex count, wrapping at both ends. Unlike
-    /// ChangeFlora(FloraID), this does not reset colours or scale limits, re-roll, or rebuild the
-    /// preview, so tempFlora keeps the previous type.
+    /// Cycles by raw enum index over the codex count, wrapping at both ends, then applies the new
+    /// type through ChangeFlora(FloraID) so colours, scale limits and the preview follow it.
     /// </summary>
     private void ChangeFlora(int change)
     {
@@ -442,18 +441,7 @@ public class InputGodPaintFloraState : InputBaseState
             newFloraTypeId = 0;
         }
 
-        currentFloraTypeId = (FloraID)newFloraTypeId;
-        currentFloraInfo = currentFloraTypeId.ToInfo();
-
-        // Only this mountain type keeps a height offset, and every other type is reset to ground
-        // level.
-        if (currentFloraInfo.typeId != FloraID.MOUNTAIN_2_2_C_TALL)
-            rndSubPos.z = 0;
-
-        if (onFloraTypeChanged != null)
-        {
-            onFloraTypeChanged(currentFloraTypeId);
-        }
+        ChangeFlora((FloraID)newFloraTypeId);
     }
 
     private void StartMoving()
@@ -613,7 +601,7 @@ public class InputGodPaintFloraState : InputBaseState
                     if (scaleResizeFlora.subRotation > 360)
                         scaleResizeFlora.subRotation = scaleResizeFlora.subRotation - 360;
                     else if (scaleResizeFlora.subRotation < 0)
-                        scaleResizeFlora.subRotation = 360 - scaleResizeFlora.subRotation;
+                        scaleResizeFlora.subRotation = 360 + scaleResizeFlora.subRotation;
                 }
                 else
                 {
