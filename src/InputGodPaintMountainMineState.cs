@@ -274,12 +274,12 @@ public class InputGodPaintMountainMineState : InputBaseState
 
     /// <summary>
     /// Steps the flora type by change and wraps it into 0..floras.Count-1, for example -1 becomes
-    /// Count-1, so it assumes FloraID values run in step with the codex list.
+    /// Count-1, choosing only from availableFlora.
     /// </summary>
     private void ChangeFlora(int change)
     {
-        List<FloraInfo> floras = Game.instance.codex.GetFloras();
-        int floraTypeIdInt = (int)currentMountainNaturalResourceMineTypeId;
+        List<FloraID> floras = availableFlora;
+        int floraTypeIdInt = floras.IndexOf(currentMountainNaturalResourceMineTypeId);
         floraTypeIdInt += change;
         if (floraTypeIdInt < 0)
         {
@@ -289,7 +289,7 @@ public class InputGodPaintMountainMineState : InputBaseState
         {
             floraTypeIdInt = 0;
         }
-        ChangeFlora((FloraID)floraTypeIdInt);
+        ChangeFlora(floras[floraTypeIdInt]);
 
     }
 
