@@ -204,7 +204,7 @@ public class InputGodPaintNaturalResourcesState : InputBaseState
             {
                 // A new deposit is created only on an empty tile and only when adding; shrinking
                 // an empty tile does nothing.
-                if (currentFloorTileLayer.IsUnoccupied() && amountChange > 0)
+                if (currentFloorTileLayer.IsUnoccupied() && amountChange > 0 && IsValidAdd(currentFloorTileLayer))
                 {
                     NaturalResource natRes = Game.instance.CreateNaturalResource(currentNaturalResourceTypeId, currentFloorTileLayer);
                     natRes.CreateRender();
