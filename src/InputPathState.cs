@@ -448,6 +448,7 @@ public class InputPathState : InputBaseState
                 // letting routes be chained.
                 if (IsControlPressed() || IsAltPressed())
                 {
+                    isDrawing = false;
                     StartPathDraw();
                 }
                 else
