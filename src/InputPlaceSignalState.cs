@@ -98,6 +98,7 @@ public class InputPlaceSignalState : InputBaseState
             prevHoverTrack.isHoverOneWayDirection = false;
             prevHoverTrack.isSettingOneWayDirection = false;
             prevHoverTrack.AddEvent(EntityEvent.Type.TrackOneWaySignalChanged);
+            prevHoverTrack.AddEvent(EntityEvent.Type.DestroyOneWaySignalHover, 0);
         }
         prevHoverTrack = null;
 
@@ -169,6 +170,8 @@ public class InputPlaceSignalState : InputBaseState
                 if (prevHoverTrack != null)
                 {
                     prevHoverTrack.AddEvent(EntityEvent.Type.DestroyOneWaySignalHover, 0);
+                    prevHoverTrack.isHoverOneWayDirection = false;
+                    prevHoverTrack.AddEvent(EntityEvent.Type.TrackOneWaySignalChanged);
                 }
             }
 
@@ -218,10 +221,7 @@ public class InputPlaceSignalState : InputBaseState
                 if (prevHoverTrack != null)
                 {
                     prevHoverTrack.isHoverOneWayDirection = false;
-                    if (selectedTrack != null)
-                    {
-                        prevHoverTrack.AddEvent(EntityEvent.Type.SelectableHover, 0);
-                    }
+                    prevHoverTrack.AddEvent(EntityEvent.Type.SelectableHover, 0);
 
                     prevHoverTrack.AddEvent(EntityEvent.Type.TrackOneWaySignalChanged);
                     // Also clears any remove hover left over from Shift mode on the previous
