@@ -81,9 +81,9 @@ public class InputRemoveState : InputBaseState
         bool isChange = true;
         if (focusLayer != null && focusLayer == currentFloorTileLayer) isChange = false;
         if (focusEntity != null && focusEntity == currentEntity) isChange = false;
-        // With no entity under the cursor, staying on the same floor layer (including staying off
-        // the map, null to null) counts as no change.
-        if (currentEntity == null && currentFloorTileLayer == previousFloorTileLayer) isChange = false;
+        // With no entity under the cursor and none focused, staying on the same floor layer
+        // (including staying off the map, null to null) counts as no change.
+        if (currentEntity == null && focusEntity == null && currentFloorTileLayer == previousFloorTileLayer) isChange = false;
         // Pressing or releasing Alt always forces a rebuild, since Alt switches a road hover
         // between whole-route and path-segment removal.
         if (prevIsAltDown != IsAltPressed()) isChange = true;
@@ -380,6 +380,24 @@ public class InputRemoveState : InputBaseState
         }
     }
 
+    private static bool HasAdjacentPathOrSameRoad(FloorTileLayer layer)
+    {
+        bool hasAdjPath = false;
+        List<FloorTileLayer> list = ReusableData.GetLayerList();
+        layer.GetPathNeighbours(list);
+        foreach (FloorTileLayer neib in list)
+        {
+            if (neib.landRouteTypeId.IsPath())
+            {
+                hasAdjPath = true;
+                continue;
+            }
+            if (neib.roads.Count > 0 && neib.roads[0].uid == layer.roads[0].uid) hasAdjPath = true;
+        }
+        ReusableData.Release(list);
+        return hasAdjPath;
+    }
+
     private void RemoveLandRoutes(FloorTileLayer layer)
     {
         // Ownership is checked again at click time, because the hovered state may be a frame old.
@@ -483,7 +501,8 @@ public class InputRemoveState : InputBaseState
             case EntityInfo.Type.LAND_ROUTE:
                 // Mirrors the Alt branch in CustomUpdate. It uses the layer under the cursor at
                 // click time, not focusLayer.
-                if (IsAltPressed())
+                if (IsAltPressed() && currentFloorTileLayer != null && currentFloorTileLayer.landRouteTypeId.IsRoad()
+                    && HasAdjacentPathOrSameRoad(currentFloorTileLayer))
                 {
                     RemoveLandRoutes(currentFloorTileLayer);
                     return;
