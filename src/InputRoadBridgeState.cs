@@ -257,6 +257,8 @@ public class InputRoadBridgeState : InputBaseState
       lastValidAutoHeightChange = int.MinValue;
       lastSuccessFixedHeightYChange = int.MinValue;
       fixedFloorTileLayer = null;
+      fixedHeightYChange = 0;
+      lastFixedHeightYChange = 0;
       startLayer = null;
       endLayer = null;
       return true;
@@ -391,7 +393,7 @@ public class InputRoadBridgeState : InputBaseState
       floorTileLayer = fixedFloorTileLayer;
     }
     // If we fix the start position then the passed in tile is just the base of drag direction
-    else if (startLayer != null && !hasFloorTileLayerChanged)
+    else if (startLayer != null)
     {
       var xyDiff = currentFloorTileLayer.coord - startLayer.coord;
       var endCell =
