@@ -253,6 +253,10 @@ public class InputTrackState : InputBaseState {
         Game.instance.RecordUserCommand(command, Player.me);
 
         MasterAudio.PlaySoundAndForget(AudioManager.instance.removeTrackSFX);
+
+        if(tempNeighbours.Count == 0) {
+            CancelTrack();
+        }
     }
 
     private void Cmd_onProcessed1(UserCommand cmd) {
