@@ -26,6 +26,9 @@ public class IronRoadBridgeSegmentSubAssetRender : RoadBridgeSegmentSubAssetRend
         base.SetState(isUnderConstruction);
 
         // Supports are hidden while the segment is under construction.
-        supportHolderGrp.gameObject.SetActive(!isUnderConstruction);
+        if (supportHolderGrp != null)
+        {
+            supportHolderGrp.gameObject.SetActive(!isUnderConstruction);
+        }
     }
 }
