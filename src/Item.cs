@@ -268,7 +268,7 @@ public class Item : Entity
 		{
 			SetOwner(newOwner);
 		}
-		player.OnDestroyItem(this);
+		player?.OnDestroyItem(this);
 		newOwner?.OnAddItem(this);
 	}
 
@@ -985,7 +985,7 @@ public class Item : Entity
 				flag = currentStorageLocation.storageBlock.entityStorage.entity as Flag;
 			}
 		}
-		else if (destinationTransportConnections.Count == 1 && journeySoFarLayerRefs.Count == 0 && destinationBuilding != null)
+		else if (destinationTransportConnections.Count == 1 && journeySoFarLayerRefs.Count == 0 && destinationBuilding != null && sourceBuilding != null)
 		{
 			FloorTileLayerPathfinder.CalculateFloorTileLayerRouteOverLandRoutes(layerList, sourceBuilding.occupierData.mainBaseLayer, destinationBuilding.occupierData.mainBaseLayer);
 		}
