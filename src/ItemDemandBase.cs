@@ -166,6 +166,12 @@ public class ItemDemandBase : IExtSerialisable, ISerialisable
                     return false;
                 break;
             
+            case ItemDemandBase.SourceType.Expedition:
+                if (sourcingBuilding.harbourExpeditionStorageData != null &&
+                    !sourcingBuilding.harbourExpeditionStorageData.HasRoom())
+                    return false;
+                break;
+
             default:
                 if (sourcingBuilding.incomingStorageData != null &&
                     !sourcingBuilding.incomingStorageData.HasRoom())
