@@ -38,6 +38,7 @@ public class ItemInfoConsumptionSourceTypeListUI : AssetPoolItem
 		int prevIndex = -1;
 		
 		List<ItemInfoConsumptionBuildingTypeListUI> buildingTypeGroupedRows = new List<ItemInfoConsumptionBuildingTypeListUI>();
+		List<int> buildingTypeGroupedRowPriorityIndices = new List<int>();
 
 		List<int> orderedItemDemandSourceTypeBuildingTypes = new List<int>();
 		
@@ -118,6 +119,7 @@ public class ItemInfoConsumptionSourceTypeListUI : AssetPoolItem
 				}
 				
 				buildingTypeGroupedRows.Clear();
+				buildingTypeGroupedRowPriorityIndices.Clear();
 		}
 
 		void DrawBuildings()
@@ -142,7 +144,6 @@ public class ItemInfoConsumptionSourceTypeListUI : AssetPoolItem
 				
 				for(int j = 0; j < countB; j++)
 				{
-						ItemInfoConsumptionBuildingTypeListUI itemInfoConsumptionBuildingTypeListUI = AssetPoolManager.Instance.Get<ItemInfoConsumptionBuildingTypeListUI>();
 	
 						if(itemTypeId != ItemID._NONE)
 						{
@@ -152,10 +153,12 @@ public class ItemInfoConsumptionSourceTypeListUI : AssetPoolItem
 
 										if(Player.me.itemConsumptionStatsDict[itemTypeId][sourceType].TryGetValue(buildingType, out List<ItemConsumptionStat> itemConsumptionStats))
 										{
+												ItemInfoConsumptionBuildingTypeListUI itemInfoConsumptionBuildingTypeListUI = AssetPoolManager.Instance.Get<ItemInfoConsumptionBuildingTypeListUI>();
 												// Groups can be moved only when there are at least
 												// two types and the source is not Construction.
 												itemInfoConsumptionBuildingTypeListUI.Init(this, j, itemTypeId, itemCategory, sourceType, buildingType, itemConsumptionStats, countB, countB > 1 && sourceType != ItemDemandBase.SourceType.Construction);
 												itemInfoConsumptionBuildingTypeListUI.Activate(rowHolder);
+												buildingTypeGroupedRowPriorityIndices.Add(j);
 												
 												buildingTypeGroupedRows.Add(itemInfoConsumptionBuildingTypeListUI);
 										}
@@ -169,8 +172,10 @@ public class ItemInfoConsumptionSourceTypeListUI : AssetPoolItem
 
 										if(Player.me.itemCategoryConsumptionStatsDict[itemCategory][sourceType].TryGetValue(buildingType, out List<ItemConsumptionStat> itemConsumptionStats))
 										{
+												ItemInfoConsumptionBuildingTypeListUI itemInfoConsumptionBuildingTypeListUI = AssetPoolManager.Instance.Get<ItemInfoConsumptionBuildingTypeListUI>();
 												itemInfoConsumptionBuildingTypeListUI.Init(this, j, itemTypeId, itemCategory, sourceType, buildingType, itemConsumptionStats, countB, countB > 1 && sourceType != ItemDemandBase.SourceType.Construction);
 												itemInfoConsumptionBuildingTypeListUI.Activate(rowHolder);
+												buildingTypeGroupedRowPriorityIndices.Add(j);
 												
 												buildingTypeGroupedRows.Add(itemInfoConsumptionBuildingTypeListUI);
 										}
@@ -202,8 +207,8 @@ public class ItemInfoConsumptionSourceTypeListUI : AssetPoolItem
 						
 						if(lastIndex != -1)
 						{
-								buildingTypeGroupedRows[i].SetNextIndex(lastIndex);
-								buildingTypeGroupedRows[lastIndex].SetPrevIndex(i);
+								buildingTypeGroupedRows[i].SetNextIndex(buildingTypeGroupedRowPriorityIndices[lastIndex]);
+								buildingTypeGroupedRows[lastIndex].SetPrevIndex(buildingTypeGroupedRowPriorityIndices[i]);
 						}
 
 						lastIndex = i;
