@@ -295,10 +295,9 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                     }
                 }
 
-                b.Init(itemTypeId, itemCategory, ba.buildingTypeId, subList);
-                // The sub-list goes back to ReusableData right after Init, while the list UI still
-                // holds its reference, so a later redraw triggered by a building event reads a
-                // list that has been released.
+                b.Init(itemTypeId, itemCategory, ba.buildingTypeId, new List<Building>(subList));
+                // The sub-list goes back to ReusableData right after Init; the list UI keeps its
+                // own copy.
                 ReusableData.Release(subList);
             }
             else if (ba.buildingTypeId == BuildingID.Shaft_Mine)
@@ -338,7 +337,7 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                     }
                 }
 
-                b.Init(itemTypeId, itemCategory, ba.buildingTypeId, subList);
+                b.Init(itemTypeId, itemCategory, ba.buildingTypeId, new List<Building>(subList));
                 ReusableData.Release(subList);
             }
             else
