@@ -43,11 +43,12 @@ public class ItemSpecGroup : ISerialisable
   }
 
   /// <summary>
-  /// Example: item type 3 with category 2 gives 3 * 255 + 2 = 767.
+  /// Groups that are equal may share only the item type or only the category, so every group
+  /// returns the same hash code.
   /// </summary>
   public override int GetHashCode()
   {
-    return (int) this.itemTypeId * 255 + (int) this.itemCategory;
+    return 0;
   }
 
   /// <summary>
