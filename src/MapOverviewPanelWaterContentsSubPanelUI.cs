@@ -93,16 +93,8 @@ public class MapOverviewPanelWaterContentsSubPanelUI : MapOverviewPanelSubPanelU
         }
         wasLastDLCOn = isLastDLCOn;
 
-        // The table is then rebuilt from the allowed set as it stood before this call, so only
-        // ROCK_FISH and _HIDDEN start on; all others start off.
-        indicatorStatusDict.Clear();
-        indicatorStatusDict.Add(WaterContentID._HIDDEN, true);
-        foreach (WaterContentID item in allowedMainWaterContentTypeIdHash)
-        {
-            indicatorStatusDict.Add(item, item == WaterContentID.ROCK_FISH ? true : false);
-        }
-        // The allowed set is replaced only after the status table is built, so a type added here
-        // has no entry until the next Open or a toggle.
+        // The allowed set is replaced, then the status table is topped up from it, so every type
+        // that gets a row has an entry; types without one start on and existing states are kept.
         allowedMainWaterContentTypeIdHash.Clear();
         allowedMainWaterContentTypeIdHash.Add(WaterContentID.ROCK_FISH);
         if (wasLastDLCOn)
@@ -110,6 +102,13 @@ public class MapOverviewPanelWaterContentsSubPanelUI : MapOverviewPanelSubPanelU
             foreach (WaterContentID item in fishingStationMainWaterContentTypeIdHash)
             {
                 allowedMainWaterContentTypeIdHash.Add(item);
+            }
+        }
+        foreach (WaterContentID item in allowedMainWaterContentTypeIdHash)
+        {
+            if (!indicatorStatusDict.ContainsKey(item))
+            {
+                indicatorStatusDict.Add(item, true);
             }
         }
 
