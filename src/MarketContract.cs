@@ -84,6 +84,10 @@ public class MarketContract : ISerialisable
     /// </summary>
     private void CheckComplete(Player player)
     {
+        if (!IsActive())
+        {
+            return;
+        }
         int c = this.runningCosts.Count;
         while (c-- > 0)
         {
