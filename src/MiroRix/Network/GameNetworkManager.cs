@@ -341,7 +341,14 @@ namespace MiroRix.Network
 
             isGameActive = true;
 
-            if (isResyncInProgress)
+            // The resync flags are reset first, so that a resync completed by OnResyncGameLoaded
+            // (the host loading last) stays complete.
+            bool wasResyncInProgress = isResyncInProgress;
+            isResyncInProgress = false;
+            isResyncComplete = false;
+            shouldClientDownloadGame = false;
+
+            if (wasResyncInProgress)
             {
                 OnResyncGameLoaded();
             }
@@ -358,10 +365,6 @@ namespace MiroRix.Network
                     ClientSendGameLoaded();
                 }
             }
-
-            isResyncInProgress = false;
-            isResyncComplete = false;
-            shouldClientDownloadGame = false;
 
             isHostSaveActive = false;
             hasHostSubmittedScore = false;
@@ -424,6 +427,7 @@ namespace MiroRix.Network
             connectionManager.CloseRoom();
 
             playerSetupCompleteDict.Clear();
+            gameLoadedCompleteDict.Clear();
             playerSetupCompleteDict[LocalClientID] = true;
 
             clientLastTickDict.Clear();
@@ -689,7 +693,7 @@ namespace MiroRix.Network
             int targetTick = currentTick + targetTickInterval;
             foreach (KeyValuePair<int, int> pair in clientLastTickDict)
             {
-                if (pair.Value < currentTick)
+                if (pair.Value + targetTickInterval < targetTick)
                 {
                     targetTick = pair.Value + targetTickInterval;
                 }
@@ -1582,6 +1586,11 @@ namespace MiroRix.Network
             if (IsHost())
             {
                 resyncReadyDict[LocalClientID] = true;
+
+                if (!resyncReadyDict.Values.Contains(false))
+                {
+                    OnAllClientsResyncsReady();
+                }
             }
             else
             {
