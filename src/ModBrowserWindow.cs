@@ -556,8 +556,9 @@ public class ModBrowserWindow : ProjectRomeWindow
                     }
                     else
                     {
-                        activeModIds.Add(ModEntry.GetScenarioDataUniqueId(rowUI.modEntry.id,
-                            ModEntry.Type.MapEmbedded));
+                        activeModIds.Add(rowUI.modEntry.type == ModEntry.Type.Workshop
+                            ? rowUI.modEntry.GetUniqueId()
+                            : ModEntry.GetScenarioDataUniqueId(rowUI.modEntry.id, ModEntry.Type.MapEmbedded));
                     }
                 }
                 else
@@ -569,7 +570,15 @@ public class ModBrowserWindow : ProjectRomeWindow
             {
                 if (rowUI.modEntry != null)
                 {
-                    activeModIds.Remove(rowUI.modEntry.GetUniqueId());
+                    if (sourceType == SourceType.MapEditor && rowUI.modEntry.type != ModEntry.Type.Workshop)
+                    {
+                        activeModIds.Remove(ModEntry.GetScenarioDataUniqueId(rowUI.modEntry.id,
+                            rowUI.modEntry.type == ModEntry.Type.Core ? ModEntry.Type.Core : ModEntry.Type.MapEmbedded));
+                    }
+                    else
+                    {
+                        activeModIds.Remove(rowUI.modEntry.GetUniqueId());
+                    }
                 }
                 else
                 {
@@ -597,9 +606,9 @@ public class ModBrowserWindow : ProjectRomeWindow
 
     private void RowOnonSelect(ModBrowserManageRowUI rowUI)
     {
-        // rowUI.modEntry is dereferenced unconditionally, so this handler expects a row built from
-        // a mod entry.
-        Debug.LogFormat("RowOnonSelect - rowUI: {0}", rowUI.modEntry.id);
+        // A row built from an id alone has a null entry; it is selected by its id and shows no
+        // detail panel.
+        Debug.LogFormat("RowOnonSelect - rowUI: {0}", rowUI.modEntry?.id ?? rowUI.modId);
         
         if (selectedManageRowUI != null)
         {
@@ -607,18 +616,18 @@ public class ModBrowserWindow : ProjectRomeWindow
         }
         selectedManageRowUI = rowUI;
         
-        selectedManageId = rowUI.modEntry.GetUniqueId();
+        selectedManageId = rowUI.modEntry?.GetUniqueId() ?? rowUI.modId;
         // Clearing the pending query stops an earlier, slower workshop reply from overwriting the
         // panel for this new selection.
         queryingWorkshopPublishedFileId = 0;
 
-        if (rowUI.modEntry.type == ModEntry.Type.Local)
+        if (rowUI.modEntry?.type == ModEntry.Type.Local)
         {
             modBrowserLocalModPanelUI.gameObject.SetActive(true);
             modBrowserWorkshopModPanelUI.gameObject.SetActive(false);
             modBrowserLocalModPanelUI.Init(rowUI.modEntry, currentTabType);
         }
-        else if (rowUI.modEntry.type == ModEntry.Type.Workshop)
+        else if (rowUI.modEntry?.type == ModEntry.Type.Workshop)
         {
             modBrowserLocalModPanelUI.gameObject.SetActive(false);
             modBrowserWorkshopModPanelUI.gameObject.SetActive(false);
