@@ -36,6 +36,20 @@ public class ModEntry
         Multiplayer = 4
     }
 
+	private class ModTypeBinder : Newtonsoft.Json.Serialization.DefaultSerializationBinder
+	{
+		public override System.Type BindToType(string assemblyName, string typeName)
+		{
+			var boundType = base.BindToType(assemblyName, typeName);
+			if (boundType == null || boundType.Assembly != typeof(ModEntry).Assembly)
+			{
+				throw new JsonSerializationException("Type not allowed in mod data: " + typeName);
+			}
+
+			return boundType;
+		}
+	}
+
 	public Type type;
 
 	public MetaData metaData;
@@ -307,7 +321,8 @@ public class ModEntry
 					{
 						var customOverrides = JsonConvert.DeserializeObject<MapGenerationSpec>(File.ReadAllText(text), new JsonSerializerSettings
 						{
-							TypeNameHandling = TypeNameHandling.Auto
+							TypeNameHandling = TypeNameHandling.Auto,
+							SerializationBinder = new ModTypeBinder()
 						});
 						CoreManager.instance.activeMapGenerationSpec = customOverrides;
 						Debug.LogFormat("#MOD# .... loaded map generation spec");
@@ -391,7 +406,8 @@ public class ModEntry
 				{
 					var checkInfo = JsonConvert.DeserializeObject<PlayerOverridesInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					game.playerOverridesInfo = checkInfo;
 				}
@@ -448,7 +464,8 @@ public class ModEntry
 				{
 					var checkInfo = JsonConvert.DeserializeObject<AnimalsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.ANIMAL, checkInfo.animals);
 					codex.RemoveEntityRange(EntityInfo.Type.ANIMAL, checkInfo.disabledAnimalIds);
@@ -467,7 +484,8 @@ public class ModEntry
 				{
 					var customOverrides = JsonConvert.DeserializeObject<BoatsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.BOAT, customOverrides.boats);
 					codex.RemoveEntityRange(EntityInfo.Type.BOAT, customOverrides.disabledBoatIds);
@@ -486,7 +504,8 @@ public class ModEntry
 				{
 					var customOverrides2 = JsonConvert.DeserializeObject<TrainsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.TRAIN, customOverrides2.trains);
 					codex.RemoveEntityRange(EntityInfo.Type.TRAIN, customOverrides2.disabledTrainIds);
@@ -506,7 +525,8 @@ public class ModEntry
 
 					var customOverrides3 = JsonConvert.DeserializeObject<ResourcesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.RESOURCE, customOverrides3.resources);
 					codex.RemoveEntityRange(EntityInfo.Type.RESOURCE, customOverrides3.disabledResourceIds);
@@ -525,7 +545,8 @@ public class ModEntry
 				{
 					var checkInfo2 = JsonConvert.DeserializeObject<UnitsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.UNIT, checkInfo2.units);
 					codex.RemoveEntityRange(EntityInfo.Type.UNIT, checkInfo2.disabledUnitIds);
@@ -562,7 +583,8 @@ public class ModEntry
 				{
 					var techsOverrideInfo = JsonConvert.DeserializeObject<TechsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddTechRange(techsOverrideInfo.techs);
 					codex.AddPreresearchedTechIds(techsOverrideInfo.preresearchedTechIds);
@@ -583,7 +605,8 @@ public class ModEntry
 				{
 					var checkInfo3 = JsonConvert.DeserializeObject<BuildingsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.BUILDING, checkInfo3.buildings);
 					codex.RemoveEntityRange(EntityInfo.Type.BUILDING, checkInfo3.disabledBuildingIds);
@@ -609,7 +632,8 @@ public class ModEntry
 				{
 					var structuresOverrideInfo = JsonConvert.DeserializeObject<StructuresOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.STRUCTURE, structuresOverrideInfo.structures);
 					codex.RemoveEntityRange(EntityInfo.Type.STRUCTURE, structuresOverrideInfo.disabledStructureIds);
@@ -628,7 +652,8 @@ public class ModEntry
 				{
 					var floraOverrideInfo = JsonConvert.DeserializeObject<FloraOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.FLORA, floraOverrideInfo.flora);
 					codex.RemoveEntityRange(EntityInfo.Type.FLORA, floraOverrideInfo.disabledFloraIds);
@@ -647,7 +672,8 @@ public class ModEntry
 				{
 					var projectilesOverrideInfo = JsonConvert.DeserializeObject<ProjectilesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.PROJECTILE, projectilesOverrideInfo.projectiles);
 					codex.RemoveEntityRange(EntityInfo.Type.PROJECTILE, projectilesOverrideInfo.disabledProjectileIds);
@@ -666,7 +692,8 @@ public class ModEntry
 				{
 					var landRoutesOverrideInfo = JsonConvert.DeserializeObject<LandRoutesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.LAND_ROUTE, landRoutesOverrideInfo.landRoutes);
 				}
@@ -684,7 +711,8 @@ public class ModEntry
 				{
 					var bridgesOverrideInfo = JsonConvert.DeserializeObject<BridgesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.BRIDGE, bridgesOverrideInfo.bridges);
 				}
@@ -702,7 +730,8 @@ public class ModEntry
 				{
 					var roadBridgesOverrideInfo = JsonConvert.DeserializeObject<RoadBridgesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.ROAD_BRIDGE, roadBridgesOverrideInfo.roadBridges);
 				}
@@ -795,7 +824,8 @@ public class ModEntry
 				{
 					var customOverrides5 = JsonConvert.DeserializeObject<MapGenerationSpec>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					CoreManager.instance.activeMapGenerationSpec = customOverrides5;
 					Debug.LogFormat("#MOD# .... loaded map generation spec");
@@ -814,7 +844,8 @@ public class ModEntry
 				{
 					var customOverrides6 = JsonConvert.DeserializeObject<UIOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					var constructionGridBuildingIds = customOverrides6.constructionGridBuildingIds;
 					if (constructionGridBuildingIds != null)
@@ -862,7 +893,8 @@ public class ModEntry
 				{
 					var customOverrides7 = JsonConvert.DeserializeObject<RenderOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
 					{
-						TypeNameHandling = TypeNameHandling.Auto
+						TypeNameHandling = TypeNameHandling.Auto,
+						SerializationBinder = new ModTypeBinder()
 					});
 					var structureDynamicFloorSpecs = customOverrides7.structureDynamicFloorSpecs;
 					if (structureDynamicFloorSpecs != null)
@@ -997,7 +1029,8 @@ public class ModEntry
 							{
 								var info = JsonConvert.DeserializeObject<AnimalInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.ANIMAL, info);
 							}
@@ -1011,7 +1044,8 @@ public class ModEntry
 							{
 								var info12 = JsonConvert.DeserializeObject<BoatInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.BOAT, info12);
 							}
@@ -1025,7 +1059,8 @@ public class ModEntry
 							{
 								var info13 = JsonConvert.DeserializeObject<BridgeInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.BRIDGE, info13);
 							}
@@ -1039,7 +1074,8 @@ public class ModEntry
 							{
 								var info11 = JsonConvert.DeserializeObject<BuildingInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.BUILDING, info11);
 							}
@@ -1053,7 +1089,8 @@ public class ModEntry
 							{
 								var info14 = JsonConvert.DeserializeObject<FloraInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.FLORA, info14);
 							}
@@ -1067,7 +1104,8 @@ public class ModEntry
 							{
 								var info6 = JsonConvert.DeserializeObject<LandRouteInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.LAND_ROUTE, info6);
 							}
@@ -1081,7 +1119,8 @@ public class ModEntry
 							{
 								var info9 = JsonConvert.DeserializeObject<NaturalResourceInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.NATURAL_RESOURCE, info9);
 							}
@@ -1095,7 +1134,8 @@ public class ModEntry
 							{
 								var info8 = JsonConvert.DeserializeObject<ProjectileInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.PROJECTILE, info8);
 							}
@@ -1109,7 +1149,8 @@ public class ModEntry
 							{
 								var info5 = JsonConvert.DeserializeObject<ResourceInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.RESOURCE, info5);
 							}
@@ -1123,7 +1164,8 @@ public class ModEntry
 							{
 								var info7 = JsonConvert.DeserializeObject<RoadBridgeInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.ROAD_BRIDGE, info7);
 							}
@@ -1137,7 +1179,8 @@ public class ModEntry
 							{
 								var info3 = JsonConvert.DeserializeObject<StructureInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.STRUCTURE, info3);
 							}
@@ -1151,7 +1194,8 @@ public class ModEntry
 							{
 								var info4 = JsonConvert.DeserializeObject<TechInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddTech(info4);
 							}
@@ -1165,7 +1209,8 @@ public class ModEntry
 							{
 								var info2 = JsonConvert.DeserializeObject<TrainInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.TRAIN, info2);
 							}
@@ -1179,7 +1224,8 @@ public class ModEntry
 							{
 								var info10 = JsonConvert.DeserializeObject<UnitInfo>(File.ReadAllText(text), new JsonSerializerSettings
 								{
-									TypeNameHandling = TypeNameHandling.Auto
+									TypeNameHandling = TypeNameHandling.Auto,
+									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.UNIT, info10);
 							}
@@ -1339,7 +1385,7 @@ public class ModEntry
 								if (int.TryParse(array2[1], out var result9))
 								{
 									Age age = Age.LEVEL_1;
-									switch (array2[2])
+									switch (array2.Length > 2 ? array2[2] : "")
 									{
 										case "L1":
 											age = Age.LEVEL_1;
@@ -1440,7 +1486,7 @@ public class ModEntry
 								if (int.TryParse(array2[1], out var result14))
 								{
 									Age age2 = Age.LEVEL_1;
-									switch (array2[2])
+									switch (array2.Length > 2 ? array2[2] : "")
 									{
 										case "L1":
 											age2 = Age.LEVEL_1;
