@@ -249,7 +249,7 @@ public class MultiplayerManager : ResourceSingleton<MultiplayerManager>
             return;
         }
 
-        // A status other than 200 raises no event, so listeners get no result in that case.
+        // A status other than 200 is reported to listeners as a failure.
         if (retResponse.StatusCode == 200)
         {
             Debug.Log("OnReturnSubmitRequest - retResponse.DataAsText:" + retResponse.DataAsText);
@@ -263,6 +263,14 @@ public class MultiplayerManager : ResourceSingleton<MultiplayerManager>
             {
                 onUploadMultiplayerNewGameResult?.Invoke(new MultiplayerResult() { wasSuccessful = false, error = ReusableData.FormatString("[0] Couldn't create multiplayer room: {0}", retResponse.DataAsText) });
             }
+        }
+        else
+        {
+            if (responseFunc != null)
+            {
+                responseFunc(new ServerResponse() { isSuccess = false, message = "HTTP error " + retResponse.StatusCode + ",msg:" + retResponse.Message });
+            }
+            onUploadMultiplayerNewGameResult?.Invoke(new MultiplayerResult() { wasSuccessful = false, error = ReusableData.FormatString("[0] Couldn't create multiplayer room - HTTP error {0}", retResponse.StatusCode) });
         }
     }
 
@@ -382,6 +390,11 @@ public class MultiplayerManager : ResourceSingleton<MultiplayerManager>
             catch (Exception e)
             {
                 UnityEngine.Debug.Log("couldn't write settings file - e:" + e);
+                if (responseFunc != null)
+                {
+                    responseFunc(new ServerResponse() { isSuccess = false, message = "Couldn't read multiplayer game" });
+                }
+                return;
             }
             if (responseFunc != null)
             {
