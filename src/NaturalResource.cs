@@ -81,9 +81,10 @@ public class NaturalResource : Entity
 		// The return is the amount actually removed after clamping, e.g. amount 3 and removeAmount
 		// 5 returns 3. The group is still reduced by the full removeAmount.
 		int num = amount;
+		int num3 = groupId;
 		AdjustAmount(-removeAmount);
 		int num2 = amount;
-		if (Game.instance.naturalResourceGroupDict.TryGetValue(groupId, out var value))
+		if (Game.instance.naturalResourceGroupDict.TryGetValue(num3, out var value))
 		{
 			value.AdjustAmount(-removeAmount);
 		}
