@@ -59,6 +59,7 @@ public class Notification : ISerialisable
         this.entity = entity;
         this.focusLayer = focusLayer;
         this.focusPlayer = focusPlayer;
+        this.techTypeId = techTypeId;
         this.creationTime = creationTime;
         this.expiryTime = expiryTime;
     }
