@@ -198,7 +198,7 @@ public class PlantableFieldRender : StructureRender
 						{
 							gameObject.SetActive(value: false);
 						}
-						if (field.plantTypeIndex < subAssetItem.subGrps.Length)
+						if (num2 < subAssetItem.subGrps.Length)
 						{
 							subAssetItem.subGrps[num2].SetActive(value: true);
 						}
