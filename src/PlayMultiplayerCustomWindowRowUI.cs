@@ -291,6 +291,8 @@ public class PlayMultiplayerCustomWindowRowUI : AssetPoolItem
         scenarioGame = null;
         publisherFileId = 0;
         scenarioId = ScenarioID._NO_SCENARIO;
+        thumbnailImg.gameObject.SetActive(true);
+        playerCountLbl.text = "";
 
         base.Deactivate();
     }
