@@ -161,9 +161,21 @@ public class PlayMultiplayerWindow : ProjectRomeWindow
          int.TryParse(GameNetworkManager.instance.GetPublicRoomProperty(gameId, "ActivePlayerCount"), out var activePlayerCount);
 
          MultiplayerGameSettings decompressedSettings = new MultiplayerGameSettings();
-         // The "Settings" property is expected to hold Base64; a missing or malformed value makes
-         // FromBase64String throw and ends the rebuild partway through.
-         byte[] settingsBytes = System.Convert.FromBase64String(settings);
+         // The "Settings" property is expected to hold Base64; a room with a missing or malformed
+         // value gets no row.
+         byte[] settingsBytes;
+         try
+         {
+            settingsBytes = System.Convert.FromBase64String(settings);
+         }
+         catch (System.FormatException)
+         {
+            continue;
+         }
+         catch (System.ArgumentNullException)
+         {
+            continue;
+         }
          decompressedSettings.Deserialise(settingsBytes, 0);
 
          PlayMultiplayerPublicGameRowUI playMultiplayerPublicGameRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<PlayMultiplayerPublicGameRowUI>();
