@@ -271,6 +271,7 @@ public class PlaySandboxChooseScenarioRowUI : AssetPoolItem {
 
             designedForMultiplayerGrp.SetActive(scenarioGameMetadata.isDesignedForMultiplayer);
 
+            ClearVictoryConditions();
             int index = 0;
             List<ScenarioVictoryConditionGroup> victoryConditionGroups = null;
             int timeLimitInMonths = 0;
