@@ -205,8 +205,9 @@ public class PlayScenario2Window : ProjectRomeWindow
 		}
 		else if (scenarioDifficulty == ScenarioDifficulty.HARD)
 		{
-			// HARD shows the info group but leaves the label holding whatever text it had before.
+			// HARD shows the info group with the difficulty's name.
 			difficultyInfoGrp.SetActive(true);
+			difficultyInfoLbl.text = Lexicon.GetName(scenarioDifficulty);
 		}
 		else
 		{
