@@ -195,7 +195,7 @@ public partial class Player : ISerialisable
 		cashMoneyData.OnCreation(this, (playerOverrideInfo != null) ? playerOverrideInfo.startingMoney : 0f);
 		victoryPointData.OnCreation(this);
 		religousPointsData.OnCreation(PlayerPointsData.Type.RELIGION);
-		technologyPointsData.OnCreation(PlayerPointsData.Type.RELIGION);
+		technologyPointsData.OnCreation(PlayerPointsData.Type.TECHNOLOGY);
 		if (ai != null)
 		{
 			ai.OnCreation(this);
