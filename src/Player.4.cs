@@ -376,15 +376,15 @@ public partial class Player : ISerialisable {
     if (building.typeId == BuildingID.Colony_Ship) {
       headquarters = (building as Headquarters);
       // Only on creation do the headquarters' stored items seed the quantity totals, because on
-      // load those totals are already saved. Each category total is overwritten, not summed, so
-      // the last stack in a category sets that category's value.
+      // load those totals are already saved. The starting items reached both totals through
+      // AdjustStoredItem as the storage filled, so each category total already holds the sum of
+      // its stacks and is left as it is.
       if (isOnCreation) {
         List<ItemStack> itemStackList = ReusableData.GetItemStackList();
         headquarters.specialStorageData.GetStoredItemStacks(itemStackList);
         int i = itemStackList.Count;
         while (i-- > 0) {
           itemQuantityDict[itemStackList[i].itemTypeId] = itemStackList[i].quantity;
-          itemCategoryQuantityDict[itemStackList[i].itemTypeId.ToInfo().category] = itemStackList[i].quantity;
         }
         ReusableData.Release(itemStackList);
 
