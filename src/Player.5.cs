@@ -13,9 +13,9 @@ public partial class Player : ISerialisable {
 		// reached its new age.
 		this.buildingsUpgradeDict[building.typeId].Remove(building);
 
-		// The building is counted under both its new age and the age it came from; the lists below
+		// The building's count moves from the age it came from to its new age; the lists below
 		// move it from the old age to the new one.
-		this.ageBuildingCountDict[building.age.ToPreviousAge()][building.typeId]++;
+		this.ageBuildingCountDict[building.age.ToPreviousAge()][building.typeId]--;
 		this.ageBuildingCountDict[building.age][building.typeId]++;
 
 		this.ageBuildingsDict[building.age.ToPreviousAge()][building.typeId].Remove(building);
@@ -115,9 +115,12 @@ public partial class Player : ISerialisable {
 	}
 
 	public void CheckAdviceAndAlerts (Building building) {
-		// Advice and alerts are only for the local player. The AI notification at the end is
-		// skipped as well for other players.
+		// Advice and alerts are only for the local player. Other players only pass on the AI
+		// notification.
 		if (!this.IsMe()) {
+			if (this.ai2 != null) {
+				this.ai2.OnBuildingConstructionComplete(building);
+			}
 			return;
 		}
 
@@ -474,7 +477,7 @@ public partial class Player : ISerialisable {
 					ProjectRomeUser.me.RegisterAchievement(AchievementID.FIRST_ENERGY_L3);
 				}
 			}
-		} else if (itemTypeId == ItemID.ENERGY_L1 && this.hasProducedEnergyL1AtHouseYet == false && building != null && building.typeId == BuildingID.Residence) {
+		} else if (this.IsMe() && itemTypeId == ItemID.ENERGY_L1 && this.hasProducedEnergyL1AtHouseYet == false && building != null && building.typeId == BuildingID.Residence) {
 			// Achievement
 			ProjectRomeUser.me.RegisterAchievement(AchievementID.FIRST_ENERGY_L1);
 			this.hasProducedEnergyL1AtHouseYet = true;
@@ -611,10 +614,9 @@ public partial class Player : ISerialisable {
 	}
 
 	public void ChangeItemConsumptionPriority (Item.Category itemCategory, ItemDemandBase.SourceType sourceType, int newIndex) {
-		// The getter for building types is called here, not the getter for categories, so the
-		// ordered category list may never be built. The lookup below then throws unless that list
-		// already exists.
-		this.GetOrderedItemCategoryConsumptionSourceTypeBuildingTypePrioritiesList(itemCategory, sourceType);
+		// Called for its side effect: the ordered category list is built first if it is missing
+		// or empty.
+		this.GetOrderedItemCategoryConsumptionPrioritiesList(itemCategory);
 
 		int i = 0;
 

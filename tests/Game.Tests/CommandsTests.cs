@@ -406,4 +406,23 @@ public class CommandsTests
 		Assert.True(store.DoesAcceptIncomingItemAtAll(ItemID.LOGS));
 		Assert.True(store.DoesAcceptOutgoingItemAtAll(ItemID.LOGS));
 	}
+
+	/// <summary>A category's consumption priority changed by command before its ordered list was first asked for (as after a
+	/// load, or on the host for another player): the source type moves to the top.</summary>
+	[Fact]
+	public void ACategoryConsumptionPriorityChangesBeforeItsOrderedListWasBuilt()
+	{
+		Game game = Harness.FreeSandbox();
+		Player me = Player.me;
+		// A blast furnace burns fuel, a category, so the colony gets that category's consumption priorities.
+		BuildFree(game, BuildingID.Blast_Furnace);
+		var priorities = me.itemCategoryConsumptionSourceTypePrioritiesDict[Item.Category.FUEL];
+		ItemDemandBase.SourceType last = priorities.OrderBy(kv => kv.Value).Last().Key;
+
+		game.RecordUserCommand(new ChangeItemCategoryDemandSourceTypePriorityUserCommand(Item.Category.FUEL, last, 0), me);
+
+		Assert.Empty(Harness.LogicExceptions);
+		Assert.Equal(0, priorities[last]);
+		Assert.Equal(last, me.GetOrderedItemCategoryConsumptionPrioritiesList(Item.Category.FUEL)[0]);
+	}
 }
