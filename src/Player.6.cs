@@ -575,7 +575,7 @@ public partial class Player : ISerialisable
         itemCategoryDemands.Remove(itemCategoryDemand);
         if (itemCategoryUrgentDemandBuildingUIdHashes[itemCategoryDemand.category].Remove(itemCategoryDemand.sourcingBuilding.uid))
         {
-            itemCategoryUrgentDemandBuildingCounts[itemCategoryDemand.category] = itemCategoryUrgentDemandBuildingUIdHashes[itemCategoryDemand.category].Count;
+            UpdateItemCategoryUrgentBuildingCounts(ItemID._NONE, itemCategoryDemand.category);
         }
 
         itemCategoryDemand.sourcingBuilding.RemoveItemCategoryDemand(itemCategoryDemand);
@@ -883,7 +883,8 @@ public partial class Player : ISerialisable
     {
         var recordsPerDay = Game.instance.codex.playerInfo.playerItemQuantityRecordsPerDay;
         bool processWeek = false;
-        if (countSinceItemQuantityLastWeekRecord == recordsPerDay / 4)
+        // A count past the interval, as older saves can hold, also starts over.
+        if (countSinceItemQuantityLastWeekRecord >= recordsPerDay / 4)
         {
             countSinceItemQuantityLastWeekRecord = 0;
             processWeek = true;
@@ -895,12 +896,7 @@ public partial class Player : ISerialisable
         bool processWeek2 = false;
         if (countSinceItemQuantityLastWeekRecord == recordsPerDay)
         {
-            countSinceItemQuantityLastWeekRecord = 0;
             processWeek2 = true;
-        }
-        else
-        {
-            countSinceItemQuantityLastWeekRecord++;
         }
 
         foreach (var entry in itemQuantityDict)
