@@ -500,12 +500,11 @@ public partial class Player : ISerialisable
             BuildingID buildingTypeId = ((BuildingProductionSpeedTechInfo)techInfo).buildingTypeId;
             buildingProductionSpeedMultiplierDict[buildingTypeId] = ((BuildingProductionSpeedTechInfo)techInfo).processReductionFactor;
 
-            // BuildingID.Any applies the rate refresh to every building. The loop dereferences
-            // productionData without a check, so every building it touches is expected to have
-            // production data.
+            // BuildingID.Any applies the rate refresh to every building. Buildings without
+            // production data are skipped.
             for (buildingCount = buildings.Count; buildingCount-- > 0; )
             {
-                if (buildings[buildingCount].typeId == buildingTypeId || buildingTypeId == BuildingID.Any)
+                if ((buildings[buildingCount].typeId == buildingTypeId || buildingTypeId == BuildingID.Any) && buildings[buildingCount].productionData != null)
                     buildings[buildingCount].productionData.UpdateProductionRates();
             }
         }
