@@ -391,4 +391,38 @@ public class CommandsTests
 		game.RecordUserCommand(new ChangeItemTransportPriorityUserCommand { itemId = ItemID.LOGS, newIndex = 0 }, me);
 		Assert.Contains(game.processedUserCommands, c => c is ChangeItemTransportPriorityUserCommand);
 	}
+
+	[Fact]
+	public void AnAllowAllTransportRuleLetsEveryItemInAndOut()
+	{
+		Game game = Harness.FreeSandbox();
+		Player me = Player.me;
+		Building store = BuildFree(game, BuildingID.Storehouse);
+
+		// The rules panel's "all items" entry on the full allow list, incoming and outgoing.
+		game.RecordUserCommand(new AddBuildingTransportRuleUserCommand(store, ItemID._ALL_ITEMS, TransportRuleType.WHITELIST_FULL, TransportRuleDirection.Incoming), me);
+		game.RecordUserCommand(new AddBuildingTransportRuleUserCommand(store, ItemID._ALL_ITEMS, TransportRuleType.WHITELIST_FULL, TransportRuleDirection.Outgoing), me);
+		Assert.True(store.HasIncomingRuleFor(ItemID.LOGS));
+		Assert.True(store.DoesAcceptIncomingItemAtAll(ItemID.LOGS));
+		Assert.True(store.DoesAcceptOutgoingItemAtAll(ItemID.LOGS));
+	}
+
+	/// <summary>A category's consumption priority changed by command before its ordered list was first asked for (as after a
+	/// load, or on the host for another player): the source type moves to the top.</summary>
+	[Fact]
+	public void ACategoryConsumptionPriorityChangesBeforeItsOrderedListWasBuilt()
+	{
+		Game game = Harness.FreeSandbox();
+		Player me = Player.me;
+		// A blast furnace burns fuel, a category, so the colony gets that category's consumption priorities.
+		BuildFree(game, BuildingID.Blast_Furnace);
+		var priorities = me.itemCategoryConsumptionSourceTypePrioritiesDict[Item.Category.FUEL];
+		ItemDemandBase.SourceType last = priorities.OrderBy(kv => kv.Value).Last().Key;
+
+		game.RecordUserCommand(new ChangeItemCategoryDemandSourceTypePriorityUserCommand(Item.Category.FUEL, last, 0), me);
+
+		Assert.Empty(Harness.LogicExceptions);
+		Assert.Equal(0, priorities[last]);
+		Assert.Equal(last, me.GetOrderedItemCategoryConsumptionPrioritiesList(Item.Category.FUEL)[0]);
+	}
 }

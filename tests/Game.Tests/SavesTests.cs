@@ -249,4 +249,72 @@ public class SavesTests
 		File.Delete(path);
 		ResourceSingleton<SaveGameManager>.Instance.RefreshSaveGames();
 	}
+
+	[Fact]
+	public void AWatchtowerStillFiresOnTheOpponentItWasToldToAfterTheSaveIsLoaded()
+	{
+		// The tower's attack row switched on for an opponent, as its panel records it; the save keeps the setting by game id.
+		AITests.EnsureMapWithAnAIPlayer();
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
+		UnityEngine.Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(AITests.MapName + ".")).Click();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Harness.Click("PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickAINormal(true)",
+			"PlaySandboxWindow.ClickPlay");
+		Game game = Harness.Landed();
+		Building tower = Harness.Build(game, BuildingID.Watchtower, out _);
+		Harness.Frames(3);
+		Player other = game.playerManager.GetOtherPlayers(Player.me)[0];
+		game.RecordUserCommand(new ChangeBuildingMilitaryFireUserCommand(tower, other, true), Player.me);
+		Assert.True(tower.militaryData.IsAttackingPlayer(other));
+		Harness.Click("CoreManager.TogglePauseGame");
+		string path = SaveAs("saves tower fire");
+		QuitToMainMenu();
+
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row<LoadGameWindow>(path).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Building loaded = Game.instance.GetEntityByUId<Building>(tower.uid);
+		Assert.True(loaded.militaryData.IsAttackingPlayer(Game.instance.playerManager.GetPlayerByGameId(other.gameId)));
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Harness.ToMainMenu();
+	}
+
+	[Fact]
+	public void AResourceExchangesLoadedRequestIsFoundByItsItem()
+	{
+		// A resource exchange's request written and read back as a save does: it is found by its item again.
+		Harness.FreeSandbox();
+		var saved = new BuildingResourceExchangeData();
+		var request = new BuildingResourceExchangeRequest();
+		request.OnCreation(BuildingResourceExchangeRequest.Type.ONE_OFF, ItemID.LOGS, 10);
+		saved.requests.Add(request);
+		var buffer = new byte[1024];
+		saved.Serialise(buffer, 0);
+		var loaded = new BuildingResourceExchangeData();
+		loaded.Deserialise(buffer, 0);
+		Assert.True(loaded.HasRequest(ItemID.LOGS));
+		Assert.Equal(10, loaded.requestDict[ItemID.LOGS].currentAmount);
+	}
+
+	[Fact]
+	public void ASemiHardRockIsHeldOnceOnItsMainTileAfterSaveAndLoadAsWhenItWasPlaced()
+	{
+		StartRandomGameAndPause(50);
+		// The semi-hard list of each rock's main tile holds the rock once (the tile is also one of its additional tiles).
+		List<Flora> Rocks() => Game.instance.floras.Where(f => f.occupierData?.occupierType == FloorTileLayer.OccupierType.SEMI_HARD).ToList();
+		int Held() => Rocks().Sum(f => f.occupierData.mainBaseLayer.semiHardOccupiers.Count(o => o == f));
+		Assert.NotEmpty(Rocks());
+		int held = Held();
+		Assert.Equal(Rocks().Count, held);
+		string path = SaveAs("semi hard rocks");
+		QuitToMainMenu();
+
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row<LoadGameWindow>(path).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.Equal(Game.StartMode.LOAD, Game.instance.startMode);
+		Assert.Equal(held, Held());
+		Harness.ToMainMenu();
+	}
 }
