@@ -549,11 +549,11 @@ public class BuildingConstructionData : EntityDataComponent
             }
         }
 
+        // Types left needing nothing are removed before GetTotalAmount caches the total below.
         runningCosts.RemoveAll(rc => rc.amountNeeded <= 0);
 
         {
             var count = runningCosts.Count;
-            // Walks backwards so RemoveAt does not shift entries that have not been visited yet.
             while (count-- > 0)
             {
                 var runningCost = this.runningCosts[count];
@@ -561,17 +561,14 @@ public class BuildingConstructionData : EntityDataComponent
                 var itemTypeId = runningCost.cost.itemTypeId;
                 var amountNeeded = runningCost.amountNeeded;
 
-                if (amountNeeded <= 0)
-                    runningCosts.RemoveAt(count);
-                else
-                    building.OnAddConsumptionStat(new ItemConsumptionStat
-                    {
-                        sourceType = ItemDemandBase.SourceType.Upgrade,
-                        itemTypeId = itemTypeId,
-                        building = building,
-                        consumptionRate = ((GetUpgradeInfo().time / GetTotalAmount() / (float)(runningCost.amountNeeded / (float)GetTotalAmount())).ToGameDayRateFromSeconds()),
-                        amountRequired = amountNeeded
-                    });
+                building.OnAddConsumptionStat(new ItemConsumptionStat
+                {
+                    sourceType = ItemDemandBase.SourceType.Upgrade,
+                    itemTypeId = itemTypeId,
+                    building = building,
+                    consumptionRate = ((GetUpgradeInfo().time / GetTotalAmount() / (float)(runningCost.amountNeeded / (float)GetTotalAmount())).ToGameDayRateFromSeconds()),
+                    amountRequired = amountNeeded
+                });
             }
         }
 
