@@ -44,7 +44,7 @@ public class EntityBuildingResourceExchangeOutgoingUI:EntitySubInfoUI
     
     private Building resourceExchangeYard;
 
-    private System.Action unsubscribeMatch;
+    private Building subscribedMatch;
 
     /// <summary>
     /// Lists the requests held by the matched yard, meaning goods leaving this yard.
@@ -69,23 +69,23 @@ public class EntityBuildingResourceExchangeOutgoingUI:EntitySubInfoUI
         resourceExchangeYard.resourceExchangeData.onRequestsChanged += OnonRequestsChanged;
 
         // The match may be missing, so it is checked before subscribing.
-        var match = resourceExchangeYard.resourceExchangeData.matchBuilding;
-        if (match != null) {
-            match.resourceExchangeData.onRequestsChanged += OnonRequestsChanged;
-            unsubscribeMatch = () => match.resourceExchangeData.onRequestsChanged -= OnonRequestsChanged;
+        subscribedMatch = resourceExchangeYard.resourceExchangeData.matchBuilding;
+        if (subscribedMatch != null) {
+            subscribedMatch.resourceExchangeData.onRequestsChanged += OnonRequestsChanged;
         }
     }
 
     protected override void RemoveListeners()
     {
-        // Unsubscribing uses the match that was subscribed, even if the pairing changed while the panel was open.
+        // Unsubscribing uses the match that was subscribed, even if the pairing changed while the
+        // panel was open.
         if (resourceExchangeYard != null) {
             resourceExchangeYard.resourceExchangeData.onRequestsChanged -= OnonRequestsChanged;
         }
 
-        if (unsubscribeMatch != null) {
-            unsubscribeMatch();
-            unsubscribeMatch = null;
+        if (subscribedMatch != null) {
+            subscribedMatch.resourceExchangeData.onRequestsChanged -= OnonRequestsChanged;
+            subscribedMatch = null;
         }
     }
 
