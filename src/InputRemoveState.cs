@@ -121,24 +121,7 @@ public class InputRemoveState : InputBaseState
                         // under the cursor is targeted instead of the whole road entity.
                         if (currentFloorTileLayer != null && currentFloorTileLayer.landRouteTypeId.IsRoad())
                         {
-                            bool hasAdjPath = false;
-                            // Pooled list; it must be released below on every path through this
-                            // block.
-                            List<FloorTileLayer> list = ReusableData.GetLayerList();
-                            currentFloorTileLayer.GetPathNeighbours(list);
-                            foreach (FloorTileLayer neib in list)
-                            {
-                                if (neib.landRouteTypeId.IsPath())
-                                {
-                                    hasAdjPath = true;
-                                    continue;
-                                }
-                                // A neighbour carrying the same road (matched by uid) also counts,
-                                // so Alt works anywhere along a road that continues past this
-                                // tile.
-                                if (neib.roads.Count > 0 && neib.roads[0].uid == currentFloorTileLayer.roads[0].uid) hasAdjPath = true;
-                            }
-                            ReusableData.Release(list);
+                            bool hasAdjPath = HasAdjacentPathOrSameRoad(currentFloorTileLayer);
 
                             // Alt without an adjacent path or same-road neighbour falls through to
                             // whole-road removal.
@@ -383,6 +366,7 @@ public class InputRemoveState : InputBaseState
     private static bool HasAdjacentPathOrSameRoad(FloorTileLayer layer)
     {
         bool hasAdjPath = false;
+        // Pooled list; it must be released below on every path through this block.
         List<FloorTileLayer> list = ReusableData.GetLayerList();
         layer.GetPathNeighbours(list);
         foreach (FloorTileLayer neib in list)
@@ -392,6 +376,8 @@ public class InputRemoveState : InputBaseState
                 hasAdjPath = true;
                 continue;
             }
+            // A neighbour carrying the same road (matched by uid) also counts, so Alt works
+            // anywhere along a road that continues past this tile.
             if (neib.roads.Count > 0 && neib.roads[0].uid == layer.roads[0].uid) hasAdjPath = true;
         }
         ReusableData.Release(list);
