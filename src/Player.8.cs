@@ -149,9 +149,8 @@ public partial class Player : ISerialisable
 
 	public void CreateBuldingUpgradeCompleteNotification(Building building)
 	{
-		// Upgrade completion reuses the construction-complete type id, so the factory decides the
-		// class from that id.
-		Notification2BuildingUpgradeComplete notification = CreateNotification<Notification2BuildingUpgradeComplete>(Notification2.Type.BUILDING_CONSTRUCTION_COMPLETE, building);
+		// Upgrade completion has its own type id, so the factory decides the class from that id.
+		Notification2BuildingUpgradeComplete notification = CreateNotification<Notification2BuildingUpgradeComplete>(Notification2.Type.BUILDING_UPGRADE_COMPLETE, building);
 		notification.age = building.age;
 		AddNotification(notification);
 	}
