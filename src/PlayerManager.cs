@@ -242,7 +242,7 @@ public class PlayerManager : ISerialisable
                         scenarioData.teams[t].players[p].networkPlayerID = playerSpec.actorNumber;
                         scenarioData.teams[t].players[p].aiConfig = playerSpec.isAI ? new ScenarioPlayerAIConfig() : null;
                         scenarioData.teams[t].players[p].teamId = t;
-                        playerSpec.lastPlayerName = scenarioData.teams[t].players[p].name = playerSpec.isAI ? "AI" : roomPlayer.name;
+                        playerSpec.lastPlayerName = scenarioData.teams[t].players[p].name = playerSpec.isAI ? "AI" : (roomPlayer != null ? roomPlayer.name : ReusableData.FormatString("[{0}]", LocalizationManager.GetTranslation("MPPlayerEmpty")));
                         useScenarioPlayers.Add(scenarioData.teams[t].players[p]);
                     }
                 }
@@ -262,7 +262,7 @@ public class PlayerManager : ISerialisable
 
                     scenarioData.players[i].networkPlayerID = playerSpec.actorNumber;
                     scenarioData.players[i].aiConfig = playerSpec.isAI ? new ScenarioPlayerAIConfig() : null;
-                    playerSpec.lastPlayerName = scenarioData.players[i].name = playerSpec.isAI ? "AI" : roomPlayer.name;
+                    playerSpec.lastPlayerName = scenarioData.players[i].name = playerSpec.isAI ? "AI" : (roomPlayer != null ? roomPlayer.name : ReusableData.FormatString("[{0}]", LocalizationManager.GetTranslation("MPPlayerEmpty")));
                     useScenarioPlayers.Add(scenarioData.players[i]);
                 }
             }
