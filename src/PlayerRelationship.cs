@@ -80,8 +80,6 @@ public class PlayerRelationship : ISerialisable {
             hasWar = true;
         }
 
-        hasWar = true;
-
         ChangeStatus(hasWar ? Status.WAR : Status.PEACE);
         return true;
     }
