@@ -66,10 +66,10 @@ public class PlayersPanelRowUI : AssetPoolItem {
             // round.
             PlayerRelationship.Status currentRelStatus = Player.me.GetRelationship(player).status;
             diplomacyLbl.text = currentRelStatus.ToString();
-            makePeaceBtn.gameObject.SetActive(false);
-            declareWarBtn.gameObject.SetActive(false);
-            peaceBackgroundImg.gameObject.SetActive(false);
-            warBackgroundImg.gameObject.SetActive(true);
+            makePeaceBtn.gameObject.SetActive(currentRelStatus == PlayerRelationship.Status.WAR);
+            declareWarBtn.gameObject.SetActive(currentRelStatus != PlayerRelationship.Status.WAR);
+            peaceBackgroundImg.gameObject.SetActive(currentRelStatus != PlayerRelationship.Status.WAR);
+            warBackgroundImg.gameObject.SetActive(currentRelStatus == PlayerRelationship.Status.WAR);
         }
         // Switching to the player already active is pointless, so the button only shows for other
         // players.
