@@ -137,9 +137,10 @@ public class PostcardModePanelUI : BaseMonoBehaviour
 		this.capturedPanelUI.gameObject.SetActive(true);
 		float animDuration = 1f;
 
-        // Stops a running fade so quick repeated captures restart from the current alpha rather
-        // than stacking tweens.
+        // Stops a running fade and shows the confirmation fully, so quick repeated captures
+        // restart the fade rather than stacking tweens.
         iTween.Stop(this.gameObject);
+        this.capturalPanelCanvas.alpha = 1f;
         // After 2 seconds, fades the confirmation's alpha to 0 over 1 second; iTween calls
         // OnAnimUpdate by name each step.
         iTween.ValueTo(this.gameObject, iTween.Hash(new object[]
