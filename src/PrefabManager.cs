@@ -284,6 +284,16 @@ public class PrefabManager : BaseMonoBehaviour
             tunnelsDict.Add(tunnels[i].id, tunnels[i].prefab);
         }
 
+        i = roadBridges.Count;
+        while (i-- > 0) {
+            roadBridgesDict.Add(roadBridges[i].id, roadBridges[i].prefab);
+        }
+
+        i = roadBridgeSegments.Count;
+        while (i-- > 0) {
+            roadBridgeSegmentsDict.Add(roadBridgeSegments[i].id, roadBridgeSegments[i].prefab);
+        }
+
         i = tunnelSegments.Count;
         while (i-- > 0) {
             tunnelSegmentsDict.Add(tunnelSegments[i].id, tunnelSegments[i].prefab);
@@ -855,6 +865,12 @@ public class PrefabManager : BaseMonoBehaviour
         }
 
         customTrainHoppersDict.Clear();
+
+        foreach (TunnelSegmentRender tunnelSegmentRender in customTunnelSegmentsDict.Values) {
+            Destroy(tunnelSegmentRender.gameObject);
+        }
+
+        customTunnelSegmentsDict.Clear();
 
         foreach (TradeTerminalShipRender tradeTerminalShipRender in customTradeTerminalShipDict.Values) {
             Destroy(tradeTerminalShipRender.gameObject);
