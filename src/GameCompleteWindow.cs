@@ -546,8 +546,8 @@ public class GameCompleteWindow : ProjectRomeWindow
 
 		HighScoreEntry[] scores;
 		// If fresh scores aren't cached, this shows a loading state and requests them. The
-		// callback runs this method again, which then takes the cached branch. The return stops
-		// stale rows from being built.
+		// callback runs this method again once they are cached, which then takes the cached
+		// branch; otherwise it hides the loading state. The return stops stale rows from being built.
 		if (ResourceSingleton<HighScoreManager>.Instance.HasLatestScoresByScenario(mapId))
 		{
 			scores = ResourceSingleton<HighScoreManager>.Instance.GetScoresByScenario(mapId);
@@ -562,7 +562,10 @@ public class GameCompleteWindow : ProjectRomeWindow
 
 			ResourceSingleton<HighScoreManager>.Instance.FetchScores(mapId, (ServerResponse resp) =>
 			{
-				RefreshRankings(mapId);
+				if (ResourceSingleton<HighScoreManager>.Instance.HasLatestScoresByScenario(mapId))
+					RefreshRankings(mapId);
+				else
+					rankingsLoadingGrp.SetActive(false);
 			}).Send();
 
 			return;

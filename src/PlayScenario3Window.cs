@@ -574,9 +574,15 @@ public class PlayScenario3Window : ProjectRomeWindow
             rankingsMyRankingNameLbl.text = "";
             rankingsMyRankingRankLbl.text = "";
             rankingsMyRankingScoreLbl.text = "";
-            // The callback ignores the response and re-enters this method. If the fetch never
-            // marks scores as latest, each call starts another fetch.
-            ResourceSingleton<HighScoreManager>.Instance.FetchScores(selectedScenarioId, resp => RefreshRankings()).Send();
+            // The callback re-enters this method only once the scores are cached; otherwise the
+            // loader is hidden and no further fetch goes out.
+            ResourceSingleton<HighScoreManager>.Instance.FetchScores(selectedScenarioId, resp =>
+            {
+                if (ResourceSingleton<HighScoreManager>.Instance.HasLatestScoresByScenario(selectedScenarioId))
+                    RefreshRankings();
+                else
+                    rankingsLoadingGrp.SetActive(false);
+            }).Send();
             return;
         }
 

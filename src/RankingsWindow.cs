@@ -54,7 +54,7 @@ public class RankingsWindow : ProjectRomeWindow
 
 	/// <summary>
 	/// If scores for the id are not cached, this shows the loading state, asks for a fetch, and
-	/// runs again from its own callback once the response arrives.
+	/// runs again from its own callback once the response has cached them.
 	/// </summary>
 	void RefreshRankings()
 	{
@@ -100,9 +100,18 @@ public class RankingsWindow : ProjectRomeWindow
 			rankingsMyRankingRankLbl.text = "";
 			rankingsMyRankingScoreLbl.text = "";
 			rankingsMyRankingVictoryPointGrp.SetActive(false);
-			// The callback runs again whatever the response is. If the scores still aren't cached
-			// after it, another fetch goes out.
-			ResourceSingleton<HighScoreManager>.Instance.FetchScores(id, resp => { RefreshRankings(); }).Send();
+			// The callback runs again only while the same request is still shown and the scores
+			// are now cached; otherwise the loading state is hidden and no further fetch goes out.
+			RankingsWindowParams requested = param;
+			ResourceSingleton<HighScoreManager>.Instance.FetchScores(id, resp =>
+			{
+				if (param != requested)
+					return;
+				if (ResourceSingleton<HighScoreManager>.Instance.HasLatestScoresByScenario(id))
+					RefreshRankings();
+				else
+					rankingsLoadingGrp.SetActive(false);
+			}).Send();
 			return;
 		}
 
@@ -161,6 +170,7 @@ public class RankingsWindow : ProjectRomeWindow
 	protected override System.Collections.IEnumerator ProcessClose()
 	{
 		ClearRankings();
+		param = null;
 		return base.ProcessClose();
 	}
 
