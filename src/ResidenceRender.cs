@@ -123,9 +123,9 @@ public class ResidenceRender : BuildingRender
             energyGrp.gameObject.SetActive(false);
         }
 
-        if (building.productionData.state == BuildingProductionData.State.IDLE && (int)building.age < connectorDummyEnergyGrps.Length)
+        if (building.productionData.state == BuildingProductionData.State.PROCESSING && (int)building.age < connectorDummyEnergyGrps.Length)
         {
-            connectorDummyEnergyGrps[(int)building.age].SetActive(false);
+            connectorDummyEnergyGrps[(int)building.age].SetActive(true);
         }
     }
 
