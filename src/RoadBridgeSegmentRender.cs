@@ -55,6 +55,12 @@ public class RoadBridgeSegmentRender : EntityRender
         errorGrp.SetActive(false);
 
         ClearSubAsset();
+
+        if(overlayHolder != null)
+        {
+            ResourceSingleton<AssetPoolManager>.Instance.ResetItem<InWorldRoadBridgeSegmentOverlayHolderUI>(overlayHolder);
+            overlayHolder = null;
+        }
     }
 
     private void CreateInWorldOverlayUI()
