@@ -478,6 +478,10 @@ public class RoutePathfinder {
                                         }
                                         localSolution.Add(cameFrom[localSolIndex]);
                                     }
+                                    if(!isItemBanned && hash2 != null && hash2.Contains(localSolIndex)) {
+                                        isItemBanned = true;
+                                        itemCategoryDemand.isAffectedByFlagRule = true;
+                                    }
                                 }
                                 if(!isItemBanned) {
                                     foundItem.OnCategoryDemandSourced(ItemDemandBase.Type.Item_Category, itemCategoryDemand, localSolution, sourcedCost, itemCategoryDemand.sourceType != ItemDemandBase.SourceType.Storage);
@@ -686,7 +690,7 @@ public class RoutePathfinder {
 
                 if(!costSoFar2.ContainsKey(next) || newCost < costSoFar2[next]) {
                     costSoFar2[next] = newCost;
-                    int priority = newCost + FloorIntVector2.CheapIntDistance(next.occupierData.mainBaseLayer.coord, printerCoord);
+                    int priority = newCost;
                     if(!flagFrontier.Contains(next)) {
                         flagFrontier.Enqueue(next, priority);
                     }else {
