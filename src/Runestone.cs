@@ -174,7 +174,8 @@ public class Runestone : Flora
 
    public void SetBlessingBoost(float newBlessingBoost) {
       currentBlessingBoost = newBlessingBoost;
-      UpdatePointCollection();
+      if (controllingPlayer != null)
+         UpdatePointCollection();
       AddEvent(EntityEvent.Type.BuildingBlessingChanged);
    }
 
