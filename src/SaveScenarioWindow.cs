@@ -108,7 +108,7 @@ public class SaveScenarioWindow : ProjectRomeWindow
     
     private void RowOnonOverwrite(SaveScenarioRowUI obj)
     {
-        DoSave(obj.scenarioFilename);
+        DoSave(Path.GetFileNameWithoutExtension(obj.scenarioFilename));
     }
 
     private void DoSave()
