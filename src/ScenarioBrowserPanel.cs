@@ -452,15 +452,20 @@ public class ScenarioBrowserPanel : MonoBehaviour {
 
         HighScoreEntry[] scores;
         // When no scores are cached, this fetches them and returns. The callback calls this method
-        // again, and it then takes the cached branch. If the fetch never caches them, it fetches
-        // again each time.
+        // again, and it then takes the cached branch. If the fetch does not cache them, the
+        // loading indicator is hidden and no further fetch is made.
         if (ResourceSingleton<HighScoreManager>.Instance.HasLatestScoresByScenario(scenarioDetails.m_nPublishedFileId.ToString())) {
             scores = ResourceSingleton<HighScoreManager>.Instance.GetScoresByScenario(scenarioDetails.m_nPublishedFileId.ToString());
         }
         else {
             rankingsLoadingGrp.SetActive(true);
             ResourceSingleton<HighScoreManager>.Instance.FetchScores(scenarioDetails.m_nPublishedFileId.ToString(), (ServerResponse resp) => {
-                RefreshRankings();
+                if (ResourceSingleton<HighScoreManager>.Instance.HasLatestScoresByScenario(scenarioDetails.m_nPublishedFileId.ToString())) {
+                    RefreshRankings();
+                }
+                else {
+                    rankingsLoadingGrp.SetActive(false);
+                }
             }).Send();
             return;
         }
