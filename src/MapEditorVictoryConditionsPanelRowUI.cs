@@ -239,9 +239,17 @@ public class MapEditorVictoryConditionsPanelRowUI : AssetPoolItem
 
 	public void OnTickLimitToggleChanged(bool isOn)
 	{
-		// Turning the limit off stores -1; turning it on takes the typed text, and int.Parse
-		// throws if that text is not a whole number.
-		this.victoryConditionInfo.timeLimitTicks = isOn ? int.Parse(tickLimitIpt.text) : -1;
+		// Turning the limit off stores -1; turning it on takes the typed text, and text that is
+		// not a whole number leaves the stored limit unchanged.
+		int ticks;
+		if (!isOn)
+		{
+			this.victoryConditionInfo.timeLimitTicks = -1;
+		}
+		else if (int.TryParse(tickLimitIpt.text, out ticks))
+		{
+			this.victoryConditionInfo.timeLimitTicks = ticks;
+		}
 		// Only the input is toggled here, without a full Refresh.
 		tickLimitIpt.gameObject.SetActive(isOn);
 	}

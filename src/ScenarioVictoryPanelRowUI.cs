@@ -167,15 +167,26 @@ public class ScenarioVictoryPanelRowUI : AssetPoolItem {
     }
 
     public void OnTickLimitToggleChanged(bool isOn) {
-        // The field text is parsed with int.Parse, so non-numeric text throws; turning off stores
-        // -1 as "no limit".
-        victoryConditionInfo.timeLimitTicks = isOn ? int.Parse(tickLimitIpt.text) : -1;
+        // Non-numeric field text keeps the stored value and leaves the field shown for editing;
+        // turning off stores -1 as "no limit".
+        int ticks;
+        if (!isOn) {
+            victoryConditionInfo.timeLimitTicks = -1;
+        } else if (int.TryParse(tickLimitIpt.text, out ticks)) {
+            victoryConditionInfo.timeLimitTicks = ticks;
+        }
         tickLimitIpt.gameObject.SetActive(isOn);
     }
 
     public void OnEnergyGenerationMultiplierToggleChanged(bool isOn) {
-        // The same pattern as the tick limit: parse the field when on, store -1 when off.
-        victoryConditionInfo.energyGenerationMultipler = isOn ? float.Parse(energyGenerationMultiplierIpt.text) : -1;
+        // The same pattern as the tick limit: parse the field when on, keeping the stored value
+        // when it does not parse, and store -1 when off.
+        float multiplier;
+        if (!isOn) {
+            victoryConditionInfo.energyGenerationMultipler = -1;
+        } else if (float.TryParse(energyGenerationMultiplierIpt.text, out multiplier)) {
+            victoryConditionInfo.energyGenerationMultipler = multiplier;
+        }
         energyGenerationMultiplierIpt.gameObject.SetActive(isOn);
     }
 
