@@ -2571,8 +2571,8 @@ public class SerialiseFactory
   }
 
   /// <summary>
-  /// Registers a mod info subtype under infoType by reusing the concrete class already paired with
-  /// subInfoType in infoTypeDict. Only the five info types paired at the end of the static
+  /// Registers a mod info subtype under infoType, provided subInfoType already has a concrete class
+  /// paired with it in infoTypeDict. Only the five info types paired at the end of the static
   /// constructor can resolve here. For any other subInfoType the call is logged and then does
   /// nothing, with no error.
   /// </summary>
@@ -2588,9 +2588,8 @@ public class SerialiseFactory
     // sub info type.
     if (!infoTypeDict.TryGetValue(subInfoType, out subType))
       return;
-    // The stored entry maps the code to the entity class (for example PlantableField), not to
-    // subInfoType. Create<infoType>(byteTypeId) would therefore build that entity class, which
-    // only succeeds if it derives from infoType.
-    SerialiseFactory.AddCustom(infoType, byteTypeId, subType);
+    // The stored entry maps the code to subInfoType itself, so Create<infoType>(byteTypeId) builds
+    // the info subtype.
+    SerialiseFactory.AddCustom(infoType, byteTypeId, subInfoType);
   }
 }
