@@ -88,10 +88,10 @@ public class SoldierUnitRender : UnitRender {
     }
 
     public override bool ProcessEvent(EntityEvent entityEvent) {
-        // Returns false when the base class already consumed the event, so true here means that
-        // only this class handled it.
+        // Returns true when the base class already consumed the event, so callers see it as
+        // handled.
         if (base.ProcessEvent(entityEvent)) {
-            return false;
+            return true;
         }
 
         switch (entityEvent.type) {
