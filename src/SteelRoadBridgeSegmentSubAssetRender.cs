@@ -94,6 +94,9 @@ public class SteelRoadBridgeSegmentSubAssetRender : RoadBridgeSegmentSubAssetRen
     {
         base.SetState(isUnderConstruction);
 
-        supportHolderGrp.gameObject.SetActive(!isUnderConstruction);
+        if (supportHolderGrp != null)
+        {
+            supportHolderGrp.gameObject.SetActive(!isUnderConstruction);
+        }
     }
 }
