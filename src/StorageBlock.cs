@@ -496,11 +496,11 @@ public class StorageBlock : ISerialisable
 
 		occupiedSlots.Remove(removedSlotId);
 
-		// Slots stack in columns SLOTS apart, so the item directly above the freed slot sits SLOTS
-		// higher. Example: SLOTS 4, removing slot 1 moves slot 5 to 1, then slot 9 to 5, and stops
+		// Slots stack in columns slotsPerLevel apart, so the item directly above the freed slot sits
+		// slotsPerLevel higher. Example: slotsPerLevel 4, removing slot 1 moves slot 5 to 1, then slot 9 to 5, and stops
 		// at the first empty slot or at capacity.
-		removedSlotId += SLOTS;
-		for (; removedSlotId < capacity; removedSlotId += SLOTS)
+		removedSlotId += slotsPerLevel;
+		for (; removedSlotId < capacity; removedSlotId += slotsPerLevel)
 		{
 			int uid = -1;
 			if(!storedItemUIdDict.TryGetValue(removedSlotId, out uid))
@@ -510,8 +510,8 @@ public class StorageBlock : ISerialisable
 			Item otherItem = Game.instance.GetEntityByUId<Item>(uid);
 			// The dictionary is updated before the item's own slotId is lowered, because
 			// UpdateStoredItemSlot keys on the old slot (prevSlotId) to find and clear the entry.
-			UpdateStoredItemSlot(otherItem, removedSlotId - SLOTS, removedSlotId);
-			otherItem.currentStorageLocation.slotId = otherItem.currentStorageLocation.slotId - SLOTS;
+			UpdateStoredItemSlot(otherItem, removedSlotId - slotsPerLevel, removedSlotId);
+			otherItem.currentStorageLocation.slotId = otherItem.currentStorageLocation.slotId - slotsPerLevel;
 
 			otherItem.DropWithinStorageLocation();
 		}
