@@ -741,7 +741,7 @@ public partial class Building : Entity {
     /// </summary>
     public override void SetPreparedDestroy() {
         var addCoords = new List<FloorIntVector2>();
-        int num = this.occupierData.additionalBaseLayers.Count;
+        int num = (this.occupierData != null) ? this.occupierData.additionalBaseLayers.Count : 0;
         while(num-- > 0) {
             addCoords.Add(this.occupierData.additionalBaseLayers[num].coord);
         }

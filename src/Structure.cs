@@ -97,7 +97,7 @@ public class Structure : Entity {
     public override void SetPreparedDestroy() {
         List<FloorIntVector2> removedBaseOffsets = new List<FloorIntVector2>();
         // Coords are gathered in reverse so the removal event lists them from last to first.
-        for(int i = this.occupierData.additionalBaseLayers.Count; i-- > 0;) {
+        for(int i = (this.occupierData != null) ? this.occupierData.additionalBaseLayers.Count : 0; i-- > 0;) {
             removedBaseOffsets.Add(this.occupierData.additionalBaseLayers[i].coord);
         }
         AddBuildingRemovedEvent(removedBaseOffsets);
