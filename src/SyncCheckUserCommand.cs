@@ -50,7 +50,7 @@ public class SyncCheckUserCommand : UserCommand
 		// isSync is only set here; the outcome is reported only through the error log.
 		bool isSync = true;
 
-		for (int i = 0; i < unitUIds.Length; i++)
+		for (int i = 0; unitUIds != null && i < unitUIds.Length; i++)
 		{
 			var uid = unitUIds[i];
 			// A uid of -1 marks an empty slot and is skipped.
@@ -77,7 +77,7 @@ public class SyncCheckUserCommand : UserCommand
 				}
 			}
 		}
-		for(int i = 0; i < itemUIds.Length; i++)
+		for(int i = 0; itemUIds != null && i < itemUIds.Length; i++)
 		{
 			var uid = itemUIds[i];
 			if (uid != -1)
