@@ -166,6 +166,7 @@ public class Team : ISerialisable
 		{
 			return false;
 		}
+		amount = num;
 		int num2 = Mathf.Min(amount, num);
 		this.availableItemDict[itemTypeId] = num - num2;
 		Action<List<ItemStack>> action = this.onItemsChanged;
