@@ -258,7 +258,10 @@ public class TerrainGen12 : TerrainGen
 
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(this.settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(this.settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         foreach (TerrainGenLandMass landMass in landMasses)
@@ -399,7 +402,10 @@ public class TerrainGen12 : TerrainGen
         MapGenerationSpec.FishAmountTypeSpec fishAmountTypeSpec = new MapGenerationSpec.FishAmountTypeSpec();
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(this.settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(this.settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         if (fishAmountTypeSpec.deepSeaWaterContentMinMaxDict != null)

@@ -291,7 +291,10 @@ public class TerrainGen13 : TerrainGen
 
 		if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
 		{
-			CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountSpec);
+			if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+			{
+				fishAmountSpec = foundSpec;
+			}
 		}
 
 		foreach (TerrainGenLandMass lm in landMasses)
@@ -462,7 +465,10 @@ public class TerrainGen13 : TerrainGen
 
 		if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
 		{
-			CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountSpec);
+			if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+			{
+				fishAmountSpec = foundSpec;
+			}
 		}
 
 		// The amount of each content type is drawn once here. The attempts below then use up that

@@ -273,7 +273,10 @@ public class TerrainGen14 : TerrainGen
 
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         foreach (TerrainGenLandMass landMass in landMasses)
@@ -458,7 +461,10 @@ public class TerrainGen14 : TerrainGen
 
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         if (fishAmountTypeSpec.deepSeaWaterContentMinMaxDict != null)

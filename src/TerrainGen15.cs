@@ -232,7 +232,10 @@ public class TerrainGen15 : TerrainGen
 		MapGenerationSpec.FishAmountTypeSpec spec = new MapGenerationSpec.FishAmountTypeSpec(); // #code_null_check
 		if ( CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null )
 		{
-			CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue( settings.fishAmountType, out spec );
+			if ( CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue( settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec ) )
+			{
+				spec = foundSpec;
+			}
 		}
 		foreach ( TerrainGenLandMass landMass in landMasses )
 		{
@@ -380,7 +383,10 @@ public class TerrainGen15 : TerrainGen
 		MapGenerationSpec.FishAmountTypeSpec spec = new MapGenerationSpec.FishAmountTypeSpec(); // #code_null_check
 		if ( CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null )
 		{
-			CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue( settings.fishAmountType, out spec );
+			if ( CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue( settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec ) )
+			{
+				spec = foundSpec;
+			}
 		}
 		if ( spec.deepSeaWaterContentMinMaxDict != null )
 		{

@@ -289,7 +289,10 @@ public class TerrainGen16 : TerrainGen
 		MapGenerationSpec.FishAmountTypeSpec fishAmountTypeSpec = new MapGenerationSpec.FishAmountTypeSpec();
 		if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
 		{
-			CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+			if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+			{
+				fishAmountTypeSpec = foundSpec;
+			}
 		}
 
 		foreach (TerrainGenLandMass shoreMass in landMasses)
@@ -445,7 +448,10 @@ public class TerrainGen16 : TerrainGen
 		MapGenerationSpec.FishAmountTypeSpec fishAmountTypeSpec = new MapGenerationSpec.FishAmountTypeSpec();
 		if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
 		{
-			CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+			if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+			{
+				fishAmountTypeSpec = foundSpec;
+			}
 		}
 
 		if (fishAmountTypeSpec.deepSeaWaterContentMinMaxDict != null)

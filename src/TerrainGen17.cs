@@ -267,7 +267,10 @@ public class TerrainGen17 : TerrainGen
 
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         foreach (var landMass in landMasses)
@@ -401,7 +404,10 @@ public class TerrainGen17 : TerrainGen
 
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         if (fishAmountTypeSpec.deepSeaWaterContentMinMaxDict != null)

@@ -255,7 +255,10 @@ public class TerrainGen18 : TerrainGen
         MapGenerationSpec.FishAmountTypeSpec fishAmountTypeSpec = new MapGenerationSpec.FishAmountTypeSpec();
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         foreach (TerrainGenLandMass landMass in landMasses)
@@ -409,7 +412,10 @@ public class TerrainGen18 : TerrainGen
         MapGenerationSpec.FishAmountTypeSpec fishAmountTypeSpec = new MapGenerationSpec.FishAmountTypeSpec();
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         if (fishAmountTypeSpec.deepSeaWaterContentMinMaxDict != null)

@@ -204,7 +204,9 @@ public class TerrainGen19 : TerrainGen {
 
         MapGenerationSpec.FishAmountTypeSpec fishAmountTypeSpec = new MapGenerationSpec.FishAmountTypeSpec();
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null) {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec)) {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         foreach (var landMass in landMasses) {
@@ -333,7 +335,9 @@ public class TerrainGen19 : TerrainGen {
 
         MapGenerationSpec.FishAmountTypeSpec fishAmountTypeSpec = new MapGenerationSpec.FishAmountTypeSpec();
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null) {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec)) {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         if (fishAmountTypeSpec.deepSeaWaterContentMinMaxDict != null) {

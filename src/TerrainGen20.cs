@@ -316,7 +316,10 @@ public class TerrainGen20 : TerrainGen
 
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         foreach (var item in landMasses)
@@ -505,7 +508,10 @@ public class TerrainGen20 : TerrainGen
 
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)
         {
-            CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out fishAmountTypeSpec);
+            if (CoreManager.instance.activeMapGenerationSpec.fishAmountTypeDict.TryGetValue(settings.fishAmountType, out MapGenerationSpec.FishAmountTypeSpec foundSpec))
+            {
+                fishAmountTypeSpec = foundSpec;
+            }
         }
 
         if (fishAmountTypeSpec.deepSeaWaterContentMinMaxDict != null)
