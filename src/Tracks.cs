@@ -254,7 +254,7 @@ public class Tracks
 				new TrackBaseOffset
 				{
 					coord = new FloorIntVector2(0, 1),
-					heightChanges = new int[] { 1, 2, 2, 2 }
+					heightChanges = new int[] { 2, 2, 1, 2 }
 				},
 				new TrackBaseOffset
 				{
