@@ -831,7 +831,7 @@ public class Train : Entity
             return trainStationWorkerAction = new TrainStationWorkerAction { type = TrainStationWorkerAction.Type.LOAD, item = highestPriorityValidItem, trainHopper = hopper, storageBlock = storageBlock };
         }
 
-        if (toBufferItems.Count > 0 && validItemsToLoad.Count > 0) 
+        if (toBufferItems.Count > 0) 
         {
             item = toBufferItems[0];
             if (dockedStation.transportBufferStorageData.HasRoom(ref storageBlock, ItemID._NONE))
@@ -1754,7 +1754,7 @@ public class Train : Entity
                 if (storedItem.nextTransportConnection != null && storedItem.nextTransportConnection.GetEndBuilding() == dockedStation)
                 {
                     // An item continuing by track counts as unloadable only while the station's
-                    // outgoing storage has room. Any other onward connection always counts.
+                    // outgoing storage has room. Any other onward connection, or none, always counts.
                     if (storedItem.nextAfterTransportConnection != null)
                     {
                         if (storedItem.nextAfterTransportConnection.type != TransportConnection.Type.TRACK)
@@ -1765,6 +1765,10 @@ public class Train : Entity
                         {
                             hasItemsToUnload = true;
                         }
+                    }
+                    else
+                    {
+                        hasItemsToUnload = true;
                     }
                     if (storedItem.assignedUnit != null)
                     {

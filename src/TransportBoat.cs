@@ -1827,6 +1827,10 @@ public class TransportBoat : Boat
                             }
 
                         }
+                        else
+                        {
+                            hasUnloadables = true;
+                        }
 
                         if ( item.assignedUnit != null)
                         {
