@@ -70,6 +70,8 @@ public class TrainEngineRender : TrainEntityRender
 		}
 		overlayHolder = null;
 
+		MasterAudio.StopSoundGroupOfTransform(transform, trainLoopSFX);
+		currentEnginePSR = null;
 		OnStopMovingEffects();
 		GameRender.instance.DeregisterParticleEffect(smokePrt);
 		GameRender.instance.DeregisterAnimatingEntityRender(this);
