@@ -84,6 +84,10 @@ public class TreeRender : FloraRender
                 case EntityEvent.Type.TreeBoostUpdated: OnBoostUpdated(entityEvent.targetInt == 1); return true;
             }
         }
+        else
+        {
+            return true;
+        }
 
         return false;
     }
