@@ -36,7 +36,7 @@ public class Headquarters : Building
 	public override bool ProcessAction(int action)
 	{
 		// Action 25 is handled only when the base class did not consume the action. When the base
-		// class handles it, this still returns false.
+		// class handles it, this returns true.
 		if (!base.ProcessAction(action))
 		{
 			if (action == 25)
@@ -46,7 +46,7 @@ public class Headquarters : Building
 			}
 			return false;
 		}
-		return false;
+		return true;
 	}
 
 	public override string GetName()

@@ -156,7 +156,8 @@ public class PlantableField : Structure {
 
     public override bool ProcessAction(int action) {
         // Field actions run only when the base class did not take the action.
-        if(base.ProcessAction(action) == false) {
+        bool ret = base.ProcessAction(action);
+        if(ret == false) {
             switch((TimestampAction)action) {
                 case TimestampAction.STRUCTURE_START_GROWTH:
                 StartGrowth();
@@ -169,7 +170,7 @@ public class PlantableField : Structure {
                 break;
             }
         }
-        return false;
+        return ret;
     }
 
     /// <summary>

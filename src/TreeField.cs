@@ -98,7 +98,8 @@ public class TreeField : Structure
     #region STRUCTURE STATE CHANGES
     public override bool ProcessAction(int action)
     {
-        if (!base.ProcessAction(action))
+        bool ret = base.ProcessAction(action);
+        if (!ret)
         {
             switch ((TimestampAction)action)
             {
@@ -107,8 +108,8 @@ public class TreeField : Structure
             }
         }
 
-        // Always returns false, whether or not this class handled the action.
-        return false;
+        // Returns the base result, so an action handled only here still returns false.
+        return ret;
     }
 
     private void StartGrowth()

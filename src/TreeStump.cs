@@ -12,8 +12,8 @@ public class TreeStump : Flora {
 
    public override bool ProcessAction(int action) {
       bool ret = base.ProcessAction(action);
-      // Removal only happens when the base did not handle the action; this override always returns
-      // false, even after removal.
+      // Removal only happens when the base did not handle the action; otherwise the base result
+      // is returned.
       if (!ret) {
          switch ((TimestampAction)action) {
             case TimestampAction.FLORA_TREE_STUMP_REMOVE:
@@ -21,6 +21,6 @@ public class TreeStump : Flora {
                return true;
          }
       }
-      return false;
+      return ret;
    }
 }
