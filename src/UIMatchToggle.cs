@@ -41,12 +41,12 @@ public class UIMatchToggle : BaseMonoBehaviour
 		foreach (var t in toggleTargets)
 		{
 			if (t != null)
-				t.SetActive(active);
+				t.SetActive(active && (toggle == null || toggle.interactable));
 		}
 		foreach (var t in toggleTargetsInverts)
 		{
 			if (t != null)
-				t.SetActive(!active);
+				t.SetActive(!active && (toggle == null || toggle.interactable));
 		}
 	}
 
