@@ -293,6 +293,10 @@ public class UITooltip2UI : BaseMonoBehaviour
 			}
 			updateCo = CoreManager.instance.StartCoroutine(UpdateCo());
 		}
+		else
+		{
+			RefreshSubLabel();
+		}
 	}
 
 	/// <summary>
