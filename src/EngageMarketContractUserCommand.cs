@@ -31,6 +31,10 @@ public class EngageMarketContractUserCommand : UserCommand
         if (tradeTerminal == null)
         {
             tradeTerminal = Game.instance.GetEntityByUId<Building>(buildingUId);
+            if (tradeTerminal == null)
+            {
+                return false;
+            }
         }
         return tradeTerminal.tradeTerminalData.EngageMarketContract(marketContractUId, itemTypeId);
     }
