@@ -239,9 +239,11 @@ public class Unit : Entity {
 			if (i == null) {
 				Debug.Log("Unit[" + uid + "].OnPostDes() null carrying item - ppCarryingItemUId:" + ppCarryingItemUId); 
 			}
-			// SetCarryingItem is called even when the lookup returned null. It dereferences the
-			// item to subscribe onDestroyed, so a missing carried item surfaces here.
-			SetCarryingItem(i);
+			// SetCarryingItem is called only when the lookup found the item, because it
+			// dereferences the item to subscribe onDestroyed.
+			if (i != null) {
+				SetCarryingItem(i);
+			}
 		}
 		if (ppTargetItemUId > -1) {
 			Item targetItem = Game.instance.GetEntityByUId<Item>(ppTargetItemUId);
@@ -2002,7 +2004,7 @@ public class Unit : Entity {
 				// The nearer flag is chosen by route length. On a tie, or when flag1 cannot be
 				// reached, flag2 is used if it can be reached. If neither can be reached, no route
 				// is set, but the state still becomes FETCHING_ITEM.
-				if (routeFlag1.Count < routeFlag2.Count) {
+				if (routeFlag1.Count > 0 && (routeFlag2.Count == 0 || routeFlag1.Count < routeFlag2.Count)) {
 					FindRouteToFlag(landRoute.flag1);
 				} else if (routeFlag2.Count > 0) {
 					FindRouteToFlag(landRoute.flag2);
