@@ -101,10 +101,20 @@ public class VictoryData : ISerialisable
 	public void OnPostDeserialise()
     {
 		Debug.Log("VictoryData.OnPostDeserialise() - victoryConditions:" + victoryConditions.PrintInlineList());
-        // Group conditions are not added to the hash here, only ungrouped ones.
+        // Both ungrouped and group conditions are added to the hash here.
         foreach(var victCond in victoryConditions)
 		{
 			this.scenarioVictoryHash.Add(victCond.typeId);
+		}
+		if (victoryConditionGroups != null)
+		{
+			foreach (var victGroup in victoryConditionGroups)
+			{
+				foreach (var victCond in victGroup.victoryConditionInfos)
+				{
+					this.scenarioVictoryHash.Add(victCond.typeId);
+				}
+			}
 		}
         foreach (byte playerGameId in ppCompletedPlayerGamesIds)
         {
@@ -143,6 +153,7 @@ public class VictoryData : ISerialisable
 		foreach(var victCondition in latestVictoryConditions)
 		{
 			victoryConditions.Add(victCondition);
+			this.scenarioVictoryHash.Add(victCondition.typeId);
 		}
 	}
 	public void RecheckVictoryConditions(Player player, ScenarioVictoryID victoryTypeId)
