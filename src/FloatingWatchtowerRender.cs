@@ -54,6 +54,8 @@ public class FloatingWatchtowerRender : BuildingRender
         if (damageSoundResult != null) {
             damageSoundResult.ActingVariation.Stop();
         }
+        damageSoundResult = null;
+        currentDamageId = 0;
         
         base.Reset();
     }

@@ -59,6 +59,8 @@ public class WatchtowerRender : BuildingRender
         this.StopDamageSystems();
         if (this.damageSoundResult != null)
             this.damageSoundResult.ActingVariation.Stop();
+        this.damageSoundResult = null;
+        this.currentDamageId = 0;
 
         base.Reset();
     }    
@@ -255,6 +257,6 @@ public class WatchtowerRender : BuildingRender
 
             return true;
         }
-        return false;
+        return true;
     }
 }
