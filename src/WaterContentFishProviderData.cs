@@ -25,7 +25,7 @@ public class WaterContentFishProviderData : EntityDataComponent
 	public List<WaterContentFishProviderQueueingLocation> queueingLocations;
 
 	/// <summary>
-	/// Cached from the fishing boat info on load and used as the clearance for sea-route checks.
+	/// Cached from the fishing boat info and used as the clearance for sea-route checks.
 	/// </summary>
 	private int ccBoatHeight;
 
@@ -131,8 +131,7 @@ public class WaterContentFishProviderData : EntityDataComponent
 		{
 			queueingLocation.OnPostDeserialise();
 		}
-		// The height is set last. Any queueing location built during the earlier loop uses the
-		// value it had before this line.
+		// The height is also set whenever queueing locations are built.
 		ccBoatHeight = CustomEnumExt.ToInfo(BoatID.Fishing_Boat).height;
 	}
 
@@ -177,6 +176,7 @@ public class WaterContentFishProviderData : EntityDataComponent
 		{
 			FloorTileLayer mainBaseLayer = entity.occupierData.mainBaseLayer;
 			List<FloorTileLayer> layerList = ReusableData.GetLayerList();
+			ccBoatHeight = CustomEnumExt.ToInfo(BoatID.Fishing_Boat).height;
 			foreach (FloorIntVector2 queueingLocationOffset in queueingLocationOffsets)
 			{
 				FloorIntVector2 floorIntVector = mainBaseLayer.coord + queueingLocationOffset;
@@ -242,9 +242,12 @@ public class WaterContentFishProviderData : EntityDataComponent
 
 	public WaterContentFishProviderQueueingLocation AddBoatToAvailableQueueingLocation(FishingBoat boat)
 	{
-		// The code does not handle a null result, so the caller must make sure a free location
-		// exists.
+		// Returns null when no free location exists.
 		WaterContentFishProviderQueueingLocation availableQueueingLocation = GetAvailableQueueingLocation(boat.boatLocomotorData.currentLayer.coord);
+		if (availableQueueingLocation == null)
+		{
+			return null;
+		}
 		availableQueueingLocation.boat = boat;
 		boat.onDestroyed += QueueingLocationBoatOnonDestroyed;
 		return availableQueueingLocation;
@@ -300,7 +303,7 @@ public class WaterContentFishProviderData : EntityDataComponent
 	{
 		if (expectedBoat != null)
 		{
-			expectedBoat.onDestroyed -= ActiveBoatOnonDestroyed;
+			expectedBoat.onDestroyed -= ExpectedBoatOnonDestroyed;
 		}
 		expectedBoat = null;
 		activeBoat = boat;
