@@ -273,7 +273,7 @@ public class WheatFieldRender : StructureRender
                 var scale = growth * growth;
                 var vegScale = new Vector3(scale, growth, scale);
 
-                var i = wheatEarCount;
+                var i = wheatEarTransforms.Count;
                 while(i-- > 0)
                 {
                     wheatEarTransforms[i].localScale = vegScale;
