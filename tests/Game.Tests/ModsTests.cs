@@ -65,6 +65,8 @@ public class ModsTests
 	{
 		Harness.ToMainMenu();
 		string dir = WriteLumberjackMod(ResourceSingleton<ModManager>.Instance.GetLocalModDirectory(), "test_cheap_lumberjack", 7f, 1);
+		// A map generation spec that gives no fish amount: the map is made with the default fish spec.
+		File.WriteAllText(Path.Combine(dir, "map_generation.json"), "{\"fishAmountTypeDict\":{}}");
 		try
 		{
 			ChooseMods("test_cheap_lumberjack");
@@ -72,6 +74,7 @@ public class ModsTests
 			Harness.Click("RandomGamePanelUI.ClickConfirm");
 
 			Assert.Equal(CoreManager.Mode.GAMEPLAY, CoreManager.instance.mode);
+			Assert.Empty(Harness.LogicExceptions);
 			Game game = Game.instance;
 			BuildingConstructionDataInfo modded = LumberjackConstruction(game.codex);
 			Assert.Equal(7f, modded.time);
