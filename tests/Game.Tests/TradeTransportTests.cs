@@ -214,7 +214,7 @@ public class TradeTransportTests
 		Harness.Click("MainMenuWindow.ClickSandbox", "PlaySandboxWindow.ClickChooseScenario", "PlaySandboxChooseScenarioWindow.OnToggleFilterUser(true)");
 		Object.FindObjectsOfType<PlaySandboxChooseScenarioRowUI>().First(r => r.scenarioFile.filename.StartsWith(NeighbourMap + ".")).Click();
 		Program.RunUntilIdle(Harness.MaxFrames);
-		Harness.Click("PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickPlay");
+		Harness.Click("PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)", "PlaySandboxWindow.ClickAINormal(true)", "PlaySandboxWindow.ClickPlay");
 		Game game = Game.instance;
 		Player me = Player.me;
 		Player neighbour = game.playerManager.players.Single(p => p != me);
@@ -223,6 +223,8 @@ public class TradeTransportTests
 		Building enemyTower = BuildTowerNear(game, neighbour, new FloorIntVector2(60, 72));
 		Harness.Frames(3);
 		Assert.Equal(Building.State.ACTIVE, enemyTower.state);
+		// The towers' land meets, so each has discovered the other; a neighbour that is not at full belligerence is met in peace.
+		Assert.Equal(PlayerRelationship.Status.PEACE, me.GetRelationship(neighbour).status);
 
 		// The tower's panel: attacking switched off and on again rescans its range; the neighbour's row declares war (if the
 		// neighbour has not) and the neighbour's tower is picked as the target; then the row starts the attacks on the neighbour.
