@@ -135,6 +135,10 @@ public class EditorTests
 		Assert.DoesNotContain(map.tempVerificationErrors, e => e.type == ScenarioGameVerificationError.Type.Unset_Starting_Player_Position
 			|| e.type == ScenarioGameVerificationError.Type.Invalid_Starting_Player_Position);
 		Assert.True(File.Exists(Path.Combine(Harness.DataPath, "Scenarios", "editortest.colonistsmap")));
+		// Overwriting the map from its row asks first and writes the same file.
+		Harness.Click("MapEditorUI.ClickMenu", "ScenarioMenuWindow.ClickSave", "SaveScenarioRowUI[0].ClickOverwrite", "AlertWindow.ClickYes");
+		Assert.Equal(new[] { "editortest.colonistsmap" },
+			Directory.GetFiles(Path.Combine(Harness.DataPath, "Scenarios"), "editortest*").Select(Path.GetFileName));
 
 		Harness.ToMainMenu();
 		Harness.Click("MainMenuWindow.ClickMapEditor", "MapEditorMenuWindow.ClickExistingScenarios", "ScenarioManagerRowUI[0].Select(true)",
