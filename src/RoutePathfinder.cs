@@ -655,8 +655,6 @@ public class RoutePathfinder {
 
         nearestExportConnections.Clear();
 
-        FloorIntVector2 printerCoord = FloorIntVector2.ZERO;
-
         foreach(Building building in startFlag.ownerBuildings) {
             if(building.CanCreateUnit()) {
                 recyclerBuilding = building;
