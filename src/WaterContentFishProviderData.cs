@@ -131,8 +131,6 @@ public class WaterContentFishProviderData : EntityDataComponent
 		{
 			queueingLocation.OnPostDeserialise();
 		}
-		// The height is also set whenever queueing locations are built.
-		ccBoatHeight = CustomEnumExt.ToInfo(BoatID.Fishing_Boat).height;
 	}
 
 	private void ActiveBoatOnonDestroyed(Entity doomedBoat)
