@@ -172,7 +172,7 @@ public class AI2CheckBuildingEfficiencyJob : AI2Job
 				// Needs at least 4 arrivals of the item and an average route of 24 or more layers,
 				// e.g. 4 arrivals totalling 100 layers average 25 and qualify, while 3 arrivals
 				// never do.
-				if (num2 < 4 || !((float)num / (float)num2 >= 24f))
+				if (num2 < 4 || !(num / (float)num2 >= 24f))
 				{
 					continue;
 				}

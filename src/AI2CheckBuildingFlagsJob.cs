@@ -95,7 +95,7 @@ public class AI2CheckBuildingFlagsJob : AI2Job
 				}
 			}
 			// Flags within distance 6 of headquarters are never removed.
-			if (flag3 && (player.headquarters == null || (float)FloorIntVector2.VeryCheapDistance(flag2.occupierData.mainBaseLayer.coord, player.headquarters.occupierData.mainBaseLayer.coord) > 6f))
+			if (flag3 && (player.headquarters == null || FloorIntVector2.VeryCheapDistance(flag2.occupierData.mainBaseLayer.coord, player.headquarters.occupierData.mainBaseLayer.coord) > 6f))
 			{
 				Game.instance.RecordUserCommand(new DestroyFlagUserCommand(flag2), player);
 			}

@@ -158,7 +158,7 @@ public class AI2CheckFlagConnectivityJob : AI2Job
 								}
 							}
 						}
-						Game.instance.RecordUserCommand(new CreateRoadUserCommand(LandRouteID.DIRT_ROAD, usePath, (List<FloorTileLayerRef>)null), player);
+						Game.instance.RecordUserCommand(new CreateRoadUserCommand(LandRouteID.DIRT_ROAD, usePath, null), player);
 					}
 					// One connection per building per check; other end flags wait for a later
 					// pass.

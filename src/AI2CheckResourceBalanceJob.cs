@@ -481,7 +481,7 @@ public class AI2CheckResourceBalanceJob : AI2Job
 					break;
 				}
 				// One forestry per 2 lumberjack huts, capped at 3. For example, 5 huts give 2.
-				int targetForestries = Mathf.FloorToInt((float)(player.buildingCountDict[BuildingID.Lumberjack_Hut] / 2));
+				int targetForestries = Mathf.FloorToInt(player.buildingCountDict[BuildingID.Lumberjack_Hut] / 2);
 				if (targetForestries > 3)
 				{
 					targetForestries = 3;

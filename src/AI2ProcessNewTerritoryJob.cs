@@ -270,8 +270,8 @@ public class AI2ProcessNewTerritoryJob : AI2Job
         if (angle % 90 == 0)
         {
             {
-                x = Mathf.RoundToInt(Mathf.Sin((float)angle * Mathf.Deg2Rad) * numPathsPerBuilding);
-                y = Mathf.RoundToInt(Mathf.Cos((float)angle * Mathf.Deg2Rad) * numPathsPerBuilding);
+                x = Mathf.RoundToInt(Mathf.Sin(angle * Mathf.Deg2Rad) * numPathsPerBuilding);
+                y = Mathf.RoundToInt(Mathf.Cos(angle * Mathf.Deg2Rad) * numPathsPerBuilding);
 
                 testCoord = activeProcessMilitaryBuilding.militaryData.coreLayer.coord + new FloorIntVector2(x, y);
                 testLayer = Game.instance.floorData.GetLandLayer(testCoord);
@@ -286,8 +286,8 @@ public class AI2ProcessNewTerritoryJob : AI2Job
 
         float time2b = Time.realtimeSinceStartup;
 
-        x = Mathf.RoundToInt(Mathf.Sin((float)angle * Mathf.Deg2Rad) * distFromCenter);
-        y = Mathf.RoundToInt(Mathf.Cos((float)angle * Mathf.Deg2Rad) * distFromCenter);
+        x = Mathf.RoundToInt(Mathf.Sin(angle * Mathf.Deg2Rad) * distFromCenter);
+        y = Mathf.RoundToInt(Mathf.Cos(angle * Mathf.Deg2Rad) * distFromCenter);
 
         testCoord = activeProcessMilitaryBuilding.militaryData.coreLayer.coord + new FloorIntVector2(x, y);
         testLayer = Game.instance.floorData.GetLandLayer(testCoord);
@@ -330,8 +330,8 @@ public class AI2ProcessNewTerritoryJob : AI2Job
 
         if (activeProcessMilitaryBuilding.typeId != default(BuildingID) && angle % 90 == 0)
         {
-            x = Mathf.RoundToInt(Mathf.Sin((float)angle * Mathf.Deg2Rad) * distFromCenter2);
-            y = Mathf.RoundToInt(Mathf.Cos((float)angle * Mathf.Deg2Rad) * distFromCenter2);
+            x = Mathf.RoundToInt(Mathf.Sin(angle * Mathf.Deg2Rad) * distFromCenter2);
+            y = Mathf.RoundToInt(Mathf.Cos(angle * Mathf.Deg2Rad) * distFromCenter2);
 
             FloorIntVector2 testPosition = new FloorIntVector2(x, y);
             testCoord = activeProcessMilitaryBuilding.militaryData.coreLayer.coord + testPosition;
@@ -353,8 +353,8 @@ public class AI2ProcessNewTerritoryJob : AI2Job
                 if (roadLayers.Count == 0)
                 {
                     // Retries at 70% of the range. For range 10 that is a distance of 7.
-                    x = Mathf.RoundToInt(Mathf.Sin((float)angle * Mathf.Deg2Rad) * distFromCenter2 * 0.7f);
-                    y = Mathf.RoundToInt(Mathf.Cos((float)angle * Mathf.Deg2Rad) * distFromCenter2 * 0.7f);
+                    x = Mathf.RoundToInt(Mathf.Sin(angle * Mathf.Deg2Rad) * distFromCenter2 * 0.7f);
+                    y = Mathf.RoundToInt(Mathf.Cos(angle * Mathf.Deg2Rad) * distFromCenter2 * 0.7f);
 
                     testCoord = activeProcessMilitaryBuilding.militaryData.coreLayer.coord + new FloorIntVector2(x, y);
                     testLayer = Game.instance.floorData.GetLandLayer(testCoord);

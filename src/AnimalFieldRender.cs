@@ -150,10 +150,10 @@ public class AnimalFieldRender : StructureRender
 			UnityEngine.Vector3 eulerAngles = item.transform.rotation.eulerAngles;
 			eulerAngles.y = y;
 			item.transform.rotation = UnityEngine.Quaternion.Euler(eulerAngles);
-			float num3 = (float)dir.x * num2;
-			float num4 = (float)dir.y * num2;
+			float num3 = dir.x * num2;
+			float num4 = dir.y * num2;
 			// For dir (1,0) on tile (2,4), the posts sit at x=2.83 and z=4.17, 4.5 and 4.83.
-			UnityEngine.Vector3 position = new UnityEngine.Vector3((float)layer.coord.x + 0.5f + (float)i * num2 * (float)dir.y + num3, 0f, (float)layer.coord.y + 0.5f + (float)i * num2 * (float)dir.x + num4);
+			UnityEngine.Vector3 position = new UnityEngine.Vector3(layer.coord.x + 0.5f + i * num2 * dir.y + num3, 0f, layer.coord.y + 0.5f + i * num2 * dir.x + num4);
 			position.y = FloorRender.GetLayerHeight(position, layer);
 			item.transform.position = position;
 			fencePosts.Add(item);

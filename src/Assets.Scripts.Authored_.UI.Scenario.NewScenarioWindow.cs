@@ -120,7 +120,7 @@ public class NewScenarioWindow : ProjectRomeWindow {
 	/// If the biome is not in the list, FindIndex returns -1 and nothing changes.
 	/// </summary>
 	void DoDecBiome() {
-		int biomeId = (int) mapGenerationSpec.biomeIds.FindIndex(delegate (BiomeId _biomeId) {return _biomeId == CoreManager.instance.scenarioCreationSettings.biomeId;});
+		int biomeId = mapGenerationSpec.biomeIds.FindIndex(delegate (BiomeId _biomeId) { return _biomeId == CoreManager.instance.scenarioCreationSettings.biomeId; });
 		if ( biomeId > 0 ) {
 			biomeId--;
 			CoreManager.instance.scenarioCreationSettings.biomeId = mapGenerationSpec.biomeIds[biomeId];
@@ -132,7 +132,7 @@ public class NewScenarioWindow : ProjectRomeWindow {
 	/// the check and the first biome gets selected.
 	/// </summary>
 	void DoIncBiome() {
-		int biomeId = (int) mapGenerationSpec.biomeIds.FindIndex(delegate (BiomeId _biomeId) {return _biomeId == CoreManager.instance.scenarioCreationSettings.biomeId;});
+		int biomeId = mapGenerationSpec.biomeIds.FindIndex(delegate (BiomeId _biomeId) { return _biomeId == CoreManager.instance.scenarioCreationSettings.biomeId; });
 		if ( biomeId < mapGenerationSpec.biomeIds.Count - 1 ) {
 			biomeId++;
 			CoreManager.instance.scenarioCreationSettings.biomeId = mapGenerationSpec.biomeIds[biomeId];
@@ -144,7 +144,7 @@ public class NewScenarioWindow : ProjectRomeWindow {
 	/// position the biome steps use.
 	/// </summary>
 	void RefreshBiome() {
-		int biomeId = (int) mapGenerationSpec.biomeIds.FindIndex(delegate (BiomeId _biomeId) {return _biomeId == CoreManager.instance.scenarioCreationSettings.biomeId;});
+		int biomeId = mapGenerationSpec.biomeIds.FindIndex(delegate (BiomeId _biomeId) { return _biomeId == CoreManager.instance.scenarioCreationSettings.biomeId; });
 		incBiomeBtn.interactable = biomeId < mapGenerationSpec.biomeIds.Count - 1;
 		decBiomeBtn.interactable = biomeId > 0;
 		// A missing translation is shown as the key with a leading "!" so that it stands out on

@@ -177,7 +177,7 @@ public class Benchmarking : BaseMonoBehaviour
         byte[] buffer = new byte[99999999];
         for (int i = 0; i < 100000; i++)
         {
-            index = DataEncoder.Encode((int)data, buffer, index);
+            index = DataEncoder.Encode(data, buffer, index);
         }
     }
 
@@ -396,7 +396,7 @@ public class Benchmarking : BaseMonoBehaviour
         for (int i = 0; i < 1000; i++)
         {
             int rnd = UnityEngine.Random.Range(0, 255);
-            int count = itemList.FindAll((Item _item) => { return _item.pTypeId0 == (int)rnd; }).Count;
+            int count = itemList.FindAll((Item _item) => { return _item.pTypeId0 == rnd; }).Count;
         }
     }
 
@@ -405,7 +405,7 @@ public class Benchmarking : BaseMonoBehaviour
         for (int i = 0; i < 1000; i++)
         {
             byte rnd = (byte)UnityEngine.Random.Range(0, 255);
-            int count = itemList.FindAll((Item _item) => { return _item.pTypeId1 == (byte)rnd; }).Count;
+            int count = itemList.FindAll((Item _item) => { return _item.pTypeId1 == rnd; }).Count;
         }
     }
 
@@ -607,7 +607,7 @@ public class BenchmarkEntityClass2
         }
 
         BenchmarkEntityClass2 e = obj as BenchmarkEntityClass2;
-        if ((object)e == null)
+        if (e == null)
         {
             return false;
         }

@@ -47,8 +47,8 @@ public class BlacksmithUnitRender : UnitRender {
 					// follows game time, not frame time.
 					int gameTick = (Game.instance.gameTick - unit.startedProcessingTick);
 					// Example: 90 ticks into a 60-tick clip gives round 2 and percent 0.5.
-					int round = Mathf.CeilToInt((float)gameTick / (float)activityAnimTickCount);
-					float percent = (gameTick % (float)activityAnimTickCount) / (float)activityAnimTickCount;
+					int round = Mathf.CeilToInt(gameTick / (float)activityAnimTickCount);
+					float percent = (gameTick % (float)activityAnimTickCount) / activityAnimTickCount;
 
 					if (this.curAnimState != null)
 					{

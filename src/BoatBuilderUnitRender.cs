@@ -50,8 +50,8 @@ public class BoatBuilderUnitRender : UnitRender {
 					var animTriggerGroup = animTriggerDict[Unit.State.WORKER_PROCESSING];
 					int gameTick = (Game.instance.gameTick - unit.startedProcessingTick);
 					// Example: 30 ticks into a 120-tick clip gives round 1 and percent 0.25.
-					int round = Mathf.CeilToInt((float)gameTick / (float)buildAnimTickCount);
-					float percent = (gameTick % (float)buildAnimTickCount) / (float)buildAnimTickCount;
+					int round = Mathf.CeilToInt(gameTick / (float)buildAnimTickCount);
+					float percent = (gameTick % (float)buildAnimTickCount) / buildAnimTickCount;
 
 					// The clip state is fetched again every update, so a changed current state
 					// cannot leave the wrong clip sampled.

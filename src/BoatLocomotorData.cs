@@ -250,10 +250,10 @@ public class BoatLocomotorData : EntityDataComponent
 	{
 		if (currentRouteLength > 0)
 		{
-			float num = 1f / (float)currentRouteLength;
+			float num = 1f / currentRouteLength;
 			// The dequeued waypoint counts as done as well, so with a route of 4 and 2 still
 			// queued progress is 1 - 3/4 = 0.25.
-			float num2 = 1f - (float)(floorTileLayerSubSequenceQueue.Count + 1) / (float)currentRouteLength;
+			float num2 = 1f - (floorTileLayerSubSequenceQueue.Count + 1) / (float)currentRouteLength;
 			float num3 = 0f;
 			return num2 + num3 * num;
 		}

@@ -167,7 +167,7 @@ public class BoatYardDock : ISerialisable
 	/// </summary>
 	public float GetInterimProgress ()
 	{
-		return (float)(Game.instance.gameTick - startInterimTimestamp) / (float)(completionInterimTimestamp - startInterimTimestamp);
+		return (Game.instance.gameTick - startInterimTimestamp) / (float)(completionInterimTimestamp - startInterimTimestamp);
 	}
 
 	public void ChangeSelectedBoatTypeId (BoatID boatTypeId)

@@ -225,7 +225,7 @@ public partial class Building : Entity {
             if(offset.isOccupy) {
                 // A heightOccupation of -1 means "use the default unit leeway" rather than a real
                 // height.
-                int requiredHeightOccupation = Mathf.CeilToInt((float)offset.heightOccupation);
+                int requiredHeightOccupation = Mathf.CeilToInt(offset.heightOccupation);
                 if(requiredHeightOccupation == -1) {
                     requiredHeightOccupation = FloorData.unitHeightLeewayNeeded;
                 }

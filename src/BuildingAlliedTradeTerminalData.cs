@@ -331,7 +331,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 		stat.sourceType = ItemDemandBase.SourceType.Team_Storage;
 		stat.itemTypeId = itemTypeId;
 		stat.building = this.building;
-		stat.consumptionRate = NumberExtensions.ToGameDayRateFromSeconds(totalShipIntervalTime / (float)targetAmount);
+		stat.consumptionRate = NumberExtensions.ToGameDayRateFromSeconds(totalShipIntervalTime / targetAmount);
 		stat.amountRequired = targetAmount;
 		this.building.OnAddConsumptionStat(stat);
 		// Items of this type already stored are kept here instead of being sent on elsewhere.
@@ -438,7 +438,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 			ItemConsumptionStat itemConsumptionStat = this.building.GetItemConsumptionStat(ItemDemandBase.SourceType.Team_Storage, buildingAlliedTradeTerminalContributionRule.itemTypeId);
 			itemConsumptionStat.amountRequired = targetAmount;
 			// When targetAmount is 0 this divides by zero, which gives an infinite rate.
-			itemConsumptionStat.consumptionRate = NumberExtensions.ToGameDayRateFromSeconds(this.GetTotalShipIntervalTime() / (float)targetAmount);
+			itemConsumptionStat.consumptionRate = NumberExtensions.ToGameDayRateFromSeconds(this.GetTotalShipIntervalTime() / targetAmount);
 			ItemDemand itemDemand = this.building.GetItemDemand(itemTypeId, ItemDemandBase.SourceType.Team_Storage);
 			int num = targetAmount - this.building.incomingStorageData.GetAmountOfItem(itemTypeId);
 			if (num > 0)
@@ -749,7 +749,7 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 	{
 		// The ratio of elapsed time to the current phase length, from 0 to 1. It divides by zero
 		// if the phase length is zero.
-		return (float)(Game.instance.gameTick - this.startShipProcessTick) / (float)(this.completionShipProcessTick - this.startShipProcessTick);
+		return (Game.instance.gameTick - this.startShipProcessTick) / (float)(this.completionShipProcessTick - this.startShipProcessTick);
 	}
 
 	public void OnProcessAction()

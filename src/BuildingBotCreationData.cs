@@ -218,7 +218,7 @@ public class BuildingBotCreationData : EntityDataComponent
         {
 			// Example: started at tick 100, finishing at 160, now 130 gives 0.5; a zero span
 			// divides by zero.
-			return (float)(Game.instance.gameTick - startedUnitDeployTick) / (float)(nextTickTimeStamp - startedUnitDeployTick);
+			return (Game.instance.gameTick - startedUnitDeployTick) / (float)(nextTickTimeStamp - startedUnitDeployTick);
 		}
 
 		return 0;

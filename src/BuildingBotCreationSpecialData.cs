@@ -185,7 +185,7 @@ public class BuildingBotCreationSpecialData : EntityDataComponent
         {
             // Same progress ratio as the ordinary printer; -1 start ticks give misleading values
             // when idle.
-            return (float)(Game.instance.gameTick - startedUnitDeployTick) / (float)(nextTimeStamp - startedUnitDeployTick);
+            return (Game.instance.gameTick - startedUnitDeployTick) / (float)(nextTimeStamp - startedUnitDeployTick);
         }
 
         return 0;

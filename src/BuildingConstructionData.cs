@@ -368,7 +368,7 @@ public class BuildingConstructionData : EntityDataComponent
             }
         }
 
-        var desiredAmountPerCost = Mathf.FloorToInt((float)incCapacity / (float)nonCompleteCosts);
+        var desiredAmountPerCost = Mathf.FloorToInt(incCapacity / (float)nonCompleteCosts);
         var incSpace = building.constructionIncomingStorageData.GetSpacesAvailable() - building.GetItemDemandCount(sourceType);
 
         var safetyCount = 0;

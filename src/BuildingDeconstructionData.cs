@@ -264,7 +264,7 @@ public class BuildingDeconstructionData : EntityDataComponent
 
         // Progress measured against totalItemCount taken at Initiate, with part progress from
         // working units added in.
-        return 1f - (((float)totalAmount - additionalFromWorkingUnits) / (float)totalItemCount);
+        return 1f - ((totalAmount - additionalFromWorkingUnits) / totalItemCount);
     }
 
     public override int Serialise(byte[] buffer, int offset)

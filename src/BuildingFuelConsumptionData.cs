@@ -481,7 +481,7 @@ public class BuildingFuelConsumptionData : EntityDataComponent
     public float GetProgress()
     {
         // Only meaningful while a process is running; when start equals end, the divisor is zero.
-        return (float)(Game.instance.gameTick - startProcessTick) / (float)(endProcessTick - startProcessTick);
+        return (Game.instance.gameTick - startProcessTick) / (float)(endProcessTick - startProcessTick);
     }
 
     public float GetCurrentPercentage()
@@ -497,7 +497,7 @@ public class BuildingFuelConsumptionData : EntityDataComponent
 
         // For example, a budget of 900 ticks against a 300-tick process that is half done gives
         // 900/300 - 0.5 = 2.5 processes left.
-        return (float)availableProcessTicks / (float)processTicks - (startProcessTick > -1 ? GetProgress() : 0f);
+        return availableProcessTicks / (float)processTicks - (startProcessTick > -1 ? GetProgress() : 0f);
     }
 
     /// <summary>

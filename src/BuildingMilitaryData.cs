@@ -163,7 +163,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
         List<Player> otherPlayers = Game.instance.playerManager.GetOtherPlayers(this.building.ownerData.owner);
         for (int i = 0; i < otherPlayers.Count; i++)
         {
-            if (this.ppShouldAttackPlayerIdDict.TryGetValue((byte) otherPlayers[i].gameId, out bool shouldAttack))
+            if (this.ppShouldAttackPlayerIdDict.TryGetValue(otherPlayers[i].gameId, out bool shouldAttack))
             {
                 this.shouldAttackPlayerDict[otherPlayers[i]] = shouldAttack;
             }
@@ -655,7 +655,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
     {
         // Damage is scaled by the base and owner armour multipliers and then rounded. For example,
         // 20 damage at 0.75 gives 15.
-        damageAmount = Mathf.RoundToInt((float) damageAmount * GetTotalArmourDamageReductionMultiplier());
+        damageAmount = Mathf.RoundToInt(damageAmount * GetTotalArmourDamageReductionMultiplier());
         
         if (sourceProjectile != null)
         {
@@ -870,7 +870,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
     {
         if (burnCompletionTick > 0)
         {
-            float progress = 1f - ((float) (Game.instance.gameTick - burnStartTick) / (float) (burnCompletionTick - burnStartTick));
+            float progress = 1f - ((Game.instance.gameTick - burnStartTick) / (float) (burnCompletionTick - burnStartTick));
             return Mathf.FloorToInt(this.currentHitPoints * progress );
         }
 
@@ -884,7 +884,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
     
     public float GetHitPointsFactor()
     {
-        return (float)this.GetCurrentHitPoints() / (float)GetInfo().hitPoints;
+        return this.GetCurrentHitPoints() / (float)GetInfo().hitPoints;
     }
 
     public bool IsOnAlert()
@@ -1863,7 +1863,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
         // repair never overshoots the maximum.
         if (neededHitPoints < currentRepairHitPoints)
         {
-            processTime *= (float) neededHitPoints / (float) currentRepairHitPoints;
+            processTime *= neededHitPoints / (float) currentRepairHitPoints;
             currentRepairHitPoints = neededHitPoints;
             Debug.LogFormat("ADJ processTime: {0}", processTime);
         }
@@ -1892,7 +1892,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
         // This is the number of repair batches still needed to reach full hit points, counting the
         // repair in progress, capped at 4. For example, a total of 500, 200 current, 0 in progress
         // and 100 per repair gives 3. A repair amount of zero would make this division degenerate.
-        int amountFactor = Mathf.CeilToInt((float) (GetTotalHitPoints() - (currentHitPoints + currentRepairHitPoints)) / (float) GetHitPointRepairAmount());
+        int amountFactor = Mathf.CeilToInt((GetTotalHitPoints() - (currentHitPoints + currentRepairHitPoints)) / (float) GetHitPointRepairAmount());
         if (amountFactor > 4)
         {
             amountFactor = 4;

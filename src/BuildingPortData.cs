@@ -781,7 +781,7 @@ public class BuildingPortExpeditionData : EntityDataComponent {
 
         float progress = 1;
         if (provisionsCount != 0) {
-            progress = (float)progressCount / (float)provisionsCount;
+            progress = progressCount / (float)provisionsCount;
         }
 
         return progress;

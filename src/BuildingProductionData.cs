@@ -708,7 +708,7 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
         int idx = staggeredRunningCosts.Count;
         while (idx-- > 0)
         {
-            float progress = (float)staggeredRunningCosts[idx].currentAmount / (float)staggeredRunningCosts[idx].cost.quantity;
+            float progress = staggeredRunningCosts[idx].currentAmount / (float)staggeredRunningCosts[idx].cost.quantity;
         }
     }
 
@@ -1792,7 +1792,7 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
 
         // For example, 450 idle ticks in a 1800-tick window gives a factor of 0.75. If
         // startProductivityTick equals the current tick, the divisor is zero.
-        lastDayProductivityFactor = 1f - ((float)timeWastedWaitingForItems / (float)ticksInDayAfterStart);
+        lastDayProductivityFactor = 1f - (timeWastedWaitingForItems / (float)ticksInDayAfterStart);
         // After the first check, which runs one unit after StartProductivityCheck, the factor is
         // refreshed every 90 units.
         building.timestampData.ReplaceNextTimestamp(TimestampAction.BUILDING_PRODUCTION_UPDATE_SCORE, 90);

@@ -263,7 +263,7 @@ public class BuildingProductionFishingBoatData : BuildingProductionData {
     /// clamped.
     /// </summary>
     public float GetUnloadProgress() {
-        float progress = (float)(Game.instance.gameTick - this.startedUnloadingTick) / (float)(this.completeUnloadingTick - this.startedUnloadingTick);
+        float progress = (Game.instance.gameTick - this.startedUnloadingTick) / (float)(this.completeUnloadingTick - this.startedUnloadingTick);
         return progress;
     }
 
@@ -368,8 +368,8 @@ public class BuildingProductionFishingBoatData : BuildingProductionData {
         offset = DataEncoder.EncodeEntity(this.targetWaterContent, buffer, offset);
         offset = DataEncoder.EncodeList(this.activeUnloadingResourceStacks, buffer, offset);
         offset = DataEncoder.EncodeEntity(this.boat, buffer, offset);
-        offset = DataEncoder.Encode((int)this.startedUnloadingTick, buffer, offset);
-        offset = DataEncoder.Encode((int)this.completeUnloadingTick, buffer, offset);
+        offset = DataEncoder.Encode(startedUnloadingTick, buffer, offset);
+        offset = DataEncoder.Encode(completeUnloadingTick, buffer, offset);
 
         return base.Serialise(buffer, offset);
     }
@@ -379,9 +379,9 @@ public class BuildingProductionFishingBoatData : BuildingProductionData {
         offset = DataEncoder.DecodeList(out this.activeUnloadingResourceStacks, buffer, offset);
         offset = DataEncoder.DecodeEntity(out this.ppBoatUId, buffer, offset);
         offset = DataEncoder.Decode(out int started_unloading_tick, buffer, offset);
-        this.startedUnloadingTick = (int)started_unloading_tick;
+        this.startedUnloadingTick = started_unloading_tick;
         offset = DataEncoder.Decode(out int complete_unloading_tick, buffer, offset);
-        this.completeUnloadingTick = (int)complete_unloading_tick;
+        this.completeUnloadingTick = complete_unloading_tick;
 
         return base.Deserialise(buffer, offset);
     }

@@ -141,7 +141,7 @@ public class BuildingProductionMountainMineData : BuildingProductionData
     /// </summary>
     public float GetIntoOutProgress()
     {
-        return (float)(Game.instance.gameTick - intoOutStartTick) / (float)(intoOutCompletionTick - intoOutStartTick);
+        return (Game.instance.gameTick - intoOutStartTick) / (float)(intoOutCompletionTick - intoOutStartTick);
     }
 
     public override bool OnWorkerUnitReachWork(Unit unit)
@@ -232,7 +232,7 @@ public class BuildingProductionMountainMineData : BuildingProductionData
     {
         // A higher owner mining multiplier shortens the process time; e.g. 30 with a multiplier of
         // 1.5 gives 20.
-        return (float)(GetInfo() as BuildingProductionMountainMineDataInfo).GetMineableNaturalResourceInfo(targetNaturalResourceTypeId).processTime
+        return (GetInfo() as BuildingProductionMountainMineDataInfo).GetMineableNaturalResourceInfo(targetNaturalResourceTypeId).processTime
             / building.ownerData.owner.GetMiningSpeedMultiplier();
     }
 

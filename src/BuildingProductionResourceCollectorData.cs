@@ -280,8 +280,8 @@ public class BuildingProductionResourceCollectorData : BuildingProductionData
 				FloorIntVector2 _diff = targetNaturalResource.occupierData.mainBaseLayer.coord - routeEndSubLoc.layer.coord;
 				// Offsets the stop point 0.4 of a tile toward the resource. For example, a diff of
 				// (1,0) gives subX 0.4, leaving the worker at the edge facing it.
-				routeEndSubLoc.subX = (float)_diff.x * 0.4f;
-				routeEndSubLoc.subY = (float)_diff.y * 0.4f;
+				routeEndSubLoc.subX = _diff.x * 0.4f;
+				routeEndSubLoc.subY = _diff.y * 0.4f;
 				
 				return true;
 			}

@@ -478,8 +478,8 @@ public class BuildingProductionRoadBridgeConstructionDepotData : BuildingProduct
 						FloorIntVector2 _diff = currentRoadBridgeSegment.occupierData.mainBaseLayer.coord - _route[_route.Count - 1].coord;
 						FloorTileLayerSubLocation _floorTileLayerSubLocation = ReusableData.GetLayerSubLocation();
 						_floorTileLayerSubLocation.layer = _route[_route.Count - 1];
-						_floorTileLayerSubLocation.subX = (float)_diff.x * 0.45f;
-						_floorTileLayerSubLocation.subY = (float)_diff.y * 0.45f;
+						_floorTileLayerSubLocation.subX = _diff.x * 0.45f;
+						_floorTileLayerSubLocation.subY = _diff.y * 0.45f;
 						_floorTileLayerSubLocation.rotationY = _diff.ToRotation();
 						_roadBridgeBuilderUnit.HeadToWork(_route, _floorTileLayerSubLocation);
 						_roadBridgeBuilderUnit.AddEvent(EntityEvent.Type.RoadBridgeBuilderCarryResourcesChanged);

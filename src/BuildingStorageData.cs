@@ -177,7 +177,7 @@ public class BuildingStorageData : EntityStorageData, IBuildingEntityDataCompone
 	{
 		// if this is a basic temp storage, return (to prevent DestroyAllItems triggering CheckForNewStorageRouting in Building.ClearItemFromStor
 		// and therefore adding the IncomingData next timestamp after destruction completes)
-		if ((int)building.typeId == 0)
+		if (building.typeId == 0)
 		{
 			return;
 		}
@@ -193,7 +193,7 @@ public class BuildingStorageData : EntityStorageData, IBuildingEntityDataCompone
 	{
 		// if this is a basic temp storage, return (to prevent DestroyAllItems triggering CheckForNewStorageRouting in Building.ClearItemFromStor
 		// and therefore adding the IncomingData next timestamp after destruction completes)
-		if ((int)building.typeId == 0)
+		if (building.typeId == 0)
 		{
 			return;
 		}
@@ -228,7 +228,7 @@ public class BuildingStorageData : EntityStorageData, IBuildingEntityDataCompone
 		// had to check for building type because 2020.3 couldn't find hash and i couldnt debug if this is a fix
 		// Stockpile will need it now but for now it doesnt
 		base.AdjustStoredItemCount (item, change);
-		if (building.IsStorageBuilding () || (int)building.typeId == 0 || (building.productionData != null && building.productionData.optimalItemProductionRates.ContainsKey (item.typeId)))
+		if (building.IsStorageBuilding () || building.typeId == 0 || (building.productionData != null && building.productionData.optimalItemProductionRates.ContainsKey (item.typeId)))
 		{
 			entity.ownerData.owner.AdjustStoredItem (item, change);
 		}

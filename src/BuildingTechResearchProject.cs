@@ -62,7 +62,7 @@ public class BuildingTechResearchProject : ISerialisable
             // units) divided by boost, scaled by this cost's share of all units. Example: 10s per
             // unit, boost 1, 2 of 8 units gives 10 / 0.25 = 40s per item, then converted to a
             // per-day rate.
-            float consumptionRate = (GetProcessTime() / building.GetBoostFactor() / ((float)runningCost.amountNeeded / (float)GetTotalAmount())).ToGameDayRateFromSeconds();
+            float consumptionRate = (GetProcessTime() / building.GetBoostFactor() / (runningCost.amountNeeded / (float)GetTotalAmount())).ToGameDayRateFromSeconds();
             building.OnAddConsumptionStat(new ItemConsumptionStat
             {
                 sourceType = ItemDemandBase.SourceType.Research,
@@ -344,7 +344,7 @@ public class BuildingTechResearchProject : ISerialisable
     {
         // Total research time spread evenly over every unit of every cost, then sped up by the
         // owner's research multiplier. Example: 120s over 8 units at 1.5x gives 10s each.
-        return techId.ToInfo().researchTime / (float)GetTotalAmount() / building.ownerData.owner.GetResearchSpeedMultiplier();
+        return techId.ToInfo().researchTime / GetTotalAmount() / building.ownerData.owner.GetResearchSpeedMultiplier();
     }
 
     public void CheckItemDemands(Item itemJustUsed = null)
@@ -494,7 +494,7 @@ public class BuildingTechResearchProject : ISerialisable
         }
         // Progress as a fraction of all units, adding the partial progress of units still working.
         // Example: 3 done plus 0.5 under way out of 8 gives 0.4375.
-        return ((float)completedCostCount + num) / (float)totalAmount;
+        return (completedCostCount + num) / totalAmount;
     }
 
     public RunningCost GetRunningCost(ItemID itemTypeId)
@@ -589,8 +589,8 @@ public class BuildingTechResearchProject : ISerialisable
             }
         }
         // Example: 450 idle ticks in the last 1800 give a day factor of 0.75.
-        lastDayProductivityFactor = 1f - (float)num5 / (float)num3;
-        totalProductivityFactor = 1f - (float)num6 / (float)num4;
+        lastDayProductivityFactor = 1f - num5 / (float)num3;
+        totalProductivityFactor = 1f - num6 / (float)num4;
         Debug.Log("#TECH1# UpdateProductivity() - idlePeriods:" + idlePeriods.PrintInlineList());
         Debug.Log("#TECH1# UpdateProductivity() - lastDayProductivityFactor:" + lastDayProductivityFactor);
         Debug.Log("#TECH1# UpdateProductivity() - totalProductivityFactor:" + totalProductivityFactor);
@@ -619,7 +619,7 @@ public class BuildingTechResearchProject : ISerialisable
             {
                 num2 += productivityFactorDayHistory;
             }
-            lastWeekProductivityFactor = num2 / (float)num;
+            lastWeekProductivityFactor = num2 / num;
             productivityFactorWeekHistories.Enqueue(lastWeekProductivityFactor);
             productivityFactorAllTimeHistories.Enqueue(lastWeekProductivityFactor);
             // Week history keeps the latest 28 records; the all-time queue is never trimmed.
@@ -633,7 +633,7 @@ public class BuildingTechResearchProject : ISerialisable
             countSinceLastWeekRecord++;
         }
         // Spreads recordsPerDay samples across 30 time units per day.
-        building.timestampData.MarkNextTimestamp(TimestampAction.BUILDING_RESEARCH_RECORD_RATE, 30f / (float)num);
+        building.timestampData.MarkNextTimestamp(TimestampAction.BUILDING_RESEARCH_RECORD_RATE, 30f / num);
     }
 
     public int Serialise(byte[] buffer, int offset)

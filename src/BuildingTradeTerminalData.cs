@@ -1458,7 +1458,7 @@ public class BuildingTradeTerminalData : EntityDataComponent, IBuildingEntityDat
     /// </summary>
     public float GetProgress()
     {
-        return (float)(Game.instance.gameTick - startShipProcessTick) / (float)(completionShipProcessTick - startShipProcessTick);
+        return (Game.instance.gameTick - startShipProcessTick) / (float)(completionShipProcessTick - startShipProcessTick);
     }
 
     /// <summary>

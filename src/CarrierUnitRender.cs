@@ -336,7 +336,7 @@ public class CarrierUnitRender : UnitRender , IUnitRenderItemHolder {
                     // Loops the dance on game ticks. The per-unit offset staggers robots so they
                     // do not dance in step; for example, tick 250, start 100, offset 30 and length
                     // 120 give 280 % 120 = 40, which is 0.33.
-                    float percent = (float)(Game.instance.gameTick - unit.victoryStartTick + rndVictoryOffset) %(float)victoryDance1TickCount / victoryDance1TickCount;
+                    float percent = (Game.instance.gameTick - unit.victoryStartTick + rndVictoryOffset) % (float)victoryDance1TickCount / victoryDance1TickCount;
                     if (curAnimState != null) {
                         curAnimState.enabled = true;
                         curAnimState.weight = 1;

@@ -128,7 +128,7 @@ public class ChurchInfo : BuildingInfo {
             },
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>> {
                 {
-                    (Age)0,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo> {
                         new BuildingConstructionDataInfo {
                             // Construction at age 0 takes 60 time units and 10 planks plus 20

@@ -88,7 +88,7 @@ public class CiderPressInfo : BuildingInfo {
             },
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>> {
                 {
-                    (Age)0,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo> {
                         new BuildingConstructionDataInfo {
                             // Construction at age 0 takes 60 time units and 6 planks plus 8 stone,

@@ -56,7 +56,7 @@ public class ColonyStatsPanelFirstResourceProductionUI : CorePanelUI
         {
             ColonyStatsPanelResourceProductionTotalsRowUI rowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<ColonyStatsPanelResourceProductionTotalsRowUI>();
             rowUI.Init(stack.itemTypeId);
-            rowUI.Refresh(stack.quantity, latestTick > 0 ? (float)stack.quantity / (float)latestTick : 1f);
+            rowUI.Refresh(stack.quantity, latestTick > 0 ? stack.quantity / (float)latestTick : 1f);
             rowUI.amountLbl.text = stack.quantity.FormatGameTime();
             rowUI.Activate(rowHolderTfm);
             rowUIs.Add(rowUI);

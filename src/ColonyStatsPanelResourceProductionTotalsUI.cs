@@ -70,7 +70,7 @@ public class ColonyStatsPanelResourceProductionTotalsUI : CorePanelUI
             itemArrivalRowUI.Init(stack.itemTypeId);
             // Bar share against the maximum: 50 of 200 gives 0.25. If every total is zero this
             // divides zero by zero.
-            itemArrivalRowUI.Refresh(stack.quantity, ((float)stack.quantity / (float)maxAmountInList));
+            itemArrivalRowUI.Refresh(stack.quantity, (stack.quantity / (float)maxAmountInList));
             itemArrivalRowUI.Activate(rowHolderTfm);
             rowUIs.Add(itemArrivalRowUI);
         }

@@ -314,7 +314,7 @@ public class ConstructionBuildingGridUI : BaseMonoBehaviour
     {
         if (constructionType == ConstructionType.LandRoutes) { return; }
 
-        if (constructionPanelUI.TryGetEntryUI((ConstructionPanelUI.BuildCategory)ConstructionPanelUI.BuildCategory.Path, out ConstructionPanelBuildCategoryEntryUI entryUI))
+        if (constructionPanelUI.TryGetEntryUI(ConstructionPanelUI.BuildCategory.Path, out ConstructionPanelBuildCategoryEntryUI entryUI))
         {
             entryUI.mainTgl.isOn = true;
         }
@@ -324,7 +324,7 @@ public class ConstructionBuildingGridUI : BaseMonoBehaviour
     {
         if (constructionType == ConstructionType.Bridge) { return; }
 
-        if (constructionPanelUI.TryGetEntryUI((ConstructionPanelUI.BuildCategory)ConstructionPanelUI.BuildCategory.RoadBridges, out ConstructionPanelBuildCategoryEntryUI entryUI))
+        if (constructionPanelUI.TryGetEntryUI(ConstructionPanelUI.BuildCategory.RoadBridges, out ConstructionPanelBuildCategoryEntryUI entryUI))
         {
             entryUI.mainTgl.isOn = true;
         }
@@ -334,7 +334,7 @@ public class ConstructionBuildingGridUI : BaseMonoBehaviour
     {
         if (constructionType == ConstructionType.Track) { return; }
 
-        if (constructionPanelUI.TryGetEntryUI((ConstructionPanelUI.BuildCategory)ConstructionPanelUI.BuildCategory.Tracks, out ConstructionPanelBuildCategoryEntryUI entryUI))
+        if (constructionPanelUI.TryGetEntryUI(ConstructionPanelUI.BuildCategory.Tracks, out ConstructionPanelBuildCategoryEntryUI entryUI))
         {
             entryUI.mainTgl.isOn = true;
         }

@@ -64,7 +64,7 @@ public class ConstructionInfoPanelMilitaryUI : BaseMonoBehaviour
         var repairMultiplier = Player.me.GetRepairHitPointMultiplier();
         // For example, 25 hit points per repair with a 1.5 multiplier gives 38, since 37.5 rounds
         // to the nearest even integer.
-        var repairAmount = Mathf.RoundToInt((float)info.hitPointsPerRepair * repairMultiplier);
+        var repairAmount = Mathf.RoundToInt(info.hitPointsPerRepair * repairMultiplier);
         
         this.repairOutputAmountLbl.text = repairAmount.ToString();
         this.repairOutputRateLbl.text = Mathf.RoundToInt(info.repairTime.ToGameDayRateFromSeconds() * repairAmount).ToString("0") + LocalizationManager.GetTranslation("PerDayShort");

@@ -193,7 +193,7 @@ public class CrashedColonyShipRender : FloraRender
 
         if (curBotAnimState != null)
         {
-            curBotAnimState.speed = (float)gameSpeed;
+            curBotAnimState.speed = gameSpeed;
         }
     }
 }

@@ -213,7 +213,7 @@ public class CreateBuildingUserCommand : UserCommand {
 		offset = DataEncoder.Encode(this.isCreateFlag, buffer, offset);
 		offset = DataEncoder.Encode(this.isConstructionPaused, buffer, offset);
 		offset = DataEncoder.Encode(this.territoryOwnershipRequirementType, buffer, offset);
-		offset = DataEncoder.Encode((IExtSerialisable)this.queuedCmd, buffer, offset);
+		offset = DataEncoder.Encode(queuedCmd, buffer, offset);
 
 		return base.Serialise(buffer, offset);
 	}

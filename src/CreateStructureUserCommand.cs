@@ -216,7 +216,7 @@ public class CreateStructureUserCommand : UserCommand
         offset = DataEncoder.Decode(out structureTypeId, buffer, offset);
         byte _rotation;
         offset = DataEncoder.Decode(out _rotation, buffer, offset);
-        rotation = (int)_rotation;
+        rotation = _rotation;
 	    // Bundles older than 1345 hold an inline layer ref with no null marker and no layer list,
 	    // so floorTileLayerRefs stays null for them.
 	    if (CoreManager.instance.currentDeserialiseBundleVersion >= 1345) {

@@ -957,7 +957,7 @@ public partial class DataEncoder
             int value;
             offset = Decode(out value, buffer, offset);
             // The byte key is widened back to int, so decoded keys are always between 0 and 255.
-            dict.Add((int) key, value);
+            dict.Add(key, value);
         }
         return offset;
     }

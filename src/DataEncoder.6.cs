@@ -383,7 +383,7 @@ public partial class DataEncoder {
             offset = Encode(kvp.Key, buffer, offset);
             // The cast to object forces a plain reference null check, so any equality operator
             // overload on the entity type is bypassed.
-            offset = Encode((object)kvp.Value != null ? kvp.Value.uid : -1, buffer, offset);
+            offset = Encode(kvp.Value != null ? kvp.Value.uid : -1, buffer, offset);
         }
 
         return offset;

@@ -735,7 +735,7 @@ public partial class DataEncoder
             Array.Reverse(bytes);
         }
         // Only 0x01 reads as true; any other stored byte reads as false.
-        b = bytes[0] == (byte)0x01 ? true : false;
+        b = bytes[0] == 0x01 ? true : false;
         return offset;
     }
     /// <summary>

@@ -407,7 +407,7 @@ public class BuildingStructuresData:EntityDataComponent, IBuildingEntityDataComp
 	{
 		// Divides by the allowance amount; with an amount of zero this is a float division, giving
 		// infinity or NaN rather than throwing.
-		return (float)this.structures.Count / (float)this.GetInfo().structureAllowances[0].amount;
+		return structures.Count / (float)this.GetInfo().structureAllowances[0].amount;
 	}
 
 	private void CalculateProcessChanges()
@@ -422,7 +422,7 @@ public class BuildingStructuresData:EntityDataComponent, IBuildingEntityDataComp
 		int num = this.structures.Count - info.structureAllowances[0].minAmount;
 		if (num > 0)
 		{
-			this.processReduction = (float)num * info.structureAllowances[0].reductionInProcessTime;
+			this.processReduction = num * info.structureAllowances[0].reductionInProcessTime;
 		}
 		else
 		{

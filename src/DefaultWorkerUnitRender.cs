@@ -32,7 +32,7 @@ public class DefaultWorkerUnitRender : UnitRender {
 	public override bool CustomUpdate() {
         if (base.CustomUpdate()) {
             if ((entity.dirtyTypes & EntityDirtyType.ANIMATION) == EntityDirtyType.ANIMATION && unit.state == Unit.State.WORKER_PROCESSING) {
-                float percent = (float)(Game.instance.gameTick - unit.startedProcessingTick) % (float)activityAnimTickCount /activityAnimTickCount;
+                float percent = (Game.instance.gameTick - unit.startedProcessingTick) % (float)activityAnimTickCount /activityAnimTickCount;
                 
                 if (curAnimState != null) {
                     curAnimState.enabled = true;

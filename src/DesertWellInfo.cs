@@ -99,7 +99,7 @@ public class DesertWellInfo : BuildingInfo {
 			// Only age 0 has components here, so construction, production and spacing rules are
 			// defined for that age alone.
 			building.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>> {{
-				(Age)0, new List<EntityDataComponentInfo> {
+				Age.LEVEL_1, new List<EntityDataComponentInfo> {
 					new BuildingConstructionDataInfo {
 						// Building takes 15 time units and costs 2 logs and 4 stone.
 						time = 15,

@@ -14,7 +14,7 @@ public class DestructionFlamesEffectRender : EffectRender
         if (customAmount > -1)
         {
             var emission = mainParticleSystem.emission;
-            emission.rateOverTime = (float)customAmount;
+            emission.rateOverTime = customAmount;
         }
     }
 

@@ -15,7 +15,7 @@ public class DestructionSmokeEffectRender : EffectRender
         if (customAmount > -1)
         {
             var emission = mainParticleSystem.emission;
-            emission.rateOverTime = (float)customAmount;
+            emission.rateOverTime = customAmount;
         }
     }
 

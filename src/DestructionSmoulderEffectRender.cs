@@ -13,7 +13,7 @@ public class DestructionSmoulderEffectRender : EffectRender
         if (customAmount > -1)
         {
             var emission = mainParticleSystem.emission;
-            emission.rateOverTime = (float)customAmount;
+            emission.rateOverTime = customAmount;
         }
     }
 

@@ -119,7 +119,7 @@ public class EntityBoatyardDocksUI : EntitySubInfoUI
 			break;
 		}
 
-		progressBar.rectTransform.sizeDelta = new Vector2((float)maxWidth * progress, progressBar.rectTransform.sizeDelta.y);
+		progressBar.rectTransform.sizeDelta = new Vector2(maxWidth * progress, progressBar.rectTransform.sizeDelta.y);
 	}
 
 	public override void Close()

@@ -153,7 +153,7 @@ public class EntityBuildingAlliedTradeTerminalUI : EntitySubInfoUI
 			break;
 		}
 
-		shipTimerBar.rectTransform.sizeDelta = new Vector2((float)maxWidth * progress, shipTimerBar.rectTransform.sizeDelta.y);
+		shipTimerBar.rectTransform.sizeDelta = new Vector2(maxWidth * progress, shipTimerBar.rectTransform.sizeDelta.y);
 	}
 
 	public override void Close()

@@ -151,7 +151,7 @@ public class EntityBuildingGenericItemProgressRowUI : AssetPoolItem
     {
         // Delivered fraction of the cost; 30 of 120 gives 0.25. A zero cost quantity gives
         // infinity or NaN.
-        float ratio = (float)runningCost.currentAmount / (float)runningCost.cost.quantity;
+        float ratio = runningCost.currentAmount / (float)runningCost.cost.quantity;
         float ratioArrived = 0;
 
         // The arrived bar adds items stored here plus those stored and destined in the second
@@ -160,11 +160,11 @@ public class EntityBuildingGenericItemProgressRowUI : AssetPoolItem
         if (sourceType == ItemDemandBase.SourceType.Construction ||
             sourceType == ItemDemandBase.SourceType.Upgrade)
         {
-            ratioArrived = (float)(runningCost.currentAmount + storageData.GetStoredAmountOfItem(runningCost.cost.itemTypeId) + storageData.building.constructionStorageData.GetDestinedAmountOfItem(runningCost.cost.itemTypeId) + storageData.building.constructionStorageData.GetStoredAmountOfItem(runningCost.cost.itemTypeId)) / (float)runningCost.cost.quantity;
+            ratioArrived = (runningCost.currentAmount + storageData.GetStoredAmountOfItem(runningCost.cost.itemTypeId) + storageData.building.constructionStorageData.GetDestinedAmountOfItem(runningCost.cost.itemTypeId) + storageData.building.constructionStorageData.GetStoredAmountOfItem(runningCost.cost.itemTypeId)) / (float)runningCost.cost.quantity;
         }
         else if (sourceType == ItemDemandBase.SourceType.Boat_Construction)
         {
-            ratioArrived = (float)(runningCost.currentAmount + storageData.GetStoredAmountOfItem(runningCost.cost.itemTypeId) + storageData.building.productionIncomingStorageData.GetDestinedAmountOfItem(runningCost.cost.itemTypeId) + storageData.building.productionIncomingStorageData.GetStoredAmountOfItem(runningCost.cost.itemTypeId)) / (float)runningCost.cost.quantity;
+            ratioArrived = (runningCost.currentAmount + storageData.GetStoredAmountOfItem(runningCost.cost.itemTypeId) + storageData.building.productionIncomingStorageData.GetDestinedAmountOfItem(runningCost.cost.itemTypeId) + storageData.building.productionIncomingStorageData.GetStoredAmountOfItem(runningCost.cost.itemTypeId)) / (float)runningCost.cost.quantity;
         }
 
         progressLbl.text = runningCost.currentAmount.ToString() + "/" + runningCost.cost.quantity.ToString();

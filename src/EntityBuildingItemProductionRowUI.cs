@@ -45,7 +45,7 @@ public class EntityBuildingItemProductionRowUI : AssetPoolItem
 
         int storedAmount = building.incomingStorageData.GetStoredAmountOfItem(requirement.itemTypeId);
         // A zero required amount gives infinity, which the cap below turns into a full bar.
-        float ratio = (float)storedAmount / (float)requirement.amount;
+        float ratio = storedAmount / (float)requirement.amount;
 
         progressLabel.text = storedAmount.ToString() + "/" + requirement.amount.ToString();
 

@@ -171,7 +171,7 @@ public class EntityBuildingMilitaryUI : EntitySubInfoUI
 		}
 		// Float division avoids integer truncation; a zero total would give NaN or infinity and a
 		// broken bar width.
-		float remainingPercent = (float)currentHitPoints / (float)totalHitPoints;
+		float remainingPercent = currentHitPoints / (float)totalHitPoints;
 		remainingLbl.text = ReusableData.FormatString("{0}/{1}", currentHitPoints, totalHitPoints);
 		Vector2 barSize = remainingBar.rectTransform.sizeDelta;
 		barSize.x = maxBarWidth * remainingPercent;

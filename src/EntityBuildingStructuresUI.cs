@@ -110,7 +110,7 @@ public class EntityBuildingStructuresUI : EntitySubInfoUI
 		}
 		// With an amount of zero or less the bar stays empty. For example 3 of 4 prepared with a
 		// 200-unit bar gives 150.
-		this.progressImg.rectTransform.sizeDelta = new Vector2((buildingStructureAllowanceDataInfo.amount > 0) ? ((float)preparedStructuresCount / (float)buildingStructureAllowanceDataInfo.amount * this.maxBarWidth) : 0f, this.progressImg.rectTransform.sizeDelta.y);
+		this.progressImg.rectTransform.sizeDelta = new Vector2((buildingStructureAllowanceDataInfo.amount > 0) ? (preparedStructuresCount / (float)buildingStructureAllowanceDataInfo.amount * this.maxBarWidth) : 0f, this.progressImg.rectTransform.sizeDelta.y);
 		this.editButtonLbl.text = (isEditing ? LocalizationManager.GetTranslation("EntityStructuresEditingFinish", true, 0, true, false, null, null) : LocalizationManager.GetTranslation("EntityStructuresEditingChange", true, 0, true, false, null, null));
 		this.autoBtn.interactable = !this.building.structuresData.IsAtStructureLimit();
 		// The description shows only while editing; otherwise the label is blanked.

@@ -50,11 +50,11 @@ public class EntityBuildingTechResearchStatsUI : EntitySubInfoUI
 			int missingCount = Game.instance.codex.playerInfo.buildingProductionRecordsPerDay - activeProject.productivityFactorDayHistories.Count;
 			for (index = 0; index < missingCount; index++)
 			{
-				this.graph.DataSource.AddPointToCategory("Data1", (double)index, 0.0, -1.0);
+				this.graph.DataSource.AddPointToCategory("Data1", index, 0.0, -1.0);
 			}
 			foreach (float factor in activeProject.productivityFactorDayHistories)
 			{
-				this.graph.DataSource.AddPointToCategory("Data1", (double)index, (double)factor, -1.0);
+				this.graph.DataSource.AddPointToCategory("Data1", index, (double)factor, -1.0);
 				index++;
 			}
 		}
@@ -66,11 +66,11 @@ public class EntityBuildingTechResearchStatsUI : EntitySubInfoUI
 			int missingCount = 28 - activeProject.productivityFactorWeekHistories.Count;
 			for (index = 0; index < missingCount; index++)
 			{
-				this.graph.DataSource.AddPointToCategory("Data1", (double)index, 0.0, -1.0);
+				this.graph.DataSource.AddPointToCategory("Data1", index, 0.0, -1.0);
 			}
 			foreach (float factor in activeProject.productivityFactorWeekHistories)
 			{
-				this.graph.DataSource.AddPointToCategory("Data1", (double)index, (double)factor, -1.0);
+				this.graph.DataSource.AddPointToCategory("Data1", index, (double)factor, -1.0);
 				index++;
 			}
 		}
@@ -80,7 +80,7 @@ public class EntityBuildingTechResearchStatsUI : EntitySubInfoUI
 			// The whole-project graph has no padding, so its width follows the history length.
 			foreach (float factor in activeProject.productivityFactorAllTimeHistories)
 			{
-				this.graph.DataSource.AddPointToCategory("Data1", (double)index, (double)factor, -1.0);
+				this.graph.DataSource.AddPointToCategory("Data1", index, (double)factor, -1.0);
 				index++;
 			}
 		}

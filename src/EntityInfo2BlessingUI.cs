@@ -114,7 +114,7 @@ public class EntityInfo2BlessingUI : BaseMonoBehaviour
         var blessingTimeLeft = descr.endTick - Game.instance.gameTick;
         // Fraction of the blessing still left, e.g. start 100, end 300, now 250 gives 50 / 200 =
         // 0.25.
-        float fillDaysLeft = (float)blessingTimeLeft / (float) (descr.endTick - descr.startTick);
+        float fillDaysLeft = blessingTimeLeft / (float) (descr.endTick - descr.startTick);
         timeLeftImg.fillAmount = fillDaysLeft;
         timeLeftLbl.text = ReusableData.FormatString("{0} {1}", blessingTimeLeft.ToGameDays().ToString("0.0"),
                                                     LocalizationManager.GetTranslation("Days"));

@@ -373,7 +373,7 @@ public class EntityInfoSelectImportBuildingSidePanelUI : DraggablePanel
                 }
 
                 string iconStr = "";
-                row.Init(this, sourceBuilding, b as Building, sourceType, isChecked, iconStr);
+                row.Init(this, sourceBuilding, b, sourceType, isChecked, iconStr);
                 row.Activate(rowHolder);
                 targetBuildingRows.Add(row);
                 selectedSelectableEntities.Add(b);

@@ -213,7 +213,7 @@ public class EntityItemDetailsUI : EntitySubInfoUI
 				progressArrivalHeaderLbl.text = LocalizationManager.GetTranslation("ItemDetails_ArrivingIn");
 
 				//Calc Progress
-				progressFill = (float)departedTick / (float)(ticksToArrival - item.destinationDeliveryStartTick);
+				progressFill = departedTick / (float)(ticksToArrival - item.destinationDeliveryStartTick);
 			}
 			else
 			{

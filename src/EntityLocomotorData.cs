@@ -216,8 +216,8 @@ public class EntityLocomotorData : EntityDataComponent
 			layerSubLocation.layer = floorTileLayers[i];
 			// Each step's sub offset is half the coordinate delta from the previous tile, e.g.
 			// arriving from x+1 gives subX 0.5, the edge shared with the previous tile.
-			layerSubLocation.subX = (float)floorIntVector.x / 2f;
-			layerSubLocation.subY = (float)floorIntVector.y / 2f;
+			layerSubLocation.subX = floorIntVector.x / 2f;
+			layerSubLocation.subY = floorIntVector.y / 2f;
 			floorTileLayerSubSequenceQueue.Enqueue(layerSubLocation);
 			floorTileLayerSubSequenceDict[layerSubLocation.layer.coord] = layerSubLocation.layer;
 			floorTileLayerSubLocation = layerSubLocation;
@@ -263,7 +263,7 @@ public class EntityLocomotorData : EntityDataComponent
 		{
 			// The +1 counts the step already dequeued as the current target, e.g. 10 steps with 4
 			// still queued gives 1 - 5/10 = 0.5.
-			return 1f - (float)(floorTileLayerSubSequenceQueue.Count + 1) / (float)currentRouteLength;
+			return 1f - (floorTileLayerSubSequenceQueue.Count + 1) / (float)currentRouteLength;
 		}
 		return 0f;
 	}
@@ -347,7 +347,7 @@ public class EntityLocomotorData : EntityDataComponent
 		Vector3 vector2 = new Vector3(coord.x + 1, layer.renderUpperHeightData[1], coord.y + 1);
 		Vector3 vector3 = new Vector3(coord.x, layer.renderUpperHeightData[2], coord.y);
 		Vector3 vector4 = new Vector3(coord.x + 1, layer.renderUpperHeightData[3], coord.y);
-		Vector2 vector5 = new Vector2(pos.x - (float)coord.x, pos.y - (float)coord.y);
+		Vector2 vector5 = new Vector2(pos.x - coord.x, pos.y - coord.y);
 		float num;
 		if (vector5.y > vector5.x)
 		{
@@ -456,11 +456,11 @@ public class EntityLocomotorData : EntityDataComponent
 			// Each axis factor is 1 + direction × slope / 16 when climbing and / 100 when
 			// descending, e.g. climbing a slope of 4 gives 1.25 and the same slope on the way down
 			// gives 1.04.
-			num = ((movementDir.x <= 0) ? ((!(currentLayer.slopeWE > 0f)) ? (1f + (float)movementDir.x * (currentLayer.slopeWE / 100f)) : (1f + (float)movementDir.x * (currentLayer.slopeWE / 16f))) : ((!(currentLayer.slopeWE < 0f)) ? (1f + (float)movementDir.x * (currentLayer.slopeWE / 100f)) : (1f + (float)movementDir.x * (currentLayer.slopeWE / 16f))));
+			num = ((movementDir.x <= 0) ? ((!(currentLayer.slopeWE > 0f)) ? (1f + movementDir.x * (currentLayer.slopeWE / 100f)) : (1f + movementDir.x * (currentLayer.slopeWE / 16f))) : ((!(currentLayer.slopeWE < 0f)) ? (1f + movementDir.x * (currentLayer.slopeWE / 100f)) : (1f + movementDir.x * (currentLayer.slopeWE / 16f))));
 		}
 		if (movementDir.y != 0)
 		{
-			num2 = ((movementDir.y <= 0) ? ((!(currentLayer.slopeNS < 0f)) ? (1f + (float)movementDir.y * (0f - currentLayer.slopeNS / 100f)) : (1f + (float)movementDir.y * (0f - currentLayer.slopeNS / 16f))) : ((!(currentLayer.slopeNS > 0f)) ? (1f + (float)movementDir.y * (0f - currentLayer.slopeNS / 100f)) : (1f + (float)movementDir.y * (0f - currentLayer.slopeNS / 16f))));
+			num2 = ((movementDir.y <= 0) ? ((!(currentLayer.slopeNS < 0f)) ? (1f + movementDir.y * (0f - currentLayer.slopeNS / 100f)) : (1f + movementDir.y * (0f - currentLayer.slopeNS / 16f))) : ((!(currentLayer.slopeNS > 0f)) ? (1f + movementDir.y * (0f - currentLayer.slopeNS / 100f)) : (1f + movementDir.y * (0f - currentLayer.slopeNS / 16f))));
 		}
 		// Only the axis whose slope changes speed most is used; the two are not multiplied.
 		if (Mathf.Abs(1f - num) > Mathf.Abs(1f - num2))

@@ -443,7 +443,7 @@ public class EntityPortExpeditionUI : EntitySubInfoUI
             {
                 // Example: 30 stored of 120 required gives 0.25, shown as "25%" with a bar width
                 // of 76. Progress is not clamped, so surplus stock can push it past 100%.
-                progress = (float)totalTransferred / (float)totalRequired;
+                progress = totalTransferred / (float)totalRequired;
             }
             
             progressPercentLbl.text = Mathf.RoundToInt(progress * 100f).ToString() + "%";

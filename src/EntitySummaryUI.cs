@@ -244,7 +244,7 @@ public class EntitySummaryUI : EntitySubInfoUI
 										distance = 0f;
 									}
 				
-									float amount = 1f - ((distance / (float)range) * (distance / (float)range));
+									float amount = 1f - ((distance / range) * (distance / range));
 		
 									if (amount > 0f)
 									{

@@ -94,7 +94,7 @@ public class EntityTimestampData : EntityDataComponent {
     /// </summary>
     public int MarkNextTimestamp(int actionId, float seconds) {
         if (!actionTimestampDict.ContainsKey(actionId)) {
-            int timestamp = Game.instance.gameTick + (int)Mathf.RoundToInt(seconds * CoreManager.ticksPerSecond);
+            int timestamp = Game.instance.gameTick + Mathf.RoundToInt(seconds * CoreManager.ticksPerSecond);
             actionTimestampDict.Add(actionId, timestamp);
             Game.instance.MarkNextTimestamp(entity, timestamp, actionId);
             return timestamp;

@@ -215,7 +215,7 @@ public class EntityTradeTerminalOrdersUI : EntitySubInfoUI
 		if (gameTick < num)
 		{
 			// If completion equals start while the tick is still earlier, the divisor is zero.
-			progress = 1f - (float)(num - gameTick) / (float)(num - tradeTerminal.tradeTerminalData.startShipProcessTick);
+			progress = 1f - (num - gameTick) / (float)(num - tradeTerminal.tradeTerminalData.startShipProcessTick);
 		}
 		else
 		{
@@ -249,7 +249,7 @@ public class EntityTradeTerminalOrdersUI : EntitySubInfoUI
 			progress = 0f;
 			break;
 		}
-		shipTimerBar.rectTransform.sizeDelta = new Vector2((float)maxWidth * progress, shipTimerBar.rectTransform.sizeDelta.y);
+		shipTimerBar.rectTransform.sizeDelta = new Vector2(maxWidth * progress, shipTimerBar.rectTransform.sizeDelta.y);
 	}
 
 	private void RefreshVisit()
@@ -264,7 +264,7 @@ public class EntityTradeTerminalOrdersUI : EntitySubInfoUI
 			thisVisitTotalLbl.text = tradeTerminal.tradeTerminalData.maxItemsLoadedThisVisit.ToString();
 			// Fill is loaded over maximum, e.g. 30 of 120 items on a 200 wide bar gives 50. A
 			// maximum of 0 makes the float division give NaN or infinity.
-			visitSalesBar.rectTransform.sizeDelta = new Vector2((float)maxVisitBarWidth * ((float)tradeTerminal.tradeTerminalData.itemsLoadedThisVisit / (float)tradeTerminal.tradeTerminalData.maxItemsLoadedThisVisit), visitSalesBar.rectTransform.sizeDelta.y);
+			visitSalesBar.rectTransform.sizeDelta = new Vector2(maxVisitBarWidth * (tradeTerminal.tradeTerminalData.itemsLoadedThisVisit / (float)tradeTerminal.tradeTerminalData.maxItemsLoadedThisVisit), visitSalesBar.rectTransform.sizeDelta.y);
 		}
 		int num = sellingRuleRows.Count;
 		while (num-- > 0)

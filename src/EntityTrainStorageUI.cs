@@ -122,7 +122,7 @@ public class EntityTrainStorageUI : EntitySubInfoUI
         Vector2 barSize = capacityBar.rectTransform.sizeDelta;
         // Example: 15 of 20 stored gives 0.75 * 302 = 226.5 wide. A capacity of 0 divides by zero
         // and gives NaN or infinity.
-        barSize.x = (float)numStored / (float)capacity * barWidth;
+        barSize.x = numStored / (float)capacity * barWidth;
         capacityBar.rectTransform.sizeDelta = barSize;
 
 

@@ -620,18 +620,18 @@ public class EntityTransportVehicleStopsUI : EntitySubInfoUI
 		if (boat != null)
 		{
 			GameUI.instance.alertPanelUI.Init(ReusableData.FormatString(LocalizationManager.GetTranslation("BoatClearRoute"), boat.GetName()),
-			(Action)(() =>
+			() =>
 			{
 				DoClearAllVehicleStops();
-			}));
+			});
 		}
 		else if (train != null)
 		{
 			GameUI.instance.alertPanelUI.Init(ReusableData.FormatString(LocalizationManager.GetTranslation("TrainClearRoute"), train.GetName()),
-			(Action)(() =>
+			() =>
 			{
 				DoClearAllVehicleStops();
-			}));
+			});
 		}
 	}
 }

@@ -82,7 +82,7 @@ public class EntityUnitLifetimeStatsUI : EntitySubInfoUI
 		foreach (var itemStack in sortedItemStats)
 		{
 			var resourceRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<EntityProductionStatsLifetimeResourceRowUI>();
-			resourceRowUI.Init(itemStack, (float)itemStack.quantity / (float)most);
+			resourceRowUI.Init(itemStack, itemStack.quantity / (float)most);
 			resourceRowUI.Activate(lifetimeStatRowHolderTfm);
 			lifetimeResourceRowUIs.Add(resourceRowUI);
 		}

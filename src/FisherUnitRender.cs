@@ -136,7 +136,7 @@ public class FisherUnitRender : UnitRender {
                     case Unit.State.WORKER_PROCESSING: {
                         // Loops by elapsed ticks; for example, 150 ticks into a 60 tick clip gives
                         // 30/60, which is 0.5.
-                        float percent = (float)(Game.instance.gameTick - unit.startedProcessingTick) %(float)processingTickCount /processingTickCount;
+                        float percent = (Game.instance.gameTick - unit.startedProcessingTick) % (float)processingTickCount /processingTickCount;
                         
                         curAnimState = anim[processingClip.name];
                         if (curAnimState != null) {

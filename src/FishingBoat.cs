@@ -395,7 +395,7 @@ public class FishingBoat : Boat
         foreach (Unit unit in workerUnits)
             unit.StartWorkerProcessing(workTime, Unit.SubState.FISHINGBOAT_BOT_FISHING);
 
-        AddEvent(EntityEvent.Type.FishingBoatProcessChange, (int)0);
+        AddEvent(EntityEvent.Type.FishingBoatProcessChange, 0);
     }
 
     void CompleteFishing()
@@ -422,8 +422,8 @@ public class FishingBoat : Boat
         }
         ReusableData.Release(route);
 
-        AddEvent(EntityEvent.Type.FishingBoatToggleCatch, (int)0);
-        AddEvent(EntityEvent.Type.FishingBoatProcessChange, (int)0);
+        AddEvent(EntityEvent.Type.FishingBoatToggleCatch, 0);
+        AddEvent(EntityEvent.Type.FishingBoatProcessChange, 0);
 
         // The spot is freed last so queued boats can move up, and the target is then cleared.
         if (targetWaterContent != null)
@@ -441,7 +441,7 @@ public class FishingBoat : Boat
     {
         // With start and end equal this divides by zero; callers rely on IsFishing before calling
         // it.
-        float amount = (float)(Game.instance.gameTick - startProcessTick) / (float)(endProcessTick - startProcessTick);
+        float amount = (Game.instance.gameTick - startProcessTick) / (float)(endProcessTick - startProcessTick);
         return amount;
     }
 
@@ -467,7 +467,7 @@ public class FishingBoat : Boat
 
     public float GetUnloadProgress()
     {
-        float amount = (float)(Game.instance.gameTick - startUnloadingTick) / (float)(completeUnloadingTick - startUnloadingTick);
+        float amount = (Game.instance.gameTick - startUnloadingTick) / (float)(completeUnloadingTick - startUnloadingTick);
         return amount;
     }
 
@@ -481,7 +481,7 @@ public class FishingBoat : Boat
         Game.instance.CustomRemoveDirtyEntity(this);
         UnsetDirty(EntityDirtyType.ANIMATION);
 
-        AddEvent(EntityEvent.Type.FishingBoatToggleCatch, (int)0);
+        AddEvent(EntityEvent.Type.FishingBoatToggleCatch, 0);
     }
 
 	/// <summary>

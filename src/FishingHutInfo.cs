@@ -145,7 +145,7 @@ public class FishingHutInfo : BuildingInfo {
 			// Only age 0 is defined. Building takes 15 time units, costs 3 logs and uses no
 			// energy.
 			building.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>> {{
-				(Age)0, new List<EntityDataComponentInfo> {
+				Age.LEVEL_1, new List<EntityDataComponentInfo> {
 					new BuildingConstructionDataInfo {
 						time = 15,
 						costs = new List <Cost> {

@@ -269,7 +269,7 @@ public class FishingStationInfo : BasePortInfo
 			},
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>> {
 				{
-					(Age)0, new List<EntityDataComponentInfo> {
+					Age.LEVEL_1, new List<EntityDataComponentInfo> {
 						new BuildingConstructionDataInfo {
 							// The time is in the same units as every other
 							// BuildingConstructionDataInfo. Cost is 12 stone plus 6 planks, paid

@@ -184,7 +184,7 @@ public class Flag : Entity
 		resultType = ValidityResultType.None;
 		if (!this.ownerData.owner.hasFreeRoadPostPlacement)
 		{
-			if (this.ownerBuildingsHash.Contains((Building)this.ownerData.owner.headquarters))
+			if (this.ownerBuildingsHash.Contains(ownerData.owner.headquarters))
 			{
 				resultType = ValidityResultType.CantDestroy_HQFlag;
 				return false;

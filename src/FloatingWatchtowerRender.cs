@@ -210,7 +210,7 @@ public class FloatingWatchtowerRender : BuildingRender
         {
             // The projector size is set to the attack range, so the ring covers the range in world
             // units.
-            CameraManager.instance.militaryProjector.orthographicSize = (float)building.militaryData.GetInfo().attackRange;
+            CameraManager.instance.militaryProjector.orthographicSize = building.militaryData.GetInfo().attackRange;
             var floorPos = building.militaryData.coreLayer.coord.ToWorldFloorVector3FromCoord();
             // The projector sits 20 units above the tower so it projects down onto it.
             floorPos.y = transform.position.y + 20f;

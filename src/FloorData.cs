@@ -658,7 +658,7 @@ public class FloorData : ISerialisable
 						int extraHeight = baseOffset.heightChanges[cornerIndex];
 						int kk = FloorIntVector2.AdvanceCornerIndex(cornerIndex, FloorIntVector2.Reverse(rotation).ToAltRotationInt());
 						Debug.Log("----advIndex:" + kk + ", extraHeight:" + extraHeight);
-						landLayer.SetCornerHeight(player, (int)kk, finalHeight + extraHeight, isTemp, false, false);
+						landLayer.SetCornerHeight(player, kk, finalHeight + extraHeight, isTemp, false, false);
 					}
 					
 					affectedLayers.Add(landLayer);
@@ -742,7 +742,7 @@ public class FloorData : ISerialisable
 		int adjacentEdgeA = 0;
 		int adjacentEdgeB = 0;
 
-		int buildRotationInt = (int)buildRotation.ToRotationInt();
+		int buildRotationInt = buildRotation.ToRotationInt();
 
 		// For each rotation, the two flag-tile corners on the entrance edge are read with the
 		// user's height change added. The lower corner is raised by default, unless a neighbour
@@ -1056,7 +1056,7 @@ public class FloorData : ISerialisable
 
 			// Returns true, with the preferred height set, only when the neighbour cannot move its
 			// matching corner to this height. The entrance then has to sit at that corner height.
-			if (!tempLayer.CanSetToHeight((int)corner, cornerHeight, false))
+			if (!tempLayer.CanSetToHeight(corner, cornerHeight, false))
 			{
 				flagTilePreferredHeight = cornerHeight;
 				return true;
@@ -1298,7 +1298,7 @@ public class FloorData : ISerialisable
 				// corners 0 and 1.
 				var kKey = k == 0 ? 1 : -1;
 
-				var dir = FloorIntVector2.Rotate(buildRotation, kKey > 0 ? (int)(kKey) : 4 + (int)(kKey));
+				var dir = FloorIntVector2.Rotate(buildRotation, kKey > 0 ? kKey : 4 + kKey);
 				var neighbourCornerIndex = FloorIntVector2.GetNeighbouringCornerIndexByDirection(_arrEntranceCornerIndexes[k], dir);
 
 				if (entranceLayer != null)
@@ -1915,7 +1915,7 @@ public class FloorData : ISerialisable
 					// rotation.
 					var kk = FloorIntVector2.AdvanceCornerIndex(k, FloorIntVector2.Reverse(rotation).ToAltRotationInt());
 
-					adjustment.heightCorners[(int)kk] = proposedHeight + heightChange;
+					adjustment.heightCorners[kk] = proposedHeight + heightChange;
 				}
 
 				//check all neighbours of landLayer
@@ -1993,7 +1993,7 @@ public class FloorData : ISerialisable
 
 		layerAdjustments.Add(data);
 
-		FloorIntVector2 selectedDir = FloorIntVector2.Rotate(sourceDirection, rotationDirection > 0 ? (int)(rotationDirection) : 4 + (int)(rotationDirection));
+		FloorIntVector2 selectedDir = FloorIntVector2.Rotate(sourceDirection, rotationDirection > 0 ? rotationDirection : 4 + rotationDirection);
 
 		FloorTileLayer neighbourLayer = layer.GetNeighbour(selectedDir);
 
@@ -2043,7 +2043,7 @@ public class FloorData : ISerialisable
 
 	public bool TrySetCornerHeights(Player player, FloorTileLayer fromLayer, FloorTileLayer toLayer, int fromCornerIndex, int toCornerIndex, int requiredHeight, FloorIntVector2 sourceDirection, int rotationDirection, int totalRotationChecks, List<FloorTileLayerAdjustment> layerAdjustments)
 	{
-		FloorIntVector2 selectedDir = FloorIntVector2.Rotate(sourceDirection, rotationDirection > 0 ? (int)(rotationDirection) : 4 + (int)(rotationDirection));
+		FloorIntVector2 selectedDir = FloorIntVector2.Rotate(sourceDirection, rotationDirection > 0 ? rotationDirection : 4 + rotationDirection);
 
 		int neighbourCornerIndex = FloorIntVector2.GetNeighbouringCornerIndexByDirection(toCornerIndex, selectedDir);
 
@@ -2197,7 +2197,7 @@ public class FloorData : ISerialisable
 		}
 
 
-		FloorIntVector2 selectedDir = FloorIntVector2.Rotate(sourceDirection, rotationDirection > 0 ? (int)(rotationDirection) : 4 + (int)(rotationDirection));
+		FloorIntVector2 selectedDir = FloorIntVector2.Rotate(sourceDirection, rotationDirection > 0 ? rotationDirection : 4 + rotationDirection);
 
 
 		int neighbourCornerIndex = FloorIntVector2.GetNeighbouringCornerIndexByDirection(cornerIndex, selectedDir);

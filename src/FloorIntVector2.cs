@@ -227,7 +227,7 @@ public struct FloorIntVector2 : ISerialisable
 
 	public float ConvertToDegrees()
 	{
-		return (float)(ToRotationInt() * 90);
+		return ToRotationInt() * 90;
 	}
 
 	public float ToRotation()
@@ -415,7 +415,7 @@ public struct FloorIntVector2 : ISerialisable
 	public static Vector2 GetOffsetByEdgeId(int edgeId)
 	{
 		edgeId &= 15;
-		float t = (float)(edgeId & 3) * 0.25f;
+		float t = (edgeId & 3) * 0.25f;
 		switch (edgeId >> 2)
 		{
 		case 0:
@@ -482,12 +482,12 @@ public struct FloorIntVector2 : ISerialisable
 	/// </summary>
 	public FloorVector2 ToWorldFloorVector2()
 	{
-		return new FloorVector2(((float)x + 0.5f) * FloorVector2.WORLD_SCALE, ((float)y + 0.5f) * FloorVector2.WORLD_SCALE);
+		return new FloorVector2((x + 0.5f) * FloorVector2.WORLD_SCALE, (y + 0.5f) * FloorVector2.WORLD_SCALE);
 	}
 
 	public FloorVector3 ToWorldFloorVector3FromCoord()
 	{
-		return new FloorVector3((float)x + 0.5f, 0f, (float)y + 0.5f);
+		return new FloorVector3(x + 0.5f, 0f, y + 0.5f);
 	}
 
 	/// <summary>
@@ -495,7 +495,7 @@ public struct FloorIntVector2 : ISerialisable
 	/// </summary>
 	public FloorVector3 ToWorldFloorVector3FromLocoPos()
 	{
-		return new FloorVector3((float)x / FloorVector2.WORLD_SCALE, 0f, (float)y / FloorVector2.WORLD_SCALE);
+		return new FloorVector3(x / FloorVector2.WORLD_SCALE, 0f, y / FloorVector2.WORLD_SCALE);
 	}
 
 	/// <summary>
@@ -503,7 +503,7 @@ public struct FloorIntVector2 : ISerialisable
 	/// </summary>
 	public Vector3 ToVector3FromCoord()
 	{
-		return new Vector3((float)x + 0.5f, 0f, (float)y + 0.5f);
+		return new Vector3(x + 0.5f, 0f, y + 0.5f);
 	}
 
 	public Vector3 ToNormalisedDirection()

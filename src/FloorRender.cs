@@ -102,7 +102,7 @@ public class FloorRender : BaseMonoBehaviour
         chunksGrid = new FloorChunkRender[width / CHUNK_SIZE, height / CHUNK_SIZE];
 
         // This sets the border length from the map width. For a width of 200 it gives 20.
-        float outerFloorSizeMultiplier = (float)width / 2f / 5f;
+        float outerFloorSizeMultiplier = width / 2f / 5f;
 
         // Outter floor borders always have the same height
         Vector3 outerFloorScale = new Vector3((FloorData.seaLevel - 1) / 100f, 1, outerFloorSizeMultiplier);
@@ -110,22 +110,22 @@ public class FloorRender : BaseMonoBehaviour
         // The four border walls sit at the middle of each map edge and are turned 90 degrees apart
         // to face inward. All of them use the map width for placement, including the far z edge.
         GameObject outterFloor1 = GameObject.Instantiate(floorBorderPrefab, this.chunkHolder, true);
-        outterFloor1.transform.position = new Vector3(0, 0, (float)width / 2f);
+        outterFloor1.transform.position = new Vector3(0, 0, width / 2f);
         outterFloor1.transform.rotation = Quaternion.Euler(new Vector3(0, 0, 90));
         outterFloor1.transform.localScale = outerFloorScale;
 
         GameObject outterFloor2 = GameObject.Instantiate(floorBorderPrefab, this.chunkHolder, true);
-        outterFloor2.transform.position = new Vector3((float)width / 2f, 0, 0);
+        outterFloor2.transform.position = new Vector3(width / 2f, 0, 0);
         outterFloor2.transform.rotation = Quaternion.Euler(new Vector3(0, 270, 90));
         outterFloor2.transform.localScale = outerFloorScale;
 
         GameObject outterFloor3 = GameObject.Instantiate(floorBorderPrefab, this.chunkHolder, true);
-        outterFloor3.transform.position = new Vector3(width, 0, (float)width / 2f);
+        outterFloor3.transform.position = new Vector3(width, 0, width / 2f);
         outterFloor3.transform.rotation = Quaternion.Euler(new Vector3(0, 180, 90));
         outterFloor3.transform.localScale = outerFloorScale;
 
         GameObject outterFloor4 = GameObject.Instantiate(floorBorderPrefab, this.chunkHolder, true);
-        outterFloor4.transform.position = new Vector3((float)width / 2f, 0, width);
+        outterFloor4.transform.position = new Vector3(width / 2f, 0, width);
         outterFloor4.transform.rotation = Quaternion.Euler(new Vector3(0, 90, 90));
         outterFloor4.transform.localScale = outerFloorScale;
 

@@ -1643,7 +1643,7 @@ public class FloorTileLayerPathfinder
                 if (!costSoFar2.ContainsKey(tempNextLayer2) || nextCostSoFar < costSoFar2[tempNextLayer2])
                 {
                     costSoFar2[tempNextLayer2] = nextCostSoFar;
-                    var priority = nextCostSoFar + (int)(estimatedCostToTarget * 10);
+                    var priority = nextCostSoFar + estimatedCostToTarget * 10;
 
                     if (!frontier.Contains(tempNextLayer2))
                     {

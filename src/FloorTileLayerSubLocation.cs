@@ -51,7 +51,7 @@ public class FloorTileLayerSubLocation : ObjectCacheItem, ISerialisable
 	/// </summary>
 	public FloorVector2 GetFloorVector2()
 	{
-		return new FloorVector2((float)layer.coord.x + 0.5f + subX, (float)layer.coord.y + 0.5f + subY);
+		return new FloorVector2(layer.coord.x + 0.5f + subX, layer.coord.y + 0.5f + subY);
 	}
 
 	/// <summary>

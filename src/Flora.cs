@@ -254,7 +254,7 @@ public class Flora : Entity
             // Progress is elapsed ticks over the span from the backdated start to the completion
             // tick; -1 means no completion timestamp exists.
             if(timestampData.actionTimestampDict.TryGetValue((int)TimestampAction.FLORA_COMPLETE_GROWTH, out startedTimestamp))
-               return (float)(Game.instance.gameTick - startedGrowthTimestamp) / (float)(startedTimestamp - startedGrowthTimestamp);
+               return (Game.instance.gameTick - startedGrowthTimestamp) / (float)(startedTimestamp - startedGrowthTimestamp);
             break;
       }
       return -1f;

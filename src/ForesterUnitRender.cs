@@ -95,8 +95,8 @@ public class ForesterUnitRender : UnitRender {
                     int subtick = Game.instance.gameTick - unit.startedProcessingTick;
                     // The triggers here compare against completed loop count, not progress within
                     // one loop, so with a 60 tick clip tick 90 gives a loop count of 1.5.
-                    float  animTicks = (float)subtick % (float)plantAnimTickCount;
-                    float  loopCounts = (float)subtick / (float)plantAnimTickCount;
+                    float  animTicks = subtick % (float)plantAnimTickCount;
+                    float  loopCounts = subtick / (float)plantAnimTickCount;
                     
                     float percent = (float)animTicks / plantAnimTickCount;
                     if (curAnimState != null) {

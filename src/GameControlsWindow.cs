@@ -410,7 +410,7 @@ public class GameControlsWindow : ProjectRomeWindow
   [UsedImplicitly]
   public void OnChangeUsername()
   {
-    WindowManager.instance.OpenWindow<SetUsernameWindow>((WindowParams) new SetUsernameWindowParams()
+    WindowManager.instance.OpenWindow<SetUsernameWindow>(new SetUsernameWindowParams()
     {
       sourceType = SetUsernameWindow.SourceType.Options
     });
@@ -423,28 +423,28 @@ public class GameControlsWindow : ProjectRomeWindow
   [UsedImplicitly]
   public void ClickCampaignUnlockAll()
   {
-    WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+    WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
     {
       showBackgroundFade = true,
       message = LocalizationManager.GetTranslation("GameControls_UnlockAllWarning"),
-      yesAction = (Action) (() =>
+      yesAction = () =>
       {
         ProjectRomeUser.me.UnlockAll();
-      })
+      }
     });
   }
 
   [UsedImplicitly]
   public void ClickCampaignResetProgress()
   {
-    WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+    WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
     {
       showBackgroundFade = true,
       message = LocalizationManager.GetTranslation("GameControls_ResetWarning"),
-      yesAction = (Action) (() =>
+      yesAction = () =>
       {
         ProjectRomeUser.me.ClearCampaignProgress();
-      })
+      }
     });
   }
 
@@ -454,14 +454,14 @@ public class GameControlsWindow : ProjectRomeWindow
   [UsedImplicitly]
   public void ClickDLC1UnlockAll()
   {
-    WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+    WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
     {
       showBackgroundFade = true,
       message = LocalizationManager.GetTranslation("GameControls_UnlockAllDLC1Warning"),
-      yesAction = (Action) (() =>
+      yesAction = () =>
       {
         ProjectRomeUser.me.UnlockAll();
-      })
+      }
     });
   }
 
@@ -471,14 +471,14 @@ public class GameControlsWindow : ProjectRomeWindow
   [UsedImplicitly]
   public void ClickDLC1ResetProgress()
   {
-    WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+    WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
     {
       showBackgroundFade = true,
       message = LocalizationManager.GetTranslation("GameControls_ResetDLC1Warning"),
-      yesAction = (Action) (() =>
+      yesAction = () =>
       {
         ProjectRomeUser.me.ClearCampaignProgress();
-      })
+      }
     });
   }
 }

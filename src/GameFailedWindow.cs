@@ -44,15 +44,15 @@ public class GameFailedWindow : ProjectRomeWindow
   {
     // The restart runs in the close callback, so it starts only after this window has closed.
     // Sandbox games restart from their sandbox settings, scenarios from their id and difficulty.
-    this.SetCloseFunc((Action) (() =>
+    this.SetCloseFunc(() =>
     {
-      Debug.LogFormat("Game.instance.isSandbox: {0}", (object) Game.instance.isSandbox);
-      Debug.LogFormat("Game.instance.sandboxGameSettings: {0}", (object) Game.instance.sandboxGameSettings);
+      Debug.LogFormat("Game.instance.isSandbox: {0}", Game.instance.isSandbox);
+      Debug.LogFormat("Game.instance.sandboxGameSettings: {0}", Game.instance.sandboxGameSettings);
       if (Game.instance.isSandbox)
         CoreManager.instance.QuitGame(Game.instance.sandboxGameSettings);
       else
         CoreManager.instance.QuitGame(Game.instance.scenarioData.scenarioId, Game.instance.scenarioData.difficulty);
-    }));
+    });
     this.CloseSelf();
   }
 

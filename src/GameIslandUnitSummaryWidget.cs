@@ -61,7 +61,7 @@ public class GameIslandUnitSummaryWidget : BaseMonoBehaviour, IPointerEnterHandl
     public void Refresh(float unitsPotential, float unitsAvailable, int unitsCurrent, int unitsFromDemands)
     {
         float percentAvailable = unitsAvailable / unitsPotential;
-        float percentOccupied = (float)(unitsCurrent + unitsFromDemands) / unitsAvailable;
+        float percentOccupied = (unitsCurrent + unitsFromDemands) / unitsAvailable;
         
         // Any occupancy above 1 means demand exceeds capacity and starts the flash; at 1 or below
         // the flash stops.

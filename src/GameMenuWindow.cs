@@ -63,7 +63,7 @@ public class GameMenuWindow : ProjectRomeWindow
   private void DoPostcardMode()
   {
     // Screenshot mode is switched on in the close callback, after this window has gone.
-    this.SetCloseFunc((Action) (() => GameUI.instance.SetScreenshotMode(true)));
+    this.SetCloseFunc(() => GameUI.instance.SetScreenshotMode(true));
     this.CloseSelf();
   }
 
@@ -71,7 +71,7 @@ public class GameMenuWindow : ProjectRomeWindow
   {
     if (ResourceSingleton<SaveGameManager>.Instance.HasChangedSinceSave(Game.instance))
     {
-      WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+      WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
       {
         message = LocalizationManager.GetTranslation("GameMenu_UnsavedProgress"),
         yesAction = new Action(this.ConfirmLoadGame)
@@ -87,7 +87,7 @@ public class GameMenuWindow : ProjectRomeWindow
   {
     // The tutorial of challenge 0 cannot be saved, so an alert is shown instead of the save window.
     if (Game.instance.scenarioData.scenarioId == ChallengeData.challengeScenarioDict[0])
-      WindowManager.instance.OpenWindow<AlertWindow>((WindowParams) new AlertWindowParams()
+      WindowManager.instance.OpenWindow<AlertWindow>(new AlertWindowParams()
       {
         message = LocalizationManager.GetTranslation("TutorialCantSave")
       });
@@ -120,7 +120,7 @@ public class GameMenuWindow : ProjectRomeWindow
     if (Game.instance.networkMode == Game.NetworkMode.LOCAL)
     {
       if (ResourceSingleton<SaveGameManager>.Instance.HasChangedSinceSave(Game.instance))
-        WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+        WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
         {
           message = LocalizationManager.GetTranslation("GameMenu_UnsavedProgress"),
           yesAction = new Action(this.ConfirmQuit)
@@ -138,7 +138,7 @@ public class GameMenuWindow : ProjectRomeWindow
       if (GameNetworkManager.instance.IsHost())
       {
         if (ResourceSingleton<SaveGameManager>.Instance.HasChangedSinceSave(Game.instance))
-          WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+          WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
           {
             message = LocalizationManager.GetTranslation("GameMenu_UnsavedProgress"),
             yesAction = new Action(this.ConfirmQuit)
@@ -147,7 +147,7 @@ public class GameMenuWindow : ProjectRomeWindow
           this.ConfirmQuit();
       }
       else
-        WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+        WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
         {
           message = Game.instance.scenarioData.scenarioId.GetScenarioGameType() == ScenarioGame.Type.Core_Multiplayer_Coop1 ? LocalizationManager.GetTranslation("MPCoopQuitWarning") : LocalizationManager.GetTranslation("GameMenu_MultiplayerConcedeCheck"),
           yesAction = new Action(this.ConfirmConcede)
@@ -165,7 +165,7 @@ public class GameMenuWindow : ProjectRomeWindow
     }
     else
     {
-      Game.instance.RecordUserCommand((UserCommand) new ConcedeGameUserCommand(), Player.me);
+      Game.instance.RecordUserCommand(new ConcedeGameUserCommand(), Player.me);
       this.ConfirmQuit();
     }
   }
@@ -177,13 +177,13 @@ public class GameMenuWindow : ProjectRomeWindow
     // Networked games always ask for confirmation before closing the application. Offline games
     // ask only when there are unsaved changes.
     if (Game.instance.networkMode == Game.NetworkMode.NETWORKED)
-      WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+      WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
       {
         message = Game.instance.scenarioData.scenarioId.GetScenarioGameType() == ScenarioGame.Type.Core_Multiplayer_Coop1 ? LocalizationManager.GetTranslation("MPCoopQuitWarning") : LocalizationManager.GetTranslation("GameMenu_MultiplayerConcedeCheck"),
         yesAction = new Action(this.ConfirmExitGame)
       });
     else if (ResourceSingleton<SaveGameManager>.Instance.HasChangedSinceSave(Game.instance))
-      WindowManager.instance.OpenWindowOverlay<AlertWindow>((WindowParams) new AlertWindowParams()
+      WindowManager.instance.OpenWindowOverlay<AlertWindow>(new AlertWindowParams()
       {
         message = LocalizationManager.GetTranslation("GameMenu_UnsavedProgress"),
         yesAction = new Action(this.ConfirmExitGame)
@@ -197,7 +197,7 @@ public class GameMenuWindow : ProjectRomeWindow
   private void DoConcedeGame()
   {
     // The concession is recorded in the close callback, after the window has closed.
-    this.SetCloseFunc((Action) (() => Game.instance.RecordUserCommand((UserCommand) new ConcedeGameUserCommand(), Player.me)));
+    this.SetCloseFunc(() => Game.instance.RecordUserCommand(new ConcedeGameUserCommand(), Player.me));
     this.CloseSelf();
   }
 

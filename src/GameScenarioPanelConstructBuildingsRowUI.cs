@@ -100,7 +100,7 @@ public class GameScenarioPanelConstructBuildingsRowUI : AssetPoolItem
 			// The bar's right edge is pulled in from full width. With maxWidth 200 and 1 of 4
 			// built, the ratio is 0.25 and offsetMax.x is -150. The bar is only updated while the
 			// condition is incomplete.
-			float filledRatio = (float)constructMount / (float)targetAmount;
+			float filledRatio = constructMount / (float)targetAmount;
 			Vector2 offsetMax = widthBar.rectTransform.offsetMax;
 			offsetMax.x = - maxWidth + maxWidth * filledRatio;
 			widthBar.rectTransform.offsetMax = offsetMax;

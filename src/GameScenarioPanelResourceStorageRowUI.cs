@@ -69,7 +69,7 @@ public class GameScenarioPanelResourceStorageRowUI : AssetPoolItem
 		{
 			// For example, 30 of 120 stored with maxWidth 200 gives a ratio of 0.25 and an
 			// offsetMax.x of -150.
-			float filledRatio = (float)filledAmount / (float)targetAmount;
+			float filledRatio = filledAmount / (float)targetAmount;
 			Vector2 offsetMax = widthBar.rectTransform.offsetMax;
 			offsetMax.x = -maxWidth + maxWidth * filledRatio;
 			widthBar.rectTransform.offsetMax = offsetMax;

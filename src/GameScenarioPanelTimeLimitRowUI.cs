@@ -63,7 +63,7 @@ public class GameScenarioPanelTimeLimitRowUI : BaseMonoBehaviour
 		// tick 300 of 1200 with maxWidth 200 gives an offsetMax.x of -150.
 		if (gameTick < targetTicks)
 		{
-			filledRatio = (float)gameTick / (float)targetTicks;
+			filledRatio = gameTick / (float)targetTicks;
 		}
 		else
 		{

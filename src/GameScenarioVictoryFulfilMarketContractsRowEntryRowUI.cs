@@ -42,23 +42,23 @@ public class GameScenarioVictoryFulfilMarketContractsRowEntryRowUI : AssetPoolIt
 		this.player = player;
 		this.isTeamMode = isTeamMode;
 		titleLbl.text = player.name;
-		((Component)dummyItemImg).gameObject.SetActive(this.isTeamMode);
-		((Component)itemIconImg).gameObject.SetActive(!this.isTeamMode);
+		dummyItemImg.gameObject.SetActive(this.isTeamMode);
+		itemIconImg.gameObject.SetActive(!this.isTeamMode);
 		itemIconImg.sprite = IconManager.instance.GetSpriteIcon(itemStack.itemTypeId);
 		// The progress bar takes the player colour scaled by progressImgOpacity; the icons and
 		// success marker take it unscaled.
 		Color color = player.colourId.ToColour1();
-		((Graphic)progressBar).color = color * progressImgOpacity;
-		((Graphic)activePlayerImg).color = color;
-		((Graphic)inactivePlayerImg).color = color;
-		((Graphic)activeAIImg).color = color;
-		((Graphic)successImg).color = color;
+		progressBar.color = color * progressImgOpacity;
+		activePlayerImg.color = color;
+		inactivePlayerImg.color = color;
+		activeAIImg.color = color;
+		successImg.color = color;
 		// A player with ai2 set shows the AI icon, any other the player icon; the inactive icon is
 		// always hidden.
 		bool flag = player.ai2 != null;
-		((Component)activePlayerImg).gameObject.SetActive(!flag);
-		((Component)inactivePlayerImg).gameObject.SetActive(false);
-		((Component)activeAIImg).gameObject.SetActive(flag);
+		activePlayerImg.gameObject.SetActive(!flag);
+		inactivePlayerImg.gameObject.SetActive(false);
+		activeAIImg.gameObject.SetActive(flag);
 		base.gameObject.SetActive(value: true);
 		Refresh();
 	}
@@ -86,7 +86,7 @@ public class GameScenarioVictoryFulfilMarketContractsRowEntryRowUI : AssetPoolIt
 		// The success marker replaces the count label only outside team mode; team members always
 		// show their count.
 		successGrp.SetActive(!isTeamMode && flag);
-		((Component)progressLbl).gameObject.SetActive(isTeamMode || !flag);
+		progressLbl.gameObject.SetActive(isTeamMode || !flag);
 		if (isTeamMode)
 		{
 			progressLbl.text = value.ToString();
@@ -97,7 +97,7 @@ public class GameScenarioVictoryFulfilMarketContractsRowEntryRowUI : AssetPoolIt
 		}
 		// The fill is capped at 1, e.g. 150 supplied against 100 required fills the bar fully
 		// while the label reads "150/100".
-		float num = Mathf.Min((float)(int)value / (float)itemStack.quantity, 1f);
+		float num = Mathf.Min(value / (float)itemStack.quantity, 1f);
 		progressBar.fillAmount = num;
 	}
 }

@@ -35,9 +35,9 @@ public class GameScenarioVictoryFulfilMarketContractsRowEntryTeamRowUI : AssetPo
 		this.team = team;
 		titleLbl.text = team.name;
 		Color color = team.colourId.ToColour1();
-		((Graphic)teamIconImg).color = color;
-		((Graphic)backgroundImg).color = color * 0.4f;
-		((Graphic)progressImg).color = color;
+		teamIconImg.color = color;
+		backgroundImg.color = color * 0.4f;
+		progressImg.color = color;
 		Refresh();
 	}
 
@@ -86,7 +86,7 @@ public class GameScenarioVictoryFulfilMarketContractsRowEntryTeamRowUI : AssetPo
 		}
 		// Not capped; e.g. 60 supplied against 40 gives 1.5, but that value is only used while the
 		// total is below the target.
-		float num2 = (float)num / (float)itemStack.quantity;
+		float num2 = num / (float)itemStack.quantity;
 		bool flag = num >= itemStack.quantity;
 		completeGrp.SetActive(flag);
 		progressLbl.text = num.ToString();

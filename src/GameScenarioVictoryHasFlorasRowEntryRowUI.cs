@@ -42,16 +42,16 @@ public class GameScenarioVictoryHasFlorasRowEntryRowUI : AssetPoolItem
 		this.isTeamMode = isTeamMode;
 		titleLbl.text = player.name;
 		Color color = player.colourId.ToColour1();
-		((Graphic)progressBarImg).color = color * progressImgOpacity;
-		((Graphic)activePlayerImg).color = color;
-		((Graphic)inactivePlayerImg).color = color;
-		((Graphic)activeAIImg).color = color;
-		((Graphic)successImg).color = color;
+		progressBarImg.color = color * progressImgOpacity;
+		activePlayerImg.color = color;
+		inactivePlayerImg.color = color;
+		activeAIImg.color = color;
+		successImg.color = color;
 		// A player with ai2 set shows the AI icon; the inactive icon is always hidden.
 		bool flag = player.ai2 != null;
-		((Component)activePlayerImg).gameObject.SetActive(!flag);
-		((Component)inactivePlayerImg).gameObject.SetActive(false);
-		((Component)activeAIImg).gameObject.SetActive(flag);
+		activePlayerImg.gameObject.SetActive(!flag);
+		inactivePlayerImg.gameObject.SetActive(false);
+		activeAIImg.gameObject.SetActive(flag);
 		base.gameObject.SetActive(value: true);
 		Refresh();
 	}
@@ -85,7 +85,7 @@ public class GameScenarioVictoryHasFlorasRowEntryRowUI : AssetPoolItem
 			progressLbl.text = ReusableData.FormatString($"{{0}}/{{1}}", num, _victoryBuildLargeSnowbotsInfo.amount);
 		}
 		// Capped at 1, e.g. 12 owned against a target of 8 gives a full bar.
-		float num2 = Mathf.Min((float)num / (float)_victoryBuildLargeSnowbotsInfo.amount, 1f);
+		float num2 = Mathf.Min(num / (float)_victoryBuildLargeSnowbotsInfo.amount, 1f);
 		progressBarImg.fillAmount = num2;
 	}
 }

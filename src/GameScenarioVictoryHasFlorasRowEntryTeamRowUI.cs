@@ -39,9 +39,9 @@ public class GameScenarioVictoryHasFlorasRowEntryTeamRowUI : AssetPoolItem
 		this.team = team;
 		titleLbl.text = team.name;
 		Color color = team.colourId.ToColour1();
-		((Graphic)teamIconImg).color = color;
-		((Graphic)backgroundImg).color = color * 0.4f;
-		((Graphic)progressBar).color = color;
+		teamIconImg.color = color;
+		backgroundImg.color = color * 0.4f;
+		progressBar.color = color;
 		Refresh();
 	}
 
@@ -74,15 +74,15 @@ public class GameScenarioVictoryHasFlorasRowEntryTeamRowUI : AssetPoolItem
 		float num = 0f;
 		foreach (Player player in team.players)
 		{
-			num += (float)player.floraAvailableCountDict.GetValueOrDefault(_victoryBuildLargeSnowbotsInfo.floraTypeId, 0);
+			num += player.floraAvailableCountDict.GetValueOrDefault(_victoryBuildLargeSnowbotsInfo.floraTypeId, 0);
 			GameScenarioVictoryHasFlorasRowEntryRowUI gameScenarioVictoryHasFlorasRowEntryRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<GameScenarioVictoryHasFlorasRowEntryRowUI>();
 			gameScenarioVictoryHasFlorasRowEntryRowUI.Init(_victoryBuildLargeSnowbotsInfo, player, isTeamMode: true);
 			gameScenarioVictoryHasFlorasRowEntryRowUI.Activate(playerHolderTfm);
 			playerEntryRowUIs.Add(gameScenarioVictoryHasFlorasRowEntryRowUI);
 		}
 		// Not capped; e.g. 10 against a target of 8 gives 1.25.
-		float fillAmount = num / (float)_victoryBuildLargeSnowbotsInfo.amount;
-		bool flag = num >= (float)_victoryBuildLargeSnowbotsInfo.amount;
+		float fillAmount = num / _victoryBuildLargeSnowbotsInfo.amount;
+		bool flag = num >= _victoryBuildLargeSnowbotsInfo.amount;
 		completeGrp.SetActive(flag);
 		progressLbl.text = num.ToString(CultureInfo.CurrentCulture);
 		progressBar.fillAmount = fillAmount;

@@ -31,14 +31,14 @@ public class GameScenarioVictoryMostCashMoneyRowEntryRowUI : AssetPoolItem
 		this.victoryMostCashMoneyInfo = victoryMostCashMoneyInfo;
 		this.player = player;
 		titleLbl.text = ReusableData.FormatString($"{{0}}", player.name);
-		((Graphic)progressBar).color = player.colourId.ToColour1() * progressImgOpacity;
-		((Graphic)activePlayerImg).color = player.colourId.ToColour1();
-		((Graphic)inactivePlayerImg).color = player.colourId.ToColour1();
-		((Graphic)activeAIImg).color = player.colourId.ToColour1();
+		progressBar.color = player.colourId.ToColour1() * progressImgOpacity;
+		activePlayerImg.color = player.colourId.ToColour1();
+		inactivePlayerImg.color = player.colourId.ToColour1();
+		activeAIImg.color = player.colourId.ToColour1();
 		bool flag = player.ai2 != null;
-		((Component)activePlayerImg).gameObject.SetActive(!flag);
-		((Component)inactivePlayerImg).gameObject.SetActive(false);
-		((Component)activeAIImg).gameObject.SetActive(flag);
+		activePlayerImg.gameObject.SetActive(!flag);
+		inactivePlayerImg.gameObject.SetActive(false);
+		activeAIImg.gameObject.SetActive(flag);
 		Refresh();
 	}
 

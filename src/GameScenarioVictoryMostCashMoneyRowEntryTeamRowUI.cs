@@ -36,9 +36,9 @@ public class GameScenarioVictoryMostCashMoneyRowEntryTeamRowUI : AssetPoolItem
 		this.team = team;
 		titleLbl.text = team.name;
 		Color color = team.colourId.ToColour1();
-		((Graphic)teamIconImg).color = color;
-		((Graphic)backgroundImg).color = color * 0.4f;
-		((Graphic)progressImg).color = color;
+		teamIconImg.color = color;
+		backgroundImg.color = color * 0.4f;
+		progressImg.color = color;
 		Refresh();
 	}
 

@@ -113,7 +113,7 @@ public class GameScenarioVictoryRecoverCrashedColonyShipRowEntryRowUI : AssetPoo
         }
 
         // For example, 2 recovered of 4 gives 0.5. Min keeps the fill at or below 1.
-        float imgValue = Mathf.Min((float)recoveredCrashedColanyShips / (float)totalCrashedColanyShips, 1.0f);
+        float imgValue = Mathf.Min(recoveredCrashedColanyShips / (float)totalCrashedColanyShips, 1.0f);
         progressBarImg.fillAmount = imgValue;
     }
 }

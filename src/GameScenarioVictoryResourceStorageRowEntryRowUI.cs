@@ -90,7 +90,7 @@ public class GameScenarioVictoryResourceStorageRowEntryRowUI : AssetPoolItem
 
         // For example, 65 stored against a target of 100 gives 0.65. Storing past the target caps
         // the fill at 1.
-        float imgValue = Mathf.Min((float)storageCount / (float)itemStack.quantity, 1.0f);
+        float imgValue = Mathf.Min(storageCount / (float)itemStack.quantity, 1.0f);
         progressBarImg.fillAmount = imgValue;
     }
 }

@@ -48,7 +48,7 @@ public class GlobalInfo : ISerialisable
   public int roadPathHeightLeewayNeeded = 8;
   public int trackHeightLeewayNeeded = 12;
   public float aiHardModeBaseBoost = 0.25f;
-  public Dictionary<ItemID, ProjectileID> resourceProjectileConversionDict = new Dictionary<ItemID, ProjectileID>((IEqualityComparer<ItemID>) ItemIDComparer.instance)
+  public Dictionary<ItemID, ProjectileID> resourceProjectileConversionDict = new Dictionary<ItemID, ProjectileID>(ItemIDComparer.instance)
   {
     {
       ItemID.ARROWS,

@@ -151,7 +151,7 @@ public class GlobalInventoryPanelRowUI : AssetPoolItem
 		this.quantity = quantity;
 		var s = widthBar.rectTransform.sizeDelta;
 		// Width is 290 times quantity over most, e.g. 50 of 200 gives 72.5.
-		s.x = barWidth * ((float)quantity / (float)most);
+		s.x = barWidth * (quantity / (float)most);
 		widthBar.rectTransform.sizeDelta = s;
 
 		Refresh();

@@ -12,7 +12,7 @@ public class GlobalStorageBarUI : BaseMonoBehaviour {
     public void Refresh() {
         // Ratio of used to total storage; e.g. 30 of 120 gives 0.25. A total of zero yields
         // infinity or NaN, not a clamped value.
-        float fillPercentage = (float)Player.me.usedStorage / (float)Player.me.totalStorage;
+        float fillPercentage = Player.me.usedStorage / (float)Player.me.totalStorage;
 
         totalLbl.text = Player.me.totalStorage.ToString();
         amountLbl.text = Player.me.usedStorage.ToString();

@@ -348,8 +348,8 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 	{
 		// Size of one 128-pixel atlas cell in UV units. On a 4096-wide atlas, 128 / 4096 =
 		// 0.03125.
-		float num = 128f / (float)ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasWidth;
-		float num2 = 128f / (float)ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasHeight;
+		float num = 128f / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasWidth;
+		float num2 = 128f / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasHeight;
 		int num3 = 0;
 		int num4 = 0;
 		int[] tempDirArr = ReusableData.tempDirArr1;

@@ -283,7 +283,7 @@ public class HostMultiplayerMenuWindow : ProjectRomeWindow
             // queried.
             workshopLoadingLbl.text = ReusableData.FormatString("{0}%",
                 Mathf.FloorToInt(
-                    ((float) (workshopTotalRecordCount - workshopRequiredQueryCount) / (float) workshopTotalRecordCount) *
+                    ((workshopTotalRecordCount - workshopRequiredQueryCount) / (float) workshopTotalRecordCount) *
                     100f));
         }
 

@@ -385,7 +385,7 @@ public class InputGodPaintMountainMineState : InputBaseState
 
 
                 // IMPORTANT - 239307uf378
-                Flora flora = Game.instance.CreateFlora(currentMountainNaturalResourceMineTypeId, currentFloorTileLayer, currentRotation, Vector3.zero, 0, rndScale, color32, colour2Factor, color32) as Flora;
+                Flora flora = Game.instance.CreateFlora(currentMountainNaturalResourceMineTypeId, currentFloorTileLayer, currentRotation, Vector3.zero, 0, rndScale, color32, colour2Factor, color32);
                 (flora as MountainNaturalResourceMine).SetNaturalResource(currentNaturalResourceTypeId);
                 flora.CreateRender();
 
@@ -622,7 +622,7 @@ public class InputGodPaintMountainMineState : InputBaseState
             tempMountainNaturalResourceMine.colour2 = rndColour2;
             tempMountainNaturalResourceMine.colour2Factor = colour2Factor;
         }
-        tempMountainNaturalResourceMine.AddEvent(EntityEvent.Type.EntityFogOfWarUpdated, (byte)3);
+        tempMountainNaturalResourceMine.AddEvent(EntityEvent.Type.EntityFogOfWarUpdated, 3);
 
 
         if (floorTileLayerToCreateFlora != null)

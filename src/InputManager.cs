@@ -232,7 +232,7 @@ public class InputManager : BaseMonoBehaviour
 
 	public void InitGame(Game game)
 	{
-		Debug.Log((object)"InputManager.InitGame");
+		Debug.Log("InputManager.InitGame");
 		isEnabled = true;
 		cam = CameraManager.instance.cam;
 		gameMode = game.mode;
@@ -336,7 +336,7 @@ public class InputManager : BaseMonoBehaviour
 	{
 		Ray ray = cam.ScreenPointToRay(screenPosition);
 		// Terrain picking is limited to 4000 units and to the layers in the current mask.
-		if (Physics.Raycast(ray, out hit, 4000f, terrainCollisionLayerMask) && (bool)(UnityEngine.Object)hit.transform)
+		if (Physics.Raycast(ray, out hit, 4000f, terrainCollisionLayerMask) && (bool)hit.transform)
 		{
 			position = hit.point;
 			dist = hit.distance;
@@ -577,7 +577,7 @@ public class InputManager : BaseMonoBehaviour
 				float num3 = 1f;
 				// The horizontal delta turns into yaw about world up at 0.2 degrees per pixel,
 				// with the sign set by the X inversion setting.
-				cam.transform.RotateAround(fixedCentrePosition, Vector3.up, vector3.x * num3 * 0.2f * (float)middleMouseXInversionFactor);
+				cam.transform.RotateAround(fixedCentrePosition, Vector3.up, vector3.x * num3 * 0.2f * middleMouseXInversionFactor);
 				vector3.y *= middleMouseYInversionFactor;
 				Vector3 eulerAngles = cam.transform.localRotation.eulerAngles;
 				// The pitch step is applied only when it moves away from a tilt limit, or when the
@@ -877,7 +877,7 @@ public class InputManager : BaseMonoBehaviour
 			{
 				zero += -cam.transform.right;
 			}
-			else if (Input.mousePosition.x > (float)(Screen.width - 2) && Input.mousePosition.x <= (float)(Screen.width + 1))
+			else if (Input.mousePosition.x > Screen.width - 2 && Input.mousePosition.x <= Screen.width + 1)
 			{
 				zero += cam.transform.right;
 			}
@@ -887,7 +887,7 @@ public class InputManager : BaseMonoBehaviour
 				// the direction are used, so panning stays level with the ground.
 				zero += -cam.transform.up * 2f;
 			}
-			else if (Input.mousePosition.y > (float)(Screen.height - 2) && Input.mousePosition.y <= (float)(Screen.height + 30))
+			else if (Input.mousePosition.y > Screen.height - 2 && Input.mousePosition.y <= Screen.height + 30)
 			{
 				zero += cam.transform.up * 2f;
 			}
@@ -895,7 +895,7 @@ public class InputManager : BaseMonoBehaviour
 			{
 				Vector3 resultPos4 = Vector3.zero;
 				float rayDistance4 = 0f;
-				if (GetGroundPlanePointAtScreenPosition(new Vector3((float)Screen.width / 2f, (float)Screen.height / 2f, 0f), ref resultPos4, ref rayDistance4))
+				if (GetGroundPlanePointAtScreenPosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f), ref resultPos4, ref rayDistance4))
 				{
 					// Speed grows with the distance to the ground at screen centre and is scaled
 					// to 60 frames per second. For example, a distance of 400 at 60 fps with

@@ -943,7 +943,7 @@ public class Item : Entity
 	/// </summary>
 	public float GetProgress()
 	{
-		return (float)(Game.instance.gameTick - startedAnimatingTick) / (float)(completionAnimatingTick - startedAnimatingTick);
+		return (Game.instance.gameTick - startedAnimatingTick) / (float)(completionAnimatingTick - startedAnimatingTick);
 	}
 
 	public override bool ProcessAction(int action)

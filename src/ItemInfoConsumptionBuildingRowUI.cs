@@ -138,7 +138,7 @@ public class ItemInfoConsumptionBuildingRowUI : AssetPoolItem
 							   
 								// Shows delivered over required, e.g. 3 of a 10-unit cost reads
 								// "3/10".
-								rateAmountCurrentLbl.text = building.constructionData.GetRunningCost((ItemID)itemConsumptionStat.itemTypeId).currentAmount.ToString() + "/" + building.constructionData.GetRunningCost((ItemID)itemConsumptionStat.itemTypeId).cost.quantity.ToString();
+								rateAmountCurrentLbl.text = building.constructionData.GetRunningCost(itemConsumptionStat.itemTypeId).currentAmount.ToString() + "/" + building.constructionData.GetRunningCost(itemConsumptionStat.itemTypeId).cost.quantity.ToString();
 								rateAmountCurrentLbl.gameObject.SetActive(true);
 								rateAmountAtLbl.gameObject.SetActive(true);
 								requiresChart = true;
@@ -154,7 +154,7 @@ public class ItemInfoConsumptionBuildingRowUI : AssetPoolItem
 						case ItemDemandBase.SourceType.Boat_Construction:
 								// Only the first dock's running cost is read; with no cost for
 								// this good the amount labels stay hidden.
-								RunningCost costBoat = building.boatyardDocksData.docks[0].GetRunningCost((ItemID)itemConsumptionStat.itemTypeId);
+								RunningCost costBoat = building.boatyardDocksData.docks[0].GetRunningCost(itemConsumptionStat.itemTypeId);
 							   
 								if(costBoat is not null)
 								{
@@ -183,8 +183,8 @@ public class ItemInfoConsumptionBuildingRowUI : AssetPoolItem
 						{
 								amountOfAmountGrp.SetActive(true);
 								
-								amountCurrentLbl.text = building.temporaryStorageData.GetAmountOfItem((ItemID)itemConsumptionStat.itemTypeId).ToString();
-								amountTotalLbl.text = building.temporaryStorageData.GetCapacityForItem((ItemID)itemConsumptionStat.itemTypeId).ToString();
+								amountCurrentLbl.text = building.temporaryStorageData.GetAmountOfItem(itemConsumptionStat.itemTypeId).ToString();
+								amountTotalLbl.text = building.temporaryStorageData.GetCapacityForItem(itemConsumptionStat.itemTypeId).ToString();
 
 								rateAmountAtLbl.gameObject.SetActive(false);
 								break;
@@ -195,13 +195,13 @@ public class ItemInfoConsumptionBuildingRowUI : AssetPoolItem
 								// be part of the expedition cost, before any amount is shown.
 								if(building.harbourExpeditionStorageData is not null && building.portExpeditionData is not null)
 								{
-										RunningCost costExpedition = building.portExpeditionData.GetRunningCost((ItemID)itemConsumptionStat.itemTypeId);
+										RunningCost costExpedition = building.portExpeditionData.GetRunningCost(itemConsumptionStat.itemTypeId);
 						   
 										if(costExpedition is not null)
 										{
 												amountOfAmountGrp.SetActive(true);
 
-												amountCurrentLbl.text = building.harbourExpeditionStorageData.GetAmountOfItem((ItemID)itemConsumptionStat.itemTypeId).ToString();
+												amountCurrentLbl.text = building.harbourExpeditionStorageData.GetAmountOfItem(itemConsumptionStat.itemTypeId).ToString();
 												amountTotalLbl.text = costExpedition.cost.quantity.ToString();
 										}
 								}
@@ -212,7 +212,7 @@ public class ItemInfoConsumptionBuildingRowUI : AssetPoolItem
 							   
 								// Assumes the production data is a road and bridge depot for this
 								// source type.
-								RunningCost costRoadBridgeConstruction = (building.productionData as BuildingProductionRoadBridgeConstructionDepotData).GetRunningCost((ItemID)itemConsumptionStat.itemTypeId);
+								RunningCost costRoadBridgeConstruction = (building.productionData as BuildingProductionRoadBridgeConstructionDepotData).GetRunningCost(itemConsumptionStat.itemTypeId);
 							   
 								if(costRoadBridgeConstruction is not null)
 								{

@@ -77,7 +77,7 @@ public class ItemRender : EntityRender {
 					return true;
 				case EntityEvent.Type.ItemCreation:
 					// targetInt is scaled by 0.1, so a value of 5 gives 0.5 to the overlay.
-					GameUI.instance.CreateInWorldItemCreationOverlay (entity as Item, this, (float)entityEvent.targetInt * 0.1f);
+					GameUI.instance.CreateInWorldItemCreationOverlay (entity as Item, this, entityEvent.targetInt * 0.1f);
 					return true;
 				case EntityEvent.Type.ItemStartMoveWithinStorage:
 					OnStartItemMovedWithinStorage (entityEvent as ItemNudgedWithinStorageEvent);

@@ -109,7 +109,7 @@ public class JoinMultiplayerDownloadingWindow : ProjectRomeWindow
     /// </summary>
     private void OnUploadProgress(HTTPRequest originalrequest, long downloaded, long uploadlength)
     {
-        float progPercent = (float)downloaded / (float)uploadlength;
+        float progPercent = downloaded / (float)uploadlength;
         progressImg.fillAmount = progPercent;
     }
 

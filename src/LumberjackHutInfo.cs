@@ -86,7 +86,7 @@ public class LumberjackHutInfo : BuildingInfo
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
             {
                 {
-                    (Age)0,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo>
                     {
                         new BuildingConstructionDataInfo

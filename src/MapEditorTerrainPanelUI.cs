@@ -110,9 +110,9 @@ public class MapEditorTerrainPanelUI : BaseMonoBehaviour
 			return;
 		// SetValueWithoutNotify stops three slider events, so UpdateDebugPreviewCol runs once with
 		// all three channels set rather than three times on partial colours.
-		redSld.SetValueWithoutNotify((float) Mathf.RoundToInt(colourRGB.r*255f));
-		greenSld.SetValueWithoutNotify((float) Mathf.RoundToInt(colourRGB.g*255f));
-		blueSld.SetValueWithoutNotify((float) Mathf.RoundToInt(colourRGB.b*255f));
+		redSld.SetValueWithoutNotify(Mathf.RoundToInt(colourRGB.r * 255f));
+		greenSld.SetValueWithoutNotify(Mathf.RoundToInt(colourRGB.g * 255f));
+		blueSld.SetValueWithoutNotify(Mathf.RoundToInt(colourRGB.b * 255f));
 
 		UpdateDebugPreviewCol();
 	}

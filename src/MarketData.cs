@@ -139,10 +139,10 @@ public class MarketData : ISerialisable
 
         // The factor runs from minDifficulty/maxDifficulty up to 1. It scales both the amount and
         // the time allowed. Example: min 2, max 10, roll 5 gives 0.5.
-        float difficultyFactor = ((float)player.GetRandomRange(contractTraderRepInfo.minDifficulty, contractTraderRepInfo.maxDifficulty, 10)) / (float)contractTraderRepInfo.maxDifficulty;
+        float difficultyFactor = player.GetRandomRange(contractTraderRepInfo.minDifficulty, contractTraderRepInfo.maxDifficulty, 10) / (float)contractTraderRepInfo.maxDifficulty;
 
         // Example: min 10, max 30, factor 0.5 gives 10 + floor(20 * 0.5) = 20.
-        int itemAmount = contractTraderRepInfo.minAmount + (int)Mathf.FloorToInt((contractTraderRepInfo.maxAmount - contractTraderRepInfo.minAmount) * difficultyFactor);
+        int itemAmount = contractTraderRepInfo.minAmount + Mathf.FloorToInt((contractTraderRepInfo.maxAmount - contractTraderRepInfo.minAmount) * difficultyFactor);
         // Bump it to the next multiple of 5 if it's not already a multiple of 5.
         itemAmount += (5 - itemAmount % 5) % 5;
 
@@ -165,7 +165,7 @@ public class MarketData : ISerialisable
         int traderReputationReward = Mathf.FloorToInt(shipValue / contractTraderRepInfo.reputationRewardFactor);
 
         // Modify the expiry time by the difficulty of the trade (minimum minutes plus a variable amount based off difficulty)
-        int minutesToExpiry = contractTraderRepInfo.minLength + (int)Mathf.FloorToInt((contractTraderRepInfo.maxLength - contractTraderRepInfo.minLength) * difficultyFactor);
+        int minutesToExpiry = contractTraderRepInfo.minLength + Mathf.FloorToInt((contractTraderRepInfo.maxLength - contractTraderRepInfo.minLength) * difficultyFactor);
         // Each minute counts as 1800 ticks. Example: 3 minutes from tick 1000 expires at tick 5400
         // + 1000 = 6400.
         int contractExpiryTick = Game.instance.gameTick + 1800 * minutesToExpiry;

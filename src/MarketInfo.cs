@@ -27,10 +27,10 @@ public class MarketInfo : ISerialisable
   /// </summary>
   public MarketInfo()
   {
-    this.itemInfoDict = new Dictionary<ItemID, MarketItemInfo>((IEqualityComparer<ItemID>) ItemIDComparer.instance);
+    this.itemInfoDict = new Dictionary<ItemID, MarketItemInfo>(ItemIDComparer.instance);
     // Number of active contracts for each age: 2 in LEVEL_1, rising by one per age to 6 in
     // LEVEL_5.
-    this.activeContractAmountAgeDict = new Dictionary<Age, int>((IEqualityComparer<Age>) new AgeComparer())
+    this.activeContractAmountAgeDict = new Dictionary<Age, int>(new AgeComparer())
     {
       {
         Age.LEVEL_1,
@@ -55,7 +55,7 @@ public class MarketInfo : ISerialisable
     };
     this.defaultCommissionPercent = 0.5f;
     this.reputationPerDollar = 0.25f;
-    this.contractItemsTraderReputationDict = new Dictionary<TraderReputation, TraderReputationMarketContractInfo>((IEqualityComparer<TraderReputation>) new TraderReputationComparer())
+    this.contractItemsTraderReputationDict = new Dictionary<TraderReputation, TraderReputationMarketContractInfo>(new TraderReputationComparer())
     {
       {
         TraderReputation.LEVEL_1,
@@ -174,7 +174,7 @@ public class MarketInfo : ISerialisable
   /// </summary>
   public string Export()
   {
-    return JsonConvert.SerializeObject((object) this, Formatting.Indented);
+    return JsonConvert.SerializeObject(this, Formatting.Indented);
   }
 
   public JSchema GenerateSchema()

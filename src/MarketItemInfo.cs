@@ -38,7 +38,7 @@ public class MarketItemInfo : ISerialisable
     if (Game.instance.currentBundleVersion < 213)
     {
       offset = DataEncoder.Decode(out this.zzz_startingPrice, buffer, offset);
-      this.startingPrice = (float) this.zzz_startingPrice;
+      this.startingPrice = zzz_startingPrice;
       offset = DataEncoder.Decode(out this.zzz_purchasePrice, buffer, offset);
     }
     else

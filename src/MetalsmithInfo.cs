@@ -111,7 +111,7 @@ public class MetalsmithInfo : BuildingInfo
             ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
             {
                 {
-                    (Age)0,
+                    Age.LEVEL_1,
                     new List<EntityDataComponentInfo>
                     {
                         new BuildingConstructionDataInfo

@@ -64,8 +64,8 @@ public class MilitaryAttackGraphTargetBuildingOutputUI : BaseMonoBehaviour
 
 			// Hit points are rounded up, so 0.2 remaining shows as 1 and a living target never
 			// reads 0.
-			enemyCurrentHealthLbl.text = Mathf.CeilToInt((float) building.militaryData.GetCurrentHitPoints()).ToString();
-			enemyMaximumHealthLbl.text = Mathf.CeilToInt((float) building.militaryData.GetTotalHitPoints()).ToString();
+			enemyCurrentHealthLbl.text = Mathf.CeilToInt(building.militaryData.GetCurrentHitPoints()).ToString();
+			enemyMaximumHealthLbl.text = Mathf.CeilToInt(building.militaryData.GetTotalHitPoints()).ToString();
 		}
 
 		if (militaryData.IsAttackRateBoosted())

@@ -234,7 +234,7 @@ public class ModEntry
 			return false;
 		}
 
-		var array = (from x in ((IEnumerable<System.Type>)assembly.SystemAssembly.GetTypes()).Where((System.Type x) => x.IsClass).SelectMany((System.Type x) => x.GetMethods())
+		var array = (from x in assembly.SystemAssembly.GetTypes().Where((System.Type x) => x.IsClass).SelectMany((System.Type x) => x.GetMethods())
 			where x.GetCustomAttributes(typeof(StaticConstructorOnStartup), inherit: false).FirstOrDefault() != null
 			select x).Where((MethodInfo x) => x.IsStatic).ToArray();
 		System.Type[] types = assembly.SystemAssembly.GetTypes();
@@ -1277,12 +1277,12 @@ public class ModEntry
 						var texture2D = new Texture2D(2, 2, GraphicsFormat.R8G8B8A8_SRGB, 0, TextureCreationFlags.None);
 						ImageConversion.LoadImage(texture2D, File.ReadAllBytes(text));
 						var sprite = Sprite.Create(texture2D, new Rect(0f, 0f, texture2D.width, texture2D.height), new Vector2(0.5f, 0.5f));
-						((UnityEngine.Object)sprite).name = fileNameWithoutExtension;
+						sprite.name = fileNameWithoutExtension;
 						switch (array2[0].ToLowerInvariant())
 						{
 							case "naturalresource":
 							case "natu":
-								((UnityEngine.Object)sprite).name = ((UnityEngine.Object)sprite).name.Replace("naturalresource", "natu");
+								sprite.name = sprite.name.Replace("naturalresource", "natu");
 								if (int.TryParse(array2[1], out var result))
 								{
 									IconManager.instance.AddSpriteIcon((NaturalResourceID)result, sprite);
@@ -1295,7 +1295,7 @@ public class ModEntry
 								break;
 							case "resource":
 							case "item":
-								((UnityEngine.Object)sprite).name = ((UnityEngine.Object)sprite).name.Replace("resource", "item");
+								sprite.name = sprite.name.Replace("resource", "item");
 								if (int.TryParse(array2[1], out var result2))
 								{
 									IconManager.instance.AddSpriteIcon((ItemID)result2, sprite);
@@ -1309,7 +1309,7 @@ public class ModEntry
 							case "resourcecategory":
 							case "itemcategory":
 							case "cate":
-								((UnityEngine.Object)sprite).name = ((UnityEngine.Object)sprite).name.Replace("resourcecategory", "cate");
+								sprite.name = sprite.name.Replace("resourcecategory", "cate");
 								if (int.TryParse(array2[1], out var result3))
 								{
 									IconManager.instance.AddSpriteIcon((Item.Category)result3, sprite);
@@ -1333,7 +1333,7 @@ public class ModEntry
 								break;
 							case "flora":
 							case "flor":
-								((UnityEngine.Object)sprite).name = ((UnityEngine.Object)sprite).name.Replace("flora", "flor");
+								sprite.name = sprite.name.Replace("flora", "flor");
 								if (int.TryParse(array2[1], out var result5))
 								{
 									IconManager.instance.AddSpriteIcon((FloraID)result5, sprite);
@@ -1346,7 +1346,7 @@ public class ModEntry
 								break;
 							case "animal":
 							case "anim":
-								((UnityEngine.Object)sprite).name = ((UnityEngine.Object)sprite).name.Replace("animal", "anim");
+								sprite.name = sprite.name.Replace("animal", "anim");
 								if (int.TryParse(array2[1], out var result6))
 								{
 									IconManager.instance.AddSpriteIcon((AnimalID)result6, sprite);
@@ -1359,7 +1359,7 @@ public class ModEntry
 								break;
 							case "watercontent":
 							case "wate":
-								((UnityEngine.Object)sprite).name = ((UnityEngine.Object)sprite).name.Replace("watercontent", "wate");
+								sprite.name = sprite.name.Replace("watercontent", "wate");
 								if (int.TryParse(array2[1], out var result7))
 								{
 									IconManager.instance.AddSpriteIcon((WaterContentID)result7, sprite);
@@ -1414,7 +1414,7 @@ public class ModEntry
 								break;
 							case "misccategory":
 							case "misc":
-								((UnityEngine.Object)sprite).name = ((UnityEngine.Object)sprite).name.Replace("misccategory", "misc");
+								sprite.name = sprite.name.Replace("misccategory", "misc");
 								if (int.TryParse(array2[1], out var result10))
 								{
 									IconManager.instance.AddSpriteIcon((Game.MiscellaneousCategory)result10, sprite);
@@ -1438,7 +1438,7 @@ public class ModEntry
 								break;
 							case "landroute":
 							case "land":
-								((UnityEngine.Object)sprite).name = ((UnityEngine.Object)sprite).name.Replace("landroute", "land");
+								sprite.name = sprite.name.Replace("landroute", "land");
 								if (int.TryParse(array2[1], out var result12))
 								{
 									IconManager.instance.AddSpriteIcon((LandRouteID)result12, sprite);
@@ -1694,7 +1694,7 @@ public class ModEntry
 							var array2 = assetBundle.LoadAllAssets<GameObject>();
 							foreach (var gameObject in array2)
 							{
-								var array3 = ((UnityEngine.Object)gameObject).name.Split('_');
+								var array3 = gameObject.name.Split('_');
 								if (array3.Length <= 1)
 								{
 									continue;
@@ -1746,7 +1746,7 @@ public class ModEntry
 										var gameObject3 = UnityEngine.Object.Instantiate(gameObject);
 										PrefabManager.instance.AddPrefab(type2, type, gameObject3, isCustom: true);
 										instantiatedGameObjects.Add(gameObject3);
-										Debug.LogFormat("#MOD# Successfully added GameObject: {0}", ((UnityEngine.Object)gameObject).name);
+										Debug.LogFormat("#MOD# Successfully added GameObject: {0}", gameObject.name);
 									}
 
 									continue;

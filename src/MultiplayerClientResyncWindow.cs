@@ -138,7 +138,7 @@ public class MultiplayerClientResyncWindow : ProjectRomeWindow
 
     void OnDownloadProgress(HTTPRequest originalrequest, long uploaded, long uploadlength)
     {
-        float percent = (float)uploaded / (float)uploadlength;
+        float percent = uploaded / (float)uploadlength;
         // Download fills 0.2 to 0.4 of the bar; half downloaded gives 0.2 + 0.5 × 0.2 = 0.3.
         progressImg.fillAmount = 0.2f + (percent * 0.2f);
     }

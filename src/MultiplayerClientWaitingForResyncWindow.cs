@@ -57,7 +57,7 @@ public class MultiplayerClientWaitingForResyncWindow : ProjectRomeWindow
 
     void OnDownloadProgress(HTTPRequest originalrequest, long uploaded, long uploadlength)
     {
-        float percent = (float)uploaded / (float)uploadlength;
+        float percent = uploaded / (float)uploadlength;
         // Fills the whole bar from 0 to 1; 300 of 600 gives 0.5.
         progressImg.fillAmount = percent;
     }

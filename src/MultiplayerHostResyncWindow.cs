@@ -251,7 +251,7 @@ public class MultiplayerHostResyncWindow : ProjectRomeWindow
 	/// </summary>
 	private void OnUploadProgress(HTTPRequest originalRequest, long uploaded, long uploadLength)
 	{
-		float p = (float)uploaded / (float)uploadLength;
+		float p = uploaded / (float)uploadLength;
 		progressImg.fillAmount = 0.2f + (p * 0.2f);
 	}
 

@@ -92,7 +92,7 @@ public class NaturalResourceGroup : ISerialisable
 		}
 		// Midpoint of the bounding box, floored: x from 2 to 7 gives 2 + 2.5 = 4.5, which becomes
 		// 4.
-		return new FloorIntVector2(Mathf.FloorToInt((float)num + (float)(num2 - num) / 2f), Mathf.FloorToInt((float)num3 + (float)(num4 - num3) / 2f));
+		return new FloorIntVector2(Mathf.FloorToInt(num + (num2 - num) / 2f), Mathf.FloorToInt(num3 + (num4 - num3) / 2f));
 	}
 
 	public int GetTotalAmount()

@@ -259,7 +259,7 @@ public static class NumberExtensions
    
    public static float ToGameMonthFromSeconds(this float amount)
    {
-      return amount * 60f / (float)monthTicks;
+      return amount * 60f / monthTicks;
    }
 
    [System.Obsolete]

@@ -101,7 +101,7 @@ coord = new FloorIntVector2(1, 2)
         buildingInfo.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
 {
 {
-(Age)0, new List<EntityDataComponentInfo>()
+Age.LEVEL_1, new List<EntityDataComponentInfo>()
 {
 new BuildingConstructionDataInfo()
 {

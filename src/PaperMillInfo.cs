@@ -210,7 +210,7 @@ FloorIntVector2.NORTH
         buildingInfo.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
 {
 {
-(Age)0, new List<EntityDataComponentInfo>()
+Age.LEVEL_1, new List<EntityDataComponentInfo>()
 {
 new BuildingConstructionDataInfo()
 {

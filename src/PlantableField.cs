@@ -353,7 +353,7 @@ public class PlantableField : Structure {
         // 200 gives 0.5.
         if(startGrowthTimestamp > 0) {
             if(Game.instance.gameTick < completeGrowthTimestamp) {
-                return (float)(Game.instance.gameTick - startGrowthTimestamp) / (float)(completeGrowthTimestamp - startGrowthTimestamp);
+                return (Game.instance.gameTick - startGrowthTimestamp) / (float)(completeGrowthTimestamp - startGrowthTimestamp);
             } else {
                 return 1f;
             }

@@ -218,7 +218,7 @@ public class PlantableFieldRender : StructureRender
 					{
 						// For a continuous layout with numPerTile.x=2, the crops sit at 0.25 and
 						// 0.75 of the tile. The centre offset then pulls each toward the middle.
-						position.x = (float)coord.x + (float)(j * 2 + 1) / (float)(plantableFieldPlantablePositionSpec.numPerTile.x * 2) + GameRender.instance.xxHash.Range(-plantableFieldPlantablePositionSpec.randomOffsetRange.x, plantableFieldPlantablePositionSpec.randomOffsetRange.x);
+						position.x = coord.x + (j * 2 + 1) / (float)(plantableFieldPlantablePositionSpec.numPerTile.x * 2) + GameRender.instance.xxHash.Range(-plantableFieldPlantablePositionSpec.randomOffsetRange.x, plantableFieldPlantablePositionSpec.randomOffsetRange.x);
 						if (position.x % 1f < 0.5f)
 						{
 							// The x and z offsets swap between east/west and north/south rotation,
@@ -229,7 +229,7 @@ public class PlantableFieldRender : StructureRender
 						{
 							position.x -= ((rotation == FloorIntVector2.NORTH || rotation == FloorIntVector2.SOUTH) ? plantableFieldPlantablePositionSpec.centreOffset.x : plantableFieldPlantablePositionSpec.centreOffset.y);
 						}
-						position.z = (float)coord.y + (float)(k * 2 + 1) / (float)(plantableFieldPlantablePositionSpec.numPerTile.y * 2) + GameRender.instance.xxHash.Range(-plantableFieldPlantablePositionSpec.randomOffsetRange.y, plantableFieldPlantablePositionSpec.randomOffsetRange.y);
+						position.z = coord.y + (k * 2 + 1) / (float)(plantableFieldPlantablePositionSpec.numPerTile.y * 2) + GameRender.instance.xxHash.Range(-plantableFieldPlantablePositionSpec.randomOffsetRange.y, plantableFieldPlantablePositionSpec.randomOffsetRange.y);
 						if (position.z % 1f < 0.5f)
 						{
 							position.z += ((rotation == FloorIntVector2.NORTH || rotation == FloorIntVector2.SOUTH) ? plantableFieldPlantablePositionSpec.centreOffset.y : plantableFieldPlantablePositionSpec.centreOffset.x);
@@ -243,8 +243,8 @@ public class PlantableFieldRender : StructureRender
 					{
 						// For an inset layout with numPerTile.x=2, the crops sit at 1/3 and 2/3 of
 						// the tile.
-						position.x = (float)coord.x + (float)(j + 1) / (float)(plantableFieldPlantablePositionSpec.numPerTile.x + 1) + GameRender.instance.xxHash.Range(-plantableFieldPlantablePositionSpec.randomOffsetRange.x, plantableFieldPlantablePositionSpec.randomOffsetRange.x);
-						position.z = (float)coord.y + (float)(k + 1) / (float)(plantableFieldPlantablePositionSpec.numPerTile.y + 1) + GameRender.instance.xxHash.Range(-plantableFieldPlantablePositionSpec.randomOffsetRange.y, plantableFieldPlantablePositionSpec.randomOffsetRange.y);
+						position.x = coord.x + (j + 1) / (float)(plantableFieldPlantablePositionSpec.numPerTile.x + 1) + GameRender.instance.xxHash.Range(-plantableFieldPlantablePositionSpec.randomOffsetRange.x, plantableFieldPlantablePositionSpec.randomOffsetRange.x);
+						position.z = coord.y + (k + 1) / (float)(plantableFieldPlantablePositionSpec.numPerTile.y + 1) + GameRender.instance.xxHash.Range(-plantableFieldPlantablePositionSpec.randomOffsetRange.y, plantableFieldPlantablePositionSpec.randomOffsetRange.y);
 					}
 					FloorRender.SetLayerHeight(subAssetItem.transform, position, floorTileLayer);
 					subAssetItem.transform.localRotation = Quaternion.Euler(new Vector3(0f, GameRender.instance.xxHash.Range(0, 360)));

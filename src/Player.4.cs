@@ -167,7 +167,7 @@ public partial class Player : ISerialisable {
         // than two stops, because a route needs at least two stops. GetIdleBoatCount must use the
         // same test.
         if (transportBoat.state != Boat.State.UNDER_CONSTRUCTION && !transportBoat.isColonyShip && transportBoat.vehicleStops.Count < 2) {
-          idleBoats.Add(transportBoat as TransportBoat);
+          idleBoats.Add(transportBoat);
         }
       }
     }

@@ -882,7 +882,7 @@ public partial class Player : ISerialisable
 		{
 			// Share of recent deliveries that arrived in time: e.g. 3 in-time out of 4 records
 			// gives 0.75. An empty window counts as 1 (no evidence of lateness).
-			globalProductionItemJourneyTimeFactor = (float)recentProductionItemArrivalInTimeCount / (float)totalCount;
+			globalProductionItemJourneyTimeFactor = recentProductionItemArrivalInTimeCount / (float)totalCount;
 		}
 		else
 		{
@@ -926,7 +926,7 @@ public partial class Player : ISerialisable
 		int totalCount = recentBuildingItemArrivalRecords.Count;
 		if (totalCount > 0)
 		{
-			globalProductionItemJourneyTimeFactor = (float)recentProductionItemArrivalInTimeCount / (float)totalCount;
+			globalProductionItemJourneyTimeFactor = recentProductionItemArrivalInTimeCount / (float)totalCount;
 		}
 		else
 		{

@@ -11,7 +11,7 @@ public class RemoveBuildingStorageRuleUserCommand : UserCommand
     /// Type id 15 picks this class when a command buffer is read, so it must stay unique and
     /// unchanged.
     /// </summary>
-    public override byte byteTypeId { get { return (byte)15; } set { } }
+    public override byte byteTypeId { get { return 15; } set { } }
 
     private int buildingUId;
 

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveBuildingTransportRuleUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)110; } set { } }
+    public override byte byteTypeId { get { return 110; } set { } }
 
     private int buildingUId = -1;
     private ItemID itemTypeId;

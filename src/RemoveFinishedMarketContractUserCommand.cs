@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveFinishedMarketContractUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)95; } set { } }
+    public override byte byteTypeId { get { return 95; } set { } }
     public RemoveFinishedMarketContractUserCommand() { }
 
     public RemoveFinishedMarketContractUserCommand(int marketContractUId)

@@ -7,7 +7,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveFlagTransportRuleUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)20; } set { } }
+    public override byte byteTypeId { get { return 20; } set { } }
 
     private int flagUId = -1;
     private int zzz_buildingUId = -1;

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemovePortCallUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)36; } set { } }
+    public override byte byteTypeId { get { return 36; } set { } }
 
     public TransportBoat boat;
     public int boatUId;

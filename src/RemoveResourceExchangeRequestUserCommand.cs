@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveResourceExchangeRequestUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)148; } set { } }
+    public override byte byteTypeId { get { return 148; } set { } }
 
     private int buildingUId;
     private ItemID itemTypeId;

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveRoadBridgeUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)133; } set { } }
+    public override byte byteTypeId { get { return 133; } set { } }
 
     public int roadBridgeUId;
 

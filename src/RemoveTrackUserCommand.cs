@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveTrackUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)54; } set { } }
+    public override byte byteTypeId { get { return 54; } set { } }
 
     public int trackUId;
 

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveTradeTerminalPurchaseOrderUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)73; } set { } }
+    public override byte byteTypeId { get { return 73; } set { } }
 
     private int buildingUId;
     private ItemID itemTypeId;

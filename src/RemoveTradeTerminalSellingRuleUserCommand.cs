@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveTradeTerminalSellingRuleUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)71; } set { } }
+    public override byte byteTypeId { get { return 71; } set { } }
 
     private int buildingUId;
     private ItemID itemTypeId;

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveTradeTerminalSupplyRuleUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)60; } set { } }
+    public override byte byteTypeId { get { return 60; } set { } }
 
     private int buildingUId;
     private ItemID itemTypeId;

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveTrainStopUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)24; } set { } }
+    public override byte byteTypeId { get { return 24; } set { } }
 
     private int trainUId;
     private int trackConnectionUId;

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveTunnelUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)145; } set { } }
+    public override byte byteTypeId { get { return 145; } set { } }
 
     private int tunnelUId;
 

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class RemoveVehicleStopTransportRuleUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)26; } set { } }
+    public override byte byteTypeId { get { return 26; } set { } }
 
     /// <summary>
     /// At most one of boatUId and trainUId is expected to be set; -1 marks the unused one.

@@ -170,7 +170,7 @@ public class Requirement : ISerialisable
 			// Passing Land_Type leaves the switch and reaches the final return true.
 			break;
 		case Requirement.Type.Has_Buildings:
-			return (int)player.buildingCountDict[(BuildingID)requirement.targetId] >= requirement.amount;
+			return player.buildingCountDict[(BuildingID)requirement.targetId] >= requirement.amount;
 		case Requirement.Type.Road_Count:
 			return player.landRoutes.Count >= requirement.amount;
 		case Requirement.Type.Has_Sheep_Fields:
@@ -385,7 +385,7 @@ public class Requirement : ISerialisable
 		this.type = (Requirement.Type)b;
 		byte b2 = 0;
 		offset = DataEncoder.Decode(out b2, buffer, offset);
-		this.targetId = (int)b2;
+		this.targetId = b2;
 		offset = DataEncoder.Decode(out this.matchIdHash, buffer, offset);
 		offset = DataEncoder.Decode(out this.amount, buffer, offset);
 		byte b3 = 0;

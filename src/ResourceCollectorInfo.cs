@@ -84,7 +84,7 @@ public class ResourceCollectorInfo : BuildingInfo
 			ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 			{
 				{
-					(Age)0, new List<EntityDataComponentInfo>
+					Age.LEVEL_1, new List<EntityDataComponentInfo>
 					{
 
 						new BuildingConstructionDataInfo

@@ -124,7 +124,7 @@ public class ResourceExchange : BuildingInfo {
 		// No upgrades
 		info.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>() {
 			{
-				(Age)0, new List<EntityDataComponentInfo>() {
+				Age.LEVEL_1, new List<EntityDataComponentInfo>() {
 				new BuildingConstructionDataInfo() {
 					// Build time is 30 with 2 logs and 4 stone, double the 15 used by the paddy
 					// and the yard.

@@ -69,7 +69,7 @@ public class RicePaddyInfo : BuildingInfo {
 		// No upgrades
 		info.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>() {
 			{
-				(Age)0, new List<EntityDataComponentInfo>() {
+				Age.LEVEL_1, new List<EntityDataComponentInfo>() {
 				new BuildingConstructionDataInfo() {
 					// Age 0 is the only age defined, so there are no upgrade steps.
 					time  = 15,

@@ -40,7 +40,7 @@ public class RoadBridgeConstructionYardInfo : BuildingInfo {
 		// No upgrades
 		info.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>() {
 			{
-				(Age)0, new List<EntityDataComponentInfo>() {
+				Age.LEVEL_1, new List<EntityDataComponentInfo>() {
 				new BuildingConstructionDataInfo() {
 					// Costs are empty, so the only gate on building it is the tech requirement
 					// below.

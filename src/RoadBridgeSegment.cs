@@ -189,7 +189,7 @@ public class RoadBridgeSegment : Entity
 
     // returns the distance from the middle split, where 0 is next to it
     public int GetSegmentIndex() {
-        var length = (int)parentRoadBridge.segments.Count;
+        var length = parentRoadBridge.segments.Count;
         int index = 0;
         for (int i = 0; i < length; i++) {
             if (parentRoadBridge.segments[i] == this) {
@@ -212,7 +212,7 @@ public class RoadBridgeSegment : Entity
 
     // returns 1 before the middle split, -1 from it onwards
     public int GetSegmentDirection() {
-        var length = (int)parentRoadBridge.segments.Count;
+        var length = parentRoadBridge.segments.Count;
         int index = 0;
         for (int i = 0; i < length; i++) {
             if (parentRoadBridge.segments[i] == this) {

@@ -23,7 +23,7 @@ public class RouteOverlayRender : BaseMonoBehaviour
 		// drawn together don't z-fight. For example, id 3 gives 0.01 + 3 * 0.002 = 0.016. The
 		// offset is set only here, so a pooled render that is later given a new id through SetId
 		// keeps the height of its first id.
-		this.yOffset = 0.01f + (float)id * 0.002f;
+		this.yOffset = 0.01f + id * 0.002f;
 		// Integer division drops any partial chunk at the edge. A width of 100 with a chunk size
 		// of 32 gives an xCount of 3.
 		this.xCount = width / chunkSize;
@@ -487,10 +487,10 @@ public class RouteOverlayRender : BaseMonoBehaviour
 				// Vertex order is top-left, top-right, bottom-left, bottom-right. The four entries
 				// of renderUpperHeightData line up with the corners in that order. The extra 0.01
 				// lift and the tile height are scaled together by 0.1.
-				tempVertices.Add(new Vector3((float)routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[0] + num2) * 0.1f, (float)(1 + routeOverlayLayerInstance2.coord.y)));
-				tempVertices.Add(new Vector3((float)(1 + routeOverlayLayerInstance2.coord.x), (routeOverlayLayerInstance2.renderUpperHeightData[1] + num2) * 0.1f, (float)(1 + routeOverlayLayerInstance2.coord.y)));
-				tempVertices.Add(new Vector3((float)routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[2] + num2) * 0.1f, (float)routeOverlayLayerInstance2.coord.y));
-				tempVertices.Add(new Vector3((float)(1 + routeOverlayLayerInstance2.coord.x), (routeOverlayLayerInstance2.renderUpperHeightData[3] + num2) * 0.1f, (float)routeOverlayLayerInstance2.coord.y));
+				tempVertices.Add(new Vector3(routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[0] + num2) * 0.1f, 1 + routeOverlayLayerInstance2.coord.y));
+				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[1] + num2) * 0.1f, 1 + routeOverlayLayerInstance2.coord.y));
+				tempVertices.Add(new Vector3(routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[2] + num2) * 0.1f, routeOverlayLayerInstance2.coord.y));
+				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[3] + num2) * 0.1f, routeOverlayLayerInstance2.coord.y));
 				tempColors.Add(color);
 				tempColors.Add(color);
 				tempColors.Add(color);
@@ -532,8 +532,8 @@ public class RouteOverlayRender : BaseMonoBehaviour
 		float num = 128f;
 		// Each piece covers a 128-pixel cell, turned into a UV fraction of the atlas size. On a
 		// 2048-wide atlas that is 0.0625.
-		float num2 = num / (float)ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasWidth;
-		float num3 = num / (float)ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasHeight;
+		float num2 = num / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasWidth;
+		float num3 = num / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasHeight;
 		int num4 = (int)neighbourRotation;
 		TerrainOverlayInstance terrainOverlayInstance = new TerrainOverlayInstance
 		{

@@ -1434,7 +1434,7 @@ public class RoutePathfinder {
                             int newCost = findTransportRouteCostSoFarDict[current] + itemCost;
                             if(!findTransportRouteCostSoFarDict.ContainsKey(next) || newCost < findTransportRouteCostSoFarDict[next]) {
                                 findTransportRouteCostSoFarDict[next] = newCost;
-                                int priority = newCost + (int) FloorIntVector2.VeryCheapDistance(next.GetEndCoord(), goalBuilding.occupierData.mainBaseLayer.coord);
+                                int priority = newCost + FloorIntVector2.VeryCheapDistance(next.GetEndCoord(), goalBuilding.occupierData.mainBaseLayer.coord);
                                 if(!findTransportRouteConnectionFrontier.Contains(next)) {
                                     findTransportRouteConnectionFrontier.Enqueue(next, priority);
                                 }else {

@@ -157,14 +157,14 @@ public class Runestone : Flora
                   return 1;
                }
                else {
-                  return lastRegisteredPointProgress + (1 - lastRegisteredPointProgress) * ((float)(Game.instance.gameTick - lastRegisteredPointStartedTick) / (float)(nextTimestamp - lastRegisteredPointStartedTick));
+                  return lastRegisteredPointProgress + (1 - lastRegisteredPointProgress) * ((Game.instance.gameTick - lastRegisteredPointStartedTick) / (float)(nextTimestamp - lastRegisteredPointStartedTick));
                }
             }
             else {
                if (nextTimestamp == currentPointStartedTick) {
                   return 1;
                }
-               return (float)(Game.instance.gameTick - currentPointStartedTick) / (float)(nextTimestamp - currentPointStartedTick);
+               return (Game.instance.gameTick - currentPointStartedTick) / (float)(nextTimestamp - currentPointStartedTick);
             }
          }
       }

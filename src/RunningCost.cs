@@ -75,7 +75,7 @@ public class RunningCost : ISerialisable
 			num2 += runningCosts[num3].currentAmount;
 			num += runningCosts[num3].cost.quantity;
 		}
-		return (float)num2 / (float)num;
+		return num2 / (float)num;
 	}
 
 	/// <summary>

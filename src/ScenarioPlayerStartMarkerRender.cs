@@ -88,7 +88,7 @@ public class ScenarioPlayerStartMarkerRender : UtilityRender
                     }
                     // Keeps tiles where 1 - (d/r)^2 > 0, meaning d < r. With r 5, a tile at
                     // distance 4 is kept and one at distance 5 is not.
-                    if (1f - num / (float)ownershipRange * (num / (float)ownershipRange) > 0f)
+                    if (1f - num / ownershipRange * (num / ownershipRange) > 0f)
                     {
                         this.initialTerritoryOverlayGroup.Add(floorTile.GetTopSolidLayer(), TerrainOverlayTypeId.MapEditorHeadquartersMarkerFloor, color, -1);
                     }

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class ScoutUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)88; } set { } }
+    public override byte byteTypeId { get { return 88; } set { } }
 
     private FloorTileLayer targetFloorTileLayer;
     private FloorTileLayerRef targetFloorTileLayerRef;

@@ -240,7 +240,7 @@ public class SeaConnection : TransportConnection
 		{
 			costSoFar += costTicks;
 		}
-		this.averageCostTicks = Mathf.FloorToInt((float)costSoFar / (float)count);
+		this.averageCostTicks = Mathf.FloorToInt(costSoFar / (float)count);
 		this.hasRecordedCost = true;
 	}
 

@@ -2567,7 +2567,7 @@ public class SerialiseFactory
     // earlier one; the count in the log stays the same when an entry is replaced.
     dictionary[byteTypeId] = subType;
     UnityEngine.Debug.LogFormat("#SFACT# AddCustom 2 mainType: {0}, byteTypeId: {1}, subType: {2} ---new count: {3}",
-      (object) mainType, (object) byteTypeId, (object) subType, (object) dictionary.Count);
+      mainType, byteTypeId, subType, dictionary.Count);
   }
 
   /// <summary>
@@ -2580,9 +2580,9 @@ public class SerialiseFactory
   {
     UnityEngine.Debug.LogFormat(
       "#SFACT# AddCustomInfo - mainType: {0}, byteTypeId: {1}, subInfoType: {2}",
-      (object) infoType,
-      (object) byteTypeId,
-      (object) subInfoType);
+      infoType,
+      byteTypeId,
+      subInfoType);
     Type subType;
     // Looks up subInfoType itself, not infoType, so the entity class comes from the pairing of the
     // sub info type.

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class SetBuildingMilitaryPriorityBuildingUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)77; } set { } }
+    public override byte byteTypeId { get { return 77; } set { } }
 
     private int buildingUId;
     private int targetBuildingUId;

@@ -135,7 +135,7 @@ public class ShaftMineInfo : BuildingInfo {
 		// of the age 0 entries.
 		newInfo.ageComponentsDict = new System.Collections.Generic.Dictionary<Age, System.Collections.Generic.List<EntityDataComponentInfo>> {
 			{
-				(Age)0,
+				Age.LEVEL_1,
 				new System.Collections.Generic.List<EntityDataComponentInfo> {
 					new BuildingConstructionDataInfo() {
 						// Both ages take 60 to build, so upgrading the era changes the cost and

@@ -216,7 +216,7 @@ public class SharedStorageYard : BuildingInfo
 				0,
 				new List<EntityDataComponentInfo>
 				{
-					(EntityDataComponentInfo)new BuildingConstructionDataInfo
+					new BuildingConstructionDataInfo
 					{
 						time = 30f,
 						costs = new List<Cost>
@@ -240,7 +240,7 @@ public class SharedStorageYard : BuildingInfo
 		};
 		obj.componentInfos = new List<EntityDataComponentInfo>
 		{
-			(EntityDataComponentInfo)new BuildingStorageConstructionIncomingDataInfo
+			new BuildingStorageConstructionIncomingDataInfo
 			{
 				// Incoming construction materials stack 3 high on tile (1,0), while construction
 				// stock below holds up to 20 on (0,1).
@@ -253,7 +253,7 @@ public class SharedStorageYard : BuildingInfo
 					}
 				}
 			},
-			(EntityDataComponentInfo)new BuildingStorageConstructionDataInfo
+			new BuildingStorageConstructionDataInfo
 			{
 				storageOffsets = new List<StorageOffset>
 				{
@@ -264,7 +264,7 @@ public class SharedStorageYard : BuildingInfo
 					}
 				}
 			},
-			(EntityDataComponentInfo)new BuildingStorageTemporaryDataInfo
+			new BuildingStorageTemporaryDataInfo
 			{
 				// Four corner slots of height 3 give 12 units of temporary storage; centre offsets
 				// push each pile inward by 0.15 toward the middle column.
@@ -303,7 +303,7 @@ public class SharedStorageYard : BuildingInfo
 				isAllowedRules = true,
 				defaultMode = BuildingStorageData.DefaultMode.NOTHING
 			},
-			(EntityDataComponentInfo)new BuildingSharedStorageDataInfo
+			new BuildingSharedStorageDataInfo
 			{
 				// Must match the OtherOwner tile at (0,3) so the shared link points into the
 				// footprint.

@@ -129,7 +129,7 @@ public class SheepFarmInfo : BuildingInfo
 				0,
 				new List<EntityDataComponentInfo>
 				{
-					(EntityDataComponentInfo)new BuildingConstructionDataInfo
+					new BuildingConstructionDataInfo
 					{
 						// Age 0 cost: 15 seconds and 2 logs.
 						time = 15f,
@@ -143,7 +143,7 @@ public class SheepFarmInfo : BuildingInfo
 							}
 						}
 					},
-					(EntityDataComponentInfo)new BuildingProductionDataInfo
+					new BuildingProductionDataInfo
 					{
 						// One meat per cycle, needing sheep; base 37.5 s with a 7.5 s floor.
 						processTime = 37.5f,
@@ -172,7 +172,7 @@ public class SheepFarmInfo : BuildingInfo
 							}
 						}
 					},
-					(EntityDataComponentInfo)new BuildingStructuresDataInfo
+					new BuildingStructuresDataInfo
 					{
 						structureAllowances = new List<BuildingStructureAllowanceDataInfo>
 						{
@@ -195,7 +195,7 @@ public class SheepFarmInfo : BuildingInfo
 		};
 		obj.componentInfos = new List<EntityDataComponentInfo>
 		{
-			(EntityDataComponentInfo)new BuildingStorageConstructionIncomingDataInfo
+			new BuildingStorageConstructionIncomingDataInfo
 			{
 				storageOffsets = new List<StorageOffset>
 				{
@@ -206,7 +206,7 @@ public class SheepFarmInfo : BuildingInfo
 					}
 				}
 			},
-			(EntityDataComponentInfo)new BuildingStorageConstructionDataInfo
+			new BuildingStorageConstructionDataInfo
 			{
 				storageOffsets = new List<StorageOffset>
 				{
@@ -217,7 +217,7 @@ public class SheepFarmInfo : BuildingInfo
 					}
 				}
 			},
-			(EntityDataComponentInfo)new BuildingStorageOutgoingDataInfo
+			new BuildingStorageOutgoingDataInfo
 			{
 				// Outgoing slots are split by item: meat on (-1,2), wool on (-1,0), two each.
 				storageOffsets = new List<StorageOffset>
@@ -236,7 +236,7 @@ public class SheepFarmInfo : BuildingInfo
 					}
 				}
 			},
-			(EntityDataComponentInfo)new BuildingStorageProductionDataInfo
+			new BuildingStorageProductionDataInfo
 			{
 				storageOffsets = new List<StorageOffset>
 				{

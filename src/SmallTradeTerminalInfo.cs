@@ -127,7 +127,7 @@ public class SmallTradeTerminalInfo : BuildingInfo
         Age.LEVEL_1,
         new List<EntityDataComponentInfo>()
         {
-          (EntityDataComponentInfo) new BuildingConstructionDataInfo()
+          new BuildingConstructionDataInfo()
           {
             // The costs list is empty, so this building needs only construction time and no
             // delivered items.
@@ -139,7 +139,7 @@ public class SmallTradeTerminalInfo : BuildingInfo
     };
     info.componentInfos = new List<EntityDataComponentInfo>()
     {
-      (EntityDataComponentInfo) new BuildingStorageConstructionIncomingDataInfo()
+      new BuildingStorageConstructionIncomingDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -152,7 +152,7 @@ public class SmallTradeTerminalInfo : BuildingInfo
           }
         }
       },
-      (EntityDataComponentInfo) new BuildingStorageConstructionDataInfo()
+      new BuildingStorageConstructionDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -163,7 +163,7 @@ public class SmallTradeTerminalInfo : BuildingInfo
           }
         }
       },
-      (EntityDataComponentInfo) new BuildingStorageIncomingDataInfo()
+      new BuildingStorageIncomingDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -182,7 +182,7 @@ public class SmallTradeTerminalInfo : BuildingInfo
         },
         zzz_maximumIncomingSimultaneously = 8
       },
-      (EntityDataComponentInfo) new BuildingStorageOutgoingDataInfo()
+      new BuildingStorageOutgoingDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -197,7 +197,7 @@ public class SmallTradeTerminalInfo : BuildingInfo
         defaultMode = BuildingStorageData.DefaultMode.NOTHING,
         isAllowedRules = false
       },
-      (EntityDataComponentInfo) new BuildingStorageTradeShipSaleDataInfo()
+      new BuildingStorageTradeShipSaleDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -211,7 +211,7 @@ public class SmallTradeTerminalInfo : BuildingInfo
           }
         }
       },
-      (EntityDataComponentInfo) new BuildingStorageTradeShipPurchaseDataInfo()
+      new BuildingStorageTradeShipPurchaseDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -223,7 +223,7 @@ public class SmallTradeTerminalInfo : BuildingInfo
           }
         }
       },
-      (EntityDataComponentInfo) new BuildingTradeTerminalDataInfo()
+      new BuildingTradeTerminalDataInfo()
       {
         // Times are in seconds, so a ship comes every 90 s and is docked for at least 30 s. With 7
         // s to land and 7 s to leave, one visit takes at least 44 s. Ships use the floor tile

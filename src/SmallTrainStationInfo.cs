@@ -132,7 +132,7 @@ public class SmallTrainStationInfo : BuildingInfo
         Age.LEVEL_1,
         new List<EntityDataComponentInfo>()
         {
-          (EntityDataComponentInfo) new BuildingConstructionDataInfo()
+          new BuildingConstructionDataInfo()
           {
             // The station takes 180 s and 10 each of planks, bricks and steel. Both listed techs
             // must be researched before it can be built.
@@ -172,7 +172,7 @@ public class SmallTrainStationInfo : BuildingInfo
               }
             }
           },
-          (EntityDataComponentInfo) new BuildingStructuresDataInfo()
+          new BuildingStructuresDataInfo()
           {
             structureAllowances = new List<BuildingStructureAllowanceDataInfo>()
             {
@@ -189,7 +189,7 @@ public class SmallTrainStationInfo : BuildingInfo
     };
     info.componentInfos = new List<EntityDataComponentInfo>()
     {
-      (EntityDataComponentInfo) new BuildingStorageConstructionIncomingDataInfo()
+      new BuildingStorageConstructionIncomingDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -203,7 +203,7 @@ public class SmallTrainStationInfo : BuildingInfo
           }
         }
       },
-      (EntityDataComponentInfo) new BuildingStorageConstructionDataInfo()
+      new BuildingStorageConstructionDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -215,7 +215,7 @@ public class SmallTrainStationInfo : BuildingInfo
           }
         }
       },
-      (EntityDataComponentInfo) new BuildingStorageTransportOutgoingDataInfo()
+      new BuildingStorageTransportOutgoingDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -226,7 +226,7 @@ public class SmallTrainStationInfo : BuildingInfo
           }
         }
       },
-      (EntityDataComponentInfo) new BuildingStorageTransportIncomingDataInfo()
+      new BuildingStorageTransportIncomingDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -237,7 +237,7 @@ public class SmallTrainStationInfo : BuildingInfo
           }
         }
       },
-      (EntityDataComponentInfo) new BuildingStorageTransportBufferDataInfo()
+      new BuildingStorageTransportBufferDataInfo()
       {
         storageOffsets = new List<StorageOffset>()
         {
@@ -248,7 +248,7 @@ public class SmallTrainStationInfo : BuildingInfo
           }
         }
       },
-      (EntityDataComponentInfo) new BuildingBotCreationDataInfo()
+      new BuildingBotCreationDataInfo()
       {
         // A bot is made every 2 s on tile (1,0), facing EAST. It spawns at offset (-0.2, 0.1)
         // within the tile.
@@ -257,7 +257,7 @@ public class SmallTrainStationInfo : BuildingInfo
         floorRotation = FloorIntVector2.EAST,
         floorCoordOffset = new FloorVector2(-0.2f, 0.1f)
       },
-      (EntityDataComponentInfo) new BuildingTrainStationDataInfo()
+      new BuildingTrainStationDataInfo()
       {
         // The platform tiles span all five columns of row y=1. platformDir NORTH points toward the
         // track row at y=2. At most 5 track connections are allowed.

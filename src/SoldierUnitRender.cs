@@ -152,7 +152,7 @@ public class SoldierUnitRender : UnitRender {
                 case Unit.SubState.SOLDIER_LOADING:
                     // Loops the loading clip by ticks since processing began, e.g. 135 ticks into
                     // a 90-tick clip gives (135 % 90) / 90 = 0.5.
-                    float animWeight = ((Game.instance.gameTick - unit.startedProcessingTick) % (float) attackLoadingAnimTickCount) / (float) attackLoadingAnimTickCount;
+                    float animWeight = ((Game.instance.gameTick - unit.startedProcessingTick) % (float) attackLoadingAnimTickCount) / attackLoadingAnimTickCount;
                     
                     // Each sampled state is enabled only for the Sample call and then disabled
                     // again, so the pose is driven by game ticks and not by Unity's own playback.

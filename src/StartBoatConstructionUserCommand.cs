@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class StartBoatConstructionUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)45; } set { } }
+    public override byte byteTypeId { get { return 45; } set { } }
 
     private int baseBoatYardUId;
     private int dockIndex;

@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class StartBuildingDeconstructionUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)120; } set { } }
+    public override byte byteTypeId { get { return 120; } set { } }
 
     private int buildingUId;
 

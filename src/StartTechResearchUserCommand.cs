@@ -6,7 +6,7 @@ using ProtoBuf;
 [ProtoContract(SkipConstructor = true)]
 public class StartTechResearchUserCommand : UserCommand
 {
-    public override byte byteTypeId { get { return (byte)4; } set { } }
+    public override byte byteTypeId { get { return 4; } set { } }
 
     private int buildingUId;
     private TechID techId;

@@ -170,7 +170,7 @@ public class StorehouseHugeInfo : BuildingInfo
         info.ageComponentsDict = new()
         {
             {
-                (Age)0, new() //Stone Age
+                Age.LEVEL_1, new() //Stone Age
                 {
                     new BuildingConstructionDataInfo() //Construction Data
                     {

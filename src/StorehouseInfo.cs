@@ -92,7 +92,7 @@ public class StorehouseInfo : BuildingInfo
         info.ageComponentsDict = new()
         {
             {
-                (Age)0, new() //Stone Age
+                Age.LEVEL_1, new() //Stone Age
                 {
                     new BuildingConstructionDataInfo() //Construction Data
                     {

@@ -57,7 +57,7 @@ public class StorehouseLargeInfo : BuildingInfo
 		info.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
 		{
 			{
-				(Age) 0,
+				Age.LEVEL_1,
 				new List<EntityDataComponentInfo>()
 				{
 					new BuildingConstructionDataInfo()

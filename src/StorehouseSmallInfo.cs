@@ -31,7 +31,7 @@ public class StorehouseSmallInfo : BuildingInfo
 		info.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
 		{
 			{
-				(Age) 0,
+				Age.LEVEL_1,
 				new List<EntityDataComponentInfo>()
 				{
 					new BuildingConstructionDataInfo()

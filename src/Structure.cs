@@ -126,7 +126,7 @@ public class Structure : Entity {
             // Temporary uids count down from int.MaxValue so they stay clear of normal uids.
             uid = (int.MaxValue - presetUId);
         } else {
-            this.uid = (UID_TEMP_BUILDING - (int)byteTypeId);
+            this.uid = (UID_TEMP_BUILDING - byteTypeId);
         }
 
         CreateDataComponent(new EntityTemporaryOccupierData());

@@ -36,7 +36,7 @@ public class TanneryInfo : BuildingInfo
 		info.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>()
 		{
 			{
-				(Age) 0,
+				Age.LEVEL_1,
 				new List<EntityDataComponentInfo>()
 				{
 					new BuildingConstructionDataInfo()

@@ -45,7 +45,7 @@ public class TechResearchCostsInfoUI : BaseMonoBehaviour {
         var totalCost = Cost.GetTotalAmount(techInfo.costs);
         foreach(var cost in techInfo.costs) {
             var row = ResourceSingleton<AssetPoolManager>.Instance.Get<TechResearchCostRowUI>();
-            row.Init(cost, techInfo.researchTime / (float)totalCost / Player.me.GetResearchSpeedMultiplier() / ((float)cost.quantity / (float)totalCost));
+            row.Init(cost, techInfo.researchTime / totalCost / Player.me.GetResearchSpeedMultiplier() / (cost.quantity / (float)totalCost));
             row.Activate(costsRowHolder, true);
             costRows.Add(row);
         }

@@ -114,7 +114,7 @@ public class TechResearchOverview2TechTooltipUI : BaseMonoBehaviour {
             // Each cost's rate is researchTime / totalCost / multiplier / (quantity / totalCost),
             // which reduces to researchTime / multiplier / quantity; for 100 s, multiplier 1 and a
             // quantity of 20 the result is 5 s. A quantity of zero yields infinity.
-            row.Init(costInfo, techInfo.researchTime / (float)totalCost / Player.me.GetResearchSpeedMultiplier() / ((float)costInfo.quantity / (float)totalCost));
+            row.Init(costInfo, techInfo.researchTime / totalCost / Player.me.GetResearchSpeedMultiplier() / (costInfo.quantity / (float)totalCost));
             row.Activate(costsRowHolder, true);
             costRows.Add(row);
         }

@@ -90,7 +90,7 @@ public class TechResearchOverviewTechsRowUI : AssetPoolItem {
             var row = ResourceSingleton<AssetPoolManager>.Instance.Get<TechResearchCostRowUI>();
             // The rate simplifies to researchTime / multiplier / quantity, as in the tooltip; for
             // example 100 s over a quantity of 25 gives 4.
-            row.Init(techInfo.costs[i], techInfo.researchTime / (float)totalCost / Player.me.GetResearchSpeedMultiplier() / ((float)techInfo.costs[i].quantity / (float)totalCost));
+            row.Init(techInfo.costs[i], techInfo.researchTime / totalCost / Player.me.GetResearchSpeedMultiplier() / (techInfo.costs[i].quantity / (float)totalCost));
             row.Activate(costsRowsTfm, true);
             costRows.Add(row);
         }

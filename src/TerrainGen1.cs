@@ -215,7 +215,7 @@ public class TerrainGen1 : TerrainGen {
                 // number. For example, 200 shore tiles with 0.25 water give 200 / 20 = 10, so a
                 // roll of 15 becomes 150. If the quotient is below 1, maxFish becomes 0 and this
                 // mass gets no fish.
-                maxFish = Mathf.FloorToInt((float) maxFish * Mathf.FloorToInt((float) landMass.shoreTiles.Count / (80 * percentWater)));
+                maxFish = Mathf.FloorToInt((float) maxFish * Mathf.FloorToInt(landMass.shoreTiles.Count / (80 * percentWater)));
 
                 // Reseeding with the mass id makes the length of the first run depend only on the
                 // map seed and the mass. It does not depend on how many Random calls came before.
@@ -559,7 +559,7 @@ public class TerrainGen1 : TerrainGen {
                                     // The rotated footprint must be inside the map, empty, free of
                                     // other mines and above sea level.
                                     foreach (BuildingBaseOffset offset in info.baseOffsets) {
-                                        FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset.coord, (int) direction.ToRotationInt());
+                                        FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset.coord, direction.ToRotationInt());
                                         FloorIntVector2 oCoord = checkTileData.coord + rOffset;
 
                                         if (oCoord.x < 0 || oCoord.y < 0 || oCoord.x >= width || oCoord.y >= height) {
@@ -586,7 +586,7 @@ public class TerrainGen1 : TerrainGen {
                                     }
 
                                     foreach (FloorIntVector2 offset in checkedClear) {
-                                        FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset, (int) direction.ToRotationInt());
+                                        FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset, direction.ToRotationInt());
                                         FloorIntVector2 oCoord = checkTileData.coord + rOffset;
 
                                         if (oCoord.x < 0 || oCoord.y < 0 || oCoord.x >= width || oCoord.y >= height) {
@@ -630,7 +630,7 @@ public class TerrainGen1 : TerrainGen {
                                         });
 
                                         foreach (BuildingBaseOffset baseOffset in info.baseOffsets) {
-                                            FloorIntVector2 rOffset = FloorIntVector2.Rotate(baseOffset.coord, (int) direction.ToRotationInt());
+                                            FloorIntVector2 rOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
                                             FloorIntVector2 oCoord = checkTileData.coord + rOffset;
 
                                             TerrainGenTileData oTileData = tileDatas[oCoord.x, oCoord.y];
@@ -642,7 +642,7 @@ public class TerrainGen1 : TerrainGen {
                                         }
 
                                         foreach (FloorIntVector2 offset in checkedClear) {
-                                            FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset, (int) direction.ToRotationInt());
+                                            FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset, direction.ToRotationInt());
                                             FloorIntVector2 oCoord = checkTileData.coord + rOffset;
 
                                             if (oCoord.x >= 0 && oCoord.y >= 0 && oCoord.x < width && oCoord.y < height) {
@@ -655,7 +655,7 @@ public class TerrainGen1 : TerrainGen {
                                         amountLeft--;
 
                                         foreach (FloorIntVector2 offset in mineEntrance) {
-                                            FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset, (int) direction.ToRotationInt());
+                                            FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset, direction.ToRotationInt());
                                             FloorIntVector2 oCoord = checkTileData.coord + rOffset;
 
                                             if (oCoord.x >= 0 && oCoord.y >= 0 && oCoord.x < width && oCoord.y < height) {
@@ -677,7 +677,7 @@ public class TerrainGen1 : TerrainGen {
                                         }
 
                                         foreach (FloorIntVector2 offset in checkedClear) {
-                                            FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset, (int) direction.ToRotationInt());
+                                            FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset, direction.ToRotationInt());
                                             FloorIntVector2 oCoord = checkTileData.coord + rOffset;
 
                                             TerrainGenTileData oTileData = tileDatas[oCoord.x, oCoord.y];
@@ -911,7 +911,7 @@ public class TerrainGen1 : TerrainGen {
 
                         if (isGood) {
                             foreach (BuildingBaseOffset offset in playerStartOffsets) {
-                                FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset.coord, (int) dir.ToRotationInt());
+                                FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset.coord, dir.ToRotationInt());
                                 FloorIntVector2 oCoord = coord + rOffset;
 
                                 if (oCoord.x < 0 || oCoord.y < 0 || oCoord.x >= width || oCoord.y >= height) {
@@ -962,7 +962,7 @@ public class TerrainGen1 : TerrainGen {
                             foreach (BuildingBaseOffset offset in playerStartOffsets) {
                                 for (int x = -1; x <= 1; x++) {
                                     for (int z = -1; z <= 1; z++) {
-                                        FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset.coord, (int) dir.ToRotationInt());
+                                        FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset.coord, dir.ToRotationInt());
                                         FloorIntVector2 oCoord = coord + rOffset + new FloorIntVector2(x, z);
 
                                         if (oCoord.x >= 0 && oCoord.y >= 0 && oCoord.x < width && oCoord.y < height) {
@@ -995,7 +995,7 @@ public class TerrainGen1 : TerrainGen {
                             foreach (BuildingBaseOffset offset in playerStartOffsets) {
                                 for (int x = -2; x <= 2; x++) {
                                     for (int z = -2; z <= 2; z++) {
-                                        FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset.coord, (int) dir.ToRotationInt());
+                                        FloorIntVector2 rOffset = FloorIntVector2.Rotate(offset.coord, dir.ToRotationInt());
                                         FloorIntVector2 oCoord = coord + rOffset + new FloorIntVector2(x, z);
 
                                         if (oCoord.x >= 0 && oCoord.y >= 0 && oCoord.x < width && oCoord.y < height) {

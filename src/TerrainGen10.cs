@@ -151,17 +151,17 @@ public class TerrainGen10 : TerrainGen
 				// Each layer offsets its sample by the seed taken modulo a different number, so
 				// the three layers do not line up. The divisor sets the feature size: 30 gives the
 				// mid layer, 75 the broad layer and 12 the fine layer.
-				double num3 = (double)(seed % 10000 + k) / perlinScaleFactor;
-				double num4 = (double)(seed % 10000 + l) / perlinScaleFactor;
+				double num3 = (seed % 10000 + k) / perlinScaleFactor;
+				double num4 = (seed % 10000 + l) / perlinScaleFactor;
 				// Mid layer, in 0..heightRange. The broad layer below is centred on zero and spans
 				// ±heightRange; the fine layer spans ±0.3×heightRange. With base 100 and range 70
 				// the raw sum lies roughly in 9..190.
 				int num5 = Mathf.FloorToInt(Mathf.PerlinNoise((float)num3, (float)num4) * num2);
-				num3 = (double)(seed % 11111 + k) / (perlinScaleFactor * 2.5);
-				num4 = (double)(seed % 11111 + l) / (perlinScaleFactor * 2.5);
+				num3 = (seed % 11111 + k) / (perlinScaleFactor * 2.5);
+				num4 = (seed % 11111 + l) / (perlinScaleFactor * 2.5);
 				int num6 = Mathf.FloorToInt((Mathf.PerlinNoise((float)num3, (float)num4) - 0.5f) * (num2 * 2f));
-				num3 = (double)(seed % 9999 + k) / (perlinScaleFactor * 0.4000000059604645);
-				num4 = (double)(seed % 9999 + l) / (perlinScaleFactor * 0.4000000059604645);
+				num3 = (seed % 9999 + k) / (perlinScaleFactor * 0.4000000059604645);
+				num4 = (seed % 9999 + l) / (perlinScaleFactor * 0.4000000059604645);
 				float num7 = Mathf.PerlinNoise((float)num3, (float)num4);
 				int num8 = Mathf.FloorToInt((num7 - 0.5f) * (num2 * 0.6f));
 				int num9 = num + num5 + num8 + num6;
@@ -172,14 +172,14 @@ public class TerrainGen10 : TerrainGen
 				// point 30 over sea level ends halfway between sea level and 130.
 				if (num9 > num10)
 				{
-					float num13 = (float)(num9 - num10) / (float)num12;
-					num9 = Mathf.FloorToInt((float)num10 + (float)(num11 - num10) * num13);
+					float num13 = (num9 - num10) / (float)num12;
+					num9 = Mathf.FloorToInt(num10 + (num11 - num10) * num13);
 				}
 				// Heights over 115 are steepened fourfold past that mark, so high ground rises
 				// sharply into peaks. For example, 120 becomes 120 + 15 = 135.
 				if (num9 > 115)
 				{
-					num9 += Mathf.FloorToInt((float)(num9 - 115) * 3f);
+					num9 += Mathf.FloorToInt((num9 - 115) * 3f);
 				}
 				// One vertex feeds four tiles. It is corner 2 of tile (k, l), corner 3 of the tile
 				// to its left, corner 0 of the tile below and corner 1 of the diagonal tile.
@@ -226,7 +226,7 @@ public class TerrainGen10 : TerrainGen
 	{
 		// Share of fully submerged tiles on the whole map; it scales fish down where water is
 		// plentiful.
-		float num2 = (float)totalWaterTiles / (float)(width * height);
+		float num2 = totalWaterTiles / (float)(width * height);
 		foreach (TerrainGenLandMass landMass in landMasses)
 		{
 			int num3 = 0;
@@ -247,7 +247,7 @@ public class TerrainGen10 : TerrainGen
 				continue;
 			}
 			// Run lengths grow with shore size: one step per 40 shore tiles, held between 1 and 5.
-			int num4 = Mathf.RoundToInt((float)landMass.shoreTiles.Count / 40f);
+			int num4 = Mathf.RoundToInt(landMass.shoreTiles.Count / 40f);
 			if (num4 > 5)
 			{
 				num4 = 5;
@@ -273,12 +273,12 @@ public class TerrainGen10 : TerrainGen
 				num5 = UnityEngine.Random.Range(70, 100);
 				break;
 			}
-			Debug.Log((object)("[0] ---fishAllocation:" + num5));
+			Debug.Log("[0] ---fishAllocation:" + num5);
 			// The floor is taken before multiplying, so a shore shorter than 80 × waterShare tiles
 			// gets no fish at all. Example: 400 shore tiles at a water share of 0.5 gives
 			// floor(400 / 40) = 10, and 45 × 10 = 450.
-			num5 = Mathf.FloorToInt((float)(num5 * Mathf.FloorToInt((float)landMass.shoreTiles.Count / (80f * num2))));
-			Debug.Log((object)("[1] ---fishAllocation:" + num5));
+			num5 = Mathf.FloorToInt(num5 * Mathf.FloorToInt(landMass.shoreTiles.Count / (80f * num2)));
+			Debug.Log("[1] ---fishAllocation:" + num5);
 			// The first run length comes from a hash seeded per land mass; later lengths come from
 			// Unity's shared generator.
 			xxHash.SetSeed(seed + landMass.id);
@@ -369,10 +369,10 @@ public class TerrainGen10 : TerrainGen
 						num7 = UnityEngine.Random.Range(num10, num10 + (num11 - num10));
 						break;
 					case MapGenerationSettings.FishAmountType.Medium:
-						num7 = UnityEngine.Random.Range(num10, num10 + Mathf.RoundToInt((float)(num11 - num10) / 2f));
+						num7 = UnityEngine.Random.Range(num10, num10 + Mathf.RoundToInt((num11 - num10) / 2f));
 						break;
 					case MapGenerationSettings.FishAmountType.Plenty:
-						num7 = UnityEngine.Random.Range(num10, num10 + Mathf.RoundToInt((float)(num11 - num10) / 4f));
+						num7 = UnityEngine.Random.Range(num10, num10 + Mathf.RoundToInt((num11 - num10) / 4f));
 						break;
 					}
 				}
@@ -437,7 +437,7 @@ public class TerrainGen10 : TerrainGen
 			{
 				value = value2;
 			}
-			naturalResourceAmountDict[naturalResourceTypeID] = UnityEngine.Random.Range(Mathf.FloorToInt((float)num * value), Mathf.FloorToInt((float)num2 * value));
+			naturalResourceAmountDict[naturalResourceTypeID] = UnityEngine.Random.Range(Mathf.FloorToInt(num * value), Mathf.FloorToInt(num2 * value));
 		}
 		foreach (KeyValuePair<NaturalResourceID, int> item in naturalResourceAmountDict)
 		{
@@ -468,7 +468,7 @@ public class TerrainGen10 : TerrainGen
 				// Cluster size is 20..79 times a size factor of ceil(land tiles / 200), capped at
 				// 4. For example, 500 land tiles gives factor 3, so 60..237, cut down to the
 				// amount still left.
-				int num7 = Mathf.CeilToInt(Mathf.Min(4f, (float)terrainGenLandMass.landTiles.Count / 200f));
+				int num7 = Mathf.CeilToInt(Mathf.Min(4f, terrainGenLandMass.landTiles.Count / 200f));
 				num6 *= num7;
 				if (num6 > value3)
 				{
@@ -930,13 +930,13 @@ public class TerrainGen10 : TerrainGen
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.1f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.4f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.4f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.7f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.7f);
 					break;
 				}
 				break;
@@ -944,13 +944,13 @@ public class TerrainGen10 : TerrainGen
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.02f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.02f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.1f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.3f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
 					break;
 				}
 				break;
@@ -958,16 +958,16 @@ public class TerrainGen10 : TerrainGen
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.05f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.05f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.3f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.5f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.5f);
 					break;
 				default:
-					num2 = Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.2f);
+					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.2f);
 					break;
 				}
 				break;
@@ -1019,7 +1019,7 @@ public class TerrainGen10 : TerrainGen
 					for (int j = -num6; j <= num6; j++)
 					{
 						FloorIntVector2 floorIntVector = new FloorIntVector2(terrainGenTileData.coord.x + i, terrainGenTileData.coord.y + j);
-						if ((float)FloorIntVector2.Distance(terrainGenTileData.coord, new FloorIntVector2(terrainGenTileData.coord.x + i, terrainGenTileData.coord.y + j)) >= (float)num6 / 2f || floorIntVector.x < 0 || floorIntVector.y < 0 || floorIntVector.x >= width || floorIntVector.y >= height)
+						if ((float)FloorIntVector2.Distance(terrainGenTileData.coord, new FloorIntVector2(terrainGenTileData.coord.x + i, terrainGenTileData.coord.y + j)) >= num6 / 2f || floorIntVector.x < 0 || floorIntVector.y < 0 || floorIntVector.x >= width || floorIntVector.y >= height)
 						{
 							continue;
 						}
@@ -1030,8 +1030,8 @@ public class TerrainGen10 : TerrainGen
 						}
 						// num4 is the attempt counter, so each patch samples a different noise
 						// offset.
-						double num8 = (double)((float)(seed % 8888 + floorIntVector.x + num4) / (perlinScaleFactor * 0.20000000298023224));
-						double num9 = (double)((float)(seed % 8888 + floorIntVector.y + num4) / (perlinScaleFactor * 0.20000000298023224));
+						double num8 = (double)((seed % 8888 + floorIntVector.x + num4) / (perlinScaleFactor * 0.20000000298023224));
+						double num9 = (double)((seed % 8888 + floorIntVector.y + num4) / (perlinScaleFactor * 0.20000000298023224));
 						if (Mathf.PerlinNoise((float)num8, (float)num9) > num7)
 						{
 							continue;
@@ -1249,7 +1249,7 @@ public class TerrainGen10 : TerrainGen
 					}
 				}
 			}
-			Debug.Log((object)("#TERRAINGEN# HQ: coord:" + terrainGenPlayerData.coord.ToString() + "rot:" + terrainGenPlayerData.rotation.ToString()));
+			Debug.Log("#TERRAINGEN# HQ: coord:" + terrainGenPlayerData.coord.ToString() + "rot:" + terrainGenPlayerData.rotation.ToString());
 			// The cleared area is a 5x5 square around each marker tile, plus a 7x7 square around
 			// the HQ coordinate, so the start is free of trees and rocks.
 			foreach (BuildingBaseOffset item4 in baseOffsets)
@@ -1283,7 +1283,7 @@ public class TerrainGen10 : TerrainGen
 			settings.players.Add(terrainGenPlayerData);
 			if (terrainGenPlayerData == null)
 			{
-				Debug.LogError((object)"#TERRAINGEN# No HQ!");
+				Debug.LogError("#TERRAINGEN# No HQ!");
 			}
 		}
 	}

@@ -138,18 +138,18 @@ public class TerrainGen11 : TerrainGen
                 // Three octaves are sampled at different offsets and scales so they do not line
                 // up. The seed is reduced modulo a small number so the float inputs to PerlinNoise
                 // stay small enough to keep precision.
-                var xDouble = (double) (seed % 10000 + x) / perlinScaleFactor;
-                var yDouble = (double) (seed % 10000 + y) / perlinScaleFactor;
+                var xDouble = (seed % 10000 + x) / perlinScaleFactor;
+                var yDouble = (seed % 10000 + y) / perlinScaleFactor;
                 var perlin1 = Mathf.FloorToInt (Mathf.PerlinNoise ((float) xDouble, (float) yDouble) * heightFactor);
 
-                xDouble = (double) (seed % 11111 + x) / (perlinScaleFactor * 2.5);
-                yDouble = (double) (seed % 11111 + y) / (perlinScaleFactor * 2.5);
+                xDouble = (seed % 11111 + x) / (perlinScaleFactor * 2.5);
+                yDouble = (seed % 11111 + y) / (perlinScaleFactor * 2.5);
                 // This octave is centred on zero (noise minus 0.5), so it can lower the terrain as
                 // well as raise it. It spans roughly ±heightFactor.
                 var perlin3 = Mathf.FloorToInt ((Mathf.PerlinNoise ((float) xDouble, (float) yDouble) - 0.5f) * (heightFactor * 2));
 
-                xDouble = (double) (seed % 9999 + x) / (perlinScaleFactor * 0.4f);
-                yDouble = (double) (seed % 9999 + y) / (perlinScaleFactor * 0.4f);
+                xDouble = (seed % 9999 + x) / (perlinScaleFactor * 0.4f);
+                yDouble = (seed % 9999 + y) / (perlinScaleFactor * 0.4f);
                 var perlin2Noise = Mathf.PerlinNoise ((float) xDouble, (float) yDouble);
                 // This is the fine detail octave. Its scale is 0.4 × perlinScaleFactor, so it
                 // varies fastest, and its amplitude is ±0.3 × heightFactor.
@@ -164,7 +164,7 @@ public class TerrainGen11 : TerrainGen
                 // example, with seaLevel 100, a raw height of 130 gives factor 0.5 and comes out
                 // as 115. Heights at or below sea level are left unchanged.
                 if (height > seaLevel) {
-                    var factor = (float) (height - seaLevel) / (float) range;
+                    var factor = (height - seaLevel) / (float) range;
                     height = Mathf.FloorToInt (seaLevel + (maxCap - seaLevel) * factor);
                 }
 
@@ -224,8 +224,8 @@ public class TerrainGen11 : TerrainGen
         // These are the fractions of the map that are playable land and water. If there is no
         // water, waterToLandFactor is 0, so the fish formula below divides by zero, and the float
         // result becomes infinity.
-        var landToWaterFactor = (float) totalPlayableTiles / (float) (width * height);
-        var waterToLandFactor = (float) totalWaterTiles / (float) (width * height);
+        var landToWaterFactor = totalPlayableTiles / (float) (width * height);
+        var waterToLandFactor = totalWaterTiles / (float) (width * height);
         foreach (TerrainGenLandMass landMass in landMasses) {
             int shoreTileThreshold = 0;
             switch (settings.waterAmountType) {
@@ -1108,8 +1108,8 @@ public class TerrainGen11 : TerrainGen
                                             // safetyCount is added to the noise input so each blob
                                             // samples a different patch. minNoise then sets how
                                             // dense that blob is.
-                                            var xDouble = (double) (seed % 8888 + coord.x + safetyCount) / (perlinScaleFactor * 0.2f);
-                                            var yDouble = (double) (seed % 8888 + coord.y + safetyCount) / (perlinScaleFactor * 0.2f);
+                                            var xDouble = (seed % 8888 + coord.x + safetyCount) / (perlinScaleFactor * 0.2f);
+                                            var yDouble = (seed % 8888 + coord.y + safetyCount) / (perlinScaleFactor * 0.2f);
                                             var noise = Mathf.PerlinNoise ((float) xDouble, (float) yDouble);
                                             if (noise <= minNoise) {
                                                 switch (settings.biomeType) {

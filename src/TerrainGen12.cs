@@ -250,7 +250,7 @@ public class TerrainGen12 : TerrainGen
     {
         // Share of the map that is water. It scales fish density, so the same shoreline gets fewer
         // fish on a map with more water.
-        float waterRatio = (float)totalWaterTiles / (float)(width * height);
+        float waterRatio = totalWaterTiles / (float)(width * height);
 
         // If no spec entry exists, the default-constructed spec is used, with all its limits and
         // multipliers at their defaults.

@@ -283,7 +283,7 @@ public class TerrainGen13 : TerrainGen
 	private void DecorateTerrainAndGenerateFish()
 	{
 		// The share of the map that is water, used to scale fish counts down on wetter maps.
-		float waterLandRatio = (float)totalWaterTiles / (float)(width * height);
+		float waterLandRatio = totalWaterTiles / (float)(width * height);
 
 		// A default spec is used when the active spec has no entry for this fish amount.
 		// TryGetValue may also overwrite it with a default value.
@@ -1383,8 +1383,8 @@ public class TerrainGen13 : TerrainGen
 
 							// Adding den2 shifts the noise for every cluster, so clusters do not
 							// share the same pattern of gaps.
-							double x2 = ((float)(seed % 8888 + coord.x + den2)) / (perlinScaleFactor * 0.2f);
-							double y2 = ((float)(seed % 8888 + coord.y + den2)) / (perlinScaleFactor * 0.2f);
+							double x2 = (seed % 8888 + coord.x + den2) / (perlinScaleFactor * 0.2f);
+							double y2 = (seed % 8888 + coord.y + den2) / (perlinScaleFactor * 0.2f);
 
 							if (Mathf.PerlinNoise((float)x2, (float)y2) > noiseOffset)
 							{
@@ -1461,8 +1461,8 @@ public class TerrainGen13 : TerrainGen
 
 			// The spec factors are playable tiles per stone. For example, 3000 tiles with a factor
 			// of 600 give 5 stones.
-			smallAmount = Mathf.FloorToInt((float)totalPlayableTiles / (float)smallRunestoneFactor);
-			largeAmount = Mathf.FloorToInt((float)totalPlayableTiles / (float)largeRunestoneFactor);
+			smallAmount = Mathf.FloorToInt(totalPlayableTiles / (float)smallRunestoneFactor);
+			largeAmount = Mathf.FloorToInt(totalPlayableTiles / (float)largeRunestoneFactor);
 		}
 		else
         {

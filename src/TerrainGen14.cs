@@ -175,8 +175,8 @@ public class TerrainGen14 : TerrainGen
                 int heightMedium = UnityEngine.Mathf.FloorToInt((UnityEngine.Mathf.PerlinNoise((float)xVal, (float)yVal) - 0.5f) * (heightFactor * 2));
 
                 // Very small scale parameters.
-                xVal = ((float)(seed % 9999 + x) / (perlinScaleFactor * 0.4f));
-                yVal = ((float)(seed % 9999 + y) / (perlinScaleFactor * 0.4f));
+                xVal = ((seed % 9999 + x) / (perlinScaleFactor * 0.4f));
+                yVal = ((seed % 9999 + y) / (perlinScaleFactor * 0.4f));
 
                 int veryStartHeight = UnityEngine.Mathf.FloorToInt((UnityEngine.Mathf.PerlinNoise((float)xVal, (float)yVal) - 0.5f) * (heightFactor * 0.6f));
 
@@ -263,7 +263,7 @@ public class TerrainGen14 : TerrainGen
     {
         // Share of the map that is water, from 0 to 1. It scales how many fish shoals a coastline
         // earns relative to the map's overall wetness.
-        float tilePercentage = (float)totalWaterTiles / (float)(width * height);
+        float tilePercentage = totalWaterTiles / (float)(width * height);
 
         // A default spec is used when the active spec has no entry for this fish amount. With its
         // default zero values, any mass with shore tiles passes the limit check below.
@@ -303,7 +303,7 @@ public class TerrainGen14 : TerrainGen
                 // share. For example, 400 shore tiles with half the map water give floor(400 / 40)
                 // = 10, so a roll of 3 becomes 30. A short shore on a wet map floors to 0 and gets
                 // no shoals.
-                pairCount = UnityEngine.Mathf.FloorToInt((float)pairCount * UnityEngine.Mathf.FloorToInt(((float)landMass.shoreTiles.Count / (80.0f * tilePercentage))));
+                pairCount = UnityEngine.Mathf.FloorToInt((float)pairCount * UnityEngine.Mathf.FloorToInt((landMass.shoreTiles.Count / (80.0f * tilePercentage))));
 
                 // Reseeding with the mass id makes the first rock run length depend only on the
                 // map seed and this mass, not on how many random draws came before.
@@ -660,7 +660,7 @@ public class TerrainGen14 : TerrainGen
             // Random.Range with ints excludes the maximum. The per-resource surface multiplier
             // scales both ends; for example, Medium (150..250) with a multiplier of 0.5 rolls
             // 75..124.
-            int amount = UnityEngine.Random.Range(UnityEngine.Mathf.FloorToInt((float)minAmount * multiplier), UnityEngine.Mathf.FloorToInt((float)maxAmount * multiplier));
+            int amount = UnityEngine.Random.Range(UnityEngine.Mathf.FloorToInt(minAmount * multiplier), UnityEngine.Mathf.FloorToInt(maxAmount * multiplier));
 
             naturalResourceAmountDict[resTypeId] = amount;
         }
@@ -703,7 +703,7 @@ public class TerrainGen14 : TerrainGen
                     // Larger masses get larger groups: ceil(min(4, tiles / 200)). A mass of 450
                     // land tiles triples the 20..80 base, and the factor stops at 4 once a mass
                     // has 600 or more tiles.
-                    int extraProcessMul = UnityEngine.Mathf.CeilToInt(UnityEngine.Mathf.Min(4.0f, (float)possibleMass.landTiles.Count / (float)200));
+                    int extraProcessMul = UnityEngine.Mathf.CeilToInt(UnityEngine.Mathf.Min(4.0f, possibleMass.landTiles.Count / (float)200));
 
                     groupSearchSize *= extraProcessMul;
 
@@ -797,7 +797,7 @@ public class TerrainGen14 : TerrainGen
             // higher count possible. For example, Medium with multiplier 1 gives 2 shafts for most
             // resources, while stone rolls Range(2, 3), which is also 2. With a shaft multiplier
             // of 0 the resource gets none.
-            int amount = UnityEngine.Random.Range(UnityEngine.Mathf.RoundToInt((float)mountainMineBaseAmountMin * extraMul), UnityEngine.Mathf.RoundToInt((float)(mountainMineBaseAmountMax + extraCount) * extraMul));
+            int amount = UnityEngine.Random.Range(UnityEngine.Mathf.RoundToInt(mountainMineBaseAmountMin * extraMul), UnityEngine.Mathf.RoundToInt((mountainMineBaseAmountMax + extraCount) * extraMul));
 
             naturalResourceAmountDict[resTypeId] = amount;
         }
@@ -1308,13 +1308,13 @@ public class TerrainGen14 : TerrainGen
                                 // The target is a fraction of the mass's playable tiles. For
                                 // example, 1000 playable tiles give 100 trees on Few, 400 on
                                 // Medium and 700 on Plenty in snow.
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.1f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Medium:
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.4f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.4f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Plenty:
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.7f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.7f);
                                 break;
                         }
                         break;
@@ -1322,13 +1322,13 @@ public class TerrainGen14 : TerrainGen
                         switch (settings.treeAmountType)
                         {
                             case MapGenerationSettings.TreeAmountType.Few:
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.02f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.02f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Medium:
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.1f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Plenty:
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.3f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
                                 break;
                         }
                         break;
@@ -1336,16 +1336,16 @@ public class TerrainGen14 : TerrainGen
                         switch (settings.treeAmountType)
                         {
                             case MapGenerationSettings.TreeAmountType.Few:
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.05f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.05f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Medium:
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.3f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Plenty:
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.5f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.5f);
                                 break;
                             default:
-                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt((float)landMass.playableTiles.Count * 0.2f);
+                                landMassTreeCountAmount = UnityEngine.Mathf.FloorToInt(landMass.playableTiles.Count * 0.2f);
                                 break;
                         }
                         break;
@@ -1424,8 +1424,8 @@ public class TerrainGen14 : TerrainGen
                                         // shifts the sample for each clump, so clumps do not share
                                         // one pattern. radiusFreeDensity is the cut-off: 0 plants
                                         // almost nothing and 0.8 plants most tiles.
-                                        double xVal = (float)(seed % 8888 + coord.x + safetyCounter) / (perlinScaleFactor * 0.2f);
-                                        double yVal = (float)(seed % 8888 + coord.y + safetyCounter) / (perlinScaleFactor * 0.2f);
+                                        double xVal = (seed % 8888 + coord.x + safetyCounter) / (perlinScaleFactor * 0.2f);
+                                        double yVal = (seed % 8888 + coord.y + safetyCounter) / (perlinScaleFactor * 0.2f);
 
                                         if (UnityEngine.Mathf.PerlinNoise((float)xVal, (float)yVal) <= radiusFreeDensity)
                                         {
@@ -1497,8 +1497,8 @@ public class TerrainGen14 : TerrainGen
 
             // One runestone per N playable tiles across all masses. For example, 6000 playable
             // tiles with N rolled at 1500 give 4 small stones.
-            smallTotal = UnityEngine.Mathf.FloorToInt((float)totalPlayableTiles / (float)tilesForSmallAmount);
-            largeTotal = UnityEngine.Mathf.FloorToInt((float)totalPlayableTiles / (float)tilesForLargeAmount);
+            smallTotal = UnityEngine.Mathf.FloorToInt(totalPlayableTiles / (float)tilesForSmallAmount);
+            largeTotal = UnityEngine.Mathf.FloorToInt(totalPlayableTiles / (float)tilesForLargeAmount);
         }
         else
         {

@@ -141,16 +141,16 @@ public class TerrainGen15 : TerrainGen
 			for ( int y = 0; y < height + 1; y++ )
 			{
 				// base
-				double pxf = ( double )( ( seed % 10000 ) + x ) / perlinScaleFactor;
-				double pyf = ( double )( ( seed % 10000 ) + y ) / perlinScaleFactor;
+				double pxf = ((seed % 10000) + x) / perlinScaleFactor;
+				double pyf = ((seed % 10000) + y) / perlinScaleFactor;
 				int h0 = Mathf.FloorToInt( Mathf.PerlinNoise( ( float )pxf, ( float )pyf ) * heightFactor );
 				// local
-				pxf = ( double )( ( seed % 11111 ) + x ) / ( perlinScaleFactor * 2.5d );
-				pyf = ( double )( ( seed % 11111 ) + y ) / ( perlinScaleFactor * 2.5d );
+				pxf = ((seed % 11111) + x) / ( perlinScaleFactor * 2.5d );
+				pyf = ((seed % 11111) + y) / ( perlinScaleFactor * 2.5d );
 				int h1 = Mathf.FloorToInt( ( Mathf.PerlinNoise( ( float )pxf, ( float )pyf ) - 0.5f ) * ( heightFactor * 2f ) );
 				// friction (for rough terrains)
-				pxf = ( double )( ( seed % 9999 ) + x ) / ( perlinScaleFactor * 0.4f );
-				pyf = ( double )( ( seed % 9999 ) + y ) / ( perlinScaleFactor * 0.4f );
+				pxf = ((seed % 9999) + x) / ( perlinScaleFactor * 0.4f );
+				pyf = ((seed % 9999) + y) / ( perlinScaleFactor * 0.4f );
 				float f = Mathf.PerlinNoise( ( float )pxf, ( float )pyf );
 				int h2 = Mathf.FloorToInt( ( Mathf.PerlinNoise( ( float )pxf, ( float )pyf ) - 0.5f ) * ( heightFactor * 0.6f ) );
 				// combine
@@ -164,7 +164,7 @@ public class TerrainGen15 : TerrainGen
 				// 115. Water heights are left unscaled.
 				if ( height > sea )
 				{
-					float ratio = ( float )( height - sea ) / ( float )maxLandHeight;
+					float ratio = (height - sea) / ( float )maxLandHeight;
 					height = Mathf.FloorToInt( sea + ( max - sea ) * ratio );
 				}
 
@@ -225,7 +225,7 @@ public class TerrainGen15 : TerrainGen
 	{
 		// waterRatio divides by the floor area, so a map with more water gets fewer rock fish per
 		// shore tile in the allocation below.
-		float waterRatio = ( float )totalWaterTiles / ( float )( width * height );
+		float waterRatio = totalWaterTiles / ( float )( width * height );
 		// A default spec is created first so that spec is not null when no active spec or
 		// dictionary exists. If TryGetValue misses a key it overwrites spec with the type's
 		// default value.
@@ -1137,8 +1137,8 @@ public class TerrainGen15 : TerrainGen
 												// each attempt samples a different part of the noise
 												// field. Lower threshold values give sparser
 												// patches.
-												double pxf = ( double )( (float)( ( seed % 8888 ) + coord.x + safetyCount ) / ( perlinScaleFactor * 0.2f ) );
-												double pyf = ( double )( (float)( ( seed % 8888 ) + coord.y + safetyCount ) / ( perlinScaleFactor * 0.2f ) );
+												double pxf = ( double )(((seed % 8888) + coord.x + safetyCount) / ( perlinScaleFactor * 0.2f ) );
+												double pyf = ( double )(((seed % 8888) + coord.y + safetyCount) / ( perlinScaleFactor * 0.2f ) );
 												if ( Mathf.PerlinNoise( (float)pxf, (float)pyf ) <= threshhold )
 												{
 													switch ( settings.biomeType )
@@ -1195,8 +1195,8 @@ public class TerrainGen15 : TerrainGen
 			int largePerPlayableTilesTemp = UnityEngine.Random.Range( spec.playableTilesForLargeRunestoneMinAmount, spec.playableTilesForLargeRunestoneMaxAmount );
 			// The spec values are playable tiles per runestone. For example, 6000 tiles with 1500
 			// per stone gives 4 small runestones.
-			smallPerPlayableTiles = Mathf.FloorToInt( ( float )totalPlayableTiles / ( float )smallPerPlayableTilesTemp );
-			largePerPlayableTiles = Mathf.FloorToInt( ( float )totalPlayableTiles / ( float )largePerPlayableTilesTemp );
+			smallPerPlayableTiles = Mathf.FloorToInt(totalPlayableTiles / ( float )smallPerPlayableTilesTemp );
+			largePerPlayableTiles = Mathf.FloorToInt(totalPlayableTiles / ( float )largePerPlayableTilesTemp );
 		}
 		else
 		{

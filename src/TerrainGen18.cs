@@ -182,7 +182,7 @@ public class TerrainGen18 : TerrainGen
                 // level lands halfway between sea level and 130.
                 if (cornerHeight > seaLevel)
                 {
-                    float progress = (float)(cornerHeight - seaLevel) / (float)transitionSectionHeight;
+                    float progress = (cornerHeight - seaLevel) / (float)transitionSectionHeight;
                     cornerHeight = Mathf.FloorToInt(seaLevel + ((mountainMax - seaLevel) * progress));
                 }
 
@@ -250,7 +250,7 @@ public class TerrainGen18 : TerrainGen
     {
         // Ratio of water tiles to map area. It divides the shore count below, so the more water
         // the map has, the fewer fish are allocated per shore tile.
-        float fishAmountModifier = (float)totalWaterTiles / (float)(width * height);
+        float fishAmountModifier = totalWaterTiles / (float)(width * height);
 
         MapGenerationSpec.FishAmountTypeSpec fishAmountTypeSpec = new MapGenerationSpec.FishAmountTypeSpec();
         if (CoreManager.instance.activeMapGenerationSpec?.fishAmountTypeDict != null)

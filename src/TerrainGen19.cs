@@ -1362,7 +1362,7 @@ public class TerrainGen19 : TerrainGen {
             settings.players.Add(playerData);
 
             if (playerData == null) {
-                Debug.LogError((object)"#TERRAINGEN# No HQ!");
+                Debug.LogError("#TERRAINGEN# No HQ!");
             }
         }
     }

@@ -308,7 +308,7 @@ public class TerrainGen20 : TerrainGen
     {
         // The share of the map that is water; it divides the fish allocation below, so a total of
         // zero water gives a division by zero.
-        float waterAmount = (float)totalWaterTiles / (float)(width * height);
+        float waterAmount = totalWaterTiles / (float)(width * height);
 
         // A new spec is the fallback when no spec entry exists, so all its limits start at their
         // default values.
@@ -1391,8 +1391,8 @@ public class TerrainGen20 : TerrainGen
                                         {
                                             // Adding the try counter to the noise input gives each
                                             // clump its own noise pattern.
-                                            double seedValueX = (float)(seed % 8888 + posCoord.x + infinityLoop) / (perlinScaleFactorCore * 0.2f);
-                                            double seedValueY = (float)(seed % 8888 + posCoord.y + infinityLoop) / (perlinScaleFactorCore * 0.2f);
+                                            double seedValueX = (seed % 8888 + posCoord.x + infinityLoop) / (perlinScaleFactorCore * 0.2f);
+                                            double seedValueY = (seed % 8888 + posCoord.y + infinityLoop) / (perlinScaleFactorCore * 0.2f);
 
                                             // A tile gets a tree when the noise is at or below the
                                             // threshold, so a higher threshold gives a denser

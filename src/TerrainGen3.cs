@@ -130,7 +130,7 @@ public class TerrainGen3 : TerrainGen
 				// and 130.
 				if(height > seaLevel)
 				{
-					float difMultiplier = (float)(height - seaLevel) / (float)capDif;
+					float difMultiplier = (height - seaLevel) / (float)capDif;
 					height = Mathf.FloorToInt(seaLevel + ((capHeight - seaLevel) * difMultiplier));
 				}
 
@@ -188,7 +188,7 @@ public class TerrainGen3 : TerrainGen
 
 		// This fraction scales fish counts below. More water overall means fewer fish per shore
 		// tile.
-		float percentWater = (float)totalWaterTiles / (float)(width * height);
+		float percentWater = totalWaterTiles / (float)(width * height);
 
 		foreach(TerrainGenLandMass landMass in landMasses)
 		{
@@ -903,8 +903,8 @@ public class TerrainGen3 : TerrainGen
 										// Adding numberUntilT shifts the noise for each cluster.
 										// Tiles where the noise exceeds valueMin are skipped, so a
 										// lower valueMin gives sparser clusters.
-										double randX = (float)(seed % 8888 + newCoord.x + numberUntilT) / (seedScale * 0.2f);
-										double randY = (float)(seed % 8888 + newCoord.y + numberUntilT) / (seedScale * 0.2f);
+										double randX = (seed % 8888 + newCoord.x + numberUntilT) / (seedScale * 0.2f);
+										double randY = (seed % 8888 + newCoord.y + numberUntilT) / (seedScale * 0.2f);
 
 										if (Mathf.PerlinNoise ((float)randX, (float)randY) > valueMin) 
 											continue;												

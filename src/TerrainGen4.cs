@@ -108,15 +108,15 @@ public class TerrainGen4 : TerrainGen {
 				// For example, 30 units above lands halfway between sea level and 130. Water
 				// depths are left as they are.
 				if (height > sealLevel) {
-					float diff = (float)(height - sealLevel);
+					float diff = height - sealLevel;
 					float p = diff / (maxLimitMultiplier);
-					height = (int)Mathf.FloorToInt(sealLevel + (maxLimit - sealLevel) * p);
+					height = Mathf.FloorToInt(sealLevel + (maxLimit - sealLevel) * p);
 				}
 
 				// Peaks above 115 are made three times steeper. For example, 120 becomes 120 + 5·3
 				// = 135, which sets mountains apart from the plateau.
 				if (height > 115) {
-					height += (int)Mathf.FloorToInt((height - 115) * 3);
+					height += Mathf.FloorToInt((height - 115) * 3);
 				}
 
 				// Each grid point is a shared corner of up to four tiles, which is why tileDatas
@@ -156,7 +156,7 @@ public class TerrainGen4 : TerrainGen {
 		// Fraction of tiles fully below sea level, used below to scale how much fishing a shore
 		// gets. On a map with no water this is 0, and the division below becomes a division by
 		// zero in floats.
-		float waterPerentage = (float)totalWaterTiles / (float)(width * height);
+		float waterPerentage = totalWaterTiles / (float)(width * height);
 
 		foreach (TerrainGenLandMass landMass in landMasses) {
 
@@ -190,7 +190,7 @@ public class TerrainGen4 : TerrainGen {
 
 				// The budget of fish spots grows with shore length relative to the water share.
 				// For example, 160 shore tiles at 0.5 water gives floor(160/40) = 4, times 10..29.
-				waterRatios = Mathf.FloorToInt(waterRatios * Mathf.FloorToInt((float)landMass.shoreTiles.Count / (80f * waterPerentage)));
+				waterRatios = Mathf.FloorToInt(waterRatios * Mathf.FloorToInt(landMass.shoreTiles.Count / (80f * waterPerentage)));
 
 				// Seeding with the land mass id makes the first rock run depend only on the seed
 				// and the mass.

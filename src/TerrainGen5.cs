@@ -119,20 +119,20 @@ public class TerrainGen5 : TerrainGen
                 // the three noise layers are not aligned with each other. PerlinNoise repeats at
                 // whole numbers, so dividing by the scale keeps samples between grid points. For
                 // example, at scale 30 one noise cell covers 30 tiles.
-                fx = (float)(seed % 10000 + x) / noiseScale;
-                fy = (float)(seed % 10000 + y) / noiseScale;
+                fx = (seed % 10000 + x) / noiseScale;
+                fy = (seed % 10000 + y) / noiseScale;
                 // h1 falls in 0 to range and only pushes the land up. h2 and h3 are centred on
                 // zero because 0.5 is subtracted first.
                 int h1 = Mathf.FloorToInt(Mathf.PerlinNoise((float)fx, (float)fy) * worldTerrainRange);
 
-                fx = (float)(seed % 11111 + x) / (noiseScale * 2.5f);
-                fy = (float)(seed % 11111 + y) / (noiseScale * 2.5f);
+                fx = (seed % 11111 + x) / (noiseScale * 2.5f);
+                fy = (seed % 11111 + y) / (noiseScale * 2.5f);
                 // This is the broad layer, spanning 2.5 times the scale (75 tiles), with a swing
                 // of plus or minus one full range.
                 int h2 = Mathf.FloorToInt((Mathf.PerlinNoise((float)fx, (float)fy) - 0.5f) * (worldTerrainRange * 2));
 
-                fx = (float)(seed % 9999 + x) / (noiseScale * 0.4f);
-                fy = (float)(seed % 9999 + y) / (noiseScale * 0.4f);
+                fx = (seed % 9999 + x) / (noiseScale * 0.4f);
+                fy = (seed % 9999 + y) / (noiseScale * 0.4f);
                 // This is the fine detail layer, spanning 0.4 times the scale (12 tiles), with a
                 // swing of plus or minus 0.3 of the range.
                 int h3 = Mathf.FloorToInt((Mathf.PerlinNoise((float)fx, (float)fy) - 0.5f) * (worldTerrainRange * 0.6f));
@@ -145,7 +145,7 @@ public class TerrainGen5 : TerrainGen
                 // coastline stays in the same place.
                 if (height > shoreHeightFlat)
                 {
-                    float lerpValue = (float)(height - shoreHeightFlat) / (float)shoreTransDist;
+                    float lerpValue = (height - shoreHeightFlat) / (float)shoreTransDist;
                     height = Mathf.FloorToInt(shoreHeightFlat + ((shoreHeightNormal - shoreHeightFlat) * lerpValue));
                 }
                 // Heights above 115 are multiplied fourfold past that point to make steep
@@ -196,7 +196,7 @@ public class TerrainGen5 : TerrainGen
         // Despite its name, this is the share of the map that is fully under water. It divides the
         // fish count below: a wetter map gives a smaller divisor per shore tile. If there is no
         // water at all, the division by zero gives infinity, and the fish multiplier floors to 0.
-        float landToWaterRatio = (float)totalWaterTiles / (float)(width * height);
+        float landToWaterRatio = totalWaterTiles / (float)(width * height);
         foreach (TerrainGenLandMass landMass in landMasses)
         {
             // dont allow super tiny land masses
@@ -1051,8 +1051,8 @@ public class TerrainGen5 : TerrainGen
                                         // The attempt counter offsets the noise, so each clump
                                         // sees a different pattern. With a lower threshold, fewer
                                         // tiles in the disc get a tree.
-                                        double xCoord = (float)(seed % 8888 + coord.x + limit) / (noiseScale * 0.2f);
-                                        double yCoord = (float)(seed % 8888 + coord.y + limit) / (noiseScale * 0.2f);
+                                        double xCoord = (seed % 8888 + coord.x + limit) / (noiseScale * 0.2f);
+                                        double yCoord = (seed % 8888 + coord.y + limit) / (noiseScale * 0.2f);
                                         if (Mathf.PerlinNoise((float)xCoord, (float)yCoord) <= noiseThreshold)
                                         {
                                             switch (settings.biomeType)

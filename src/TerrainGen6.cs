@@ -190,7 +190,7 @@ public class TerrainGen6 : TerrainGen
                 // unchanged.
                 if (height > peakSeaLevel)
                 {
-                    float norm = ((float)(height - peakSeaLevel) / (float)peakRange) ;
+                    float norm = ((height - peakSeaLevel) / (float)peakRange) ;
 
                     height = Mathf.FloorToInt(peakSeaLevel + (peakHeightCap - peakSeaLevel) * norm);
                 }

@@ -106,16 +106,16 @@ public class TerrainGen7 : TerrainGen
 				// (10000, 11111, 9999) keep the octaves from lining up with each other. Dividing
 				// by num3 sets the feature size: the base octave spans 30 tiles, the broad one 75
 				// and the fine one 12.
-				double num6 = (double)(seed % 10000 + k) / num3;
-				double num7 = (double)(seed % 10000 + l) / num3;
+				double num6 = (seed % 10000 + k) / num3;
+				double num7 = (seed % 10000 + l) / num3;
 				int num8 = Mathf.FloorToInt(Mathf.PerlinNoise((float)num6, (float)num7) * num5);
-				num6 = (double)(seed % 11111 + k) / (num3 * 2.5);
-				num7 = (double)(seed % 11111 + l) / (num3 * 2.5);
+				num6 = (seed % 11111 + k) / (num3 * 2.5);
+				num7 = (seed % 11111 + l) / (num3 * 2.5);
 				// The broad and fine octaves are centred on zero by subtracting 0.5, so they push
 				// height both up and down around num4 plus the base octave.
 				int num9 = Mathf.FloorToInt((Mathf.PerlinNoise((float)num6, (float)num7) - 0.5f) * (num5 * 2f));
-				num6 = (double)(seed % 9999 + k) / (num3 * 0.4000000059604645);
-				num7 = (double)(seed % 9999 + l) / (num3 * 0.4000000059604645);
+				num6 = (seed % 9999 + k) / (num3 * 0.4000000059604645);
+				num7 = (seed % 9999 + l) / (num3 * 0.4000000059604645);
 				int num10 = Mathf.FloorToInt((Mathf.PerlinNoise((float)num6, (float)num7) - 0.5f) * (num5 * 0.6f));
 				int num11 = num4 + num8 + num10 + num9;
 				int seaLevel = FloorData.seaLevel;
@@ -125,14 +125,14 @@ public class TerrainGen7 : TerrainGen
 				// seaLevel..130. Heights under sea level are left unchanged.
 				if (num11 > seaLevel)
 				{
-					float num14 = (float)(num11 - seaLevel) / (float)num13;
-					num11 = Mathf.FloorToInt((float)seaLevel + (float)(num12 - seaLevel) * num14);
+					float num14 = (num11 - seaLevel) / (float)num13;
+					num11 = Mathf.FloorToInt(seaLevel + (num12 - seaLevel) * num14);
 				}
 				// Anything above 115 gets steeper by adding three times the excess, which turns
 				// high ground into peaks. For example, 120 becomes 135.
 				if (num11 > 115)
 				{
-					num11 += Mathf.FloorToInt(((float)num11 - 115f) * 3f);
+					num11 += Mathf.FloorToInt((num11 - 115f) * 3f);
 				}
 				// This vertex is the top-right corner (index 2) of tile k,l. It is also index 3 of
 				// the tile to the left, index 0 of the tile below and index 1 of the tile
@@ -174,7 +174,7 @@ public class TerrainGen7 : TerrainGen
 		}
 		// This is the fraction of tiles fully under water, and it scales the fish allocation
 		// below. A map with less water gets more fish per shore tile.
-		float num16 = (float)totalWaterTiles / (float)(width * height);
+		float num16 = totalWaterTiles / (float)(width * height);
 		foreach (TerrainGenLandMass landMass2 in landMasses)
 		{
 			int num17 = 0;
@@ -194,7 +194,7 @@ public class TerrainGen7 : TerrainGen
 			{
 				// One size step per 40 shore tiles, clamped to 1..5. All run lengths below are
 				// multiplied by this value.
-				int num18 = Mathf.RoundToInt((float)landMass2.shoreTiles.Count / 40f);
+				int num18 = Mathf.RoundToInt(landMass2.shoreTiles.Count / 40f);
 				if (num18 > 5)
 				{
 					num18 = 5;
@@ -217,12 +217,12 @@ public class TerrainGen7 : TerrainGen
 					num19 = UnityEngine.Random.Range(70, 100);
 					break;
 				}
-				Debug.Log((object)("[0] ---fishAllocation:" + num19));
+				Debug.Log("[0] ---fishAllocation:" + num19);
 				// The pick is multiplied by floor(shore / (80 * waterFraction)). For example, 400
 				// shore tiles at 0.25 water gives a factor of 20, so a pick of 45 becomes 900.
 				// When the factor floors to 0, no fish are drawn on this mass.
-				num19 = Mathf.FloorToInt(num19 * Mathf.FloorToInt((float)((float)landMass2.shoreTiles.Count / (80f * num16))));
-				Debug.Log((object)("[1] ---fishAllocation:" + num19));
+				num19 = Mathf.FloorToInt(num19 * Mathf.FloorToInt((float)(landMass2.shoreTiles.Count / (80f * num16))));
+				Debug.Log("[1] ---fishAllocation:" + num19);
 				xxHash.SetSeed(seed + landMass2.id);
 				// The first rock run length is hashed from the seed plus the mass id, so it
 				// depends on the seed and the mass rather than on earlier random calls.
@@ -318,10 +318,10 @@ public class TerrainGen7 : TerrainGen
 								// Medium limits the start to the first half of the usable span and
 								// Plenty to the first quarter. This leaves room for the later
 								// draws those settings add.
-								num21 = UnityEngine.Random.Range(num25, num25 + Mathf.RoundToInt((float)(num26 - num25) / 2f));
+								num21 = UnityEngine.Random.Range(num25, num25 + Mathf.RoundToInt((num26 - num25) / 2f));
 								break;
 							case MapGenerationSettings.FishAmountType.Plenty:
-								num21 = UnityEngine.Random.Range(num25, num25 + Mathf.RoundToInt((float)(num26 - num25) / 4f));
+								num21 = UnityEngine.Random.Range(num25, num25 + Mathf.RoundToInt((num26 - num25) / 4f));
 								break;
 							}
 						}
@@ -380,7 +380,7 @@ public class TerrainGen7 : TerrainGen
 			{
 				value = value2;
 			}
-			naturalResourceAmountDict[naturalResourceTypeId] = UnityEngine.Random.Range(Mathf.FloorToInt((float)num27 * value), Mathf.FloorToInt((float)num28 * value));
+			naturalResourceAmountDict[naturalResourceTypeId] = UnityEngine.Random.Range(Mathf.FloorToInt(num27 * value), Mathf.FloorToInt(num28 * value));
 		}
 		foreach (KeyValuePair<NaturalResourceID, int> item in naturalResourceAmountDict)
 		{
@@ -414,7 +414,7 @@ public class TerrainGen7 : TerrainGen
 				// Deposit size is 20 to 79 times a factor of 1 to 4: one step per 200 land tiles,
 				// rounded up and capped at 4. The size is then capped by what remains of the
 				// total.
-				int num33 = Mathf.CeilToInt(Mathf.Min(4f, (float)terrainGenLandMass.landTiles.Count / 200f));
+				int num33 = Mathf.CeilToInt(Mathf.Min(4f, terrainGenLandMass.landTiles.Count / 200f));
 				num32 *= num33;
 				if (num32 > value3)
 				{
@@ -861,13 +861,13 @@ public class TerrainGen7 : TerrainGen
 				case MapGenerationSettings.TreeAmountType.Few:
 					// The tree target is a fraction of the mass's playable tiles, set by biome and
 					// tree amount. For example, Default with Medium on 1000 tiles targets 300.
-					num40 = Mathf.FloorToInt((float)landMass4.playableTiles.Count * 0.1f);
+					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.1f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num40 = Mathf.FloorToInt((float)landMass4.playableTiles.Count * 0.4f);
+					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.4f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num40 = Mathf.FloorToInt((float)landMass4.playableTiles.Count * 0.7f);
+					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.7f);
 					break;
 				}
 				break;
@@ -875,13 +875,13 @@ public class TerrainGen7 : TerrainGen
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num40 = Mathf.FloorToInt((float)landMass4.playableTiles.Count * 0.02f);
+					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.02f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num40 = Mathf.FloorToInt((float)landMass4.playableTiles.Count * 0.1f);
+					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.1f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num40 = Mathf.FloorToInt((float)landMass4.playableTiles.Count * 0.3f);
+					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.3f);
 					break;
 				}
 				break;
@@ -889,13 +889,13 @@ public class TerrainGen7 : TerrainGen
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num40 = Mathf.FloorToInt((float)landMass4.playableTiles.Count * 0.05f);
+					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.05f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num40 = Mathf.FloorToInt((float)landMass4.playableTiles.Count * 0.3f);
+					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.3f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num40 = Mathf.FloorToInt((float)landMass4.playableTiles.Count * 0.5f);
+					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.5f);
 					break;
 				}
 				break;
@@ -946,7 +946,7 @@ public class TerrainGen7 : TerrainGen
 					for (int m = -num43; m <= num43; m++)
 					{
 						FloorIntVector2 coord10 = new FloorIntVector2(terrainGenTileData13.coord.x + l, terrainGenTileData13.coord.y + m);
-						if (!(FloorIntVector2.Distance(terrainGenTileData13.coord, new FloorIntVector2(terrainGenTileData13.coord.x + l, terrainGenTileData13.coord.y + m)) < (float)num43 / 2f) || coord10.x < 0 || coord10.y < 0 || coord10.x >= width || coord10.y >= height)
+						if (!(FloorIntVector2.Distance(terrainGenTileData13.coord, new FloorIntVector2(terrainGenTileData13.coord.x + l, terrainGenTileData13.coord.y + m)) < num43 / 2f) || coord10.x < 0 || coord10.y < 0 || coord10.x >= width || coord10.y >= height)
 						{
 							continue;
 						}
@@ -955,8 +955,8 @@ public class TerrainGen7 : TerrainGen
 						{
 							continue;
 						}
-						double num45 = (float)(seed % 8888 + coord10.x + num41) / (num3 * 0.20000000298023224);
-						double num62 = (float)(seed % 8888 + coord10.y + num41) / (num3 * 0.20000000298023224);
+						double num45 = (seed % 8888 + coord10.x + num41) / (num3 * 0.20000000298023224);
+						double num62 = (seed % 8888 + coord10.y + num41) / (num3 * 0.20000000298023224);
 						if (!(Mathf.PerlinNoise((float)num45, (float)num62) > num44))
 						{
 							switch (settings.biomeType)
@@ -984,7 +984,7 @@ public class TerrainGen7 : TerrainGen
 							{
 								floraTypeId = floraTypeId,
 								scale = UnityEngine.Random.Range(0.8f, 1.4f),
-								subRotation = (float)UnityEngine.Random.Range(0, 360),
+								subRotation = UnityEngine.Random.Range(0, 360),
 								offsetX = UnityEngine.Random.Range(-0.4f, 0.4f),
 								offsetY = UnityEngine.Random.Range(-0.4f, 0.4f),
 								color = ResourceSingleton<GameColours>.Instance.GetRandomCypressTree(seed + num39)
@@ -1152,7 +1152,7 @@ public class TerrainGen7 : TerrainGen
 						}
 					}
 				}
-				Debug.Log((object)("#TERRAINGEN# HQ: coord:" + terrainGenPlayerData.coord.ToString() + "rot:" + terrainGenPlayerData.rotation.ToString()));
+				Debug.Log("#TERRAINGEN# HQ: coord:" + terrainGenPlayerData.coord.ToString() + "rot:" + terrainGenPlayerData.rotation.ToString());
 				// Clears occupiers within 2 tiles of the start marker footprint and in a 7x7 block
 				// around the start point, so the start area is open.
 				foreach (BuildingBaseOffset item8 in baseOffsets2)
@@ -1186,7 +1186,7 @@ public class TerrainGen7 : TerrainGen
 				settings.players.Add(terrainGenPlayerData);
 				if (terrainGenPlayerData == null)
 				{
-					Debug.LogError((object)"#TERRAINGEN# No HQ!");
+					Debug.LogError("#TERRAINGEN# No HQ!");
 				}
 			}
 		}

@@ -129,14 +129,14 @@ public class TerrainGen8 : TerrainGen
 				// layer uses scale 30 with a range of 0..amplitude, the broad layer uses scale 75
 				// centred on zero with a range of ±amplitude, and the detail layer uses scale 12
 				// with ±0.3·amplitude.
-				double noiseX = (double)(this.seed % 10000 + x) / this.perlinScaleFactor;
-				double noiseY = (double)(this.seed % 10000 + y) / this.perlinScaleFactor;
+				double noiseX = (this.seed % 10000 + x) / this.perlinScaleFactor;
+				double noiseY = (this.seed % 10000 + y) / this.perlinScaleFactor;
 				int largeNoise = Mathf.FloorToInt(Mathf.PerlinNoise((float)noiseX, (float)noiseY) * noiseAmplitude);
-				noiseX = (double)(this.seed % 11111 + x) / (this.perlinScaleFactor * 2.5);
-				noiseY = (double)(this.seed % 11111 + y) / (this.perlinScaleFactor * 2.5);
+				noiseX = (this.seed % 11111 + x) / (this.perlinScaleFactor * 2.5);
+				noiseY = (this.seed % 11111 + y) / (this.perlinScaleFactor * 2.5);
 				int broadNoise = Mathf.FloorToInt((Mathf.PerlinNoise((float)noiseX, (float)noiseY) - 0.5f) * noiseAmplitude * 2f);
-				noiseX = (double)(this.seed % 9999 + x) / (this.perlinScaleFactor * 0.4000000059604645);
-				noiseY = (double)(this.seed % 9999 + y) / (this.perlinScaleFactor * 0.4000000059604645);
+				noiseX = (this.seed % 9999 + x) / (this.perlinScaleFactor * 0.4000000059604645);
+				noiseY = (this.seed % 9999 + y) / (this.perlinScaleFactor * 0.4000000059604645);
 				int detailNoise = Mathf.FloorToInt((Mathf.PerlinNoise((float)noiseX, (float)noiseY) - 0.5f) * (noiseAmplitude * 0.6f));
 				int tileHeight = baseHeight + largeNoise + detailNoise + broadNoise;
 				int seaLevel = FloorData.seaLevel;
@@ -147,14 +147,14 @@ public class TerrainGen8 : TerrainGen
 				// become 100 + 30·30/60 = 115.
 				if (tileHeight > seaLevel)
 				{
-					float landFactor = (float)(tileHeight - seaLevel) / (float)landRange;
-					tileHeight = Mathf.FloorToInt((float)seaLevel + (float)(landTopHeight - seaLevel) * landFactor);
+					float landFactor = (tileHeight - seaLevel) / (float)landRange;
+					tileHeight = Mathf.FloorToInt(seaLevel + (landTopHeight - seaLevel) * landFactor);
 				}
 				// Above 115 the excess is quadrupled (itself plus 3 times), which raises mountains
 				// sharply. For example, 120 becomes 120 + 15 = 135.
 				if (tileHeight > 115)
 				{
-					tileHeight += Mathf.FloorToInt((float)(tileHeight - 115) * 3f);
+					tileHeight += Mathf.FloorToInt((tileHeight - 115) * 3f);
 				}
 				// Each sample is a shared grid corner. It is written as corner 2 of tile (x,y),
 				// corner 3 of (x-1,y), corner 0 of (x,y-1) and corner 1 of (x-1,y-1), so
@@ -200,7 +200,7 @@ public class TerrainGen8 : TerrainGen
 	{
 		// This is the fraction of the map fully under water. It divides the fish scaling below, so
 		// a map with no water tiles gives an infinite quotient before the FloorToInt.
-		float waterRatio = (float)this.totalWaterTiles / (float)(this.width * this.height);
+		float waterRatio = totalWaterTiles / (float)(this.width * this.height);
 		foreach (TerrainGenLandMass terrainGenLandMass in this.landMasses)
 		{
 			int minShoreTiles = 0;
@@ -222,7 +222,7 @@ public class TerrainGen8 : TerrainGen
 			{
 				// sizeFactor scales segment lengths by shore size and is clamped to 1..5. For
 				// example, 130 shore tiles give round(3.25) = 3.
-				int sizeFactor = Mathf.RoundToInt((float)terrainGenLandMass.shoreTiles.Count / 40f);
+				int sizeFactor = Mathf.RoundToInt(terrainGenLandMass.shoreTiles.Count / 40f);
 				if (sizeFactor > 5)
 				{
 					sizeFactor = 5;
@@ -257,7 +257,7 @@ public class TerrainGen8 : TerrainGen
 				// The base allocation is multiplied by floor(shore / (80·waterRatio)). For
 				// example, 200 shore tiles at a waterRatio of 0.5 gives 45·5 = 225. A shore under
 				// 80·waterRatio zeroes it.
-				fishAllocation = Mathf.FloorToInt((float)(fishAllocation * Mathf.FloorToInt((float)terrainGenLandMass.shoreTiles.Count / (80f * waterRatio))));
+				fishAllocation = Mathf.FloorToInt(fishAllocation * Mathf.FloorToInt(terrainGenLandMass.shoreTiles.Count / (80f * waterRatio)));
 				Debug.Log("[1] ---fishAllocation:" + fishAllocation.ToString());
 				// The first segment length comes from XXHash seeded per land mass, so it depends
 				// only on the seed and the land mass id. Later segment lengths come from
@@ -360,12 +360,12 @@ public class TerrainGen8 : TerrainGen
 												// of the window and Medium in the first half, which
 												// leaves room for the extra groups scheduled later.
 												// Few uses the whole window.
-												nextFishStep = Random.Range(firstFishStep, firstFishStep + Mathf.RoundToInt((float)(lastFishStep - firstFishStep) / 4f));
+												nextFishStep = Random.Range(firstFishStep, firstFishStep + Mathf.RoundToInt((lastFishStep - firstFishStep) / 4f));
 											}
 										}
 										else
 										{
-											nextFishStep = Random.Range(firstFishStep, firstFishStep + Mathf.RoundToInt((float)(lastFishStep - firstFishStep) / 2f));
+											nextFishStep = Random.Range(firstFishStep, firstFishStep + Mathf.RoundToInt((lastFishStep - firstFishStep) / 2f));
 										}
 									}
 									else
@@ -444,7 +444,7 @@ public class TerrainGen8 : TerrainGen
 			{
 				multiplier = storedMultiplier;
 			}
-			this.naturalResourceAmountDict[naturalResourceID] = Random.Range(Mathf.FloorToInt((float)minAmount * multiplier), Mathf.FloorToInt((float)maxAmount * multiplier));
+			this.naturalResourceAmountDict[naturalResourceID] = Random.Range(Mathf.FloorToInt(minAmount * multiplier), Mathf.FloorToInt(maxAmount * multiplier));
 		}
 		foreach (KeyValuePair<NaturalResourceID, int> keyValuePair in this.naturalResourceAmountDict)
 		{
@@ -474,7 +474,7 @@ public class TerrainGen8 : TerrainGen
 					// Groups grow with land size, one multiple per 200 land tiles, capped at 4.
 					// For example, 450 tiles gives ceil(2.25) = 3, so a group of 20..79 becomes
 					// 60..237 before being capped at what remains.
-					int groupSizeFactor = Mathf.CeilToInt(Mathf.Min(4f, (float)terrainGenLandMass.landTiles.Count / 200f));
+					int groupSizeFactor = Mathf.CeilToInt(Mathf.Min(4f, terrainGenLandMass.landTiles.Count / 200f));
 					groupAmount *= groupSizeFactor;
 					if (groupAmount > remainingAmount)
 					{
@@ -931,21 +931,21 @@ public class TerrainGen8 : TerrainGen
 								{
 									if (treeAmountType != MapGenerationSettings.TreeAmountType.Plenty)
 									{
-										treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.2f);
+										treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.2f);
 									}
 									else
 									{
-										treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.5f);
+										treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.5f);
 									}
 								}
 								else
 								{
-									treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.3f);
+									treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.3f);
 								}
 							}
 							else
 							{
-								treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.05f);
+								treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.05f);
 							}
 						}
 					}
@@ -958,17 +958,17 @@ public class TerrainGen8 : TerrainGen
 							{
 								if (treeAmountType == MapGenerationSettings.TreeAmountType.Plenty)
 								{
-									treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.3f);
+									treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.3f);
 								}
 							}
 							else
 							{
-								treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.1f);
+								treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.1f);
 							}
 						}
 						else
 						{
-							treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.02f);
+							treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.02f);
 						}
 					}
 				}
@@ -981,17 +981,17 @@ public class TerrainGen8 : TerrainGen
 						{
 							if (treeAmountType == MapGenerationSettings.TreeAmountType.Plenty)
 							{
-								treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.7f);
+								treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.7f);
 							}
 						}
 						else
 						{
-							treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.4f);
+							treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.4f);
 						}
 					}
 					else
 					{
-						treeAllocation = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.1f);
+						treeAllocation = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.1f);
 					}
 				}
 				// count is taken once per land mass. Small land masses (under 300) use a fixed
@@ -1042,15 +1042,15 @@ public class TerrainGen8 : TerrainGen
 							for (int offsetY = -radius; offsetY <= radius; offsetY++)
 							{
 								FloorIntVector2 floorIntVector = new FloorIntVector2(centreTile.coord.x + offsetX, centreTile.coord.y + offsetY);
-								if ((double)FloorIntVector2.Distance(centreTile.coord, new FloorIntVector2(centreTile.coord.x + offsetX, centreTile.coord.y + offsetY)) < (double)((float)radius / 2f) && floorIntVector.x >= 0 && floorIntVector.y >= 0 && floorIntVector.x < this.width && floorIntVector.y < this.height)
+								if ((double)FloorIntVector2.Distance(centreTile.coord, new FloorIntVector2(centreTile.coord.x + offsetX, centreTile.coord.y + offsetY)) < (double)(radius / 2f) && floorIntVector.x >= 0 && floorIntVector.y >= 0 && floorIntVector.x < this.width && floorIntVector.y < this.height)
 								{
 									TerrainGenTileData treeTile = this.tileDatas[floorIntVector.x, floorIntVector.y];
 									if (!treeTile.IsBelowSeaLevel() && treeTile.IsAllAboveHeight(minHeight) && !treeTile.IsAllAboveHeight(115) && !treeTile.hasRock)
 									{
 										// The attempt counter is added to the noise position so
 										// that each clump samples a different patch of the noise.
-										double noiseX = (double)(this.seed % 8888 + floorIntVector.x + attempts) / (this.perlinScaleFactor * 0.20000000298023224);
-										double noiseY = (double)(this.seed % 8888 + floorIntVector.y + attempts) / (this.perlinScaleFactor * 0.20000000298023224);
+										double noiseX = (this.seed % 8888 + floorIntVector.x + attempts) / (this.perlinScaleFactor * 0.20000000298023224);
+										double noiseY = (this.seed % 8888 + floorIntVector.y + attempts) / (this.perlinScaleFactor * 0.20000000298023224);
 										if (Mathf.PerlinNoise((float)noiseX, (float)noiseY) <= density)
 										{
 											biomeType = this.settings.biomeType;
@@ -1083,7 +1083,7 @@ public class TerrainGen8 : TerrainGen
 											{
 												floraTypeId = floraID,
 												scale = Random.Range(0.8f, 1.4f),
-												subRotation = (float)Random.Range(0, 360),
+												subRotation = Random.Range(0, 360),
 												offsetX = Random.Range(-0.4f, 0.4f),
 												offsetY = Random.Range(-0.4f, 0.4f),
 												color = ResourceSingleton<GameColours>.Instance.GetRandomCypressTree(this.seed + treeTotal)

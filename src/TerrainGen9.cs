@@ -191,8 +191,8 @@ public class TerrainGen9 : TerrainGen
 				// left unchanged.
 				if (noiseValue > seaLevel)
 				{
-					float num12 = (float)(noiseValue - seaLevel) / (float)num9;
-					noiseValue = Mathf.FloorToInt((float)seaLevel + (float)(num8 - seaLevel) * num12);
+					float num12 = (noiseValue - seaLevel) / (float)num9;
+					noiseValue = Mathf.FloorToInt(seaLevel + (num8 - seaLevel) * num12);
 				}
 
                 // Above 115 the excess is multiplied by four (the excess plus three times more).
@@ -259,7 +259,7 @@ public class TerrainGen9 : TerrainGen
 	{
 		// Share of the map that is fully under water. A wetter map uses a larger divisor below and
 		// gives fewer fish per shore tile.
-		float f2 = (float)this.totalWaterTiles / (float)(this.width * this.height);
+		float f2 = totalWaterTiles / (float)(this.width * this.height);
 
 		foreach (TerrainGenLandMass landMass in this.landMasses)
 		{
@@ -314,7 +314,7 @@ public class TerrainGen9 : TerrainGen
 				// The fish budget is multiplied by whole multiples of 80 × water share. For
 				// example, 400 shore tiles at a water share of 0.5 multiply it by 10. Fewer than
 				// one multiple sets the budget to 0.
-				num11 = Mathf.FloorToInt((float)num11 * (float)Mathf.FloorToInt((float)landMass.shoreTiles.Count / (80f * f2)));
+				num11 = Mathf.FloorToInt(num11 * (float)Mathf.FloorToInt(landMass.shoreTiles.Count / (80f * f2)));
 				UnityEngine.Debug.Log("[1] ---fishAllocation:" + num11.ToString());
 				xxHash.SetSeed(seed + landMass.id);
 				int num12 = xxHash.Range(20 * num10, 30 * num10);
@@ -407,10 +407,10 @@ public class TerrainGen9 : TerrainGen
 											num13 = UnityEngine.Random.Range(num16, num16 + (num17 - num16));
 											break;
 										case MapGenerationSettings.FishAmountType.Medium:
-											num13 = UnityEngine.Random.Range(num16, num16 + Mathf.RoundToInt((float)(num17 - num16) / 2f));
+											num13 = UnityEngine.Random.Range(num16, num16 + Mathf.RoundToInt((num17 - num16) / 2f));
 											break;
 										case MapGenerationSettings.FishAmountType.Plenty:
-											num13 = UnityEngine.Random.Range(num16, num16 + Mathf.RoundToInt((float)(num17 - num16) / 4f));
+											num13 = UnityEngine.Random.Range(num16, num16 + Mathf.RoundToInt((num17 - num16) / 4f));
 											break;
 									}
 								}
@@ -525,7 +525,7 @@ public class TerrainGen9 : TerrainGen
 				// Group size grows with land mass size: one step per 200 land tiles, up to 4. For
 				// example, 500 tiles multiply it by 3. It is capped at the amount still left to
 				// place.
-				int sizeFactor = Mathf.CeilToInt(Mathf.Min(4f, (float)randomLandMass.landTiles.Count / 200f));
+				int sizeFactor = Mathf.CeilToInt(Mathf.Min(4f, randomLandMass.landTiles.Count / 200f));
 				fishAmount *= sizeFactor;
 				if (fishAmount > total)
 				{
@@ -1021,13 +1021,13 @@ public class TerrainGen9 : TerrainGen
 					switch (this.settings.treeAmountType)
 					{
 						case MapGenerationSettings.TreeAmountType.Few:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.1f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.1f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Medium:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.4f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.4f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Plenty:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.7f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.7f);
 							break;
 					}
 					break;
@@ -1035,13 +1035,13 @@ public class TerrainGen9 : TerrainGen
 					switch (this.settings.treeAmountType)
 					{
 						case MapGenerationSettings.TreeAmountType.Few:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.02f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.02f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Medium:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.1f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.1f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Plenty:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.3f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.3f);
 							break;
 					}
 					break;
@@ -1049,16 +1049,16 @@ public class TerrainGen9 : TerrainGen
 					switch (this.settings.treeAmountType)
 					{
 						case MapGenerationSettings.TreeAmountType.Few:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.05f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.05f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Medium:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.3f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.3f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Plenty:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.5f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.5f);
 							break;
 						default:
-							num2 = Mathf.FloorToInt((float)terrainGenLandMass.playableTiles.Count * 0.2f);
+							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.2f);
 							break;
 					}
 					break;
@@ -1126,8 +1126,8 @@ public class TerrainGen9 : TerrainGen
 								TerrainGenTileData item3 = this.tileDatas[coord.x, coord.y];
 								if (!item3.IsBelowSeaLevel() && item3.IsAllAboveHeight(num3) && !item3.IsAllAboveHeight(115) && !item3.hasRock)
 								{
-									double perlinx = (float)(seed % 8888 + coord.x + attempts) / (perlinScaleFactor * 0.2f);
-									double perliny = (float)(seed % 8888 + coord.y + attempts) / (perlinScaleFactor * 0.2f);
+									double perlinx = (seed % 8888 + coord.x + attempts) / (perlinScaleFactor * 0.2f);
+									double perliny = (seed % 8888 + coord.y + attempts) / (perlinScaleFactor * 0.2f);
 
 									if (Mathf.PerlinNoise((float)perlinx, (float)perliny) <= num5)
 									{

@@ -239,7 +239,7 @@ public class TrackConnection : TransportConnection
 		{
 			costSoFar += costTicks;
 		}
-		this.averageCostTicks = Mathf.FloorToInt((float)costSoFar / (float)count);
+		this.averageCostTicks = Mathf.FloorToInt(costSoFar / (float)count);
 		this.hasRecordedCost = true;
 	}
 

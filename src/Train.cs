@@ -570,7 +570,7 @@ public class Train : Entity
         {
             // Fraction of the docked span already used. For example, docked at tick 100 with
             // departure at 400 and the current tick at 250, this gives 1 - 150/300 = 0.5.
-            return 1 - ((float)(departureTick-Game.instance.gameTick) / (float)(departureTick-dockedTick));
+            return 1 - ((departureTick - Game.instance.gameTick) / (float)(departureTick-dockedTick));
         }
 
         return engine.trainLocomotorData.GetProgress();
@@ -580,7 +580,7 @@ public class Train : Entity
     {
         if (dockedStation != null)
         {
-            return 1 - ((float)(departureTick - Game.instance.gameTick) / (float)(departureTick - dockedTick));
+            return 1 - ((departureTick - Game.instance.gameTick) / (float)(departureTick - dockedTick));
         }
 
         return engine.trainLocomotorData.GetProgress();

@@ -194,7 +194,7 @@ public class TrainLocomotorData : EntityDataComponent
     {
         if (currentRouteLength > 0)
         {
-            return (float)trackRouteSequence.Count / currentRouteLength;
+            return trackRouteSequence.Count / currentRouteLength;
         }
         return 0f;
     }

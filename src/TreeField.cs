@@ -164,7 +164,7 @@ public class TreeField : Structure
             // Example: start 100, complete 300, tick 150 gives 50 / 200 = 0.25.
             if (Game.instance.gameTick < completeGrowthTimestamp)
             {
-                return (float)(Game.instance.gameTick - startGrowthTimestamp) / (float)(completeGrowthTimestamp - startGrowthTimestamp);
+                return (Game.instance.gameTick - startGrowthTimestamp) / (float)(completeGrowthTimestamp - startGrowthTimestamp);
             }
             else
             {

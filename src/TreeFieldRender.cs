@@ -75,9 +75,9 @@ public class TreeFieldRender : StructureRender
 			FloorIntVector2 coord = floorTileLayer.coord;
 			Vector3 position = default(Vector3);
 			GameRender.instance.xxHash.SetSeed(field.uid * 20 + i * 4 + 1);
-			position.x = (float)coord.x + 0.5f + GameRender.instance.xxHash.Range(-treeFieldTreePositionSpec.centreOffsetRange.x, treeFieldTreePositionSpec.centreOffsetRange.x);
+			position.x = coord.x + 0.5f + GameRender.instance.xxHash.Range(-treeFieldTreePositionSpec.centreOffsetRange.x, treeFieldTreePositionSpec.centreOffsetRange.x);
 			GameRender.instance.xxHash.SetSeed(field.uid * 20 + i * 4 + 2);
-			position.z = (float)coord.y + 0.5f + GameRender.instance.xxHash.Range(-treeFieldTreePositionSpec.centreOffsetRange.y, treeFieldTreePositionSpec.centreOffsetRange.y);
+			position.z = coord.y + 0.5f + GameRender.instance.xxHash.Range(-treeFieldTreePositionSpec.centreOffsetRange.y, treeFieldTreePositionSpec.centreOffsetRange.y);
 			FloorRender.SetLayerHeight(subAssetItem.transform, position, floorTileLayer);
 			GameRender.instance.xxHash.SetSeed(field.uid * 20 + i * 4 + 3);
 			subAssetItem.transform.localRotation = Quaternion.Euler(new Vector3(0f, GameRender.instance.xxHash.Range(0, 360)));

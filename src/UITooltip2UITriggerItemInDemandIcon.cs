@@ -26,7 +26,7 @@ public class UITooltip2UITriggerItemInDemandIcon : UITooltip2UITrigger, IPointer
         }
         if (this.itemIDemandIconUI.urgentDemandCount > 0)
         {
-            str.AppendFormat(LocalizationManager.GetTranslation("Tooltip_ResourceDemand", true, 0, true, false, (GameObject) null, (string) null), (this.itemIDemandIconUI.itemTypeId == ItemID._NONE) ? CustomEnumExt.ToName(this.itemIDemandIconUI.itemCategory) : CustomEnumExt.ToName(this.itemIDemandIconUI.itemTypeId));
+            str.AppendFormat(LocalizationManager.GetTranslation("Tooltip_ResourceDemand", true, 0, true, false, null, null), (this.itemIDemandIconUI.itemTypeId == ItemID._NONE) ? CustomEnumExt.ToName(this.itemIDemandIconUI.itemCategory) : CustomEnumExt.ToName(this.itemIDemandIconUI.itemTypeId));
         }
         if (this.itemIDemandIconUI.enRouteCount > 0)
         {
@@ -36,7 +36,7 @@ public class UITooltip2UITriggerItemInDemandIcon : UITooltip2UITrigger, IPointer
             {
                 str.AppendLine();
             }
-            str.AppendFormat(LocalizationManager.GetTranslation("Tooltip_ResourceEnRoute", true, 0, true, false, (GameObject) null, (string) null), this.itemIDemandIconUI.enRouteCount, (this.itemIDemandIconUI.itemTypeId == ItemID._NONE) ? CustomEnumExt.ToName(this.itemIDemandIconUI.itemCategory) : CustomEnumExt.ToName(this.itemIDemandIconUI.itemTypeId));
+            str.AppendFormat(LocalizationManager.GetTranslation("Tooltip_ResourceEnRoute", true, 0, true, false, null, null), this.itemIDemandIconUI.enRouteCount, (this.itemIDemandIconUI.itemTypeId == ItemID._NONE) ? CustomEnumExt.ToName(this.itemIDemandIconUI.itemCategory) : CustomEnumExt.ToName(this.itemIDemandIconUI.itemTypeId));
         }
         // Natural resource, animal and misc kinds show their default tooltip, and the built text
         // is discarded.

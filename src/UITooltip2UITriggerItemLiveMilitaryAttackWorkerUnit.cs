@@ -32,8 +32,8 @@ public class UITooltip2UITriggerItemLiveMilitaryAttackWorkerUnit : UITooltip2UIT
 
     protected virtual void Init()
     {
-        this.buildingUnderConstructionStrFormat = LocalizationManager.GetTranslation("UnitTooltip_BuildingUnderConstruction", true, 0, true, false, (GameObject) null, (string) null);
-        this.workerUnitNonExistStrFormat = LocalizationManager.GetTranslation("UnitTooltip_NotArrived", true, 0, true, false, (GameObject) null, (string) null);
+        this.buildingUnderConstructionStrFormat = LocalizationManager.GetTranslation("UnitTooltip_BuildingUnderConstruction", true, 0, true, false, null, null);
+        this.workerUnitNonExistStrFormat = LocalizationManager.GetTranslation("UnitTooltip_NotArrived", true, 0, true, false, null, null);
         this.Populate();
         GameUI.instance.uiTooltip2UI.Activate(this, UITooltip2UI.Mode.MESSAGE, strBld.ToString().ParseGameText());
     }
@@ -53,7 +53,7 @@ public class UITooltip2UITriggerItemLiveMilitaryAttackWorkerUnit : UITooltip2UIT
         {
             if (this.attackUI.workerUnit.isSleeping)
             {
-                strBld.AppendFormat(LocalizationManager.GetTranslation("BotSleepingReason", true, 0, true, false, (GameObject) null, (string) null), this.attackUI.workerUnit.GetName(), Lexicon.GetIdleReason(this.attackUI.building.GetReasonForIdleWorker()));
+                strBld.AppendFormat(LocalizationManager.GetTranslation("BotSleepingReason", true, 0, true, false, null, null), this.attackUI.workerUnit.GetName(), Lexicon.GetIdleReason(this.attackUI.building.GetReasonForIdleWorker()));
             }
             else
             {

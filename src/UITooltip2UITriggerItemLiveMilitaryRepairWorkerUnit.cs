@@ -30,8 +30,8 @@ public class UITooltip2UITriggerItemLiveMilitaryRepairWorkerUnit : UITooltip2UIT
 
     protected virtual void Init()
     {
-        this.buildingUnderConstructionStrFormat = LocalizationManager.GetTranslation("UnitTooltip_BuildingUnderConstruction", true, 0, true, false, (GameObject) null, (string) null);
-        this.workerUnitNonExistStrFormat = LocalizationManager.GetTranslation("UnitTooltip_NotArrived", true, 0, true, false, (GameObject) null, (string) null);
+        this.buildingUnderConstructionStrFormat = LocalizationManager.GetTranslation("UnitTooltip_BuildingUnderConstruction", true, 0, true, false, null, null);
+        this.workerUnitNonExistStrFormat = LocalizationManager.GetTranslation("UnitTooltip_NotArrived", true, 0, true, false, null, null);
         // Fills the text before Activate, so the tooltip never shows empty.
         this.Populate();
         GameUI.instance.uiTooltip2UI.Activate(this, UITooltip2UI.Mode.MESSAGE, strBld.ToString().ParseGameText());
@@ -52,7 +52,7 @@ public class UITooltip2UITriggerItemLiveMilitaryRepairWorkerUnit : UITooltip2UIT
         {
             if (this.repairUI.workerUnit.isSleeping)
             {
-                strBld.AppendFormat(LocalizationManager.GetTranslation("BotSleepingReason", true, 0, true, false, (GameObject) null, (string) null), this.repairUI.workerUnit.GetName(), Lexicon.GetIdleReason(this.repairUI.building.GetReasonForIdleWorker()));
+                strBld.AppendFormat(LocalizationManager.GetTranslation("BotSleepingReason", true, 0, true, false, null, null), this.repairUI.workerUnit.GetName(), Lexicon.GetIdleReason(this.repairUI.building.GetReasonForIdleWorker()));
             }
             else
             {

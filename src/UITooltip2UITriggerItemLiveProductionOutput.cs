@@ -14,7 +14,7 @@ public class UITooltip2UITriggerItemLiveProductionOutput : UITooltip2UITrigger, 
 
     public void OnPointerEnter(PointerEventData eventData)
     {
-        this.tooltipStrFormat = LocalizationManager.GetTranslation("Tooltip_ResourceProductionRate", true, 0, true, false, (GameObject) null, (string) null);
+        this.tooltipStrFormat = LocalizationManager.GetTranslation("Tooltip_ResourceProductionRate", true, 0, true, false, null, null);
         this.Refresh();
     }
 

@@ -28,8 +28,8 @@ public class UITooltip2UITriggerItemLiveProductionWorkerUnit : UITooltip2UITrigg
 
     protected virtual void Init()
     {
-        this.buildingUnderConstructionStrFormat = LocalizationManager.GetTranslation("UnitTooltip_BuildingUnderConstruction", true, 0, true, false, (GameObject) null, (string) null);
-        this.workerUnitNonExistStrFormat = LocalizationManager.GetTranslation("UnitTooltip_NotArrived", true, 0, true, false, (GameObject) null, (string) null);
+        this.buildingUnderConstructionStrFormat = LocalizationManager.GetTranslation("UnitTooltip_BuildingUnderConstruction", true, 0, true, false, null, null);
+        this.workerUnitNonExistStrFormat = LocalizationManager.GetTranslation("UnitTooltip_NotArrived", true, 0, true, false, null, null);
         this.Populate();
         GameUI.instance.uiTooltip2UI.Activate(this, UITooltip2UI.Mode.MESSAGE, strBld.ToString().ParseGameText());
     }
@@ -54,7 +54,7 @@ public class UITooltip2UITriggerItemLiveProductionWorkerUnit : UITooltip2UITrigg
                 {
                     str = str.Replace("<natres>", CustomEnumExt.ToName(this.productionUI.building.productionData.targetNaturalResourceTypeId).ToNaturalResource());
                 }
-                strBld.AppendFormat(LocalizationManager.GetTranslation("BotSleepingReason", true, 0, true, false, (GameObject) null, (string) null), this.productionUI.workerUnit.GetName(), str);
+                strBld.AppendFormat(LocalizationManager.GetTranslation("BotSleepingReason", true, 0, true, false, null, null), this.productionUI.workerUnit.GetName(), str);
             }
             else
             {

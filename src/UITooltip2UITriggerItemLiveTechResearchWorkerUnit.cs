@@ -29,8 +29,8 @@ public class UITooltip2UITriggerItemLiveTechResearchWorkerUnit : UITooltip2UITri
 
     protected virtual void Init()
     {
-        this.buildingUnderConstructionStrFormat = LocalizationManager.GetTranslation("UnitTooltip_BuildingUnderConstruction", true, 0, true, false, (GameObject) null, (string) null);
-        this.workerUnitNonExistStrFormat = LocalizationManager.GetTranslation("UnitTooltip_NotArrived", true, 0, true, false, (GameObject) null, (string) null);
+        this.buildingUnderConstructionStrFormat = LocalizationManager.GetTranslation("UnitTooltip_BuildingUnderConstruction", true, 0, true, false, null, null);
+        this.workerUnitNonExistStrFormat = LocalizationManager.GetTranslation("UnitTooltip_NotArrived", true, 0, true, false, null, null);
         this.Populate();
         GameUI.instance.uiTooltip2UI.Activate(this, UITooltip2UI.Mode.MESSAGE, strBld.ToString().ParseGameText());
     }
@@ -50,7 +50,7 @@ public class UITooltip2UITriggerItemLiveTechResearchWorkerUnit : UITooltip2UITri
         {
             if (this.techResearchUI.workerUnit.isSleeping)
             {
-                strBld.AppendFormat(LocalizationManager.GetTranslation("BotSleepingReason", true, 0, true, false, (GameObject) null, (string) null), this.techResearchUI.workerUnit.GetName(), Lexicon.GetIdleReason(this.techResearchUI.building.GetReasonForIdleWorker()));
+                strBld.AppendFormat(LocalizationManager.GetTranslation("BotSleepingReason", true, 0, true, false, null, null), this.techResearchUI.workerUnit.GetName(), Lexicon.GetIdleReason(this.techResearchUI.building.GetReasonForIdleWorker()));
             }
             else
             {

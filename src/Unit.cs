@@ -543,9 +543,9 @@ public class Unit : Entity {
 		if (landRoute.layers.Count % 2 == 1) {
 			// The integer division happens before the cast to float, so the flooring has no
 			// effect.
-			pathIdleLayerSubLocation.layer = landRoute.layers[Mathf.FloorToInt((float)(landRoute.layers.Count / 2))];
+			pathIdleLayerSubLocation.layer = landRoute.layers[Mathf.FloorToInt(landRoute.layers.Count / 2)];
 		} else {
-			int mid = Mathf.FloorToInt((float)(landRoute.layers.Count / 2));
+			int mid = Mathf.FloorToInt(landRoute.layers.Count / 2);
 			FloorIntVector2 dir = landRoute.layers[mid - 1].coord - landRoute.layers[mid].coord;
 			pathIdleLayerSubLocation.layer = landRoute.layers[mid];
 			pathIdleLayerSubLocation.subX = (dir.x / 2f);
@@ -2577,7 +2577,7 @@ public class Unit : Entity {
 			// Fraction of the current timed step. For example, start 100, completion 300 and now
 			// 200 give 0.5. This is only meaningful after a Start* or pick-up or drop-off call has
 			// set both ticks.
-			return (float)(Game.instance.gameTick - startedProcessingTick) / (float)(completionProcessingTick - startedProcessingTick);
+			return (Game.instance.gameTick - startedProcessingTick) / (float)(completionProcessingTick - startedProcessingTick);
 		case State.WORKER_PROCESSING_2:
 			if (subState == SubState.WORKER_PROCESSING_FARM_HARVESTING) {
 				return locomotorData.GetProgress();
@@ -2649,7 +2649,7 @@ public class Unit : Entity {
 		if (state == State.DESTROYED) {
 			return 1f;
 		}
-		return (float)(Game.instance.gameTick - startedProcessingTick) / (float)(completionProcessingTick - startedProcessingTick);
+		return (Game.instance.gameTick - startedProcessingTick) / (float)(completionProcessingTick - startedProcessingTick);
 	}
 
 	public override void CustomUpdate() {

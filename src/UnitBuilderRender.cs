@@ -54,7 +54,7 @@ public class UnitBuilderRender : UnitRender {
                 // Counts which swing cycle is running, e.g. 135 ticks over a 90-tick clip gives
                 // round 2.
                 int round = Mathf.CeilToInt((float) overflowTick / buildAnimTickCount);
-                float animWeight = (overflowTick % (float) buildAnimTickCount) / (float) buildAnimTickCount;
+                float animWeight = (overflowTick % (float) buildAnimTickCount) / buildAnimTickCount;
                 
                 curAnimState = anim[buildingClip.name];
                 if (curAnimState != null) {

@@ -63,22 +63,22 @@ public class UnpublishingModWindow : ProjectRomeWindow
 				}
 				dotTimer = 0f;
 			}
-			string text = (((TMPro.TMP_Text)messageLbl).text = "Unpublishing mod");
+			string text = (messageLbl.text = "Unpublishing mod");
 			for (int i = 0; i < dotIndex; i++)
 			{
 				text += ".";
 			}
-			((TMPro.TMP_Text)messageLbl).text = text;
+			messageLbl.text = text;
 			yield return null;
 		}
 		// Any result other than OK prints the EResult name in the message.
 		if (result == EResult.k_EResultOK)
 		{
-			((TMPro.TMP_Text)messageLbl).text = "Mod Unpublished!";
+			messageLbl.text = "Mod Unpublished!";
 		}
 		else
 		{
-			((TMPro.TMP_Text)messageLbl).text = "Couldn't unpublish mod - " + result;
+			messageLbl.text = "Couldn't unpublish mod - " + result;
 		}
 		okButtonGameObject.SetActive(true);
 	}
@@ -86,7 +86,7 @@ public class UnpublishingModWindow : ProjectRomeWindow
 	protected override IEnumerator ProcessOpen(WindowParams parameters)
 	{
 		param = parameters as UnpublishingModWindowParams;
-		((TMPro.TMP_Text)messageLbl).text = param.message;
+		messageLbl.text = param.message;
 		publishComplete = false;
 		dotIndex = 0;
 		dotTimer = 0f;

@@ -60,21 +60,21 @@ public class UnpublishingScenarioWindow : ProjectRomeWindow
 				}
 				dotTimer = 0f;
 			}
-			string text = (((TMPro.TMP_Text)messageLbl).text = "Unpublishing map");
+			string text = (messageLbl.text = "Unpublishing map");
 			for (int i = 0; i < dotIndex; i++)
 			{
 				text += ".";
 			}
-			((TMPro.TMP_Text)messageLbl).text = text;
+			messageLbl.text = text;
 			yield return null;
 		}
 		if (result == EResult.k_EResultOK)
 		{
-			((TMPro.TMP_Text)messageLbl).text = "Map Unpublished!";
+			messageLbl.text = "Map Unpublished!";
 		}
 		else
 		{
-			((TMPro.TMP_Text)messageLbl).text = "Couldn't unpublish map - " + result;
+			messageLbl.text = "Couldn't unpublish map - " + result;
 		}
 		okButtonGameObject.SetActive(true);
 	}
@@ -82,7 +82,7 @@ public class UnpublishingScenarioWindow : ProjectRomeWindow
 	protected override IEnumerator ProcessOpen(WindowParams parameters)
 	{
 		param = parameters as UnpublishingScenarioWindowParams;
-		((TMPro.TMP_Text)messageLbl).text = param.message;
+		messageLbl.text = param.message;
 		// State is reset on every open so a reused window does not skip the wait.
 		publishComplete = false;
 		dotIndex = 0;

@@ -25,7 +25,7 @@ public class Utility : Entity
 	{
 		// A temporary utility gets a uid offset down from UID_TEMP_UTILITY by its type id, so each
 		// type has its own temp uid.
-		this.uid = Entity.UID_TEMP_UTILITY - (int)this.byteTypeId;
+		this.uid = Entity.UID_TEMP_UTILITY - byteTypeId;
 		base.CreateDataComponent(new EntityTemporaryOccupierData());
 	}
 

@@ -67,9 +67,9 @@ public class VisualSettingsWindow : ProjectRomeWindow
 
 	private void Refresh()
 	{
-		((TMPro.TMP_Text)resolutionButtonLbl).text = ReusableData.FormatString("{0}x{1} @{2}Hz", currentResolution.width, currentResolution.height, currentResolution.refreshRate);
-		((TMPro.TMP_Text)fullScreenButtonLbl).text = Lexicon.GetName(currentFullScreenMode);
-		((TMPro.TMP_Text)cursorConstrainedLbl).text = LocalizationManager.GetTranslation("CursorConstrained") + ": " + (isCursorConstrained ? LocalizationManager.GetTranslation("On") : LocalizationManager.GetTranslation("Off"));
+		resolutionButtonLbl.text = ReusableData.FormatString("{0}x{1} @{2}Hz", currentResolution.width, currentResolution.height, currentResolution.refreshRate);
+		fullScreenButtonLbl.text = Lexicon.GetName(currentFullScreenMode);
+		cursorConstrainedLbl.text = LocalizationManager.GetTranslation("CursorConstrained") + ": " + (isCursorConstrained ? LocalizationManager.GetTranslation("On") : LocalizationManager.GetTranslation("Off"));
 		Debug.Log("currentResolution.width:" + currentResolution.width + ", Screen.currentResolution.width:" + Screen.width);
 		Debug.Log("currentResolution.height:" + currentResolution.height + ", Screen.currentResolution.height:" + Screen.height);
 		Debug.Log("currentFullScreenMode:" + currentFullScreenMode + ", Screen.fullScreenMode:" + Screen.fullScreenMode);
@@ -79,7 +79,7 @@ public class VisualSettingsWindow : ProjectRomeWindow
 		// only None and Confined are compared, so a Locked state never enables Apply for the
 		// cursor alone.
 		applyBtn.interactable = currentResolution.width != Screen.width || currentResolution.height != Screen.height || currentFullScreenMode != Screen.fullScreenMode || currentResolution.refreshRate != Screen.currentResolution.refreshRate || (isCursorConstrained && Cursor.lockState == CursorLockMode.None) || (!isCursorConstrained && Cursor.lockState == CursorLockMode.Confined);
-		((Graphic)applyButtonLbl).color = applyBtn.interactable ? Color.white : Color.gray;
+		applyButtonLbl.color = applyBtn.interactable ? Color.white : Color.gray;
 	}
 
 	private void ToggleCursorConstrained()

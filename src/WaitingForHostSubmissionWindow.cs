@@ -14,7 +14,7 @@ public class WaitingForHostSubmissionWindow : ProjectRomeWindow
 
 	protected override IEnumerator ProcessOpen(WindowParams parameters)
 	{
-		((TMPro.TMP_Text)messageLbl).text = LocalizationManager.GetTranslation("MPWaitingForHostSubmission");
+		messageLbl.text = LocalizationManager.GetTranslation("MPWaitingForHostSubmission");
 		return base.ProcessOpen(parameters);
 	}
 

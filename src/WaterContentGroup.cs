@@ -83,7 +83,7 @@ public class WaterContentGroup : ISerialisable
 				num4 = coord.y;
 			}
 		}
-		return new FloorIntVector2(Mathf.FloorToInt((float)num + (float)(num2 - num) / 2f), Mathf.FloorToInt((float)num3 + (float)(num4 - num3) / 2f));
+		return new FloorIntVector2(Mathf.FloorToInt(num + (num2 - num) / 2f), Mathf.FloorToInt(num3 + (num4 - num3) / 2f));
 	}
 
 	public int GetTotalAmount()

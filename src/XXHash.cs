@@ -70,7 +70,7 @@ public class XXHash
 	/// </summary>
 	public float Range(float min, float max)
 	{
-		float t = (float)(Next() & 0xFFFFFF) / 16777215f;
+		float t = (Next() & 0xFFFFFF) / 16777215f;
 		return min + (max - min) * t;
 	}
 

@@ -940,7 +940,7 @@ namespace MiroRix.Network
 
                 case MESSAGE_SPEED_REQUEST:
                 {
-                    int gameSpeedIndex = (int)message[0];
+                    int gameSpeedIndex = message[0];
 
                     clientRequestedSpeedDict[senderID] = gameSpeedIndex;
 
