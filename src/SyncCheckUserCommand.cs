@@ -47,9 +47,6 @@ public class SyncCheckUserCommand : UserCommand
     public override void ProcessReplay()
     {
 
-		// isSync is only set here; the outcome is reported only through the error log.
-		bool isSync = true;
-
 		for (int i = 0; unitUIds != null && i < unitUIds.Length; i++)
 		{
 			var uid = unitUIds[i];
@@ -61,7 +58,6 @@ public class SyncCheckUserCommand : UserCommand
 
 				if (entity == null)
 				{
-					isSync = false;
 					Debug.LogErrorFormat("DESYNC!!! [{0}] Unit ID is not unit: {1}", Game.instance.gameTick, uid);
 					// Only the first mismatching unit is logged, then the item loop still runs.
 					break;
@@ -71,7 +67,6 @@ public class SyncCheckUserCommand : UserCommand
 				// the same tile is not a desync; e.g. 12.9 and 12.1 both give 12.
 				if (Mathf.FloorToInt(entity.locomotorData.pos2.x) != unitPosXs[i] || Mathf.FloorToInt(entity.locomotorData.pos2.y) != unitPosYs[i])
 				{
-					isSync = false;
 					Debug.LogErrorFormat("DESYNC!!! [{0}] Unit is not at same position, now: {1}, recorded: {2}, {3}, unit: {4}", Game.instance.gameTick, entity.locomotorData.pos2, unitPosXs[i], unitPosYs[i], entity);
 					break;
 				}
@@ -86,7 +81,6 @@ public class SyncCheckUserCommand : UserCommand
 
 				if (item == null)
 				{
-					isSync = false;
 					Debug.LogErrorFormat("DESYNC!!! [{0}] Item ID is not item: {1}", Game.instance.gameTick, uid);
 					// The full id list is dumped to help locate which recorded item went missing.
 					Debug.LogErrorFormat("DESYNC!!! [{0}] Item IDs: {1}", Game.instance.gameTick, itemUIds.PrintInlineList() );
@@ -95,7 +89,6 @@ public class SyncCheckUserCommand : UserCommand
 
 				if (item.lastCurrentStorageSetTick != itemLastCurrentStorageAddedTicks[i])
 				{
-					isSync = false;
 					Debug.LogErrorFormat("DESYNC!!! [{0}] Item does not have same last currentStorageAddedTick, now: {1}, recorded: {2}, item: {3}", Game.instance.gameTick, item.lastCurrentStorageSetTick, itemLastCurrentStorageAddedTicks[i], item);
 					break;
 				}
