@@ -94,8 +94,8 @@ public class TradeTransportTests
 	{
 		Game game = Harness.FreeSandbox();
 		Player me = Player.me;
-		// The market offers no contract of its own (MarketData.CheckContracts spawns "0 - active" of them, as the first
-		// commit has it): one is rolled by MarketData for the colony's reputation, as an older save would hold it.
+		// The market offers no contract of its own (MarketData.CheckContracts spawns "0 - active" of them, as the
+		// code has it): one is rolled by MarketData for the colony's reputation, as an older save would hold it.
 		game.marketData.CreateContract();
 		Building port = Build(game, BuildingID.Space_Port);
 		Harness.Frames(3);
