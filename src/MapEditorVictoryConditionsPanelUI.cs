@@ -112,7 +112,7 @@ public class MapEditorVictoryConditionsPanelUI : BaseMonoBehaviour
             return;
         }
         // A fixed 50400 ticks per month; for example, 3 months gives 151200 ticks.
-        var timeLimitInTicks = 50400 * timeLimitInMonths;
+        var timeLimitInTicks = NumberExtensions.monthTicks * timeLimitInMonths;
         timeLimitTxt.text = timeLimitInTicks.FormatGameTime();
     }
     

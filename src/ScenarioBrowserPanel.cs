@@ -235,7 +235,7 @@ public class ScenarioBrowserPanel : MonoBehaviour {
             // passes 151200 to FormatGameTime.
             if (metaData.timeLimitInMonths > 0) {
                 timeLimitGrp.SetActive(true);
-                timeLimitText.text = ReusableData.FormatString(LocalizationManager.GetTranslation("ScenTimeLimit"), NumberExtensions.FormatGameTime(50400 * metaData.timeLimitInMonths));
+                timeLimitText.text = ReusableData.FormatString(LocalizationManager.GetTranslation("ScenTimeLimit"), NumberExtensions.FormatGameTime(NumberExtensions.monthTicks * metaData.timeLimitInMonths));
 
                 foreach (ScenarioVictoryConditionGroup group in metaData.timeLimitVictoryConditionGroups) {
                     for (int j = 0; j < group.victoryConditionInfos.Count; j++) {
