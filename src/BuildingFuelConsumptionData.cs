@@ -395,7 +395,7 @@ public class BuildingFuelConsumptionData : EntityDataComponent
 
         //The reserve is the amount of ticks that you can run at 100% capacity on the current fuel type.
         //It runs for a specific amount of time.
-        int processTicks = Mathf.FloorToInt((1f / (GetCurrentFuelType().usageRatePerDay) * 1800f));
+        int processTicks = Mathf.FloorToInt((1f / (GetCurrentFuelType().usageRatePerDay) * NumberExtensions.dayTicks));
 
         // For example, a usageRatePerDay of 2 gives floor(1/2 * 1800) = 900 ticks per item. A rate
         // of 0 divides by zero in float, giving infinity, which FloorToInt does not turn into a

@@ -78,7 +78,7 @@ public class BuildingLifetimeStatsData : EntityDataComponent
         {
             // For example, a rate of 3 per day with 1 required gives an expected 1800/3*2 = 1200
             // ticks, so a 600-tick journey scores 0.5.
-            journeyTimeFactor = journeyTicks / ((1800f / (itemDemandComponent.consumptionRate / itemDemandComponent.amountRequired)) * defaultAmountRequired);
+            journeyTimeFactor = journeyTicks / ((NumberExtensions.dayTicks / (itemDemandComponent.consumptionRate / itemDemandComponent.amountRequired)) * defaultAmountRequired);
         }
         else if (building.itemConsumptionStatsDict.TryGetValue(ItemDemandBase.SourceType.Production, out productionStats) && productionStats.TryGetValue(item.typeId, out itemDemandComponent))
         {
@@ -86,7 +86,7 @@ public class BuildingLifetimeStatsData : EntityDataComponent
             if (item.typeId == ItemID.ENERGY_L1 || item.typeId == ItemID.ENERGY_L2 || item.typeId == ItemID.ENERGY_L3 || item.typeId == ItemID.COAL || item.typeId == ItemID.CHARCOAL)
                 defaultAmountRequired = 4;
 
-            journeyTimeFactor = journeyTicks / ((1800f / (itemDemandComponent.consumptionRate / itemDemandComponent.amountRequired)) * defaultAmountRequired);
+            journeyTimeFactor = journeyTicks / ((NumberExtensions.dayTicks / (itemDemandComponent.consumptionRate / itemDemandComponent.amountRequired)) * defaultAmountRequired);
         }
 
         // The layer refs are copied so the record is not affected by later changes to the item;

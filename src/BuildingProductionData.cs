@@ -1745,9 +1745,9 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
         // The window is the last 1800 ticks, one day, shortened to the time since
         // StartProductivityCheck. Without the shortening, a building started 900 ticks ago would
         // be judged against a full day.
-        int tickForPreviousDay = Game.instance.gameTick - 1800;
+        int tickForPreviousDay = Game.instance.gameTick - NumberExtensions.dayTicks;
         int trueTicksSinceStartProductivityTick = Game.instance.gameTick - startProductivityTick;
-        int ticksInDayAfterStart = 1800;
+        int ticksInDayAfterStart = NumberExtensions.dayTicks;
         if (ticksInDayAfterStart > trueTicksSinceStartProductivityTick)
         {
             ticksInDayAfterStart = trueTicksSinceStartProductivityTick;

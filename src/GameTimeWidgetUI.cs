@@ -42,7 +42,7 @@ public class GameTimeWidgetUI : BaseMonoBehaviour
 
             // 1800 ticks is the threshold: at or above it the rounded format is used, below it the
             // day-fraction format.
-            if (remaining >= 1800) {
+            if (remaining >= NumberExtensions.dayTicks) {
                 mainLbl.text = remaining.FormatGameTimeRoundedWordy();
             }
             else {
@@ -52,7 +52,7 @@ public class GameTimeWidgetUI : BaseMonoBehaviour
         }
         else {
             // Elapsed-time text is rewritten only when ticks % 1800 changes.
-            var sinceMidnight = ticks % 1800;
+            var sinceMidnight = ticks % NumberExtensions.dayTicks;
             if (sinceMidnight != lastDay) {
                 mainLbl.text = ticks.FormatGameTimeRoundedWordy();
                 lastDay = sinceMidnight;

@@ -130,7 +130,7 @@ public class Runestone : Flora
       lastRegisteredPointStartedTick = -1;
       lastRegisteredPointProgress = 0f;
       // 1800 ticks per day: 2 days per point with a 0.5 boost gives 1800*2/1.5 = 2400 ticks.
-      var tickTime = Mathf.FloorToInt(1800f * GetInfo().daysPerPoint / GetBoostFactor());
+      var tickTime = Mathf.FloorToInt(NumberExtensions.dayTicks * GetInfo().daysPerPoint / GetBoostFactor());
       timestampData.MarkNextTimestamp(TimestampAction.RUNESTONE_REGISTER_POINT, tickTime);
    }
 
@@ -139,7 +139,7 @@ public class Runestone : Flora
       // progress with 3600 ticks per cycle, 2160 ticks are left.
       lastRegisteredPointProgress = GetPointProgress();
       lastRegisteredPointStartedTick = Game.instance.gameTick;
-      var tickTime = Mathf.FloorToInt(1800f * GetInfo().daysPerPoint / GetBoostFactor() * (1 - lastRegisteredPointProgress));
+      var tickTime = Mathf.FloorToInt(NumberExtensions.dayTicks * GetInfo().daysPerPoint / GetBoostFactor() * (1 - lastRegisteredPointProgress));
       timestampData.ReplaceNextTimestamp(TimestampAction.RUNESTONE_REGISTER_POINT, tickTime);
    }
 
