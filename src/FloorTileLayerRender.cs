@@ -422,7 +422,7 @@ public class FloorTileLayerRender
         else
         {
             // Check neighbour
-            byte playerOwnerId = 254;
+            byte playerOwnerId = Player.NO_ONE;
             if (tileLayer.parentTile.owner != null)
             {
                 playerOwnerId = tileLayer.parentTile.owner.gameId;
@@ -430,7 +430,7 @@ public class FloorTileLayerRender
 
             int cornerRotationIndex = 0;
             int coordIndex = 0;
-            if (playerOwnerId != 254)
+            if (playerOwnerId != Player.NO_ONE)
             {
                 int[] neighboursFogOfWars = ReusableData.tempDirArr1;
                 // Despite the variable name, this array holds neighbour ownership. A value of 0 is

@@ -27,7 +27,7 @@ public class PlayerManager : ISerialisable
 
     public PlayerManager()
     {
-        Player.noone = new Player { gameId = 254 };
+        Player.noone = new Player { gameId = Player.NO_ONE };
     }
 
     public void OnPrePostDeserialise()
