@@ -45,12 +45,12 @@ public class Animal : Entity {
             num = 25;
             // Seeds uid+10 and uid+20 give each axis its own offset, and give the same offset for
             // the same uid each time.
-            this.locomotorData.pos2.x += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 10) / 100f * 10000f;
-            this.locomotorData.pos2.y += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 20) / 100f * 10000f;
+            this.locomotorData.pos2.x += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 10) / 100f * FloorVector2.WORLD_SCALE;
+            this.locomotorData.pos2.y += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 20) / 100f * FloorVector2.WORLD_SCALE;
         } else {
             num = 40;
-            this.locomotorData.pos2.x += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 10) / 100f * 10000f;
-            this.locomotorData.pos2.y += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 20) / 100f * 10000f;
+            this.locomotorData.pos2.x += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 10) / 100f * FloorVector2.WORLD_SCALE;
+            this.locomotorData.pos2.y += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 20) / 100f * FloorVector2.WORLD_SCALE;
 
         }
         // Runs last, after owner, locomotor and offset are set.
