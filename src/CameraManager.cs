@@ -972,7 +972,7 @@ public class CameraManager : BaseMonoBehaviour
 			distanceToFloor = hit.distance;
 			// Sea level is stored in floor units scaled by 0.1; hits below it are lifted to the
 			// water surface so zoom and focus treat water as the floor.
-			float seaLevelHeight = FloorData.seaLevel * 0.1f;
+			float seaLevelHeight = FloorData.seaLevel * FloorTileLayerRender.HEIGHT_SCALE;
 			if (hitPoint.y < seaLevelHeight)
 			{
 				hitPoint.y = seaLevelHeight;

@@ -324,7 +324,7 @@ public static class NumberExtensions
    public static float ToWorldHeight(this int height)
    {
       // Ten height units per world unit: 25 gives 2.5.
-      return height * 0.1f;
+      return height * FloorTileLayerRender.HEIGHT_SCALE;
    }
 
    private static string wordDay;

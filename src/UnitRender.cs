@@ -171,7 +171,7 @@ public class UnitRender : EntityRender {
         // plus leeway 5 starts the ray at 3.5.
         if (Physics.Raycast(
             new Ray(
-                new Vector3(currentPos.x, (unit.locomotorData.currentLayer.topHeight + heightRoomNeeded) * 0.1f, currentPos.z), -Vector3.up),
+                new Vector3(currentPos.x, (unit.locomotorData.currentLayer.topHeight + heightRoomNeeded) * FloorTileLayerRender.HEIGHT_SCALE, currentPos.z), -Vector3.up),
             out var hitInfo, 1000, heightCollider)
         ) {
             // On a miss, currentPos.y and targetUp keep their last values.
