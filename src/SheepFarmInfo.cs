@@ -10,34 +10,32 @@ public class SheepFarmInfo : BuildingInfo
 	private static void OnInit()
 	{
 		List<BuildingInfo> buildings = Buildings.buildings;
-		BuildingInfo obj = new BuildingInfo
+		BuildingInfo buildingInfo = new BuildingInfo
 		{
 			typeId = BuildingID.Sheep_Farm,
 			category = Building.Category.Food_Production1
 		};
-		List<BuildingBaseOffset> list = new List<BuildingBaseOffset>();
+		List<BuildingBaseOffset> offsets = new List<BuildingBaseOffset>();
 		// Every body tile occupies height 12; keep these equal or the footprint will have uneven
 		// height.
-		list.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 0),
 			heightOccupation = 12
 		});
-		list.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 1),
 			heightOccupation = 12
 		});
-		List<BuildingBaseOffset> obj2 = list;
 		// Only this tile adjusts toward NORTH, the side facing the field row.
-		obj2.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 2),
 			heightOccupation = 12,
 			sidesToAdjust = new List<FloorIntVector2>{ FloorIntVector2.NORTH }
 		});
-		List<BuildingBaseOffset> obj3 = list;
-		obj3.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 0),
 			heightOccupation = 12,
@@ -48,8 +46,7 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.NORTH
 			}
 		});
-		List<BuildingBaseOffset> obj4 = list;
-		obj4.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 1),
 			heightOccupation = 12,
@@ -60,8 +57,7 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.SOUTH
 			}
 		});
-		List<BuildingBaseOffset> obj5 = list;
-		obj5.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 2),
 			heightOccupation = 12,
@@ -71,8 +67,7 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.NORTH
 			}
 		});
-		List<BuildingBaseOffset> obj6 = list;
-		obj6.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 0),
 			heightOccupation = 12,
@@ -83,15 +78,13 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.SOUTH
 			}
 		});
-		List<BuildingBaseOffset> obj7 = list;
-		obj7.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 1),
 			heightOccupation = 12,
 			inaccessibleDirections = new List<FloorIntVector2>{ FloorIntVector2.WEST }
 		});
-		List<BuildingBaseOffset> obj8 = list;
-		obj8.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 2),
 			heightOccupation = 12,
@@ -102,10 +95,9 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.NORTH
 			}
 		});
-		List<BuildingBaseOffset> obj9 = list;
 		// Field anchor: not occupied, bypasses verification and spawns a Sheep_Field, yet still
 		// needs terrain category 0 or 4.
-		obj9.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 3),
 			isOccupy = false,
@@ -121,12 +113,11 @@ public class SheepFarmInfo : BuildingInfo
 				}
 			}
 		});
-		obj.baseOffsets = list;
-		BuildingInfo obj10 = obj;
-		obj10.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
+		buildingInfo.baseOffsets = offsets;
+		buildingInfo.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 		{
 			{
-				0,
+				Age.LEVEL_1,
 				new List<EntityDataComponentInfo>
 				{
 					new BuildingConstructionDataInfo
@@ -193,7 +184,7 @@ public class SheepFarmInfo : BuildingInfo
 				}
 			}
 		};
-		obj.componentInfos = new List<EntityDataComponentInfo>
+		buildingInfo.componentInfos = new List<EntityDataComponentInfo>
 		{
 			new BuildingStorageConstructionIncomingDataInfo
 			{
@@ -250,7 +241,7 @@ public class SheepFarmInfo : BuildingInfo
 				}
 			}
 		};
-		obj.unitPositions = new List<UnitPositionInfo>
+		buildingInfo.unitPositions = new List<UnitPositionInfo>
 		{
 			new UnitPositionInfo
 			{
@@ -282,6 +273,6 @@ public class SheepFarmInfo : BuildingInfo
 				}
 			}
 		};
-		buildings.Add(obj);
+		buildings.Add(buildingInfo);
 	}
 }
