@@ -85,21 +85,21 @@ public class ModEntry
 		RefreshMeta();
 		RefreshThumbnail();
 		lastUpdatedDateTime = DateTime.MinValue;
-		var text = "";
+		var modDirectory = "";
 		if (type == Type.Local)
 		{
-			var directory = ResourceSingleton<ModManager>.Instance.GetLocalModDirectory();
-			text = Path.Combine(directory, id);
+			var localModDirectory = ResourceSingleton<ModManager>.Instance.GetLocalModDirectory();
+			modDirectory = Path.Combine(localModDirectory, id);
 		}
 		else if (type == Type.Core)
 		{
-			var directory2 = ResourceSingleton<ModManager>.Instance.GetCoreModDirectory();
-			text = Path.Combine(directory2, id);
+			var coreModDirectory = ResourceSingleton<ModManager>.Instance.GetCoreModDirectory();
+			modDirectory = Path.Combine(coreModDirectory, id);
 		}
 
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(modDirectory))
 		{
-			var files = Directory.GetFiles(text);
+			var files = Directory.GetFiles(modDirectory);
 			for (var i = 0; i < files.Length; i++)
 			{
 				var path = files[i];
@@ -134,23 +134,23 @@ public class ModEntry
 			return;
 		}
 
-		var text = Path.Combine(GetDirectory(), "PublishedFileId.txt");
+		var publishedFileIdPath = Path.Combine(GetDirectory(), "PublishedFileId.txt");
 		workshopPublishedFileId = 0uL;
-		if (File.Exists(text))
+		if (File.Exists(publishedFileIdPath))
 		{
-			lastPublishedDateTime = File.GetLastWriteTimeUtc(text);
-			ulong.TryParse(File.ReadAllText(text), out workshopPublishedFileId);
+			lastPublishedDateTime = File.GetLastWriteTimeUtc(publishedFileIdPath);
+			ulong.TryParse(File.ReadAllText(publishedFileIdPath), out workshopPublishedFileId);
 		}
 	}
 
 	public void RefreshMeta()
 	{
-		var text = Path.Combine(GetDirectory(), "meta.json");
-		if (System.IO.File.Exists(text))
+		var metaPath = Path.Combine(GetDirectory(), "meta.json");
+		if (System.IO.File.Exists(metaPath))
 		{
 			try
 			{
-				metaData = JsonUtility.FromJson<MetaData>(System.IO.File.ReadAllText(text));
+				metaData = JsonUtility.FromJson<MetaData>(System.IO.File.ReadAllText(metaPath));
 				return;
 			}
 			catch (Exception ex)
@@ -173,7 +173,7 @@ public class ModEntry
 			versionBundle = 1
 		};
 		var contents = JsonConvert.SerializeObject(metaData, Formatting.Indented, settings);
-		using (StreamWriter streamWriter = File.CreateText(text))
+		using (StreamWriter streamWriter = File.CreateText(metaPath))
 		{
 			streamWriter.Write(contents);
 			streamWriter.Close();
@@ -185,18 +185,18 @@ public class ModEntry
 	public void RefreshThumbnail()
 	{
 		var directory = GetDirectory();
-		var path = Path.Combine(directory, "thumbnail.jpg");
-		var path2 = Path.Combine(directory, "thumbnail.png");
+		var jpgPath = Path.Combine(directory, "thumbnail.jpg");
+		var pngPath = Path.Combine(directory, "thumbnail.png");
 		thumbnail = null;
-		if (File.Exists(path))
+		if (File.Exists(jpgPath))
 		{
 			thumbnail = new Texture2D(2, 2);
-			ImageConversion.LoadImage(thumbnail, File.ReadAllBytes(path));
+			ImageConversion.LoadImage(thumbnail, File.ReadAllBytes(jpgPath));
 		}
-		else if (File.Exists(path2))
+		else if (File.Exists(pngPath))
 		{
 			thumbnail = new Texture2D(2, 2);
-			ImageConversion.LoadImage(thumbnail, File.ReadAllBytes(path2));
+			ImageConversion.LoadImage(thumbnail, File.ReadAllBytes(pngPath));
 		}
 	}
 
@@ -234,7 +234,7 @@ public class ModEntry
 			return false;
 		}
 
-		var array = (from x in assembly.SystemAssembly.GetTypes().Where((System.Type x) => x.IsClass).SelectMany((System.Type x) => x.GetMethods())
+		var startupMethods = (from x in assembly.SystemAssembly.GetTypes().Where((System.Type x) => x.IsClass).SelectMany((System.Type x) => x.GetMethods())
 			where x.GetCustomAttributes(typeof(StaticConstructorOnStartup), inherit: false).FirstOrDefault() != null
 			select x).Where((MethodInfo x) => x.IsStatic).ToArray();
 		System.Type[] types = assembly.SystemAssembly.GetTypes();
@@ -244,9 +244,8 @@ public class ModEntry
 			Debug.LogFormat("type1: {0}, NS: {1}", type.FullName, type.Namespace);
 		}
 
-		Debug.Log("DLL LOADED - methods:" + array.Length);
-		MethodInfo[] array2 = array;
-		foreach (var methodInfo in array2)
+		Debug.Log("DLL LOADED - methods:" + startupMethods.Length);
+		foreach (var methodInfo in startupMethods)
 		{
 			methodInfo.Invoke(null, null);
 		}
@@ -261,10 +260,10 @@ public class ModEntry
 
 	public void Unload()
 	{
-		var num = instantiatedGameObjects.Count;
-		while (num-- > 0)
+		var index = instantiatedGameObjects.Count;
+		while (index-- > 0)
 		{
-			UnityEngine.Object.Destroy(instantiatedGameObjects[num]);
+			UnityEngine.Object.Destroy(instantiatedGameObjects[index]);
 		}
 
 		instantiatedGameObjects.Clear();
@@ -291,8 +290,8 @@ public class ModEntry
 				}
 			case Type.MapEmbedded:
 				{
-					var workshopFolder2 = ResourceSingleton<WorkshopManager>.Instance.GetWorkshopFolder(workshopPublishedFileId);
-					return Path.Combine(workshopFolder2, id);
+					var workshopFolder = ResourceSingleton<WorkshopManager>.Instance.GetWorkshopFolder(workshopPublishedFileId);
+					return Path.Combine(workshopFolder, id);
 				}
 			case Type.Multiplayer:
 				{
@@ -308,23 +307,21 @@ public class ModEntry
 	{
 		var files = Directory.GetFiles(GetDirectory());
 		Array.Sort(files, StringComparer.InvariantCultureIgnoreCase);
-		string[] array = files;
-		foreach (var text in array)
+		foreach (var filePath in files)
 		{
-			var fileName = Path.GetFileName(text);
-			var text2 = fileName;
+			var fileName = Path.GetFileName(filePath);
 
-			switch (text2.ToLowerInvariant())
+			switch (fileName.ToLowerInvariant())
 			{
 				case "map_generation.json":
 					try
 					{
-						var customOverrides = JsonConvert.DeserializeObject<MapGenerationSpec>(File.ReadAllText(text), new JsonSerializerSettings
+						var mapGenerationSpec = JsonConvert.DeserializeObject<MapGenerationSpec>(File.ReadAllText(filePath), new JsonSerializerSettings
 						{
 							TypeNameHandling = TypeNameHandling.Auto,
 							SerializationBinder = new ModTypeBinder()
 						});
-						CoreManager.instance.activeMapGenerationSpec = customOverrides;
+						CoreManager.instance.activeMapGenerationSpec = mapGenerationSpec;
 						Debug.LogFormat("#MOD# .... loaded map generation spec");
 					}
 					catch (Exception ex)
@@ -335,8 +332,8 @@ public class ModEntry
 					break;
 				case "translations.csv":
 					{
-						var text3 = LocalizationManager.Sources[0].Import_CSV(string.Empty, File.ReadAllText(text), eSpreadsheetUpdateMode.Merge, ',');
-						Debug.LogFormat("#MOD# .... imported localisation data:" + text3);
+						var importResult = LocalizationManager.Sources[0].Import_CSV(string.Empty, File.ReadAllText(filePath), eSpreadsheetUpdateMode.Merge, ',');
+						Debug.LogFormat("#MOD# .... imported localisation data:" + importResult);
 						LocalizationManager.LocalizeAll(true);
 						break;
 					}
@@ -347,12 +344,11 @@ public class ModEntry
 	public bool TryLoadTranslationCSV()
 	{
 		var files = Directory.GetFiles(GetDirectory());
-		string[] array = files;
-		foreach (var text in array)
+		foreach (var filePath in files)
 		{
-			if (Path.GetFileName(text).ToLowerInvariant() == "translations.csv")
+			if (Path.GetFileName(filePath).ToLowerInvariant() == "translations.csv")
 			{
-				LocalizationManager.Sources[0].Import_CSV(string.Empty, File.ReadAllText(text), eSpreadsheetUpdateMode.Merge, ',');
+				LocalizationManager.Sources[0].Import_CSV(string.Empty, File.ReadAllText(filePath), eSpreadsheetUpdateMode.Merge, ',');
 				return true;
 			}
 		}
@@ -370,24 +366,24 @@ public class ModEntry
 
 		using (StreamReader streamReader = new StreamReader(path))
 		{
-			string text;
-			while ((text = streamReader.ReadLine()) != null)
+			string line;
+			while ((line = streamReader.ReadLine()) != null)
 			{
-				if (!text.StartsWith("Building") && !text.StartsWith("Item") && !text.StartsWith("Tech") && !text.StartsWith("Structure") && !text.StartsWith("Flora"))
+				if (!line.StartsWith("Building") && !line.StartsWith("Item") && !line.StartsWith("Tech") && !line.StartsWith("Structure") && !line.StartsWith("Flora"))
 				{
 					continue;
 				}
 
-				var array = text.Split(",");
-				if (array.Length >= 4)
+				var columns = line.Split(",");
+				if (columns.Length >= 4)
 				{
-					var text2 = array[0];
-					if (!text2.EndsWith("_Name") && !text2.EndsWith("_Plural"))
+					var termKey = columns[0];
+					if (!termKey.EndsWith("_Name") && !termKey.EndsWith("_Plural"))
 					{
 						continue;
 					}
 
-					customNameDict[text2] = array[3];
+					customNameDict[termKey] = columns[3];
 				}
 			}
 		}
@@ -397,19 +393,18 @@ public class ModEntry
 	{
 		var files = Directory.GetFiles(GetDirectory());
 		Array.Sort(files, StringComparer.InvariantCultureIgnoreCase);
-		string[] array = files;
-		foreach (var text in array)
+		foreach (var filePath in files)
 		{
-			if (Path.GetFileName(text).ToLower() == "players.json")
+			if (Path.GetFileName(filePath).ToLower() == "players.json")
 			{
 				try
 				{
-					var checkInfo = JsonConvert.DeserializeObject<PlayerOverridesInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var playerOverridesInfo = JsonConvert.DeserializeObject<PlayerOverridesInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					game.playerOverridesInfo = checkInfo;
+					game.playerOverridesInfo = playerOverridesInfo;
 				}
 				catch (Exception ex)
 				{
@@ -422,24 +417,24 @@ public class ModEntry
 	public void ProcessContent(Codex codex)
 	{
 		Debug.LogFormat("#MOD# Processing content for mod: {0}", id);
-		var unprocessedFilenames = new HashSet<string>();
-		var unprocessedFilenames2 = new HashSet<string>();
-		ProcessCodexStage1(codex, ref unprocessedFilenames);
-		ProcessCodexStage2(ref unprocessedFilenames2);
+		var stage1UnprocessedFilenames = new HashSet<string>();
+		var stage2UnprocessedFilenames = new HashSet<string>();
+		ProcessCodexStage1(codex, ref stage1UnprocessedFilenames);
+		ProcessCodexStage2(ref stage2UnprocessedFilenames);
 		codex.GetBuildings();
-		var list = new List<string>();
-		foreach (var text in unprocessedFilenames)
+		var unprocessedByBoth = new List<string>();
+		foreach (var fileName in stage1UnprocessedFilenames)
 		{
-			if (unprocessedFilenames2.Contains(text))
+			if (stage2UnprocessedFilenames.Contains(fileName))
 			{
-				list.Add(text);
+				unprocessedByBoth.Add(fileName);
 			}
 		}
 
-		list.Sort();
-		foreach (var text2 in list)
+		unprocessedByBoth.Sort();
+		foreach (var fileName in unprocessedByBoth)
 		{
-			Debug.LogErrorFormat("#MOD# Unprocessed file: {0}", text2);
+			Debug.LogErrorFormat("#MOD# Unprocessed file: {0}", fileName);
 		}
 	}
 
@@ -447,28 +442,27 @@ public class ModEntry
 	{
 		var files = Directory.GetFiles(GetDirectory(), "*.*", SearchOption.AllDirectories);
 		Array.Sort(files, StringComparer.InvariantCultureIgnoreCase);
-		string[] array = files;
-		foreach (var text in array)
+		foreach (var filePath in files)
 		{
-			var fileName = Path.GetFileName(text);
-			var text2 = fileName.ToLower();
-			var text3 = Path.GetExtension(text).ToLower();
-			if (text2 == "meta.json" || text2 == "publishedfileid.txt" || text2 == "thumbnail.png" || text2 == "thumbnail.jpg" || text2 == "readme.md" || text2 == "readme.txt" || text2 == "players.json")
+			var fileName = Path.GetFileName(filePath);
+			var lowerFileName = fileName.ToLower();
+			var extension = Path.GetExtension(filePath).ToLower();
+			if (lowerFileName == "meta.json" || lowerFileName == "publishedfileid.txt" || lowerFileName == "thumbnail.png" || lowerFileName == "thumbnail.jpg" || lowerFileName == "readme.md" || lowerFileName == "readme.txt" || lowerFileName == "players.json")
 			{
 				continue;
 			}
 
-			if (text2 == "animals.json" || text2 == "all_animals.json")
+			if (lowerFileName == "animals.json" || lowerFileName == "all_animals.json")
 			{
 				try
 				{
-					var checkInfo = JsonConvert.DeserializeObject<AnimalsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var animalsOverrideInfo = JsonConvert.DeserializeObject<AnimalsOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					codex.AddEntityRange(EntityInfo.Type.ANIMAL, checkInfo.animals);
-					codex.RemoveEntityRange(EntityInfo.Type.ANIMAL, checkInfo.disabledAnimalIds);
+					codex.AddEntityRange(EntityInfo.Type.ANIMAL, animalsOverrideInfo.animals);
+					codex.RemoveEntityRange(EntityInfo.Type.ANIMAL, animalsOverrideInfo.disabledAnimalIds);
 				}
 				catch (Exception ex)
 				{
@@ -478,110 +472,110 @@ public class ModEntry
 				continue;
 			}
 
-			if (text2 == "boats.json" || text2 == "all_boats.json")
+			if (lowerFileName == "boats.json" || lowerFileName == "all_boats.json")
 			{
 				try
 				{
-					var customOverrides = JsonConvert.DeserializeObject<BoatsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var boatsOverrideInfo = JsonConvert.DeserializeObject<BoatsOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					codex.AddEntityRange(EntityInfo.Type.BOAT, customOverrides.boats);
-					codex.RemoveEntityRange(EntityInfo.Type.BOAT, customOverrides.disabledBoatIds);
+					codex.AddEntityRange(EntityInfo.Type.BOAT, boatsOverrideInfo.boats);
+					codex.RemoveEntityRange(EntityInfo.Type.BOAT, boatsOverrideInfo.disabledBoatIds);
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex2);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "trains.json" || text2 == "all_trains.json")
+			if (lowerFileName == "trains.json" || lowerFileName == "all_trains.json")
 			{
 				try
 				{
-					var customOverrides2 = JsonConvert.DeserializeObject<TrainsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var trainsOverrideInfo = JsonConvert.DeserializeObject<TrainsOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					codex.AddEntityRange(EntityInfo.Type.TRAIN, customOverrides2.trains);
-					codex.RemoveEntityRange(EntityInfo.Type.TRAIN, customOverrides2.disabledTrainIds);
+					codex.AddEntityRange(EntityInfo.Type.TRAIN, trainsOverrideInfo.trains);
+					codex.RemoveEntityRange(EntityInfo.Type.TRAIN, trainsOverrideInfo.disabledTrainIds);
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex3);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "resources.json" || text2 == "all_resources.json")
+			if (lowerFileName == "resources.json" || lowerFileName == "all_resources.json")
 			{
 				try
 				{
 
-					var customOverrides3 = JsonConvert.DeserializeObject<ResourcesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var resourcesOverrideInfo = JsonConvert.DeserializeObject<ResourcesOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					codex.AddEntityRange(EntityInfo.Type.RESOURCE, customOverrides3.resources);
-					codex.RemoveEntityRange(EntityInfo.Type.RESOURCE, customOverrides3.disabledResourceIds);
+					codex.AddEntityRange(EntityInfo.Type.RESOURCE, resourcesOverrideInfo.resources);
+					codex.RemoveEntityRange(EntityInfo.Type.RESOURCE, resourcesOverrideInfo.disabledResourceIds);
 				}
-				catch (Exception ex4)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex4);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "units.json" || text2 == "all_units.json")
+			if (lowerFileName == "units.json" || lowerFileName == "all_units.json")
 			{
 				try
 				{
-					var checkInfo2 = JsonConvert.DeserializeObject<UnitsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var unitsOverrideInfo = JsonConvert.DeserializeObject<UnitsOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					codex.AddEntityRange(EntityInfo.Type.UNIT, checkInfo2.units);
-					codex.RemoveEntityRange(EntityInfo.Type.UNIT, checkInfo2.disabledUnitIds);
+					codex.AddEntityRange(EntityInfo.Type.UNIT, unitsOverrideInfo.units);
+					codex.RemoveEntityRange(EntityInfo.Type.UNIT, unitsOverrideInfo.disabledUnitIds);
 				}
-				catch (Exception ex5)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex5);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "natural_resources.json" || text2 == "all_naturalresources.json")
+			if (lowerFileName == "natural_resources.json" || lowerFileName == "all_naturalresources.json")
 			{
 				try
 				{
 					Debug.Log("  PRE  codex.natres:" + codex.GetNaturalResources().PrintList());
-					var customOverrides4 = JsonConvert.DeserializeObject<NaturalResourcesOverrideInfo>(File.ReadAllText(text));
-					codex.AddEntityRange(EntityInfo.Type.NATURAL_RESOURCE, customOverrides4.naturalResources);
-					codex.RemoveEntityRange(EntityInfo.Type.NATURAL_RESOURCE, customOverrides4.disabledNaturalResourceIds);
+					var naturalResourcesOverrideInfo = JsonConvert.DeserializeObject<NaturalResourcesOverrideInfo>(File.ReadAllText(filePath));
+					codex.AddEntityRange(EntityInfo.Type.NATURAL_RESOURCE, naturalResourcesOverrideInfo.naturalResources);
+					codex.RemoveEntityRange(EntityInfo.Type.NATURAL_RESOURCE, naturalResourcesOverrideInfo.disabledNaturalResourceIds);
 
 					Debug.Log("  POST  codex.natres:" + codex.GetNaturalResources().PrintList());
 				}
-				catch (Exception ex6)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex6);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 				continue;
 			}
 
-			if (text2 == "techs.json" || text2 == "all_techs.json")
+			if (lowerFileName == "techs.json" || lowerFileName == "all_techs.json")
 			{
 				try
 				{
-					var techsOverrideInfo = JsonConvert.DeserializeObject<TechsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var techsOverrideInfo = JsonConvert.DeserializeObject<TechsOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
@@ -591,26 +585,26 @@ public class ModEntry
 					codex.RemoveTechRange(techsOverrideInfo.disabledTechIds);
 					Debug.Log("  POST  techsInfo:" + techsOverrideInfo.techs.PrintList());
 				}
-				catch (Exception ex7)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex7);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "buildings.json" || text2 == "all_buildings.json")
+			if (lowerFileName == "buildings.json" || lowerFileName == "all_buildings.json")
 			{
 				try
 				{
-					var checkInfo3 = JsonConvert.DeserializeObject<BuildingsOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var buildingsOverrideInfo = JsonConvert.DeserializeObject<BuildingsOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					codex.AddEntityRange(EntityInfo.Type.BUILDING, checkInfo3.buildings);
-					codex.RemoveEntityRange(EntityInfo.Type.BUILDING, checkInfo3.disabledBuildingIds);
-					foreach (var type in checkInfo3.enabledBuildingIds)
+					codex.AddEntityRange(EntityInfo.Type.BUILDING, buildingsOverrideInfo.buildings);
+					codex.RemoveEntityRange(EntityInfo.Type.BUILDING, buildingsOverrideInfo.disabledBuildingIds);
+					foreach (var type in buildingsOverrideInfo.enabledBuildingIds)
 					{
 						if (codex.TryGetByTypeId<BuildingInfo>(EntityInfo.Type.BUILDING, (byte)type, out var info))
 						{
@@ -618,19 +612,19 @@ public class ModEntry
 						}
 					}
 				}
-				catch (Exception ex8)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex8);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "structures.json" || text2 == "all_structures.json")
+			if (lowerFileName == "structures.json" || lowerFileName == "all_structures.json")
 			{
 				try
 				{
-					var structuresOverrideInfo = JsonConvert.DeserializeObject<StructuresOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var structuresOverrideInfo = JsonConvert.DeserializeObject<StructuresOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
@@ -638,19 +632,19 @@ public class ModEntry
 					codex.AddEntityRange(EntityInfo.Type.STRUCTURE, structuresOverrideInfo.structures);
 					codex.RemoveEntityRange(EntityInfo.Type.STRUCTURE, structuresOverrideInfo.disabledStructureIds);
 				}
-				catch (Exception ex9)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex9);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "flora.json" || text2 == "all_flora.json")
+			if (lowerFileName == "flora.json" || lowerFileName == "all_flora.json")
 			{
 				try
 				{
-					var floraOverrideInfo = JsonConvert.DeserializeObject<FloraOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var floraOverrideInfo = JsonConvert.DeserializeObject<FloraOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
@@ -658,19 +652,19 @@ public class ModEntry
 					codex.AddEntityRange(EntityInfo.Type.FLORA, floraOverrideInfo.flora);
 					codex.RemoveEntityRange(EntityInfo.Type.FLORA, floraOverrideInfo.disabledFloraIds);
 				}
-				catch (Exception ex10)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex10);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "projectiles.json" || text2 == "all_projectiles.json")
+			if (lowerFileName == "projectiles.json" || lowerFileName == "all_projectiles.json")
 			{
 				try
 				{
-					var projectilesOverrideInfo = JsonConvert.DeserializeObject<ProjectilesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var projectilesOverrideInfo = JsonConvert.DeserializeObject<ProjectilesOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
@@ -678,254 +672,254 @@ public class ModEntry
 					codex.AddEntityRange(EntityInfo.Type.PROJECTILE, projectilesOverrideInfo.projectiles);
 					codex.RemoveEntityRange(EntityInfo.Type.PROJECTILE, projectilesOverrideInfo.disabledProjectileIds);
 				}
-				catch (Exception ex11)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex11);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "land_routes.json" || text2 == "all_landroutes.json")
+			if (lowerFileName == "land_routes.json" || lowerFileName == "all_landroutes.json")
 			{
 				try
 				{
-					var landRoutesOverrideInfo = JsonConvert.DeserializeObject<LandRoutesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var landRoutesOverrideInfo = JsonConvert.DeserializeObject<LandRoutesOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.LAND_ROUTE, landRoutesOverrideInfo.landRoutes);
 				}
-				catch (Exception ex12)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex12);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "bridges.json" || text2 == "all_bridges.json")
+			if (lowerFileName == "bridges.json" || lowerFileName == "all_bridges.json")
 			{
 				try
 				{
-					var bridgesOverrideInfo = JsonConvert.DeserializeObject<BridgesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var bridgesOverrideInfo = JsonConvert.DeserializeObject<BridgesOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.BRIDGE, bridgesOverrideInfo.bridges);
 				}
-				catch (Exception ex13)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex13);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "roadbridges.json" || text2 == "all_roadbridges.json")
+			if (lowerFileName == "roadbridges.json" || lowerFileName == "all_roadbridges.json")
 			{
 				try
 				{
-					var roadBridgesOverrideInfo = JsonConvert.DeserializeObject<RoadBridgesOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var roadBridgesOverrideInfo = JsonConvert.DeserializeObject<RoadBridgesOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
 					codex.AddEntityRange(EntityInfo.Type.ROAD_BRIDGE, roadBridgesOverrideInfo.roadBridges);
 				}
-				catch (Exception ex14)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex14);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "market.json")
+			if (lowerFileName == "market.json")
 			{
 				try
 				{
-					var marketInfo = JsonConvert.DeserializeObject<MarketInfo>(File.ReadAllText(text));
+					var marketInfo = JsonConvert.DeserializeObject<MarketInfo>(File.ReadAllText(filePath));
 					codex.marketInfo = marketInfo;
 				}
-				catch (Exception ex15)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex15);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "expeditions.json")
+			if (lowerFileName == "expeditions.json")
 			{
 				try
 				{
-					var portExpeditionsInfo = JsonConvert.DeserializeObject<PortExpeditionsInfo>(File.ReadAllText(text));
+					var portExpeditionsInfo = JsonConvert.DeserializeObject<PortExpeditionsInfo>(File.ReadAllText(filePath));
 					codex.portExpeditionsInfo = portExpeditionsInfo;
 				}
-				catch (Exception ex16)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex16);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "global.json")
+			if (lowerFileName == "global.json")
 			{
 				try
 				{
-					var globalInfo = JsonConvert.DeserializeObject<GlobalInfo>(File.ReadAllText(text));
+					var globalInfo = JsonConvert.DeserializeObject<GlobalInfo>(File.ReadAllText(filePath));
 					codex.globalInfo = globalInfo;
 				}
-				catch (Exception ex17)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex17);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "terrain.json")
+			if (lowerFileName == "terrain.json")
 			{
 				try
 				{
-					var terrainInfo = JsonConvert.DeserializeObject<TerrainInfo>(File.ReadAllText(text));
+					var terrainInfo = JsonConvert.DeserializeObject<TerrainInfo>(File.ReadAllText(filePath));
 					codex.terrainInfo = terrainInfo;
 				}
-				catch (Exception ex18)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex18);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "player.json")
+			if (lowerFileName == "player.json")
 			{
 				try
 				{
-					var playerInfo = JsonConvert.DeserializeObject<PlayerInfo>(File.ReadAllText(text));
+					var playerInfo = JsonConvert.DeserializeObject<PlayerInfo>(File.ReadAllText(filePath));
 					codex.playerInfo = playerInfo;
 				}
-				catch (Exception ex19)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex19);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "map_generation.json")
+			if (lowerFileName == "map_generation.json")
 			{
 				try
 				{
-					var customOverrides5 = JsonConvert.DeserializeObject<MapGenerationSpec>(File.ReadAllText(text), new JsonSerializerSettings
+					var mapGenerationSpec = JsonConvert.DeserializeObject<MapGenerationSpec>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					CoreManager.instance.activeMapGenerationSpec = customOverrides5;
+					CoreManager.instance.activeMapGenerationSpec = mapGenerationSpec;
 					Debug.LogFormat("#MOD# .... loaded map generation spec");
 				}
-				catch (Exception ex20)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex20);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "ui.json")
+			if (lowerFileName == "ui.json")
 			{
 				try
 				{
-					var customOverrides6 = JsonConvert.DeserializeObject<UIOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var uiOverrideInfo = JsonConvert.DeserializeObject<UIOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					var constructionGridBuildingIds = customOverrides6.constructionGridBuildingIds;
+					var constructionGridBuildingIds = uiOverrideInfo.constructionGridBuildingIds;
 					if (constructionGridBuildingIds != null)
 					{
 						ConstructionBuildingGridUI.SetCustomBuildings(constructionGridBuildingIds);
 					}
 
-					if (customOverrides6.buildCategorySpec != null)
+					if (uiOverrideInfo.buildCategorySpec != null)
 					{
-						ResourceSingleton<UISettingsManager>.Instance.customGlobalBuildCategorySpec = customOverrides6.buildCategorySpec;
+						ResourceSingleton<UISettingsManager>.Instance.customGlobalBuildCategorySpec = uiOverrideInfo.buildCategorySpec;
 					}
 
-					if (customOverrides6.globalStorageUISpec != null)
+					if (uiOverrideInfo.globalStorageUISpec != null)
 					{
-						ResourceSingleton<UISettingsManager>.Instance.customGlobalStorageUISpec = customOverrides6.globalStorageUISpec;
+						ResourceSingleton<UISettingsManager>.Instance.customGlobalStorageUISpec = uiOverrideInfo.globalStorageUISpec;
 					}
 
-					if (customOverrides6.buildingWeightingsSpec != null)
+					if (uiOverrideInfo.buildingWeightingsSpec != null)
 					{
-						ResourceSingleton<UISettingsManager>.Instance.customBuildingWeightingsSpecs.Add(customOverrides6.buildingWeightingsSpec);
+						ResourceSingleton<UISettingsManager>.Instance.customBuildingWeightingsSpecs.Add(uiOverrideInfo.buildingWeightingsSpec);
 					}
 
-					if (customOverrides6.isRailTunnelsEnabled)
+					if (uiOverrideInfo.isRailTunnelsEnabled)
 					{
 						ResourceSingleton<UISettingsManager>.Instance.customIsRailTunnelsEnabled = true;
 					}
 
-					var techCategoryOrderIds = customOverrides6.techCategoryOrderIds;
+					var techCategoryOrderIds = uiOverrideInfo.techCategoryOrderIds;
 					if (techCategoryOrderIds != null)
 					{
 						TechResearchOverview2PanelUI.SetTechCategoryOrder(techCategoryOrderIds);
 					}
 				}
-				catch (Exception ex21)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex21);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "render.json")
+			if (lowerFileName == "render.json")
 			{
 				try
 				{
-					var customOverrides7 = JsonConvert.DeserializeObject<RenderOverrideInfo>(File.ReadAllText(text), new JsonSerializerSettings
+					var renderOverrideInfo = JsonConvert.DeserializeObject<RenderOverrideInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 					{
 						TypeNameHandling = TypeNameHandling.Auto,
 						SerializationBinder = new ModTypeBinder()
 					});
-					var structureDynamicFloorSpecs = customOverrides7.structureDynamicFloorSpecs;
+					var structureDynamicFloorSpecs = renderOverrideInfo.structureDynamicFloorSpecs;
 					if (structureDynamicFloorSpecs != null)
 					{
-						foreach (var item in structureDynamicFloorSpecs)
+						foreach (var structureDynamicSpec in structureDynamicFloorSpecs)
 						{
 							if (ResourceSingleton<GlobalAssetManager>.Instance.customStructureDynamicSpecs == null)
 							{
 								ResourceSingleton<GlobalAssetManager>.Instance.customStructureDynamicSpecs = new List<GlobalAssetManager.StructureDynamicSpec>();
 							}
 
-							ResourceSingleton<GlobalAssetManager>.Instance.customStructureDynamicSpecs.Add(item);
+							ResourceSingleton<GlobalAssetManager>.Instance.customStructureDynamicSpecs.Add(structureDynamicSpec);
 						}
 					}
 
-					var treeFieldRenderSpecDict = customOverrides7.treeFieldRenderSpecDict;
+					var treeFieldRenderSpecDict = renderOverrideInfo.treeFieldRenderSpecDict;
 					if (treeFieldRenderSpecDict != null)
 					{
 						ResourceSingleton<GlobalAssetManager>.Instance.customTreeFieldRenderScaleRangeDict = treeFieldRenderSpecDict;
 					}
 
-					var plantableFieldRenderSpecDict = customOverrides7.plantableFieldRenderSpecDict;
+					var plantableFieldRenderSpecDict = renderOverrideInfo.plantableFieldRenderSpecDict;
 					if (plantableFieldRenderSpecDict != null)
 					{
 						ResourceSingleton<GlobalAssetManager>.Instance.customPlantableFieldRenderScaleRangeDict = plantableFieldRenderSpecDict;
 					}
 
-					var terrainTypeColorsSpecs = customOverrides7.terrainTypeColorsSpecs;
+					var terrainTypeColorsSpecs = renderOverrideInfo.terrainTypeColorsSpecs;
 					if (terrainTypeColorsSpecs != null)
 					{
-						foreach (var item2 in terrainTypeColorsSpecs)
+						foreach (var terrainTypeColorsSpec in terrainTypeColorsSpecs)
 						{
 							if (ResourceSingleton<GlobalAssetManager>.Instance.customTerrainTypeColourRefs == null)
 							{
@@ -934,16 +928,16 @@ public class ModEntry
 
 							ResourceSingleton<GlobalAssetManager>.Instance.customTerrainTypeColourRefs.Add(new GlobalAssetManager.TerrainTypeColourRef
 							{
-								terrainId = item2.terrainId,
-								color = item2.color.ToColor()
+								terrainId = terrainTypeColorsSpec.terrainId,
+								color = terrainTypeColorsSpec.color.ToColor()
 							});
 						}
 					}
 
-					var terrainTypeDetailSpecs = customOverrides7.terrainTypeDetailSpecs;
+					var terrainTypeDetailSpecs = renderOverrideInfo.terrainTypeDetailSpecs;
 					if (terrainTypeDetailSpecs != null)
 					{
-						foreach (var item3 in terrainTypeDetailSpecs)
+						foreach (var terrainTypeDetailSpec in terrainTypeDetailSpecs)
 						{
 							if (ResourceSingleton<GlobalAssetManager>.Instance.customTerrainTypeDetailSpecs == null)
 							{
@@ -952,299 +946,297 @@ public class ModEntry
 
 							ResourceSingleton<GlobalAssetManager>.Instance.customTerrainTypeDetailSpecs.Add(new GlobalAssetManager.TerrainTypeDetailSpec
 							{
-								terrainId = item3.terrainId,
-								frequency = item3.frequency,
-								detailIds = new List<TerrainDetailId>(item3.detailIds)
+								terrainId = terrainTypeDetailSpec.terrainId,
+								frequency = terrainTypeDetailSpec.frequency,
+								detailIds = new List<TerrainDetailId>(terrainTypeDetailSpec.detailIds)
 							});
 						}
 					}
 
-					var floorColliderUnitIdSpecs = customOverrides7.floorColliderUnitIdSpecs;
+					var floorColliderUnitIdSpecs = renderOverrideInfo.floorColliderUnitIdSpecs;
 					if (floorColliderUnitIdSpecs != null)
 					{
-						foreach (var item4 in floorColliderUnitIdSpecs)
+						foreach (var floorColliderUnitIdSpec in floorColliderUnitIdSpecs)
 						{
 							if (ResourceSingleton<GlobalAssetManager>.Instance.customFloorColliderUnitIdSpecs == null)
 							{
 								ResourceSingleton<GlobalAssetManager>.Instance.customFloorColliderUnitIdSpecs = new List<GlobalAssetManager.UnitIdFloorColliderSpec>();
 							}
 
-							ResourceSingleton<GlobalAssetManager>.Instance.customFloorColliderUnitIdSpecs.Add(item4);
+							ResourceSingleton<GlobalAssetManager>.Instance.customFloorColliderUnitIdSpecs.Add(floorColliderUnitIdSpec);
 						}
 					}
 
-					var floorColliderUtilityUnitSpecificBuildingIdSpecs = customOverrides7.floorColliderUtilityUnitSpecificBuildingIdSpecs;
+					var floorColliderUtilityUnitSpecificBuildingIdSpecs = renderOverrideInfo.floorColliderUtilityUnitSpecificBuildingIdSpecs;
 					if (floorColliderUtilityUnitSpecificBuildingIdSpecs != null)
 					{
-						foreach (var item5 in floorColliderUtilityUnitSpecificBuildingIdSpecs)
+						foreach (var floorColliderUtilityUnitSpecificBuildingIdSpec in floorColliderUtilityUnitSpecificBuildingIdSpecs)
 						{
 							if (ResourceSingleton<GlobalAssetManager>.Instance.customFloorColliderUtilityUnitSpecificBuildingIdSpecs == null)
 							{
 								ResourceSingleton<GlobalAssetManager>.Instance.customFloorColliderUtilityUnitSpecificBuildingIdSpecs = new List<GlobalAssetManager.BuildingIdUtilityUnitFloorColliderSpec>();
 							}
 
-							ResourceSingleton<GlobalAssetManager>.Instance.customFloorColliderUtilityUnitSpecificBuildingIdSpecs.Add(item5);
+							ResourceSingleton<GlobalAssetManager>.Instance.customFloorColliderUtilityUnitSpecificBuildingIdSpecs.Add(floorColliderUtilityUnitSpecificBuildingIdSpec);
 						}
 					}
 
-					ResourceSingleton<GlobalAssetManager>.Instance.customTerrainDetailDarkness = customOverrides7.detailDarkness;
-					if (!string.IsNullOrEmpty(customOverrides7.waterFoamColor))
+					ResourceSingleton<GlobalAssetManager>.Instance.customTerrainDetailDarkness = renderOverrideInfo.detailDarkness;
+					if (!string.IsNullOrEmpty(renderOverrideInfo.waterFoamColor))
 					{
-						ResourceSingleton<GlobalAssetManager>.Instance.customWaterFoamColor = customOverrides7.waterFoamColor.ToColor();
+						ResourceSingleton<GlobalAssetManager>.Instance.customWaterFoamColor = renderOverrideInfo.waterFoamColor.ToColor();
 					}
 				}
-				catch (Exception ex22)
+				catch (Exception ex)
 				{
-					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex22);
+					Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 				}
 
 				continue;
 			}
 
-			if (text2 == "translations.csv")
+			if (lowerFileName == "translations.csv")
 			{
-				var text4 = LocalizationManager.Sources[0].Import_CSV(string.Empty, File.ReadAllText(text), eSpreadsheetUpdateMode.Merge, ',');
-				Debug.Log("#MOD# .... result:" + text4);
+				var importResult = LocalizationManager.Sources[0].Import_CSV(string.Empty, File.ReadAllText(filePath), eSpreadsheetUpdateMode.Merge, ',');
+				Debug.Log("#MOD# .... result:" + importResult);
 				LocalizationManager.LocalizeAll(true);
 				continue;
 			}
 
-			if (text2 == "bot_names.txt")
+			if (lowerFileName == "bot_names.txt")
 			{
-				var lines = File.ReadAllLines(text);
+				var lines = File.ReadAllLines(filePath);
 				ResourceSingleton<NameGenerator>.Instance.SetNameList(lines);
 				continue;
 			}
 
-			switch (text3)
+			switch (extension)
 			{
 				case ".meta":
 				case ".cs":
 					continue;
 				case ".json":
-					switch (text2.Split('_')[0])
+					switch (lowerFileName.Split('_')[0])
 					{
 						case "animal":
 							try
 							{
-								var info = JsonConvert.DeserializeObject<AnimalInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<AnimalInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
 								codex.AddEntity(EntityInfo.Type.ANIMAL, info);
 							}
-							catch (Exception ex23)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex23);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "boat":
 							try
 							{
-								var info12 = JsonConvert.DeserializeObject<BoatInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<BoatInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.BOAT, info12);
+								codex.AddEntity(EntityInfo.Type.BOAT, info);
 							}
-							catch (Exception ex34)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex34);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "bridge":
 							try
 							{
-								var info13 = JsonConvert.DeserializeObject<BridgeInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<BridgeInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.BRIDGE, info13);
+								codex.AddEntity(EntityInfo.Type.BRIDGE, info);
 							}
-							catch (Exception ex35)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex35);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "building":
 							try
 							{
-								var info11 = JsonConvert.DeserializeObject<BuildingInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<BuildingInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.BUILDING, info11);
+								codex.AddEntity(EntityInfo.Type.BUILDING, info);
 							}
-							catch (Exception ex33)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex33);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "flora":
 							try
 							{
-								var info14 = JsonConvert.DeserializeObject<FloraInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<FloraInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.FLORA, info14);
+								codex.AddEntity(EntityInfo.Type.FLORA, info);
 							}
-							catch (Exception ex36)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex36);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "landroute":
 							try
 							{
-								var info6 = JsonConvert.DeserializeObject<LandRouteInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<LandRouteInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.LAND_ROUTE, info6);
+								codex.AddEntity(EntityInfo.Type.LAND_ROUTE, info);
 							}
-							catch (Exception ex28)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex28);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "naturalresource":
 							try
 							{
-								var info9 = JsonConvert.DeserializeObject<NaturalResourceInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<NaturalResourceInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.NATURAL_RESOURCE, info9);
+								codex.AddEntity(EntityInfo.Type.NATURAL_RESOURCE, info);
 							}
-							catch (Exception ex31)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex31);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "projectile":
 							try
 							{
-								var info8 = JsonConvert.DeserializeObject<ProjectileInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<ProjectileInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.PROJECTILE, info8);
+								codex.AddEntity(EntityInfo.Type.PROJECTILE, info);
 							}
-							catch (Exception ex30)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex30);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "resource":
 							try
 							{
-								var info5 = JsonConvert.DeserializeObject<ResourceInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<ResourceInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.RESOURCE, info5);
+								codex.AddEntity(EntityInfo.Type.RESOURCE, info);
 							}
-							catch (Exception ex27)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex27);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "roadbridge":
 							try
 							{
-								var info7 = JsonConvert.DeserializeObject<RoadBridgeInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<RoadBridgeInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.ROAD_BRIDGE, info7);
+								codex.AddEntity(EntityInfo.Type.ROAD_BRIDGE, info);
 							}
-							catch (Exception ex29)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex29);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "structure":
 							try
 							{
-								var info3 = JsonConvert.DeserializeObject<StructureInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<StructureInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.STRUCTURE, info3);
+								codex.AddEntity(EntityInfo.Type.STRUCTURE, info);
 							}
-							catch (Exception ex25)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex25);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "tech":
 							try
 							{
-								var info4 = JsonConvert.DeserializeObject<TechInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<TechInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddTech(info4);
+								codex.AddTech(info);
 							}
-							catch (Exception ex26)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex26);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "train":
 							try
 							{
-								var info2 = JsonConvert.DeserializeObject<TrainInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<TrainInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.TRAIN, info2);
+								codex.AddEntity(EntityInfo.Type.TRAIN, info);
 							}
-							catch (Exception ex24)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex24);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						case "unit":
 							try
 							{
-								var info10 = JsonConvert.DeserializeObject<UnitInfo>(File.ReadAllText(text), new JsonSerializerSettings
+								var info = JsonConvert.DeserializeObject<UnitInfo>(File.ReadAllText(filePath), new JsonSerializerSettings
 								{
 									TypeNameHandling = TypeNameHandling.Auto,
 									SerializationBinder = new ModTypeBinder()
 								});
-								codex.AddEntity(EntityInfo.Type.UNIT, info10);
+								codex.AddEntity(EntityInfo.Type.UNIT, info);
 							}
-							catch (Exception ex32)
+							catch (Exception ex)
 							{
-								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex32);
+								Debug.LogErrorFormat("#MOD# ***** Processing failed: {0}", ex);
 							}
 							continue;
 						default:
 							{
-								var item8 = text2;
-								unprocessedFilenames.Add(item8);
+								unprocessedFilenames.Add(lowerFileName);
 								continue;
 							}
 					}
 				default:
 					{
-						var item6 = text2;
-						unprocessedFilenames.Add(item6);
+						unprocessedFilenames.Add(lowerFileName);
 						continue;
 					}
 			}
@@ -1255,11 +1247,10 @@ public class ModEntry
 	{
 		var files = Directory.GetFiles(GetDirectory(), "*.*", SearchOption.AllDirectories);
 		Array.Sort(files, StringComparer.InvariantCultureIgnoreCase);
-		string[] array = files;
-		foreach (var text in array)
+		foreach (var filePath in files)
 		{
-			var text2 = Path.GetFileName(text).ToLowerInvariant();
-			var extension = Path.GetExtension(text).ToLowerInvariant();
+			var lowerFileName = Path.GetFileName(filePath).ToLowerInvariant();
+			var extension = Path.GetExtension(filePath).ToLowerInvariant();
 			switch (extension)
 			{
 				case ".bundle":
@@ -1267,42 +1258,42 @@ public class ModEntry
 					continue;
 				case ".png":
 					{
-						var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(text);
-						var array2 = fileNameWithoutExtension.Split('_');
-						if (array2.Length <= 1)
+						var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(filePath);
+						var nameParts = fileNameWithoutExtension.Split('_');
+						if (nameParts.Length <= 1)
 						{
 							continue;
 						}
 
 						var texture2D = new Texture2D(2, 2, GraphicsFormat.R8G8B8A8_SRGB, 0, TextureCreationFlags.None);
-						ImageConversion.LoadImage(texture2D, File.ReadAllBytes(text));
+						ImageConversion.LoadImage(texture2D, File.ReadAllBytes(filePath));
 						var sprite = Sprite.Create(texture2D, new Rect(0f, 0f, texture2D.width, texture2D.height), new Vector2(0.5f, 0.5f));
 						sprite.name = fileNameWithoutExtension;
-						switch (array2[0].ToLowerInvariant())
+						switch (nameParts[0].ToLowerInvariant())
 						{
 							case "naturalresource":
 							case "natu":
 								sprite.name = sprite.name.Replace("naturalresource", "natu");
-								if (int.TryParse(array2[1], out var result))
+								if (int.TryParse(nameParts[1], out var naturalResourceId))
 								{
-									IconManager.instance.AddSpriteIcon((NaturalResourceID)result, sprite);
+									IconManager.instance.AddSpriteIcon((NaturalResourceID)naturalResourceId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "resource":
 							case "item":
 								sprite.name = sprite.name.Replace("resource", "item");
-								if (int.TryParse(array2[1], out var result2))
+								if (int.TryParse(nameParts[1], out var itemId))
 								{
-									IconManager.instance.AddSpriteIcon((ItemID)result2, sprite);
+									IconManager.instance.AddSpriteIcon((ItemID)itemId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
@@ -1310,82 +1301,82 @@ public class ModEntry
 							case "itemcategory":
 							case "cate":
 								sprite.name = sprite.name.Replace("resourcecategory", "cate");
-								if (int.TryParse(array2[1], out var result3))
+								if (int.TryParse(nameParts[1], out var itemCategoryId))
 								{
-									IconManager.instance.AddSpriteIcon((Item.Category)result3, sprite);
+									IconManager.instance.AddSpriteIcon((Item.Category)itemCategoryId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "tech":
-								if (int.TryParse(array2[1], out var result4))
+								if (int.TryParse(nameParts[1], out var techId))
 								{
-									IconManager.instance.AddSpriteIcon((TechID)result4, sprite);
+									IconManager.instance.AddSpriteIcon((TechID)techId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "flora":
 							case "flor":
 								sprite.name = sprite.name.Replace("flora", "flor");
-								if (int.TryParse(array2[1], out var result5))
+								if (int.TryParse(nameParts[1], out var floraId))
 								{
-									IconManager.instance.AddSpriteIcon((FloraID)result5, sprite);
+									IconManager.instance.AddSpriteIcon((FloraID)floraId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "animal":
 							case "anim":
 								sprite.name = sprite.name.Replace("animal", "anim");
-								if (int.TryParse(array2[1], out var result6))
+								if (int.TryParse(nameParts[1], out var animalId))
 								{
-									IconManager.instance.AddSpriteIcon((AnimalID)result6, sprite);
+									IconManager.instance.AddSpriteIcon((AnimalID)animalId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "watercontent":
 							case "wate":
 								sprite.name = sprite.name.Replace("watercontent", "wate");
-								if (int.TryParse(array2[1], out var result7))
+								if (int.TryParse(nameParts[1], out var waterContentId))
 								{
-									IconManager.instance.AddSpriteIcon((WaterContentID)result7, sprite);
+									IconManager.instance.AddSpriteIcon((WaterContentID)waterContentId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "boat":
-								if (int.TryParse(array2[1], out var result8))
+								if (int.TryParse(nameParts[1], out var boatId))
 								{
-									IconManager.instance.AddSpriteIcon((BoatID)result8, sprite);
+									IconManager.instance.AddSpriteIcon((BoatID)boatId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "building":
-								if (int.TryParse(array2[1], out var result9))
+								if (int.TryParse(nameParts[1], out var buildingId))
 								{
 									Age age = Age.LEVEL_1;
-									switch (array2.Length > 2 ? array2[2] : "")
+									switch (nameParts.Length > 2 ? nameParts[2] : "")
 									{
 										case "L1":
 											age = Age.LEVEL_1;
@@ -1404,250 +1395,250 @@ public class ModEntry
 											break;
 									}
 
-									IconManager.instance.AddSpriteIcon((BuildingID)result9, age, sprite);
+									IconManager.instance.AddSpriteIcon((BuildingID)buildingId, age, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "misccategory":
 							case "misc":
 								sprite.name = sprite.name.Replace("misccategory", "misc");
-								if (int.TryParse(array2[1], out var result10))
+								if (int.TryParse(nameParts[1], out var miscCategoryId))
 								{
-									IconManager.instance.AddSpriteIcon((Game.MiscellaneousCategory)result10, sprite);
+									IconManager.instance.AddSpriteIcon((Game.MiscellaneousCategory)miscCategoryId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "buildcategory":
-								if (int.TryParse(array2[1], out var result11))
+								if (int.TryParse(nameParts[1], out var buildCategoryId))
 								{
-									IconManager.instance.AddSpriteIcon((ConstructionPanelUI.BuildCategory)result11, sprite);
+									IconManager.instance.AddSpriteIcon((ConstructionPanelUI.BuildCategory)buildCategoryId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "landroute":
 							case "land":
 								sprite.name = sprite.name.Replace("landroute", "land");
-								if (int.TryParse(array2[1], out var result12))
+								if (int.TryParse(nameParts[1], out var landRouteId))
 								{
-									IconManager.instance.AddSpriteIcon((LandRouteID)result12, sprite);
+									IconManager.instance.AddSpriteIcon((LandRouteID)landRouteId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "landroutefloor":
-								if (int.TryParse(array2[1], out var result13))
+								if (int.TryParse(nameParts[1], out var landRouteFloorId))
 								{
-									var texture2D2 = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-									ImageConversion.LoadImage(texture2D2, File.ReadAllBytes(text));
-									var width = texture2D2.width;
-									var height = texture2D2.height;
+									var landRouteTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+									ImageConversion.LoadImage(landRouteTexture, File.ReadAllBytes(filePath));
+									var width = landRouteTexture.width;
+									var height = landRouteTexture.height;
 									if (width != 1768 || height != 272)
 									{
 										Debug.LogErrorFormat("#MOD# Land Route textures need to be 1768x272");
 									}
 									else
 									{
-										var obj = ResourceSingleton<GlobalAssetManager>.Instance;
-										if (obj.customLandRouteTextureRefs == null)
+										var globalAssetManager = ResourceSingleton<GlobalAssetManager>.Instance;
+										if (globalAssetManager.customLandRouteTextureRefs == null)
 										{
-											obj.customLandRouteTextureRefs = new List<GlobalAssetManager.LandRouteTextureRef>();
+											globalAssetManager.customLandRouteTextureRefs = new List<GlobalAssetManager.LandRouteTextureRef>();
 										}
 
 										ResourceSingleton<GlobalAssetManager>.Instance.customLandRouteTextureRefs.Add(new GlobalAssetManager.LandRouteTextureRef
 										{
-											texture = texture2D2,
-											pathLandRouteId = (LandRouteID)result13,
-											roadLandRouteId = (LandRouteID)(result13 + 1)
+											texture = landRouteTexture,
+											pathLandRouteId = (LandRouteID)landRouteFloorId,
+											roadLandRouteId = (LandRouteID)(landRouteFloorId + 1)
 										});
 									}
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "buildingfloor":
-								if (int.TryParse(array2[1], out var result14))
+								if (int.TryParse(nameParts[1], out var floorBuildingId))
 								{
-									Age age2 = Age.LEVEL_1;
-									switch (array2.Length > 2 ? array2[2] : "")
+									Age floorAge = Age.LEVEL_1;
+									switch (nameParts.Length > 2 ? nameParts[2] : "")
 									{
 										case "L1":
-											age2 = Age.LEVEL_1;
+											floorAge = Age.LEVEL_1;
 											break;
 										case "L2":
-											age2 = Age.LEVEL_2;
+											floorAge = Age.LEVEL_2;
 											break;
 										case "L3":
-											age2 = Age.LEVEL_3;
+											floorAge = Age.LEVEL_3;
 											break;
 										case "L4":
-											age2 = Age.LEVEL_4;
+											floorAge = Age.LEVEL_4;
 											break;
 										case "L5":
-											age2 = Age.LEVEL_5;
+											floorAge = Age.LEVEL_5;
 											break;
 									}
 
-									var texture2D3 = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-									ImageConversion.LoadImage(texture2D3, File.ReadAllBytes(text));
-									var obj = ResourceSingleton<GlobalAssetManager>.Instance;
-									if (obj.customBuildingTextureRefs == null)
+									var buildingFloorTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+									ImageConversion.LoadImage(buildingFloorTexture, File.ReadAllBytes(filePath));
+									var globalAssetManager = ResourceSingleton<GlobalAssetManager>.Instance;
+									if (globalAssetManager.customBuildingTextureRefs == null)
 									{
-										obj.customBuildingTextureRefs = new List<GlobalAssetManager.BuildingTextureRef>();
+										globalAssetManager.customBuildingTextureRefs = new List<GlobalAssetManager.BuildingTextureRef>();
 									}
 
 									ResourceSingleton<GlobalAssetManager>.Instance.customBuildingTextureRefs.Add(new GlobalAssetManager.BuildingTextureRef
 									{
-										texture = texture2D3,
-										buildingAge = new BuildingAge((BuildingID)result14, age2)
+										texture = buildingFloorTexture,
+										buildingAge = new BuildingAge((BuildingID)floorBuildingId, floorAge)
 									});
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "dynamicfloor":
-								if (int.TryParse(array2[1], out var result15))
+								if (int.TryParse(nameParts[1], out var floorTypeId))
 								{
-									var texture2D4 = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-									ImageConversion.LoadImage(texture2D4, File.ReadAllBytes(text));
-									var obj = ResourceSingleton<GlobalAssetManager>.Instance;
-									if (obj.customDynamicFloorTextureRefs == null)
+									var dynamicFloorTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+									ImageConversion.LoadImage(dynamicFloorTexture, File.ReadAllBytes(filePath));
+									var globalAssetManager = ResourceSingleton<GlobalAssetManager>.Instance;
+									if (globalAssetManager.customDynamicFloorTextureRefs == null)
 									{
-										obj.customDynamicFloorTextureRefs = new List<GlobalAssetManager.DynamicFloorTextureRef>();
+										globalAssetManager.customDynamicFloorTextureRefs = new List<GlobalAssetManager.DynamicFloorTextureRef>();
 									}
 
 									ResourceSingleton<GlobalAssetManager>.Instance.customDynamicFloorTextureRefs.Add(new GlobalAssetManager.DynamicFloorTextureRef
 									{
-										dynamicFloorId = (DynamicFloorId)result15,
-										texture = texture2D4
+										dynamicFloorId = (DynamicFloorId)floorTypeId,
+										texture = dynamicFloorTexture
 									});
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "structurefloor":
-								if (int.TryParse(array2[1], out var result16))
+								if (int.TryParse(nameParts[1], out var floorStructureId))
 								{
-									var texture2D5 = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-									ImageConversion.LoadImage(texture2D5, File.ReadAllBytes(text));
-									var obj = ResourceSingleton<GlobalAssetManager>.Instance;
-									if (obj.customStructureTextureRefs == null)
+									var structureFloorTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+									ImageConversion.LoadImage(structureFloorTexture, File.ReadAllBytes(filePath));
+									var globalAssetManager = ResourceSingleton<GlobalAssetManager>.Instance;
+									if (globalAssetManager.customStructureTextureRefs == null)
 									{
-										obj.customStructureTextureRefs = new List<GlobalAssetManager.StructureTextureRef>();
+										globalAssetManager.customStructureTextureRefs = new List<GlobalAssetManager.StructureTextureRef>();
 									}
 
 									ResourceSingleton<GlobalAssetManager>.Instance.customStructureTextureRefs.Add(new GlobalAssetManager.StructureTextureRef
 									{
-										structureId = (StructureID)result16,
-										texture = texture2D5
+										structureId = (StructureID)floorStructureId,
+										texture = structureFloorTexture
 									});
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "trackfloor":
-								if (int.TryParse(array2[1], out var result17))
+								if (int.TryParse(nameParts[1], out var floorTrackId))
 								{
-									var texture2D6 = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-									ImageConversion.LoadImage(texture2D6, File.ReadAllBytes(text));
-									var obj = ResourceSingleton<GlobalAssetManager>.Instance;
-									if (obj.customTrackTextureRefs == null)
+									var trackFloorTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+									ImageConversion.LoadImage(trackFloorTexture, File.ReadAllBytes(filePath));
+									var globalAssetManager = ResourceSingleton<GlobalAssetManager>.Instance;
+									if (globalAssetManager.customTrackTextureRefs == null)
 									{
-										obj.customTrackTextureRefs = new List<GlobalAssetManager.TrackTextureRef>();
+										globalAssetManager.customTrackTextureRefs = new List<GlobalAssetManager.TrackTextureRef>();
 									}
 
 									ResourceSingleton<GlobalAssetManager>.Instance.customTrackTextureRefs.Add(new GlobalAssetManager.TrackTextureRef
 									{
-										trackId = (TrackID)result17,
-										texture = texture2D6
+										trackId = (TrackID)floorTrackId,
+										texture = trackFloorTexture
 									});
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "terraindetail":
-								if (int.TryParse(array2[1], out var result18))
+								if (int.TryParse(nameParts[1], out var terrainDetailId))
 								{
-									var texture2D7 = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-									ImageConversion.LoadImage(texture2D7, File.ReadAllBytes(text));
-									var obj = ResourceSingleton<GlobalAssetManager>.Instance;
-									if (obj.customTerrainDetailTextureRefs == null)
+									var detailTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+									ImageConversion.LoadImage(detailTexture, File.ReadAllBytes(filePath));
+									var globalAssetManager = ResourceSingleton<GlobalAssetManager>.Instance;
+									if (globalAssetManager.customTerrainDetailTextureRefs == null)
 									{
-										obj.customTerrainDetailTextureRefs = new List<GlobalAssetManager.TerrainDetailTextureRef>();
+										globalAssetManager.customTerrainDetailTextureRefs = new List<GlobalAssetManager.TerrainDetailTextureRef>();
 									}
 
 									ResourceSingleton<GlobalAssetManager>.Instance.customTerrainDetailTextureRefs.Add(new GlobalAssetManager.TerrainDetailTextureRef
 									{
-										detailId = (TerrainDetailId)result18,
-										texture = texture2D7
+										detailId = (TerrainDetailId)terrainDetailId,
+										texture = detailTexture
 									});
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "terrainoverlay":
-								if (int.TryParse(array2[1], out var result19))
+								if (int.TryParse(nameParts[1], out var terrainOverlayId))
 								{
-									var texture2D8 = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-									ImageConversion.LoadImage(texture2D8, File.ReadAllBytes(text));
-									var obj = ResourceSingleton<GlobalAssetManager>.Instance;
-									if (obj.customTerrainOverlayTextureRefs == null)
+									var overlayTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+									ImageConversion.LoadImage(overlayTexture, File.ReadAllBytes(filePath));
+									var globalAssetManager = ResourceSingleton<GlobalAssetManager>.Instance;
+									if (globalAssetManager.customTerrainOverlayTextureRefs == null)
 									{
-										obj.customTerrainOverlayTextureRefs = new List<GlobalAssetManager.TerrainOverlayTextureRef>();
+										globalAssetManager.customTerrainOverlayTextureRefs = new List<GlobalAssetManager.TerrainOverlayTextureRef>();
 									}
 
 									ResourceSingleton<GlobalAssetManager>.Instance.customTerrainOverlayTextureRefs.Add(new GlobalAssetManager.TerrainOverlayTextureRef
 									{
-										overlayId = (TerrainOverlayId)result19,
-										texture = texture2D8
+										overlayId = (TerrainOverlayId)terrainOverlayId,
+										texture = overlayTexture
 									});
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
 							case "globalstoragecategory":
-								if (int.TryParse(array2[1], out var result20))
+								if (int.TryParse(nameParts[1], out var storageCategoryId))
 								{
-									IconManager.instance.AddSpriteIcon((GlobalStorageCategoryIconUI.Category)result20, sprite);
+									IconManager.instance.AddSpriteIcon((GlobalStorageCategoryIconUI.Category)storageCategoryId, sprite);
 								}
 								else
 								{
-									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", array2[1], fileNameWithoutExtension);
+									Debug.LogErrorFormat("#MOD# ERROR - unable to parse '{0}' as integer ID for file: {1}", nameParts[1], fileNameWithoutExtension);
 								}
 
 								break;
@@ -1656,23 +1647,23 @@ public class ModEntry
 								{
 									case "bot_material_main":
 										{
-											var texture2D7 = new Texture2D(2, 2);
-											ImageConversion.LoadImage(texture2D7, File.ReadAllBytes(text));
-											ResourceSingleton<GlobalAssetManager>.Instance.customBotColourTxr = texture2D7;
+											var botColourTexture = new Texture2D(2, 2);
+											ImageConversion.LoadImage(botColourTexture, File.ReadAllBytes(filePath));
+											ResourceSingleton<GlobalAssetManager>.Instance.customBotColourTxr = botColourTexture;
 											break;
 										}
 									case "bot_material_ramp":
 										{
-											var texture2D2 = new Texture2D(2, 2);
-											ImageConversion.LoadImage(texture2D2, File.ReadAllBytes(text));
-											ResourceSingleton<GlobalAssetManager>.Instance.customBotRampTxr = texture2D2;
+											var botRampTexture = new Texture2D(2, 2);
+											ImageConversion.LoadImage(botRampTexture, File.ReadAllBytes(filePath));
+											ResourceSingleton<GlobalAssetManager>.Instance.customBotRampTxr = botRampTexture;
 											break;
 										}
 									case "water_ramp":
 										{
-											var texture2D2 = new Texture2D(2, 2);
-											ImageConversion.LoadImage(texture2D2, File.ReadAllBytes(text));
-											ResourceSingleton<GlobalAssetManager>.Instance.customWaterRamp = texture2D2;
+											var waterRampTexture = new Texture2D(2, 2);
+											ImageConversion.LoadImage(waterRampTexture, File.ReadAllBytes(filePath));
+											ResourceSingleton<GlobalAssetManager>.Instance.customWaterRamp = waterRampTexture;
 											break;
 										}
 								}
@@ -1684,136 +1675,136 @@ public class ModEntry
 					}
 				case ".assetbundle":
 					{
-						var assetBundle = AssetBundle.LoadFromFile(text);
+						var assetBundle = AssetBundle.LoadFromFile(filePath);
 						if (assetBundle == null)
 						{
-							Debug.LogErrorFormat("#MOD# Failed to load AssetBundle! - file:{0}", text);
+							Debug.LogErrorFormat("#MOD# Failed to load AssetBundle! - file:{0}", filePath);
 						}
 						else
 						{
-							var array2 = assetBundle.LoadAllAssets<GameObject>();
-							foreach (var gameObject in array2)
+							var gameObjects = assetBundle.LoadAllAssets<GameObject>();
+							foreach (var gameObject in gameObjects)
 							{
-								var array3 = gameObject.name.Split('_');
-								if (array3.Length <= 1)
+								var nameParts = gameObject.name.Split('_');
+								if (nameParts.Length <= 1)
 								{
 									continue;
 								}
 
-								if (int.TryParse(array3[1], out var type))
+								if (int.TryParse(nameParts[1], out var typeId))
 								{
-									var type2 = EntityInfo.Type._NONE;
-									switch (array3[0].ToLowerInvariant())
+									var entityType = EntityInfo.Type._NONE;
+									switch (nameParts[0].ToLowerInvariant())
 									{
 										case "animal":
-											type2 = EntityInfo.Type.ANIMAL;
+											entityType = EntityInfo.Type.ANIMAL;
 											break;
 										case "resource":
-											type2 = EntityInfo.Type.RESOURCE;
+											entityType = EntityInfo.Type.RESOURCE;
 											break;
 										case "building":
-											type2 = EntityInfo.Type.BUILDING;
+											entityType = EntityInfo.Type.BUILDING;
 											break;
 										case "boat":
-											type2 = EntityInfo.Type.BOAT;
+											entityType = EntityInfo.Type.BOAT;
 											break;
 										case "structure":
-											type2 = EntityInfo.Type.STRUCTURE;
+											entityType = EntityInfo.Type.STRUCTURE;
 											break;
 										case "flora":
-											type2 = EntityInfo.Type.FLORA;
+											entityType = EntityInfo.Type.FLORA;
 											break;
 										case "projectile":
-											type2 = EntityInfo.Type.PROJECTILE;
+											entityType = EntityInfo.Type.PROJECTILE;
 											break;
 										case "naturalresource":
-											type2 = EntityInfo.Type.NATURAL_RESOURCE;
+											entityType = EntityInfo.Type.NATURAL_RESOURCE;
 											break;
 										case "tradeterminal":
 											{
-												var gameObject2 = UnityEngine.Object.Instantiate(gameObject);
-												PrefabManager.instance.AddTradeTerminalPrefab((BuildingID)type, gameObject2, isCustom: true);
-												instantiatedGameObjects.Add(gameObject2);
+												var tradeTerminalObject = UnityEngine.Object.Instantiate(gameObject);
+												PrefabManager.instance.AddTradeTerminalPrefab((BuildingID)typeId, tradeTerminalObject, isCustom: true);
+												instantiatedGameObjects.Add(tradeTerminalObject);
 												break;
 											}
 										default:
-											Debug.LogErrorFormat("#MOD# Unknown GameObject: {0} found in {1}", array3[0].ToLowerInvariant(), text);
+											Debug.LogErrorFormat("#MOD# Unknown GameObject: {0} found in {1}", nameParts[0].ToLowerInvariant(), filePath);
 											break;
 									}
 
-									if (type2 != EntityInfo.Type._NONE)
+									if (entityType != EntityInfo.Type._NONE)
 									{
-										var gameObject3 = UnityEngine.Object.Instantiate(gameObject);
-										PrefabManager.instance.AddPrefab(type2, type, gameObject3, isCustom: true);
-										instantiatedGameObjects.Add(gameObject3);
+										var prefabObject = UnityEngine.Object.Instantiate(gameObject);
+										PrefabManager.instance.AddPrefab(entityType, typeId, prefabObject, isCustom: true);
+										instantiatedGameObjects.Add(prefabObject);
 										Debug.LogFormat("#MOD# Successfully added GameObject: {0}", gameObject.name);
 									}
 
 									continue;
 								}
 
-								if (!(array3[0] == "subasset"))
+								if (!(nameParts[0] == "subasset"))
 								{
 									continue;
 								}
 
 								var result21 = 0;
-								int.TryParse(array3[2], out result21);
-								switch (array3[1])
+								int.TryParse(nameParts[2], out result21);
+								switch (nameParts[1])
 								{
 									case "treefieldtree":
 										{
-											var gameObject4 = UnityEngine.Object.Instantiate(gameObject);
-											var treeFieldTreeRender = gameObject4.GetComponent<TreeFieldTreeRender>();
+											var subAssetObject = UnityEngine.Object.Instantiate(gameObject);
+											var treeFieldTreeRender = subAssetObject.GetComponent<TreeFieldTreeRender>();
 											if (treeFieldTreeRender == null)
 											{
-												treeFieldTreeRender = gameObject4.AddComponent<TreeFieldTreeRender>();
+												treeFieldTreeRender = subAssetObject.AddComponent<TreeFieldTreeRender>();
 											}
 
 											treeFieldTreeRender.ProcessSubObjects();
 											ResourceSingleton<AssetPoolManager>.Instance.RegisterCustomSubAssetItem(treeFieldTreeRender, (int)ResourceSingleton<GlobalAssetManager>.Instance.subAssetTypeDict[treeFieldTreeRender.GetType()], result21);
-											instantiatedGameObjects.Add(gameObject4);
+											instantiatedGameObjects.Add(subAssetObject);
 											break;
 										}
 									case "plantablefieldplantable":
 										{
-											var gameObject4 = UnityEngine.Object.Instantiate(gameObject);
-											var plantableFieldPlantableRender = gameObject4.GetComponent<PlantableFieldPlantableRender>();
+											var subAssetObject = UnityEngine.Object.Instantiate(gameObject);
+											var plantableFieldPlantableRender = subAssetObject.GetComponent<PlantableFieldPlantableRender>();
 											if (plantableFieldPlantableRender == null)
 											{
-												plantableFieldPlantableRender = gameObject4.AddComponent<PlantableFieldPlantableRender>();
+												plantableFieldPlantableRender = subAssetObject.AddComponent<PlantableFieldPlantableRender>();
 											}
 
 											ResourceSingleton<AssetPoolManager>.Instance.RegisterCustomSubAssetItem(plantableFieldPlantableRender, (int)ResourceSingleton<GlobalAssetManager>.Instance.subAssetTypeDict[plantableFieldPlantableRender.GetType()], result21);
-											instantiatedGameObjects.Add(gameObject4);
+											instantiatedGameObjects.Add(subAssetObject);
 											break;
 										}
 									case "naturalresource":
 										{
-											var gameObject4 = UnityEngine.Object.Instantiate(gameObject);
-											var naturalResourceSubRender = gameObject4.GetComponent<NaturalResourceSubRender>();
+											var subAssetObject = UnityEngine.Object.Instantiate(gameObject);
+											var naturalResourceSubRender = subAssetObject.GetComponent<NaturalResourceSubRender>();
 											if (naturalResourceSubRender == null)
 											{
-												naturalResourceSubRender = gameObject4.AddComponent<NaturalResourceSubRender>();
+												naturalResourceSubRender = subAssetObject.AddComponent<NaturalResourceSubRender>();
 											}
 
-											int.TryParse(array3[3], out var result22);
-											ResourceSingleton<AssetPoolManager>.Instance.RegisterCustomSubAssetItem(naturalResourceSubRender, 50 + result21, result22);
-											instantiatedGameObjects.Add(gameObject4);
+											int.TryParse(nameParts[3], out var subId);
+											ResourceSingleton<AssetPoolManager>.Instance.RegisterCustomSubAssetItem(naturalResourceSubRender, 50 + result21, subId);
+											instantiatedGameObjects.Add(subAssetObject);
 											break;
 										}
 									case "mountainmine":
 										{
-											var gameObject4 = UnityEngine.Object.Instantiate(gameObject);
-											var naturalResourceMountainMineSubRender = gameObject4.GetComponent<NaturalResourceMountainMineSubRender>();
+											var subAssetObject = UnityEngine.Object.Instantiate(gameObject);
+											var naturalResourceMountainMineSubRender = subAssetObject.GetComponent<NaturalResourceMountainMineSubRender>();
 											if (naturalResourceMountainMineSubRender == null)
 											{
-												naturalResourceMountainMineSubRender = gameObject4.AddComponent<NaturalResourceMountainMineSubRender>();
+												naturalResourceMountainMineSubRender = subAssetObject.AddComponent<NaturalResourceMountainMineSubRender>();
 											}
 
-											int.TryParse(array3[3], out var result23);
-											ResourceSingleton<AssetPoolManager>.Instance.RegisterCustomSubAssetItem(naturalResourceMountainMineSubRender, 100 + result21, result23);
-											instantiatedGameObjects.Add(gameObject4);
+											int.TryParse(nameParts[3], out var subId);
+											ResourceSingleton<AssetPoolManager>.Instance.RegisterCustomSubAssetItem(naturalResourceMountainMineSubRender, 100 + result21, subId);
+											instantiatedGameObjects.Add(subAssetObject);
 											break;
 										}
 								}
@@ -1833,8 +1824,7 @@ public class ModEntry
 					continue;
 			}
 
-			var item = text2;
-			unprocessedFilenames2.Add(item);
+			unprocessedFilenames2.Add(lowerFileName);
 		}
 	}
 
@@ -1842,17 +1832,17 @@ public class ModEntry
 	{
 		Debug.Log("PrefabHandleOnCompleted - obj.Status:" + obj.Status);
 		Debug.Log("PrefabHandleOnCompleted - obj.Result:" + obj.Result);
-		foreach (var item in obj.Result.Keys)
+		foreach (var resultKey in obj.Result.Keys)
 		{
-			Debug.Log("---- resultKey:" + item);
+			Debug.Log("---- resultKey:" + resultKey);
 		}
 
 		if (obj.Result.Locate("item_100", typeof(GameObject), out var locations))
 		{
-			foreach (var item2 in locations)
+			foreach (var location in locations)
 			{
-				Debug.Log("FOUND item_100 - location:" + item2);
-				var assetHandle = Addressables.LoadAssetAsync<GameObject>(item2);
+				Debug.Log("FOUND item_100 - location:" + location);
+				var assetHandle = Addressables.LoadAssetAsync<GameObject>(location);
 				assetHandle.Completed += delegate (AsyncOperationHandle<GameObject> handle)
 				{
 					Debug.Log("item_100  ---handle.Result:" + handle.Result);
