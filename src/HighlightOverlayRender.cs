@@ -105,10 +105,10 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 		tempTriangleList.Clear();
 		Mesh mesh = GetMesh();
 		// Index of the first vertex of the current quad. It grows by 4 per tile.
-		int num = 0;
-		foreach (HighlightOverlayGroupLayerEntry layerEntry2 in layerEntries)
+		int firstVertexIndex = 0;
+		foreach (HighlightOverlayGroupLayerEntry layerEntry in layerEntries)
 		{
-			FloorTileLayer layer = layerEntry2.layer;
+			FloorTileLayer layer = layerEntry.layer;
             // Vertex order is top-left, top-right, bottom-left, bottom-right, where top means
             // coord.y + 1. The triangle indices and the UV orderings in SetBaseUVs assume this
             // order. Heights are clamped to sea level so overlays sit on the water surface rather
@@ -117,114 +117,114 @@ public class HighlightOverlayRender : BaseMonoBehaviour
             tempVertices.Add(new Vector3(layer.coord.x + 1, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[1]) + yOffset) * 0.1f, layer.coord.y + 1));
             tempVertices.Add(new Vector3(layer.coord.x + 0, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[2]) + yOffset) * 0.1f, layer.coord.y + 0));
             tempVertices.Add(new Vector3(layer.coord.x + 1, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[3]) + yOffset) * 0.1f, layer.coord.y + 0));
-            Color32 color2;
-			switch (layerEntry2.overlayTypeId)
+            Color32 tileColor;
+			switch (layerEntry.overlayTypeId)
 			{
 			case TerrainOverlayTypeId.BuildInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
 				break;
 			case TerrainOverlayTypeId.BuildFishTarget:
 			case TerrainOverlayTypeId.BuildFishIconTarget:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_TARGET;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_TARGET;
 				break;
 			case TerrainOverlayTypeId.BuildFishInvalid:
 			case TerrainOverlayTypeId.BuildFishIconInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_INVALID;
 				break;
 			case TerrainOverlayTypeId.BuildFishMatch:
 			case TerrainOverlayTypeId.BuildFishIconMatch:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_MATCH;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_MATCH;
 				break;
 			case TerrainOverlayTypeId.BuildStartFlag:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_FLAG_START;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_FLAG_START;
 				break;
 			case TerrainOverlayTypeId.BuildInvalidFlag:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_FLAG_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_FLAG_INVALID;
 				break;
 			case TerrainOverlayTypeId.BuildValidFlag:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_FLAG_VALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_FLAG_VALID;
 				break;
 			case TerrainOverlayTypeId.BuildCompleteFlag:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_FLAG_COMPLETE;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_FLAG_COMPLETE;
 				break;
 			case TerrainOverlayTypeId.BuildInvalidPath:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_PATH_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_PATH_INVALID;
 				break;
 			case TerrainOverlayTypeId.BuildValidPath:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_PATH_VALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_PATH_VALID;
 				break;
 			case TerrainOverlayTypeId.BuildStartPath:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_PATH_START;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_PATH_START;
 				break;
 			case TerrainOverlayTypeId.BuildCompletePath:
 			case TerrainOverlayTypeId.BuildValidTrack:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_PATH_COMPLETE;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_PATH_COMPLETE;
 				break;
 			case TerrainOverlayTypeId.SelectTrack:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_SELECT_TRACK;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_SELECT_TRACK;
 				break;
 			case TerrainOverlayTypeId.TrackSelected:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_TRACK_SELECTED;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_TRACK_SELECTED;
 				break;
 			case TerrainOverlayTypeId.BuildInvalidEntrance:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_ENTRANCE_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_ENTRANCE_INVALID;
 				break;
 			case TerrainOverlayTypeId.BuildValid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_VALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_VALID;
 				break;
 			case TerrainOverlayTypeId.BuildValidEntrance:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_ENTRANCE_VALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_ENTRANCE_VALID;
 				break;
 			case TerrainOverlayTypeId.PriorityLayerCurrent:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_CURRENT;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_CURRENT;
 				break;
 			case TerrainOverlayTypeId.PriorityLayerCurrentEmpty:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_CURRENT_EMPTY;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_CURRENT_EMPTY;
 				break;
 			case TerrainOverlayTypeId.PriorityLayerAdd:
 			case TerrainOverlayTypeId.PriorityLayerAddIcon:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_ADD;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_ADD;
 				break;
 			case TerrainOverlayTypeId.PriorityLayerAddIconEmpty:
 			case TerrainOverlayTypeId.PriorityLayerAddEmpty:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_ADD_EMPTY;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_ADD_EMPTY;
 				break;
 			case TerrainOverlayTypeId.PriorityLayerRemove:
 			case TerrainOverlayTypeId.PriorityLayerRemoveIcon:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_REMOVE;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_REMOVE;
 				break;
 			case TerrainOverlayTypeId.PriorityLayerCurrentIconPlantTree:
 			case TerrainOverlayTypeId.PriorityLayerCurrentIconChopTree:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_CURRENT;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_CURRENT;
 				break;
 			case TerrainOverlayTypeId.PriorityLayerCurrentIconChopTreeEmpty:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_CURRENT_EMPTY;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_CURRENT_EMPTY;
 				break;
 			case TerrainOverlayTypeId.TerritoryGain:
 			case TerrainOverlayTypeId.TerritoryGainIcon:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_TERRITORY_GAIN;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_TERRITORY_GAIN;
 				break;
 			case TerrainOverlayTypeId.AvailableMilitaryCoord:
 			case TerrainOverlayTypeId.AvailableMilitaryCoordIcon:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_AVAILABLE_MILITARY_COORD;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_AVAILABLE_MILITARY_COORD;
 				break;
 			case TerrainOverlayTypeId.BuildingMountainMineIconInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
 				break;
 			case TerrainOverlayTypeId.BuildingMountainMineIconTarget:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MOUNTAIN_MINE;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MOUNTAIN_MINE;
 				break;
 			case TerrainOverlayTypeId.BuildMilitaryCoreCoordIconInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
 				break;
 			case TerrainOverlayTypeId.BuildMilitaryCoreCoordIconMatch:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_ADD;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_ADD;
 				break;
 			case TerrainOverlayTypeId.SculptSideEastValid:
 			case TerrainOverlayTypeId.SculptSideNorthValid:
 			case TerrainOverlayTypeId.SculptSideWestValid:
 			case TerrainOverlayTypeId.SculptSideSouthValid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_SCULPT_VALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_SCULPT_VALID;
 				break;
 			case TerrainOverlayTypeId.SculptSideEastInvalid:
 			case TerrainOverlayTypeId.SculptSideNorthInvalid:
@@ -235,101 +235,101 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 			case TerrainOverlayTypeId.SculptCornerTRInvalid:
 			case TerrainOverlayTypeId.SculptCornerBLInvalid:
 			case TerrainOverlayTypeId.SculptCornerBRInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_SCULPT_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_SCULPT_INVALID;
 				break;
 			case TerrainOverlayTypeId.FishAdd:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_ADD;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_ADD;
 				break;
 			case TerrainOverlayTypeId.FishRemove:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_REMOVE;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_REMOVE;
 				break;
 			case TerrainOverlayTypeId.GeneralInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_GENERAL_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_GENERAL_INVALID;
 				break;
 			case TerrainOverlayTypeId.PriorityLayerInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PRIORITY_INVALID;
 				break;
 			case TerrainOverlayTypeId.ProximityBoost:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PROXIMITY_BOOST;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PROXIMITY_BOOST;
 				break;
 			case TerrainOverlayTypeId.ProximityLimitValid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PROXIMITY_BOOST;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PROXIMITY_BOOST;
 				break;
 			case TerrainOverlayTypeId.ProximityLimitInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
 				break;
 			case TerrainOverlayTypeId.ProximityBoostTargetEntity:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PROXIMITY_BOOST_TARGET_ENTITY;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PROXIMITY_BOOST_TARGET_ENTITY;
 				break;
 			case TerrainOverlayTypeId.PlaceValidWaypoint:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PLACE_VALID_WAYPOINT;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_PLACE_VALID_WAYPOINT;
 				break;
 			case TerrainOverlayTypeId.MilitaryRangeSoloOwner:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MILITARY_SOLO_OWNER;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MILITARY_SOLO_OWNER;
 				break;
 			case TerrainOverlayTypeId.MilitaryRangeJointOwner:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MILITARY_JOINT_OWNER;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MILITARY_JOINT_OWNER;
 				break;
 			case TerrainOverlayTypeId.MapEditorFishAll:
 			case TerrainOverlayTypeId.MapEditorFishIcon:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_TARGET;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_FISH_TARGET;
 				break;
 			case TerrainOverlayTypeId.StructureExisting:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_STRUCTURE_EXISTING;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_STRUCTURE_EXISTING;
 				break;
 			case TerrainOverlayTypeId.MapEditorNaturalResourceAddValid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_VALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_VALID;
 				break;
 			case TerrainOverlayTypeId.MapEditorNaturalResourceAddInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
 				break;
 			case TerrainOverlayTypeId.MapEditorNaturalResourceRemoveValid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MAP_EDITOR_NATURAL_RESOURCE_REMOVE_VALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MAP_EDITOR_NATURAL_RESOURCE_REMOVE_VALID;
 				break;
 			case TerrainOverlayTypeId.MapEditorNaturalResourceRemoveInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MAP_EDITOR_NATURAL_RESOURCE_REMOVE_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_MAP_EDITOR_NATURAL_RESOURCE_REMOVE_INVALID;
 				break;
 			case TerrainOverlayTypeId.MapEditorHeadquartersMarkerFloor:
 				// The only type whose tint comes from the entry itself rather than from the shared
 				// colour table.
-				color2 = layerEntry2.color;
+				tileColor = layerEntry.color;
 				break;
 			case TerrainOverlayTypeId.BuildTrainTunnelStartLayerValid:
 			case TerrainOverlayTypeId.BuildTrainTunnelMiddleLayerValid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_VALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_VALID;
 				break;
 			case TerrainOverlayTypeId.BuildTrainTunnelStartLayerInvalid:
 			case TerrainOverlayTypeId.BuildTrainTunnelMiddleLayerInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
 				break;
 			case TerrainOverlayTypeId.TileOccupiedByTree:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_TILE_OCCUPIED_BY_TREE;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_TILE_OCCUPIED_BY_TREE;
 				break;
 			case TerrainOverlayTypeId.BuildOtherPlayerIconInvalid:
-				color2 = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
+				tileColor = ResourceSingleton<GameColours>.Instance.HIGHLIGHT_BUILD_INVALID;
 				break;
 			// Types with no entry here are drawn untinted.
 			default:
-				color2 = Color.white;
+				tileColor = Color.white;
 				break;
 			}
 			// One colour per vertex, so it is added four times to keep the colour list aligned
 			// with the vertex list.
-			tempColors.Add(color2);
-			tempColors.Add(color2);
-			tempColors.Add(color2);
-			tempColors.Add(color2);
+			tempColors.Add(tileColor);
+			tempColors.Add(tileColor);
+			tempColors.Add(tileColor);
+			tempColors.Add(tileColor);
 			// Must add exactly four UVs, one per vertex above, or every later tile's UVs shift.
-			SetBaseUVs(layer, layerEntry2.overlayTypeId, layerEntry2.rotation, coordHash, tempUVs);
+			SetBaseUVs(layer, layerEntry.overlayTypeId, layerEntry.rotation, coordHash, tempUVs);
 			// Two triangles per quad: (0,1,2) and (2,1,3) over the vertex order above. Changing
 			// either triple flips the face's winding.
-			tempTriangleList.Add(num);
-			tempTriangleList.Add(num + 1);
-			tempTriangleList.Add(num + 2);
-			tempTriangleList.Add(num + 2);
-			tempTriangleList.Add(num + 1);
-			tempTriangleList.Add(num + 3);
-			num += 4;
+			tempTriangleList.Add(firstVertexIndex);
+			tempTriangleList.Add(firstVertexIndex + 1);
+			tempTriangleList.Add(firstVertexIndex + 2);
+			tempTriangleList.Add(firstVertexIndex + 2);
+			tempTriangleList.Add(firstVertexIndex + 1);
+			tempTriangleList.Add(firstVertexIndex + 3);
+			firstVertexIndex += 4;
 		}
 		// Vertices go in before triangles, because the mesh checks triangle indices against the
 		// vertex count it already holds.
@@ -342,22 +342,22 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 
 	/// <summary>
 	/// Picks the atlas cell for one tile and appends its four UVs in the same corner order as the
-	/// vertices. num4 is the edge shape; num3 is a quarter-turn count from 0 to 3.
+	/// vertices. edgeShape is the edge shape; quarterTurns is a quarter-turn count from 0 to 3.
 	/// </summary>
 	private void SetBaseUVs(FloorTileLayer layer, TerrainOverlayTypeId overlayTypeId, int rotation, HashSet<FloorIntVector2> coordHash, List<Vector2> uv)
 	{
 		// Size of one 128-pixel atlas cell in UV units. On a 4096-wide atlas, 128 / 4096 =
 		// 0.03125.
-		float num = 128f / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasWidth;
-		float num2 = 128f / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasHeight;
-		int num3 = 0;
-		int num4 = 0;
+		float cellWidth = 128f / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasWidth;
+		float cellHeight = 128f / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasHeight;
+		int quarterTurns = 0;
+		int edgeShape = 0;
 		int[] tempDirArr = ReusableData.tempDirArr1;
 		// Each of the four entries is zero when that side's neighbour is not highlighted.
 		layer.GetNeighbours(coordHash, ref tempDirArr);
 		// Edge shape by missing sides: 6 = none highlighted (standalone); 3 = three missing (end);
 		// 4 = opposite pair 0/2 or 1/3 missing (straight); 2 = adjacent pair missing (full
-		// corner); 1 = one missing (side); 0 = all present. num3 turns the shared artwork to face
+		// corner); 1 = one missing (side); 0 = all present. quarterTurns turns the shared artwork to face
 		// the missing side or sides.
 		if (tempDirArr[0] == 0)
 		{
@@ -367,48 +367,48 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 				{
 					if (tempDirArr[3] == 0)
 					{
-						num4 = 6;
-						num3 = 0;
+						edgeShape = 6;
+						quarterTurns = 0;
 					}
 					else
 					{
-						num4 = 3;
-						num3 = 2;
+						edgeShape = 3;
+						quarterTurns = 2;
 					}
 				}
 				else if (tempDirArr[3] == 0)
 				{
-					num4 = 3;
-					num3 = 3;
+					edgeShape = 3;
+					quarterTurns = 3;
 				}
 				else
 				{
-					num4 = 2;
-					num3 = 2;
+					edgeShape = 2;
+					quarterTurns = 2;
 				}
 			}
 			else if (tempDirArr[2] == 0)
 			{
 				if (tempDirArr[3] == 0)
 				{
-					num4 = 3;
-					num3 = 0;
+					edgeShape = 3;
+					quarterTurns = 0;
 				}
 				else
 				{
-					num4 = 4;
-					num3 = 1;
+					edgeShape = 4;
+					quarterTurns = 1;
 				}
 			}
 			else if (tempDirArr[3] == 0)
 			{
-				num4 = 2;
-				num3 = 3;
+				edgeShape = 2;
+				quarterTurns = 3;
 			}
 			else
 			{
-				num4 = 1;
-				num3 = 3;
+				edgeShape = 1;
+				quarterTurns = 3;
 			}
 		}
 		else if (tempDirArr[1] == 0)
@@ -417,69 +417,69 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 			{
 				if (tempDirArr[3] == 0)
 				{
-					num4 = 3;
-					num3 = 1;
+					edgeShape = 3;
+					quarterTurns = 1;
 				}
 				else
 				{
-					num4 = 2;
-					num3 = 1;
+					edgeShape = 2;
+					quarterTurns = 1;
 				}
 			}
 			else if (tempDirArr[3] == 0)
 			{
-				num4 = 4;
-				num3 = 0;
+				edgeShape = 4;
+				quarterTurns = 0;
 			}
 			else
 			{
-				num4 = 1;
-				num3 = 2;
+				edgeShape = 1;
+				quarterTurns = 2;
 			}
 		}
 		else if (tempDirArr[2] == 0)
 		{
 			if (tempDirArr[3] == 0)
 			{
-				num4 = 2;
-				num3 = 0;
+				edgeShape = 2;
+				quarterTurns = 0;
 			}
 			else
 			{
-				num4 = 1;
-				num3 = 1;
+				edgeShape = 1;
+				quarterTurns = 1;
 			}
 		}
 		else if (tempDirArr[3] == 0)
 		{
-			num4 = 1;
-			num3 = 0;
+			edgeShape = 1;
+			quarterTurns = 0;
 		}
 		// Only a tile surrounded on all four sides checks diagonals. One missing diagonal gives
-		// the inner-corner shape 5, turned toward that corner. With none missing, num4 stays 0
+		// the inner-corner shape 5, turned toward that corner. With none missing, edgeShape stays 0
 		// (the empty interior).
-		if (num4 == 0)
+		if (edgeShape == 0)
 		{
 			layer.GetCorners(coordHash, ref tempDirArr);
 			if (tempDirArr[0] == 0)
 			{
-				num4 = 5;
-				num3 = 3;
+				edgeShape = 5;
+				quarterTurns = 3;
 			}
 			else if (tempDirArr[1] == 0)
 			{
-				num4 = 5;
-				num3 = 2;
+				edgeShape = 5;
+				quarterTurns = 2;
 			}
 			else if (tempDirArr[2] == 0)
 			{
-				num4 = 5;
-				num3 = 0;
+				edgeShape = 5;
+				quarterTurns = 0;
 			}
 			else if (tempDirArr[3] == 0)
 			{
-				num4 = 5;
-				num3 = 1;
+				edgeShape = 5;
+				quarterTurns = 1;
 			}
 		}
 		// Starts white. Only the invalid-entrance case tints the artwork here. The quad tint
@@ -489,13 +489,13 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 			col = Color.white
 		};
 		// Area-style types map the edge shape 0 to 6 onto their own artwork family. Icon types use
-		// a single piece and set num3 to 0 so they stay upright. Sculpt sides and corners set a
+		// a single piece and set quarterTurns to 0 so they stay upright. Sculpt sides and corners set a
 		// fixed turn to face the edited side. Types not listed keep overlayId 0 and fall back to
 		// the empty atlas cell.
 		switch (overlayTypeId)
 		{
 		case TerrainOverlayTypeId.TerritoryGain:
-			terrainOverlayInstance.overlayId = num4 switch
+			terrainOverlayInstance.overlayId = edgeShape switch
 			{
 				0 => TerrainOverlayId.TerritoryAddEmpty, 
 				1 => TerrainOverlayId.TerritoryAddSide, 
@@ -510,7 +510,7 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 		case TerrainOverlayTypeId.ProximityBoost:
 		case TerrainOverlayTypeId.ProximityLimitValid:
 		case TerrainOverlayTypeId.ProximityLimitInvalid:
-			terrainOverlayInstance.overlayId = num4 switch
+			terrainOverlayInstance.overlayId = edgeShape switch
 			{
 				0 => TerrainOverlayId.AreaThinEmpty, 
 				1 => TerrainOverlayId.AreaThinSide, 
@@ -523,7 +523,7 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 			};
 			break;
 		case TerrainOverlayTypeId.ProximityBoostTargetEntity:
-			terrainOverlayInstance.overlayId = num4 switch
+			terrainOverlayInstance.overlayId = edgeShape switch
 			{
 				0 => TerrainOverlayId.TerritoryAddEmpty, 
 				1 => TerrainOverlayId.TerritoryAddSide, 
@@ -537,17 +537,17 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 			break;
 		case TerrainOverlayTypeId.TerritoryGainIcon:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.AddSmall;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.AvailableMilitaryCoordIcon:
 		case TerrainOverlayTypeId.BuildMilitaryCoreCoordIconInvalid:
 		case TerrainOverlayTypeId.BuildMilitaryCoreCoordIconMatch:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.Military;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.BuildingMountainMineTarget:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.ValidGround;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.BuildingMountainMineInvalid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.InvalidFromSide;
@@ -555,7 +555,7 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 		case TerrainOverlayTypeId.BuildingMountainMineIconTarget:
 		case TerrainOverlayTypeId.BuildingMountainMineIconInvalid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.Mining;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.BuildInvalid:
 		case TerrainOverlayTypeId.BuildValid:
@@ -571,7 +571,7 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 		case TerrainOverlayTypeId.MapEditorNaturalResourceRemoveValid:
 		case TerrainOverlayTypeId.MapEditorNaturalResourceRemoveInvalid:
 		case TerrainOverlayTypeId.TileOccupiedByTree:
-			terrainOverlayInstance.overlayId = num4 switch
+			terrainOverlayInstance.overlayId = edgeShape switch
 			{
 				0 => TerrainOverlayId.AreaSquareThickEmpty, 
 				1 => TerrainOverlayId.AreaSquareThickSide, 
@@ -608,7 +608,7 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 		case TerrainOverlayTypeId.BuildFishTarget:
 		case TerrainOverlayTypeId.BuildFishMatch:
 		case TerrainOverlayTypeId.StructureExisting:
-			terrainOverlayInstance.overlayId = num4 switch
+			terrainOverlayInstance.overlayId = edgeShape switch
 			{
 				0 => TerrainOverlayId.AreaThinEmpty, 
 				1 => TerrainOverlayId.AreaThinSide, 
@@ -628,10 +628,10 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 		case TerrainOverlayTypeId.BuildFishIconMatch:
 		case TerrainOverlayTypeId.MapEditorFishIcon:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.Fish;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.BuildInvalidWater:
-			terrainOverlayInstance.overlayId = num4 switch
+			terrainOverlayInstance.overlayId = edgeShape switch
 			{
 				0 => TerrainOverlayId.WaterInvalidEmpty, 
 				1 => TerrainOverlayId.WaterInvalidSide, 
@@ -644,7 +644,7 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 			};
 			break;
 		case TerrainOverlayTypeId.BuildInvalidPartialWater:
-			terrainOverlayInstance.overlayId = num4 switch
+			terrainOverlayInstance.overlayId = edgeShape switch
 			{
 				0 => TerrainOverlayId.WaterPartialInvalidEmpty, 
 				1 => TerrainOverlayId.WaterPartialInvalidSide, 
@@ -665,7 +665,7 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 		case TerrainOverlayTypeId.PriorityLayerAddEmpty:
 		case TerrainOverlayTypeId.PriorityLayerCurrentEmpty:
 		case TerrainOverlayTypeId.MapEditorHeadquartersMarkerFloor:
-			terrainOverlayInstance.overlayId = num4 switch
+			terrainOverlayInstance.overlayId = edgeShape switch
 			{
 				0 => TerrainOverlayId.AreaThinEmpty, 
 				1 => TerrainOverlayId.AreaThinSide, 
@@ -679,79 +679,79 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 			break;
 		case TerrainOverlayTypeId.PriorityLayerAddIcon:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.Add;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.PriorityLayerAddIconEmpty:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.AddEmpty;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.PriorityLayerRemoveIcon:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.Remove;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.PriorityLayerCurrentIconPlantTree:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.Tree;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.PriorityLayerCurrentIconChopTree:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.Tree;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.PriorityLayerCurrentIconChopTreeEmpty:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TreeEmpty;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.BuildingInvalidFertile:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.InvalidFertile;
 			break;
 		case TerrainOverlayTypeId.BuildingFullWaterIconInvalid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.Water;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.SculptSideWestInvalid:
 		case TerrainOverlayTypeId.SculptSideWestValid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TileSide;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.SculptSideEastInvalid:
 		case TerrainOverlayTypeId.SculptSideEastValid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TileSide;
-			num3 = 2;
+			quarterTurns = 2;
 			break;
 		case TerrainOverlayTypeId.SculptSideNorthInvalid:
 		case TerrainOverlayTypeId.SculptSideNorthValid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TileSide;
-			num3 = 1;
+			quarterTurns = 1;
 			break;
 		case TerrainOverlayTypeId.SculptSideSouthInvalid:
 		case TerrainOverlayTypeId.SculptSideSouthValid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TileSide;
-			num3 = 3;
+			quarterTurns = 3;
 			break;
 		case TerrainOverlayTypeId.SculptWhole:
 		case TerrainOverlayTypeId.SculptWholeInvalid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TileWhole;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.SculptCornerTL:
 		case TerrainOverlayTypeId.SculptCornerTLInvalid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TileCorner;
-			num3 = 0;
+			quarterTurns = 0;
 			break;
 		case TerrainOverlayTypeId.SculptCornerTR:
 		case TerrainOverlayTypeId.SculptCornerTRInvalid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TileCorner;
-			num3 = 1;
+			quarterTurns = 1;
 			break;
 		case TerrainOverlayTypeId.SculptCornerBL:
 		case TerrainOverlayTypeId.SculptCornerBLInvalid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TileCorner;
-			num3 = 3;
+			quarterTurns = 3;
 			break;
 		case TerrainOverlayTypeId.SculptCornerBR:
 		case TerrainOverlayTypeId.SculptCornerBRInvalid:
 			terrainOverlayInstance.overlayId = TerrainOverlayId.TileCorner;
-			num3 = 2;
+			quarterTurns = 2;
 			break;
 		case TerrainOverlayTypeId.BuildTrainTunnelStartLayerValid:
 		case TerrainOverlayTypeId.BuildTrainTunnelStartLayerInvalid:
@@ -766,64 +766,64 @@ public class HighlightOverlayRender : BaseMonoBehaviour
 			break;
 		}
 		Rect emptyCoordRect = ResourceSingleton<GlobalAssetManager>.Instance.emptyCoordRect;
-		float num5 = emptyCoordRect.x;
-		float num6 = emptyCoordRect.y;
+		float cellX = emptyCoordRect.x;
+		float cellY = emptyCoordRect.y;
 		// Unknown or unset artwork keeps the empty cell's coordinates, so the tile still gets four
 		// valid UVs.
 		if (terrainOverlayInstance.overlayId != 0 && ResourceSingleton<GlobalAssetManager>.Instance.terrainOverlayFloorCoordDict.TryGetValue(terrainOverlayInstance.overlayId, out var value))
 		{
-			num5 = value.rect.x;
-			num6 = value.rect.y;
+			cellX = value.rect.x;
+			cellY = value.rect.y;
 			// Padded cells have an 8-pixel border, so the origin moves inward by 8 / 4096 ≈
 			// 0.00195 on each axis. This assumes a 4096-pixel atlas, whatever the sizes used
 			// above.
 			if (value.isPadded)
 			{
-				float num7 = 8f;
-				num5 += num7 / 4096f;
-				num6 += num7 / 4096f;
+				float padding = 8f;
+				cellX += padding / 4096f;
+				cellY += padding / 4096f;
 			}
 		}
 		// A rotation of -1 means "use the computed turn". Any other value overrides both the
 		// neighbour-derived and the per-type turn.
 		if (rotation != -1)
 		{
-			num3 = rotation;
+			quarterTurns = rotation;
 		}
-		// item to item4 are the cell's top-left, top-right, bottom-left and bottom-right corners,
+		// topLeft to bottomRight are the cell's top-left, top-right, bottom-left and bottom-right corners,
 		// matching the vertex order.
-		Vector2 item = new Vector2(num5, num6 + num2);
-		Vector2 item2 = new Vector2(num5 + num, num6 + num2);
-		Vector2 item3 = new Vector2(num5, num6);
-		Vector2 item4 = new Vector2(num5 + num, num6);
+		Vector2 topLeft = new Vector2(cellX, cellY + cellHeight);
+		Vector2 topRight = new Vector2(cellX + cellWidth, cellY + cellHeight);
+		Vector2 bottomLeft = new Vector2(cellX, cellY);
+		Vector2 bottomRight = new Vector2(cellX + cellWidth, cellY);
 		// Each case gives the same cell turned a further quarter. Case 0 is unrotated. Case 1 maps
 		// top-left to the cell's bottom-left, and so on around the quad. Cases 3 and 2 continue
 		// the cycle.
-		switch (num3)
+		switch (quarterTurns)
 		{
 		case 0:
-			uv.Add(item);
-			uv.Add(item2);
-			uv.Add(item3);
-			uv.Add(item4);
+			uv.Add(topLeft);
+			uv.Add(topRight);
+			uv.Add(bottomLeft);
+			uv.Add(bottomRight);
 			break;
 		case 3:
-			uv.Add(item2);
-			uv.Add(item4);
-			uv.Add(item);
-			uv.Add(item3);
+			uv.Add(topRight);
+			uv.Add(bottomRight);
+			uv.Add(topLeft);
+			uv.Add(bottomLeft);
 			break;
 		case 1:
-			uv.Add(item3);
-			uv.Add(item);
-			uv.Add(item4);
-			uv.Add(item2);
+			uv.Add(bottomLeft);
+			uv.Add(topLeft);
+			uv.Add(bottomRight);
+			uv.Add(topRight);
 			break;
 		case 2:
-			uv.Add(item4);
-			uv.Add(item3);
-			uv.Add(item2);
-			uv.Add(item);
+			uv.Add(bottomRight);
+			uv.Add(bottomLeft);
+			uv.Add(topRight);
+			uv.Add(topLeft);
 			break;
 		}
 	}
