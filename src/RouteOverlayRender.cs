@@ -94,20 +94,20 @@ public class RouteOverlayRender : BaseMonoBehaviour
 				// again later in the list adds a second quad.
 				if (floorTileLayerDirectionsItem.layer != floorTileLayer)
 				{
-					int count = floorTileLayerDirectionsItem.exitDirs.Count;
-					int count2 = floorTileLayerDirectionsItem.entryDirs.Count;
+					int exitCount = floorTileLayerDirectionsItem.exitDirs.Count;
+					int entryCount = floorTileLayerDirectionsItem.entryDirs.Count;
 					FloorTileLayer layer = floorTileLayerDirectionsItem.layer;
 					// The chunk key multiplies the x chunk by xCount and adds the y chunk. With a
 					// chunk size of 32 and an xCount of 3, the tile (70, 40) gets the key 2 * 3 +
 					// 1 = 7.
 					int key = layer.coord.x / this.chunkSize * this.xCount + layer.coord.y / this.chunkSize;
-					List<RouteOverlayLayerInstance> list;
-					if (!this.affectedLayersChunkDict.TryGetValue(key, out list))
+					List<RouteOverlayLayerInstance> chunkInstances;
+					if (!this.affectedLayersChunkDict.TryGetValue(key, out chunkInstances))
 					{
-						list = ReusableData.GetRouteOverlayLayerInstanceList();
-						this.affectedLayersChunkDict[key] = list;
+						chunkInstances = ReusableData.GetRouteOverlayLayerInstanceList();
+						this.affectedLayersChunkDict[key] = chunkInstances;
 					}
-					RouteOverlayLayerInstance item = new RouteOverlayLayerInstance
+					RouteOverlayLayerInstance layerInstance = new RouteOverlayLayerInstance
 					{
 						coord = layer.coord,
 						renderUpperHeightData = layer.renderUpperHeightData,
@@ -115,11 +115,11 @@ public class RouteOverlayRender : BaseMonoBehaviour
 					};
 					// A tile with no entry or exit gets a BLANK piece, which maps to the empty
 					// atlas cell.
-					if (count2 == 0 && count == 0)
+					if (entryCount == 0 && exitCount == 0)
 					{
-						item.neighbourStatus = FloorTileLayer.NeighbourStatus.BLANK;
+						layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.BLANK;
 					}
-					else if (count2 == 1 && count == 1)
+					else if (entryCount == 1 && exitCount == 1)
 					{
 						FloorIntVector2 floorIntVector = floorTileLayerDirectionsItem.entryDirs[0];
 						FloorIntVector2 floorIntVector2 = floorTileLayerDirectionsItem.exitDirs[0];
@@ -128,42 +128,42 @@ public class RouteOverlayRender : BaseMonoBehaviour
 						// the piece to STRAIGHT_DIAG.
 						if (floorIntVector == floorIntVector2)
 						{
-							item.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT;
+							layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT;
 							if (floorIntVector.x == 1 && floorIntVector.y == 0)
 							{
-								item.neighbourRotation = FloorDirection.WEST;
+								layerInstance.neighbourRotation = FloorDirection.WEST;
 							}
 							else if (floorIntVector.x == -1 && floorIntVector.y == 0)
 							{
-								item.neighbourRotation = FloorDirection.EAST;
+								layerInstance.neighbourRotation = FloorDirection.EAST;
 							}
 							else if (floorIntVector.x == 0 && floorIntVector.y == -1)
 							{
-								item.neighbourRotation = FloorDirection.NORTH;
+								layerInstance.neighbourRotation = FloorDirection.NORTH;
 							}
 							else if (floorIntVector.x == 0 && floorIntVector.y == 1)
 							{
-								item.neighbourRotation = FloorDirection.SOUTH;
+								layerInstance.neighbourRotation = FloorDirection.SOUTH;
 							}
 							else if (floorIntVector.x == 1 && floorIntVector.y == 1)
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG;
-								item.neighbourRotation = FloorDirection.SOUTH;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.SOUTH;
 							}
 							else if (floorIntVector.x == -1 && floorIntVector.y == 1)
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG;
-								item.neighbourRotation = FloorDirection.EAST;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.EAST;
 							}
 							else if (floorIntVector.x == 1 && floorIntVector.y == -1)
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG;
-								item.neighbourRotation = FloorDirection.WEST;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.WEST;
 							}
 							else if (floorIntVector.x == -1 && floorIntVector.y == -1)
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG;
-								item.neighbourRotation = FloorDirection.NORTH;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.NORTH;
 							}
 						}
 						else
@@ -178,104 +178,104 @@ public class RouteOverlayRender : BaseMonoBehaviour
 								{
 									if (floorIntVector2.x == 1 && floorIntVector2.y == 1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT;
-										item.neighbourRotation = FloorDirection.WEST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.WEST;
 									}
 									else if (floorIntVector2.x == 1 && floorIntVector2.y == -1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT;
-										item.neighbourRotation = FloorDirection.WEST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.WEST;
 									}
 								}
 								else if (floorIntVector.x == -1 && floorIntVector.y == 0)
 								{
 									if (floorIntVector2.x == -1 && floorIntVector2.y == 1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT;
-										item.neighbourRotation = FloorDirection.EAST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.EAST;
 									}
 									else if (floorIntVector2.x == -1 && floorIntVector2.y == -1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT;
-										item.neighbourRotation = FloorDirection.EAST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.EAST;
 									}
 								}
 								else if (floorIntVector.x == 0 && floorIntVector.y == -1)
 								{
 									if (floorIntVector2.x == 1 && floorIntVector2.y == -1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT;
-										item.neighbourRotation = FloorDirection.NORTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.NORTH;
 									}
 									else if (floorIntVector2.x == -1 && floorIntVector2.y == -1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT;
-										item.neighbourRotation = FloorDirection.NORTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.NORTH;
 									}
 								}
 								else if (floorIntVector.x == 0 && floorIntVector.y == 1)
 								{
 									if (floorIntVector2.x == 1 && floorIntVector2.y == 1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT;
-										item.neighbourRotation = FloorDirection.SOUTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.SOUTH;
 									}
 									else if (floorIntVector2.x == -1 && floorIntVector2.y == 1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT;
-										item.neighbourRotation = FloorDirection.SOUTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.SOUTH;
 									}
 								}
 								else if (floorIntVector.x == 1 && floorIntVector.y == -1)
 								{
 									if (floorIntVector2.x == 0 && floorIntVector2.y == -1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT;
-										item.neighbourRotation = FloorDirection.NORTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.NORTH;
 									}
 									else if (floorIntVector2.x == 1 && floorIntVector2.y == 0)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT;
-										item.neighbourRotation = FloorDirection.WEST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.WEST;
 									}
 								}
 								else if (floorIntVector.x == -1 && floorIntVector.y == 1)
 								{
 									if (floorIntVector2.x == -1 && floorIntVector2.y == 0)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT;
-										item.neighbourRotation = FloorDirection.EAST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.EAST;
 									}
 									else if (floorIntVector2.x == 0 && floorIntVector2.y == 1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT;
-										item.neighbourRotation = FloorDirection.SOUTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.SOUTH;
 									}
 								}
 								else if (floorIntVector.x == -1 && floorIntVector.y == -1)
 								{
 									if (floorIntVector2.x == -1 && floorIntVector2.y == 0)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT;
-										item.neighbourRotation = FloorDirection.EAST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.EAST;
 									}
 									else if (floorIntVector2.x == 0 && floorIntVector2.y == -1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT;
-										item.neighbourRotation = FloorDirection.NORTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.NORTH;
 									}
 								}
 								else if (floorIntVector.x == 1 && floorIntVector.y == 1)
 								{
 									if (floorIntVector2.x == 1 && floorIntVector2.y == 0)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT;
-										item.neighbourRotation = FloorDirection.WEST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.WEST;
 									}
 									else if (floorIntVector2.x == 0 && floorIntVector2.y == 1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT;
-										item.neighbourRotation = FloorDirection.SOUTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.SOUTH;
 									}
 								}
 							}
@@ -285,58 +285,58 @@ public class RouteOverlayRender : BaseMonoBehaviour
 								{
 									if (floorIntVector2.x == 0 && floorIntVector2.y == 1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT;
-										item.neighbourRotation = FloorDirection.WEST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.WEST;
 									}
 									else if (floorIntVector2.x == 0 && floorIntVector2.y == -1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT;
-										item.neighbourRotation = FloorDirection.WEST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.WEST;
 									}
 								}
 								else if (floorIntVector.x == -1 && floorIntVector.y == 0)
 								{
 									if (floorIntVector2.x == 0 && floorIntVector2.y == 1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT;
-										item.neighbourRotation = FloorDirection.EAST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.EAST;
 									}
 									else if (floorIntVector2.x == 0 && floorIntVector2.y == -1)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT;
-										item.neighbourRotation = FloorDirection.EAST;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.EAST;
 									}
 								}
 								else if (floorIntVector.x == 0 && floorIntVector.y == 1)
 								{
 									if (floorIntVector2.x == 1 && floorIntVector2.y == 0)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT;
-										item.neighbourRotation = FloorDirection.SOUTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.SOUTH;
 									}
 									else if (floorIntVector2.x == -1 && floorIntVector2.y == 0)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT;
-										item.neighbourRotation = FloorDirection.SOUTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.SOUTH;
 									}
 								}
 								else if (floorIntVector.x == 0 && floorIntVector.y == -1)
 								{
 									if (floorIntVector2.x == 1 && floorIntVector2.y == 0)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT;
-										item.neighbourRotation = FloorDirection.NORTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT;
+										layerInstance.neighbourRotation = FloorDirection.NORTH;
 									}
 									else if (floorIntVector2.x == -1 && floorIntVector2.y == 0)
 									{
-										item.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT;
-										item.neighbourRotation = FloorDirection.NORTH;
+										layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT;
+										layerInstance.neighbourRotation = FloorDirection.NORTH;
 									}
 								}
 							}
 						}
 					}
-					else if ((count2 == 1 && count == 0) || (count2 == 0 && count == 1))
+					else if ((entryCount == 1 && exitCount == 0) || (entryCount == 0 && exitCount == 1))
 					{
 						FloorIntVector2 floorIntVector3;
 						bool isEnd;
@@ -352,81 +352,81 @@ public class RouteOverlayRender : BaseMonoBehaviour
 							floorIntVector3 = floorTileLayerDirectionsItem.exitDirs[0];
 							isEnd = false;
 						}
-						item.neighbourStatus = (isEnd ? FloorTileLayer.NeighbourStatus.END : FloorTileLayer.NeighbourStatus.START);
+						layerInstance.neighbourStatus = (isEnd ? FloorTileLayer.NeighbourStatus.END : FloorTileLayer.NeighbourStatus.START);
 						if (floorIntVector3.x == 1 && floorIntVector3.y == 0)
 						{
 							// The same direction vector gives opposite rotations for an end and a
 							// start, because the piece faces back along the way the route came in.
-							item.neighbourRotation = (isEnd ? FloorDirection.WEST : FloorDirection.EAST);
+							layerInstance.neighbourRotation = (isEnd ? FloorDirection.WEST : FloorDirection.EAST);
 						}
 						else if (floorIntVector3.x == -1 && floorIntVector3.y == 0)
 						{
-							item.neighbourRotation = (isEnd ? FloorDirection.EAST : FloorDirection.WEST);
+							layerInstance.neighbourRotation = (isEnd ? FloorDirection.EAST : FloorDirection.WEST);
 						}
 						else if (floorIntVector3.x == 0 && floorIntVector3.y == -1)
 						{
-							item.neighbourRotation = (isEnd ? FloorDirection.NORTH : FloorDirection.SOUTH);
+							layerInstance.neighbourRotation = (isEnd ? FloorDirection.NORTH : FloorDirection.SOUTH);
 						}
 						else if (floorIntVector3.x == 0 && floorIntVector3.y == 1)
 						{
-							item.neighbourRotation = (isEnd ? FloorDirection.SOUTH : FloorDirection.NORTH);
+							layerInstance.neighbourRotation = (isEnd ? FloorDirection.SOUTH : FloorDirection.NORTH);
 						}
 						else if (floorIntVector3.x == 1 && floorIntVector3.y == 1)
 						{
 							if (isEnd)
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.END_DIAG;
-								item.neighbourRotation = FloorDirection.SOUTH;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.END_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.SOUTH;
 							}
 							else
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.START_DIAG;
-								item.neighbourRotation = FloorDirection.NORTH;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.START_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.NORTH;
 							}
 						}
 						else if (floorIntVector3.x == -1 && floorIntVector3.y == 1)
 						{
 							if (isEnd)
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.END_DIAG;
-								item.neighbourRotation = FloorDirection.EAST;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.END_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.EAST;
 							}
 							else
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.START_DIAG;
-								item.neighbourRotation = FloorDirection.WEST;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.START_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.WEST;
 							}
 						}
 						else if (floorIntVector3.x == 1 && floorIntVector3.y == -1)
 						{
 							if (isEnd)
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.END_DIAG;
-								item.neighbourRotation = FloorDirection.WEST;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.END_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.WEST;
 							}
 							else
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.START_DIAG;
-								item.neighbourRotation = FloorDirection.EAST;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.START_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.EAST;
 							}
 						}
 						else if (floorIntVector3.x == -1 && floorIntVector3.y == -1)
 						{
 							if (isEnd)
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.END_DIAG;
-								item.neighbourRotation = FloorDirection.NORTH;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.END_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.NORTH;
 							}
 							else
 							{
-								item.neighbourStatus = FloorTileLayer.NeighbourStatus.START_DIAG;
-								item.neighbourRotation = FloorDirection.SOUTH;
+								layerInstance.neighbourStatus = FloorTileLayer.NeighbourStatus.START_DIAG;
+								layerInstance.neighbourRotation = FloorDirection.SOUTH;
 							}
 						}
 					}
 					// Tiles with more than one entry or exit fall through every branch above and
 					// are added with default status and rotation.
-					list.Add(item);
+					chunkInstances.Add(layerInstance);
 					floorTileLayer = floorTileLayerDirectionsItem.layer;
 				}
 			}
@@ -469,7 +469,7 @@ public class RouteOverlayRender : BaseMonoBehaviour
 		foreach (KeyValuePair<int, List<RouteOverlayLayerInstance>> keyValuePair in this.affectedLayersChunkDict)
 		{
 			Mesh mesh = this.GetMesh(keyValuePair.Key);
-			int num = 0;
+			int firstVertexIndex = 0;
 			// These are shared scratch lists. Each one is cleared before use and is only valid
 			// until the mesh Set calls below copy it.
 			List<Vector3> tempVertices = ReusableData.tempVertices;
@@ -482,15 +482,14 @@ public class RouteOverlayRender : BaseMonoBehaviour
 			tempTriangleList.Clear();
 			foreach (RouteOverlayLayerInstance routeOverlayLayerInstance in keyValuePair.Value)
 			{
-				RouteOverlayLayerInstance routeOverlayLayerInstance2 = routeOverlayLayerInstance;
-				float num2 = 0.01f + routeOverlayLayerInstance2.yOffset;
+				float lift = 0.01f + routeOverlayLayerInstance.yOffset;
 				// Vertex order is top-left, top-right, bottom-left, bottom-right. The four entries
 				// of renderUpperHeightData line up with the corners in that order. The extra 0.01
 				// lift and the tile height are scaled together by 0.1.
-				tempVertices.Add(new Vector3(routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[0] + num2) * 0.1f, 1 + routeOverlayLayerInstance2.coord.y));
-				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[1] + num2) * 0.1f, 1 + routeOverlayLayerInstance2.coord.y));
-				tempVertices.Add(new Vector3(routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[2] + num2) * 0.1f, routeOverlayLayerInstance2.coord.y));
-				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance2.coord.x, (routeOverlayLayerInstance2.renderUpperHeightData[3] + num2) * 0.1f, routeOverlayLayerInstance2.coord.y));
+				tempVertices.Add(new Vector3(routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[0] + lift) * 0.1f, 1 + routeOverlayLayerInstance.coord.y));
+				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[1] + lift) * 0.1f, 1 + routeOverlayLayerInstance.coord.y));
+				tempVertices.Add(new Vector3(routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[2] + lift) * 0.1f, routeOverlayLayerInstance.coord.y));
+				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[3] + lift) * 0.1f, routeOverlayLayerInstance.coord.y));
 				tempColors.Add(color);
 				tempColors.Add(color);
 				tempColors.Add(color);
@@ -498,16 +497,16 @@ public class RouteOverlayRender : BaseMonoBehaviour
 				// This adds exactly four UVs, one for each vertex just added, for every rotation
 				// from 0 to 3. Any other rotation value adds none and leaves the UV count out of
 				// step with the vertices.
-				this.SetBaseUVs(routeOverlayLayerInstance2.neighbourStatus, routeOverlayLayerInstance2.neighbourRotation, tempUVs);
+				this.SetBaseUVs(routeOverlayLayerInstance.neighbourStatus, routeOverlayLayerInstance.neighbourRotation, tempUVs);
 				// The two triangles are (0,1,2) and (2,1,3), which share the 1-2 diagonal of the
 				// quad.
-				tempTriangleList.Add(num);
-				tempTriangleList.Add(num + 1);
-				tempTriangleList.Add(num + 2);
-				tempTriangleList.Add(num + 2);
-				tempTriangleList.Add(num + 1);
-				tempTriangleList.Add(num + 3);
-				num += 4;
+				tempTriangleList.Add(firstVertexIndex);
+				tempTriangleList.Add(firstVertexIndex + 1);
+				tempTriangleList.Add(firstVertexIndex + 2);
+				tempTriangleList.Add(firstVertexIndex + 2);
+				tempTriangleList.Add(firstVertexIndex + 1);
+				tempTriangleList.Add(firstVertexIndex + 3);
+				firstVertexIndex += 4;
 			}
 			// The vertices are set before the triangles so the indices never point past the vertex
 			// count.
@@ -517,11 +516,11 @@ public class RouteOverlayRender : BaseMonoBehaviour
 			mesh.SetColors(tempColors);
 		}
 		this.hasDrawn = true;
-		foreach (KeyValuePair<int, List<RouteOverlayLayerInstance>> keyValuePair2 in this.affectedLayersChunkDict)
+		foreach (KeyValuePair<int, List<RouteOverlayLayerInstance>> keyValuePair in this.affectedLayersChunkDict)
 		{
 			// The per-chunk lists go back to the shared pool, so none of them may be kept after
 			// Draw returns.
-			ReusableData.Release(keyValuePair2.Value);
+			ReusableData.Release(keyValuePair.Value);
 		}
 		this.affectedLayersChunkDict.Clear();
 	}
@@ -529,56 +528,56 @@ public class RouteOverlayRender : BaseMonoBehaviour
 	// Token: 0x06001C42 RID: 7234 RVA: 0x00103D54 File Offset: 0x00101F54
 	public void SetBaseUVs(FloorTileLayer.NeighbourStatus neighbourStatus, FloorDirection neighbourRotation, List<Vector2> uv)
 	{
-		float num = 128f;
+		float cellPixels = 128f;
 		// Each piece covers a 128-pixel cell, turned into a UV fraction of the atlas size. On a
 		// 2048-wide atlas that is 0.0625.
-		float num2 = num / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasWidth;
-		float num3 = num / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasHeight;
-		int num4 = (int)neighbourRotation;
+		float cellWidth = cellPixels / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasWidth;
+		float cellHeight = cellPixels / ResourceSingleton<GlobalAssetManager>.Instance.customDetailAtlasHeight;
+		int quarterTurns = (int)neighbourRotation;
 		TerrainOverlayInstance terrainOverlayInstance = new TerrainOverlayInstance
 		{
 			col = Color.white
 		};
-		bool flag = this.type == RouteOverlayRender.Type.HARBOUR_ROUTES_IN || this.type == RouteOverlayRender.Type.HARBOUR_ROUTES_OUT;
+		bool isHarbourRoutes = this.type == RouteOverlayRender.Type.HARBOUR_ROUTES_IN || this.type == RouteOverlayRender.Type.HARBOUR_ROUTES_OUT;
 		switch (neighbourStatus)
 		{
 		case FloorTileLayer.NeighbourStatus.STRAIGHT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStraight : TerrainOverlayId.RouteStraight);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirStraight : TerrainOverlayId.RouteStraight);
 			break;
 		case FloorTileLayer.NeighbourStatus.START:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStartEnd : TerrainOverlayId.RouteStart);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirStartEnd : TerrainOverlayId.RouteStart);
 			break;
 		case FloorTileLayer.NeighbourStatus.END:
 			// For harbour routes, END reuses the start piece and START_DIAG reuses the end-diag
 			// piece, so in harbour colours a start and its end look the same.
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStartEnd : TerrainOverlayId.RouteEnd);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirStartEnd : TerrainOverlayId.RouteEnd);
 			break;
 		case FloorTileLayer.NeighbourStatus.END_DIAG:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStartEndDiag : TerrainOverlayId.RouteEndDiag);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirStartEndDiag : TerrainOverlayId.RouteEndDiag);
 			break;
 		case FloorTileLayer.NeighbourStatus.START_DIAG:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirStartEndDiag : TerrainOverlayId.RouteStartDiag);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirStartEndDiag : TerrainOverlayId.RouteStartDiag);
 			break;
 		case FloorTileLayer.NeighbourStatus.STRAIGHT_DIAG:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirDiag : TerrainOverlayId.RouteDiag);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirDiag : TerrainOverlayId.RouteDiag);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_RIGHT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnStraight45DiagRight : TerrainOverlayId.RouteTurnStraight45DiagRight);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirTurnStraight45DiagRight : TerrainOverlayId.RouteTurnStraight45DiagRight);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_DIAG_45_LEFT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnStraight45DiagLeft : TerrainOverlayId.RouteTurnStraight45DiagLeft);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirTurnStraight45DiagLeft : TerrainOverlayId.RouteTurnStraight45DiagLeft);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_LEFT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnDiagStraight45Left : TerrainOverlayId.RouteTurnDiagStraight45Left);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirTurnDiagStraight45Left : TerrainOverlayId.RouteTurnDiagStraight45Left);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_DIAG_STRAIGHT_45_RIGHT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnDiagStraight45Right : TerrainOverlayId.RouteTurnDiagStraight45Right);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirTurnDiagStraight45Right : TerrainOverlayId.RouteTurnDiagStraight45Right);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_RIGHT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnStraightStraight90Right : TerrainOverlayId.RouteTurnStraightStraight90Right);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirTurnStraightStraight90Right : TerrainOverlayId.RouteTurnStraightStraight90Right);
 			break;
 		case FloorTileLayer.NeighbourStatus.TURN_STRAIGHT_STRAIGHT_90_LEFT:
-			terrainOverlayInstance.overlayId = (flag ? TerrainOverlayId.RouteNonDirTurnStraightStraight90Left : TerrainOverlayId.RouteTurnStraightStraight90Left);
+			terrainOverlayInstance.overlayId = (isHarbourRoutes ? TerrainOverlayId.RouteNonDirTurnStraightStraight90Left : TerrainOverlayId.RouteTurnStraightStraight90Left);
 			break;
 		case FloorTileLayer.NeighbourStatus.CORNER_DIAG:
 			// CORNER_DIAG has no harbour variant.
@@ -588,8 +587,8 @@ public class RouteOverlayRender : BaseMonoBehaviour
 			break;
 		}
 		Rect rect = ResourceSingleton<GlobalAssetManager>.Instance.emptyCoordRect;
-		float num5 = rect.x;
-		float num6 = rect.y;
+		float cellX = rect.x;
+		float cellY = rect.y;
 		// The default overlay id means no piece was picked, and that tile keeps the empty atlas
 		// cell. An id missing from the dictionary also falls back to that cell.
 		if (terrainOverlayInstance.overlayId != default(TerrainOverlayId))
@@ -597,54 +596,54 @@ public class RouteOverlayRender : BaseMonoBehaviour
 			GlobalAssetManager.TerrainOverlayCoord terrainOverlayCoord;
 			if (ResourceSingleton<GlobalAssetManager>.Instance.terrainOverlayFloorCoordDict.TryGetValue(terrainOverlayInstance.overlayId, out terrainOverlayCoord))
 			{
-				num5 = terrainOverlayCoord.rect.x;
-				num6 = terrainOverlayCoord.rect.y;
+				cellX = terrainOverlayCoord.rect.x;
+				cellY = terrainOverlayCoord.rect.y;
 				if (terrainOverlayCoord.isPadded)
 				{
 					// Padded atlas cells skip an 8-pixel border, measured against a fixed 4096
 					// atlas size rather than the actual atlas size.
-					float num7 = 8f;
-					num5 += num7 / 4096f;
-					num6 += num7 / 4096f;
+					float padding = 8f;
+					cellX += padding / 4096f;
+					cellY += padding / 4096f;
 				}
 			}
 		}
-		Vector2 item = new Vector2(num5, num6 + num3);
-		Vector2 item2 = new Vector2(num5 + num2, num6 + num3);
-		Vector2 item3 = new Vector2(num5, num6);
-		Vector2 item4 = new Vector2(num5 + num2, num6);
+		Vector2 topLeft = new Vector2(cellX, cellY + cellHeight);
+		Vector2 topRight = new Vector2(cellX + cellWidth, cellY + cellHeight);
+		Vector2 bottomLeft = new Vector2(cellX, cellY);
+		Vector2 bottomRight = new Vector2(cellX + cellWidth, cellY);
 		// Each rotation feeds the same four corners in a different order. This turns the texture
 		// in 90-degree steps without moving the vertices.
-		if (num4 == 0)
+		if (quarterTurns == 0)
 		{
-			uv.Add(item);
-			uv.Add(item2);
-			uv.Add(item3);
-			uv.Add(item4);
+			uv.Add(topLeft);
+			uv.Add(topRight);
+			uv.Add(bottomLeft);
+			uv.Add(bottomRight);
 			return;
 		}
-		if (num4 == 3)
+		if (quarterTurns == 3)
 		{
-			uv.Add(item2);
-			uv.Add(item4);
-			uv.Add(item);
-			uv.Add(item3);
+			uv.Add(topRight);
+			uv.Add(bottomRight);
+			uv.Add(topLeft);
+			uv.Add(bottomLeft);
 			return;
 		}
-		if (num4 == 1)
+		if (quarterTurns == 1)
 		{
-			uv.Add(item3);
-			uv.Add(item);
-			uv.Add(item4);
-			uv.Add(item2);
+			uv.Add(bottomLeft);
+			uv.Add(topLeft);
+			uv.Add(bottomRight);
+			uv.Add(topRight);
 			return;
 		}
-		if (num4 == 2)
+		if (quarterTurns == 2)
 		{
-			uv.Add(item4);
-			uv.Add(item3);
-			uv.Add(item2);
-			uv.Add(item);
+			uv.Add(bottomRight);
+			uv.Add(bottomLeft);
+			uv.Add(topRight);
+			uv.Add(topLeft);
 			return;
 		}
 	}
