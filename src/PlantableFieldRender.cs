@@ -44,17 +44,17 @@ public class PlantableFieldRender : StructureRender
 		base.OnCreation(vegetableField);
 		field = (vegetableField as PlantableField);
 		CreatePlantables();
-		float num = field.GetGrowth();
+		float growth = field.GetGrowth();
 		// The scale is (g², g, g²), so crops grow taller before they grow wider. At g=0.5 this
 		// gives (0.25, 0.5, 0.25).
-		float num2 = num * num;
-		Vector3 localScale = new Vector3(num2, num, num2);
-		int num3 = vegCount;
-		while (num3-- > 0)
+		float growthSquared = growth * growth;
+		Vector3 localScale = new Vector3(growthSquared, growth, growthSquared);
+		int index = vegCount;
+		while (index-- > 0)
 		{
-			plantableTransforms[num3].localScale = localScale;
+			plantableTransforms[index].localScale = localScale;
 		}
-		lastGrowth = num;
+		lastGrowth = growth;
 	}
 
 	public override void Reset()
@@ -82,10 +82,10 @@ public class PlantableFieldRender : StructureRender
 		Vector3 result = Vector3.zero;
 		if (plantablesDict.TryGetValue(coord, out var value))
 		{
-			foreach (PlantableFieldPlantableRender item in value)
+			foreach (PlantableFieldPlantableRender plantable in value)
 			{
-				item.transform.localScale = Vector3.zero;
-				result = item.transform.position;
+				plantable.transform.localScale = Vector3.zero;
+				result = plantable.transform.position;
 			}
 		}
 		return result;
@@ -97,10 +97,10 @@ public class PlantableFieldRender : StructureRender
 	/// </summary>
 	private void ClearAllPlantables()
 	{
-		int num = plantables.Count;
-		while (num-- > 0)
+		int index = plantables.Count;
+		while (index-- > 0)
 		{
-			ResourceSingleton<AssetPoolManager>.Instance.ResetSubAssetItem<PlantableFieldPlantableRender>(plantables[num]);
+			ResourceSingleton<AssetPoolManager>.Instance.ResetSubAssetItem<PlantableFieldPlantableRender>(plantables[index]);
 		}
 		plantables.Clear();
 		plantableTransforms.Clear();
@@ -134,48 +134,48 @@ public class PlantableFieldRender : StructureRender
 					ReusableData.tempDirectionHash.Add(direction);
 				}
 			}
-			int num = -1;
+			int cutCorner = -1;
 			// A tile with exactly two same-building neighbours at right angles is a corner. It
 			// drops the crop slot that sits on the outer corner.
 			if (plantableFieldPlantablePositionSpec.doesCutCorners && ReusableData.tempDirectionHash.Count == 2)
 			{
 				if (ReusableData.tempDirectionHash.Contains(FloorIntVector2.NORTH) && ReusableData.tempDirectionHash.Contains(FloorIntVector2.EAST))
 				{
-					num = 1;
+					cutCorner = 1;
 				}
 				else if (ReusableData.tempDirectionHash.Contains(FloorIntVector2.NORTH) && ReusableData.tempDirectionHash.Contains(FloorIntVector2.WEST))
 				{
-					num = 2;
+					cutCorner = 2;
 				}
 				else if (ReusableData.tempDirectionHash.Contains(FloorIntVector2.SOUTH) && ReusableData.tempDirectionHash.Contains(FloorIntVector2.EAST))
 				{
-					num = 3;
+					cutCorner = 3;
 				}
 				else if (ReusableData.tempDirectionHash.Contains(FloorIntVector2.SOUTH) && ReusableData.tempDirectionHash.Contains(FloorIntVector2.WEST))
 				{
-					num = 4;
+					cutCorner = 4;
 				}
 			}
 			// Any earlier list for this tile is replaced.
-			List<PlantableFieldPlantableRender> list = (plantablesDict[floorTileLayer.coord] = new List<PlantableFieldPlantableRender>());
+			List<PlantableFieldPlantableRender> tilePlantables = (plantablesDict[floorTileLayer.coord] = new List<PlantableFieldPlantableRender>());
 			bool isPumpkinHarvest = ResourceSingleton<ProjectRomeSettings>.Instance.isPumpkinHarvest;
 			for (int j = 0; j < plantableFieldPlantablePositionSpec.numPerTile.x; j++)
 			{
 				for (int k = 0; k < plantableFieldPlantablePositionSpec.numPerTile.y; k++)
 				{
-					if (num == 1 && j == 0 && k == 0)
+					if (cutCorner == 1 && j == 0 && k == 0)
 					{
 						continue;
 					}
-					if (num == 2 && j == plantableFieldPlantablePositionSpec.numPerTile.x - 1 && k == 0)
+					if (cutCorner == 2 && j == plantableFieldPlantablePositionSpec.numPerTile.x - 1 && k == 0)
 					{
 						continue;
 					}
-					if (num == 3 && j == 0 && k == plantableFieldPlantablePositionSpec.numPerTile.y - 1)
+					if (cutCorner == 3 && j == 0 && k == plantableFieldPlantablePositionSpec.numPerTile.y - 1)
 					{
 						continue;
 					}
-					if (num == 4 && j == plantableFieldPlantablePositionSpec.numPerTile.x - 1 && k == plantableFieldPlantablePositionSpec.numPerTile.y - 1)
+					if (cutCorner == 4 && j == plantableFieldPlantablePositionSpec.numPerTile.x - 1 && k == plantableFieldPlantablePositionSpec.numPerTile.y - 1)
 					{
 						continue;
 					}
@@ -186,21 +186,20 @@ public class PlantableFieldRender : StructureRender
 						// next row and the next tile.
 						break;
 					}
-					int num2 = field.plantTypeIndex;
+					int plantTypeIndex = field.plantTypeIndex;
 					if (field.parentBuilding != null && field.parentBuilding.typeId == BuildingID.Vegetable_Farm && ResourceSingleton<ProjectRomeSettings>.Instance.isPumpkinHarvest)
 					{
-						num2 = 3;
+						plantTypeIndex = 3;
 					}
 					if (subAssetItem.subGrps != null && subAssetItem.subGrps.Length > 0)
 					{
-						GameObject[] array = subAssetItem.subGrps;
-						foreach (GameObject gameObject in array)
+						foreach (GameObject gameObject in subAssetItem.subGrps)
 						{
 							gameObject.SetActive(value: false);
 						}
-						if (num2 < subAssetItem.subGrps.Length)
+						if (plantTypeIndex < subAssetItem.subGrps.Length)
 						{
-							subAssetItem.subGrps[num2].SetActive(value: true);
+							subAssetItem.subGrps[plantTypeIndex].SetActive(value: true);
 						}
 						else
 						{
@@ -249,7 +248,7 @@ public class PlantableFieldRender : StructureRender
 					FloorRender.SetLayerHeight(subAssetItem.transform, position, floorTileLayer);
 					subAssetItem.transform.localRotation = Quaternion.Euler(new Vector3(0f, GameRender.instance.xxHash.Range(0, 360)));
 					plantables.Add(subAssetItem);
-					list.Add(subAssetItem);
+					tilePlantables.Add(subAssetItem);
 					plantableTransforms.Add(subAssetItem.transform);
 					vegCount++;
 				}
@@ -270,8 +269,8 @@ public class PlantableFieldRender : StructureRender
 				return true;
 			case EntityEvent.Type.FieldHarvestTile:
 			{
-				Vector3 vector = ClearPlantables((entityEvent as FieldHarvestTileEvent).coord);
-				MasterAudio.PlaySound3DAtVector3AndForget(vegFarmerCollectSFX, vector, 1f, CoreManager.instance.GetAudioGameSpeed());
+				Vector3 harvestPosition = ClearPlantables((entityEvent as FieldHarvestTileEvent).coord);
+				MasterAudio.PlaySound3DAtVector3AndForget(vegFarmerCollectSFX, harvestPosition, 1f, CoreManager.instance.GetAudioGameSpeed());
 				return true;
 			}
 			// Handled here as well, so this class calls its own OnCompleteDestruction override.
@@ -292,17 +291,17 @@ public class PlantableFieldRender : StructureRender
 		base.OnEventStateChange();
 		GameRender.instance.xxHash.SetSeed(field.uid + Game.instance.gameTick);
 		int count = plantables.Count;
-		float num = field.GetGrowth();
-		float num2 = num * num;
-		Vector3 vector = new Vector3(num2, num, num2);
+		float growth = field.GetGrowth();
+		float growthSquared = growth * growth;
+		Vector3 scale = new Vector3(growthSquared, growth, growthSquared);
 		for (int i = 0; i < count; i++)
 		{
 			Transform transform = plantableTransforms[i];
 			GameRender.instance.xxHash.SetSeed(field.uid + i);
-			transform.localScale = vector * GameRender.instance.xxHash.Range(0.75f, 1f);
+			transform.localScale = scale * GameRender.instance.xxHash.Range(0.75f, 1f);
 			transform.localRotation = Quaternion.Euler(new Vector3(0f, GameRender.instance.xxHash.Range(0, 360)));
 		}
-		lastGrowth = num;
+		lastGrowth = growth;
 	}
 
 	public override bool CustomUpdate()
@@ -311,19 +310,19 @@ public class PlantableFieldRender : StructureRender
 		{
 			// Growth is mapped to the range 0.2 to 1, so a fresh crop starts at 20% height.
 			// Rescaling only happens when growth rises by more than 0.002.
-			float num = field.GetGrowth() * 0.8f + 0.2f;
-			if (num - lastGrowth > 0.002f)
+			float growth = field.GetGrowth() * 0.8f + 0.2f;
+			if (growth - lastGrowth > 0.002f)
 			{
-				float num2 = num * num;
-				Vector3 localScale = new Vector3(num2, num, num2);
-				int num3 = vegCount;
+				float growthSquared = growth * growth;
+				Vector3 localScale = new Vector3(growthSquared, growth, growthSquared);
+				int index = vegCount;
 				// Every crop is rescaled, including harvested ones, so those reappear at the new
 				// size.
-				while (num3-- > 0)
+				while (index-- > 0)
 				{
-					plantableTransforms[num3].localScale = localScale;
+					plantableTransforms[index].localScale = localScale;
 				}
-				lastGrowth = num;
+				lastGrowth = growth;
 			}
 			return true;
 		}
