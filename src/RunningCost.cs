@@ -30,35 +30,35 @@ public class RunningCost : ISerialisable
 	/// </summary>
 	public static int GetTotalAmount(List<RunningCost> costs)
 	{
-		int num = 0;
-		int num2 = costs.Count;
-		while (num2-- > 0)
+		int total = 0;
+		int index = costs.Count;
+		while (index-- > 0)
 		{
-			num += costs[num2].cost.quantity;
+			total += costs[index].cost.quantity;
 		}
-		return num;
+		return total;
 	}
 
 	public static int GetTotalAmountNeeded(List<RunningCost> costs)
 	{
-		int num = 0;
-		int num2 = costs.Count;
-		while (num2-- > 0)
+		int total = 0;
+		int index = costs.Count;
+		while (index-- > 0)
 		{
-			num += costs[num2].amountNeeded;
+			total += costs[index].amountNeeded;
 		}
-		return num;
+		return total;
 	}
 
 	public static List<RunningCost> Clone(List<RunningCost> originals)
 	{
-		List<RunningCost> list = new List<RunningCost>();
+		List<RunningCost> clones = new List<RunningCost>();
 		int count = originals.Count;
 		for (int i = 0; i < count; i++)
 		{
-			list.Add(originals[i].Clone());
+			clones.Add(originals[i].Clone());
 		}
-		return list;
+		return clones;
 	}
 
 	/// <summary>
@@ -67,15 +67,15 @@ public class RunningCost : ISerialisable
 	/// </summary>
 	public static float GetCompleteFactor(List<RunningCost> runningCosts)
 	{
-		int num = 0;
-		int num2 = 0;
-		int num3 = runningCosts.Count;
-		while (num3-- > 0)
+		int totalQuantity = 0;
+		int totalCurrentAmount = 0;
+		int index = runningCosts.Count;
+		while (index-- > 0)
 		{
-			num2 += runningCosts[num3].currentAmount;
-			num += runningCosts[num3].cost.quantity;
+			totalCurrentAmount += runningCosts[index].currentAmount;
+			totalQuantity += runningCosts[index].cost.quantity;
 		}
-		return num2 / (float)num;
+		return totalCurrentAmount / (float)totalQuantity;
 	}
 
 	/// <summary>
