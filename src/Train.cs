@@ -1953,13 +1953,13 @@ public class Train : Entity
     /// </summary>
     public override int Deserialise(byte[] buffer, int offset)
     {
-        byte a = 0;
-        offset = DataEncoder.Decode(out a, buffer, offset);
-        state = (State)a;
+        byte stateValue = 0;
+        offset = DataEncoder.Decode(out stateValue, buffer, offset);
+        state = (State)stateValue;
 
-        byte b = 0;
-        offset = DataEncoder.Decode(out b, buffer, offset);
-        controlState = (ControlState)b;
+        byte controlStateValue = 0;
+        offset = DataEncoder.Decode(out controlStateValue, buffer, offset);
+        controlState = (ControlState)controlStateValue;
         
         
         offset = DataEncoder.Decode(out ppEngineUId, buffer, offset);

@@ -1278,9 +1278,9 @@ public class TransportBoat : Boat
 
         // Reroute all existing items through the new route.
 
-        foreach (Building b in oldStops)
+        foreach (Building oldStop in oldStops)
         {
-            b.RecheckStoredItemRoutes(TransportConnection.Type.SEA);
+            oldStop.RecheckStoredItemRoutes(TransportConnection.Type.SEA);
         }
 
         // Before leaving construction mode, let's first not use the isModifyingVehicleStop to prevent the creating of new route under the car in motion
