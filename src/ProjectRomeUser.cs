@@ -448,12 +448,12 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
 		{
 			List<ScenarioID> idList = new List<ScenarioID>();
 			List<int> timeList = new List<int>();
-			foreach (KeyValuePair<ScenarioID, Dictionary<ScenarioDifficulty, int>> item in bestTimesDict)
+			foreach (KeyValuePair<ScenarioID, Dictionary<ScenarioDifficulty, int>> bestTimesEntry in bestTimesDict)
 			{
 				int currentBestTime;
-				if (!ResourceSingleton<ScenarioManager>.Instance.IsMilitaryScenario(item.Key) && item.Key != ScenarioID._NO_SCENARIO && item.Value.TryGetValue(ScenarioDifficulty.NORMAL, out currentBestTime) && currentBestTime > 0)
+				if (!ResourceSingleton<ScenarioManager>.Instance.IsMilitaryScenario(bestTimesEntry.Key) && bestTimesEntry.Key != ScenarioID._NO_SCENARIO && bestTimesEntry.Value.TryGetValue(ScenarioDifficulty.NORMAL, out currentBestTime) && currentBestTime > 0)
 				{
-					idList.Add(item.Key);
+					idList.Add(bestTimesEntry.Key);
 					timeList.Add(currentBestTime);
 				}
 			}
@@ -2157,11 +2157,11 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
 	public void ChangeAutoSaveInterval(int dir)
 	{
 		int result = 0;
-		for (int num = 0; num < autoSaveIntervalOptions.Count; num++)
+		for (int i = 0; i < autoSaveIntervalOptions.Count; i++)
 		{
-			if (autoSaveIntervalOptions[num] == autoSaveInterval)
+			if (autoSaveIntervalOptions[i] == autoSaveInterval)
 			{
-				result = num;
+				result = i;
 				break;
 			}
 		}
@@ -2184,11 +2184,11 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
 	public void ChangeAutoSaveCount(int dir)
 	{
 		int result = 0;
-		for (int num = 0; num < autoSaveCountOptions.Count; num++)
+		for (int i = 0; i < autoSaveCountOptions.Count; i++)
 		{
-			if (autoSaveCountOptions[num] == autoSaveCount)
+			if (autoSaveCountOptions[i] == autoSaveCount)
 			{
-				result = num;
+				result = i;
 				break;
 			}
 		}
