@@ -23,23 +23,23 @@ public class BuildingPierData : EntityDataComponent
 		// tile.
 		foreach (FloorIntVector2 floorIntVector in this.GetInfo<BuildingPierDataInfo>().dockingOffsets)
 		{
-			FloorIntVector2 b = floorIntVector;
+			FloorIntVector2 offset = floorIntVector;
 			if (this.building.isFlipped)
 			{
-				b = FloorIntVector2.Flip(b);
+				offset = FloorIntVector2.Flip(offset);
 			}
-			b = FloorIntVector2.Rotate(b, this.building.occupierData.rotation);
-			this.mainDockingLayers.Add(Game.instance.floorData.GetTopWaterLayer(this.building.occupierData.mainBaseLayer.coord + b));
+			offset = FloorIntVector2.Rotate(offset, this.building.occupierData.rotation);
+			this.mainDockingLayers.Add(Game.instance.floorData.GetTopWaterLayer(this.building.occupierData.mainBaseLayer.coord + offset));
 		}
 		foreach (BuildingPierDataInfoDockingLocation buildingPierDataInfoDockingLocation in this.GetInfo<BuildingPierDataInfo>().dockingLocations)
 		{
-			FloorIntVector2 a = buildingPierDataInfoDockingLocation.coord;
+			FloorIntVector2 offset = buildingPierDataInfoDockingLocation.coord;
 			if (this.building.isFlipped)
 			{
-				a = FloorIntVector2.Flip(a);
+				offset = FloorIntVector2.Flip(offset);
 			}
-			a = FloorIntVector2.Rotate(a, this.building.occupierData.rotation);
-			FloorTileLayer topWaterLayer = Game.instance.floorData.GetTopWaterLayer(this.building.occupierData.mainBaseLayer.coord + a);
+			offset = FloorIntVector2.Rotate(offset, this.building.occupierData.rotation);
+			FloorTileLayer topWaterLayer = Game.instance.floorData.GetTopWaterLayer(this.building.occupierData.mainBaseLayer.coord + offset);
 			FloorIntVector2 direction = buildingPierDataInfoDockingLocation.direction;
 			if (this.building.isFlipped)
 			{
@@ -199,15 +199,15 @@ public class BuildingPierData : EntityDataComponent
 	public void RecalculateDockingLayers()
 	{
 		this.pierDockingLayersHash.Clear();
-		int num = this.building.structuresData.structures.Count;
-		while (num-- > 0)
+		int structureIndex = this.building.structuresData.structures.Count;
+		while (structureIndex-- > 0)
 		{
-			Structure structure = this.building.structuresData.structures[num];
+			Structure structure = this.building.structuresData.structures[structureIndex];
 			List<FloorTile> neighbouringFloorTiles = Game.instance.floorData.GetNeighbouringFloorTiles(structure.occupierData.mainBaseLayer.parentTile);
-			int num2 = neighbouringFloorTiles.Count;
-			while (num2-- > 0)
+			int tileIndex = neighbouringFloorTiles.Count;
+			while (tileIndex-- > 0)
 			{
-				FloorTile floorTile = neighbouringFloorTiles[num2];
+				FloorTile floorTile = neighbouringFloorTiles[tileIndex];
 				FloorTileLayer tileLayer;
 				if (floorTile.TryGetLayer(FloorTileLayer.Type.WATER, out tileLayer) && !floorTile.HasLayer(FloorTileLayer.Type.PIER))
 				{
@@ -434,15 +434,15 @@ public class BuildingPierData : EntityDataComponent
 		this.expectedBoats.Remove(boat);
 		if (isAssignStorage)
 		{
-			int num = boat.storageData.storageBlocks.Count;
-			while (num-- > 0)
+			int blockIndex = boat.storageData.storageBlocks.Count;
+			while (blockIndex-- > 0)
 			{
-				StorageBlock storageBlock = boat.storageData.storageBlocks[num];
+				StorageBlock storageBlock = boat.storageData.storageBlocks[blockIndex];
 				FloorIntVector2 coord = storageBlock.coord;
 				// When no docking layer matches a block, the pier search runs around ZERO instead.
-				FloorIntVector2 floorIntVector = FloorIntVector2.ZERO;
-				int num2 = boat.targetPierDockingLayers.Count;
-				while (num2-- > 0)
+				FloorIntVector2 dockingCoord = FloorIntVector2.ZERO;
+				int index = boat.targetPierDockingLayers.Count;
+				while (index-- > 0)
 				{
 					int times = 0;
 					if (boat.boatLocomotorData.direction == FloorIntVector2.EAST)
@@ -457,10 +457,10 @@ public class BuildingPierData : EntityDataComponent
 					{
 						times = 1;
 					}
-					FloorIntVector2 a = FloorIntVector2.Rotate(boat.targetPierDockingLayers[num2].coord - boat.boatLocomotorData.currentLayer.coord, times);
-					if (a == coord)
+					FloorIntVector2 relativeCoord = FloorIntVector2.Rotate(boat.targetPierDockingLayers[index].coord - boat.boatLocomotorData.currentLayer.coord, times);
+					if (relativeCoord == coord)
 					{
-						floorIntVector = boat.targetPierDockingLayers[num2].coord;
+						dockingCoord = boat.targetPierDockingLayers[index].coord;
 						break;
 					}
 				}
@@ -475,10 +475,10 @@ public class BuildingPierData : EntityDataComponent
 					this.dockedStorageBlockPierLayersDict[storageBlock] = new List<FloorTileLayer>();
 				}
 				List<FloorIntVector2> directions = FloorIntVector2.GetDirections();
-				num2 = directions.Count;
-				while (num2-- > 0)
+				index = directions.Count;
+				while (index-- > 0)
 				{
-					FloorTileLayer floorTileLayerByType = Game.instance.floorData.GetFloorTileLayerByType(floorIntVector + directions[num2], FloorTileLayer.Type.PIER);
+					FloorTileLayer floorTileLayerByType = Game.instance.floorData.GetFloorTileLayerByType(dockingCoord + directions[index], FloorTileLayer.Type.PIER);
 					if (floorTileLayerByType != null)
 					{
 						this.dockedStorageBlockPierLayersDict[storageBlock].Add(floorTileLayerByType);
@@ -498,10 +498,10 @@ public class BuildingPierData : EntityDataComponent
 	{
 		if (boat.storageData != null)
 		{
-			int num = boat.storageData.storageBlocks.Count;
-			while (num-- > 0)
+			int blockIndex = boat.storageData.storageBlocks.Count;
+			while (blockIndex-- > 0)
 			{
-				this.dockedStorageBlockPierLayersDict.Remove(boat.storageData.storageBlocks[num]);
+				this.dockedStorageBlockPierLayersDict.Remove(boat.storageData.storageBlocks[blockIndex]);
 			}
 		}
 		List<FloorTileLayer> layerList = ReusableData.GetLayerList();
