@@ -57,9 +57,9 @@ public class EntityInfoSelectChurchTargetSidePanelUI : DraggablePanel
 		this.sourceBuilding = sourceBuilding;
 		// The per-age lists are cleared rather than removed, so keys from an earlier open can stay
 		// with empty lists; the type list checks Count > 0 for that reason.
-		foreach (KeyValuePair<BuildingAge, List<Building>> item in validBuildingAgeBuildingsDict)
+		foreach (KeyValuePair<BuildingAge, List<Building>> ageBuildings in validBuildingAgeBuildingsDict)
 		{
-			item.Value.Clear();
+			ageBuildings.Value.Clear();
 		}
 		selectableEntities.Clear();
 		validBuildingAgeHash.Clear();
@@ -67,17 +67,17 @@ public class EntityInfoSelectChurchTargetSidePanelUI : DraggablePanel
 		sourceBuilding.GetValidExportBuildings(selectableEntities, validBuildingAgeHash, extraValidBuildingAgeHash, validBuildingAgeBuildingsDict);
 		// Extra valid ages are merged into the main set so the type list treats them the same as
 		// normal valid ages.
-		foreach (BuildingAge item2 in extraValidBuildingAgeHash) {
-			validBuildingAgeHash.Add(item2);
+		foreach (BuildingAge extraValidBuildingAge in extraValidBuildingAgeHash) {
+			validBuildingAgeHash.Add(extraValidBuildingAge);
 		}
 		FloorIntVector2 sourceBuildingCoord = sourceBuilding.occupierData.mainBaseLayer.coord;
 		// Nearest buildings come first. The building list keeps this order because it walks
 		// selectableEntities in place.
 		selectableEntities.Sort(delegate(Entity b1, Entity b2)
 		{
-			float num = FloorIntVector2.VeryCheapDistance(b1.occupierData.mainBaseLayer.coord, sourceBuildingCoord);
-			float num2 = FloorIntVector2.VeryCheapDistance(b2.occupierData.mainBaseLayer.coord, sourceBuildingCoord);
-			return num.CompareTo(num2);
+			float distance1 = FloorIntVector2.VeryCheapDistance(b1.occupierData.mainBaseLayer.coord, sourceBuildingCoord);
+			float distance2 = FloorIntVector2.VeryCheapDistance(b2.occupierData.mainBaseLayer.coord, sourceBuildingCoord);
+			return distance1.CompareTo(distance2);
 		});
 		// The input mode is switched before the listeners are attached, so this switch does not
 		// reach InputManager_onInputModeUpdated and close the panel at once.
@@ -171,21 +171,21 @@ public class EntityInfoSelectChurchTargetSidePanelUI : DraggablePanel
 		backBtn.gameObject.SetActive(false);
 		buildingListHeaderGrp.SetActive(false);
 		List<BuildingID> alphabeticalBuildingTypes = Game.instance.codex.GetAlphabeticalBuildingTypes();
-		int num = 0;
-		foreach (BuildingID item in alphabeticalBuildingTypes)
+		int rowCount = 0;
+		foreach (BuildingID buildingType in alphabeticalBuildingTypes)
 		{
 			tempBuildings.Clear();
 			foreach (Age validAge in Game.instance.codex.validAges)
 			{
-				BuildingAge key = new BuildingAge(item, validAge);
+				BuildingAge key = new BuildingAge(buildingType, validAge);
 				// Every check is needed. The type and age must be valid for export, and at least
 				// one candidate must exist for that key, before the player's own buildings of that
 				// age are listed.
-				if (Player.me.buildingsDict.ContainsKey(item) && validBuildingAgeHash.Contains(key) && validBuildingAgeBuildingsDict.ContainsKey(key) && validBuildingAgeBuildingsDict[key].Count > 0 && Player.me.ageBuildingsDict.TryGetValue(validAge, out var value) && value.TryGetValue(item, out var value2))
+				if (Player.me.buildingsDict.ContainsKey(buildingType) && validBuildingAgeHash.Contains(key) && validBuildingAgeBuildingsDict.ContainsKey(key) && validBuildingAgeBuildingsDict[key].Count > 0 && Player.me.ageBuildingsDict.TryGetValue(validAge, out var buildingsByType) && buildingsByType.TryGetValue(buildingType, out var buildings))
 				{
-					foreach (Building item2 in value2)
+					foreach (Building building in buildings)
 					{
-						tempBuildings.Add(item2);
+						tempBuildings.Add(building);
 					}
 				}
 			}
@@ -198,14 +198,14 @@ public class EntityInfoSelectChurchTargetSidePanelUI : DraggablePanel
 			BuildingsPanelBuildingTypeRowUI buildingsPanelBuildingTypeRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<BuildingsPanelBuildingTypeRowUI>();
 			// The row is given the shared tempBuildings list, which is cleared for the next type
 			// right after.
-			buildingsPanelBuildingTypeRowUI.Init(item, age, tempBuildings, false);
+			buildingsPanelBuildingTypeRowUI.Init(buildingType, age, tempBuildings, false);
 			buildingsPanelBuildingTypeRowUI.onClick += Row_onClick;
 			buildingsPanelBuildingTypeRowUI.Activate(rowHolder, true);
 			buildingTypeRows.Add(buildingsPanelBuildingTypeRowUI);
-			num++;
+			rowCount++;
 		}
 		tempBuildings.Clear();
-		if (num > 0)
+		if (rowCount > 0)
 		{
 			introLbl.text = LocalizationManager.GetTranslation("EntityInfoSelectExportBuildingIntro");
 		}
@@ -243,10 +243,10 @@ public class EntityInfoSelectChurchTargetSidePanelUI : DraggablePanel
 		ClearRows();
 		backBtn.gameObject.SetActive(true);
 		buildingListHeaderGrp.SetActive(true);
-		int num = 0;
+		int rowCount = 0;
 		HashSet<Building> exportBuildings = sourceBuilding.GetExportBuildings();
 		int count = selectableEntities.Count;
-		int num2 = 0;
+		int matchCount = 0;
 		selectedSelectableEntities.Clear();
 		foreach (Entity selectableEntity in selectableEntities)
 		{
@@ -257,22 +257,22 @@ public class EntityInfoSelectChurchTargetSidePanelUI : DraggablePanel
 				continue;
 			}
 			// count is the full candidate count, so this limit never cuts the list short.
-			if (num2++ >= count)
+			if (matchCount++ >= count)
 			{
 				break;
 			}
 			EntityInfoSelectChurchTargetSidePanelRowUI entityInfoSelectChurchTargetSidePanelRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<EntityInfoSelectChurchTargetSidePanelRowUI>();
 			// A row is selectable only if the target is not already an export building. A null
 			// export set means none are assigned yet.
-			bool flag = exportBuildings == null || !exportBuildings.Contains(selectableEntity as Building);
-			string text = "";
-			entityInfoSelectChurchTargetSidePanelRowUI.Init(this, sourceBuilding, selectableEntity as Building, flag, text);
+			bool isEnabled = exportBuildings == null || !exportBuildings.Contains(selectableEntity as Building);
+			string isEnabledMessage = "";
+			entityInfoSelectChurchTargetSidePanelRowUI.Init(this, sourceBuilding, selectableEntity as Building, isEnabled, isEnabledMessage);
 			entityInfoSelectChurchTargetSidePanelRowUI.Activate(rowHolder, true);
 			targetBuildingRows.Add(entityInfoSelectChurchTargetSidePanelRowUI);
 			selectedSelectableEntities.Add(selectableEntity as Building);
-			num++;
+			rowCount++;
 		}
-		buildingListHeaderLbl.text = ReusableData.FormatString("{0} ({1})", Lexicon.GetPluralName(buildingTypeId), num);
+		buildingListHeaderLbl.text = ReusableData.FormatString("{0} ({1})", Lexicon.GetPluralName(buildingTypeId), rowCount);
 		(InputManager.instance.currentInputState as InputSelectEntityState).SetEntities(selectedSelectableEntities, exportBuildings);
 	}
 
