@@ -35,10 +35,10 @@ public class GameScenarioVictoryMostCashMoneyRowEntryRowUI : AssetPoolItem
 		activePlayerImg.color = player.colourId.ToColour1();
 		inactivePlayerImg.color = player.colourId.ToColour1();
 		activeAIImg.color = player.colourId.ToColour1();
-		bool flag = player.ai2 != null;
-		activePlayerImg.gameObject.SetActive(!flag);
+		bool isAI = player.ai2 != null;
+		activePlayerImg.gameObject.SetActive(!isAI);
 		inactivePlayerImg.gameObject.SetActive(false);
-		activeAIImg.gameObject.SetActive(flag);
+		activeAIImg.gameObject.SetActive(isAI);
 		Refresh();
 	}
 
@@ -57,40 +57,40 @@ public class GameScenarioVictoryMostCashMoneyRowEntryRowUI : AssetPoolItem
 
 	public void Refresh()
 	{
-		float num = 0f;
+		float leaderAmount = 0f;
 		// In team mode the reference is the largest team total, so a member's bar shows their
 		// share of the leading team's cash.
 		if (Game.instance.playerManager.isTeamMode)
 		{
 			foreach (Team team in Game.instance.playerManager.teams)
 			{
-				float num2 = 0f;
+				float teamTotal = 0f;
 				foreach (Player player in team.players)
 				{
-					num2 += player.cashMoneyData.GetAmount();
+					teamTotal += player.cashMoneyData.GetAmount();
 				}
-				if (num2 > num)
+				if (teamTotal > leaderAmount)
 				{
-					num = num2;
+					leaderAmount = teamTotal;
 				}
 			}
 		}
 		else
 		{
-			foreach (Player player2 in Game.instance.playerManager.players)
+			foreach (Player otherPlayer in Game.instance.playerManager.players)
 			{
-				float amount = player2.cashMoneyData.GetAmount();
-				if (amount > num)
+				float amount = otherPlayer.cashMoneyData.GetAmount();
+				if (amount > leaderAmount)
 				{
-					num = amount;
+					leaderAmount = amount;
 				}
 			}
 		}
-		float amount2 = player.cashMoneyData.GetAmount();
+		float ownAmount = player.cashMoneyData.GetAmount();
 		// With no positive leader the bar stays empty instead of dividing by zero; e.g. 300
 		// against a leader of 600 fills half.
-		float num3 = ((num > 0f) ? Mathf.Min(amount2 / num, 1f) : 0f);
-		progressLbl.text = amount2.ToCashMoneyDisplay();
-		progressBar.fillAmount = num3;
+		float fill = ((leaderAmount > 0f) ? Mathf.Min(ownAmount / leaderAmount, 1f) : 0f);
+		progressLbl.text = ownAmount.ToCashMoneyDisplay();
+		progressBar.fillAmount = fill;
 	}
 }

@@ -68,32 +68,32 @@ public class GameScenarioVictoryMostCashMoneyRowEntryTeamRowUI : AssetPoolItem
 	{
 		// Member rows are rebuilt from the pool on every refresh.
 		ClearPlayerRows();
-		float num = 0f;
+		float leaderTotal = 0f;
 		foreach (Team team in Game.instance.playerManager.teams)
 		{
-			float num2 = 0f;
+			float teamTotal = 0f;
 			foreach (Player player in team.players)
 			{
-				num2 += player.cashMoneyData.GetAmount();
+				teamTotal += player.cashMoneyData.GetAmount();
 			}
-			if (num2 > num)
+			if (teamTotal > leaderTotal)
 			{
-				num = num2;
+				leaderTotal = teamTotal;
 			}
 		}
-		float num3 = 0f;
-		foreach (Player player2 in team.players)
+		float ownTotal = 0f;
+		foreach (Player member in team.players)
 		{
-			num3 += player2.cashMoneyData.GetAmount();
+			ownTotal += member.cashMoneyData.GetAmount();
 			GameScenarioVictoryMostCashMoneyRowEntryRowUI gameScenarioVictoryMostCashMoneyRowEntryRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<GameScenarioVictoryMostCashMoneyRowEntryRowUI>();
-			gameScenarioVictoryMostCashMoneyRowEntryRowUI.Init(victoryMostCashMoneyInfo, player2);
+			gameScenarioVictoryMostCashMoneyRowEntryRowUI.Init(victoryMostCashMoneyInfo, member);
 			gameScenarioVictoryMostCashMoneyRowEntryRowUI.Activate(playerHolderTfm);
 			playerEntryRowUIs.Add(gameScenarioVictoryMostCashMoneyRowEntryRowUI);
 		}
 		// Not capped; the leading team always fills exactly 1, e.g. 400 against a leader of 800
 		// fills 0.5.
-		float num4 = ((num > 0f) ? (num3 / num) : 0f);
-		progressLbl.text = num3.ToCashMoneyDisplay();
-		progressImg.fillAmount = num4;
+		float fill = ((leaderTotal > 0f) ? (ownTotal / leaderTotal) : 0f);
+		progressLbl.text = ownTotal.ToCashMoneyDisplay();
+		progressImg.fillAmount = fill;
 	}
 }
