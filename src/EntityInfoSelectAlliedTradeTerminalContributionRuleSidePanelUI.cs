@@ -120,10 +120,10 @@ public class EntityInfoSelectAlliedTradeTerminalContributionRuleSidePanelUI : Dr
 	{
 		currentAmount += change;
 		// Amount is clamped to 1..999; e.g. 995 plus a shift step of 10 gives 999.
-		int num = 1;
-		if (currentAmount < num)
+		int minAmount = 1;
+		if (currentAmount < minAmount)
 		{
-			currentAmount = num;
+			currentAmount = minAmount;
 		}
 		if (currentAmount > 999)
 		{
@@ -135,18 +135,18 @@ public class EntityInfoSelectAlliedTradeTerminalContributionRuleSidePanelUI : Dr
 	private void ChangeType(int change)
 	{
 		// Type index wraps within 0..1: stepping down from 0 gives 1, stepping up from 1 gives 0.
-		int num = 1;
-		int num2 = (int)currentType;
-		num2 += change;
-		if (num2 < 0)
+		int maxTypeIndex = 1;
+		int typeIndex = (int)currentType;
+		typeIndex += change;
+		if (typeIndex < 0)
 		{
-			num2 = num;
+			typeIndex = maxTypeIndex;
 		}
-		if (num2 > num)
+		if (typeIndex > maxTypeIndex)
 		{
-			num2 = 0;
+			typeIndex = 0;
 		}
-		currentType = (BuildingAlliedTradeTerminalContributionRule.Type)num2;
+		currentType = (BuildingAlliedTradeTerminalContributionRule.Type)typeIndex;
 		if (currentType == BuildingAlliedTradeTerminalContributionRule.Type.ONE_OFF && currentAmount == 0)
 		{
 			currentAmount = 1;
@@ -187,9 +187,9 @@ public class EntityInfoSelectAlliedTradeTerminalContributionRuleSidePanelUI : Dr
 
 	public void ClickConfirm()
 	{
-		foreach (ItemID item in selectedItemTypeIdHash)
+		foreach (ItemID itemTypeId in selectedItemTypeIdHash)
 		{
-			Game.instance.RecordUserCommand(new AddAlliedTradeTerminalContributionRuleUserCommand(buildingAlliedTradeTerminalData.building, currentType, item, currentAmount), Player.me);
+			Game.instance.RecordUserCommand(new AddAlliedTradeTerminalContributionRuleUserCommand(buildingAlliedTradeTerminalData.building, currentType, itemTypeId, currentAmount), Player.me);
 		}
 		// Clearing before redrawing leaves no row toggled, and rows that now have a rule come back
 		// disabled once the terminal reports the change.

@@ -133,18 +133,18 @@ public class EntityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelUI : Dra
 	private void ChangeType(int change)
 	{
 		// Type index wraps within 0..1 in both directions.
-		int num = 1;
-		int num2 = (int)currentType;
-		num2 += change;
-		if (num2 < 0)
+		int maxTypeIndex = 1;
+		int typeIndex = (int)currentType;
+		typeIndex += change;
+		if (typeIndex < 0)
 		{
-			num2 = num;
+			typeIndex = maxTypeIndex;
 		}
-		if (num2 > num)
+		if (typeIndex > maxTypeIndex)
 		{
-			num2 = 0;
+			typeIndex = 0;
 		}
-		currentType = (BuildingAlliedTradeTerminalWithdrawalOrder.Type)num2;
+		currentType = (BuildingAlliedTradeTerminalWithdrawalOrder.Type)typeIndex;
 		// ONE_OFF with amount 0 is not allowed, so switching to ONE_OFF raises a zero amount to 1.
 		if (currentType == BuildingAlliedTradeTerminalWithdrawalOrder.Type.ONE_OFF && currentAmount == 0)
 		{
@@ -185,9 +185,9 @@ public class EntityInfoSelectAlliedTradeTerminalWithdrawalOrderSidePanelUI : Dra
 
 	public void ClickConfirm()
 	{
-		foreach (ItemID item in selectedItemTypeIdHash)
+		foreach (ItemID itemTypeId in selectedItemTypeIdHash)
 		{
-			Game.instance.RecordUserCommand(new AddAlliedTradeTerminalWithdrawalOrderUserCommand(buildingAlliedTradeTerminalData.building, currentType, item, currentAmount), Player.me);
+			Game.instance.RecordUserCommand(new AddAlliedTradeTerminalWithdrawalOrderUserCommand(buildingAlliedTradeTerminalData.building, currentType, itemTypeId, currentAmount), Player.me);
 		}
 		// Selection is cleared and rows redrawn after sending, so the panel is ready for a new
 		// pick.
