@@ -271,18 +271,18 @@ public class MapEditorVictoryConditionsPanelRowUI : AssetPoolItem
 
 	public void OnEndEditTickLimit(string val)
 	{
-		int val2 = 0;
+		int ticks = 0;
 		// Text that does not parse leaves the stored limit unchanged.
-		if (int.TryParse(val, out val2))
+		if (int.TryParse(val, out ticks))
 		{
-			this.victoryConditionInfo.timeLimitTicks = val2;
+			this.victoryConditionInfo.timeLimitTicks = ticks;
 		}
 	}
 	public void OnEndEditEnergyGenerationMultiplier(string val)
 	{
-		if (float.TryParse(val, out float val2))
+		if (float.TryParse(val, out float multiplier))
 		{
-			this.victoryConditionInfo.energyGenerationMultipler = val2;
+			this.victoryConditionInfo.energyGenerationMultipler = multiplier;
 		}
 	}
 
@@ -293,11 +293,11 @@ public class MapEditorVictoryConditionsPanelRowUI : AssetPoolItem
 
 	public void OnEndEditCashMoneyAmount(string val)
 	{
-		int val2 = 0;
+		int amount = 0;
 		// Text that does not parse leaves the target unchanged, but editing still ends below.
-		if (int.TryParse(val, out val2))
+		if (int.TryParse(val, out amount))
 		{
-			(victoryConditionInfo as ScenarioVictoryCashMoneyBalanceInfo).targetAmount = val2;
+			(victoryConditionInfo as ScenarioVictoryCashMoneyBalanceInfo).targetAmount = amount;
 			Refresh();
 		}
 
