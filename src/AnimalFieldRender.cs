@@ -40,12 +40,12 @@ public class AnimalFieldRender : StructureRender
 
 	private void ClearFences()
 	{
-		int num = fencePosts.Count;
+		int index = fencePosts.Count;
 		// Walks backwards over the list. The list is only cleared after every post has been handed
 		// back to the pool.
-		while (num-- > 0)
+		while (index-- > 0)
 		{
-			ResourceSingleton<AssetPoolManager>.Instance.ResetItem<FieldPostRender>(fencePosts[num]);
+			ResourceSingleton<AssetPoolManager>.Instance.ResetItem<FieldPostRender>(fencePosts[index]);
 		}
 		fencePosts.Clear();
 	}
@@ -111,10 +111,10 @@ public class AnimalFieldRender : StructureRender
 	/// </summary>
 	private void ParseLayerForFences(FloorTileLayer layer, FloorIntVector2 dir, List<FloorTileLayer> neighbours)
 	{
-		bool flag = true;
-		for (int num = neighbours.Count - 1; num >= 0; num--)
+		bool isOpenEdge = true;
+		for (int index = neighbours.Count - 1; index >= 0; index--)
 		{
-			FloorTileLayer floorTileLayer = neighbours[num];
+			FloorTileLayer floorTileLayer = neighbours[index];
 			if (floorTileLayer.coord - layer.coord != dir)
 			{
 				continue;
@@ -123,40 +123,40 @@ public class AnimalFieldRender : StructureRender
 			{
 				if (floorTileLayer.occupier is AnimalField animalField && animalField.parentBuilding == this.animalField.parentBuilding)
 				{
-					flag = false;
+					isOpenEdge = false;
 				}
 			}
-			else if (floorTileLayer.preparedOccupier != null && floorTileLayer.preparedOccupier.Is(Structure.Category.Custom_Field) && floorTileLayer.preparedOccupier is AnimalField animalField2 && animalField2.parentBuilding == this.animalField.parentBuilding)
+			else if (floorTileLayer.preparedOccupier != null && floorTileLayer.preparedOccupier.Is(Structure.Category.Custom_Field) && floorTileLayer.preparedOccupier is AnimalField preparedAnimalField && preparedAnimalField.parentBuilding == this.animalField.parentBuilding)
 			{
-				flag = false;
+				isOpenEdge = false;
 			}
 		}
 		// This is the spacing between posts and the distance they are pushed from the tile centre
 		// toward the edge.
-		float num2 = 0.33f;
-		if (!flag)
+		float postSpacing = 0.33f;
+		if (!isOpenEdge)
 		{
 			return;
 		}
 		// Three posts are placed per open edge, at offsets -1, 0 and +1 along the edge.
 		for (int i = -1; i <= 1; i++)
 		{
-			FieldPostRender item = ResourceSingleton<AssetPoolManager>.Instance.Get<CowFieldPostRender>();
-			item.Activate(base.transform);
+			FieldPostRender post = ResourceSingleton<AssetPoolManager>.Instance.Get<CowFieldPostRender>();
+			post.Activate(base.transform);
 			// The seed comes from the tile coord and post index, so a post keeps the same yaw on
 			// every rebuild. For example, tile (3,5) with i=1 gives seed 3012.
 			GameRender.instance.rndGen = new Random(layer.coord.x * 1000 + layer.coord.y + i * 7);
 			int y = GameRender.instance.rndGen.Next(0, 360);
-			UnityEngine.Vector3 eulerAngles = item.transform.rotation.eulerAngles;
+			UnityEngine.Vector3 eulerAngles = post.transform.rotation.eulerAngles;
 			eulerAngles.y = y;
-			item.transform.rotation = UnityEngine.Quaternion.Euler(eulerAngles);
-			float num3 = dir.x * num2;
-			float num4 = dir.y * num2;
+			post.transform.rotation = UnityEngine.Quaternion.Euler(eulerAngles);
+			float edgeOffsetX = dir.x * postSpacing;
+			float edgeOffsetY = dir.y * postSpacing;
 			// For dir (1,0) on tile (2,4), the posts sit at x=2.83 and z=4.17, 4.5 and 4.83.
-			UnityEngine.Vector3 position = new UnityEngine.Vector3(layer.coord.x + 0.5f + i * num2 * dir.y + num3, 0f, layer.coord.y + 0.5f + i * num2 * dir.x + num4);
+			UnityEngine.Vector3 position = new UnityEngine.Vector3(layer.coord.x + 0.5f + i * postSpacing * dir.y + edgeOffsetX, 0f, layer.coord.y + 0.5f + i * postSpacing * dir.x + edgeOffsetY);
 			position.y = FloorRender.GetLayerHeight(position, layer);
-			item.transform.position = position;
-			fencePosts.Add(item);
+			post.transform.position = position;
+			fencePosts.Add(post);
 		}
 	}
 
