@@ -163,12 +163,12 @@ public class InputGodPaintDetailState : InputBaseState
 	{
 		// Walks backwards so RemoveAt does not shift entries that are still to be checked; every
 		// entry with a matching type is removed.
-		int num = weightingsDict[currentTerrainId].Count;
-		while (num-- > 0)
+		int index = weightingsDict[currentTerrainId].Count;
+		while (index-- > 0)
 		{
-			if (weightingsDict[currentTerrainId][num].detailType == detailType)
+			if (weightingsDict[currentTerrainId][index].detailType == detailType)
 			{
-				weightingsDict[currentTerrainId].RemoveAt(num);
+				weightingsDict[currentTerrainId].RemoveAt(index);
 			}
 		}
 		if (InputGodPaintDetailState.onWeightingsChanged != null)
@@ -207,21 +207,21 @@ public class InputGodPaintDetailState : InputBaseState
 
 	private FloorTileLayer.DetailType GetWeightedDetailType()
 	{
-		int num = 0;
-		foreach (ScenarioDetailWeighting item in weightingsDict[currentTerrainId])
+		int totalWeight = 0;
+		foreach (ScenarioDetailWeighting weighting in weightingsDict[currentTerrainId])
 		{
-			num += item.weight;
+			totalWeight += weighting.weight;
 		}
-		// Range(0, num) excludes num, so the roll is 0..num-1. With weights 20,20,20,20 the total
+		// Range(0, totalWeight) excludes totalWeight, so the roll is 0..totalWeight-1. With weights 20,20,20,20 the total
 		// is 80, and a roll of 45 passes the first two entries (45→25→5) and picks the third.
-		int roll = UnityEngine.Random.Range(0, num);
-		foreach (ScenarioDetailWeighting item2 in weightingsDict[currentTerrainId])
+		int roll = UnityEngine.Random.Range(0, totalWeight);
+		foreach (ScenarioDetailWeighting weighting in weightingsDict[currentTerrainId])
 		{
-			if (roll < item2.weight)
+			if (roll < weighting.weight)
 			{
-				return item2.detailType;
+				return weighting.detailType;
 			}
-			roll -= item2.weight;
+			roll -= weighting.weight;
 		}
 		// Reached when the list is empty or all weights are zero, since Range(0, 0) then returns 0
 		// and no entry has a positive weight.
@@ -240,13 +240,13 @@ public class InputGodPaintDetailState : InputBaseState
 			{
 				// Rotation steps one quarter turn past the tile's current value and wraps 3 to 0,
 				// so each new press of R over a tile turns it once more.
-				int num = currentFloorTileLayer.floorDecorationRotation + 1;
-				if (num > 3)
+				int nextRotation = currentFloorTileLayer.floorDecorationRotation + 1;
+				if (nextRotation > 3)
 				{
-					num = 0;
+					nextRotation = 0;
 				}
 				// Without R held, -1 is passed, the same value block painting uses.
-				currentFloorTileLayer.SetDetail(currentSingleDetailType, (!UnityEngine.Input.GetKey(UnityEngine.KeyCode.R)) ? (-1) : num);
+				currentFloorTileLayer.SetDetail(currentSingleDetailType, (!UnityEngine.Input.GetKey(UnityEngine.KeyCode.R)) ? (-1) : nextRotation);
 			}
 			paintingLayer = currentFloorTileLayer;
 		}
