@@ -20,13 +20,11 @@ public class CocoaFarmFieldTree : AssetPoolItem
 	/// </summary>
 	public override void Deactivate()
 	{
-		BuildingRenderDestructionComp[] array = destructionCmps;
-		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in array)
+		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in destructionCmps)
 		{
 			buildingRenderDestructionComp.Deactivate();
 		}
-		BuildingRenderDestructionCompleteComp[] array2 = destructionCompleteCmps;
-		foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in array2)
+		foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in destructionCompleteCmps)
 		{
 			buildingRenderDestructionCompleteComp.Deactivate();
 		}
@@ -46,8 +44,7 @@ public class CocoaFarmFieldTree : AssetPoolItem
 
 	public void OnStartDestruction(bool isStarting)
 	{
-		BuildingRenderDestructionComp[] array = destructionCmps;
-		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in array)
+		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in destructionCmps)
 		{
 			buildingRenderDestructionComp.Activate(isStarting);
 		}
@@ -60,13 +57,11 @@ public class CocoaFarmFieldTree : AssetPoolItem
 	public void OnCompleteDestruction()
 	{
 		HideMainBodies();
-		BuildingRenderDestructionComp[] array = destructionCmps;
-		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in array)
+		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in destructionCmps)
 		{
 			buildingRenderDestructionComp.Deactivate();
 		}
-		BuildingRenderDestructionCompleteComp[] array2 = destructionCompleteCmps;
-		foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in array2)
+		foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in destructionCompleteCmps)
 		{
 			buildingRenderDestructionCompleteComp.Activate();
 		}

@@ -23,15 +23,15 @@ public class TreeFieldTreeRender : AssetPoolItem
 	/// </summary>
 	public void ProcessSubObjects()
 	{
-		foreach (Transform item in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			switch (item.name.ToLower())
+			switch (child.name.ToLower())
 			{
 			case "fruit":
-				fruit = item.gameObject;
+				fruit = child.gameObject;
 				break;
 			case "main":
-				mainBody = item.gameObject;
+				mainBody = child.gameObject;
 				break;
 			}
 		}
@@ -45,16 +45,14 @@ public class TreeFieldTreeRender : AssetPoolItem
 	{
 		if (destructionCmps != null)
 		{
-			BuildingRenderDestructionComp[] array = destructionCmps;
-			foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in array)
+			foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in destructionCmps)
 			{
 				buildingRenderDestructionComp.Deactivate();
 			}
 		}
 		if (destructionCompleteCmps != null)
 		{
-			BuildingRenderDestructionCompleteComp[] array2 = destructionCompleteCmps;
-			foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in array2)
+			foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in destructionCompleteCmps)
 			{
 				buildingRenderDestructionCompleteComp.Deactivate();
 			}
@@ -78,8 +76,7 @@ public class TreeFieldTreeRender : AssetPoolItem
 	/// </summary>
 	public void OnStartDestruction(bool isStarting)
 	{
-		BuildingRenderDestructionComp[] array = destructionCmps;
-		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in array)
+		foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in destructionCmps)
 		{
 			buildingRenderDestructionComp.Activate(isStarting);
 		}
@@ -90,16 +87,14 @@ public class TreeFieldTreeRender : AssetPoolItem
 		HideMainBodies();
 		if (destructionCmps != null)
 		{
-			BuildingRenderDestructionComp[] array = destructionCmps;
-			foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in array)
+			foreach (BuildingRenderDestructionComp buildingRenderDestructionComp in destructionCmps)
 			{
 				buildingRenderDestructionComp.Deactivate();
 			}
 		}
 		if (destructionCompleteCmps != null)
 		{
-			BuildingRenderDestructionCompleteComp[] array2 = destructionCompleteCmps;
-			foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in array2)
+			foreach (BuildingRenderDestructionCompleteComp buildingRenderDestructionCompleteComp in destructionCompleteCmps)
 			{
 				buildingRenderDestructionCompleteComp.Activate();
 			}
