@@ -99,8 +99,8 @@ public class EntityInfoSelectVehicleStopTransportRulesSidePanelUI : DraggablePan
 
         orderItemTypeIds.Clear();
 
-        foreach (var item in vehicleStop.bannedFullItemTypeIds) {
-            orderItemTypeIds.Add(item);
+        foreach (var itemTypeId in vehicleStop.bannedFullItemTypeIds) {
+            orderItemTypeIds.Add(itemTypeId);
         }
 
         // Sorting is by the localized name, so the order changes with the game's language.
@@ -118,8 +118,8 @@ public class EntityInfoSelectVehicleStopTransportRulesSidePanelUI : DraggablePan
 
         orderItemTypeIds.Clear();
 
-        foreach (var item in vehicleStop.bannedExceptStorageItemTypeIds) {
-            orderItemTypeIds.Add(item);
+        foreach (var itemTypeId in vehicleStop.bannedExceptStorageItemTypeIds) {
+            orderItemTypeIds.Add(itemTypeId);
         }
 
         orderItemTypeIds.Sort((ItemID item1, ItemID item2) => { return item1.ToName().CompareTo(item2.ToName()); });
@@ -138,8 +138,8 @@ public class EntityInfoSelectVehicleStopTransportRulesSidePanelUI : DraggablePan
         if (vehicleStop.allowedFullItemTypeIds != null) {
             orderItemTypeIds.Clear();
 
-            foreach (var item in vehicleStop.allowedFullItemTypeIds) {
-                orderItemTypeIds.Add(item);
+            foreach (var itemTypeId in vehicleStop.allowedFullItemTypeIds) {
+                orderItemTypeIds.Add(itemTypeId);
             }
 
             orderItemTypeIds.Sort((ItemID item1, ItemID item2) => { return item1.ToName().CompareTo(item2.ToName()); });
@@ -157,8 +157,8 @@ public class EntityInfoSelectVehicleStopTransportRulesSidePanelUI : DraggablePan
         if (vehicleStop.allowedOnlyStorageItemTypeIds != null) {
             orderItemTypeIds.Clear();
 
-            foreach (var item in vehicleStop.allowedOnlyStorageItemTypeIds) {
-                orderItemTypeIds.Add(item);
+            foreach (var itemTypeId in vehicleStop.allowedOnlyStorageItemTypeIds) {
+                orderItemTypeIds.Add(itemTypeId);
             }
 
             orderItemTypeIds.Sort((ItemID item1, ItemID item2) => { return item1.ToName().CompareTo(item2.ToName()); });
