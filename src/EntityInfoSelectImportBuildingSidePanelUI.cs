@@ -226,25 +226,25 @@ public class EntityInfoSelectImportBuildingSidePanelUI : DraggablePanel
         int c = sortedTypes.Count;
         for (int i = 0; i < c; i++)
         {
-            BuildingID t = sortedTypes[i];
+            BuildingID buildingType = sortedTypes[i];
             tempBuildings.Clear();
             int c2 = Game.instance.codex.validAges.Count;
             for (int i2 = 0; i2 < c2; i2++)
             {
-                Age a = Game.instance.codex.validAges[i2];
-                BuildingAge buildingAge = new BuildingAge(t, a);
-                if (Player.me.buildingsDict.ContainsKey(t) &&
-                    validBuildingAgeHash.Contains(new BuildingAge(t, a)) &&
+                Age validAge = Game.instance.codex.validAges[i2];
+                BuildingAge buildingAge = new BuildingAge(buildingType, validAge);
+                if (Player.me.buildingsDict.ContainsKey(buildingType) &&
+                    validBuildingAgeHash.Contains(new BuildingAge(buildingType, validAge)) &&
                     validBuildingAgeBuildingsDict.ContainsKey(buildingAge) &&
                     validBuildingAgeBuildingsDict[buildingAge].Count > 0 &&
-                    Player.me.ageBuildingsDict.TryGetValue(a, out Dictionary<BuildingID, List<Building>> ad) &&
-                    ad.TryGetValue(t, out List<Building> bs))
+                    Player.me.ageBuildingsDict.TryGetValue(validAge, out Dictionary<BuildingID, List<Building>> buildingsByType) &&
+                    buildingsByType.TryGetValue(buildingType, out List<Building> buildings))
                 {
-                    int c3 = bs.Count;
+                    int c3 = buildings.Count;
                     for (int i3 = 0; i3 < c3; i3++)
                     {
-                        Building b = bs[i3];
-                        tempBuildings.Add(b);
+                        Building building = buildings[i3];
+                        tempBuildings.Add(building);
                     }
                 }
             }
@@ -254,7 +254,7 @@ public class EntityInfoSelectImportBuildingSidePanelUI : DraggablePanel
                 BuildingsPanelBuildingTypeRowUI row = ResourceSingleton<AssetPoolManager>.Instance.Get<BuildingsPanelBuildingTypeRowUI>();
                 // The age passed here is the one last set by Row_onClick, not one of the ages
                 // matched in the loop above.
-                row.Init(t, age, tempBuildings, false);
+                row.Init(buildingType, age, tempBuildings, false);
                 row.onClick += Row_onClick;
                 row.Activate(rowHolder);
                 buildingTypeRows.Add(row);
@@ -343,8 +343,8 @@ public class EntityInfoSelectImportBuildingSidePanelUI : DraggablePanel
         int c2 = this.selectableEntities.Count;
         for (int i2 = 0; i2 < c2; i2++)
         {
-            Building b = selectableEntities[i2] as Building;
-            if (b != null && b.typeId == buildingTypeId)
+            Building building = selectableEntities[i2] as Building;
+            if (building != null && building.typeId == buildingTypeId)
             {
                 // allInstances cannot exceed the candidate count, so this break only guards
                 // against the list growing during the loop.
@@ -358,25 +358,25 @@ public class EntityInfoSelectImportBuildingSidePanelUI : DraggablePanel
                 // A row is shown checked when the building is not yet an import source; pending
                 // additions uncheck it and pending removals check it again, so the row shows the
                 // state once queued commands apply.
-                bool isChecked = sourceImportBuildings == null || !sourceImportBuildings.Contains(b);
+                bool isChecked = sourceImportBuildings == null || !sourceImportBuildings.Contains(building);
                 if (sourceAdditionImportBuildings != null)
                 {
-                    if (isChecked && sourceAdditionImportBuildings.Contains(b))
+                    if (isChecked && sourceAdditionImportBuildings.Contains(building))
                     {
                         isChecked = false;
                     }
                 }
 
-                if (sourceRemovalImportBuildings != null && !isChecked && sourceRemovalImportBuildings.Contains(b))
+                if (sourceRemovalImportBuildings != null && !isChecked && sourceRemovalImportBuildings.Contains(building))
                 {
                     isChecked = true;
                 }
 
                 string iconStr = "";
-                row.Init(this, sourceBuilding, b, sourceType, isChecked, iconStr);
+                row.Init(this, sourceBuilding, building, sourceType, isChecked, iconStr);
                 row.Activate(rowHolder);
                 targetBuildingRows.Add(row);
-                selectedSelectableEntities.Add(b);
+                selectedSelectableEntities.Add(building);
                 foundEntries++;
             }
         }
