@@ -74,11 +74,11 @@ public class GameScenarioVictoryFulfilMarketContractsRowEntryTeamRowUI : AssetPo
 		// Only the first item stack counts toward the team; other stacks in the goal are ignored
 		// here.
 		ItemStack itemStack = victoryFulfilMarketContractsInfo.itemStacks[0];
-		int num = 0;
+		int teamSupplied = 0;
 		foreach (Player player in team.players)
 		{
-			player.tradeTerminalItemSuppliedDict.TryGetValue(itemStack.itemTypeId, out var value);
-			num += value;
+			player.tradeTerminalItemSuppliedDict.TryGetValue(itemStack.itemTypeId, out var supplied);
+			teamSupplied += supplied;
 			GameScenarioVictoryFulfilMarketContractsRowEntryRowUI gameScenarioVictoryFulfilMarketContractsRowEntryRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<GameScenarioVictoryFulfilMarketContractsRowEntryRowUI>();
 			gameScenarioVictoryFulfilMarketContractsRowEntryRowUI.Init(itemStack, player, isTeamMode: true);
 			gameScenarioVictoryFulfilMarketContractsRowEntryRowUI.Activate(playerHolderTfm);
@@ -86,14 +86,14 @@ public class GameScenarioVictoryFulfilMarketContractsRowEntryTeamRowUI : AssetPo
 		}
 		// Not capped; e.g. 60 supplied against 40 gives 1.5, but that value is only used while the
 		// total is below the target.
-		float num2 = num / (float)itemStack.quantity;
-		bool flag = num >= itemStack.quantity;
-		completeGrp.SetActive(flag);
-		progressLbl.text = num.ToString();
+		float fill = teamSupplied / (float)itemStack.quantity;
+		bool isComplete = teamSupplied >= itemStack.quantity;
+		completeGrp.SetActive(isComplete);
+		progressLbl.text = teamSupplied.ToString();
 		// Once complete the bar keeps its last fill and the complete marker shows instead.
-		if (!flag)
+		if (!isComplete)
 		{
-			progressImg.fillAmount = num2;
+			progressImg.fillAmount = fill;
 		}
 	}
 }

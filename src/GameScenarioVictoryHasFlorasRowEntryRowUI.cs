@@ -48,10 +48,10 @@ public class GameScenarioVictoryHasFlorasRowEntryRowUI : AssetPoolItem
 		activeAIImg.color = color;
 		successImg.color = color;
 		// A player with ai2 set shows the AI icon; the inactive icon is always hidden.
-		bool flag = player.ai2 != null;
-		activePlayerImg.gameObject.SetActive(!flag);
+		bool isAI = player.ai2 != null;
+		activePlayerImg.gameObject.SetActive(!isAI);
 		inactivePlayerImg.gameObject.SetActive(false);
-		activeAIImg.gameObject.SetActive(flag);
+		activeAIImg.gameObject.SetActive(isAI);
 		base.gameObject.SetActive(value: true);
 		Refresh();
 	}
@@ -72,20 +72,20 @@ public class GameScenarioVictoryHasFlorasRowEntryRowUI : AssetPoolItem
 	public void Refresh()
 	{
 		// A flora type the player has none of counts as 0.
-		int num = player.floraAvailableCountDict.GetValueOrDefault(_victoryBuildLargeSnowbotsInfo.floraTypeId);
-		bool flag = num >= _victoryBuildLargeSnowbotsInfo.amount;
+		int floraCount = player.floraAvailableCountDict.GetValueOrDefault(_victoryBuildLargeSnowbotsInfo.floraTypeId);
+		bool isComplete = floraCount >= _victoryBuildLargeSnowbotsInfo.amount;
 		if (isTeamMode)
 		{
 			completeGrp.SetActive(value: false);
-			progressLbl.text = num.ToString();
+			progressLbl.text = floraCount.ToString();
 		}
 		else
 		{
-			completeGrp.SetActive(flag);
-			progressLbl.text = ReusableData.FormatString($"{{0}}/{{1}}", num, _victoryBuildLargeSnowbotsInfo.amount);
+			completeGrp.SetActive(isComplete);
+			progressLbl.text = ReusableData.FormatString($"{{0}}/{{1}}", floraCount, _victoryBuildLargeSnowbotsInfo.amount);
 		}
 		// Capped at 1, e.g. 12 owned against a target of 8 gives a full bar.
-		float num2 = Mathf.Min(num / (float)_victoryBuildLargeSnowbotsInfo.amount, 1f);
-		progressBarImg.fillAmount = num2;
+		float fill = Mathf.Min(floraCount / (float)_victoryBuildLargeSnowbotsInfo.amount, 1f);
+		progressBarImg.fillAmount = fill;
 	}
 }
