@@ -99,12 +99,12 @@ public class EntityInfoSelectExportBuildingSidePanelRowUI : AssetPoolItem
 	public void ChangeHover(bool isHover)
 	{
 		int i = 0;
-		for (int num = defaultGrps.Length; i < num; i++)
+		for (int count = defaultGrps.Length; i < count; i++)
 		{
 			defaultGrps[i].SetActive(!isHover);
 		}
 		int j = 0;
-		for (int num2 = hoverGrps.Length; j < num2; j++)
+		for (int count = hoverGrps.Length; j < count; j++)
 		{
 			hoverGrps[j].SetActive(isHover);
 		}

@@ -444,7 +444,7 @@ public class SaveGameManager : ResourceSingleton<SaveGameManager>
 
   public void AddSaveGame( SaveGame saveGame )
   {
-    SaveGameFileItem item = SaveGameFileItem.CreateFromSaveGame( SaveGame.Type.USER, saveGame );
+    SaveGameFileItem fileItem = SaveGameFileItem.CreateFromSaveGame( SaveGame.Type.USER, saveGame );
 
     // Counting down lets RemoveAt run inside the loop without skipping entries; every entry with
     // this filename is dropped so a rewritten save is listed once.
@@ -473,7 +473,7 @@ public class SaveGameManager : ResourceSingleton<SaveGameManager>
       timestamp = saveGame.userTimestamp
     } );
 
-    saveGameFileItems.Add( item );
+    saveGameFileItems.Add( fileItem );
     
     SortSaveGames();
   }

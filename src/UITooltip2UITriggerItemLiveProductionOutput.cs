@@ -28,9 +28,9 @@ public class UITooltip2UITriggerItemLiveProductionOutput : UITooltip2UITrigger, 
             float cravingMultiplier = 1f;
             // Indexing assumes the item has an entry in optimalItemProductionRates. A missing key
             // throws.
-            float num2 = this.productionOutputItemUI.productionData.optimalItemProductionRates[this.productionOutputItemUI.itemStack.itemTypeId] * cravingMultiplier;
+            float dailyRate = this.productionOutputItemUI.productionData.optimalItemProductionRates[this.productionOutputItemUI.itemStack.itemTypeId] * cravingMultiplier;
             // Rate shown to one decimal: 3.25 prints "3.3".
-            strBld.AppendFormat(this.tooltipStrFormat, this.productionOutputItemUI.itemStack.quantity, this.productionOutputItemUI.itemStack.itemTypeId.ToName(), num2.ToString("0.0"));
+            strBld.AppendFormat(this.tooltipStrFormat, this.productionOutputItemUI.itemStack.quantity, this.productionOutputItemUI.itemStack.itemTypeId.ToName(), dailyRate.ToString("0.0"));
             GameUI.instance.uiTooltip2UI.Activate(this, UITooltip2UI.Mode.ITEM_SHORT, this.productionOutputItemUI.itemStack.itemTypeId, strBld.ToString().ParseGameText());
         }
         else if (this.productionOutputItemUI.miscCategory != Game.MiscellaneousCategory._NONE)
