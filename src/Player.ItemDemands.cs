@@ -893,11 +893,6 @@ public partial class Player : ISerialisable
         {
             countSinceItemQuantityLastWeekRecord++;
         }
-        bool processWeek2 = false;
-        if (countSinceItemQuantityLastWeekRecord == recordsPerDay)
-        {
-            processWeek2 = true;
-        }
 
         foreach (var entry in itemQuantityDict)
         {

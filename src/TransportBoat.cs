@@ -1785,7 +1785,6 @@ public class TransportBoat : Boat
         bool hasExportableItems = false;
         bool hasExportableItemsAwaitingPickup = false;
         bool hasUnloadables = false;
-        bool hasConnectionsWithItemsAtStart = false;
 
         // Drop destroyed items that are left over in the load list.
         int len = validItemsToLoad.Count;
