@@ -69,22 +69,22 @@ public class TerrainGen7 : TerrainGen
 			currentColourRange = ResourceSingleton<GameColours>.Instance.rocksColourDict[ColourRangeID.ROCK_7];
 			break;
 		}
-		double num3 = 30.0;
-		int num4 = 100;
-		float num5 = 70f;
+		double perlinScaleFactor = 30.0;
+		int baseHeight = 100;
+		float heightFactor = 70f;
 		switch (settings.waterAmountType)
 		{
 		case MapGenerationSettings.WaterAmountType.Little:
-			num4 = 110;
-			num5 = 50f;
+			baseHeight = 110;
+			heightFactor = 50f;
 			break;
 		case MapGenerationSettings.WaterAmountType.Some:
-			num4 = 82;
-			num5 = 50f;
+			baseHeight = 82;
+			heightFactor = 50f;
 			break;
 		case MapGenerationSettings.WaterAmountType.Lots:
-			num4 = 60;
-			num5 = 60f;
+			baseHeight = 60;
+			heightFactor = 60f;
 			break;
 		}
 		for (int i = 0; i < width + 1; i++)
@@ -104,52 +104,52 @@ public class TerrainGen7 : TerrainGen
 			{
 				// Three Perlin octaves are sampled at seed-shifted windows. The different moduli
 				// (10000, 11111, 9999) keep the octaves from lining up with each other. Dividing
-				// by num3 sets the feature size: the base octave spans 30 tiles, the broad one 75
+				// by perlinScaleFactor sets the feature size: the base octave spans 30 tiles, the broad one 75
 				// and the fine one 12.
-				double num6 = (seed % 10000 + k) / num3;
-				double num7 = (seed % 10000 + l) / num3;
-				int num8 = Mathf.FloorToInt(Mathf.PerlinNoise((float)num6, (float)num7) * num5);
-				num6 = (seed % 11111 + k) / (num3 * 2.5);
-				num7 = (seed % 11111 + l) / (num3 * 2.5);
+				double xDouble = (seed % 10000 + k) / perlinScaleFactor;
+				double yDouble = (seed % 10000 + l) / perlinScaleFactor;
+				int baseOctave = Mathf.FloorToInt(Mathf.PerlinNoise((float)xDouble, (float)yDouble) * heightFactor);
+				xDouble = (seed % 11111 + k) / (perlinScaleFactor * 2.5);
+				yDouble = (seed % 11111 + l) / (perlinScaleFactor * 2.5);
 				// The broad and fine octaves are centred on zero by subtracting 0.5, so they push
-				// height both up and down around num4 plus the base octave.
-				int num9 = Mathf.FloorToInt((Mathf.PerlinNoise((float)num6, (float)num7) - 0.5f) * (num5 * 2f));
-				num6 = (seed % 9999 + k) / (num3 * 0.4000000059604645);
-				num7 = (seed % 9999 + l) / (num3 * 0.4000000059604645);
-				int num10 = Mathf.FloorToInt((Mathf.PerlinNoise((float)num6, (float)num7) - 0.5f) * (num5 * 0.6f));
-				int num11 = num4 + num8 + num10 + num9;
+				// height both up and down around baseHeight plus the base octave.
+				int broadOctave = Mathf.FloorToInt((Mathf.PerlinNoise((float)xDouble, (float)yDouble) - 0.5f) * (heightFactor * 2f));
+				xDouble = (seed % 9999 + k) / (perlinScaleFactor * 0.4000000059604645);
+				yDouble = (seed % 9999 + l) / (perlinScaleFactor * 0.4000000059604645);
+				int fineOctave = Mathf.FloorToInt((Mathf.PerlinNoise((float)xDouble, (float)yDouble) - 0.5f) * (heightFactor * 0.6f));
+				int cornerHeight = baseHeight + baseOctave + fineOctave + broadOctave;
 				int seaLevel = FloorData.seaLevel;
-				int num12 = 130;
-				int num13 = 60;
+				int maxCap = 130;
+				int range = 60;
 				// Land above sea level is stretched so that seaLevel..seaLevel+60 maps onto
 				// seaLevel..130. Heights under sea level are left unchanged.
-				if (num11 > seaLevel)
+				if (cornerHeight > seaLevel)
 				{
-					float num14 = (num11 - seaLevel) / (float)num13;
-					num11 = Mathf.FloorToInt(seaLevel + (num12 - seaLevel) * num14);
+					float stretchFactor = (cornerHeight - seaLevel) / (float)range;
+					cornerHeight = Mathf.FloorToInt(seaLevel + (maxCap - seaLevel) * stretchFactor);
 				}
 				// Anything above 115 gets steeper by adding three times the excess, which turns
 				// high ground into peaks. For example, 120 becomes 135.
-				if (num11 > 115)
+				if (cornerHeight > 115)
 				{
-					num11 += Mathf.FloorToInt((num11 - 115f) * 3f);
+					cornerHeight += Mathf.FloorToInt((cornerHeight - 115f) * 3f);
 				}
 				// This vertex is the top-right corner (index 2) of tile k,l. It is also index 3 of
 				// the tile to the left, index 0 of the tile below and index 1 of the tile
 				// diagonally down-left. All four tiles must get the same value so neighbouring
 				// tiles meet without gaps.
-				tileDatas[k, l].heightData[2] = num11;
+				tileDatas[k, l].heightData[2] = cornerHeight;
 				if (k > 0)
 				{
-					tileDatas[k - 1, l].heightData[3] = num11;
+					tileDatas[k - 1, l].heightData[3] = cornerHeight;
 				}
 				if (l > 0)
 				{
-					tileDatas[k, l - 1].heightData[0] = num11;
+					tileDatas[k, l - 1].heightData[0] = cornerHeight;
 				}
 				if (k > 0 && l > 0)
 				{
-					tileDatas[k - 1, l - 1].heightData[1] = num11;
+					tileDatas[k - 1, l - 1].heightData[1] = cornerHeight;
 				}
 			}
 		}
@@ -174,80 +174,80 @@ public class TerrainGen7 : TerrainGen
 		}
 		// This is the fraction of tiles fully under water, and it scales the fish allocation
 		// below. A map with less water gets more fish per shore tile.
-		float num16 = totalWaterTiles / (float)(width * height);
-		foreach (TerrainGenLandMass landMass2 in landMasses)
+		float waterFraction = totalWaterTiles / (float)(width * height);
+		foreach (TerrainGenLandMass landMass in landMasses)
 		{
-			int num17 = 0;
+			int shoreTileThreshold = 0;
 			switch (settings.waterAmountType)
 			{
 			case MapGenerationSettings.WaterAmountType.Little:
-				num17 = 10;
+				shoreTileThreshold = 10;
 				break;
 			case MapGenerationSettings.WaterAmountType.Some:
 			case MapGenerationSettings.WaterAmountType.Lots:
-				num17 = 50;
+				shoreTileThreshold = 50;
 				break;
 			}
 			// Only shores longer than this threshold get rocks and fish: 10 tiles for Little
 			// water, 50 for Some or Lots. For any other water setting the threshold is 0.
-			if (landMass2.shoreTiles.Count > num17)
+			if (landMass.shoreTiles.Count > shoreTileThreshold)
 			{
 				// One size step per 40 shore tiles, clamped to 1..5. All run lengths below are
 				// multiplied by this value.
-				int num18 = Mathf.RoundToInt(landMass2.shoreTiles.Count / 40f);
-				if (num18 > 5)
+				int sizeFactor = Mathf.RoundToInt(landMass.shoreTiles.Count / 40f);
+				if (sizeFactor > 5)
 				{
-					num18 = 5;
+					sizeFactor = 5;
 				}
-				if (num18 < 1)
+				if (sizeFactor < 1)
 				{
-					num18 = 1;
+					sizeFactor = 1;
 				}
-				Debug.LogFormat("#LAND MASS# [0] ---sizeFactor: {0}, landMass.shoreTiles.Count: {1}", num18, landMass2.shoreTiles.Count);
-				int num19 = 0;
+				Debug.LogFormat("#LAND MASS# [0] ---sizeFactor: {0}, landMass.shoreTiles.Count: {1}", sizeFactor, landMass.shoreTiles.Count);
+				int fishAllocation = 0;
 				switch (settings.fishAmountType)
 				{
 				case MapGenerationSettings.FishAmountType.Few:
-					num19 = UnityEngine.Random.Range(15, 25);
+					fishAllocation = UnityEngine.Random.Range(15, 25);
 					break;
 				case MapGenerationSettings.FishAmountType.Medium:
-					num19 = UnityEngine.Random.Range(40, 50);
+					fishAllocation = UnityEngine.Random.Range(40, 50);
 					break;
 				case MapGenerationSettings.FishAmountType.Plenty:
-					num19 = UnityEngine.Random.Range(70, 100);
+					fishAllocation = UnityEngine.Random.Range(70, 100);
 					break;
 				}
-				Debug.Log("[0] ---fishAllocation:" + num19);
+				Debug.Log("[0] ---fishAllocation:" + fishAllocation);
 				// The pick is multiplied by floor(shore / (80 * waterFraction)). For example, 400
 				// shore tiles at 0.25 water gives a factor of 20, so a pick of 45 becomes 900.
 				// When the factor floors to 0, no fish are drawn on this mass.
-				num19 = Mathf.FloorToInt(num19 * Mathf.FloorToInt((float)(landMass2.shoreTiles.Count / (80f * num16))));
-				Debug.Log("[1] ---fishAllocation:" + num19);
-				xxHash.SetSeed(seed + landMass2.id);
+				fishAllocation = Mathf.FloorToInt(fishAllocation * Mathf.FloorToInt((float)(landMass.shoreTiles.Count / (80f * waterFraction))));
+				Debug.Log("[1] ---fishAllocation:" + fishAllocation);
+				xxHash.SetSeed(seed + landMass.id);
 				// The first rock run length is hashed from the seed plus the mass id, so it
 				// depends on the seed and the mass rather than on earlier random calls.
-				int num20 = xxHash.Range(20 * num18, 30 * num18);
-				int num21 = 0;
-				int num22 = 0;
-				int num23 = 0;
-				bool flag = true;
-				int num24 = landMass2.shoreTiles.Count;
-				// Walks the shore backwards and alternates between rock runs (flag true) and open
-				// runs. num20 counts down the current run length, and num23 is the position inside
+				int mountainGapCountdown = xxHash.Range(20 * sizeFactor, 30 * sizeFactor);
+				int fishGapCountdown = 0;
+				int fishCountdown = 0;
+				int runPosition = 0;
+				bool drawingMountains = true;
+				int shoreIndex = landMass.shoreTiles.Count;
+				// Walks the shore backwards and alternates between rock runs (drawingMountains true) and open
+				// runs. mountainGapCountdown counts down the current run length, and runPosition is the position inside
 				// the current run.
-				while (num24-- > 0)
+				while (shoreIndex-- > 0)
 				{
-					num23++;
-					if (flag)
+					runPosition++;
+					if (drawingMountains)
 					{
-						TerrainGenTileData terrainGenTileData = landMass2.shoreTiles[num24];
-						terrainGenTileData.hasRock = true;
+						TerrainGenTileData shoreTile = landMass.shoreTiles[shoreIndex];
+						shoreTile.hasRock = true;
 						// The rock covers a 2x2 block of tiles, so the three neighbours toward +x
 						// and +y are marked as well. This relies on the width+1 by height+1 array.
-						tileDatas[terrainGenTileData.coord.x + 1, terrainGenTileData.coord.y].hasRock = true;
-						tileDatas[terrainGenTileData.coord.x, terrainGenTileData.coord.y + 1].hasRock = true;
-						tileDatas[terrainGenTileData.coord.x + 1, terrainGenTileData.coord.y + 1].hasRock = true;
-						terrainGenTileData.AddOccupier(new TerrainGenOccupierFlora
+						tileDatas[shoreTile.coord.x + 1, shoreTile.coord.y].hasRock = true;
+						tileDatas[shoreTile.coord.x, shoreTile.coord.y + 1].hasRock = true;
+						tileDatas[shoreTile.coord.x + 1, shoreTile.coord.y + 1].hasRock = true;
+						shoreTile.AddOccupier(new TerrainGenOccupierFlora
 						{
 							floraTypeId = FloraID.MOUNTAIN_2_2_C_TALL,
 							offsetZ = UnityEngine.Random.Range(-20f, -30f),
@@ -255,84 +255,84 @@ public class TerrainGen7 : TerrainGen
 							color = ResourceSingleton<GameColours>.Instance.GetRandomColor(currentColourRange)
 						});
 					}
-					else if (num21 == num23)
+					else if (fishGapCountdown == runPosition)
 					{
-						FloorTileLayerPathfinder.ProcessTerrainGenDrawFish(width, num22, ref num19, landMass2, tileDatas, landMass2.shoreTiles[num24], WaterContentID.ROCK_FISH);
+						FloorTileLayerPathfinder.ProcessTerrainGenDrawFish(width, fishCountdown, ref fishAllocation, landMass, tileDatas, landMass.shoreTiles[shoreIndex], WaterContentID.ROCK_FISH);
 						switch (settings.fishAmountType)
 						{
 						case MapGenerationSettings.FishAmountType.Medium:
-							num21 += UnityEngine.Random.Range(100, 150);
+							fishGapCountdown += UnityEngine.Random.Range(100, 150);
 							break;
 						case MapGenerationSettings.FishAmountType.Plenty:
-							num21 += UnityEngine.Random.Range(50, 70);
+							fishGapCountdown += UnityEngine.Random.Range(50, 70);
 							break;
 						}
 					}
-					num20--;
-					if (num20 == 0)
+					mountainGapCountdown--;
+					if (mountainGapCountdown == 0)
 					{
-						num23 = 0;
-						flag = !flag;
+						runPosition = 0;
+						drawingMountains = !drawingMountains;
 						// A new rock run is 20 to 49 times the size step. A new open run is 15 to
 						// 39 times the size step; Unity's int Range excludes its maximum.
-						if (flag)
+						if (drawingMountains)
 						{
-							num20 = UnityEngine.Random.Range(20 * num18, 50 * num18);
+							mountainGapCountdown = UnityEngine.Random.Range(20 * sizeFactor, 50 * sizeFactor);
 							continue;
 						}
-						num20 = UnityEngine.Random.Range(15 * num18, 40 * num18);
+						mountainGapCountdown = UnityEngine.Random.Range(15 * sizeFactor, 40 * sizeFactor);
 						// With no fish allocation left, fish settings are not refreshed for this
-						// run. num21 keeps its old value, which the reset run position can still
+						// run. fishGapCountdown keeps its old value, which the reset run position can still
 						// reach.
-						if (num19 <= 0)
+						if (fishAllocation <= 0)
 						{
 							continue;
 						}
 						switch (settings.fishAmountType)
 						{
 						case MapGenerationSettings.FishAmountType.None:
-							num22 = 0;
+							fishCountdown = 0;
 							break;
 						case MapGenerationSettings.FishAmountType.Few:
-							num22 = UnityEngine.Random.Range(4, 8);
+							fishCountdown = UnityEngine.Random.Range(4, 8);
 							break;
 						case MapGenerationSettings.FishAmountType.Medium:
-							num22 = UnityEngine.Random.Range(8, 18);
+							fishCountdown = UnityEngine.Random.Range(8, 18);
 							break;
 						case MapGenerationSettings.FishAmountType.Plenty:
-							num22 = UnityEngine.Random.Range(20, 40);
+							fishCountdown = UnityEngine.Random.Range(20, 40);
 							break;
 						}
-						int num25 = 6;
+						int minGap = 6;
 						// The fish start is kept at least 6 tiles inside both the run and the
 						// remaining shore. A run with no room for that gets a fish count of 0.
-						int num26 = Mathf.Min(num20, num24) - 6;
-						if (num25 < num26)
+						int maxGap = Mathf.Min(mountainGapCountdown, shoreIndex) - 6;
+						if (minGap < maxGap)
 						{
 							switch (settings.fishAmountType)
 							{
 							case MapGenerationSettings.FishAmountType.Few:
-								num21 = UnityEngine.Random.Range(num25, num25 + (num26 - num25));
+								fishGapCountdown = UnityEngine.Random.Range(minGap, minGap + (maxGap - minGap));
 								break;
 							case MapGenerationSettings.FishAmountType.Medium:
 								// Medium limits the start to the first half of the usable span and
 								// Plenty to the first quarter. This leaves room for the later
 								// draws those settings add.
-								num21 = UnityEngine.Random.Range(num25, num25 + Mathf.RoundToInt((num26 - num25) / 2f));
+								fishGapCountdown = UnityEngine.Random.Range(minGap, minGap + Mathf.RoundToInt((maxGap - minGap) / 2f));
 								break;
 							case MapGenerationSettings.FishAmountType.Plenty:
-								num21 = UnityEngine.Random.Range(num25, num25 + Mathf.RoundToInt((num26 - num25) / 4f));
+								fishGapCountdown = UnityEngine.Random.Range(minGap, minGap + Mathf.RoundToInt((maxGap - minGap) / 4f));
 								break;
 							}
 						}
 						else
 						{
-							num22 = 0;
+							fishCountdown = 0;
 						}
 					}
 				}
 			}
-			foreach (TerrainGenTileData mountainTile in landMass2.mountainTiles)
+			foreach (TerrainGenTileData mountainTile in landMass.mountainTiles)
 			{
 				mountainTile.hasRock = true;
 				mountainTile.AddOccupier(new TerrainGenOccupierFlora
@@ -349,21 +349,21 @@ public class TerrainGen7 : TerrainGen
 		}
 		// These are the per-type totals for surface resource deposits: 200 to 349 by default,
 		// scaled by amount setting. Stone is then multiplied by 1.5.
-		int num27 = 200;
-		int num28 = 350;
+		int minAmount = 200;
+		int maxAmount = 350;
 		switch (settings.naturalResourceAmountType)
 		{
 		case MapGenerationSettings.NaturalResourceAmountType.Few:
-			num27 = 100;
-			num28 = 180;
+			minAmount = 100;
+			maxAmount = 180;
 			break;
 		case MapGenerationSettings.NaturalResourceAmountType.Medium:
-			num27 = 150;
-			num28 = 250;
+			minAmount = 150;
+			maxAmount = 250;
 			break;
 		case MapGenerationSettings.NaturalResourceAmountType.Plenty:
-			num27 = 350;
-			num28 = 500;
+			minAmount = 350;
+			maxAmount = 500;
 			break;
 		}
 		// Nothing past this point runs on a map without land: no resources, mines, trees, start
@@ -375,62 +375,62 @@ public class TerrainGen7 : TerrainGen
 		naturalResourceMultiplierDict[NaturalResourceID.STONE] = 1.5f;
 		foreach (NaturalResourceID naturalResourceTypeId in Game.instance.codex.GetNaturalResourceTypeIds())
 		{
-			float value = 1f;
-			if (naturalResourceMultiplierDict.TryGetValue(naturalResourceTypeId, out var value2))
+			float multiplier = 1f;
+			if (naturalResourceMultiplierDict.TryGetValue(naturalResourceTypeId, out var storedMultiplier))
 			{
-				value = value2;
+				multiplier = storedMultiplier;
 			}
-			naturalResourceAmountDict[naturalResourceTypeId] = UnityEngine.Random.Range(Mathf.FloorToInt(num27 * value), Mathf.FloorToInt(num28 * value));
+			naturalResourceAmountDict[naturalResourceTypeId] = UnityEngine.Random.Range(Mathf.FloorToInt(minAmount * multiplier), Mathf.FloorToInt(maxAmount * multiplier));
 		}
 		foreach (KeyValuePair<NaturalResourceID, int> item in naturalResourceAmountDict)
 		{
-			int value3 = item.Value;
-			int num29 = 100;
+			int remainingAmount = item.Value;
+			int depositAttempts = 100;
 			// At most 100 attempts per resource type. A type can therefore end up below its total
 			// if attempts keep failing.
-			while (value3 > 0 && num29-- > 0)
+			while (remainingAmount > 0 && depositAttempts-- > 0)
 			{
 				// Picks a land mass with probability proportional to its playable tiles by walking
 				// a running sum. For example, with masses of 100 and 300 tiles, a roll of 0..99
 				// picks the first and 100..399 the second. Masses of 30 land tiles or fewer are
 				// skipped.
-				int num30 = UnityEngine.Random.Range(0, totalPlayableTiles);
-				TerrainGenLandMass terrainGenLandMass = null;
-				int num31 = 0;
-				foreach (TerrainGenLandMass landMass3 in landMasses)
+				int playableTileRoll = UnityEngine.Random.Range(0, totalPlayableTiles);
+				TerrainGenLandMass landMass = null;
+				int runningTotal = 0;
+				foreach (TerrainGenLandMass candidateLandMass in landMasses)
 				{
-					num31 += landMass3.totalPlayableTiles;
-					if (num30 < num31)
+					runningTotal += candidateLandMass.totalPlayableTiles;
+					if (playableTileRoll < runningTotal)
 					{
-						terrainGenLandMass = landMass3;
+						landMass = candidateLandMass;
 						break;
 					}
 				}
-				if (terrainGenLandMass == null || terrainGenLandMass.landTiles.Count <= 30)
+				if (landMass == null || landMass.landTiles.Count <= 30)
 				{
 					continue;
 				}
-				int num32 = UnityEngine.Random.Range(20, 80);
+				int depositAmount = UnityEngine.Random.Range(20, 80);
 				// Deposit size is 20 to 79 times a factor of 1 to 4: one step per 200 land tiles,
 				// rounded up and capped at 4. The size is then capped by what remains of the
 				// total.
-				int num33 = Mathf.CeilToInt(Mathf.Min(4f, terrainGenLandMass.landTiles.Count / 200f));
-				num32 *= num33;
-				if (num32 > value3)
+				int groupAmountMultiplier = Mathf.CeilToInt(Mathf.Min(4f, landMass.landTiles.Count / 200f));
+				depositAmount *= groupAmountMultiplier;
+				if (depositAmount > remainingAmount)
 				{
-					num32 = value3;
+					depositAmount = remainingAmount;
 				}
 				TerrainGenTileData centreTileData = null;
-				bool flag2 = false;
-				int num34 = 20;
-				while (!flag2 && num34-- > 0)
+				bool centreFound = false;
+				int centreAttempts = 20;
+				while (!centreFound && centreAttempts-- > 0)
 				{
-					centreTileData = terrainGenLandMass.playableTiles[UnityEngine.Random.Range(0, terrainGenLandMass.playableTiles.Count)];
+					centreTileData = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)];
 					// The centre must be free and lie entirely between heights 94 and 115. After
 					// 20 failed tries, the last random tile is used anyway.
 					if (centreTileData.occupiers == null && centreTileData.IsAllAboveHeight(94) && !centreTileData.IsAllAboveHeight(115))
 					{
-						flag2 = true;
+						centreFound = true;
 					}
 				}
 				if (centreTileData != null)
@@ -441,13 +441,13 @@ public class TerrainGen7 : TerrainGen
 						amount = 0,
 						naturalResources = new List<TerrainGenOccupierNaturalResource>()
 					};
-					// Deducts what it places from value3 through the ref. Only groups that
+					// Deducts what it places from remainingAmount through the ref. Only groups that
 					// received any amount are registered with the mass.
-					FloorTileLayerPathfinder.ProcessTerrainGenDrawNaturalResources(width, terrainGenSurfaceNaturalResourceGroup, num32, ref value3, terrainGenLandMass, tileDatas, centreTileData);
+					FloorTileLayerPathfinder.ProcessTerrainGenDrawNaturalResources(width, terrainGenSurfaceNaturalResourceGroup, depositAmount, ref remainingAmount, landMass, tileDatas, centreTileData);
 					if (terrainGenSurfaceNaturalResourceGroup.amount > 0)
 					{
 						terrainGenSurfaceNaturalResourceGroup.Complete();
-						terrainGenLandMass.AddNaturalResourceGroup(terrainGenSurfaceNaturalResourceGroup);
+						landMass.AddNaturalResourceGroup(terrainGenSurfaceNaturalResourceGroup);
 					}
 				}
 			}
@@ -455,29 +455,29 @@ public class TerrainGen7 : TerrainGen
 		// The amount dictionary is reused here for mountain mine counts per type. The int Range
 		// maximum is exclusive, so Few gives 1, Medium gives 2 and Plenty gives 3. The extra +1
 		// for stone and coal only matters under Plenty, where it allows 4.
-		num27 = 0;
-		num28 = 0;
+		minAmount = 0;
+		maxAmount = 0;
 		switch (settings.naturalResourceAmountType)
 		{
 		case MapGenerationSettings.NaturalResourceAmountType.Few:
-			num27 = 1;
-			num28 = 1;
+			minAmount = 1;
+			maxAmount = 1;
 			break;
 		case MapGenerationSettings.NaturalResourceAmountType.Medium:
-			num27 = 2;
-			num28 = 2;
+			minAmount = 2;
+			maxAmount = 2;
 			break;
 		case MapGenerationSettings.NaturalResourceAmountType.Plenty:
-			num27 = 3;
-			num28 = 4;
+			minAmount = 3;
+			maxAmount = 4;
 			break;
 		}
 		naturalResourceExtraMountainMineCountDict[NaturalResourceID.STONE] = 1;
 		naturalResourceExtraMountainMineCountDict[NaturalResourceID.COAL] = 1;
 		foreach (NaturalResourceID naturalResourceTypeId2 in Game.instance.codex.GetNaturalResourceTypeIds())
 		{
-			naturalResourceExtraMountainMineCountDict.TryGetValue(naturalResourceTypeId2, out var value4);
-			naturalResourceAmountDict[naturalResourceTypeId2] = UnityEngine.Random.Range(num27, num28 + value4);
+			naturalResourceExtraMountainMineCountDict.TryGetValue(naturalResourceTypeId2, out var extraCount);
+			naturalResourceAmountDict[naturalResourceTypeId2] = UnityEngine.Random.Range(minAmount, maxAmount + extraCount);
 		}
 		FloraInfo info = FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A.ToInfo();
 		// Offsets in mine-local space, rotated by the mine's direction. allDirs are the tiles
@@ -510,7 +510,7 @@ public class TerrainGen7 : TerrainGen
 		};
 		// A column beside the mine that must be dry, rock-free and mine-free. If this side fails,
 		// the mirrored side (x negated) is tried instead.
-		List<FloorIntVector2> list = new List<FloorIntVector2>
+		List<FloorIntVector2> requiredSpaceOffsets = new List<FloorIntVector2>
 		{
 			new FloorIntVector2(-3, -1),
 			new FloorIntVector2(-3, -2),
@@ -518,73 +518,73 @@ public class TerrainGen7 : TerrainGen
 			new FloorIntVector2(-3, -4)
 		};
 		List<BuildingBaseOffset> baseOffsets = FloraID.MOUNTAIN_2_2_C_TALL.ToInfo().baseOffsets;
-		foreach (KeyValuePair<NaturalResourceID, int> item2 in naturalResourceAmountDict)
+		foreach (KeyValuePair<NaturalResourceID, int> item in naturalResourceAmountDict)
 		{
-			int value5 = item2.Value;
-			int num35 = 100;
-			while (value5 > 0 && num35-- > 0)
+			int remainingMines = item.Value;
+			int mineAttempts = 100;
+			while (remainingMines > 0 && mineAttempts-- > 0)
 			{
 				int index = UnityEngine.Random.Range(0, landMasses.Count);
-				TerrainGenLandMass terrainGenLandMass2 = landMasses[index];
+				TerrainGenLandMass landMass = landMasses[index];
 				// A mass needs more than 80 land tiles, plus 60 more for every shaft mine it
 				// already has. This spreads mines across masses instead of stacking them on one.
-				int num36 = 80;
-				if (terrainGenLandMass2.shaftMineDict != null)
+				int requiredLandTiles = 80;
+				if (landMass.shaftMineDict != null)
 				{
-					num36 += terrainGenLandMass2.shaftMineDict.Count * 60;
+					requiredLandTiles += landMass.shaftMineDict.Count * 60;
 				}
-				if (terrainGenLandMass2.landTiles.Count <= num36)
+				if (landMass.landTiles.Count <= requiredLandTiles)
 				{
 					continue;
 				}
-				bool flag3 = false;
-				int num37 = 20;
-				while (!flag3 && num37-- > 0)
+				bool isSuccess = false;
+				int anchorAttempts = 20;
+				while (!isSuccess && anchorAttempts-- > 0)
 				{
-					TerrainGenTileData terrainGenTileData2 = null;
+					TerrainGenTileData candidateTile = null;
 					FloorIntVector2 direction = FloorIntVector2.DEFAULT_ROTATION;
 					// Half the time, or always when the mass has no mountains, a random playable
 					// tile is used with one of the first three directions. Otherwise the search
 					// starts from a mountain tile below height 113, looking two tiles away for
 					// low, rock-free ground.
-					if (UnityEngine.Random.Range(0, 2) == 0 || terrainGenLandMass2.mountainTiles.Count == 0)
+					if (UnityEngine.Random.Range(0, 2) == 0 || landMass.mountainTiles.Count == 0)
 					{
-						int num38 = 10;
+						int freeTileAttempts = 10;
 						do
 						{
-							terrainGenTileData2 = terrainGenLandMass2.playableTiles[UnityEngine.Random.Range(0, terrainGenLandMass2.playableTiles.Count)];
-							if (terrainGenTileData2.occupiers == null)
+							candidateTile = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)];
+							if (candidateTile.occupiers == null)
 							{
 								break;
 							}
 						}
-						while (num38-- > 0);
+						while (freeTileAttempts-- > 0);
 						direction = FloorIntVector2.directions[UnityEngine.Random.Range(0, 3)];
 					}
 					else
 					{
-						TerrainGenTileData terrainGenTileData3 = terrainGenLandMass2.mountainTiles[UnityEngine.Random.Range(0, terrainGenLandMass2.mountainTiles.Count)];
-						if (terrainGenTileData3.IsAllAboveHeight(113))
+						TerrainGenTileData mountainTile = landMass.mountainTiles[UnityEngine.Random.Range(0, landMass.mountainTiles.Count)];
+						if (mountainTile.IsAllAboveHeight(113))
 						{
 							continue;
 						}
 						FloorIntVector2[] directions = FloorIntVector2.directions;
-						foreach (FloorIntVector2 floorIntVector in directions)
+						foreach (FloorIntVector2 searchDir in directions)
 						{
-							FloorIntVector2 coord = terrainGenTileData3.coord + floorIntVector * 2;
+							FloorIntVector2 coord = mountainTile.coord + searchDir * 2;
 							if (coord.x >= 0 && coord.y >= 0 && coord.x < width && coord.y < height)
 							{
-								TerrainGenTileData terrainGenTileData4 = tileDatas[coord.x, coord.y];
-								if (terrainGenTileData4.IsAllAboveHeight(93) && !terrainGenTileData4.IsAllAboveHeight(115) && !terrainGenTileData4.hasRock)
+								TerrainGenTileData groundTile = tileDatas[coord.x, coord.y];
+								if (groundTile.IsAllAboveHeight(93) && !groundTile.IsAllAboveHeight(115) && !groundTile.hasRock)
 								{
-									direction = floorIntVector;
-									terrainGenTileData2 = tileDatas[coord.x, coord.y];
+									direction = searchDir;
+									candidateTile = tileDatas[coord.x, coord.y];
 									break;
 								}
 							}
 						}
 					}
-					if (terrainGenTileData2 == null)
+					if (candidateTile == null)
 					{
 						continue;
 					}
@@ -594,228 +594,228 @@ public class TerrainGen7 : TerrainGen
 					{
 						for (int k = 1; k >= -1; k--)
 						{
-							FloorIntVector2 coord2 = new FloorIntVector2(terrainGenTileData2.coord.x + j, terrainGenTileData2.coord.y + k);
-							if (coord2.x < 0 || coord2.y < 0 || coord2.x >= width || coord2.y >= height)
+							FloorIntVector2 checkCoord = new FloorIntVector2(candidateTile.coord.x + j, candidateTile.coord.y + k);
+							if (checkCoord.x < 0 || checkCoord.y < 0 || checkCoord.x >= width || checkCoord.y >= height)
 							{
-								flag3 = false;
+								isSuccess = false;
 								break;
 							}
-							TerrainGenTileData terrainGenTileData5 = tileDatas[coord2.x, coord2.y];
-							FloorIntVector2 floorIntVector2 = terrainGenTileData5.coord + direction * 2;
-							if (floorIntVector2.x < 0 || floorIntVector2.y < 0 || floorIntVector2.x >= width || floorIntVector2.y >= height)
+							TerrainGenTileData anchorTile = tileDatas[checkCoord.x, checkCoord.y];
+							FloorIntVector2 aheadCoord = anchorTile.coord + direction * 2;
+							if (aheadCoord.x < 0 || aheadCoord.y < 0 || aheadCoord.x >= width || aheadCoord.y >= height)
 							{
-								flag3 = false;
+								isSuccess = false;
 								break;
 							}
 							// The tile two steps ahead of the anchor must be free of rock.
-							if (tileDatas[floorIntVector2.x, floorIntVector2.y].hasRock)
+							if (tileDatas[aheadCoord.x, aheadCoord.y].hasRock)
 							{
-								flag3 = false;
+								isSuccess = false;
 								break;
 							}
-							flag3 = true;
+							isSuccess = true;
 							foreach (BuildingBaseOffset baseOffset in info.baseOffsets)
 							{
-								FloorIntVector2 b = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
-								FloorIntVector2 coord3 = terrainGenTileData5.coord + b;
-								if (coord3.x < 0 || coord3.y < 0 || coord3.x >= width || coord3.y >= height)
+								FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+								FloorIntVector2 footprintCoord = anchorTile.coord + rotatedOffset;
+								if (footprintCoord.x < 0 || footprintCoord.y < 0 || footprintCoord.x >= width || footprintCoord.y >= height)
 								{
-									flag3 = false;
+									isSuccess = false;
 									break;
 								}
-								TerrainGenTileData terrainGenTileData6 = tileDatas[coord3.x, coord3.y];
-								if (terrainGenTileData6.occupiers != null)
+								TerrainGenTileData footprintTile = tileDatas[footprintCoord.x, footprintCoord.y];
+								if (footprintTile.occupiers != null)
 								{
-									flag3 = false;
+									isSuccess = false;
 									break;
 								}
-								if (terrainGenTileData6.hasMountainMine)
+								if (footprintTile.hasMountainMine)
 								{
-									flag3 = false;
+									isSuccess = false;
 									break;
 								}
-								if (terrainGenTileData6.IsBelowSeaLevel())
+								if (footprintTile.IsBelowSeaLevel())
 								{
-									flag3 = false;
+									isSuccess = false;
 									break;
 								}
-								if (terrainGenTileData6.isFreeReserved)
+								if (footprintTile.isFreeReserved)
 								{
-									flag3 = false;
+									isSuccess = false;
 									break;
 								}
 							}
-							if (flag3)
+							if (isSuccess)
 							{
 								foreach (FloorIntVector2 useDir in useDirs)
 								{
-									FloorIntVector2 b2 = FloorIntVector2.Rotate(useDir, direction.ToRotationInt());
-									FloorIntVector2 coord4 = terrainGenTileData5.coord + b2;
-									if (coord4.x < 0 || coord4.y < 0 || coord4.x >= width || coord4.y >= height)
+									FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(useDir, direction.ToRotationInt());
+									FloorIntVector2 frontCoord = anchorTile.coord + rotatedOffset;
+									if (frontCoord.x < 0 || frontCoord.y < 0 || frontCoord.x >= width || frontCoord.y >= height)
 									{
-										flag3 = false;
+										isSuccess = false;
 										break;
 									}
-									TerrainGenTileData terrainGenTileData7 = tileDatas[coord4.x, coord4.y];
-									if (terrainGenTileData7.IsBelowSeaLevel())
+									TerrainGenTileData frontTile = tileDatas[frontCoord.x, frontCoord.y];
+									if (frontTile.IsBelowSeaLevel())
 									{
-										flag3 = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData7.hasRock)
+									if (frontTile.hasRock)
 									{
-										flag3 = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData7.hasMountainMine)
+									if (frontTile.hasMountainMine)
 									{
-										flag3 = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData7.isFreeReserved)
+									if (frontTile.isFreeReserved)
 									{
-										flag3 = false;
+										isSuccess = false;
 										break;
 									}
 								}
 							}
-							if (flag3)
+							if (isSuccess)
 							{
-								foreach (FloorIntVector2 floorIntVector3 in list)
+								foreach (FloorIntVector2 sideOffset in requiredSpaceOffsets)
 								{
-									FloorIntVector2 b3 = FloorIntVector2.Rotate(floorIntVector3, direction.ToRotationInt());
-									FloorIntVector2 coord5 = terrainGenTileData5.coord + b3;
-									if (coord5.x < 0 || coord5.y < 0 || coord5.x >= width || coord5.y >= height)
+									FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(sideOffset, direction.ToRotationInt());
+									FloorIntVector2 sideCoord = anchorTile.coord + rotatedOffset;
+									if (sideCoord.x < 0 || sideCoord.y < 0 || sideCoord.x >= width || sideCoord.y >= height)
 									{
-										flag3 = false;
+										isSuccess = false;
 										break;
 									}
-									TerrainGenTileData terrainGenTileData8 = tileDatas[coord5.x, coord5.y];
-									if (terrainGenTileData8.IsBelowSeaLevel())
+									TerrainGenTileData sideTile = tileDatas[sideCoord.x, sideCoord.y];
+									if (sideTile.IsBelowSeaLevel())
 									{
-										flag3 = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData8.hasRock)
+									if (sideTile.hasRock)
 									{
-										flag3 = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData8.hasMountainMine)
+									if (sideTile.hasMountainMine)
 									{
-										flag3 = false;
+										isSuccess = false;
 										break;
 									}
 								}
-								if (!flag3)
+								if (!isSuccess)
 								{
-									flag3 = true;
-									foreach (FloorIntVector2 item3 in list)
+									isSuccess = true;
+									foreach (FloorIntVector2 sideOffset in requiredSpaceOffsets)
 									{
-										FloorIntVector2 coord6 = item3;
-										coord6.x = -coord6.x;
-										FloorIntVector2 b4 = FloorIntVector2.Rotate(coord6, direction.ToRotationInt());
-										FloorIntVector2 coord7 = terrainGenTileData5.coord + b4;
-										if (coord7.x < 0 || coord7.y < 0 || coord7.x >= width || coord7.y >= height)
+										FloorIntVector2 mirroredOffset = sideOffset;
+										mirroredOffset.x = -mirroredOffset.x;
+										FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(mirroredOffset, direction.ToRotationInt());
+										FloorIntVector2 sideCoord = anchorTile.coord + rotatedOffset;
+										if (sideCoord.x < 0 || sideCoord.y < 0 || sideCoord.x >= width || sideCoord.y >= height)
 										{
-											flag3 = false;
+											isSuccess = false;
 											break;
 										}
-										TerrainGenTileData terrainGenTileData9 = tileDatas[coord7.x, coord7.y];
-										if (terrainGenTileData9.IsBelowSeaLevel())
+										TerrainGenTileData sideTile = tileDatas[sideCoord.x, sideCoord.y];
+										if (sideTile.IsBelowSeaLevel())
 										{
-											flag3 = false;
+											isSuccess = false;
 											break;
 										}
-										if (terrainGenTileData9.hasRock)
+										if (sideTile.hasRock)
 										{
-											flag3 = false;
+											isSuccess = false;
 											break;
 										}
-										if (terrainGenTileData9.hasMountainMine)
+										if (sideTile.hasMountainMine)
 										{
-											flag3 = false;
+											isSuccess = false;
 											break;
 										}
 									}
 								}
 							}
-							if (flag3)
+							if (isSuccess)
 							{
 								// The anchor holds the mine itself. Every footprint tile gets a
 								// sub-occupier and hasMountainMine, which blocks later mines and
 								// these checks from overlapping it.
-								terrainGenTileData5.AddOccupier(new TerrainGenOccupierMountainMine
+								anchorTile.AddOccupier(new TerrainGenOccupierMountainMine
 								{
-									naturalResourceTypeId = item2.Key,
-									coord = terrainGenTileData5.coord,
+									naturalResourceTypeId = item.Key,
+									coord = anchorTile.coord,
 									rotation = direction,
 									color = ResourceSingleton<GameColours>.Instance.GetRandomColor(currentColourRange)
 								});
-								foreach (BuildingBaseOffset baseOffset2 in info.baseOffsets)
+								foreach (BuildingBaseOffset baseOffset in info.baseOffsets)
 								{
-									FloorIntVector2 b5 = FloorIntVector2.Rotate(baseOffset2.coord, direction.ToRotationInt());
-									FloorIntVector2 floorIntVector4 = terrainGenTileData5.coord + b5;
-									TerrainGenTileData terrainGenTileData10 = tileDatas[floorIntVector4.x, floorIntVector4.y];
-									terrainGenTileData10.AddOccupier(new TerrainGenOccupierSubOccupier());
-									terrainGenTileData10.hasMountainMine = true;
+									FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+									FloorIntVector2 footprintCoord = anchorTile.coord + rotatedOffset;
+									TerrainGenTileData footprintTile = tileDatas[footprintCoord.x, footprintCoord.y];
+									footprintTile.AddOccupier(new TerrainGenOccupierSubOccupier());
+									footprintTile.hasMountainMine = true;
 								}
-								foreach (FloorIntVector2 useDir2 in useDirs)
+								foreach (FloorIntVector2 useDir in useDirs)
 								{
-									FloorIntVector2 b6 = FloorIntVector2.Rotate(useDir2, direction.ToRotationInt());
-									FloorIntVector2 coord8 = terrainGenTileData5.coord + b6;
-									if (coord8.x >= 0 && coord8.y >= 0 && coord8.x < width && coord8.y < height)
+									FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(useDir, direction.ToRotationInt());
+									FloorIntVector2 frontCoord = anchorTile.coord + rotatedOffset;
+									if (frontCoord.x >= 0 && frontCoord.y >= 0 && frontCoord.x < width && frontCoord.y < height)
 									{
-										TerrainGenTileData terrainGenTileData11 = tileDatas[coord8.x, coord8.y];
+										TerrainGenTileData frontTile = tileDatas[frontCoord.x, frontCoord.y];
 										// Reserving the front area keeps later mines from using it
 										// and stops the rock pass below from placing rocks that
 										// touch it.
-										terrainGenTileData11.isFreeReserved = true;
+										frontTile.isFreeReserved = true;
 									}
 								}
-								value5--;
+								remainingMines--;
 								foreach (FloorIntVector2 allDir in allDirs)
 								{
-									FloorIntVector2 b7 = FloorIntVector2.Rotate(allDir, direction.ToRotationInt());
-									FloorIntVector2 floorIntVector5 = terrainGenTileData5.coord + b7;
-									if (floorIntVector5.x < 0 || floorIntVector5.y < 0 || floorIntVector5.x >= width || floorIntVector5.y >= height)
+									FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(allDir, direction.ToRotationInt());
+									FloorIntVector2 backCoord = anchorTile.coord + rotatedOffset;
+									if (backCoord.x < 0 || backCoord.y < 0 || backCoord.x >= width || backCoord.y >= height)
 									{
 										continue;
 									}
-									TerrainGenTileData terrainGenTileData12 = tileDatas[floorIntVector5.x, floorIntVector5.y];
+									TerrainGenTileData backTile = tileDatas[backCoord.x, backCoord.y];
 									// Any occupier on these back tiles is replaced. A rock is
 									// added only if its 2x2 footprint avoids natural resources and
 									// reserved tiles.
-									terrainGenTileData12.occupiers = null;
-									bool flag4 = true;
-									foreach (BuildingBaseOffset item4 in baseOffsets)
+									backTile.occupiers = null;
+									bool canPlaceRock = true;
+									foreach (BuildingBaseOffset rockOffset in baseOffsets)
 									{
-										FloorIntVector2 coord9 = new FloorIntVector2(floorIntVector5.x + item4.coord.x, floorIntVector5.y + item4.coord.y);
-										if (tileDatas[coord9.x, coord9.y].occupiers != null)
+										FloorIntVector2 rockCoord = new FloorIntVector2(backCoord.x + rockOffset.coord.x, backCoord.y + rockOffset.coord.y);
+										if (tileDatas[rockCoord.x, rockCoord.y].occupiers != null)
 										{
-											foreach (TerrainGenOccupier occupier in tileDatas[coord9.x, coord9.y].occupiers)
+											foreach (TerrainGenOccupier occupier in tileDatas[rockCoord.x, rockCoord.y].occupiers)
 											{
 												if (occupier.typeId == EntityInfo.Type.NATURAL_RESOURCE)
 												{
-													flag4 = false;
+													canPlaceRock = false;
 													break;
 												}
 											}
 										}
-										if (coord9.x < 0 || coord9.y < 0 || coord9.x >= width || coord9.y >= height)
+										if (rockCoord.x < 0 || rockCoord.y < 0 || rockCoord.x >= width || rockCoord.y >= height)
 										{
-											flag4 = false;
+											canPlaceRock = false;
 											break;
 										}
-										if (tileDatas[coord9.x, coord9.y].isFreeReserved)
+										if (tileDatas[rockCoord.x, rockCoord.y].isFreeReserved)
 										{
-											flag4 = false;
+											canPlaceRock = false;
 											break;
 										}
 									}
-									if (flag4)
+									if (canPlaceRock)
 									{
-										terrainGenTileData12.AddOccupier(new TerrainGenOccupierFlora
+										backTile.AddOccupier(new TerrainGenOccupierFlora
 										{
 											floraTypeId = FloraID.MOUNTAIN_2_2_C_TALL,
 											offsetZ = UnityEngine.Random.Range(-20f, -30f),
@@ -824,19 +824,19 @@ public class TerrainGen7 : TerrainGen
 										});
 									}
 								}
-								terrainGenLandMass2.AddShaftMine(item2.Key);
-								foreach (FloorIntVector2 useDir3 in useDirs)
+								landMass.AddShaftMine(item.Key);
+								foreach (FloorIntVector2 useDir in useDirs)
 								{
-									FloorIntVector2 b8 = FloorIntVector2.Rotate(useDir3, direction.ToRotationInt());
-									FloorIntVector2 floorIntVector6 = terrainGenTileData5.coord + b8;
+									FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(useDir, direction.ToRotationInt());
+									FloorIntVector2 frontCoord = anchorTile.coord + rotatedOffset;
 									// Clears the front area after placement, because the rock pass
 									// may have put occupiers there.
-									tileDatas[floorIntVector6.x, floorIntVector6.y].occupiers = null;
+									tileDatas[frontCoord.x, frontCoord.y].occupiers = null;
 								}
 								break;
 							}
 						}
-						if (flag3)
+						if (isSuccess)
 						{
 							break;
 						}
@@ -844,15 +844,15 @@ public class TerrainGen7 : TerrainGen
 				}
 			}
 		}
-		int num39 = 0;
-		foreach (TerrainGenLandMass landMass4 in landMasses)
+		int totalTreeCount = 0;
+		foreach (TerrainGenLandMass landMass in landMasses)
 		{
 			// Masses with 50 playable tiles or fewer get no trees.
-			if (landMass4.playableTiles.Count <= 50)
+			if (landMass.playableTiles.Count <= 50)
 			{
 				continue;
 			}
-			int num40 = 0;
+			int treeAmount = 0;
 			switch (settings.biomeType)
 			{
 			case BiomeId.Snow:
@@ -861,13 +861,13 @@ public class TerrainGen7 : TerrainGen
 				case MapGenerationSettings.TreeAmountType.Few:
 					// The tree target is a fraction of the mass's playable tiles, set by biome and
 					// tree amount. For example, Default with Medium on 1000 tiles targets 300.
-					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.1f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.4f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.4f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.7f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.7f);
 					break;
 				}
 				break;
@@ -875,13 +875,13 @@ public class TerrainGen7 : TerrainGen
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.02f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.02f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.1f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.3f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
 					break;
 				}
 				break;
@@ -889,48 +889,48 @@ public class TerrainGen7 : TerrainGen
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.05f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.05f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.3f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num40 = Mathf.FloorToInt(landMass4.playableTiles.Count * 0.5f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.5f);
 					break;
 				}
 				break;
 			}
-			int count = landMass4.playableTiles.Count;
-			int num41 = 100;
-			while (num40 > 0 && num41-- > 0)
+			int count = landMass.playableTiles.Count;
+			int treeAttempts = 100;
+			while (treeAmount > 0 && treeAttempts-- > 0)
 			{
-				TerrainGenTileData terrainGenTileData13 = landMass4.playableTiles[UnityEngine.Random.Range(0, landMass4.playableTiles.Count)];
-				if (terrainGenTileData13.occupiers != null && terrainGenTileData13.occupiers.Count != 0)
+				TerrainGenTileData centreTile = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)];
+				if (centreTile.occupiers != null && centreTile.occupiers.Count != 0)
 				{
 					continue;
 				}
 				// The lowest height trees may grow on varies from 91 to 94 for each cluster, and
 				// is fixed at 94 on masses under 300 tiles.
-				int num42 = UnityEngine.Random.Range(91, 95);
+				int minTreeHeight = UnityEngine.Random.Range(91, 95);
 				if (count < 300)
 				{
-					num42 = 94;
+					minTreeHeight = 94;
 				}
-				int num43;
-				float num44;
+				int clusterSize;
+				float noiseThreshold;
 				switch (settings.biomeType)
 				{
 				case BiomeId.Snow:
-					num43 = UnityEngine.Random.Range(8, 30);
-					num44 = UnityEngine.Random.Range(0f, 0.6f);
+					clusterSize = UnityEngine.Random.Range(8, 30);
+					noiseThreshold = UnityEngine.Random.Range(0f, 0.6f);
 					break;
 				case BiomeId.Desert:
-					num43 = UnityEngine.Random.Range(4, 8);
-					num44 = UnityEngine.Random.Range(0.4f, 0.9f);
+					clusterSize = UnityEngine.Random.Range(4, 8);
+					noiseThreshold = UnityEngine.Random.Range(0.4f, 0.9f);
 					break;
 				default:
-					num43 = UnityEngine.Random.Range(6, 24);
-					num44 = UnityEngine.Random.Range(0f, 0.8f);
+					clusterSize = UnityEngine.Random.Range(6, 24);
+					noiseThreshold = UnityEngine.Random.Range(0f, 0.8f);
 					break;
 				}
 				FloraID floraTypeId = FloraID.CYPRESS_TREE;
@@ -938,26 +938,26 @@ public class TerrainGen7 : TerrainGen
 				{
 					floraTypeId = FloraID.FIR_TREE;
 				}
-				// Each attempt grows a round cluster of radius num43/2 around a random free tile.
-				// A per-attempt noise mask with threshold num44 thins it out. The attempt counter
+				// Each attempt grows a round cluster of radius clusterSize/2 around a random free tile.
+				// A per-attempt noise mask with threshold noiseThreshold thins it out. The attempt counter
 				// is part of the noise offset, so each cluster gets a different pattern.
-				for (int l = -num43; l <= num43; l++)
+				for (int l = -clusterSize; l <= clusterSize; l++)
 				{
-					for (int m = -num43; m <= num43; m++)
+					for (int m = -clusterSize; m <= clusterSize; m++)
 					{
-						FloorIntVector2 coord10 = new FloorIntVector2(terrainGenTileData13.coord.x + l, terrainGenTileData13.coord.y + m);
-						if (!(FloorIntVector2.Distance(terrainGenTileData13.coord, new FloorIntVector2(terrainGenTileData13.coord.x + l, terrainGenTileData13.coord.y + m)) < num43 / 2f) || coord10.x < 0 || coord10.y < 0 || coord10.x >= width || coord10.y >= height)
+						FloorIntVector2 treeCoord = new FloorIntVector2(centreTile.coord.x + l, centreTile.coord.y + m);
+						if (!(FloorIntVector2.Distance(centreTile.coord, new FloorIntVector2(centreTile.coord.x + l, centreTile.coord.y + m)) < clusterSize / 2f) || treeCoord.x < 0 || treeCoord.y < 0 || treeCoord.x >= width || treeCoord.y >= height)
 						{
 							continue;
 						}
-						TerrainGenTileData terrainGenTileData14 = tileDatas[coord10.x, coord10.y];
-						if (terrainGenTileData14.IsBelowSeaLevel() || !terrainGenTileData14.IsAllAboveHeight(num42) || terrainGenTileData14.IsAllAboveHeight(115) || terrainGenTileData14.hasRock)
+						TerrainGenTileData treeTile = tileDatas[treeCoord.x, treeCoord.y];
+						if (treeTile.IsBelowSeaLevel() || !treeTile.IsAllAboveHeight(minTreeHeight) || treeTile.IsAllAboveHeight(115) || treeTile.hasRock)
 						{
 							continue;
 						}
-						double num45 = (seed % 8888 + coord10.x + num41) / (num3 * 0.20000000298023224);
-						double num62 = (seed % 8888 + coord10.y + num41) / (num3 * 0.20000000298023224);
-						if (!(Mathf.PerlinNoise((float)num45, (float)num62) > num44))
+						double xDouble = (seed % 8888 + treeCoord.x + treeAttempts) / (perlinScaleFactor * 0.20000000298023224);
+						double yDouble = (seed % 8888 + treeCoord.y + treeAttempts) / (perlinScaleFactor * 0.20000000298023224);
+						if (!(Mathf.PerlinNoise((float)xDouble, (float)yDouble) > noiseThreshold))
 						{
 							switch (settings.biomeType)
 							{
@@ -971,23 +971,23 @@ public class TerrainGen7 : TerrainGen
 								// In the default biome, trees less than 4 above sea level, or on
 								// masses under 160 tiles, become palms. A palm choice then stays
 								// in floraTypeId for the rest of the cluster.
-								if (!terrainGenTileData14.IsAllAboveHeight(FloorData.seaLevel + 4) || count < 160)
+								if (!treeTile.IsAllAboveHeight(FloorData.seaLevel + 4) || count < 160)
 								{
 									floraTypeId = FloraID.PALM_TREE;
 								}
 								break;
 							}
-							num40--;
-							num39++;
-							landMass4.treeCount++;
-							terrainGenTileData14.AddOccupier(new TerrainGenOccupierFlora
+							treeAmount--;
+							totalTreeCount++;
+							landMass.treeCount++;
+							treeTile.AddOccupier(new TerrainGenOccupierFlora
 							{
 								floraTypeId = floraTypeId,
 								scale = UnityEngine.Random.Range(0.8f, 1.4f),
 								subRotation = UnityEngine.Random.Range(0, 360),
 								offsetX = UnityEngine.Random.Range(-0.4f, 0.4f),
 								offsetY = UnityEngine.Random.Range(-0.4f, 0.4f),
-								color = ResourceSingleton<GameColours>.Instance.GetRandomCypressTree(seed + num39)
+								color = ResourceSingleton<GameColours>.Instance.GetRandomCypressTree(seed + totalTreeCount)
 							});
 						}
 					}
@@ -997,157 +997,157 @@ public class TerrainGen7 : TerrainGen
 		// A start point is only chosen in game mode, and always for exactly one player.
 		if (gameMode == Game.Mode.GAME)
 		{
-			List<BuildingBaseOffset> baseOffsets2 = CustomEnumExt.ToInfo(UtilityID.Scenario_Player_Start_Marker).baseOffsets;
+			List<BuildingBaseOffset> startMarkerOffsets = CustomEnumExt.ToInfo(UtilityID.Scenario_Player_Start_Marker).baseOffsets;
 			settings.players.Clear();
 			for (int n = 0; n < 1; n++)
 			{
-				int num46 = 250;
+				int startAttempts = 250;
 				TerrainGenPlayerData terrainGenPlayerData = new TerrainGenPlayerData
 				{
 					playerId = n
 				};
-				float num47 = float.MaxValue;
-				float num48 = 25f;
-				bool flag5 = false;
-				while (!flag5 && num46-- > 0)
+				float fallbackDistance = float.MaxValue;
+				float maxStoneDistance = 25f;
+				bool startFound = false;
+				while (!startFound && startAttempts-- > 0)
 				{
-					TerrainGenLandMass terrainGenLandMass3 = null;
-					int num49 = 30;
+					TerrainGenLandMass landMass = null;
+					int landMassAttempts = 30;
 					// Prefers a mass with 100 or more land tiles, 20 or more trees and at least 50
 					// stone. After 30 misses, the last mass picked is used anyway.
 					do
 					{
-						terrainGenLandMass3 = landMasses[UnityEngine.Random.Range(0, landMasses.Count)];
-						if (terrainGenLandMass3.landTiles.Count >= 100 && terrainGenLandMass3.treeCount >= 20 && terrainGenLandMass3.naturalResourceDict != null && terrainGenLandMass3.naturalResourceDict.ContainsKey(NaturalResourceID.STONE) && terrainGenLandMass3.naturalResourceDict[NaturalResourceID.STONE] >= 50)
+						landMass = landMasses[UnityEngine.Random.Range(0, landMasses.Count)];
+						if (landMass.landTiles.Count >= 100 && landMass.treeCount >= 20 && landMass.naturalResourceDict != null && landMass.naturalResourceDict.ContainsKey(NaturalResourceID.STONE) && landMass.naturalResourceDict[NaturalResourceID.STONE] >= 50)
 						{
 							break;
 						}
 					}
-					while (num49-- > 0);
-					if (terrainGenLandMass3 == null)
+					while (landMassAttempts-- > 0);
+					if (landMass == null)
 					{
 						continue;
 					}
-					FloorIntVector2 coord11 = terrainGenLandMass3.playableTiles[UnityEngine.Random.Range(0, terrainGenLandMass3.playableTiles.Count)].coord;
+					FloorIntVector2 randomCoord = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)].coord;
 					FloorIntVector2[] directions2 = FloorIntVector2.directions;
-					foreach (FloorIntVector2 floorIntVector7 in directions2)
+					foreach (FloorIntVector2 direction in directions2)
 					{
-						bool flag6 = true;
-						FloorIntVector2 coord12 = coord11 + floorIntVector7;
-						if (coord12.x < 0 || coord12.y < 0 || coord12.x >= width || coord12.y >= height)
+						bool canUse = true;
+						FloorIntVector2 startCoord = randomCoord + direction;
+						if (startCoord.x < 0 || startCoord.y < 0 || startCoord.x >= width || startCoord.y >= height)
 						{
-							flag6 = false;
+							canUse = false;
 						}
-						if (flag6)
+						if (canUse)
 						{
-							TerrainGenTileData terrainGenTileData15 = tileDatas[coord12.x, coord12.y];
-							if (terrainGenTileData15.IsBelowSeaLevel())
+							TerrainGenTileData startTile = tileDatas[startCoord.x, startCoord.y];
+							if (startTile.IsBelowSeaLevel())
 							{
-								flag6 = false;
+								canUse = false;
 							}
-							if (terrainGenTileData15.hasRock)
+							if (startTile.hasRock)
 							{
-								flag6 = false;
-							}
-						}
-						if (flag6)
-						{
-							foreach (BuildingBaseOffset item5 in baseOffsets2)
-							{
-								FloorIntVector2 b9 = FloorIntVector2.Rotate(item5.coord, floorIntVector7.ToRotationInt());
-								FloorIntVector2 coord13 = coord11 + b9;
-								if (coord13.x < 0 || coord13.y < 0 || coord13.x >= width || coord13.y >= height)
-								{
-									flag6 = false;
-									break;
-								}
-								TerrainGenTileData terrainGenTileData16 = tileDatas[coord13.x, coord13.y];
-								if (terrainGenTileData16.IsAllAboveHeight(116))
-								{
-									flag6 = false;
-								}
-								if (terrainGenTileData16.IsBelowSeaLevel())
-								{
-									flag6 = false;
-									break;
-								}
-								if (terrainGenTileData16.hasRock)
-								{
-									flag6 = false;
-									break;
-								}
+								canUse = false;
 							}
 						}
-						if (flag6)
+						if (canUse)
 						{
-							bool flag7 = false;
-							float num50 = float.MaxValue;
-							if (terrainGenLandMass3.surfaceNaturalResourceGroupDict != null && terrainGenLandMass3.surfaceNaturalResourceGroupDict.TryGetValue(NaturalResourceID.STONE, out var value6))
+							foreach (BuildingBaseOffset baseOffset in startMarkerOffsets)
 							{
-								foreach (TerrainGenSurfaceNaturalResourceGroup item6 in value6)
+								FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+								FloorIntVector2 footprintCoord = randomCoord + rotatedOffset;
+								if (footprintCoord.x < 0 || footprintCoord.y < 0 || footprintCoord.x >= width || footprintCoord.y >= height)
 								{
-									float num51 = FloorIntVector2.Distance(coord12, item6.centreCoord);
+									canUse = false;
+									break;
+								}
+								TerrainGenTileData footprintTile = tileDatas[footprintCoord.x, footprintCoord.y];
+								if (footprintTile.IsAllAboveHeight(116))
+								{
+									canUse = false;
+								}
+								if (footprintTile.IsBelowSeaLevel())
+								{
+									canUse = false;
+									break;
+								}
+								if (footprintTile.hasRock)
+								{
+									canUse = false;
+									break;
+								}
+							}
+						}
+						if (canUse)
+						{
+							bool stoneNearby = false;
+							float nearestStoneDistance = float.MaxValue;
+							if (landMass.surfaceNaturalResourceGroupDict != null && landMass.surfaceNaturalResourceGroupDict.TryGetValue(NaturalResourceID.STONE, out var stoneGroups))
+							{
+								foreach (TerrainGenSurfaceNaturalResourceGroup stoneGroup in stoneGroups)
+								{
+									float distance = FloorIntVector2.Distance(startCoord, stoneGroup.centreCoord);
 									// A candidate is accepted only with a stone group within 25
 									// tiles. Candidates with none that close are rejected, but the
 									// one nearest to stone is kept as a fallback in case no
 									// attempt succeeds.
-									if (num51 < num48)
+									if (distance < maxStoneDistance)
 									{
-										flag7 = true;
+										stoneNearby = true;
 										break;
 									}
-									if (num51 < num50)
+									if (distance < nearestStoneDistance)
 									{
-										num50 = num51;
+										nearestStoneDistance = distance;
 									}
 								}
 							}
-							if (!flag7)
+							if (!stoneNearby)
 							{
-								if (num50 < num47)
+								if (nearestStoneDistance < fallbackDistance)
 								{
-									terrainGenPlayerData.coord = coord12;
-									terrainGenPlayerData.rotation = floorIntVector7;
-									num47 = num50;
+									terrainGenPlayerData.coord = startCoord;
+									terrainGenPlayerData.rotation = direction;
+									fallbackDistance = nearestStoneDistance;
 								}
-								flag6 = false;
+								canUse = false;
 							}
 						}
-						if (flag6)
+						if (canUse)
 						{
 							// Also rejects a start whose footprint, or any tile next to it,
 							// already holds stone.
-							foreach (BuildingBaseOffset item7 in baseOffsets2)
+							foreach (BuildingBaseOffset baseOffset in startMarkerOffsets)
 							{
-								for (int num52 = -1; num52 <= 1 && flag6; num52++)
+								for (int dx = -1; dx <= 1 && canUse; dx++)
 								{
-									for (int num53 = -1; num53 <= 1 && flag6; num53++)
+									for (int dy = -1; dy <= 1 && canUse; dy++)
 									{
-										FloorIntVector2 b10 = FloorIntVector2.Rotate(item7.coord, floorIntVector7.ToRotationInt());
-										FloorIntVector2 coord14 = coord11 + b10 + new FloorIntVector2(num52, num53);
-										if (coord14.x < 0 || coord14.y < 0 || coord14.x >= width || coord14.y >= height)
+										FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+										FloorIntVector2 checkCoord = randomCoord + rotatedOffset + new FloorIntVector2(dx, dy);
+										if (checkCoord.x < 0 || checkCoord.y < 0 || checkCoord.x >= width || checkCoord.y >= height)
 										{
 											continue;
 										}
-										TerrainGenTileData terrainGenTileData17 = tileDatas[coord14.x, coord14.y];
-										if (terrainGenTileData17.occupiers == null || terrainGenTileData17.occupiers.Count <= 0 || !(terrainGenTileData17.occupiers[0] is TerrainGenOccupierNaturalResource) || (terrainGenTileData17.occupiers[0] as TerrainGenOccupierNaturalResource).naturalResourceTypeId != NaturalResourceID.STONE)
+										TerrainGenTileData neighbourTile = tileDatas[checkCoord.x, checkCoord.y];
+										if (neighbourTile.occupiers == null || neighbourTile.occupiers.Count <= 0 || !(neighbourTile.occupiers[0] is TerrainGenOccupierNaturalResource) || (neighbourTile.occupiers[0] as TerrainGenOccupierNaturalResource).naturalResourceTypeId != NaturalResourceID.STONE)
 										{
 											continue;
 										}
-										flag6 = false;
+										canUse = false;
 									}
 								}
-								if (!flag6)
+								if (!canUse)
 								{
 									break;
 								}
 							}
 						}
-						if (flag6)
+						if (canUse)
 						{
-							terrainGenPlayerData.coord = coord12;
-							terrainGenPlayerData.rotation = floorIntVector7;
-							flag5 = true;
+							terrainGenPlayerData.coord = startCoord;
+							terrainGenPlayerData.rotation = direction;
+							startFound = true;
 							break;
 						}
 					}
@@ -1155,31 +1155,31 @@ public class TerrainGen7 : TerrainGen
 				Debug.Log("#TERRAINGEN# HQ: coord:" + terrainGenPlayerData.coord.ToString() + "rot:" + terrainGenPlayerData.rotation.ToString());
 				// Clears occupiers within 2 tiles of the start marker footprint and in a 7x7 block
 				// around the start point, so the start area is open.
-				foreach (BuildingBaseOffset item8 in baseOffsets2)
+				foreach (BuildingBaseOffset baseOffset in startMarkerOffsets)
 				{
-					for (int num54 = -2; num54 <= 2; num54++)
+					for (int dx = -2; dx <= 2; dx++)
 					{
-						for (int num55 = -2; num55 <= 2; num55++)
+						for (int dy = -2; dy <= 2; dy++)
 						{
-							FloorIntVector2 b11 = FloorIntVector2.Rotate(item8.coord, terrainGenPlayerData.rotation.ToRotationInt());
-							FloorIntVector2 coord15 = terrainGenPlayerData.coord + b11 + new FloorIntVector2(num54, num55);
-							if (coord15.x >= 0 && coord15.y >= 0 && coord15.x < width && coord15.y < height)
+							FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, terrainGenPlayerData.rotation.ToRotationInt());
+							FloorIntVector2 clearCoord = terrainGenPlayerData.coord + rotatedOffset + new FloorIntVector2(dx, dy);
+							if (clearCoord.x >= 0 && clearCoord.y >= 0 && clearCoord.x < width && clearCoord.y < height)
 							{
-								tileDatas[coord15.x, coord15.y].ClearOccupiers();
+								tileDatas[clearCoord.x, clearCoord.y].ClearOccupiers();
 							}
 						}
 					}
 				}
-				int num56 = 3;
-				int num57 = 3;
-				for (int num58 = -num56; num58 <= num56; num58++)
+				int clearRadiusX = 3;
+				int clearRadiusY = 3;
+				for (int dx = -clearRadiusX; dx <= clearRadiusX; dx++)
 				{
-					for (int num59 = -num57; num59 <= num57; num59++)
+					for (int dy = -clearRadiusY; dy <= clearRadiusY; dy++)
 					{
-						FloorIntVector2 coord16 = terrainGenPlayerData.coord + new FloorIntVector2(num58, num59);
-						if (coord16.x >= 0 && coord16.y >= 0 && coord16.x < width && coord16.y < height)
+						FloorIntVector2 clearCoord = terrainGenPlayerData.coord + new FloorIntVector2(dx, dy);
+						if (clearCoord.x >= 0 && clearCoord.y >= 0 && clearCoord.x < width && clearCoord.y < height)
 						{
-							tileDatas[coord16.x, coord16.y].ClearOccupiers();
+							tileDatas[clearCoord.x, clearCoord.y].ClearOccupiers();
 						}
 					}
 				}
@@ -1192,14 +1192,14 @@ public class TerrainGen7 : TerrainGen
 		}
 		// Heights are written to the floor only after all placement is done. The land mass and
 		// occupier checks above work on tileDatas alone.
-		for (int num60 = 0; num60 < width; num60++)
+		for (int x = 0; x < width; x++)
 		{
-			for (int num61 = 0; num61 < height; num61++)
+			for (int y = 0; y < height; y++)
 			{
-				FloorTile floorTile = tiles[num60, num61];
+				FloorTile floorTile = tiles[x, y];
 				floorTile.OnGameGeneration();
 				FloorTileLayer landLayer = floorTile.landLayer;
-				landLayer.SetTileHeight(tileDatas[num60, num61].heightData);
+				landLayer.SetTileHeight(tileDatas[x, y].heightData);
 				landLayer.ConfirmUpperHeights(true);
 			}
 		}
@@ -1207,9 +1207,9 @@ public class TerrainGen7 : TerrainGen
 		BiomeDataInfo biomeDataInfo = Game.instance.codex.terrainInfo.biomes.Find((BiomeDataInfo _biome) => _biome.biomeId == settings.biomeType);
 		if (biomeDataInfo != null)
 		{
-			foreach (TerrainHeightBoundary terrainHeightBoundary2 in biomeDataInfo.terrainHeightBoundaries)
+			foreach (TerrainHeightBoundary biomeBoundary in biomeDataInfo.terrainHeightBoundaries)
 			{
-				TerrainHeightBoundary terrainHeightBoundary = terrainHeightBoundary2;
+				TerrainHeightBoundary terrainHeightBoundary = biomeBoundary;
 				// Boundaries flagged addSeaHeight are stored relative to sea level and converted
 				// to absolute heights here.
 				if (terrainHeightBoundary.addSeaHeight)
@@ -1289,12 +1289,12 @@ public class TerrainGen7 : TerrainGen
 	/// </summary>
 	public void GenerateEntities(FloorData floorData, MapGenerationSettings settings)
 	{
-		int num = floorData.width;
-		int num2 = floorData.height;
+		int floorWidth = floorData.width;
+		int floorHeight = floorData.height;
 		FloorTile[,] tiles = floorData.tiles;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < floorWidth; i++)
 		{
-			for (int j = 0; j < num2; j++)
+			for (int j = 0; j < floorHeight; j++)
 			{
 				FloorTileLayer landLayer = tiles[i, j].landLayer;
 				List<TerrainGenOccupier> occupiers = tileDatas[i, j].occupiers;
@@ -1309,20 +1309,20 @@ public class TerrainGen7 : TerrainGen
 							TerrainGenOccupierNaturalResource terrainGenOccupierNaturalResource = item as TerrainGenOccupierNaturalResource;
 							NaturalResource naturalResource = Game.instance.CreateNaturalResource(terrainGenOccupierNaturalResource.naturalResourceTypeId, landLayer);
 							naturalResource.AdjustAmount(terrainGenOccupierNaturalResource.amount);
-							List<FloorTileLayer> list2 = ReusableData.GetLayerList();
-							naturalResource.occupierData.mainBaseLayer.GetNonConnectedTopLandNeighbours(list2);
+							List<FloorTileLayer> neighbourLayers = ReusableData.GetLayerList();
+							naturalResource.occupierData.mainBaseLayer.GetNonConnectedTopLandNeighbours(neighbourLayers);
 							{
-								foreach (FloorTileLayer item2 in list2)
+								foreach (FloorTileLayer neighbourLayer in neighbourLayers)
 								{
 									// Matches the shared edge corners of each neighbouring layer
 									// to the resource's base layer. The two corners are swapped
 									// because the edge is seen from opposite sides.
-									int[] array2 = FloorIntVector2.GetEntranceCornerIndicesFromDirection(item2.coord - naturalResource.occupierData.mainBaseLayer.coord);
-									int[] array3 = FloorIntVector2.GetEntranceCornerIndicesFromDirection(naturalResource.occupierData.mainBaseLayer.coord - item2.coord);
-									item2.SetCoreCornerHeight(array3[0], naturalResource.occupierData.mainBaseLayer.upperHeightData[array2[1]]);
-									item2.SetCoreCornerHeight(array3[1], naturalResource.occupierData.mainBaseLayer.upperHeightData[array2[0]]);
+									int[] baseCornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(neighbourLayer.coord - naturalResource.occupierData.mainBaseLayer.coord);
+									int[] neighbourCornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(naturalResource.occupierData.mainBaseLayer.coord - neighbourLayer.coord);
+									neighbourLayer.SetCoreCornerHeight(neighbourCornerIndices[0], naturalResource.occupierData.mainBaseLayer.upperHeightData[baseCornerIndices[1]]);
+									neighbourLayer.SetCoreCornerHeight(neighbourCornerIndices[1], naturalResource.occupierData.mainBaseLayer.upperHeightData[baseCornerIndices[0]]);
 								}
-								ReusableData.Release(list2);
+								ReusableData.Release(neighbourLayers);
 								break;
 							}
 						}
@@ -1335,8 +1335,8 @@ public class TerrainGen7 : TerrainGen
 								// Occupiers it rejects are silently dropped.
 								if (Game.instance.IsValidFloraPosition(null, FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, landLayer, rotation).isSuccess)
 								{
-									MountainNaturalResourceMine obj = Game.instance.CreateFlora(FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, landLayer, rotation, new Vector3(0f, 0f, -3f), 0f, 1f, terrainGenOccupierMountainMine.color, 1f) as MountainNaturalResourceMine;
-									obj.SetNaturalResource(terrainGenOccupierMountainMine.naturalResourceTypeId);
+									MountainNaturalResourceMine mine = Game.instance.CreateFlora(FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, landLayer, rotation, new Vector3(0f, 0f, -3f), 0f, 1f, terrainGenOccupierMountainMine.color, 1f) as MountainNaturalResourceMine;
+									mine.SetNaturalResource(terrainGenOccupierMountainMine.naturalResourceTypeId);
 								}
 							}
 							else if (item is TerrainGenOccupierFlora)
