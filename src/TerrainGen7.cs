@@ -568,8 +568,7 @@ public class TerrainGen7 : TerrainGen
 						{
 							continue;
 						}
-						FloorIntVector2[] directions = FloorIntVector2.directions;
-						foreach (FloorIntVector2 searchDir in directions)
+						foreach (FloorIntVector2 searchDir in FloorIntVector2.directions)
 						{
 							FloorIntVector2 coord = mountainTile.coord + searchDir * 2;
 							if (coord.x >= 0 && coord.y >= 0 && coord.x < width && coord.y < height)
@@ -1029,8 +1028,7 @@ public class TerrainGen7 : TerrainGen
 						continue;
 					}
 					FloorIntVector2 randomCoord = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)].coord;
-					FloorIntVector2[] directions2 = FloorIntVector2.directions;
-					foreach (FloorIntVector2 direction in directions2)
+					foreach (FloorIntVector2 direction in FloorIntVector2.directions)
 					{
 						bool canUse = true;
 						FloorIntVector2 startCoord = randomCoord + direction;
