@@ -65,9 +65,9 @@ public class TerrainGen10 : TerrainGen
 		BiomeDataInfo biomeDataInfo = Game.instance.codex.terrainInfo.biomes.Find((BiomeDataInfo _biome) => _biome.biomeId == settings.biomeType);
 		if (biomeDataInfo != null)
 		{
-			foreach (TerrainHeightBoundary terrainHeightBoundary4 in biomeDataInfo.terrainHeightBoundaries)
+			foreach (TerrainHeightBoundary biomeBoundary in biomeDataInfo.terrainHeightBoundaries)
 			{
-				TerrainHeightBoundary terrainHeightBoundary = terrainHeightBoundary4;
+				TerrainHeightBoundary terrainHeightBoundary = biomeBoundary;
 				// TerrainHeightBoundary is copied into a local before the edit, so the codex entry
 				// itself is not changed and sea level is not added twice on a later generation.
 				if (terrainHeightBoundary.addSeaHeight)
@@ -123,16 +123,16 @@ public class TerrainGen10 : TerrainGen
 	/// </summary>
 	private void GenerateTerrain()
 	{
-		int num = 100;
-		float num2 = 70f;
-		MapGenerationSpec.WaterAmountHeightTypeSpec value;
-		if (CoreManager.instance.activeMapGenerationSpec?.waterAmountTypeHeightDict != null && CoreManager.instance.activeMapGenerationSpec.waterAmountTypeHeightDict.TryGetValue(settings.waterAmountType, out value))
+		int baseHeight = 100;
+		float heightFactor = 70f;
+		MapGenerationSpec.WaterAmountHeightTypeSpec heightSpec;
+		if (CoreManager.instance.activeMapGenerationSpec?.waterAmountTypeHeightDict != null && CoreManager.instance.activeMapGenerationSpec.waterAmountTypeHeightDict.TryGetValue(settings.waterAmountType, out heightSpec))
 		{
-			num = value.baseHeight;
-			num2 = value.heightRange;
+			baseHeight = heightSpec.baseHeight;
+			heightFactor = heightSpec.heightRange;
 		}
-		Debug.LogFormat("baseHeight: {0}", new object[1] { num });
-		Debug.LogFormat("heightFactor: {0}", new object[1] { num2 });
+		Debug.LogFormat("baseHeight: {0}", new object[1] { baseHeight });
+		Debug.LogFormat("heightFactor: {0}", new object[1] { heightFactor });
 		for (int i = 0; i < width + 1; i++)
 		{
 			for (int j = 0; j < height + 1; j++)
@@ -151,51 +151,51 @@ public class TerrainGen10 : TerrainGen
 				// Each layer offsets its sample by the seed taken modulo a different number, so
 				// the three layers do not line up. The divisor sets the feature size: 30 gives the
 				// mid layer, 75 the broad layer and 12 the fine layer.
-				double num3 = (seed % 10000 + k) / perlinScaleFactor;
-				double num4 = (seed % 10000 + l) / perlinScaleFactor;
+				double xDouble = (seed % 10000 + k) / perlinScaleFactor;
+				double yDouble = (seed % 10000 + l) / perlinScaleFactor;
 				// Mid layer, in 0..heightRange. The broad layer below is centred on zero and spans
 				// ±heightRange; the fine layer spans ±0.3×heightRange. With base 100 and range 70
 				// the raw sum lies roughly in 9..190.
-				int num5 = Mathf.FloorToInt(Mathf.PerlinNoise((float)num3, (float)num4) * num2);
-				num3 = (seed % 11111 + k) / (perlinScaleFactor * 2.5);
-				num4 = (seed % 11111 + l) / (perlinScaleFactor * 2.5);
-				int num6 = Mathf.FloorToInt((Mathf.PerlinNoise((float)num3, (float)num4) - 0.5f) * (num2 * 2f));
-				num3 = (seed % 9999 + k) / (perlinScaleFactor * 0.4000000059604645);
-				num4 = (seed % 9999 + l) / (perlinScaleFactor * 0.4000000059604645);
-				float num7 = Mathf.PerlinNoise((float)num3, (float)num4);
-				int num8 = Mathf.FloorToInt((num7 - 0.5f) * (num2 * 0.6f));
-				int num9 = num + num5 + num8 + num6;
-				int num10 = FloorData.seaLevel;
-				int num11 = 130;
-				int num12 = 60;
+				int midLayer = Mathf.FloorToInt(Mathf.PerlinNoise((float)xDouble, (float)yDouble) * heightFactor);
+				xDouble = (seed % 11111 + k) / (perlinScaleFactor * 2.5);
+				yDouble = (seed % 11111 + l) / (perlinScaleFactor * 2.5);
+				int broadLayer = Mathf.FloorToInt((Mathf.PerlinNoise((float)xDouble, (float)yDouble) - 0.5f) * (heightFactor * 2f));
+				xDouble = (seed % 9999 + k) / (perlinScaleFactor * 0.4000000059604645);
+				yDouble = (seed % 9999 + l) / (perlinScaleFactor * 0.4000000059604645);
+				float fineNoise = Mathf.PerlinNoise((float)xDouble, (float)yDouble);
+				int fineLayer = Mathf.FloorToInt((fineNoise - 0.5f) * (heightFactor * 0.6f));
+				int cornerHeight = baseHeight + midLayer + fineLayer + broadLayer;
+				int seaLevel = FloorData.seaLevel;
+				int maxCap = 130;
+				int range = 60;
 				// Land above sea level is stretched so that 60 units over sea level map to 130. A
 				// point 30 over sea level ends halfway between sea level and 130.
-				if (num9 > num10)
+				if (cornerHeight > seaLevel)
 				{
-					float num13 = (num9 - num10) / (float)num12;
-					num9 = Mathf.FloorToInt(num10 + (num11 - num10) * num13);
+					float stretchFactor = (cornerHeight - seaLevel) / (float)range;
+					cornerHeight = Mathf.FloorToInt(seaLevel + (maxCap - seaLevel) * stretchFactor);
 				}
 				// Heights over 115 are steepened fourfold past that mark, so high ground rises
 				// sharply into peaks. For example, 120 becomes 120 + 15 = 135.
-				if (num9 > 115)
+				if (cornerHeight > 115)
 				{
-					num9 += Mathf.FloorToInt((num9 - 115) * 3f);
+					cornerHeight += Mathf.FloorToInt((cornerHeight - 115) * 3f);
 				}
 				// One vertex feeds four tiles. It is corner 2 of tile (k, l), corner 3 of the tile
 				// to its left, corner 0 of the tile below and corner 1 of the diagonal tile.
 				// Changing one write without the others leaves seams between tiles.
-				tileDatas[k, l].heightData[2] = num9;
+				tileDatas[k, l].heightData[2] = cornerHeight;
 				if (k > 0)
 				{
-					tileDatas[k - 1, l].heightData[3] = num9;
+					tileDatas[k - 1, l].heightData[3] = cornerHeight;
 				}
 				if (l > 0)
 				{
-					tileDatas[k, l - 1].heightData[0] = num9;
+					tileDatas[k, l - 1].heightData[0] = cornerHeight;
 				}
 				if (k > 0 && l > 0)
 				{
-					tileDatas[k - 1, l - 1].heightData[1] = num9;
+					tileDatas[k - 1, l - 1].heightData[1] = cornerHeight;
 				}
 			}
 		}
@@ -226,83 +226,83 @@ public class TerrainGen10 : TerrainGen
 	{
 		// Share of fully submerged tiles on the whole map; it scales fish down where water is
 		// plentiful.
-		float num2 = totalWaterTiles / (float)(width * height);
+		float waterShare = totalWaterTiles / (float)(width * height);
 		foreach (TerrainGenLandMass landMass in landMasses)
 		{
-			int num3 = 0;
+			int shoreTileThreshold = 0;
 			switch (settings.waterAmountType)
 			{
 			case MapGenerationSettings.WaterAmountType.Little:
-				num3 = 10;
+				shoreTileThreshold = 10;
 				break;
 			case MapGenerationSettings.WaterAmountType.Some:
 			case MapGenerationSettings.WaterAmountType.Lots:
-				num3 = 50;
+				shoreTileThreshold = 50;
 				break;
 			}
 			// Small islands get no shore rocks, no fish and no mountain rocks. The cut-off is 10
 			// shore tiles with no water and 50 otherwise.
-			if (landMass.shoreTiles.Count <= num3)
+			if (landMass.shoreTiles.Count <= shoreTileThreshold)
 			{
 				continue;
 			}
 			// Run lengths grow with shore size: one step per 40 shore tiles, held between 1 and 5.
-			int num4 = Mathf.RoundToInt(landMass.shoreTiles.Count / 40f);
-			if (num4 > 5)
+			int sizeFactor = Mathf.RoundToInt(landMass.shoreTiles.Count / 40f);
+			if (sizeFactor > 5)
 			{
-				num4 = 5;
+				sizeFactor = 5;
 			}
-			if (num4 < 1)
+			if (sizeFactor < 1)
 			{
-				num4 = 1;
+				sizeFactor = 1;
 			}
-			Debug.LogFormat("#LAND MASS# [0] ---sizeFactor: {0}, landMass.shoreTiles.Count: {1}", new object[2] { num4, landMass.shoreTiles.Count });
-			int num5 = 0;
+			Debug.LogFormat("#LAND MASS# [0] ---sizeFactor: {0}, landMass.shoreTiles.Count: {1}", new object[2] { sizeFactor, landMass.shoreTiles.Count });
+			int fishAllocation = 0;
 			switch (settings.fishAmountType)
 			{
 			case MapGenerationSettings.FishAmountType.None:
-				num5 = 0;
+				fishAllocation = 0;
 				break;
 			case MapGenerationSettings.FishAmountType.Few:
-				num5 = UnityEngine.Random.Range(15, 25);
+				fishAllocation = UnityEngine.Random.Range(15, 25);
 				break;
 			case MapGenerationSettings.FishAmountType.Medium:
-				num5 = UnityEngine.Random.Range(40, 50);
+				fishAllocation = UnityEngine.Random.Range(40, 50);
 				break;
 			case MapGenerationSettings.FishAmountType.Plenty:
-				num5 = UnityEngine.Random.Range(70, 100);
+				fishAllocation = UnityEngine.Random.Range(70, 100);
 				break;
 			}
-			Debug.Log("[0] ---fishAllocation:" + num5);
+			Debug.Log("[0] ---fishAllocation:" + fishAllocation);
 			// The floor is taken before multiplying, so a shore shorter than 80 × waterShare tiles
 			// gets no fish at all. Example: 400 shore tiles at a water share of 0.5 gives
 			// floor(400 / 40) = 10, and 45 × 10 = 450.
-			num5 = Mathf.FloorToInt(num5 * Mathf.FloorToInt(landMass.shoreTiles.Count / (80f * num2)));
-			Debug.Log("[1] ---fishAllocation:" + num5);
+			fishAllocation = Mathf.FloorToInt(fishAllocation * Mathf.FloorToInt(landMass.shoreTiles.Count / (80f * waterShare)));
+			Debug.Log("[1] ---fishAllocation:" + fishAllocation);
 			// The first run length comes from a hash seeded per land mass; later lengths come from
 			// Unity's shared generator.
 			xxHash.SetSeed(seed + landMass.id);
-			int num6 = xxHash.Range(20 * num4, 30 * num4);
-			int _maxFisch = 0;
-			int num7 = 0;
-			int num8 = 0;
-			// The walk starts inside a rock run and goes backwards through shoreTiles. num8 counts
+			int mountainGapCountdown = xxHash.Range(20 * sizeFactor, 30 * sizeFactor);
+			int fishCountdown = 0;
+			int fishGapCountdown = 0;
+			int runPosition = 0;
+			// The walk starts inside a rock run and goes backwards through shoreTiles. runPosition counts
 			// the position within the current run and is reset at every switch.
-			bool flag = true;
-			for (int num9 = landMass.shoreTiles.Count; num9-- > 0; num8++)
+			bool drawingMountains = true;
+			for (int shoreIndex = landMass.shoreTiles.Count; shoreIndex-- > 0; runPosition++)
 			{
-				if (flag)
+				if (drawingMountains)
 				{
-					TerrainGenTileData terrainGenTileData = landMass.shoreTiles[num9];
-					terrainGenTileData.hasRock = true;
+					TerrainGenTileData shoreTile = landMass.shoreTiles[shoreIndex];
+					shoreTile.hasRock = true;
 					// Each rock is a 2x2 mountain, so the three neighbour corners are flagged as
 					// well, which keeps other placements off them.
-					tileDatas[terrainGenTileData.coord.x + 1, terrainGenTileData.coord.y].hasRock = true;
-					tileDatas[terrainGenTileData.coord.x, terrainGenTileData.coord.y + 1].hasRock = true;
-					tileDatas[terrainGenTileData.coord.x + 1, terrainGenTileData.coord.y + 1].hasRock = true;
+					tileDatas[shoreTile.coord.x + 1, shoreTile.coord.y].hasRock = true;
+					tileDatas[shoreTile.coord.x, shoreTile.coord.y + 1].hasRock = true;
+					tileDatas[shoreTile.coord.x + 1, shoreTile.coord.y + 1].hasRock = true;
 					// Random.Range with the bounds swapped still returns a value between -30 and
 					// -20, sinking the rock into the ground.
-					terrainGenTileData.AddOccupier(new TerrainGenOccupierFlora
+					shoreTile.AddOccupier(new TerrainGenOccupierFlora
 					{
 						floraTypeId = FloraID.MOUNTAIN_2_2_C_TALL,
 						offsetZ = UnityEngine.Random.Range(-20f, -30f),
@@ -310,75 +310,75 @@ public class TerrainGen10 : TerrainGen
 						color = (Color)ResourceSingleton<GameColours>.Instance.GetRandomColor(currentColourRange)
 					});
 				}
-				else if (num7 == num8)
+				else if (fishGapCountdown == runPosition)
 				{
-					FloorTileLayerPathfinder.ProcessTerrainGenDrawFish(width, _maxFisch, ref num5, landMass, tileDatas, landMass.shoreTiles[num9], WaterContentID.ROCK_FISH);
+					FloorTileLayerPathfinder.ProcessTerrainGenDrawFish(width, fishCountdown, ref fishAllocation, landMass, tileDatas, landMass.shoreTiles[shoreIndex], WaterContentID.ROCK_FISH);
 					switch (settings.fishAmountType)
 					{
 					case MapGenerationSettings.FishAmountType.Medium:
-						num7 += UnityEngine.Random.Range(100, 150);
+						fishGapCountdown += UnityEngine.Random.Range(100, 150);
 						break;
 					case MapGenerationSettings.FishAmountType.Plenty:
-						num7 += UnityEngine.Random.Range(50, 70);
+						fishGapCountdown += UnityEngine.Random.Range(50, 70);
 						break;
 					}
 				}
 				// When the run counter reaches zero, the walk switches between rock and gap and
 				// picks a new length for the next run.
-				num6--;
-				if (num6 != 0)
+				mountainGapCountdown--;
+				if (mountainGapCountdown != 0)
 				{
 					continue;
 				}
-				num8 = 0;
-				flag = !flag;
-				if (flag)
+				runPosition = 0;
+				drawingMountains = !drawingMountains;
+				if (drawingMountains)
 				{
-					num6 = UnityEngine.Random.Range(20 * num4, 50 * num4);
+					mountainGapCountdown = UnityEngine.Random.Range(20 * sizeFactor, 50 * sizeFactor);
 					continue;
 				}
-				num6 = UnityEngine.Random.Range(15 * num4, 40 * num4);
-				if (num5 <= 0)
+				mountainGapCountdown = UnityEngine.Random.Range(15 * sizeFactor, 40 * sizeFactor);
+				if (fishAllocation <= 0)
 				{
 					continue;
 				}
 				switch (settings.fishAmountType)
 				{
 				case MapGenerationSettings.FishAmountType.None:
-					_maxFisch = 0;
+					fishCountdown = 0;
 					break;
 				case MapGenerationSettings.FishAmountType.Few:
-					_maxFisch = UnityEngine.Random.Range(4, 8);
+					fishCountdown = UnityEngine.Random.Range(4, 8);
 					break;
 				case MapGenerationSettings.FishAmountType.Medium:
-					_maxFisch = UnityEngine.Random.Range(8, 18);
+					fishCountdown = UnityEngine.Random.Range(8, 18);
 					break;
 				case MapGenerationSettings.FishAmountType.Plenty:
-					_maxFisch = UnityEngine.Random.Range(20, 40);
+					fishCountdown = UnityEngine.Random.Range(20, 40);
 					break;
 				}
-				int num10 = 6;
+				int minGap = 6;
 				// The fish offset is kept at least 6 tiles from both ends of the gap. When the gap
-				// is too short for that, _maxFisch is set to 0 instead.
-				int num11 = Mathf.Min(num6, num9) - 6;
-				if (num10 < num11)
+				// is too short for that, fishCountdown is set to 0 instead.
+				int maxGap = Mathf.Min(mountainGapCountdown, shoreIndex) - 6;
+				if (minGap < maxGap)
 				{
 					switch (settings.fishAmountType)
 					{
 					case MapGenerationSettings.FishAmountType.Few:
-						num7 = UnityEngine.Random.Range(num10, num10 + (num11 - num10));
+						fishGapCountdown = UnityEngine.Random.Range(minGap, minGap + (maxGap - minGap));
 						break;
 					case MapGenerationSettings.FishAmountType.Medium:
-						num7 = UnityEngine.Random.Range(num10, num10 + Mathf.RoundToInt((num11 - num10) / 2f));
+						fishGapCountdown = UnityEngine.Random.Range(minGap, minGap + Mathf.RoundToInt((maxGap - minGap) / 2f));
 						break;
 					case MapGenerationSettings.FishAmountType.Plenty:
-						num7 = UnityEngine.Random.Range(num10, num10 + Mathf.RoundToInt((num11 - num10) / 4f));
+						fishGapCountdown = UnityEngine.Random.Range(minGap, minGap + Mathf.RoundToInt((maxGap - minGap) / 4f));
 						break;
 					}
 				}
 				else
 				{
-					_maxFisch = 0;
+					fishCountdown = 0;
 				}
 			}
 			foreach (TerrainGenTileData mountainTile in landMass.mountainTiles)
@@ -404,21 +404,21 @@ public class TerrainGen10 : TerrainGen
 	/// </summary>
 	private void GenerateNaturalResources()
 	{
-		int num = 200;
-		int num2 = 350;
+		int minAmount = 200;
+		int maxAmount = 350;
 		switch (settings.naturalResourceAmountType)
 		{
 		case MapGenerationSettings.NaturalResourceAmountType.Few:
-			num = 100;
-			num2 = 180;
+			minAmount = 100;
+			maxAmount = 180;
 			break;
 		case MapGenerationSettings.NaturalResourceAmountType.Medium:
-			num = 150;
-			num2 = 250;
+			minAmount = 150;
+			maxAmount = 250;
 			break;
 		case MapGenerationSettings.NaturalResourceAmountType.Plenty:
-			num = 350;
-			num2 = 500;
+			minAmount = 350;
+			maxAmount = 500;
 			break;
 		}
 		// Returning here also skips the mountain-mine pass. With no land there is nothing to
@@ -432,29 +432,29 @@ public class TerrainGen10 : TerrainGen
 		naturalResourceMultiplierDict[NaturalResourceID.STONE] = 1.5f;
 		foreach (NaturalResourceID naturalResourceTypeID in Game.instance.codex.GetNaturalResourceTypeIds())
 		{
-			float value = 1f;
-			if (naturalResourceMultiplierDict.TryGetValue(naturalResourceTypeID, out var value2))
+			float multiplier = 1f;
+			if (naturalResourceMultiplierDict.TryGetValue(naturalResourceTypeID, out var storedMultiplier))
 			{
-				value = value2;
+				multiplier = storedMultiplier;
 			}
-			naturalResourceAmountDict[naturalResourceTypeID] = UnityEngine.Random.Range(Mathf.FloorToInt(num * value), Mathf.FloorToInt(num2 * value));
+			naturalResourceAmountDict[naturalResourceTypeID] = UnityEngine.Random.Range(Mathf.FloorToInt(minAmount * multiplier), Mathf.FloorToInt(maxAmount * multiplier));
 		}
 		foreach (KeyValuePair<NaturalResourceID, int> item in naturalResourceAmountDict)
 		{
-			int value3 = item.Value;
-			int num3 = 100;
-			while (value3 > 0 && num3-- > 0)
+			int remainingAmount = item.Value;
+			int depositAttempts = 100;
+			while (remainingAmount > 0 && depositAttempts-- > 0)
 			{
 				// Picks a land mass weighted by playable tiles: the roll is matched against a
 				// running sum. Masses of 30 land tiles or fewer are then rejected, which uses up
 				// an attempt.
-				int num4 = UnityEngine.Random.Range(0, totalPlayableTiles);
+				int playableTileRoll = UnityEngine.Random.Range(0, totalPlayableTiles);
 				TerrainGenLandMass terrainGenLandMass = null;
-				int num5 = 0;
+				int runningTotal = 0;
 				foreach (TerrainGenLandMass landMass in landMasses)
 				{
-					num5 += landMass.totalPlayableTiles;
-					if (num4 < num5)
+					runningTotal += landMass.totalPlayableTiles;
+					if (playableTileRoll < runningTotal)
 					{
 						terrainGenLandMass = landMass;
 						break;
@@ -464,20 +464,20 @@ public class TerrainGen10 : TerrainGen
 				{
 					continue;
 				}
-				int num6 = UnityEngine.Random.Range(20, 80);
+				int depositAmount = UnityEngine.Random.Range(20, 80);
 				// Cluster size is 20..79 times a size factor of ceil(land tiles / 200), capped at
 				// 4. For example, 500 land tiles gives factor 3, so 60..237, cut down to the
 				// amount still left.
-				int num7 = Mathf.CeilToInt(Mathf.Min(4f, terrainGenLandMass.landTiles.Count / 200f));
-				num6 *= num7;
-				if (num6 > value3)
+				int groupAmountMultiplier = Mathf.CeilToInt(Mathf.Min(4f, terrainGenLandMass.landTiles.Count / 200f));
+				depositAmount *= groupAmountMultiplier;
+				if (depositAmount > remainingAmount)
 				{
-					num6 = value3;
+					depositAmount = remainingAmount;
 				}
 				TerrainGenTileData terrainGenTileData = null;
-				bool flag = false;
-				int num8 = 20;
-				while (!flag && num8-- > 0)
+				bool centreFound = false;
+				int centreAttempts = 20;
+				while (!centreFound && centreAttempts-- > 0)
 				{
 					terrainGenTileData = terrainGenLandMass.playableTiles[UnityEngine.Random.Range(0, terrainGenLandMass.playableTiles.Count)];
 					// A seed tile must be empty and sit fully above height 94, but not fully above
@@ -485,7 +485,7 @@ public class TerrainGen10 : TerrainGen
 					// candidate is used anyway.
 					if (terrainGenTileData.occupiers == null && terrainGenTileData.IsAllAboveHeight(94) && !terrainGenTileData.IsAllAboveHeight(115))
 					{
-						flag = true;
+						centreFound = true;
 					}
 				}
 				if (terrainGenTileData == null)
@@ -498,9 +498,9 @@ public class TerrainGen10 : TerrainGen
 					amount = 0,
 					naturalResources = new List<TerrainGenOccupierNaturalResource>()
 				};
-				// The pathfinder grows the cluster and lowers value3 by the amount it places.
+				// The pathfinder grows the cluster and lowers remainingAmount by the amount it places.
 				// Groups that placed nothing are dropped.
-				FloorTileLayerPathfinder.ProcessTerrainGenDrawNaturalResources(width, terrainGenSurfaceNaturalResourceGroup, num6, ref value3, terrainGenLandMass, tileDatas, terrainGenTileData);
+				FloorTileLayerPathfinder.ProcessTerrainGenDrawNaturalResources(width, terrainGenSurfaceNaturalResourceGroup, depositAmount, ref remainingAmount, terrainGenLandMass, tileDatas, terrainGenTileData);
 				if (terrainGenSurfaceNaturalResourceGroup.amount > 0)
 				{
 					terrainGenSurfaceNaturalResourceGroup.Complete();
@@ -511,34 +511,34 @@ public class TerrainGen10 : TerrainGen
 		// Reuses the same dictionary as mine counts. Random.Range on ints excludes the upper
 		// bound, so Few and Medium give exactly 1 and 2. Plenty gives 3, and stone and coal, with
 		// their extra +1, can reach 2, 3 or 4 depending on the setting.
-		num = 0;
-		num2 = 0;
+		minAmount = 0;
+		maxAmount = 0;
 		switch (settings.naturalResourceAmountType)
 		{
 		case MapGenerationSettings.NaturalResourceAmountType.Few:
-			num = 1;
-			num2 = 1;
+			minAmount = 1;
+			maxAmount = 1;
 			break;
 		case MapGenerationSettings.NaturalResourceAmountType.Medium:
-			num = 2;
-			num2 = 2;
+			minAmount = 2;
+			maxAmount = 2;
 			break;
 		case MapGenerationSettings.NaturalResourceAmountType.Plenty:
-			num = 3;
-			num2 = 4;
+			minAmount = 3;
+			maxAmount = 4;
 			break;
 		}
 		naturalResourceExtraMountainMineCountDict[NaturalResourceID.STONE] = 1;
 		naturalResourceExtraMountainMineCountDict[NaturalResourceID.COAL] = 1;
-		foreach (NaturalResourceID naturalResourceTypeID2 in Game.instance.codex.GetNaturalResourceTypeIds())
+		foreach (NaturalResourceID naturalResourceTypeID in Game.instance.codex.GetNaturalResourceTypeIds())
 		{
-			naturalResourceExtraMountainMineCountDict.TryGetValue(naturalResourceTypeID2, out var value4);
-			naturalResourceAmountDict[naturalResourceTypeID2] = UnityEngine.Random.Range(num, num2 + value4);
+			naturalResourceExtraMountainMineCountDict.TryGetValue(naturalResourceTypeID, out var extraCount);
+			naturalResourceAmountDict[naturalResourceTypeID] = UnityEngine.Random.Range(minAmount, maxAmount + extraCount);
 		}
 		FloraInfo floraInfo = FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A.ToInfo();
 		// Offsets in the mine's rotated frame. This list is the strip behind the mine, which gets
 		// mountain rocks.
-		List<FloorIntVector2> obj = new List<FloorIntVector2>
+		List<FloorIntVector2> allowedEntranceOffsets = new List<FloorIntVector2>
 		{
 			new FloorIntVector2(0, 1),
 			new FloorIntVector2(-1, 1),
@@ -549,7 +549,7 @@ public class TerrainGen10 : TerrainGen
 		};
 		// The apron in front of the mine entrance. It must be dry and free of rock and other
 		// mines, and it is reserved so later placements keep it open.
-		List<FloorIntVector2> list = new List<FloorIntVector2>
+		List<FloorIntVector2> frontRequiredSpaceOffsets = new List<FloorIntVector2>
 		{
 			new FloorIntVector2(0, -2),
 			new FloorIntVector2(-1, -2),
@@ -567,7 +567,7 @@ public class TerrainGen10 : TerrainGen
 		};
 		// A side strip that must be buildable on one side. If the left side fails, the mirrored
 		// right side is tried.
-		List<FloorIntVector2> list2 = new List<FloorIntVector2>
+		List<FloorIntVector2> requiredSpaceOffsets = new List<FloorIntVector2>
 		{
 			new FloorIntVector2(-3, -1),
 			new FloorIntVector2(-3, -2),
@@ -575,47 +575,47 @@ public class TerrainGen10 : TerrainGen
 			new FloorIntVector2(-3, -4)
 		};
 		List<BuildingBaseOffset> baseOffsets = FloraID.MOUNTAIN_2_2_C_TALL.ToInfo().baseOffsets;
-		foreach (KeyValuePair<NaturalResourceID, int> item2 in naturalResourceAmountDict)
+		foreach (KeyValuePair<NaturalResourceID, int> item in naturalResourceAmountDict)
 		{
-			int value5 = item2.Value;
-			int num3 = 100;
-			while (value5 > 0 && num3-- > 0)
+			int remainingMines = item.Value;
+			int mineAttempts = 100;
+			while (remainingMines > 0 && mineAttempts-- > 0)
 			{
 				int index = UnityEngine.Random.Range(0, landMasses.Count);
-				TerrainGenLandMass terrainGenLandMass2 = landMasses[index];
+				TerrainGenLandMass landMass = landMasses[index];
 				// A land mass needs more than 80 land tiles, plus 60 for each mine it already has,
 				// before it takes another.
-				int num4 = 80;
-				if (terrainGenLandMass2.shaftMineDict != null)
+				int requiredLandTiles = 80;
+				if (landMass.shaftMineDict != null)
 				{
-					num4 += terrainGenLandMass2.shaftMineDict.Count * 60;
+					requiredLandTiles += landMass.shaftMineDict.Count * 60;
 				}
-				if (terrainGenLandMass2.landTiles.Count <= num4)
+				if (landMass.landTiles.Count <= requiredLandTiles)
 				{
 					continue;
 				}
-				bool flag = false;
-				int num5 = 20;
-				while (!flag && num5-- > 0)
+				bool isSuccess = false;
+				int anchorAttempts = 20;
+				while (!isSuccess && anchorAttempts-- > 0)
 				{
-					TerrainGenTileData terrainGenTileData = null;
+					TerrainGenTileData candidateTile = null;
 					FloorIntVector2 dir = FloorIntVector2.DEFAULT_ROTATION;
 					// Half the tries, and every try on masses without mountains, use a random
 					// playable tile. Otherwise a spot two tiles out from a mountain is used, so
 					// the mine faces away from the mountain.
-					if (UnityEngine.Random.Range(0, 2) == 0 || terrainGenLandMass2.mountainTiles.Count == 0)
+					if (UnityEngine.Random.Range(0, 2) == 0 || landMass.mountainTiles.Count == 0)
 					{
-						int num6 = 10;
+						int freeTileAttempts = 10;
 						while (true)
 						{
-							terrainGenTileData = terrainGenLandMass2.playableTiles[UnityEngine.Random.Range(0, terrainGenLandMass2.playableTiles.Count)];
-							if (terrainGenTileData.occupiers == null)
+							candidateTile = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)];
+							if (candidateTile.occupiers == null)
 							{
 								break;
 							}
-							int num7 = num6;
-							num6 = num7 - 1;
-							if (num7 <= 0)
+							int previousAttempts = freeTileAttempts;
+							freeTileAttempts = previousAttempts - 1;
+							if (previousAttempts <= 0)
 							{
 								break;
 							}
@@ -626,259 +626,259 @@ public class TerrainGen10 : TerrainGen
 					}
 					else
 					{
-						TerrainGenTileData terrainGenTileData2 = terrainGenLandMass2.mountainTiles[UnityEngine.Random.Range(0, terrainGenLandMass2.mountainTiles.Count)];
+						TerrainGenTileData mountainTile = landMass.mountainTiles[UnityEngine.Random.Range(0, landMass.mountainTiles.Count)];
 						// Mountain tiles fully above 113 are skipped; this still uses up one of
 						// the 20 tries.
-						if (terrainGenTileData2.IsAllAboveHeight(113))
+						if (mountainTile.IsAllAboveHeight(113))
 						{
 							continue;
 						}
 						FloorIntVector2[] array = FloorIntVector2.directions;
-						foreach (FloorIntVector2 dir2 in array)
+						foreach (FloorIntVector2 searchDir in array)
 						{
-							FloorIntVector2 floorIntVector = terrainGenTileData2.coord + dir2 * 2;
-							if (floorIntVector.x >= 0 && floorIntVector.y >= 0 && floorIntVector.x < width && floorIntVector.y < height)
+							FloorIntVector2 groundCoord = mountainTile.coord + searchDir * 2;
+							if (groundCoord.x >= 0 && groundCoord.y >= 0 && groundCoord.x < width && groundCoord.y < height)
 							{
-								TerrainGenTileData terrainGenTileData3 = tileDatas[floorIntVector.x, floorIntVector.y];
-								if (terrainGenTileData3.IsAllAboveHeight(93) && !terrainGenTileData3.IsAllAboveHeight(115) && !terrainGenTileData3.hasRock)
+								TerrainGenTileData groundTile = tileDatas[groundCoord.x, groundCoord.y];
+								if (groundTile.IsAllAboveHeight(93) && !groundTile.IsAllAboveHeight(115) && !groundTile.hasRock)
 								{
-									dir = dir2;
-									terrainGenTileData = tileDatas[floorIntVector.x, floorIntVector.y];
+									dir = searchDir;
+									candidateTile = tileDatas[groundCoord.x, groundCoord.y];
 									break;
 								}
 							}
 						}
 					}
-					if (terrainGenTileData == null)
+					if (candidateTile == null)
 					{
 						continue;
 					}
 					// Each tile in the 3x3 around the candidate is tried as the mine origin, in
 					// turn. The first one that passes every check is used.
-					for (int num8 = 1; num8 >= -1; num8--)
+					for (int dx = 1; dx >= -1; dx--)
 					{
-						for (int num9 = 1; num9 >= -1; num9--)
+						for (int dy = 1; dy >= -1; dy--)
 						{
-							FloorIntVector2 floorIntVector = new FloorIntVector2(terrainGenTileData.coord.x + num8, terrainGenTileData.coord.y + num9);
-							if (floorIntVector.x < 0 || floorIntVector.y < 0 || floorIntVector.x >= width || floorIntVector.y >= height)
+							FloorIntVector2 checkCoord = new FloorIntVector2(candidateTile.coord.x + dx, candidateTile.coord.y + dy);
+							if (checkCoord.x < 0 || checkCoord.y < 0 || checkCoord.x >= width || checkCoord.y >= height)
 							{
-								flag = false;
+								isSuccess = false;
 								break;
 							}
-							TerrainGenTileData terrainGenTileData4 = tileDatas[floorIntVector.x, floorIntVector.y];
-							FloorIntVector2 floorIntVector2 = terrainGenTileData4.coord + dir * 2;
-							if (floorIntVector2.x < 0 || floorIntVector2.y < 0 || floorIntVector2.x >= width || floorIntVector2.y >= height)
+							TerrainGenTileData anchorTile = tileDatas[checkCoord.x, checkCoord.y];
+							FloorIntVector2 aheadCoord = anchorTile.coord + dir * 2;
+							if (aheadCoord.x < 0 || aheadCoord.y < 0 || aheadCoord.x >= width || aheadCoord.y >= height)
 							{
-								flag = false;
+								isSuccess = false;
 								break;
 							}
 							// The tile two steps ahead in the facing direction must not be rock,
 							// so the entrance is not blocked.
-							if (tileDatas[floorIntVector2.x, floorIntVector2.y].hasRock)
+							if (tileDatas[aheadCoord.x, aheadCoord.y].hasRock)
 							{
-								flag = false;
+								isSuccess = false;
 								break;
 							}
-							flag = true;
+							isSuccess = true;
 							foreach (BuildingBaseOffset baseOffset in floraInfo.baseOffsets)
 							{
-								FloorIntVector2 floorIntVector3 = FloorIntVector2.Rotate(baseOffset.coord, dir.ToRotationInt());
-								FloorIntVector2 floorIntVector4 = terrainGenTileData4.coord + floorIntVector3;
-								if (floorIntVector4.x < 0 || floorIntVector4.y < 0 || floorIntVector4.x >= width || floorIntVector4.y >= height)
+								FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, dir.ToRotationInt());
+								FloorIntVector2 footprintCoord = anchorTile.coord + rotatedOffset;
+								if (footprintCoord.x < 0 || footprintCoord.y < 0 || footprintCoord.x >= width || footprintCoord.y >= height)
 								{
-									flag = false;
+									isSuccess = false;
 									break;
 								}
-								TerrainGenTileData terrainGenTileData5 = tileDatas[floorIntVector4.x, floorIntVector4.y];
-								if (terrainGenTileData5.occupiers != null)
+								TerrainGenTileData footprintTile = tileDatas[footprintCoord.x, footprintCoord.y];
+								if (footprintTile.occupiers != null)
 								{
-									flag = false;
+									isSuccess = false;
 									break;
 								}
-								if (terrainGenTileData5.hasMountainMine)
+								if (footprintTile.hasMountainMine)
 								{
-									flag = false;
+									isSuccess = false;
 									break;
 								}
-								if (terrainGenTileData5.IsBelowSeaLevel())
+								if (footprintTile.IsBelowSeaLevel())
 								{
-									flag = false;
+									isSuccess = false;
 									break;
 								}
-								if (terrainGenTileData5.isFreeReserved)
+								if (footprintTile.isFreeReserved)
 								{
-									flag = false;
+									isSuccess = false;
 									break;
 								}
 							}
-							if (flag)
+							if (isSuccess)
 							{
-								foreach (FloorIntVector2 item3 in list)
+								foreach (FloorIntVector2 frontOffset in frontRequiredSpaceOffsets)
 								{
-									FloorIntVector2 floorIntVector5 = FloorIntVector2.Rotate(item3, dir.ToRotationInt());
-									FloorIntVector2 floorIntVector6 = terrainGenTileData4.coord + floorIntVector5;
-									if (floorIntVector6.x < 0 || floorIntVector6.y < 0 || floorIntVector6.x >= width || floorIntVector6.y >= height)
+									FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(frontOffset, dir.ToRotationInt());
+									FloorIntVector2 frontCoord = anchorTile.coord + rotatedOffset;
+									if (frontCoord.x < 0 || frontCoord.y < 0 || frontCoord.x >= width || frontCoord.y >= height)
 									{
-										flag = false;
+										isSuccess = false;
 										break;
 									}
-									TerrainGenTileData terrainGenTileData6 = tileDatas[floorIntVector6.x, floorIntVector6.y];
-									if (terrainGenTileData6.IsBelowSeaLevel())
+									TerrainGenTileData frontTile = tileDatas[frontCoord.x, frontCoord.y];
+									if (frontTile.IsBelowSeaLevel())
 									{
-										flag = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData6.hasRock)
+									if (frontTile.hasRock)
 									{
-										flag = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData6.hasMountainMine)
+									if (frontTile.hasMountainMine)
 									{
-										flag = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData6.isFreeReserved)
+									if (frontTile.isFreeReserved)
 									{
-										flag = false;
+										isSuccess = false;
 										break;
 									}
 								}
 							}
-							if (flag)
+							if (isSuccess)
 							{
-								foreach (FloorIntVector2 item4 in list2)
+								foreach (FloorIntVector2 sideOffset in requiredSpaceOffsets)
 								{
-									FloorIntVector2 floorIntVector7 = FloorIntVector2.Rotate(item4, dir.ToRotationInt());
-									FloorIntVector2 floorIntVector8 = terrainGenTileData4.coord + floorIntVector7;
-									if (floorIntVector8.x < 0 || floorIntVector8.y < 0 || floorIntVector8.x >= width || floorIntVector8.y >= height)
+									FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(sideOffset, dir.ToRotationInt());
+									FloorIntVector2 sideCoord = anchorTile.coord + rotatedOffset;
+									if (sideCoord.x < 0 || sideCoord.y < 0 || sideCoord.x >= width || sideCoord.y >= height)
 									{
-										flag = false;
+										isSuccess = false;
 										break;
 									}
-									TerrainGenTileData terrainGenTileData7 = tileDatas[floorIntVector8.x, floorIntVector8.y];
-									if (terrainGenTileData7.IsBelowSeaLevel())
+									TerrainGenTileData sideTile = tileDatas[sideCoord.x, sideCoord.y];
+									if (sideTile.IsBelowSeaLevel())
 									{
-										flag = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData7.hasRock)
+									if (sideTile.hasRock)
 									{
-										flag = false;
+										isSuccess = false;
 										break;
 									}
-									if (terrainGenTileData7.hasMountainMine)
+									if (sideTile.hasMountainMine)
 									{
-										flag = false;
+										isSuccess = false;
 										break;
 									}
 								}
-								if (!flag)
+								if (!isSuccess)
 								{
-									flag = true;
-									foreach (FloorIntVector2 item5 in list2)
+									isSuccess = true;
+									foreach (FloorIntVector2 sideOffset in requiredSpaceOffsets)
 									{
-										FloorIntVector2 coord = item5;
-										coord.x = -coord.x;
-										FloorIntVector2 floorIntVector9 = FloorIntVector2.Rotate(coord, dir.ToRotationInt());
-										FloorIntVector2 floorIntVector10 = terrainGenTileData4.coord + floorIntVector9;
-										if (floorIntVector10.x < 0 || floorIntVector10.y < 0 || floorIntVector10.x >= width || floorIntVector10.y >= height)
+										FloorIntVector2 mirroredOffset = sideOffset;
+										mirroredOffset.x = -mirroredOffset.x;
+										FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(mirroredOffset, dir.ToRotationInt());
+										FloorIntVector2 sideCoord = anchorTile.coord + rotatedOffset;
+										if (sideCoord.x < 0 || sideCoord.y < 0 || sideCoord.x >= width || sideCoord.y >= height)
 										{
-											flag = false;
+											isSuccess = false;
 											break;
 										}
-										TerrainGenTileData terrainGenTileData8 = tileDatas[floorIntVector10.x, floorIntVector10.y];
-										if (terrainGenTileData8.IsBelowSeaLevel())
+										TerrainGenTileData sideTile = tileDatas[sideCoord.x, sideCoord.y];
+										if (sideTile.IsBelowSeaLevel())
 										{
-											flag = false;
+											isSuccess = false;
 											break;
 										}
-										if (terrainGenTileData8.hasRock)
+										if (sideTile.hasRock)
 										{
-											flag = false;
+											isSuccess = false;
 											break;
 										}
-										if (terrainGenTileData8.hasMountainMine)
+										if (sideTile.hasMountainMine)
 										{
-											flag = false;
+											isSuccess = false;
 											break;
 										}
 									}
 								}
 							}
-							if (!flag)
+							if (!isSuccess)
 							{
 								continue;
 							}
 							// The origin tile holds the mine. Every footprint tile gets a
 							// sub-occupier and hasMountainMine, which blocks overlap with later
 							// mines.
-							terrainGenTileData4.AddOccupier(new TerrainGenOccupierMountainMine
+							anchorTile.AddOccupier(new TerrainGenOccupierMountainMine
 							{
-								naturalResourceTypeId = item2.Key,
-								coord = terrainGenTileData4.coord,
+								naturalResourceTypeId = item.Key,
+								coord = anchorTile.coord,
 								rotation = dir,
 								color = (Color)ResourceSingleton<GameColours>.Instance.GetRandomColor(currentColourRange)
 							});
-							foreach (BuildingBaseOffset baseOffset2 in floraInfo.baseOffsets)
+							foreach (BuildingBaseOffset baseOffset in floraInfo.baseOffsets)
 							{
-								FloorIntVector2 floorIntVector11 = FloorIntVector2.Rotate(baseOffset2.coord, dir.ToRotationInt());
-								FloorIntVector2 floorIntVector12 = terrainGenTileData4.coord + floorIntVector11;
-								TerrainGenTileData terrainGenTileData9 = tileDatas[floorIntVector12.x, floorIntVector12.y];
-								terrainGenTileData9.AddOccupier(new TerrainGenOccupierSubOccupier());
-								terrainGenTileData9.hasMountainMine = true;
+								FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, dir.ToRotationInt());
+								FloorIntVector2 footprintCoord = anchorTile.coord + rotatedOffset;
+								TerrainGenTileData footprintTile = tileDatas[footprintCoord.x, footprintCoord.y];
+								footprintTile.AddOccupier(new TerrainGenOccupierSubOccupier());
+								footprintTile.hasMountainMine = true;
 							}
-							foreach (FloorIntVector2 item6 in list)
+							foreach (FloorIntVector2 frontOffset in frontRequiredSpaceOffsets)
 							{
-								FloorIntVector2 floorIntVector13 = FloorIntVector2.Rotate(item6, dir.ToRotationInt());
-								FloorIntVector2 floorIntVector14 = terrainGenTileData4.coord + floorIntVector13;
-								if (floorIntVector14.x >= 0 && floorIntVector14.y >= 0 && floorIntVector14.x < width && floorIntVector14.y < height)
+								FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(frontOffset, dir.ToRotationInt());
+								FloorIntVector2 frontCoord = anchorTile.coord + rotatedOffset;
+								if (frontCoord.x >= 0 && frontCoord.y >= 0 && frontCoord.x < width && frontCoord.y < height)
 								{
-									TerrainGenTileData terrainGenTileData10 = tileDatas[floorIntVector14.x, floorIntVector14.y];
-									terrainGenTileData10.isFreeReserved = true;
+									TerrainGenTileData frontTile = tileDatas[frontCoord.x, frontCoord.y];
+									frontTile.isFreeReserved = true;
 								}
 							}
-							value5--;
-							foreach (FloorIntVector2 item7 in obj)
+							remainingMines--;
+							foreach (FloorIntVector2 entranceOffset in allowedEntranceOffsets)
 							{
-								FloorIntVector2 floorIntVector15 = FloorIntVector2.Rotate(item7, dir.ToRotationInt());
-								FloorIntVector2 floorIntVector16 = terrainGenTileData4.coord + floorIntVector15;
-								if (floorIntVector16.x >= 0 && floorIntVector16.y >= 0 && floorIntVector16.x < width && floorIntVector16.y < height)
+								FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(entranceOffset, dir.ToRotationInt());
+								FloorIntVector2 backCoord = anchorTile.coord + rotatedOffset;
+								if (backCoord.x >= 0 && backCoord.y >= 0 && backCoord.x < width && backCoord.y < height)
 								{
-									TerrainGenTileData terrainGenTileData11 = tileDatas[floorIntVector16.x, floorIntVector16.y];
+									TerrainGenTileData backTile = tileDatas[backCoord.x, backCoord.y];
 									// Existing occupiers behind the mine are removed. A rock is
 									// added only if its 2x2 footprint avoids resources and
 									// reserved tiles and stays inside the map.
-									terrainGenTileData11.occupiers = null;
-									bool flag2 = true;
-									foreach (BuildingBaseOffset baseOffset3 in baseOffsets)
+									backTile.occupiers = null;
+									bool canPlaceRock = true;
+									foreach (BuildingBaseOffset rockOffset in baseOffsets)
 									{
-										FloorIntVector2 floorIntVector17 = new FloorIntVector2(floorIntVector16.x + baseOffset3.coord.x, floorIntVector16.y + baseOffset3.coord.y);
-										if (tileDatas[floorIntVector17.x, floorIntVector17.y].occupiers != null)
+										FloorIntVector2 rockCoord = new FloorIntVector2(backCoord.x + rockOffset.coord.x, backCoord.y + rockOffset.coord.y);
+										if (tileDatas[rockCoord.x, rockCoord.y].occupiers != null)
 										{
-											foreach (TerrainGenOccupier occupier in tileDatas[floorIntVector17.x, floorIntVector17.y].occupiers)
+											foreach (TerrainGenOccupier occupier in tileDatas[rockCoord.x, rockCoord.y].occupiers)
 											{
 												if (occupier.typeId == EntityInfo.Type.NATURAL_RESOURCE)
 												{
-													flag2 = false;
+													canPlaceRock = false;
 													break;
 												}
 											}
 										}
-										if (floorIntVector17.x < 0 || floorIntVector17.y < 0 || floorIntVector17.x >= width || floorIntVector17.y >= height)
+										if (rockCoord.x < 0 || rockCoord.y < 0 || rockCoord.x >= width || rockCoord.y >= height)
 										{
-											flag2 = false;
+											canPlaceRock = false;
 											break;
 										}
-										if (tileDatas[floorIntVector17.x, floorIntVector17.y].isFreeReserved)
+										if (tileDatas[rockCoord.x, rockCoord.y].isFreeReserved)
 										{
-											flag2 = false;
+											canPlaceRock = false;
 											break;
 										}
 									}
-									if (flag2)
+									if (canPlaceRock)
 									{
-										terrainGenTileData11.AddOccupier(new TerrainGenOccupierFlora
+										backTile.AddOccupier(new TerrainGenOccupierFlora
 										{
 											floraTypeId = FloraID.MOUNTAIN_2_2_C_TALL,
 											offsetZ = UnityEngine.Random.Range(-20f, -30f),
@@ -888,19 +888,19 @@ public class TerrainGen10 : TerrainGen
 									}
 								}
 							}
-							terrainGenLandMass2.AddShaftMine(item2.Key);
+							landMass.AddShaftMine(item.Key);
 							// The apron was already checked to be in bounds during validation, so
 							// it is indexed here without a check.
-							foreach (FloorIntVector2 item8 in list)
+							foreach (FloorIntVector2 frontOffset in frontRequiredSpaceOffsets)
 							{
-								FloorIntVector2 floorIntVector18 = FloorIntVector2.Rotate(item8, dir.ToRotationInt());
-								FloorIntVector2 floorIntVector19 = terrainGenTileData4.coord + floorIntVector18;
-								TerrainGenTileData terrainGenTileData12 = tileDatas[floorIntVector19.x, floorIntVector19.y];
-								terrainGenTileData12.occupiers = null;
+								FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(frontOffset, dir.ToRotationInt());
+								FloorIntVector2 frontCoord = anchorTile.coord + rotatedOffset;
+								TerrainGenTileData frontTile = tileDatas[frontCoord.x, frontCoord.y];
+								frontTile.occupiers = null;
 							}
 							break;
 						}
-						if (flag)
+						if (isSuccess)
 						{
 							break;
 						}
@@ -916,27 +916,27 @@ public class TerrainGen10 : TerrainGen
 	/// </summary>
 	private void GenerateTrees()
 	{
-		int num = 0;
+		int totalTreeCount = 0;
 		foreach (TerrainGenLandMass landMass in landMasses)
 		{
 			if (landMass.playableTiles.Count <= 50)
 			{
 				continue;
 			}
-			int num2 = 0;
+			int treeAmount = 0;
 			switch (settings.biomeType)
 			{
 			case BiomeId.Snow:
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.4f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.4f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.7f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.7f);
 					break;
 				}
 				break;
@@ -944,13 +944,13 @@ public class TerrainGen10 : TerrainGen
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.02f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.02f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
 					break;
 				}
 				break;
@@ -958,53 +958,53 @@ public class TerrainGen10 : TerrainGen
 				switch (settings.treeAmountType)
 				{
 				case MapGenerationSettings.TreeAmountType.Few:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.05f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.05f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Medium:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
 					break;
 				case MapGenerationSettings.TreeAmountType.Plenty:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.5f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.5f);
 					break;
 				default:
-					num2 = Mathf.FloorToInt(landMass.playableTiles.Count * 0.2f);
+					treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.2f);
 					break;
 				}
 				break;
 			}
-			int num3 = landMass.playableTiles.Count;
-			int num4 = 100;
-			// At most 100 patch attempts per land mass, so the tree count can fall short of num2
+			int playableCount = landMass.playableTiles.Count;
+			int treeAttempts = 100;
+			// At most 100 patch attempts per land mass, so the tree count can fall short of treeAmount
 			// and can also go past it inside the last patch.
-			while (num2 > 0 && num4-- > 0)
+			while (treeAmount > 0 && treeAttempts-- > 0)
 			{
-				TerrainGenTileData terrainGenTileData = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)];
-				if (terrainGenTileData.occupiers != null && terrainGenTileData.occupiers.Count != 0)
+				TerrainGenTileData centreTile = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)];
+				if (centreTile.occupiers != null && centreTile.occupiers.Count != 0)
 				{
 					continue;
 				}
 				// Minimum tree height is 91..94, but always 94 on masses under 300 tiles, which
 				// keeps small islands' shores clear.
-				int num5 = UnityEngine.Random.Range(91, 95);
-				if (num3 < 300)
+				int minTreeHeight = UnityEngine.Random.Range(91, 95);
+				if (playableCount < 300)
 				{
-					num5 = 94;
+					minTreeHeight = 94;
 				}
-				int num6;
-				float num7;
+				int clusterSize;
+				float noiseThreshold;
 				switch (settings.biomeType)
 				{
 				case BiomeId.Snow:
-					num6 = UnityEngine.Random.Range(8, 30);
-					num7 = UnityEngine.Random.Range(0f, 0.6f);
+					clusterSize = UnityEngine.Random.Range(8, 30);
+					noiseThreshold = UnityEngine.Random.Range(0f, 0.6f);
 					break;
 				case BiomeId.Desert:
-					num6 = UnityEngine.Random.Range(4, 8);
-					num7 = UnityEngine.Random.Range(0.4f, 0.9f);
+					clusterSize = UnityEngine.Random.Range(4, 8);
+					noiseThreshold = UnityEngine.Random.Range(0.4f, 0.9f);
 					break;
 				default:
-					num6 = UnityEngine.Random.Range(6, 24);
-					num7 = UnityEngine.Random.Range(0f, 0.8f);
+					clusterSize = UnityEngine.Random.Range(6, 24);
+					noiseThreshold = UnityEngine.Random.Range(0f, 0.8f);
 					break;
 				}
 				FloraID floraTypeId = FloraID.CYPRESS_TREE;
@@ -1012,27 +1012,27 @@ public class TerrainGen10 : TerrainGen
 				{
 					floraTypeId = FloraID.FIR_TREE;
 				}
-				// The square loop is cut to a disc of radius num6/2. Noise against the density
-				// threshold num7 then thins it, so a higher num7 gives a denser patch.
-				for (int i = -num6; i <= num6; i++)
+				// The square loop is cut to a disc of radius clusterSize/2. Noise against the density
+				// threshold noiseThreshold then thins it, so a higher noiseThreshold gives a denser patch.
+				for (int i = -clusterSize; i <= clusterSize; i++)
 				{
-					for (int j = -num6; j <= num6; j++)
+					for (int j = -clusterSize; j <= clusterSize; j++)
 					{
-						FloorIntVector2 floorIntVector = new FloorIntVector2(terrainGenTileData.coord.x + i, terrainGenTileData.coord.y + j);
-						if ((float)FloorIntVector2.Distance(terrainGenTileData.coord, new FloorIntVector2(terrainGenTileData.coord.x + i, terrainGenTileData.coord.y + j)) >= num6 / 2f || floorIntVector.x < 0 || floorIntVector.y < 0 || floorIntVector.x >= width || floorIntVector.y >= height)
+						FloorIntVector2 treeCoord = new FloorIntVector2(centreTile.coord.x + i, centreTile.coord.y + j);
+						if ((float)FloorIntVector2.Distance(centreTile.coord, new FloorIntVector2(centreTile.coord.x + i, centreTile.coord.y + j)) >= clusterSize / 2f || treeCoord.x < 0 || treeCoord.y < 0 || treeCoord.x >= width || treeCoord.y >= height)
 						{
 							continue;
 						}
-						TerrainGenTileData terrainGenTileData2 = tileDatas[floorIntVector.x, floorIntVector.y];
-						if (terrainGenTileData2.IsBelowSeaLevel() || !terrainGenTileData2.IsAllAboveHeight(num5) || terrainGenTileData2.IsAllAboveHeight(115) || terrainGenTileData2.hasRock)
+						TerrainGenTileData treeTile = tileDatas[treeCoord.x, treeCoord.y];
+						if (treeTile.IsBelowSeaLevel() || !treeTile.IsAllAboveHeight(minTreeHeight) || treeTile.IsAllAboveHeight(115) || treeTile.hasRock)
 						{
 							continue;
 						}
-						// num4 is the attempt counter, so each patch samples a different noise
+						// treeAttempts is the attempt counter, so each patch samples a different noise
 						// offset.
-						double num8 = (double)((seed % 8888 + floorIntVector.x + num4) / (perlinScaleFactor * 0.20000000298023224));
-						double num9 = (double)((seed % 8888 + floorIntVector.y + num4) / (perlinScaleFactor * 0.20000000298023224));
-						if (Mathf.PerlinNoise((float)num8, (float)num9) > num7)
+						double xDouble = (double)((seed % 8888 + treeCoord.x + treeAttempts) / (perlinScaleFactor * 0.20000000298023224));
+						double yDouble = (double)((seed % 8888 + treeCoord.y + treeAttempts) / (perlinScaleFactor * 0.20000000298023224));
+						if (Mathf.PerlinNoise((float)xDouble, (float)yDouble) > noiseThreshold)
 						{
 							continue;
 						}
@@ -1047,23 +1047,23 @@ public class TerrainGen10 : TerrainGen
 						default:
 							// In the default biome, trees close to sea level and all trees on
 							// masses under 160 tiles become palms.
-							if (!terrainGenTileData2.IsAllAboveHeight(FloorData.seaLevel + 4) || num3 < 160)
+							if (!treeTile.IsAllAboveHeight(FloorData.seaLevel + 4) || playableCount < 160)
 							{
 								floraTypeId = FloraID.PALM_TREE;
 							}
 							break;
 						}
-						num2--;
-						num++;
+						treeAmount--;
+						totalTreeCount++;
 						landMass.treeCount++;
-						terrainGenTileData2.AddOccupier(new TerrainGenOccupierFlora
+						treeTile.AddOccupier(new TerrainGenOccupierFlora
 						{
 							floraTypeId = floraTypeId,
 							scale = UnityEngine.Random.Range(0.8f, 1.4f),
 							subRotation = UnityEngine.Random.Range(0, 360),
 							offsetX = UnityEngine.Random.Range(-0.4f, 0.4f),
 							offsetY = UnityEngine.Random.Range(-0.4f, 0.4f),
-							color = (Color)ResourceSingleton<GameColours>.Instance.GetRandomCypressTree(seed + num)
+							color = (Color)ResourceSingleton<GameColours>.Instance.GetRandomCypressTree(seed + totalTreeCount)
 						});
 					}
 				}
@@ -1082,93 +1082,93 @@ public class TerrainGen10 : TerrainGen
 			return;
 		}
 		List<BuildingBaseOffset> baseOffsets = UtilityID.Scenario_Player_Start_Marker.ToInfo().baseOffsets;
-		int num = settings.playerSpecs.Count;
-		if (num == 0)
+		int playerCount = settings.playerSpecs.Count;
+		if (playerCount == 0)
 		{
-			num = 1;
+			playerCount = 1;
 		}
 		settings.players.Clear();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < playerCount; i++)
 		{
-			int num2 = 250;
+			int startAttempts = 250;
 			TerrainGenPlayerData terrainGenPlayerData = new TerrainGenPlayerData
 			{
 				playerId = i
 			};
-			float num3 = float.MaxValue;
-			float num4 = 25f;
-			bool flag = false;
+			float fallbackDistance = float.MaxValue;
+			float maxStoneDistance = 25f;
+			bool startFound = false;
 			// Up to 250 tries per player. A try needs a land mass with at least 100 land tiles, 20
 			// trees and 50 stone, found within about 30 random picks. After that many misses the
 			// last mass picked is used anyway.
-			while (!flag && num2-- > 0)
+			while (!startFound && startAttempts-- > 0)
 			{
-				TerrainGenLandMass terrainGenLandMass = null;
-				int num5 = 30;
+				TerrainGenLandMass landMass = null;
+				int landMassAttempts = 30;
 				while (true)
 				{
-					terrainGenLandMass = landMasses[UnityEngine.Random.Range(0, landMasses.Count)];
-					if (terrainGenLandMass.landTiles.Count >= 100 && terrainGenLandMass.treeCount >= 20 && terrainGenLandMass.naturalResourceDict != null && terrainGenLandMass.naturalResourceDict.ContainsKey(NaturalResourceID.STONE) && terrainGenLandMass.naturalResourceDict[NaturalResourceID.STONE] >= 50)
+					landMass = landMasses[UnityEngine.Random.Range(0, landMasses.Count)];
+					if (landMass.landTiles.Count >= 100 && landMass.treeCount >= 20 && landMass.naturalResourceDict != null && landMass.naturalResourceDict.ContainsKey(NaturalResourceID.STONE) && landMass.naturalResourceDict[NaturalResourceID.STONE] >= 50)
 					{
 						break;
 					}
-					int num6 = num5;
-					num5 = num6 - 1;
-					if (num6 <= 0)
+					int previousAttempts = landMassAttempts;
+					landMassAttempts = previousAttempts - 1;
+					if (previousAttempts <= 0)
 					{
 						break;
 					}
 				}
-				if (terrainGenLandMass == null)
+				if (landMass == null)
 				{
 					continue;
 				}
-				FloorIntVector2 coord = terrainGenLandMass.playableTiles[UnityEngine.Random.Range(0, terrainGenLandMass.playableTiles.Count)].coord;
+				FloorIntVector2 randomCoord = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)].coord;
 				FloorIntVector2[] array = FloorIntVector2.directions;
-				foreach (FloorIntVector2 floorIntVector in array)
+				foreach (FloorIntVector2 direction in array)
 				{
-					bool flag2 = true;
-					FloorIntVector2 floorIntVector2 = coord + floorIntVector;
-					if (floorIntVector2.x < 0 || floorIntVector2.y < 0 || floorIntVector2.x >= width || floorIntVector2.y >= height)
+					bool canUse = true;
+					FloorIntVector2 startCoord = randomCoord + direction;
+					if (startCoord.x < 0 || startCoord.y < 0 || startCoord.x >= width || startCoord.y >= height)
 					{
-						flag2 = false;
+						canUse = false;
 					}
-					if (flag2)
+					if (canUse)
 					{
-						TerrainGenTileData terrainGenTileData2 = tileDatas[floorIntVector2.x, floorIntVector2.y];
-						if (terrainGenTileData2.IsBelowSeaLevel())
+						TerrainGenTileData startTile = tileDatas[startCoord.x, startCoord.y];
+						if (startTile.IsBelowSeaLevel())
 						{
-							flag2 = false;
+							canUse = false;
 						}
-						if (terrainGenTileData2.hasRock)
+						if (startTile.hasRock)
 						{
-							flag2 = false;
+							canUse = false;
 						}
 					}
-					if (flag2)
+					if (canUse)
 					{
-						foreach (BuildingBaseOffset item in baseOffsets)
+						foreach (BuildingBaseOffset baseOffset in baseOffsets)
 						{
-							FloorIntVector2 floorIntVector3 = FloorIntVector2.Rotate(item.coord, floorIntVector.ToRotationInt());
-							FloorIntVector2 floorIntVector4 = coord + floorIntVector3;
-							if (floorIntVector4.x < 0 || floorIntVector4.y < 0 || floorIntVector4.x >= width || floorIntVector4.y >= height)
+							FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+							FloorIntVector2 footprintCoord = randomCoord + rotatedOffset;
+							if (footprintCoord.x < 0 || footprintCoord.y < 0 || footprintCoord.x >= width || footprintCoord.y >= height)
 							{
-								flag2 = false;
+								canUse = false;
 								break;
 							}
-							TerrainGenTileData terrainGenTileData3 = tileDatas[floorIntVector4.x, floorIntVector4.y];
-							if (terrainGenTileData3.IsAllAboveHeight(116))
+							TerrainGenTileData footprintTile = tileDatas[footprintCoord.x, footprintCoord.y];
+							if (footprintTile.IsAllAboveHeight(116))
 							{
-								flag2 = false;
+								canUse = false;
 							}
-							if (terrainGenTileData3.IsBelowSeaLevel())
+							if (footprintTile.IsBelowSeaLevel())
 							{
-								flag2 = false;
+								canUse = false;
 								break;
 							}
-							if (terrainGenTileData3.hasRock)
+							if (footprintTile.hasRock)
 							{
-								flag2 = false;
+								canUse = false;
 								break;
 							}
 						}
@@ -1176,75 +1176,75 @@ public class TerrainGen10 : TerrainGen
 					// A site is taken at once only if a stone group centre lies within 25 tiles.
 					// Otherwise the site closest to stone is kept as a fallback, so a player still
 					// gets a position if all tries fail.
-					if (flag2)
+					if (canUse)
 					{
-						bool flag3 = false;
-						float num7 = float.MaxValue;
-						if (terrainGenLandMass.surfaceNaturalResourceGroupDict != null && terrainGenLandMass.surfaceNaturalResourceGroupDict.TryGetValue(NaturalResourceID.STONE, out var value))
+						bool stoneNearby = false;
+						float nearestStoneDistance = float.MaxValue;
+						if (landMass.surfaceNaturalResourceGroupDict != null && landMass.surfaceNaturalResourceGroupDict.TryGetValue(NaturalResourceID.STONE, out var stoneGroups))
 						{
-							foreach (TerrainGenSurfaceNaturalResourceGroup item2 in value)
+							foreach (TerrainGenSurfaceNaturalResourceGroup stoneGroup in stoneGroups)
 							{
-								float num8 = FloorIntVector2.Distance(floorIntVector2, item2.centreCoord);
-								if (num8 < num4)
+								float distance = FloorIntVector2.Distance(startCoord, stoneGroup.centreCoord);
+								if (distance < maxStoneDistance)
 								{
-									flag3 = true;
+									stoneNearby = true;
 									break;
 								}
-								if (num8 < num7)
+								if (distance < nearestStoneDistance)
 								{
-									num7 = num8;
+									nearestStoneDistance = distance;
 								}
 							}
 						}
-						if (!flag3)
+						if (!stoneNearby)
 						{
-							if (num7 < num3)
+							if (nearestStoneDistance < fallbackDistance)
 							{
-								terrainGenPlayerData.coord = floorIntVector2;
-								terrainGenPlayerData.rotation = floorIntVector;
-								num3 = num7;
+								terrainGenPlayerData.coord = startCoord;
+								terrainGenPlayerData.rotation = direction;
+								fallbackDistance = nearestStoneDistance;
 							}
-							flag2 = false;
+							canUse = false;
 						}
 					}
-					if (flag2)
+					if (canUse)
 					{
-						foreach (BuildingBaseOffset item3 in baseOffsets)
+						foreach (BuildingBaseOffset baseOffset in baseOffsets)
 						{
-							for (int j = -1; j <= 1; j++)
+							for (int dx = -1; dx <= 1; dx++)
 							{
-								for (int k = -1; k <= 1; k++)
+								for (int dy = -1; dy <= 1; dy++)
 								{
-									FloorIntVector2 floorIntVector5 = FloorIntVector2.Rotate(item3.coord, floorIntVector.ToRotationInt());
-									FloorIntVector2 floorIntVector6 = coord + floorIntVector5 + new FloorIntVector2(j, k);
-									if (floorIntVector6.x >= 0 && floorIntVector6.y >= 0 && floorIntVector6.x < width && floorIntVector6.y < height)
+									FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+									FloorIntVector2 checkCoord = randomCoord + rotatedOffset + new FloorIntVector2(dx, dy);
+									if (checkCoord.x >= 0 && checkCoord.y >= 0 && checkCoord.x < width && checkCoord.y < height)
 									{
-										TerrainGenTileData terrainGenTileData4 = tileDatas[floorIntVector6.x, floorIntVector6.y];
+										TerrainGenTileData neighbourTile = tileDatas[checkCoord.x, checkCoord.y];
 										// Sites with coal in the first occupier within one tile of
 										// the start marker are rejected.
-										if (terrainGenTileData4.occupiers != null && terrainGenTileData4.occupiers.Count > 0 && terrainGenTileData4.occupiers[0] is TerrainGenOccupierNaturalResource && (terrainGenTileData4.occupiers[0] as TerrainGenOccupierNaturalResource).naturalResourceTypeId == NaturalResourceID.COAL)
+										if (neighbourTile.occupiers != null && neighbourTile.occupiers.Count > 0 && neighbourTile.occupiers[0] is TerrainGenOccupierNaturalResource && (neighbourTile.occupiers[0] as TerrainGenOccupierNaturalResource).naturalResourceTypeId == NaturalResourceID.COAL)
 										{
-											flag2 = false;
+											canUse = false;
 											break;
 										}
 									}
 								}
-								if (!flag2)
+								if (!canUse)
 								{
 									break;
 								}
 							}
-							if (!flag2)
+							if (!canUse)
 							{
 								break;
 							}
 						}
 					}
-					if (flag2)
+					if (canUse)
 					{
-						terrainGenPlayerData.coord = floorIntVector2;
-						terrainGenPlayerData.rotation = floorIntVector;
-						flag = true;
+						terrainGenPlayerData.coord = startCoord;
+						terrainGenPlayerData.rotation = direction;
+						startFound = true;
 						break;
 					}
 				}
@@ -1252,31 +1252,31 @@ public class TerrainGen10 : TerrainGen
 			Debug.Log("#TERRAINGEN# HQ: coord:" + terrainGenPlayerData.coord.ToString() + "rot:" + terrainGenPlayerData.rotation.ToString());
 			// The cleared area is a 5x5 square around each marker tile, plus a 7x7 square around
 			// the HQ coordinate, so the start is free of trees and rocks.
-			foreach (BuildingBaseOffset item4 in baseOffsets)
+			foreach (BuildingBaseOffset baseOffset in baseOffsets)
 			{
-				for (int l = -2; l <= 2; l++)
+				for (int dx = -2; dx <= 2; dx++)
 				{
-					for (int m = -2; m <= 2; m++)
+					for (int dy = -2; dy <= 2; dy++)
 					{
-						FloorIntVector2 floorIntVector7 = FloorIntVector2.Rotate(item4.coord, terrainGenPlayerData.rotation.ToRotationInt());
-						FloorIntVector2 floorIntVector8 = terrainGenPlayerData.coord + floorIntVector7 + new FloorIntVector2(l, m);
-						if (floorIntVector8.x >= 0 && floorIntVector8.y >= 0 && floorIntVector8.x < width && floorIntVector8.y < height)
+						FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, terrainGenPlayerData.rotation.ToRotationInt());
+						FloorIntVector2 clearCoord = terrainGenPlayerData.coord + rotatedOffset + new FloorIntVector2(dx, dy);
+						if (clearCoord.x >= 0 && clearCoord.y >= 0 && clearCoord.x < width && clearCoord.y < height)
 						{
-							tileDatas[floorIntVector8.x, floorIntVector8.y].ClearOccupiers();
+							tileDatas[clearCoord.x, clearCoord.y].ClearOccupiers();
 						}
 					}
 				}
 			}
-			int num9 = 3;
-			int num10 = 3;
-			for (int n = -num9; n <= num9; n++)
+			int clearRadiusX = 3;
+			int clearRadiusY = 3;
+			for (int dx = -clearRadiusX; dx <= clearRadiusX; dx++)
 			{
-				for (int num11 = -num10; num11 <= num10; num11++)
+				for (int dy = -clearRadiusY; dy <= clearRadiusY; dy++)
 				{
-					FloorIntVector2 floorIntVector9 = terrainGenPlayerData.coord + new FloorIntVector2(n, num11);
-					if (floorIntVector9.x >= 0 && floorIntVector9.y >= 0 && floorIntVector9.x < width && floorIntVector9.y < height)
+					FloorIntVector2 clearCoord = terrainGenPlayerData.coord + new FloorIntVector2(dx, dy);
+					if (clearCoord.x >= 0 && clearCoord.y >= 0 && clearCoord.x < width && clearCoord.y < height)
 					{
-						tileDatas[floorIntVector9.x, floorIntVector9.y].ClearOccupiers();
+						tileDatas[clearCoord.x, clearCoord.y].ClearOccupiers();
 					}
 				}
 			}
@@ -1403,18 +1403,18 @@ public class TerrainGen10 : TerrainGen
 								TerrainGenOccupierFlora terrainGenOccupierFlora = item as TerrainGenOccupierFlora;
 								if (terrainGenOccupierFlora != null)
 								{
-									FloorIntVector2 rotation3 = FloorIntVector2.DEFAULT_ROTATION;
-									if (Game.instance.IsValidFloraPosition(null, terrainGenOccupierFlora.floraTypeId, floorTileLayer, rotation3).isSuccess)
+									FloorIntVector2 defaultRotation = FloorIntVector2.DEFAULT_ROTATION;
+									if (Game.instance.IsValidFloraPosition(null, terrainGenOccupierFlora.floraTypeId, floorTileLayer, defaultRotation).isSuccess)
 									{
-										Game.instance.CreateFlora(terrainGenOccupierFlora.floraTypeId, floorTileLayer, rotation3, new Vector3(terrainGenOccupierFlora.offsetX, terrainGenOccupierFlora.offsetY, terrainGenOccupierFlora.offsetZ), terrainGenOccupierFlora.subRotation, terrainGenOccupierFlora.scale, terrainGenOccupierFlora.color, 0f);
+										Game.instance.CreateFlora(terrainGenOccupierFlora.floraTypeId, floorTileLayer, defaultRotation, new Vector3(terrainGenOccupierFlora.offsetX, terrainGenOccupierFlora.offsetY, terrainGenOccupierFlora.offsetZ), terrainGenOccupierFlora.subRotation, terrainGenOccupierFlora.scale, terrainGenOccupierFlora.color, 0f);
 									}
 								}
 								break;
 							}
-							FloorIntVector2 rotation2 = terrainGenOccupierMountainMine.rotation;
-							if (Game.instance.IsValidFloraPosition(null, FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, floorTileLayer, rotation2).isSuccess)
+							FloorIntVector2 rotation = terrainGenOccupierMountainMine.rotation;
+							if (Game.instance.IsValidFloraPosition(null, FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, floorTileLayer, rotation).isSuccess)
 							{
-								(Game.instance.CreateFlora(FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, floorTileLayer, rotation2, new Vector3(0f, 0f, -3f), 0f, 1f, terrainGenOccupierMountainMine.color, 1f) as MountainNaturalResourceMine).SetNaturalResource(terrainGenOccupierMountainMine.naturalResourceTypeId);
+								(Game.instance.CreateFlora(FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A, floorTileLayer, rotation, new Vector3(0f, 0f, -3f), 0f, 1f, terrainGenOccupierMountainMine.color, 1f) as MountainNaturalResourceMine).SetNaturalResource(terrainGenOccupierMountainMine.naturalResourceTypeId);
 							}
 							break;
 						}
@@ -1428,12 +1428,12 @@ public class TerrainGen10 : TerrainGen
 							// resource tile's upper edge, so the deposit joins its surroundings
 							// without a step.
 							naturalResource.occupierData.mainBaseLayer.GetNonConnectedTopLandNeighbours(layerList);
-							foreach (FloorTileLayer item2 in layerList)
+							foreach (FloorTileLayer neighbourLayer in layerList)
 							{
-								int[] entranceCornerIndicesFromDirection = FloorIntVector2.GetEntranceCornerIndicesFromDirection(item2.coord - naturalResource.occupierData.mainBaseLayer.coord);
-								int[] entranceCornerIndicesFromDirection2 = FloorIntVector2.GetEntranceCornerIndicesFromDirection(naturalResource.occupierData.mainBaseLayer.coord - item2.coord);
-								item2.SetCoreCornerHeight(entranceCornerIndicesFromDirection2[0], naturalResource.occupierData.mainBaseLayer.upperHeightData[entranceCornerIndicesFromDirection[1]], true, false);
-								item2.SetCoreCornerHeight(entranceCornerIndicesFromDirection2[1], naturalResource.occupierData.mainBaseLayer.upperHeightData[entranceCornerIndicesFromDirection[0]], true, false);
+								int[] baseCornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(neighbourLayer.coord - naturalResource.occupierData.mainBaseLayer.coord);
+								int[] neighbourCornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(naturalResource.occupierData.mainBaseLayer.coord - neighbourLayer.coord);
+								neighbourLayer.SetCoreCornerHeight(neighbourCornerIndices[0], naturalResource.occupierData.mainBaseLayer.upperHeightData[baseCornerIndices[1]], true, false);
+								neighbourLayer.SetCoreCornerHeight(neighbourCornerIndices[1], naturalResource.occupierData.mainBaseLayer.upperHeightData[baseCornerIndices[0]], true, false);
 							}
 							ReusableData.Release(layerList);
 							break;
