@@ -633,8 +633,7 @@ public class TerrainGen10 : TerrainGen
 						{
 							continue;
 						}
-						FloorIntVector2[] array = FloorIntVector2.directions;
-						foreach (FloorIntVector2 searchDir in array)
+						foreach (FloorIntVector2 searchDir in FloorIntVector2.directions)
 						{
 							FloorIntVector2 groundCoord = mountainTile.coord + searchDir * 2;
 							if (groundCoord.x >= 0 && groundCoord.y >= 0 && groundCoord.x < width && groundCoord.y < height)
@@ -1124,8 +1123,7 @@ public class TerrainGen10 : TerrainGen
 					continue;
 				}
 				FloorIntVector2 randomCoord = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)].coord;
-				FloorIntVector2[] array = FloorIntVector2.directions;
-				foreach (FloorIntVector2 direction in array)
+				foreach (FloorIntVector2 direction in FloorIntVector2.directions)
 				{
 					bool canUse = true;
 					FloorIntVector2 startCoord = randomCoord + direction;
