@@ -474,10 +474,10 @@ public class TerrainGen7 : TerrainGen
 		}
 		naturalResourceExtraMountainMineCountDict[NaturalResourceID.STONE] = 1;
 		naturalResourceExtraMountainMineCountDict[NaturalResourceID.COAL] = 1;
-		foreach (NaturalResourceID naturalResourceTypeId2 in Game.instance.codex.GetNaturalResourceTypeIds())
+		foreach (NaturalResourceID naturalResourceTypeId in Game.instance.codex.GetNaturalResourceTypeIds())
 		{
-			naturalResourceExtraMountainMineCountDict.TryGetValue(naturalResourceTypeId2, out var extraCount);
-			naturalResourceAmountDict[naturalResourceTypeId2] = UnityEngine.Random.Range(minAmount, maxAmount + extraCount);
+			naturalResourceExtraMountainMineCountDict.TryGetValue(naturalResourceTypeId, out var extraCount);
+			naturalResourceAmountDict[naturalResourceTypeId] = UnityEngine.Random.Range(minAmount, maxAmount + extraCount);
 		}
 		FloraInfo info = FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A.ToInfo();
 		// Offsets in mine-local space, rotated by the mine's direction. allDirs are the tiles
