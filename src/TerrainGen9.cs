@@ -184,15 +184,15 @@ public class TerrainGen9 : TerrainGen
 				int noiseValue = baseHeight + perlin1 + perlin3 + perlin2;
 
 				int seaLevel = FloorData.seaLevel;
-				int num8 = 130;
-				int num9 = 60;
+				int maxCap = 130;
+				int range = 60;
 				// Land heights are stretched so that 60 units above sea level reach 130. A value
 				// 30 above sea level lands halfway between sea level and 130. Water heights are
 				// left unchanged.
 				if (noiseValue > seaLevel)
 				{
-					float num12 = (noiseValue - seaLevel) / (float)num9;
-					noiseValue = Mathf.FloorToInt(seaLevel + (num8 - seaLevel) * num12);
+					float stretchFactor = (noiseValue - seaLevel) / (float)range;
+					noiseValue = Mathf.FloorToInt(seaLevel + (maxCap - seaLevel) * stretchFactor);
 				}
 
                 // Above 115 the excess is multiplied by four (the excess plus three times more).
@@ -259,84 +259,84 @@ public class TerrainGen9 : TerrainGen
 	{
 		// Share of the map that is fully under water. A wetter map uses a larger divisor below and
 		// gives fewer fish per shore tile.
-		float f2 = totalWaterTiles / (float)(this.width * this.height);
+		float waterShare = totalWaterTiles / (float)(this.width * this.height);
 
 		foreach (TerrainGenLandMass landMass in this.landMasses)
 		{
-			int num9 = 0;
+			int shoreTileThreshold = 0;
 			// Land masses with this many shore tiles or fewer get no shore rocks or fish. The
 			// threshold stays 0 for any water amount that is not listed.
 			switch (settings.waterAmountType)
 			{
 				case MapGenerationSettings.WaterAmountType.Little:
-					num9 = 10;
+					shoreTileThreshold = 10;
 					break;
 				case MapGenerationSettings.WaterAmountType.Some:
 				case MapGenerationSettings.WaterAmountType.Lots:
-					num9 = 50;
+					shoreTileThreshold = 50;
 					break;
 			}
-			if (landMass.shoreTiles.Count > num9)
+			if (landMass.shoreTiles.Count > shoreTileThreshold)
 			{
 				// The size factor scales rock and gap run lengths. It is one step per 40 shore
 				// tiles, limited to 1..5. For example, 130 shore tiles give 3.
-				int num10 = Mathf.RoundToInt(landMass.shoreTiles.Count / 40f);
-				if (num10 > 5)
+				int sizeFactor = Mathf.RoundToInt(landMass.shoreTiles.Count / 40f);
+				if (sizeFactor > 5)
 				{
-					num10 = 5;
+					sizeFactor = 5;
 				}
-				else if (num10 < 1)
+				else if (sizeFactor < 1)
 				{
-					num10 = 1;
+					sizeFactor = 1;
 				}
 				UnityEngine.Debug.LogFormat("#LAND MASS# [0] ---sizeFactor: {0}, landMass.shoreTiles.Count: {1}", new object[]
 				{
-					num10,
+					sizeFactor,
 					landMass.shoreTiles.Count
 				});
-				int num11 = 0;
+				int fishAllocation = 0;
 				switch (this.settings.fishAmountType)
 				{
 					case MapGenerationSettings.FishAmountType.None:
-						num11 = 0;
+						fishAllocation = 0;
 						break;
 					case MapGenerationSettings.FishAmountType.Few:
-						num11 = UnityEngine.Random.Range(15, 25);
+						fishAllocation = UnityEngine.Random.Range(15, 25);
 						break;
 					case MapGenerationSettings.FishAmountType.Medium:
-						num11 = UnityEngine.Random.Range(40, 50);
+						fishAllocation = UnityEngine.Random.Range(40, 50);
 						break;
 					case MapGenerationSettings.FishAmountType.Plenty:
-						num11 = UnityEngine.Random.Range(70, 100);
+						fishAllocation = UnityEngine.Random.Range(70, 100);
 						break;
 				}
-				UnityEngine.Debug.Log("[0] ---fishAllocation:" + num11.ToString());
+				UnityEngine.Debug.Log("[0] ---fishAllocation:" + fishAllocation.ToString());
 				// The fish budget is multiplied by whole multiples of 80 × water share. For
 				// example, 400 shore tiles at a water share of 0.5 multiply it by 10. Fewer than
 				// one multiple sets the budget to 0.
-				num11 = Mathf.FloorToInt(num11 * (float)Mathf.FloorToInt(landMass.shoreTiles.Count / (80f * f2)));
-				UnityEngine.Debug.Log("[1] ---fishAllocation:" + num11.ToString());
+				fishAllocation = Mathf.FloorToInt(fishAllocation * (float)Mathf.FloorToInt(landMass.shoreTiles.Count / (80f * waterShare)));
+				UnityEngine.Debug.Log("[1] ---fishAllocation:" + fishAllocation.ToString());
 				xxHash.SetSeed(seed + landMass.id);
-				int num12 = xxHash.Range(20 * num10, 30 * num10);
-				int num13 = 0;
-				int num14 = 0;
-				int num15 = 0;
-				bool flag = true;
+				int mountainGapCountdown = xxHash.Range(20 * sizeFactor, 30 * sizeFactor);
+				int fishGapCountdown = 0;
+				int fishCountdown = 0;
+				int runPosition = 0;
+				bool drawingMountains = true;
 				// The shore list is walked backwards, so j is also the count of shore tiles still
 				// ahead. That count limits the fish offset further down.
 				for (int j = landMass.shoreTiles.Count; j-- > 0;)
 				{
-					num15++;
-					if (flag)
+					runPosition++;
+					if (drawingMountains)
 					{
-						TerrainGenTileData item = landMass.shoreTiles[j];
+						TerrainGenTileData shoreTile = landMass.shoreTiles[j];
 						// MOUNTAIN_2_2_C_TALL covers 2x2 tiles, so the three neighbours up and to
 						// the right are also marked hasRock to keep later passes off them.
-						item.hasRock = true;
-						this.tileDatas[item.coord.x + 1, item.coord.y].hasRock = true;
-						this.tileDatas[item.coord.x, item.coord.y + 1].hasRock = true;
-						this.tileDatas[item.coord.x + 1, item.coord.y + 1].hasRock = true;
-						item.AddOccupier(new TerrainGenOccupierFlora
+						shoreTile.hasRock = true;
+						this.tileDatas[shoreTile.coord.x + 1, shoreTile.coord.y].hasRock = true;
+						this.tileDatas[shoreTile.coord.x, shoreTile.coord.y + 1].hasRock = true;
+						this.tileDatas[shoreTile.coord.x + 1, shoreTile.coord.y + 1].hasRock = true;
+						shoreTile.AddOccupier(new TerrainGenOccupierFlora
 						{
 							floraTypeId = FloraID.MOUNTAIN_2_2_C_TALL,
 							offsetZ = UnityEngine.Random.Range(-20f, -30f),
@@ -344,52 +344,52 @@ public class TerrainGen9 : TerrainGen
 							color = (Color)ResourceSingleton<GameColours>.Instance.GetRandomColor(this.currentColourRange)
 						});
 					}
-					else if (num13 == num15)
+					else if (fishGapCountdown == runPosition)
 					{
-						FloorTileLayerPathfinder.ProcessTerrainGenDrawFish(this.width, num14, ref num11, landMass, this.tileDatas, landMass.shoreTiles[j], WaterContentID.ROCK_FISH);
+						FloorTileLayerPathfinder.ProcessTerrainGenDrawFish(this.width, fishCountdown, ref fishAllocation, landMass, this.tileDatas, landMass.shoreTiles[j], WaterContentID.ROCK_FISH);
 
 						switch (this.settings.fishAmountType)
 						{
 							case MapGenerationSettings.FishAmountType.Few:
 								break;
 							case MapGenerationSettings.FishAmountType.Medium:
-								num13 += UnityEngine.Random.Range(100, 150);
+								fishGapCountdown += UnityEngine.Random.Range(100, 150);
 								break;
 							case MapGenerationSettings.FishAmountType.Plenty:
-								num13 += UnityEngine.Random.Range(50, 70);
+								fishGapCountdown += UnityEngine.Random.Range(50, 70);
 								break;
 						}
 					}
 					// When a run is used up, the walk switches between rock and open. Rock runs
 					// take 20–50 × size factor steps and open runs 15–40 × size factor. The first
 					// rock run comes from xxHash instead.
-					num12--;
-					if (num12 == 0)
+					mountainGapCountdown--;
+					if (mountainGapCountdown == 0)
 					{
-						num15 = 0;
-						flag = !flag;
-						if (flag)
+						runPosition = 0;
+						drawingMountains = !drawingMountains;
+						if (drawingMountains)
 						{
-							num12 = UnityEngine.Random.Range(20 * num10, 50 * num10);
+							mountainGapCountdown = UnityEngine.Random.Range(20 * sizeFactor, 50 * sizeFactor);
 						}
 						else
 						{
-							num12 = UnityEngine.Random.Range(15 * num10, 40 * num10);
-							if (num11 > 0)
+							mountainGapCountdown = UnityEngine.Random.Range(15 * sizeFactor, 40 * sizeFactor);
+							if (fishAllocation > 0)
 							{
 								switch (this.settings.fishAmountType)
 								{
 									case MapGenerationSettings.FishAmountType.None:
-										num14 = 0;
+										fishCountdown = 0;
 										break;
 									case MapGenerationSettings.FishAmountType.Few:
-										num14 = UnityEngine.Random.Range(4, 8);
+										fishCountdown = UnityEngine.Random.Range(4, 8);
 										break;
 									case MapGenerationSettings.FishAmountType.Medium:
-										num14 = UnityEngine.Random.Range(8, 18);
+										fishCountdown = UnityEngine.Random.Range(8, 18);
 										break;
 									case MapGenerationSettings.FishAmountType.Plenty:
-										num14 = UnityEngine.Random.Range(20, 40);
+										fishCountdown = UnityEngine.Random.Range(20, 40);
 										break;
 								}
 
@@ -397,26 +397,26 @@ public class TerrainGen9 : TerrainGen
 								// each side within the run and the rest of the shore. Otherwise
 								// the cluster size is set to 0. Medium and Plenty narrow the
 								// position towards the start of the run.
-								int num16 = 6;
-								int num17 = Mathf.Min(num12, j) - 6;
-								if (num16 < num17)
+								int minGap = 6;
+								int maxGap = Mathf.Min(mountainGapCountdown, j) - 6;
+								if (minGap < maxGap)
 								{
 									switch (this.settings.fishAmountType)
 									{
 										case MapGenerationSettings.FishAmountType.Few:
-											num13 = UnityEngine.Random.Range(num16, num16 + (num17 - num16));
+											fishGapCountdown = UnityEngine.Random.Range(minGap, minGap + (maxGap - minGap));
 											break;
 										case MapGenerationSettings.FishAmountType.Medium:
-											num13 = UnityEngine.Random.Range(num16, num16 + Mathf.RoundToInt((num17 - num16) / 2f));
+											fishGapCountdown = UnityEngine.Random.Range(minGap, minGap + Mathf.RoundToInt((maxGap - minGap) / 2f));
 											break;
 										case MapGenerationSettings.FishAmountType.Plenty:
-											num13 = UnityEngine.Random.Range(num16, num16 + Mathf.RoundToInt((num17 - num16) / 4f));
+											fishGapCountdown = UnityEngine.Random.Range(minGap, minGap + Mathf.RoundToInt((maxGap - minGap) / 4f));
 											break;
 									}
 								}
 								else
 								{
-									num14 = 0;
+									fishCountdown = 0;
 								}
 							}
 						}
@@ -425,19 +425,19 @@ public class TerrainGen9 : TerrainGen
 			}
 
 			//add rock on mountain tiles
-			foreach (TerrainGenTileData item in landMass.mountainTiles)
+			foreach (TerrainGenTileData mountainTile in landMass.mountainTiles)
 			{
-				item.hasRock = true;
-                item.AddOccupier(new TerrainGenOccupierFlora()
+				mountainTile.hasRock = true;
+                mountainTile.AddOccupier(new TerrainGenOccupierFlora()
                 {
 					floraTypeId = FloraID.MOUNTAIN_2_2_C_TALL,
                     offsetZ = UnityEngine.Random.Range(-20f, -30f),
                     subRotation = UnityEngine.Random.Range(0f, 360f),
                     color = (Color)ResourceSingleton<GameColours>.Instance.GetRandomColor(this.currentColourRange)
                 });
-                this.tileDatas[item.coord.x + 1, item.coord.y].hasRock = true;
-                this.tileDatas[item.coord.x, item.coord.y + 1].hasRock = true;
-                this.tileDatas[item.coord.x + 1, item.coord.y + 1].hasRock = true;
+                this.tileDatas[mountainTile.coord.x + 1, mountainTile.coord.y].hasRock = true;
+                this.tileDatas[mountainTile.coord.x, mountainTile.coord.y + 1].hasRock = true;
+                this.tileDatas[mountainTile.coord.x + 1, mountainTile.coord.y + 1].hasRock = true;
             }
 		}
 
@@ -499,7 +499,7 @@ public class TerrainGen9 : TerrainGen
 				// Picks a land mass weighted by its playable tiles. With masses of 100 and 300
 				// tiles, a draw of 150 selects the second. Land masses with 30 land tiles or fewer
 				// are skipped, and the try still counts against the attempts.
-				var landMassCount = UnityEngine.Random.Range(0, totalPlayableTiles);
+				var playableTileRoll = UnityEngine.Random.Range(0, totalPlayableTiles);
 				
 				//get a random land mass
 				TerrainGenLandMass randomLandMass = null;
@@ -509,7 +509,7 @@ public class TerrainGen9 : TerrainGen
                 {
 					currentCount += landMass.totalPlayableTiles;
 
-					if (landMassCount < currentCount)
+					if (playableTileRoll < currentCount)
                     {
 						randomLandMass = landMass;
 						break;
@@ -521,36 +521,36 @@ public class TerrainGen9 : TerrainGen
 					continue;
                 }
 
-				var fishAmount = UnityEngine.Random.Range(20, 80);
+				var depositAmount = UnityEngine.Random.Range(20, 80);
 				// Group size grows with land mass size: one step per 200 land tiles, up to 4. For
 				// example, 500 tiles multiply it by 3. It is capped at the amount still left to
 				// place.
 				int sizeFactor = Mathf.CeilToInt(Mathf.Min(4f, randomLandMass.landTiles.Count / 200f));
-				fishAmount *= sizeFactor;
-				if (fishAmount > total)
+				depositAmount *= sizeFactor;
+				if (depositAmount > total)
 				{
-					fishAmount = total;
+					depositAmount = total;
 				}
 
-				TerrainGenTileData resource = null;
-				var attemptFurther = false;
+				TerrainGenTileData centreTile = null;
+				var centreFound = false;
 
-				var attempts3 = 20;
-				while (!attemptFurther && attempts3-- > 0)
+				var centreAttempts = 20;
+				while (!centreFound && centreAttempts-- > 0)
 				{
-					resource = randomLandMass.playableTiles[UnityEngine.Random.Range(0, randomLandMass.playableTiles.Count)];
+					centreTile = randomLandMass.playableTiles[UnityEngine.Random.Range(0, randomLandMass.playableTiles.Count)];
 
 					// The candidate must be empty and have all corners above 94 but not all above
 					// 115. If all 20 tries fail, the last tile tried is still used, because
-					// resource is only null when the list was empty.
-					if (resource.occupiers == null && resource.IsAllAboveHeight(94) && !resource.IsAllAboveHeight(115))
+					// centreTile is only null when the list was empty.
+					if (centreTile.occupiers == null && centreTile.IsAllAboveHeight(94) && !centreTile.IsAllAboveHeight(115))
 					{
-						attemptFurther = true;
+						centreFound = true;
 					}
 				}
 
 				// exit early if fail to find a spot
-				if (resource == null)
+				if (centreTile == null)
 				{
 					continue;
 				}
@@ -559,7 +559,7 @@ public class TerrainGen9 : TerrainGen
 
 				// total is lowered by the amount actually drawn. A group that draws nothing is
 				// dropped and not added to the land mass.
-				FloorTileLayerPathfinder.ProcessTerrainGenDrawNaturalResources(this.width, result, fishAmount, ref total, randomLandMass, this.tileDatas, resource);
+				FloorTileLayerPathfinder.ProcessTerrainGenDrawNaturalResources(this.width, result, depositAmount, ref total, randomLandMass, this.tileDatas, centreTile);
 
 				if (result.amount > 0)
 				{
@@ -572,21 +572,21 @@ public class TerrainGen9 : TerrainGen
 		// The amount dictionary is reused as a mine count per resource. Few gives 1, Medium 1–3
 		// and Plenty 3–6. Stone and coal can get one more. Any other setting gives 0 mines,
 		// because Random.Range(0, n) with n ≤ 0 returns 0 here.
-		var num = 0;
-		var num2 = 0;
+		var minMines = 0;
+		var maxMines = 0;
 		switch (this.settings.naturalResourceAmountType)
 		{
 			case MapGenerationSettings.NaturalResourceAmountType.Few:
-				num = 1;
-				num2 = 1;
+				minMines = 1;
+				maxMines = 1;
 				break;
 			case MapGenerationSettings.NaturalResourceAmountType.Medium:
-				num = 2;
-				num2 = 2;
+				minMines = 2;
+				maxMines = 2;
 				break;
 			case MapGenerationSettings.NaturalResourceAmountType.Plenty:
-				num = 3;
-				num2 = 4;
+				minMines = 3;
+				maxMines = 4;
 				break;
 			default:
 				break;
@@ -596,9 +596,9 @@ public class TerrainGen9 : TerrainGen
 
 		foreach (NaturalResourceID item in Game.instance.codex.GetNaturalResourceTypeIds())
 		{
-			int num3;
-			naturalResourceExtraMountainMineCountDict.TryGetValue(item, out num3);
-			naturalResourceAmountDict[item] = UnityEngine.Random.Range(num, num2 + num3);
+			int extraCount;
+			naturalResourceExtraMountainMineCountDict.TryGetValue(item, out extraCount);
+			naturalResourceAmountDict[item] = UnityEngine.Random.Range(minMines, maxMines + extraCount);
 		}
 
 		FloraInfo floraInfo = FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A.ToInfo();
@@ -607,7 +607,7 @@ public class TerrainGen9 : TerrainGen
 		// and gets fresh rocks. List 2 is the access area in front and must stay free. List 3 is a
 		// side strip that needs free ground on at least one side, tried first on the given side
 		// and then mirrored.
-		List<FloorIntVector2> occupiersDirectionsToClear = new List<FloorIntVector2>
+		List<FloorIntVector2> allowedEntranceOffsets = new List<FloorIntVector2>
 		{
 			new FloorIntVector2(0, 1),
 			new FloorIntVector2(-1, 1),
@@ -617,7 +617,7 @@ public class TerrainGen9 : TerrainGen
 			new FloorIntVector2(1, 2)
 		};
 
-		List<FloorIntVector2> occupiersDirectionsToClear2 = new List<FloorIntVector2>
+		List<FloorIntVector2> frontRequiredSpaceOffsets = new List<FloorIntVector2>
 		{
 			new FloorIntVector2(0, -2),
 			new FloorIntVector2(-1, -2),
@@ -634,7 +634,7 @@ public class TerrainGen9 : TerrainGen
 			new FloorIntVector2(1, -4)
 		};
 
-		List<FloorIntVector2> occupiersDirectionsToClear3 = new List<FloorIntVector2>
+		List<FloorIntVector2> requiredSpaceOffsets = new List<FloorIntVector2>
 		{
 			new FloorIntVector2(-3, -1),
 			new FloorIntVector2(-3, -2),
@@ -646,9 +646,9 @@ public class TerrainGen9 : TerrainGen
 
 		foreach (KeyValuePair<NaturalResourceID, int> item in this.naturalResourceAmountDict)
 		{
-			int num5 = item.Value;
-			int num6 = 100;
-			while (num5 > 0 && num6-- > 0)
+			int remainingMines = item.Value;
+			int mineAttempts = 100;
+			while (remainingMines > 0 && mineAttempts-- > 0)
 			{
 				int index = UnityEngine.Random.Range(0, this.landMasses.Count);
 				TerrainGenLandMass randomLandMass = this.landMasses[index];
@@ -657,24 +657,24 @@ public class TerrainGen9 : TerrainGen
 				// the first, 140 for the second, and so on.
 				const int mountainMinimum = 80;
 
-				int num7 = mountainMinimum;
+				int requiredLandTiles = mountainMinimum;
 
 				if (randomLandMass.shaftMineDict != null)
 				{
-					num7 += randomLandMass.shaftMineDict.Count * 60;
+					requiredLandTiles += randomLandMass.shaftMineDict.Count * 60;
 				}
 
-				if (randomLandMass.landTiles.Count <= num7)
+				if (randomLandMass.landTiles.Count <= requiredLandTiles)
 				{
 					continue;
 				}
 
 				bool isConfirmed = false;
-				int num12 = 20;
-				while (!isConfirmed && num12-- > 0)
+				int anchorAttempts = 20;
+				while (!isConfirmed && anchorAttempts-- > 0)
 				{
-					TerrainGenTileData terrainGenTileData = null;
-					FloorIntVector2 other = FloorIntVector2.DEFAULT_ROTATION;
+					TerrainGenTileData candidateTile = null;
+					FloorIntVector2 direction = FloorIntVector2.DEFAULT_ROTATION;
 					// Half the tries, or always when there are no mountains, use a free playable
 					// tile with a random facing from the first three directions. Otherwise the
 					// search starts from a mountain tile that is not all above 113 and takes the
@@ -682,23 +682,23 @@ public class TerrainGen9 : TerrainGen
 					// the mountain.
 					if (UnityEngine.Random.Range(0, 2) == 0 || randomLandMass.mountainTiles.Count == 0)
 					{
-						int num13 = 10;
+						int freeTileAttempts = 10;
 						do
 						{
-							terrainGenTileData = randomLandMass.playableTiles[UnityEngine.Random.Range(0, randomLandMass.playableTiles.Count)];
-							if (terrainGenTileData.occupiers == null)
+							candidateTile = randomLandMass.playableTiles[UnityEngine.Random.Range(0, randomLandMass.playableTiles.Count)];
+							if (candidateTile.occupiers == null)
 							{
 								break;
 							}
 						}
-						while (num13-- > 0);
-						other = FloorIntVector2.directions[UnityEngine.Random.Range(0, 3)];
+						while (freeTileAttempts-- > 0);
+						direction = FloorIntVector2.directions[UnityEngine.Random.Range(0, 3)];
 					}
 					else
 					{
-						TerrainGenTileData terrainGenTileData2 = randomLandMass.mountainTiles[UnityEngine.Random.Range(0, randomLandMass.mountainTiles.Count)];
+						TerrainGenTileData mountainTile = randomLandMass.mountainTiles[UnityEngine.Random.Range(0, randomLandMass.mountainTiles.Count)];
 
-						if (terrainGenTileData2.IsAllAboveHeight(113))
+						if (mountainTile.IsAllAboveHeight(113))
 						{
 							continue;
 						}
@@ -706,25 +706,25 @@ public class TerrainGen9 : TerrainGen
 						FloorIntVector2[] directions = FloorIntVector2.directions;
 						for (int i = 0; i < directions.Length; i++)
 						{
-							FloorIntVector2 floorIntVector = terrainGenTileData2.coord + directions[i] * 2;
-							if (floorIntVector.x < 0 || floorIntVector.y < 0 || floorIntVector.x >= this.width || floorIntVector.y >= this.height)
+							FloorIntVector2 groundCoord = mountainTile.coord + directions[i] * 2;
+							if (groundCoord.x < 0 || groundCoord.y < 0 || groundCoord.x >= this.width || groundCoord.y >= this.height)
 							{
 								continue;
 							}
 
-							var mountainTile = this.tileDatas[floorIntVector.x, floorIntVector.y];
+							var groundTile = this.tileDatas[groundCoord.x, groundCoord.y];
 
-							if (mountainTile.IsAllAboveHeight(93) && !mountainTile.IsAllAboveHeight(115) && mountainTile.hasRock == false)
+							if (groundTile.IsAllAboveHeight(93) && !groundTile.IsAllAboveHeight(115) && groundTile.hasRock == false)
 							{
-								other = directions[i];//directions
-								terrainGenTileData = this.tileDatas[floorIntVector.x, floorIntVector.y];
+								direction = directions[i];//directions
+								candidateTile = this.tileDatas[groundCoord.x, groundCoord.y];
 								break;
 							}
 						}
 					}
 
 					//get dirt tile or mountain tile
-					if (terrainGenTileData != null)
+					if (candidateTile != null)
 					{
 						// Each tile of the 3x3 block around the candidate is tried as the mine
 						// origin. Hitting the map edge or rock in front ends the scan of that
@@ -733,23 +733,23 @@ public class TerrainGen9 : TerrainGen
 						{
 							for (int k = 1; k >= -1; k--)
 							{
-								var coord = new FloorIntVector2(terrainGenTileData.coord.x + j, terrainGenTileData.coord.y + k);
-								if (coord.x < 0 || coord.y < 0 || coord.x >= this.width || coord.y >= this.height)
+								var checkCoord = new FloorIntVector2(candidateTile.coord.x + j, candidateTile.coord.y + k);
+								if (checkCoord.x < 0 || checkCoord.y < 0 || checkCoord.x >= this.width || checkCoord.y >= this.height)
 								{
 									isConfirmed = false;
 									break;
 								}
 
 								//3x3 to mine from
-								var terrainGenTileData2 = this.tileDatas[coord.x, coord.y];
+								var anchorTile = this.tileDatas[checkCoord.x, checkCoord.y];
 
-								var coord2 = terrainGenTileData2.coord + other * 2;
-								if (coord2.x < 0 || coord2.y < 0 || coord2.x >= this.width || coord2.y >= this.height)
+								var aheadCoord = anchorTile.coord + direction * 2;
+								if (aheadCoord.x < 0 || aheadCoord.y < 0 || aheadCoord.x >= this.width || aheadCoord.y >= this.height)
 								{
 									isConfirmed = false;
 									break;
 								}
-								if (this.tileDatas[coord2.x, coord2.y].hasRock)
+								if (this.tileDatas[aheadCoord.x, aheadCoord.y].hasRock)
 								{
 									isConfirmed = false;
 									break;
@@ -760,30 +760,30 @@ public class TerrainGen9 : TerrainGen
 								{
 									// The mine footprint must be on the map, empty, free of other
 									// mines, above sea level and outside any reserved access area.
-									var coord3 = FloorIntVector2.Rotate(baseOffset.coord, other.ToRotationInt());
-									var coord4 = terrainGenTileData2.coord + coord3;
-									if (coord4.x < 0 || coord4.y < 0 || coord4.x >= this.width || coord4.y >= this.height)
+									var rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+									var footprintCoord = anchorTile.coord + rotatedOffset;
+									if (footprintCoord.x < 0 || footprintCoord.y < 0 || footprintCoord.x >= this.width || footprintCoord.y >= this.height)
 									{
 										isConfirmed = false;
 										break;
 									}
-									TerrainGenTileData terrainGenTileData3 = this.tileDatas[coord4.x, coord4.y];
-									if (terrainGenTileData3.occupiers != null)
+									TerrainGenTileData footprintTile = this.tileDatas[footprintCoord.x, footprintCoord.y];
+									if (footprintTile.occupiers != null)
 									{
 										isConfirmed = false;
 										break;
 									}
-									if (terrainGenTileData3.hasMountainMine)
+									if (footprintTile.hasMountainMine)
 									{
 										isConfirmed = false;
 										break;
 									}
-									if (terrainGenTileData3.IsBelowSeaLevel())
+									if (footprintTile.IsBelowSeaLevel())
 									{
 										isConfirmed = false;
 										break;
 									}
-									if (terrainGenTileData3.isFreeReserved)
+									if (footprintTile.isFreeReserved)
 									{
 										isConfirmed = false;
 										break;
@@ -792,32 +792,32 @@ public class TerrainGen9 : TerrainGen
 
 								if (isConfirmed)
 								{
-									foreach (FloorIntVector2 floorIntVector5 in occupiersDirectionsToClear2)
+									foreach (FloorIntVector2 frontOffset in frontRequiredSpaceOffsets)
 									{
-										FloorIntVector2 floorIntVector6 = FloorIntVector2.Rotate(floorIntVector5, other.ToRotationInt());
-										FloorIntVector2 floorIntVector7 = terrainGenTileData2.coord + floorIntVector6;
-										if (floorIntVector7.x < 0 || floorIntVector7.y < 0 || floorIntVector7.x >= this.width || floorIntVector7.y >= this.height)
+										FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(frontOffset, direction.ToRotationInt());
+										FloorIntVector2 frontCoord = anchorTile.coord + rotatedOffset;
+										if (frontCoord.x < 0 || frontCoord.y < 0 || frontCoord.x >= this.width || frontCoord.y >= this.height)
 										{
 											isConfirmed = false;
 											break;
 										}
-										TerrainGenTileData terrainGenTileData7 = this.tileDatas[floorIntVector7.x, floorIntVector7.y];
-										if (terrainGenTileData7.IsBelowSeaLevel())
+										TerrainGenTileData frontTile = this.tileDatas[frontCoord.x, frontCoord.y];
+										if (frontTile.IsBelowSeaLevel())
 										{
 											isConfirmed = false;
 											break;
 										}
-										if (terrainGenTileData7.hasRock)
+										if (frontTile.hasRock)
 										{
 											isConfirmed = false;
 											break;
 										}
-										if (terrainGenTileData7.hasMountainMine)
+										if (frontTile.hasMountainMine)
 										{
 											isConfirmed = false;
 											break;
 										}
-										if (terrainGenTileData7.isFreeReserved)
+										if (frontTile.isFreeReserved)
 										{
 											isConfirmed = false;
 											break;
@@ -826,27 +826,27 @@ public class TerrainGen9 : TerrainGen
 								}
 								if (isConfirmed)
 								{
-									foreach (FloorIntVector2 floorIntVector8 in occupiersDirectionsToClear3)
+									foreach (FloorIntVector2 sideOffset in requiredSpaceOffsets)
 									{
-										FloorIntVector2 floorIntVector9 = FloorIntVector2.Rotate(floorIntVector8, other.ToRotationInt());
-										FloorIntVector2 floorIntVector10 = terrainGenTileData2.coord + floorIntVector9;
-										if (floorIntVector10.x < 0 || floorIntVector10.y < 0 || floorIntVector10.x >= this.width || floorIntVector10.y >= this.height)
+										FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(sideOffset, direction.ToRotationInt());
+										FloorIntVector2 sideCoord = anchorTile.coord + rotatedOffset;
+										if (sideCoord.x < 0 || sideCoord.y < 0 || sideCoord.x >= this.width || sideCoord.y >= this.height)
 										{
 											isConfirmed = false;
 											break;
 										}
-										TerrainGenTileData terrainGenTileData8 = this.tileDatas[floorIntVector10.x, floorIntVector10.y];
-										if (terrainGenTileData8.IsBelowSeaLevel())
+										TerrainGenTileData sideTile = this.tileDatas[sideCoord.x, sideCoord.y];
+										if (sideTile.IsBelowSeaLevel())
 										{
 											isConfirmed = false;
 											break;
 										}
-										if (terrainGenTileData8.hasRock)
+										if (sideTile.hasRock)
 										{
 											isConfirmed = false;
 											break;
 										}
-										if (terrainGenTileData8.hasMountainMine)
+										if (sideTile.hasMountainMine)
 										{
 											isConfirmed = false;
 											break;
@@ -857,30 +857,30 @@ public class TerrainGen9 : TerrainGen
 										// The side strip failed on this side, so the mirrored
 										// strip (x negated before rotation) is tried instead.
 										isConfirmed = true;
-										foreach (FloorIntVector2 a in occupiersDirectionsToClear3)
+										foreach (FloorIntVector2 sideOffset in requiredSpaceOffsets)
 										{
 											//flip sign for opposite
-											FloorIntVector2 b = a;
-											b.x = -b.x;
-											FloorIntVector2 floorIntVector9 = FloorIntVector2.Rotate(b, other.ToRotationInt());
-											FloorIntVector2 floorIntVector10 = terrainGenTileData2.coord + floorIntVector9;
-											if (floorIntVector10.x < 0 || floorIntVector10.y < 0 || floorIntVector10.x >= this.width || floorIntVector10.y >= this.height)
+											FloorIntVector2 mirroredOffset = sideOffset;
+											mirroredOffset.x = -mirroredOffset.x;
+											FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(mirroredOffset, direction.ToRotationInt());
+											FloorIntVector2 sideCoord = anchorTile.coord + rotatedOffset;
+											if (sideCoord.x < 0 || sideCoord.y < 0 || sideCoord.x >= this.width || sideCoord.y >= this.height)
 											{
 												isConfirmed = false;
 												break;
 											}
-											TerrainGenTileData terrainGenTileData8 = this.tileDatas[floorIntVector10.x, floorIntVector10.y];
-											if (terrainGenTileData8.IsBelowSeaLevel())
+											TerrainGenTileData sideTile = this.tileDatas[sideCoord.x, sideCoord.y];
+											if (sideTile.IsBelowSeaLevel())
 											{
 												isConfirmed = false;
 												break;
 											}
-											if (terrainGenTileData8.hasRock)
+											if (sideTile.hasRock)
 											{
 												isConfirmed = false;
 												break;
 											}
-											if (terrainGenTileData8.hasMountainMine)
+											if (sideTile.hasMountainMine)
 											{
 												isConfirmed = false;
 												break;
@@ -890,58 +890,58 @@ public class TerrainGen9 : TerrainGen
 								}
 								if (isConfirmed)
 								{
-									terrainGenTileData2.AddOccupier(new TerrainGenOccupierMountainMine
+									anchorTile.AddOccupier(new TerrainGenOccupierMountainMine
 									{
 										naturalResourceTypeId = item.Key,
-										coord = terrainGenTileData2.coord,
-										rotation = other,
+										coord = anchorTile.coord,
+										rotation = direction,
 										color = (Color)ResourceSingleton<GameColours>.Instance.GetRandomColor(this.currentColourRange)
 									});
-									foreach (BuildingBaseOffset baseOffset2 in floraInfo.baseOffsets)
+									foreach (BuildingBaseOffset baseOffset in floraInfo.baseOffsets)
 									{
-										var coord3 = FloorIntVector2.Rotate(baseOffset2.coord, other.ToRotationInt());
-										var coord4 = terrainGenTileData2.coord + coord3;
+										var rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+										var footprintCoord = anchorTile.coord + rotatedOffset;
 
 										// Footprint coordinates were bounds-checked above, so they
 										// are indexed directly here. Sub-occupiers and
 										// hasMountainMine stop later mines and trees from
 										// overlapping.
-										var coord5 = this.tileDatas[coord4.x, coord4.y];
-										coord5.AddOccupier(new TerrainGenOccupierSubOccupier());
-										coord5.hasMountainMine = true;
+										var footprintTile = this.tileDatas[footprintCoord.x, footprintCoord.y];
+										footprintTile.AddOccupier(new TerrainGenOccupierSubOccupier());
+										footprintTile.hasMountainMine = true;
 									}
-									foreach (FloorIntVector2 a2 in occupiersDirectionsToClear2)
+									foreach (FloorIntVector2 frontOffset in frontRequiredSpaceOffsets)
 									{
-										var coord3 = FloorIntVector2.Rotate(a2, other.ToRotationInt());
-										var coord4 = terrainGenTileData2.coord + coord3;
+										var rotatedOffset = FloorIntVector2.Rotate(frontOffset, direction.ToRotationInt());
+										var frontCoord = anchorTile.coord + rotatedOffset;
 
-										if (coord4.x >= 0 && coord4.y >= 0 && coord4.x < this.width && coord4.y < this.height)
+										if (frontCoord.x >= 0 && frontCoord.y >= 0 && frontCoord.x < this.width && frontCoord.y < this.height)
 										{
 											// Reserving the access area stops later mines from
 											// building their footprint or access there.
-											this.tileDatas[coord4.x, coord4.y].isFreeReserved = true;
+											this.tileDatas[frontCoord.x, frontCoord.y].isFreeReserved = true;
 										}
 									}
-									num5--;
-									foreach (FloorIntVector2 floorIntVector13 in occupiersDirectionsToClear)
+									remainingMines--;
+									foreach (FloorIntVector2 entranceOffset in allowedEntranceOffsets)
 									{
-										FloorIntVector2 floorIntVector6 = FloorIntVector2.Rotate(floorIntVector13, other.ToRotationInt());
-										FloorIntVector2 floorIntVector7 = terrainGenTileData2.coord + floorIntVector6;
-										if (floorIntVector7.x >= 0 && floorIntVector7.y >= 0 && floorIntVector7.x < this.width && floorIntVector7.y < this.height)
+										FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(entranceOffset, direction.ToRotationInt());
+										FloorIntVector2 backCoord = anchorTile.coord + rotatedOffset;
+										if (backCoord.x >= 0 && backCoord.y >= 0 && backCoord.x < this.width && backCoord.y < this.height)
 										{
-											TerrainGenTileData terrainGenTileData16 = this.tileDatas[floorIntVector7.x, floorIntVector7.y];
+											TerrainGenTileData backTile = this.tileDatas[backCoord.x, backCoord.y];
 											// The area behind the mine is replaced with new 2x2
 											// rocks, except where a rock would touch a surface
 											// resource or a reserved tile. The neighbour tiles are
 											// read before their bounds check.
-											terrainGenTileData16.occupiers = null;
+											backTile.occupiers = null;
 											bool hasFree = true;
-											foreach (BuildingBaseOffset baseOffset2 in baseOffsets)
+											foreach (BuildingBaseOffset rockOffset in baseOffsets)
 											{
-												FloorIntVector2 a3 = new FloorIntVector2(floorIntVector7.x + baseOffset2.coord.x, floorIntVector7.y + baseOffset2.coord.y);
-												if (this.tileDatas[a3.x, a3.y].occupiers != null)
+												FloorIntVector2 rockCoord = new FloorIntVector2(backCoord.x + rockOffset.coord.x, backCoord.y + rockOffset.coord.y);
+												if (this.tileDatas[rockCoord.x, rockCoord.y].occupiers != null)
 												{
-													foreach (TerrainGenOccupier occupier in this.tileDatas[a3.x, a3.y].occupiers)
+													foreach (TerrainGenOccupier occupier in this.tileDatas[rockCoord.x, rockCoord.y].occupiers)
 													{
 														if (occupier.typeId == EntityInfo.Type.NATURAL_RESOURCE)
 														{
@@ -950,12 +950,12 @@ public class TerrainGen9 : TerrainGen
 														}
 													}
 												}
-												if (a3.x < 0 || a3.y < 0 || a3.x >= this.width || a3.y >= this.height)
+												if (rockCoord.x < 0 || rockCoord.y < 0 || rockCoord.x >= this.width || rockCoord.y >= this.height)
 												{
 													hasFree = false;
 													break;
 												}
-												if (this.tileDatas[a3.x, a3.y].isFreeReserved)
+												if (this.tileDatas[rockCoord.x, rockCoord.y].isFreeReserved)
 												{
 													hasFree = false;
 													break;
@@ -963,7 +963,7 @@ public class TerrainGen9 : TerrainGen
 											}
 											if (hasFree)
 											{
-												terrainGenTileData16.AddOccupier(new TerrainGenOccupierFlora
+												backTile.AddOccupier(new TerrainGenOccupierFlora
 												{
 													floraTypeId = FloraID.MOUNTAIN_2_2_C_TALL,
 													offsetZ = UnityEngine.Random.Range(-20f, -30f),
@@ -977,12 +977,12 @@ public class TerrainGen9 : TerrainGen
 
 									// Anything already placed in the access area, such as rocks or
 									// resources, is removed, so the mine entrance is always open.
-									foreach (FloorIntVector2 a4 in occupiersDirectionsToClear2)
+									foreach (FloorIntVector2 frontOffset in frontRequiredSpaceOffsets)
 									{
-										var coord3 = FloorIntVector2.Rotate(a4, other.ToRotationInt());
-										var coord4 = terrainGenTileData2.coord + coord3;
-										var coord5 = this.tileDatas[coord4.x, coord4.y];
-										coord5.occupiers = null;
+										var rotatedOffset = FloorIntVector2.Rotate(frontOffset, direction.ToRotationInt());
+										var frontCoord = anchorTile.coord + rotatedOffset;
+										var frontTile = this.tileDatas[frontCoord.x, frontCoord.y];
+										frontTile.occupiers = null;
 									}
 
 									break;
@@ -1006,7 +1006,7 @@ public class TerrainGen9 : TerrainGen
 	/// </summary>
 	private void GenerateTrees()
 	{
-		int num = 0;
+		int totalTreeCount = 0;
 		foreach (TerrainGenLandMass terrainGenLandMass in this.landMasses)
 		{
 			if (terrainGenLandMass.playableTiles.Count <= 50)
@@ -1014,20 +1014,20 @@ public class TerrainGen9 : TerrainGen
 				continue;
 			}
 
-			int num2 = 0;
+			int treeAmount = 0;
 			switch (settings.biomeType)
 			{
 				case BiomeId.Snow:
 					switch (this.settings.treeAmountType)
 					{
 						case MapGenerationSettings.TreeAmountType.Few:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.1f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.1f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Medium:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.4f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.4f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Plenty:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.7f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.7f);
 							break;
 					}
 					break;
@@ -1035,13 +1035,13 @@ public class TerrainGen9 : TerrainGen
 					switch (this.settings.treeAmountType)
 					{
 						case MapGenerationSettings.TreeAmountType.Few:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.02f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.02f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Medium:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.1f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.1f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Plenty:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.3f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.3f);
 							break;
 					}
 					break;
@@ -1049,16 +1049,16 @@ public class TerrainGen9 : TerrainGen
 					switch (this.settings.treeAmountType)
 					{
 						case MapGenerationSettings.TreeAmountType.Few:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.05f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.05f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Medium:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.3f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.3f);
 							break;
 						case MapGenerationSettings.TreeAmountType.Plenty:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.5f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.5f);
 							break;
 						default:
-							num2 = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.2f);
+							treeAmount = Mathf.FloorToInt(terrainGenLandMass.playableTiles.Count * 0.2f);
 							break;
 					}
 					break;
@@ -1071,33 +1071,33 @@ public class TerrainGen9 : TerrainGen
             // Both the tree budget and the attempt count end the loop, and one cluster can take
             // the budget below zero. Small masses (under 300 tiles) only allow trees on tiles with
             // all corners above 94, so shores stay clear.
-            while (num2 > 0 && attempts-- > 0)
+            while (treeAmount > 0 && attempts-- > 0)
 			{
-				TerrainGenTileData item2 = terrainGenLandMass.playableTiles[UnityEngine.Random.Range(0, terrainGenLandMass.playableTiles.Count)];
+				TerrainGenTileData centreTile = terrainGenLandMass.playableTiles[UnityEngine.Random.Range(0, terrainGenLandMass.playableTiles.Count)];
 
-				if (item2.occupiers == null || item2.occupiers.Count == 0)
+				if (centreTile.occupiers == null || centreTile.occupiers.Count == 0)
 				{
-					int num3 = UnityEngine.Random.Range(91, 95);
+					int minTreeHeight = UnityEngine.Random.Range(91, 95);
 					if (totalTiles < 300)
 					{
-						num3 = 94;
+						minTreeHeight = 94;
 					}
 
-					int num4;
-					float num5;
+					int clusterSize;
+					float noiseThreshold;
 					switch (this.settings.biomeType)
 					{
 						case BiomeId.Snow:
-							num4 = UnityEngine.Random.Range(8, 30);
-							num5 = UnityEngine.Random.Range(0f, 0.6f);
+							clusterSize = UnityEngine.Random.Range(8, 30);
+							noiseThreshold = UnityEngine.Random.Range(0f, 0.6f);
 							break;
 						case BiomeId.Desert:
-							num4 = UnityEngine.Random.Range(4, 8);
-							num5 = UnityEngine.Random.Range(0.4f, 0.9f);
+							clusterSize = UnityEngine.Random.Range(4, 8);
+							noiseThreshold = UnityEngine.Random.Range(0.4f, 0.9f);
 							break;
 						default:
-							num4 = UnityEngine.Random.Range(6, 24);
-							num5 = UnityEngine.Random.Range(0f, 0.8f);
+							clusterSize = UnityEngine.Random.Range(6, 24);
+							noiseThreshold = UnityEngine.Random.Range(0f, 0.8f);
 							break;
 					}
 					
@@ -1106,30 +1106,30 @@ public class TerrainGen9 : TerrainGen
 					{
 						floraId = FloraID.FIR_TREE;
 					}
-					for (int i = -num4; i <= num4; i++)
+					for (int i = -clusterSize; i <= clusterSize; i++)
 					{
-						for (int j = -num4; j <= num4; j++)
+						for (int j = -clusterSize; j <= clusterSize; j++)
 						{
-							var coord = new FloorIntVector2(item2.coord.x + i, item2.coord.y + j);
+							var treeCoord = new FloorIntVector2(centreTile.coord.x + i, centreTile.coord.y + j);
 
-							// The cluster is a disc of radius num4/2 inside a square of side
-							// 2·num4+1. Within the disc, Perlin noise at or below num5 thins it
+							// The cluster is a disc of radius clusterSize/2 inside a square of side
+							// 2·clusterSize+1. Within the disc, Perlin noise at or below noiseThreshold thins it
 							// into patches. attempts is added to the noise input so each cluster
 							// gets a different pattern.
-							if (FloorIntVector2.Distance(item2.coord, new FloorIntVector2(item2.coord.x + i, item2.coord.y + j)) < num4 / 2f)
+							if (FloorIntVector2.Distance(centreTile.coord, new FloorIntVector2(centreTile.coord.x + i, centreTile.coord.y + j)) < clusterSize / 2f)
 							{
-								if (coord.x < 0 || coord.y < 0 || coord.x >= this.width || coord.y >= this.height)
+								if (treeCoord.x < 0 || treeCoord.y < 0 || treeCoord.x >= this.width || treeCoord.y >= this.height)
 								{
 									continue;
 								}
 
-								TerrainGenTileData item3 = this.tileDatas[coord.x, coord.y];
-								if (!item3.IsBelowSeaLevel() && item3.IsAllAboveHeight(num3) && !item3.IsAllAboveHeight(115) && !item3.hasRock)
+								TerrainGenTileData treeTile = this.tileDatas[treeCoord.x, treeCoord.y];
+								if (!treeTile.IsBelowSeaLevel() && treeTile.IsAllAboveHeight(minTreeHeight) && !treeTile.IsAllAboveHeight(115) && !treeTile.hasRock)
 								{
-									double perlinx = (seed % 8888 + coord.x + attempts) / (perlinScaleFactor * 0.2f);
-									double perliny = (seed % 8888 + coord.y + attempts) / (perlinScaleFactor * 0.2f);
+									double perlinx = (seed % 8888 + treeCoord.x + attempts) / (perlinScaleFactor * 0.2f);
+									double perliny = (seed % 8888 + treeCoord.y + attempts) / (perlinScaleFactor * 0.2f);
 
-									if (Mathf.PerlinNoise((float)perlinx, (float)perliny) <= num5)
+									if (Mathf.PerlinNoise((float)perlinx, (float)perliny) <= noiseThreshold)
 									{
 										switch (settings.biomeType)
 										{
@@ -1144,17 +1144,17 @@ public class TerrainGen9 : TerrainGen
 												// above sea level, or on masses under 160 tiles, get
 												// palms. Once set, floraId stays for the rest of
 												// this cluster.
-												if (!item3.IsAllAboveHeight(FloorData.seaLevel + 4) || totalTiles < 160)
+												if (!treeTile.IsAllAboveHeight(FloorData.seaLevel + 4) || totalTiles < 160)
 												{
 													floraId = FloraID.PALM_TREE;
 												}
 												break;
 										}
 
-										num2--;
-										num++;
+										treeAmount--;
+										totalTreeCount++;
 										terrainGenLandMass.treeCount++;
-										item3.AddOccupier(new TerrainGenOccupierFlora { floraTypeId = floraId, scale = UnityEngine.Random.Range(0.8f, 1.4f), subRotation = UnityEngine.Random.Range(0, 360), offsetX = UnityEngine.Random.Range(-0.4f, 0.4f), offsetY = UnityEngine.Random.Range(-0.4f, 0.4f), color = (Color)ResourceSingleton<GameColours>.Instance.GetRandomCypressTree(this.seed + num) });
+										treeTile.AddOccupier(new TerrainGenOccupierFlora { floraTypeId = floraId, scale = UnityEngine.Random.Range(0.8f, 1.4f), subRotation = UnityEngine.Random.Range(0, 360), offsetX = UnityEngine.Random.Range(-0.4f, 0.4f), offsetY = UnityEngine.Random.Range(-0.4f, 0.4f), color = (Color)ResourceSingleton<GameColours>.Instance.GetRandomCypressTree(this.seed + totalTreeCount) });
                                     }
 								}
 							}
@@ -1190,8 +1190,8 @@ public class TerrainGen9 : TerrainGen
 				playerId = i
 			};
 
-			float num25 = float.MaxValue;
-			float num26 = 25f;
+			float fallbackDistance = float.MaxValue;
+			float maxStoneDistance = 25f;
 			bool isPointFound = false;
 
 			while (!isPointFound && attempts-- > 0)
@@ -1200,7 +1200,7 @@ public class TerrainGen9 : TerrainGen
 				TerrainGenLandMass randomLandMass = null;
 				// Up to 31 draws look for a mass with at least 100 land tiles, 20 trees and 50
 				// stone. If none passes, the last drawn mass is used anyway.
-				int num3 = 30;
+				int landMassAttempts = 30;
 				do
 				{
 					randomLandMass = this.landMasses[UnityEngine.Random.Range(0, this.landMasses.Count)];
@@ -1209,7 +1209,7 @@ public class TerrainGen9 : TerrainGen
 						break;
                     }
 				}
-				while (num3-- > 0);
+				while (landMassAttempts-- > 0);
 
 				if (randomLandMass != null)
                 {
@@ -1217,141 +1217,141 @@ public class TerrainGen9 : TerrainGen
 					// Each direction is tried as both an offset from the centre and the HQ facing.
 					// The HQ coordinate is the centre plus that direction, but the footprint is
 					// rotated around the centre itself.
-					foreach (FloorIntVector2 floorIntVector in FloorIntVector2.directions)
+					foreach (FloorIntVector2 direction in FloorIntVector2.directions)
 					{
-						bool flag2 = true;
-						FloorIntVector2 floorIntVector2 = playableLandCentre + floorIntVector;
-						if (floorIntVector2.x < 0 || floorIntVector2.y < 0 || floorIntVector2.x >= this.width || floorIntVector2.y >= this.height)
+						bool canUse = true;
+						FloorIntVector2 startCoord = playableLandCentre + direction;
+						if (startCoord.x < 0 || startCoord.y < 0 || startCoord.x >= this.width || startCoord.y >= this.height)
 						{
-							flag2 = false;
+							canUse = false;
 						}
-						if (flag2)
+						if (canUse)
 						{
-							TerrainGenTileData terrainGenTileData2 = this.tileDatas[floorIntVector2.x, floorIntVector2.y];
-							if (terrainGenTileData2.IsBelowSeaLevel())
+							TerrainGenTileData startTile = this.tileDatas[startCoord.x, startCoord.y];
+							if (startTile.IsBelowSeaLevel())
 							{
-								flag2 = false;
+								canUse = false;
 							}
-							if (terrainGenTileData2.hasRock)
+							if (startTile.hasRock)
 							{
-								flag2 = false;
+								canUse = false;
 							}
 						}
-						if (flag2)
+						if (canUse)
 						{
 							foreach (BuildingBaseOffset baseOffset in hqOffsets)
 							{
-								FloorIntVector2 floorIntVector3 = FloorIntVector2.Rotate(baseOffset.coord, floorIntVector.ToRotationInt());
-								FloorIntVector2 floorIntVector4 = playableLandCentre + floorIntVector3;
-								if (floorIntVector4.x < 0 || floorIntVector4.y < 0 || floorIntVector4.x >= this.width || floorIntVector4.y >= this.height)
+								FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+								FloorIntVector2 footprintCoord = playableLandCentre + rotatedOffset;
+								if (footprintCoord.x < 0 || footprintCoord.y < 0 || footprintCoord.x >= this.width || footprintCoord.y >= this.height)
 								{
-									flag2 = false;
+									canUse = false;
 									break;
 								}
 
-								TerrainGenTileData terrainGenTileData3 = this.tileDatas[floorIntVector4.x, floorIntVector4.y];
+								TerrainGenTileData footprintTile = this.tileDatas[footprintCoord.x, footprintCoord.y];
 
 								// Unlike the checks after it, a footprint tile with all corners
 								// above 116 does not stop the loop early; it only marks the spot
 								// as rejected.
-								if (terrainGenTileData3.IsAllAboveHeight(116))
+								if (footprintTile.IsAllAboveHeight(116))
                                 {
-									flag2 = false;
+									canUse = false;
                                 }
 
-								if (terrainGenTileData3.IsBelowSeaLevel())
+								if (footprintTile.IsBelowSeaLevel())
 								{
-									flag2 = false;
+									canUse = false;
 									break;
 								}
-								if (terrainGenTileData3.hasRock)
+								if (footprintTile.hasRock)
 								{
-									flag2 = false;
+									canUse = false;
 									break;
 								}
 							}
 						}
-						if (flag2)
+						if (canUse)
 						{
-							bool flag3 = false;
-							float num27 = float.MaxValue;
+							bool stoneNearby = false;
+							float nearestStoneDistance = float.MaxValue;
 
 							//don't accept, but save distance if starting location being too far away from surface natural resource
-							List<TerrainGenSurfaceNaturalResourceGroup> list2;
+							List<TerrainGenSurfaceNaturalResourceGroup> stoneGroups;
 							// A spot is accepted only with a stone group centre within 25 tiles.
 							// Otherwise the spot closest to stone is kept as a fallback, so after
 							// 250 failed tries the HQ uses the best near-miss or the default
 							// coordinate.
-							if (randomLandMass.surfaceNaturalResourceGroupDict != null && randomLandMass.surfaceNaturalResourceGroupDict.TryGetValue(NaturalResourceID.STONE, out list2))
+							if (randomLandMass.surfaceNaturalResourceGroupDict != null && randomLandMass.surfaceNaturalResourceGroupDict.TryGetValue(NaturalResourceID.STONE, out stoneGroups))
 							{
-								foreach (TerrainGenSurfaceNaturalResourceGroup surfaceNaturalResourceGroup in list2)
+								foreach (TerrainGenSurfaceNaturalResourceGroup surfaceNaturalResourceGroup in stoneGroups)
 								{
-									float num28 = FloorIntVector2.Distance(floorIntVector2, surfaceNaturalResourceGroup.centreCoord);
-									if (num28 < (float)num26)
+									float distance = FloorIntVector2.Distance(startCoord, surfaceNaturalResourceGroup.centreCoord);
+									if (distance < (float)maxStoneDistance)
 									{
-										flag3 = true;
+										stoneNearby = true;
 										break;
 									}
-									if (num28 < num27)
+									if (distance < nearestStoneDistance)
 									{
-										num27 = num28;
+										nearestStoneDistance = distance;
 									}
 								}
 							}
-							if (!flag3)
+							if (!stoneNearby)
 							{
 								//if found better distance from too far away from surface natural resource, process available location further
-								if (num27 < num25)
+								if (nearestStoneDistance < fallbackDistance)
 								{
-									terrainGenPlayerData.coord = floorIntVector2;
-									terrainGenPlayerData.rotation = floorIntVector;
-									num25 = num27;
+									terrainGenPlayerData.coord = startCoord;
+									terrainGenPlayerData.rotation = direction;
+									fallbackDistance = nearestStoneDistance;
 								}
-								flag2 = false;
+								canUse = false;
 							}
 						}
 						//process further if suitable location
-						if (flag2)
+						if (canUse)
 						{
 							// Rejects a spot if stone lies in the 3x3 area around any footprint
 							// tile, so clearing does not remove the stone next to the HQ.
-							foreach (BuildingBaseOffset baseOffset2 in hqOffsets)
+							foreach (BuildingBaseOffset baseOffset in hqOffsets)
 							{
-								for (int j = -1; j <= 1; j++)
+								for (int dx = -1; dx <= 1; dx++)
 								{
-									for (int k = -1; k <= 1; k++)
+									for (int dy = -1; dy <= 1; dy++)
 									{
-										FloorIntVector2 floorIntVector5 = FloorIntVector2.Rotate(baseOffset2.coord, floorIntVector.ToRotationInt());
-										FloorIntVector2 floorIntVector6 = playableLandCentre + floorIntVector5 + new FloorIntVector2(j, k);
-										if (floorIntVector6.x >= 0 && floorIntVector6.y >= 0 && floorIntVector6.x < this.width && floorIntVector6.y < this.height)
+										FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, direction.ToRotationInt());
+										FloorIntVector2 checkCoord = playableLandCentre + rotatedOffset + new FloorIntVector2(dx, dy);
+										if (checkCoord.x >= 0 && checkCoord.y >= 0 && checkCoord.x < this.width && checkCoord.y < this.height)
 										{
-											TerrainGenTileData terrainGenTileData4 = this.tileDatas[floorIntVector6.x, floorIntVector6.y];
-											if (terrainGenTileData4.occupiers != null && terrainGenTileData4.occupiers.Count > 0)
+											TerrainGenTileData neighbourTile = this.tileDatas[checkCoord.x, checkCoord.y];
+											if (neighbourTile.occupiers != null && neighbourTile.occupiers.Count > 0)
 											{
-												TerrainGenOccupierNaturalResource terrainGenOccupierNaturalResource = terrainGenTileData4.occupiers[0] as TerrainGenOccupierNaturalResource;
+												TerrainGenOccupierNaturalResource terrainGenOccupierNaturalResource = neighbourTile.occupiers[0] as TerrainGenOccupierNaturalResource;
 												if (terrainGenOccupierNaturalResource != null && terrainGenOccupierNaturalResource.naturalResourceTypeId == NaturalResourceID.STONE)
 												{
-													flag2 = false;
+													canUse = false;
 													break;
 												}
 											}
 										}
 									}
-									if (!flag2)
+									if (!canUse)
 									{
 										break;
 									}
 								}
-								if (!flag2)
+								if (!canUse)
 								{
 									break;
 								}
 							}
 						}
-						if (flag2)
+						if (canUse)
 						{
-							terrainGenPlayerData.coord = floorIntVector2;
-							terrainGenPlayerData.rotation = floorIntVector;
+							terrainGenPlayerData.coord = startCoord;
+							terrainGenPlayerData.rotation = direction;
 							isPointFound = true;
 							break;
 						}
@@ -1362,32 +1362,32 @@ public class TerrainGen9 : TerrainGen
 
 			// Clears a 5x5 area around each footprint tile and a 7x7 area around the HQ
 			// coordinate. This runs even when no spot was found.
-			foreach (BuildingBaseOffset baseOffset3 in hqOffsets)
+			foreach (BuildingBaseOffset baseOffset in hqOffsets)
 			{
-				for (int l = -2; l <= 2; l++)
+				for (int dx = -2; dx <= 2; dx++)
 				{
-					for (int m = -2; m <= 2; m++)
+					for (int dy = -2; dy <= 2; dy++)
 					{
-						FloorIntVector2 floorIntVector7 = FloorIntVector2.Rotate(baseOffset3.coord, terrainGenPlayerData.rotation.ToRotationInt());
-						FloorIntVector2 floorIntVector8 = terrainGenPlayerData.coord + floorIntVector7 + new FloorIntVector2(l, m);
-						if (floorIntVector8.x >= 0 && floorIntVector8.y >= 0 && floorIntVector8.x < this.width && floorIntVector8.y < this.height)
+						FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, terrainGenPlayerData.rotation.ToRotationInt());
+						FloorIntVector2 clearCoord = terrainGenPlayerData.coord + rotatedOffset + new FloorIntVector2(dx, dy);
+						if (clearCoord.x >= 0 && clearCoord.y >= 0 && clearCoord.x < this.width && clearCoord.y < this.height)
 						{
-							this.tileDatas[floorIntVector8.x, floorIntVector8.y].ClearOccupiers();
+							this.tileDatas[clearCoord.x, clearCoord.y].ClearOccupiers();
 						}
 					}
 				}
 			}
 			//extra clear
-			int num31 = 3;
-			int num32 = 3;
-			for (int n = -num31; n <= num31; n++)
+			int clearRadiusX = 3;
+			int clearRadiusY = 3;
+			for (int dx = -clearRadiusX; dx <= clearRadiusX; dx++)
 			{
-				for (int num33 = -num32; num33 <= num32; num33++)
+				for (int dy = -clearRadiusY; dy <= clearRadiusY; dy++)
 				{
-					FloorIntVector2 floorIntVector9 = terrainGenPlayerData.coord + new FloorIntVector2(n, num33);
-					if (floorIntVector9.x >= 0 && floorIntVector9.y >= 0 && floorIntVector9.x < this.width && floorIntVector9.y < this.height)
+					FloorIntVector2 clearCoord = terrainGenPlayerData.coord + new FloorIntVector2(dx, dy);
+					if (clearCoord.x >= 0 && clearCoord.y >= 0 && clearCoord.x < this.width && clearCoord.y < this.height)
 					{
-						this.tileDatas[floorIntVector9.x, floorIntVector9.y].ClearOccupiers();
+						this.tileDatas[clearCoord.x, clearCoord.y].ClearOccupiers();
 					}
 				}
 			}
@@ -1515,14 +1515,14 @@ public class TerrainGen9 : TerrainGen
 								var genResource = occupier as TerrainGenOccupierNaturalResource;
 								NaturalResource rock = Game.instance.CreateNaturalResource(genResource.naturalResourceTypeId, topLandLayer);
 								rock.AdjustAmount(genResource.amount);
-								var ueshit = ReusableData.GetLayerList();
+								var neighbourLayers = ReusableData.GetLayerList();
 
 								// Neighbouring top land layers have their two entrance corners set
 								// to the rock's matching upper corners, so the ground meets the
 								// resource without a step.
-								rock.occupierData.mainBaseLayer.GetNonConnectedTopLandNeighbours(ueshit);
+								rock.occupierData.mainBaseLayer.GetNonConnectedTopLandNeighbours(neighbourLayers);
 
-								foreach (FloorTileLayer layer in ueshit)
+								foreach (FloorTileLayer layer in neighbourLayers)
 								{
 									var neighbourMainBaseLayerEntranceCornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(layer.coord - rock.occupierData.mainBaseLayer.coord);
 									var mainLayerEntranceCornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(rock.occupierData.mainBaseLayer.coord - layer.coord);
@@ -1531,7 +1531,7 @@ public class TerrainGen9 : TerrainGen
 									layer.SetCoreCornerHeight(mainLayerEntranceCornerIndices[1], rock.occupierData.mainBaseLayer.upperHeightData[neighbourMainBaseLayerEntranceCornerIndices[0]], true, false);
 								}
 
-								ReusableData.Release(ueshit);
+								ReusableData.Release(neighbourLayers);
 								break;
 							}
 						case EntityInfo.Type.FLORA:
