@@ -300,14 +300,14 @@ public class TerrainGen16 : TerrainGen
 			if (shoreMass.shoreTiles.Count > fishAmountTypeSpec.shoreLimit)
 			{
 				// Scales the length of the rock and fish stretches, kept within 1..5.
-				int count1 = Mathf.RoundToInt(shoreMass.shoreTiles.Count * fishAmountTypeSpec.shoreTileMultiplier);
-				if (count1 > 5)
+				int sizeFactor = Mathf.RoundToInt(shoreMass.shoreTiles.Count * fishAmountTypeSpec.shoreTileMultiplier);
+				if (sizeFactor > 5)
 				{
-					count1 = 5;
+					sizeFactor = 5;
 				}
-				if (count1 < 1)
+				if (sizeFactor < 1)
 				{
-					count1 = 1;
+					sizeFactor = 1;
 				}
 
 				int totalFish = UnityEngine.Random.Range(fishAmountTypeSpec.fishAllocationMinAmount, fishAmountTypeSpec.fishAllocationMaxAmount);
@@ -321,7 +321,7 @@ public class TerrainGen16 : TerrainGen
 				// The shore list is walked backwards in alternating stretches, starting with rock.
 				// This first stretch length comes from the per-mass hash. Later stretch lengths
 				// come from the shared random stream.
-				int safetyToggleCountDown = xxHash.Range(20 * count1, 30 * count1);
+				int safetyToggleCountDown = xxHash.Range(20 * sizeFactor, 30 * sizeFactor);
 				int shoalStart = 0;
 				int shoalSize = 0;
 				int safetyToggleCountUp = 0;
@@ -368,17 +368,17 @@ public class TerrainGen16 : TerrainGen
 					if (safetyToggleCountDown == 0)
 					{
 						// The stretch has ended. Flip between rock and fish and draw a new length.
-						// Fish stretches get 15..40 × count1 tiles and rock stretches 20..50 ×
-						// count1.
+						// Fish stretches get 15..40 × sizeFactor tiles and rock stretches 20..50 ×
+						// sizeFactor.
 						safetyToggleCountUp = 0;
 						doRock = !doRock;
 						if (doRock)
 						{
-							safetyToggleCountDown = UnityEngine.Random.Range(20 * count1, 50 * count1);
+							safetyToggleCountDown = UnityEngine.Random.Range(20 * sizeFactor, 50 * sizeFactor);
 						}
 						else
 						{
-							safetyToggleCountDown = UnityEngine.Random.Range(15 * count1, 40 * count1);
+							safetyToggleCountDown = UnityEngine.Random.Range(15 * sizeFactor, 40 * sizeFactor);
 
 							// A shoal is only planned while some of the fish budget is left.
 							// ProcessTerrainGenDrawFish reduces totalFish through its ref
@@ -722,22 +722,22 @@ public class TerrainGen16 : TerrainGen
 		}
 
 		// Range for the number of shafts per resource type. Any other amount setting leaves 0..0.
-		int extraMountainMineCount1 = 0;
-		int extraMountainMineCount2 = 0;
+		int minMountainMineCount = 0;
+		int maxMountainMineCount = 0;
 
 		switch (settings.naturalResourceAmountType)
 		{
 			case MapGenerationSettings.NaturalResourceAmountType.Few:
-				extraMountainMineCount1 = 1;
-				extraMountainMineCount2 = 1;
+				minMountainMineCount = 1;
+				maxMountainMineCount = 1;
 				break;
 			case MapGenerationSettings.NaturalResourceAmountType.Medium:
-				extraMountainMineCount1 = 2;
-				extraMountainMineCount2 = 2;
+				minMountainMineCount = 2;
+				maxMountainMineCount = 2;
 				break;
 			case MapGenerationSettings.NaturalResourceAmountType.Plenty:
-				extraMountainMineCount1 = 3;
-				extraMountainMineCount2 = 4;
+				minMountainMineCount = 3;
+				maxMountainMineCount = 4;
 				break;
 		}
 
@@ -747,8 +747,8 @@ public class TerrainGen16 : TerrainGen
 
 		foreach (NaturalResourceID naturalResourceTypeId in Game.instance.codex.GetNaturalResourceTypeIds())
 		{
-			int num2;
-			naturalResourceExtraMountainMineCountDict.TryGetValue(naturalResourceTypeId, out num2);
+			int extraCount;
+			naturalResourceExtraMountainMineCountDict.TryGetValue(naturalResourceTypeId, out extraCount);
 
 			float multi = 1f;
 			MapGenerationSpec.NaturalResourceSpec naturalResourceSpec;
@@ -761,7 +761,7 @@ public class TerrainGen16 : TerrainGen
 			// instead of surface amounts, and the start-location pass reads these shaft counts.
 			// The int max is exclusive. For example, Medium with multiplier 1 gives Range(2, 3),
 			// so there are always 2 shafts. For stone it gives Range(2, 5).
-			naturalResourceAmountDict[naturalResourceTypeId] = UnityEngine.Random.Range(Mathf.RoundToInt(extraMountainMineCount1 * multi), Mathf.RoundToInt((extraMountainMineCount2 + num2) * multi));
+			naturalResourceAmountDict[naturalResourceTypeId] = UnityEngine.Random.Range(Mathf.RoundToInt(minMountainMineCount * multi), Mathf.RoundToInt((maxMountainMineCount + extraCount) * multi));
 		}
 
 		FloraInfo mountainNaturalResourceMine = FloraID.MOUNTAIN_NATURAL_RESOURCE_MINE_3_3_A.ToInfo();
@@ -1108,35 +1108,35 @@ public class TerrainGen16 : TerrainGen
 											// are dropped before the rock is added.
 											finalTileData.occupiers = null;
 
-											bool valid2 = true;
+											bool canPlaceRock = true;
 
-											foreach (var subOffset2 in sideMountain2By2)
+											foreach (var rockOffset in sideMountain2By2)
 											{
-												FloorIntVector2 finalCoord2 = new FloorIntVector2(finalCoord.x + subOffset2.coord.x, finalCoord.y + subOffset2.coord.y);
-												if (tileDatas[finalCoord2.x, finalCoord2.y].occupiers != null)
+												FloorIntVector2 rockCoord = new FloorIntVector2(finalCoord.x + rockOffset.coord.x, finalCoord.y + rockOffset.coord.y);
+												if (tileDatas[rockCoord.x, rockCoord.y].occupiers != null)
 												{
-													foreach (var occupier in tileDatas[finalCoord2.x, finalCoord2.y].occupiers)
+													foreach (var occupier in tileDatas[rockCoord.x, rockCoord.y].occupiers)
 													{
 														if (occupier.typeId == EntityInfo.Type.NATURAL_RESOURCE)
 														{
-															valid2 = false;
+															canPlaceRock = false;
 															break;
 														}
 													}
 												}
-												if ((finalCoord2.x < 0) || (finalCoord2.y < 0) || (finalCoord2.x >= width) || (finalCoord2.y >= height))
+												if ((rockCoord.x < 0) || (rockCoord.y < 0) || (rockCoord.x >= width) || (rockCoord.y >= height))
 												{
-													valid2 = false;
+													canPlaceRock = false;
 													break;
 												}
-												if (tileDatas[finalCoord2.x, finalCoord2.y].isFreeReserved)
+												if (tileDatas[rockCoord.x, rockCoord.y].isFreeReserved)
 												{
-													valid2 = false;
+													canPlaceRock = false;
 													break;
 												}
 											}
 
-											if (valid2)
+											if (canPlaceRock)
 											{
 												finalTileData.AddOccupier(new TerrainGenOccupierFlora
 												{
@@ -1649,7 +1649,7 @@ public class TerrainGen16 : TerrainGen
 						{
 							Debug.LogFormat("STONE AMOUNT! amount: {0}", stoneAmount);
 							bool closestStoneMatchesMin = false;
-							float minClosestStoneDistance2 = float.MaxValue;
+							float nearestStoneDistance = float.MaxValue;
 							if (landMass.surfaceNaturalResourceGroupDict != null)
 							{
 								List<TerrainGenSurfaceNaturalResourceGroup> surfaceStoneList;
@@ -1657,15 +1657,15 @@ public class TerrainGen16 : TerrainGen
 								{
 									foreach (var surfaceStone in surfaceStoneList)
 									{
-										float distanceToSurfaceStone2 = FloorIntVector2.Distance(rndCoord, surfaceStone.centreCoord);
-										if (distanceToSurfaceStone2 < minHqDistance)
+										float distanceToSurfaceStone = FloorIntVector2.Distance(rndCoord, surfaceStone.centreCoord);
+										if (distanceToSurfaceStone < minHqDistance)
 										{
 											closestStoneMatchesMin = true;
 											break;
 										}
-										else if (distanceToSurfaceStone2 < minClosestStoneDistance2)
+										else if (distanceToSurfaceStone < nearestStoneDistance)
 										{
-											minClosestStoneDistance2 = distanceToSurfaceStone2;
+											nearestStoneDistance = distanceToSurfaceStone;
 										}
 									}
 								}
@@ -1673,11 +1673,11 @@ public class TerrainGen16 : TerrainGen
 
 							if (!closestStoneMatchesMin)
 							{
-								if (minClosestStoneDistance2 < minClosestStoneDistance)
+								if (nearestStoneDistance < minClosestStoneDistance)
 								{
 									playerData.coord = rndCoord;
 									playerData.rotation = rot;
-									minClosestStoneDistance = minClosestStoneDistance2;
+									minClosestStoneDistance = nearestStoneDistance;
 								}
 								validHQ = false;
 							}
@@ -1936,13 +1936,13 @@ public class TerrainGen16 : TerrainGen
 								foreach (FloorTileLayer neighbour in neighbours)
 								{
 									// Neighbour corners are raised to the resource's upper corner
-									// heights along the shared edge. index1 and index2 map that
+									// heights along the shared edge. baseCornerIndices and neighbourCornerIndices map that
 									// edge from each side, so the terrain meets the resource with
 									// no gap.
-									int[] index1 = FloorIntVector2.GetEntranceCornerIndicesFromDirection(neighbour.coord - nonSpawningResource.occupierData.mainBaseLayer.coord);
-									int[] index2 = FloorIntVector2.GetEntranceCornerIndicesFromDirection(nonSpawningResource.occupierData.mainBaseLayer.coord - neighbour.coord);
-									neighbour.SetCoreCornerHeight(index2[0], nonSpawningResource.occupierData.mainBaseLayer.upperHeightData[index1[1]], true, false);
-									neighbour.SetCoreCornerHeight(index2[1], nonSpawningResource.occupierData.mainBaseLayer.upperHeightData[index1[0]], true, false);
+									int[] baseCornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(neighbour.coord - nonSpawningResource.occupierData.mainBaseLayer.coord);
+									int[] neighbourCornerIndices = FloorIntVector2.GetEntranceCornerIndicesFromDirection(nonSpawningResource.occupierData.mainBaseLayer.coord - neighbour.coord);
+									neighbour.SetCoreCornerHeight(neighbourCornerIndices[0], nonSpawningResource.occupierData.mainBaseLayer.upperHeightData[baseCornerIndices[1]], true, false);
+									neighbour.SetCoreCornerHeight(neighbourCornerIndices[1], nonSpawningResource.occupierData.mainBaseLayer.upperHeightData[baseCornerIndices[0]], true, false);
 								}
 
 								ReusableData.Release(neighbours);
