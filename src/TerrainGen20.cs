@@ -218,18 +218,18 @@ public class TerrainGen20 : TerrainGen
                 double seedValueY = (seed % 10000 + y) / perlinScaleFactorCore;
                 int height = Mathf.FloorToInt((Mathf.PerlinNoise((float)seedValueX, (float)seedValueY) * heightFactor));
 
-                double seedValueX2 = (seed % 11111 + x) / (perlinScaleFactorCore * perlinScaleFactor2);
+                double broadSeedValueX = (seed % 11111 + x) / (perlinScaleFactorCore * perlinScaleFactor2);
                 seedValueY = (seed % 11111 + y) / (perlinScaleFactorCore * perlinScaleFactor2);
                 // Subtracting 0.5 centres this layer on zero so it can raise or lower the base;
                 // for example noise 0.7 with range 70 and multiplier 2 adds floor(0.2*140) = 28.
-                int subHeight = Mathf.FloorToInt((Mathf.PerlinNoise((float)seedValueX2, (float)seedValueY) - 0.5f) * (heightFactor * perlinScaleFactor2Multiplier));
+                int subHeight = Mathf.FloorToInt((Mathf.PerlinNoise((float)broadSeedValueX, (float)seedValueY) - 0.5f) * (heightFactor * perlinScaleFactor2Multiplier));
 
-                double seedValueX4 = (seed % 9999 + x) / (perlinScaleFactorCore * perlinScaleFactor3);
-                double seedValueY4 = (seed % 9999 + y) / (perlinScaleFactorCore * perlinScaleFactor3);
-                int subHeight4 = Mathf.FloorToInt((Mathf.PerlinNoise((float)seedValueX4, (float)seedValueY4) - 0.5f) * (heightFactor * perlinScaleFactor3Multiplier));
+                double fineSeedValueX = (seed % 9999 + x) / (perlinScaleFactorCore * perlinScaleFactor3);
+                double fineSeedValueY = (seed % 9999 + y) / (perlinScaleFactorCore * perlinScaleFactor3);
+                int fineHeight = Mathf.FloorToInt((Mathf.PerlinNoise((float)fineSeedValueX, (float)fineSeedValueY) - 0.5f) * (heightFactor * perlinScaleFactor3Multiplier));
 
                 // For example base 100, core 35, sub 28 and fine -5 give 158 before remapping.
-                int finalHeight = baseHeight + height + subHeight4 + subHeight;
+                int finalHeight = baseHeight + height + fineHeight + subHeight;
 
                 int seaLevel = FloorData.seaLevel;
                 int minMountainHeight = 130;
@@ -292,11 +292,11 @@ public class TerrainGen20 : TerrainGen
         int totalShoreTiles = 0;
         // The shore count is summed but not read afterwards; Finalise is the call that matters for
         // later steps.
-        foreach (var item in landMasses)
+        foreach (var landMass in landMasses)
         {
-            totalShoreTiles += item.shoreTiles.Count;
+            totalShoreTiles += landMass.shoreTiles.Count;
 
-            item.Finalise();
+            landMass.Finalise();
         }
     }
 
@@ -322,15 +322,15 @@ public class TerrainGen20 : TerrainGen
             }
         }
 
-        foreach (var item in landMasses)
+        foreach (var landMass in landMasses)
         {
             // Only shores longer than the spec limit get rocks and fish; smaller islands still get
             // rocks on their mountains below.
-            if (item.shoreTiles.Count > fishAmountTypeSpec.shoreLimit)
+            if (landMass.shoreTiles.Count > fishAmountTypeSpec.shoreLimit)
             {
                 // The multiplier scales rock run lengths with shore size and is held between 1 and
                 // 5.
-                int multiplier = Mathf.RoundToInt(item.shoreTiles.Count * fishAmountTypeSpec.shoreTileMultiplier);
+                int multiplier = Mathf.RoundToInt(landMass.shoreTiles.Count * fishAmountTypeSpec.shoreTileMultiplier);
 
                 if (multiplier > 5)
                 {
@@ -347,11 +347,11 @@ public class TerrainGen20 : TerrainGen
                 // For example 3 from the range, 400 shore tiles and 25% water give 3 *
                 // floor(400/20) = 60; the inner floor makes shores shorter than 80 * waterAmount
                 // give zero fish.
-                fishAllocationAmount = Mathf.FloorToInt(fishAllocationAmount * Mathf.FloorToInt(item.shoreTiles.Count / (80 * waterAmount)));
+                fishAllocationAmount = Mathf.FloorToInt(fishAllocationAmount * Mathf.FloorToInt(landMass.shoreTiles.Count / (80 * waterAmount)));
 
                 // Seeding per land mass id makes the first run length depend only on the seed and
                 // the mass.
-                xxHash.SetSeed(seed + item.id);
+                xxHash.SetSeed(seed + landMass.id);
 
                 int index = int.MaxValue;
 
@@ -395,13 +395,13 @@ public class TerrainGen20 : TerrainGen
 
                 // Walks the shore backwards, so i is the count of tiles left and limits how far a
                 // shoal can start.
-                for (int i = item.shoreTiles.Count; i-- > 0;)
+                for (int i = landMass.shoreTiles.Count; i-- > 0;)
                 {
                     count++;
 
                     if (hasRocks)
                     {
-                        var shore = item.shoreTiles[i];
+                        var shore = landMass.shoreTiles[i];
 
                         shore.hasRock = true;
                         // A rock covers a 2x2 block, so the three neighbours up and to the right
@@ -418,7 +418,7 @@ public class TerrainGen20 : TerrainGen
                         // and the next start is pushed further along.
                         if (shoalStartIndex == count)
                         {
-                            FloorTileLayerPathfinder.ProcessTerrainGenDrawFish(width, fishAmount, ref fishAllocationAmount, item, tileDatas, item.shoreTiles[i], WaterContentID.ROCK_FISH);
+                            FloorTileLayerPathfinder.ProcessTerrainGenDrawFish(width, fishAmount, ref fishAllocationAmount, landMass, tileDatas, landMass.shoreTiles[i], WaterContentID.ROCK_FISH);
 
                             shoalStartIndex += UnityEngine.Random.Range(fishAmountTypeSpec.shoalStartOffsetMinAmount, fishAmountTypeSpec.shoalStartOffsetMaxAmount);
                         }
@@ -469,7 +469,7 @@ public class TerrainGen20 : TerrainGen
             }
 
             // This runs for every land mass, whether its shore passed the limit or not.
-            foreach (var mountainTile in item.mountainTiles)
+            foreach (var mountainTile in landMass.mountainTiles)
             {
                 mountainTile.hasRock = true;
 
@@ -608,30 +608,30 @@ public class TerrainGen20 : TerrainGen
 
                         var waterContentOccupier = new TerrainGenOccupierWaterContent { coord = tileData.coord, rotation = rotation, waterContentTypeId = specItem.waterContentTypeId };
 
-                        bool isValid2 = true;
+                        bool isValid = true;
 
-                        foreach (var item2 in waterContentInfo.baseOffsets)
+                        foreach (var baseOffset in waterContentInfo.baseOffsets)
                         {
-                            FloorIntVector2 forwardCoord2 = FloorIntVector2.Rotate(item2.coord, rotation.ToRotationInt());
-                            FloorIntVector2 waterContentCoord = tileData.coord + forwardCoord2;
+                            FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, rotation.ToRotationInt());
+                            FloorIntVector2 waterContentCoord = tileData.coord + rotatedOffset;
 
                             // Every footprint tile must lie on the map before anything is placed,
                             // so a content is never half written.
                             if (waterContentCoord.x < 0 || waterContentCoord.x >= width || waterContentCoord.y < 0 || waterContentCoord.y >= height)
                             {
-                                isValid2 = false;
+                                isValid = false;
                                 break;
                             }
                         }
 
-                        if (isValid2)
+                        if (isValid)
                         {
                             tileData.AddOccupier(waterContentOccupier);
 
-                            foreach (var item2 in waterContentInfo.baseOffsets)
+                            foreach (var baseOffset in waterContentInfo.baseOffsets)
                             {
-                                FloorIntVector2 forwardCoord2 = FloorIntVector2.Rotate(item2.coord, rotation.ToRotationInt());
-                                FloorIntVector2 waterContentCoord = tileData.coord + forwardCoord2;
+                                FloorIntVector2 rotatedOffset = FloorIntVector2.Rotate(baseOffset.coord, rotation.ToRotationInt());
+                                FloorIntVector2 waterContentCoord = tileData.coord + rotatedOffset;
 
                                 // Footprint tiles get sub-occupiers so other placement steps see
                                 // them as taken.
@@ -1262,11 +1262,11 @@ public class TerrainGen20 : TerrainGen
 
         UnityEngine.Debug.LogFormat("settings.treeAmountType: {0}", settings.treeAmountType);
 
-        foreach (var item in landMasses)
+        foreach (var landMass in landMasses)
         {
-            if (item.playableTiles.Count > 50)
+            if (landMass.playableTiles.Count > 50)
             {
-                int sand = 0;
+                int treeAmount = 0;
 
                 switch (settings.biomeType)
                 {
@@ -1274,13 +1274,13 @@ public class TerrainGen20 : TerrainGen
                         switch (settings.treeAmountType)
                         {
                             case MapGenerationSettings.TreeAmountType.Few:
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.1f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Medium:
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.4f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.4f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Plenty:
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.7f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.7f);
                                 break;
                             default:
                                 break;
@@ -1290,13 +1290,13 @@ public class TerrainGen20 : TerrainGen
                         switch (settings.treeAmountType)
                         {
                             case MapGenerationSettings.TreeAmountType.Few:
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.02f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.02f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Medium:
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.1f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.1f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Plenty:
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.3f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
                                 break;
                             default:
                                 break;
@@ -1306,19 +1306,19 @@ public class TerrainGen20 : TerrainGen
                         switch (settings.treeAmountType)
                         {
                             case MapGenerationSettings.TreeAmountType.Few:
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.05f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.05f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Medium:
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.3f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.3f);
                                 break;
                             case MapGenerationSettings.TreeAmountType.Plenty:
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.5f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.5f);
                                 break;
                             default:
                                 // In the default biome, a tree setting that is not Few, Medium or
                                 // Plenty, including None, still gives trees at 20% of playable
                                 // tiles.
-                                sand = Mathf.FloorToInt(item.playableTiles.Count * 0.2f);
+                                treeAmount = Mathf.FloorToInt(landMass.playableTiles.Count * 0.2f);
                                 break;
                         }
                         break;
@@ -1326,14 +1326,14 @@ public class TerrainGen20 : TerrainGen
                         break;
                 }
 
-                int playableTilesCount = item.playableTiles.Count;
+                int playableTilesCount = landMass.playableTiles.Count;
                 // Each of the 100 tries is one clump, so the tree target can go unmet on crowded
                 // islands.
                 int infinityLoop = 100;
 
-                while (sand > 0 && infinityLoop-- > 0)
+                while (treeAmount > 0 && infinityLoop-- > 0)
                 {
-                    TerrainGenTileData terrainGenTileData = item.playableTiles[UnityEngine.Random.Range(0, item.playableTiles.Count)];
+                    TerrainGenTileData terrainGenTileData = landMass.playableTiles[UnityEngine.Random.Range(0, landMass.playableTiles.Count)];
 
                     if (terrainGenTileData.occupiers == null || terrainGenTileData.occupiers.Count == 0)
                     {
@@ -1418,9 +1418,9 @@ public class TerrainGen20 : TerrainGen
                                                         break;
                                                 }
 
-                                                sand--;
+                                                treeAmount--;
                                                 seedFactor++;
-                                                item.treeCount++;
+                                                landMass.treeCount++;
                                                 posTileData.AddOccupier(new TerrainGenOccupierFlora() { floraTypeId = seedFlora, scale = UnityEngine.Random.Range(0.8f, 1.4f), subRotation = UnityEngine.Random.Range(0, 360), offsetX = UnityEngine.Random.Range(-0.4f, 0.4f), offsetY = UnityEngine.Random.Range(-0.4f, 0.4f), color = ResourceSingleton<GameColours>.Instance.GetRandomCypressTree(seed + seedFactor) });
                                             }
                                         }
@@ -1475,7 +1475,7 @@ public class TerrainGen20 : TerrainGen
             return;
         }
 
-        FloraInfo floraInfo = FloraID.Small_Runestone.ToInfo();
+        FloraInfo smallRunestoneInfo = FloraID.Small_Runestone.ToInfo();
 
         while (amountFactor-- > 0)
         {
@@ -1491,7 +1491,7 @@ public class TerrainGen20 : TerrainGen
                     // so the spot is rejected.
                     bool isValid = false;
 
-                    foreach (BuildingBaseOffset item in floraInfo.baseOffsets)
+                    foreach (BuildingBaseOffset item in smallRunestoneInfo.baseOffsets)
                     {
                         FloorIntVector2 baseOffsetRotated = terrainGenTileData.coord + item.coord;
 
@@ -1504,7 +1504,7 @@ public class TerrainGen20 : TerrainGen
 
                     if (!isValid)
                     {
-                        foreach (BuildingBaseOffset item in floraInfo.baseOffsets)
+                        foreach (BuildingBaseOffset item in smallRunestoneInfo.baseOffsets)
                         {
                             FloorIntVector2 baseOffsetRotated = terrainGenTileData.coord + item.coord;
 
@@ -1521,7 +1521,7 @@ public class TerrainGen20 : TerrainGen
             }
         }
 
-        FloraInfo floraInfo3 = FloraID.Large_Runestone.ToInfo();
+        FloraInfo largeRunestoneInfo = FloraID.Large_Runestone.ToInfo();
 
         while (floraCount-- > 0)
         {
@@ -1535,7 +1535,7 @@ public class TerrainGen20 : TerrainGen
                 {
                     bool isValid = false;
 
-                    foreach (BuildingBaseOffset item in floraInfo3.baseOffsets)
+                    foreach (BuildingBaseOffset item in largeRunestoneInfo.baseOffsets)
                     {
                         FloorIntVector2 baseOffsetRotated = terrainGenTileData.coord + item.coord;
 
@@ -1548,7 +1548,7 @@ public class TerrainGen20 : TerrainGen
 
                     if (!isValid)
                     {
-                        foreach (BuildingBaseOffset item in floraInfo3.baseOffsets)
+                        foreach (BuildingBaseOffset item in largeRunestoneInfo.baseOffsets)
                         {
                             FloorIntVector2 baseOffsetRotated = terrainGenTileData.coord + item.coord;
 
@@ -1969,13 +1969,13 @@ public class TerrainGen20 : TerrainGen
 
                                 // Neighbour corner heights are matched to the resource's raised
                                 // top so the ground meets it without gaps.
-                                foreach (var item2 in myCachedLayerList)
+                                foreach (var neighbourLayer in myCachedLayerList)
                                 {
-                                    int[] centreCornerIndicesTile = FloorIntVector2.GetEntranceCornerIndicesFromDirection(item2.coord - newNaturalResource.occupierData.mainBaseLayer.coord);
-                                    int[] centreCornerIndicesCentre = FloorIntVector2.GetEntranceCornerIndicesFromDirection(newNaturalResource.occupierData.mainBaseLayer.coord - item2.coord);
+                                    int[] centreCornerIndicesTile = FloorIntVector2.GetEntranceCornerIndicesFromDirection(neighbourLayer.coord - newNaturalResource.occupierData.mainBaseLayer.coord);
+                                    int[] centreCornerIndicesCentre = FloorIntVector2.GetEntranceCornerIndicesFromDirection(newNaturalResource.occupierData.mainBaseLayer.coord - neighbourLayer.coord);
 
-                                    item2.SetCoreCornerHeight(centreCornerIndicesCentre[0], newNaturalResource.occupierData.mainBaseLayer.upperHeightData[centreCornerIndicesTile[1]], true, false);
-                                    item2.SetCoreCornerHeight(centreCornerIndicesCentre[1], newNaturalResource.occupierData.mainBaseLayer.upperHeightData[centreCornerIndicesTile[0]], true, false);
+                                    neighbourLayer.SetCoreCornerHeight(centreCornerIndicesCentre[0], newNaturalResource.occupierData.mainBaseLayer.upperHeightData[centreCornerIndicesTile[1]], true, false);
+                                    neighbourLayer.SetCoreCornerHeight(centreCornerIndicesCentre[1], newNaturalResource.occupierData.mainBaseLayer.upperHeightData[centreCornerIndicesTile[0]], true, false);
                                 }
 
                                 ReusableData.Release(myCachedLayerList);
