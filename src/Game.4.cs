@@ -28,10 +28,10 @@ public partial class Game
 			// tempCoordHash are also cleared above without further use here.
 			this.tempTerrainRequirements.Clear();
 			this.tempRequirements.Clear();
-			FloorIntVector2 floorIntVector = startFloorTileLayer.coord + coord;
+			FloorIntVector2 tileCoord = startFloorTileLayer.coord + coord;
 			// The bridge sits on the highest solid layer below proposedHeight; null means the
 			// offset coordinate is outside the map.
-			floorTileLayer = floorData.GetSolidFloorTileLayerBelow(floorIntVector, proposedHeight);
+			floorTileLayer = floorData.GetSolidFloorTileLayerBelow(tileCoord, proposedHeight);
 			if (floorTileLayer == null)
 			{
 				validityResult.type = ValidityResultType.Off_Map;
@@ -49,12 +49,12 @@ public partial class Game
 				// Each corner j of the tile is mapped back through the reversed rotation to the
 				// unrotated offset's corner index, so heightChanges, authored for the unrotated
 				// bridge, lines up with this tile's corner j.
-				FloorIntVector2 floorIntVector2 = FloorIntVector2.Reverse(rotation);
-				int num = FloorIntVector2.AdvanceCornerIndex(j, floorIntVector2.ToAltRotationInt());
-				int num2 = bridgeBaseOffset.heightChanges[num];
+				FloorIntVector2 reverseRotation = FloorIntVector2.Reverse(rotation);
+				int offsetCornerIndex = FloorIntVector2.AdvanceCornerIndex(j, reverseRotation.ToAltRotationInt());
+				int heightChange = bridgeBaseOffset.heightChanges[offsetCornerIndex];
 				// A bridge corner must stay at or above the water surface at that corner; touching
 				// it exactly is allowed.
-				if (proposedHeight + num2 < topWaterLayer.upperHeightData[j])
+				if (proposedHeight + heightChange < topWaterLayer.upperHeightData[j])
 				{
 					validityResult.type = ValidityResultType.Bridge_Below_Water;
 					validityResult.coord = floorTileLayer.coord;
@@ -63,10 +63,10 @@ public partial class Game
 			}
 			for (int k = 0; k < 4; k++)
 			{
-				FloorIntVector2 floorIntVector3 = FloorIntVector2.Reverse(rotation);
-				int num3 = FloorIntVector2.AdvanceCornerIndex(k, floorIntVector3.ToAltRotationInt());
-				int num4 = bridgeBaseOffset.heightChanges[num3];
-				if (proposedHeight + num4 < landLayer.upperHeightData[k])
+				FloorIntVector2 reverseRotation = FloorIntVector2.Reverse(rotation);
+				int offsetCornerIndex = FloorIntVector2.AdvanceCornerIndex(k, reverseRotation.ToAltRotationInt());
+				int heightChange = bridgeBaseOffset.heightChanges[offsetCornerIndex];
+				if (proposedHeight + heightChange < landLayer.upperHeightData[k])
 				{
 					validityResult.type = ValidityResultType.Bridge_Below_Land;
 					validityResult.coord = floorTileLayer.coord;
@@ -96,10 +96,10 @@ public partial class Game
 			{
 				for (int l = 0; l < 4; l++)
 				{
-					FloorIntVector2 floorIntVector4 = FloorIntVector2.Reverse(rotation);
-					int num5 = FloorIntVector2.AdvanceCornerIndex(l, floorIntVector4.ToAltRotationInt());
-					int num6 = bridgeBaseOffset.heightChanges[num5];
-					if (proposedHeight + num6 - floorTileLayer.topHeight < floorTileLayer.heightOccupation)
+					FloorIntVector2 reverseRotation = FloorIntVector2.Reverse(rotation);
+					int offsetCornerIndex = FloorIntVector2.AdvanceCornerIndex(l, reverseRotation.ToAltRotationInt());
+					int heightChange = bridgeBaseOffset.heightChanges[offsetCornerIndex];
+					if (proposedHeight + heightChange - floorTileLayer.topHeight < floorTileLayer.heightOccupation)
 					{
 						validityResult.type = ValidityResultType.Bridge_Not_Enough_Space_Below;
 						validityResult.coord = floorTileLayer.coord;
@@ -124,27 +124,27 @@ public partial class Game
 					return false;
 				}
 				currentBridgeSupportHeight = 0;
-				int num7 = this.codex.globalInfo.maxBridgeSupportHeight;
+				int maxSupportHeight = this.codex.globalInfo.maxBridgeSupportHeight;
 				if (this.isElevatedRailUnrestricted)
 				{
 					// Unrestricted elevated rail lifts the support height cap, so the check below
 					// can never fail.
-					num7 = int.MaxValue;
+					maxSupportHeight = int.MaxValue;
 				}
 				for (int m = 0; m < 4; m++)
 				{
-					FloorIntVector2 floorIntVector5 = FloorIntVector2.Reverse(rotation);
-					int num8 = FloorIntVector2.AdvanceCornerIndex(m, floorIntVector5.ToAltRotationInt());
-					int num9 = bridgeBaseOffset.heightChanges[num8];
+					FloorIntVector2 reverseRotation = FloorIntVector2.Reverse(rotation);
+					int offsetCornerIndex = FloorIntVector2.AdvanceCornerIndex(m, reverseRotation.ToAltRotationInt());
+					int heightChange = bridgeBaseOffset.heightChanges[offsetCornerIndex];
 					// Support height is the greatest gap between the deck corner and the ground
 					// corner. For example, deck 20 + change 2 over ground 14 gives 8, which fails
 					// if maxBridgeSupportHeight is below 8.
-					int num10 = proposedHeight + num9 - floorTileLayer.upperHeightData[m];
-					if (num10 > currentBridgeSupportHeight)
+					int supportHeight = proposedHeight + heightChange - floorTileLayer.upperHeightData[m];
+					if (supportHeight > currentBridgeSupportHeight)
 					{
-						currentBridgeSupportHeight = num10;
+						currentBridgeSupportHeight = supportHeight;
 					}
-					if (currentBridgeSupportHeight > num7)
+					if (currentBridgeSupportHeight > maxSupportHeight)
 					{
 						validityResult.type = ValidityResultType.Bridge_Too_High_For_Supports;
 						return false;
@@ -154,10 +154,10 @@ public partial class Game
 				{
 					// A support must not cut off an existing path: each inaccessible direction is
 					// rotated, reversed and checked against the land layer's path neighbours.
-					foreach (FloorIntVector2 floorIntVector6 in bridgeBaseOffset.inaccessibleNeighbourDirections)
+					foreach (FloorIntVector2 inaccessibleDirection in bridgeBaseOffset.inaccessibleNeighbourDirections)
 					{
-						FloorIntVector2 floorIntVector7 = FloorIntVector2.Reverse(FloorIntVector2.Rotate(floorIntVector6, rotation));
-						if (landLayer.HasPathNeighbour(floorIntVector7))
+						FloorIntVector2 neighbourDirection = FloorIntVector2.Reverse(FloorIntVector2.Rotate(inaccessibleDirection, rotation));
+						if (landLayer.HasPathNeighbour(neighbourDirection))
 						{
 							validityResult.type = ValidityResultType.Bridge_Invalid_Support_Break_Road;
 							return false;
@@ -182,102 +182,102 @@ public partial class Game
 		resultBridgeSegmentLayerResults.Clear();
 		validityResult.Reset();
 		RoadBridgeInfo roadBridgeInfo = roadBridgeTypeId.ToInfo();
-		int num = int.MaxValue;
+		int maxSpanLength = int.MaxValue;
 		// maxLength 0 or less means no length limit; otherwise span is capped at maxLength + 1
 		// tiles including the end tile.
-		int num2 = roadBridgeInfo.minLength;
+		int minLength = roadBridgeInfo.minLength;
 		if (roadBridgeInfo.maxLength > 0)
 		{
-			num = roadBridgeInfo.maxLength + 1;
+			maxSpanLength = roadBridgeInfo.maxLength + 1;
 		}
 		int unitHeightLeewayNeeded = FloorData.unitHeightLeewayNeeded;
 		int lowerHeightOccupation = roadBridgeInfo.lowerHeightOccupation;
 		// The end tile's average height may differ from the deck height by at most this amount.
-		int num3 = 8;
-		FloorIntVector2 floorIntVector = endFloorTileLayer.coord - startFloorTileLayer.coord;
-		bool flag = false;
-		int num4 = -1;
-		List<int> list = new List<int>();
-		List<int> list2 = new List<int>();
+		int maxEndAdjust = 8;
+		FloorIntVector2 dragVector = endFloorTileLayer.coord - startFloorTileLayer.coord;
+		bool hasAxis = false;
+		int bridgeHeight = -1;
+		List<int> startLayerAdjustCorners = new List<int>();
+		List<int> endLayerAdjustCorners = new List<int>();
 		new List<int>();
 		this.tempErrorCoordHash.Clear();
-		FloorIntVector2 floorIntVector2 = default(FloorIntVector2);
-		int num5 = 0;
+		FloorIntVector2 stepDirection = default(FloorIntVector2);
+		int spanLength = 0;
 		// The drag vector is clamped per axis before the dominant axis is chosen.
-		if (floorIntVector.x > num)
+		if (dragVector.x > maxSpanLength)
 		{
-			floorIntVector.x = num;
+			dragVector.x = maxSpanLength;
 		}
-		if (floorIntVector.x < -num)
+		if (dragVector.x < -maxSpanLength)
 		{
-			floorIntVector.x = -num;
+			dragVector.x = -maxSpanLength;
 		}
-		if (floorIntVector.y > num)
+		if (dragVector.y > maxSpanLength)
 		{
-			floorIntVector.y = num;
+			dragVector.y = maxSpanLength;
 		}
-		if (floorIntVector.y < -num)
+		if (dragVector.y < -maxSpanLength)
 		{
-			floorIntVector.y = -num;
+			dragVector.y = -maxSpanLength;
 		}
 		// The dominant axis picks the direction. Start corners on the leading edge are raised to
 		// deck height, and the opposite corners of the end tile are raised to match. For a
 		// diagonal with |x| == |y|, no branch matches and the bridge is RoadBridge_Invalid.
-		if (Mathf.Abs(floorIntVector.x) > Mathf.Abs(floorIntVector.y) && floorIntVector.x < 0)
+		if (Mathf.Abs(dragVector.x) > Mathf.Abs(dragVector.y) && dragVector.x < 0)
 		{
-			floorIntVector.y = 0;
-			resultEndLayer = floorData.GetFloorTile(startFloorTileLayer.coord + floorIntVector).GetLandLayer();
-			list.Add(0);
-			list.Add(2);
-			num4 = Mathf.Max(startFloorTileLayer.upperHeightData[0], startFloorTileLayer.upperHeightData[2]);
-			list2.Add(1);
-			list2.Add(3);
-			flag = true;
-			floorIntVector2.x = -1;
-			floorIntVector2.y = 0;
-			num5 = -floorIntVector.x;
+			dragVector.y = 0;
+			resultEndLayer = floorData.GetFloorTile(startFloorTileLayer.coord + dragVector).GetLandLayer();
+			startLayerAdjustCorners.Add(0);
+			startLayerAdjustCorners.Add(2);
+			bridgeHeight = Mathf.Max(startFloorTileLayer.upperHeightData[0], startFloorTileLayer.upperHeightData[2]);
+			endLayerAdjustCorners.Add(1);
+			endLayerAdjustCorners.Add(3);
+			hasAxis = true;
+			stepDirection.x = -1;
+			stepDirection.y = 0;
+			spanLength = -dragVector.x;
 		}
-		else if (Mathf.Abs(floorIntVector.x) > Mathf.Abs(floorIntVector.y) && floorIntVector.x > 0)
+		else if (Mathf.Abs(dragVector.x) > Mathf.Abs(dragVector.y) && dragVector.x > 0)
 		{
-			floorIntVector.y = 0;
-			resultEndLayer = floorData.GetFloorTile(startFloorTileLayer.coord + floorIntVector).GetLandLayer();
-			list.Add(3);
-			list.Add(1);
-			num4 = Mathf.Max(startFloorTileLayer.upperHeightData[1], startFloorTileLayer.upperHeightData[3]);
-			list2.Add(0);
-			list2.Add(2);
-			flag = true;
-			floorIntVector2.x = 1;
-			floorIntVector2.y = 0;
-			num5 = floorIntVector.x;
+			dragVector.y = 0;
+			resultEndLayer = floorData.GetFloorTile(startFloorTileLayer.coord + dragVector).GetLandLayer();
+			startLayerAdjustCorners.Add(3);
+			startLayerAdjustCorners.Add(1);
+			bridgeHeight = Mathf.Max(startFloorTileLayer.upperHeightData[1], startFloorTileLayer.upperHeightData[3]);
+			endLayerAdjustCorners.Add(0);
+			endLayerAdjustCorners.Add(2);
+			hasAxis = true;
+			stepDirection.x = 1;
+			stepDirection.y = 0;
+			spanLength = dragVector.x;
 		}
-		else if (Mathf.Abs(floorIntVector.y) > Mathf.Abs(floorIntVector.x) && floorIntVector.y > 0)
+		else if (Mathf.Abs(dragVector.y) > Mathf.Abs(dragVector.x) && dragVector.y > 0)
 		{
-			floorIntVector.x = 0;
-			resultEndLayer = floorData.GetFloorTile(startFloorTileLayer.coord + floorIntVector).GetLandLayer();
-			list.Add(1);
-			list.Add(0);
-			num4 = Mathf.Max(startFloorTileLayer.upperHeightData[0], startFloorTileLayer.upperHeightData[1]);
-			list2.Add(2);
-			list2.Add(3);
-			flag = true;
-			floorIntVector2.x = 0;
-			floorIntVector2.y = 1;
-			num5 = floorIntVector.y;
+			dragVector.x = 0;
+			resultEndLayer = floorData.GetFloorTile(startFloorTileLayer.coord + dragVector).GetLandLayer();
+			startLayerAdjustCorners.Add(1);
+			startLayerAdjustCorners.Add(0);
+			bridgeHeight = Mathf.Max(startFloorTileLayer.upperHeightData[0], startFloorTileLayer.upperHeightData[1]);
+			endLayerAdjustCorners.Add(2);
+			endLayerAdjustCorners.Add(3);
+			hasAxis = true;
+			stepDirection.x = 0;
+			stepDirection.y = 1;
+			spanLength = dragVector.y;
 		}
-		else if (Mathf.Abs(floorIntVector.y) > Mathf.Abs(floorIntVector.x) && floorIntVector.y < 0)
+		else if (Mathf.Abs(dragVector.y) > Mathf.Abs(dragVector.x) && dragVector.y < 0)
 		{
-			floorIntVector.x = 0;
-			resultEndLayer = floorData.GetFloorTile(startFloorTileLayer.coord + floorIntVector).GetLandLayer();
-			list.Add(3);
-			list.Add(2);
-			num4 = Mathf.Max(startFloorTileLayer.upperHeightData[2], startFloorTileLayer.upperHeightData[3]);
-			list2.Add(0);
-			list2.Add(1);
-			flag = true;
-			floorIntVector2.x = 0;
-			floorIntVector2.y = -1;
-			num5 = -floorIntVector.y;
+			dragVector.x = 0;
+			resultEndLayer = floorData.GetFloorTile(startFloorTileLayer.coord + dragVector).GetLandLayer();
+			startLayerAdjustCorners.Add(3);
+			startLayerAdjustCorners.Add(2);
+			bridgeHeight = Mathf.Max(startFloorTileLayer.upperHeightData[2], startFloorTileLayer.upperHeightData[3]);
+			endLayerAdjustCorners.Add(0);
+			endLayerAdjustCorners.Add(1);
+			hasAxis = true;
+			stepDirection.x = 0;
+			stepDirection.y = -1;
+			spanLength = -dragVector.y;
 		}
 		if (resultEndLayer.IsFullyBelowWater())
 		{
@@ -289,16 +289,16 @@ public partial class Game
 		// and rounded down to an even height. For example, corners 7 and 9 with change 3 give 9 +
 		// 2 + 3 = 14; 14 stays 14, and 15 would become 14. The result never goes below sea level +
 		// 2.
-		num4 += 2;
-		if (flag)
+		bridgeHeight += 2;
+		if (hasAxis)
 		{
-			num4 += fixedYChange;
-			num4 -= num4 % 2;
-			if (num4 < FloorData.seaLevel + 2)
+			bridgeHeight += fixedYChange;
+			bridgeHeight -= bridgeHeight % 2;
+			if (bridgeHeight < FloorData.seaLevel + 2)
 			{
-				num4 = FloorData.seaLevel + 2;
+				bridgeHeight = FloorData.seaLevel + 2;
 			}
-			using (List<int>.Enumerator enumerator = list.GetEnumerator())
+			using (List<int>.Enumerator enumerator = startLayerAdjustCorners.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -306,52 +306,52 @@ public partial class Game
 					FloorTileLayerAdjustment layerAdjustment = ReusableData.GetLayerAdjustment();
 					layerAdjustment.layer = startFloorTileLayer;
 					layerAdjustment.cornerIndex = cornerIndex;
-					layerAdjustment.height = num4;
+					layerAdjustment.height = bridgeHeight;
 					// Each start adjustment is queued here, before any later check can fail, so on
 					// failure validityResult can still hold these entries.
 					layerAdjustment.isDoNeighbours = true;
 					validityResult.layerAdjustments.Add(layerAdjustment);
 				}
 			}
-			bool flag2 = true;
-			FloorIntVector2 floorIntVector3 = startFloorTileLayer.coord + floorIntVector2;
-			int num6 = 0;
-			if (num5 > num)
+			bool isUnblocked = true;
+			FloorIntVector2 segmentCoord = startFloorTileLayer.coord + stepDirection;
+			int segmentCount = 0;
+			if (spanLength > maxSpanLength)
 			{
-				num5 = num;
+				spanLength = maxSpanLength;
 			}
 			FloorTileLayer floorTileLayer = null;
-			// This visits only the num5 - 1 tiles strictly between start and end.
-			for (; num6 < num5 - 1; num6++)
+			// This visits only the spanLength - 1 tiles strictly between start and end.
+			for (; segmentCount < spanLength - 1; segmentCount++)
 			{
-				FloorTile floorTile = floorData.GetFloorTile(floorIntVector3);
+				FloorTile floorTile = floorData.GetFloorTile(segmentCoord);
 				int i = 0;
 				while (i < floorTile.layers.Count)
 				{
 					floorTileLayer = floorTile.layers[i];
-					bool flag3 = true;
+					bool isLayerClear = true;
 					// A layer reaching into the space under the deck is a problem only if it is
 					// occupied or carries routes, or cannot be lowered to the clearance height at
 					// all four corners.
-					if (floorTileLayer.avgUpperHeight + floorTileLayer.heightOccupation > num4 - lowerHeightOccupation)
+					if (floorTileLayer.avgUpperHeight + floorTileLayer.heightOccupation > bridgeHeight - lowerHeightOccupation)
 					{
 						if (floorTileLayer.IsOccupied() || floorTileLayer.HasAnyLandRoutes())
 						{
-							flag3 = false;
+							isLayerClear = false;
 							validityResult.layers.Add(floorTileLayer);
 						}
 						else
 						{
-							int testHeight = num4 - lowerHeightOccupation;
+							int testHeight = bridgeHeight - lowerHeightOccupation;
 							if (!floorTileLayer.CanAdjustCornerHeight(player, 0, testHeight, null, null, 0, false) || !floorTileLayer.CanAdjustCornerHeight(player, 1, testHeight, null, null, 0, false) || !floorTileLayer.CanAdjustCornerHeight(player, 2, testHeight, null, null, 0, false) || !floorTileLayer.CanAdjustCornerHeight(player, 3, testHeight, null, null, 0, false))
 							{
-								flag3 = false;
+								isLayerClear = false;
 							}
 						}
 					}
-					else if (floorTileLayer.type != FloorTileLayer.Type.LAND && floorTileLayer.topHeight > num4 && floorTileLayer.lowHeight <= num4 + unitHeightLeewayNeeded)
+					else if (floorTileLayer.type != FloorTileLayer.Type.LAND && floorTileLayer.topHeight > bridgeHeight && floorTileLayer.lowHeight <= bridgeHeight + unitHeightLeewayNeeded)
 					{
-						flag3 = false;
+						isLayerClear = false;
 					}
 					if (floorTileLayer.type == FloorTileLayer.Type.LAND)
 					{
@@ -359,40 +359,40 @@ public partial class Game
 						{
 							coord = floorTileLayer.coord,
 							height = floorTileLayer.topHeight,
-							isError = (!flag3 || floorTile.owner != player)
+							isError = (!isLayerClear || floorTile.owner != player)
 						});
 					}
-					if (!flag3)
+					if (!isLayerClear)
 					{
 						this.tempErrorCoordHash.Add(floorTileLayer.coord);
-						flag2 = false;
+						isUnblocked = false;
 					}
 					i++;
 				}
-				floorIntVector3 += floorIntVector2;
+				segmentCoord += stepDirection;
 			}
-			// num6 ends at num5 - 1 and num5 is capped at num, so this check cannot trigger.
-			if (num6 >= num)
+			// segmentCount ends at spanLength - 1 and spanLength is capped at maxSpanLength, so this check cannot trigger.
+			if (segmentCount >= maxSpanLength)
 			{
 				validityResult.type = ValidityResultType.RoadBridge_TooLong;
 				return;
 			}
-			// num6 counts the intermediate tiles, so minLength counts only the span without start
+			// segmentCount counts the intermediate tiles, so minLength counts only the span without start
 			// and end.
-			if (num6 < num2)
+			if (segmentCount < minLength)
 			{
 				validityResult.type = ValidityResultType.RoadBridge_TooShort;
 				return;
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < startLayerAdjustCorners.Count; j++)
 			{
-				if (!startFloorTileLayer.CanAdjustCornerHeight(player, list[j], num4, null, null, 0, false))
+				if (!startFloorTileLayer.CanAdjustCornerHeight(player, startLayerAdjustCorners[j], bridgeHeight, null, null, 0, false))
 				{
 					validityResult.type = ValidityResultType.RoadBridge_CantAdjustStart;
 					return;
 				}
 			}
-			for (int k = 0; k < list2.Count; k++)
+			for (int k = 0; k < endLayerAdjustCorners.Count; k++)
 			{
 				// These end-tile checks do not depend on k, so only the first pass can fail; they
 				// repeat for each end corner.
@@ -407,78 +407,78 @@ public partial class Game
 					validityResult.type = ValidityResultType.Outside_Territory;
 					return;
 				}
-				if (!resultEndLayer.CanAdjustCornerHeight(player, list2[k], num4, null, null, 0, false))
+				if (!resultEndLayer.CanAdjustCornerHeight(player, endLayerAdjustCorners[k], bridgeHeight, null, null, 0, false))
 				{
 					Debug.LogFormat("error B: bridgeHeight: {0}, endLayerAdjustCorners[i]: {1}", new object[]
 					{
-						num4,
-						list2[k]
+						bridgeHeight,
+						endLayerAdjustCorners[k]
 					});
 					validityResult.type = ValidityResultType.RoadBridge_CantAdjustEnd;
 					return;
 				}
-				if (Mathf.Abs(num4 - resultEndLayer.avgUpperHeight) > num3)
+				if (Mathf.Abs(bridgeHeight - resultEndLayer.avgUpperHeight) > maxEndAdjust)
 				{
 					Debug.LogFormat("error C: bridgeHeight: {0}, resultEndLayer.avgUpperHeight: {1}, maxEndAdjust: {2}", new object[]
 					{
-						num4,
+						bridgeHeight,
 						resultEndLayer.avgUpperHeight,
-						num3
+						maxEndAdjust
 					});
 					validityResult.type = ValidityResultType.RoadBridge_CantAdjustEnd;
 					return;
 				}
 				FloorTileLayerAdjustment layerAdjustment2 = ReusableData.GetLayerAdjustment();
 				layerAdjustment2.layer = resultEndLayer;
-				layerAdjustment2.cornerIndex = list2[k];
-				layerAdjustment2.height = num4;
+				layerAdjustment2.cornerIndex = endLayerAdjustCorners[k];
+				layerAdjustment2.height = bridgeHeight;
 				layerAdjustment2.isDoNeighbours = true;
 				validityResult.layerAdjustments.Add(layerAdjustment2);
 			}
 			// Start-side corners of the end tile at or below sea level are lifted just above it,
 			// so the far bank is not under water.
-			for (int l = 0; l < list.Count; l++)
+			for (int l = 0; l < startLayerAdjustCorners.Count; l++)
 			{
-				if (resultEndLayer.upperHeightData[list[l]] <= FloorData.seaLevel)
+				if (resultEndLayer.upperHeightData[startLayerAdjustCorners[l]] <= FloorData.seaLevel)
 				{
 					FloorTileLayerAdjustment layerAdjustment3 = ReusableData.GetLayerAdjustment();
 					layerAdjustment3.layer = resultEndLayer;
-					layerAdjustment3.cornerIndex = list[l];
+					layerAdjustment3.cornerIndex = startLayerAdjustCorners[l];
 					layerAdjustment3.height = FloorData.seaLevel + 1;
 					layerAdjustment3.isDoNeighbours = true;
 					validityResult.layerAdjustments.Add(layerAdjustment3);
 				}
 			}
-			floorIntVector3 = startFloorTileLayer.coord + floorIntVector2;
+			segmentCoord = startFloorTileLayer.coord + stepDirection;
 			// Segment results from the scan are discarded and rebuilt with the deck height,
 			// carrying error flags from tempErrorCoordHash.
 			resultBridgeSegmentLayerResults.Clear();
-			num6 = 0;
-			bool flag4 = false;
+			segmentCount = 0;
+			bool isOutsideTerritory = false;
 			resultBridgeSegmentLayerResults.Clear();
-			for (; num6 < num5 - 1; num6++)
+			for (; segmentCount < spanLength - 1; segmentCount++)
 			{
-				FloorTile floorTile2 = floorData.GetFloorTile(floorIntVector3);
+				FloorTile floorTile2 = floorData.GetFloorTile(segmentCoord);
 				if (floorTile2.owner != player)
 				{
-					flag4 = true;
+					isOutsideTerritory = true;
 				}
-				if (floorIntVector3 != startFloorTileLayer.coord && floorIntVector3 != resultEndLayer.coord)
+				if (segmentCoord != startFloorTileLayer.coord && segmentCoord != resultEndLayer.coord)
 				{
 					FloorTileLayer landLayer = floorTile2.GetLandLayer();
 					// Only land at or above deck height is cut down, to deck height minus
 					// lowerHeightOccupation, and only the offending corners. Neighbours are not
 					// adjusted.
-					if (landLayer.topHeight >= num4)
+					if (landLayer.topHeight >= bridgeHeight)
 					{
 						for (int m = 0; m < 4; m++)
 						{
-							if (landLayer.upperHeightData[m] > num4 - lowerHeightOccupation)
+							if (landLayer.upperHeightData[m] > bridgeHeight - lowerHeightOccupation)
 							{
 								FloorTileLayerAdjustment layerAdjustment4 = ReusableData.GetLayerAdjustment();
 								layerAdjustment4.layer = landLayer;
 								layerAdjustment4.cornerIndex = m;
-								layerAdjustment4.height = num4 - lowerHeightOccupation;
+								layerAdjustment4.height = bridgeHeight - lowerHeightOccupation;
 								layerAdjustment4.isDoNeighbours = false;
 								validityResult.layerAdjustments.Add(layerAdjustment4);
 							}
@@ -487,26 +487,26 @@ public partial class Game
 				}
 				resultBridgeSegmentLayerResults.Add(new RoadBridgeSegmentLayerResult
 				{
-					coord = floorIntVector3,
-					height = num4,
-					isError = this.tempErrorCoordHash.Contains(floorIntVector3)
+					coord = segmentCoord,
+					height = bridgeHeight,
+					isError = this.tempErrorCoordHash.Contains(segmentCoord)
 				});
-				floorIntVector3 += floorIntVector2;
+				segmentCoord += stepDirection;
 			}
 			// Blocked-by-occupier takes priority over outside-territory, so the preview still gets
 			// a full segment list.
-			if (!flag2)
+			if (!isUnblocked)
 			{
 				validityResult.type = ValidityResultType.RoadBridge_BlockedByOccupier;
 				return;
 			}
-			if (flag4)
+			if (isOutsideTerritory)
 			{
 				validityResult.type = ValidityResultType.Outside_Territory;
 				return;
 			}
-			resultHeight = num4;
-			if (num6 > num)
+			resultHeight = bridgeHeight;
+			if (segmentCount > maxSpanLength)
 			{
 				validityResult.type = ValidityResultType.RoadBridge_TooLong;
 				return;
@@ -559,11 +559,11 @@ public partial class Game
 	{
 		FloorTile floorTile = this.floorData.GetFloorTile(landLayer.coord);
 		Bridge bridge = this.CreateEntity<Bridge>((byte)bridgeTypeId);
-		List<FloorTileLayer> list = new List<FloorTileLayer>();
-		List<BridgeSupport> list2 = null;
+		List<FloorTileLayer> bridgeLayers = new List<FloorTileLayer>();
+		List<BridgeSupport> bridgeSupports = null;
 		if (isSupported)
 		{
-			list2 = new List<BridgeSupport>();
+			bridgeSupports = new List<BridgeSupport>();
 		}
 		BridgeInfo bridgeInfo = bridgeTypeId.ToInfo();
 		int count = bridgeInfo.baseOffsets.Count;
@@ -575,17 +575,17 @@ public partial class Game
 			FloorTileLayer floorTileLayer = null;
 			this.tempTerrainRequirements.Clear();
 			this.tempRequirements.Clear();
-			FloorIntVector2 floorIntVector = landLayer.coord + coord;
-			floorTileLayer = this.floorData.GetLandLayer(floorIntVector);
+			FloorIntVector2 tileCoord = landLayer.coord + coord;
+			floorTileLayer = this.floorData.GetLandLayer(tileCoord);
 			FloorTileLayer floorTileLayer2 = floorTileLayer.parentTile.AddBridgeLayer(bridgeTypeId, rotation, i, height, 4);
-			list.Add(floorTileLayer2);
+			bridgeLayers.Add(floorTileLayer2);
 			if (isSupported)
 			{
 				foreach (BridgeBaseOffsetSupportInfo bridgeBaseOffsetSupportInfo in bridgeBaseOffset.supports)
 				{
 					// Each support gets its own copy of the inaccessible directions, stored
 					// unrotated; the banned directions applied to the ground below are rotated.
-					list2.Add(new BridgeSupport
+					bridgeSupports.Add(new BridgeSupport
 					{
 						id = bridgeBaseOffsetSupportInfo.id,
 						cornerIndex = bridgeBaseOffsetSupportInfo.cornerIndex,
@@ -596,15 +596,15 @@ public partial class Game
 						inaccessibleNeighbours = ((bridgeBaseOffset.inaccessibleNeighbourDirections == null) ? null : new HashSet<FloorIntVector2>(bridgeBaseOffset.inaccessibleNeighbourDirections, FloorIntVector2IDComparer.instance))
 					});
 				}
-				foreach (FloorIntVector2 floorIntVector2 in bridgeBaseOffset.inaccessibleNeighbourDirections)
+				foreach (FloorIntVector2 inaccessibleDirection in bridgeBaseOffset.inaccessibleNeighbourDirections)
 				{
-					FloorIntVector2 fromId = FloorIntVector2.Rotate(floorIntVector2, rotation);
+					FloorIntVector2 fromId = FloorIntVector2.Rotate(inaccessibleDirection, rotation);
 					floorTileLayer.AddBannedNeighbourDirection(fromId);
 					floorTileLayer.OnChanged(FloorTileLayerRender.RefreshTypes.FLOOR, false);
 				}
 			}
 		}
-		bridge.OnCreation(player, list, rotation, isSupported, list2);
+		bridge.OnCreation(player, bridgeLayers, rotation, isSupported, bridgeSupports);
 		this.bridges.Add(bridge);
 		return bridge;
 	}
@@ -632,15 +632,15 @@ public partial class Game
 	/// </summary>
 	public bool IsValidTunnel(Player player, TunnelID tunnelTypeId, FloorTileLayer startFloorTileLayer, int rotationIndex, ref List<FloorIntVector2> resultCoords, out int baseHeight, out int ceilingHeight)
 	{
-		List<FloorTileLayerCornerHeight> list = ReusableData.tempTunnelValidationCornerHeights;
-		list.Clear();
+		List<FloorTileLayerCornerHeight> cornerHeights = ReusableData.tempTunnelValidationCornerHeights;
+		cornerHeights.Clear();
 		int minTunnelHeight = this.codex.globalInfo.minTunnelHeight;
 		int maxTunnelLength = this.codex.globalInfo.maxTunnelLength;
 		resultCoords.Clear();
-		list.Clear();
+		cornerHeights.Clear();
 		for (int i = 0; i < 4; i++)
 		{
-			list.Add(new FloorTileLayerCornerHeight
+			cornerHeights.Add(new FloorTileLayerCornerHeight
 			{
 				cornerIndex = i,
 				height = startFloorTileLayer.upperHeightData[i]
@@ -648,93 +648,93 @@ public partial class Game
 		}
 		// The corners are sorted from highest to lowest. A top pair that is not an edge of the
 		// tile leaves the direction at NORTH.
-		list.Sort(delegate(FloorTileLayerCornerHeight c1, FloorTileLayerCornerHeight c2)
+		cornerHeights.Sort(delegate(FloorTileLayerCornerHeight c1, FloorTileLayerCornerHeight c2)
 		{
 			return c2.height.CompareTo(c1.height);
 		});
-		FloorIntVector2 floorIntVector = FloorIntVector2.NORTH;
-		if (list[0].cornerIndex == 0)
+		FloorIntVector2 tunnelDirection = FloorIntVector2.NORTH;
+		if (cornerHeights[0].cornerIndex == 0)
 		{
-			if (list[rotationIndex + 1].cornerIndex == 1)
+			if (cornerHeights[rotationIndex + 1].cornerIndex == 1)
 			{
-				floorIntVector = FloorIntVector2.NORTH;
+				tunnelDirection = FloorIntVector2.NORTH;
 			}
-			else if (list[rotationIndex + 1].cornerIndex == 2)
+			else if (cornerHeights[rotationIndex + 1].cornerIndex == 2)
 			{
-				floorIntVector = FloorIntVector2.WEST;
+				tunnelDirection = FloorIntVector2.WEST;
 			}
 		}
-		else if (list[0].cornerIndex == 1)
+		else if (cornerHeights[0].cornerIndex == 1)
 		{
-			if (list[rotationIndex + 1].cornerIndex == 0)
+			if (cornerHeights[rotationIndex + 1].cornerIndex == 0)
 			{
-				floorIntVector = FloorIntVector2.NORTH;
+				tunnelDirection = FloorIntVector2.NORTH;
 			}
-			else if (list[rotationIndex + 1].cornerIndex == 3)
+			else if (cornerHeights[rotationIndex + 1].cornerIndex == 3)
 			{
-				floorIntVector = FloorIntVector2.EAST;
+				tunnelDirection = FloorIntVector2.EAST;
 			}
 		}
-		else if (list[0].cornerIndex == 2)
+		else if (cornerHeights[0].cornerIndex == 2)
 		{
-			if (list[rotationIndex + 1].cornerIndex == 0)
+			if (cornerHeights[rotationIndex + 1].cornerIndex == 0)
 			{
-				floorIntVector = FloorIntVector2.WEST;
+				tunnelDirection = FloorIntVector2.WEST;
 			}
-			else if (list[rotationIndex + 1].cornerIndex == 3)
+			else if (cornerHeights[rotationIndex + 1].cornerIndex == 3)
 			{
-				floorIntVector = FloorIntVector2.SOUTH;
+				tunnelDirection = FloorIntVector2.SOUTH;
 			}
 		}
-		else if (list[0].cornerIndex == 3)
+		else if (cornerHeights[0].cornerIndex == 3)
 		{
-			if (list[rotationIndex + 1].cornerIndex == 1)
+			if (cornerHeights[rotationIndex + 1].cornerIndex == 1)
 			{
-				floorIntVector = FloorIntVector2.EAST;
+				tunnelDirection = FloorIntVector2.EAST;
 			}
-			else if (list[rotationIndex + 1].cornerIndex == 2)
+			else if (cornerHeights[rotationIndex + 1].cornerIndex == 2)
 			{
-				floorIntVector = FloorIntVector2.SOUTH;
+				tunnelDirection = FloorIntVector2.SOUTH;
 			}
 		}
 		// The base is the third-highest corner, rounded up to even. For example, 7 becomes 8, and
 		// the ceiling is then 8 + minTunnelHeight.
-		baseHeight = list[2].height;
+		baseHeight = cornerHeights[2].height;
 		baseHeight += baseHeight % 2;
 		ceilingHeight = baseHeight + minTunnelHeight;
 		int cornerIndex = 0;
 		int cornerIndex2 = 1;
-		if (floorIntVector == FloorIntVector2.NORTH)
+		if (tunnelDirection == FloorIntVector2.NORTH)
 		{
 			cornerIndex = 0;
 			cornerIndex2 = 1;
 		}
-		else if (floorIntVector == FloorIntVector2.EAST)
+		else if (tunnelDirection == FloorIntVector2.EAST)
 		{
 			cornerIndex = 1;
 			cornerIndex2 = 3;
 		}
-		else if (floorIntVector == FloorIntVector2.SOUTH)
+		else if (tunnelDirection == FloorIntVector2.SOUTH)
 		{
 			cornerIndex = 2;
 			cornerIndex2 = 3;
 		}
-		else if (floorIntVector == FloorIntVector2.WEST)
+		else if (tunnelDirection == FloorIntVector2.WEST)
 		{
 			cornerIndex = 0;
 			cornerIndex2 = 2;
 		}
-		int num = 0;
-		bool flag = false;
-		bool flag2 = false;
-		int num2 = 5;
-		while (num < maxTunnelLength)
+		int tileIndex = 0;
+		bool hasExit = false;
+		bool isCovered = false;
+		int maxUncoveredIndex = 5;
+		while (tileIndex < maxTunnelLength)
 		{
-			FloorIntVector2 floorIntVector2 = startFloorTileLayer.coord + floorIntVector * num;
-			FloorTileLayer landLayer = this.floorData.GetLandLayer(floorIntVector2);
+			FloorIntVector2 tileCoord = startFloorTileLayer.coord + tunnelDirection * tileIndex;
+			FloorTileLayer landLayer = this.floorData.GetLandLayer(tileCoord);
 			// The scan stops on missing or submerged land, an existing tunnel here or on either
 			// side tile, or an occupier reaching below the ceiling.
-			if (landLayer == null || landLayer.IsBelowWater() || landLayer.parentTile.HasLayer(FloorTileLayer.Type.TUNNEL) || (landLayer.IsOccupied() && landLayer.lowHeight < ceilingHeight) || this.floorData.GetFloorTile(floorIntVector2 + FloorIntVector2.Rotate(floorIntVector, 1)).HasLayer(FloorTileLayer.Type.TUNNEL) || this.floorData.GetFloorTile(floorIntVector2 + FloorIntVector2.Rotate(floorIntVector, 3)).HasLayer(FloorTileLayer.Type.TUNNEL))
+			if (landLayer == null || landLayer.IsBelowWater() || landLayer.parentTile.HasLayer(FloorTileLayer.Type.TUNNEL) || (landLayer.IsOccupied() && landLayer.lowHeight < ceilingHeight) || this.floorData.GetFloorTile(tileCoord + FloorIntVector2.Rotate(tunnelDirection, 1)).HasLayer(FloorTileLayer.Type.TUNNEL) || this.floorData.GetFloorTile(tileCoord + FloorIntVector2.Rotate(tunnelDirection, 3)).HasLayer(FloorTileLayer.Type.TUNNEL))
 			{
 				break;
 			}
@@ -742,24 +742,24 @@ public partial class Game
 			// leading edge dipping below base counts as the exit.
 			if (landLayer.lowHeight >= ceilingHeight)
 			{
-				flag2 = true;
+				isCovered = true;
 			}
 			else if (landLayer.upperHeightData[cornerIndex] < baseHeight || landLayer.upperHeightData[cornerIndex2] < baseHeight)
 			{
-				if (flag2)
+				if (isCovered)
 				{
-					flag = true;
+					hasExit = true;
 				}
 			}
-			resultCoords.Add(floorIntVector2);
-			// If no covered tile is found within the first num2 + 1 tiles, the scan gives up.
-			if (flag || (!flag2 && num == num2))
+			resultCoords.Add(tileCoord);
+			// If no covered tile is found within the first maxUncoveredIndex + 1 tiles, the scan gives up.
+			if (hasExit || (!isCovered && tileIndex == maxUncoveredIndex))
 			{
 				break;
 			}
-			num++;
+			tileIndex++;
 		}
-		return flag;
+		return hasExit;
 	}
 
 	public TunnelSegment CreateTunnelSegment(Player player, Tunnel tunnel, TunnelSegmentID tunnelSegmentTypeId, FloorTileLayer layer, FloorIntVector2 rotation, int baseHeight, int ceilingHeight)
@@ -835,32 +835,32 @@ public partial class Game
 			FloorTileLayer floorTileLayer = null;
 			this.tempTerrainRequirements.Clear();
 			this.tempRequirements.Clear();
-			bool flag = buildingBaseOffset.doesNeedUnoccupied;
+			bool needUnoccupied = buildingBaseOffset.doesNeedUnoccupied;
 			using (List<Requirement>.Enumerator enumerator3 = buildingBaseOffset.requirements.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
-					Requirement item = enumerator3.Current;
-					if (item.type == Requirement.Type.Terrain_Type)
+					Requirement requirement = enumerator3.Current;
+					if (requirement.type == Requirement.Type.Terrain_Type)
 					{
-						this.tempTerrainRequirements.Add(item);
+						this.tempTerrainRequirements.Add(requirement);
 					}
 					else
 					{
-						this.tempRequirements.Add(item);
+						this.tempRequirements.Add(requirement);
 					}
 					// Mountain mine occupier requirements cancel the unoccupied requirement, so
 					// those tiles are not reserved.
-					if (item.type == Requirement.Type.Mountain_Mine_Occupier)
+					if (requirement.type == Requirement.Type.Mountain_Mine_Occupier)
 					{
-						flag = false;
+						needUnoccupied = false;
 					}
 				}
 			}
-			if (flag)
+			if (needUnoccupied)
 			{
-				FloorIntVector2 floorIntVector = flagFloorTileLayer.coord + coord;
-				floorTileLayer = this.floorData.GetLandLayer(floorIntVector);
+				FloorIntVector2 tileCoord = flagFloorTileLayer.coord + coord;
+				floorTileLayer = this.floorData.GetLandLayer(tileCoord);
 				if (floorTileLayer != null)
 				{
 					floorTileLayer.SetPreparedOccupier(preparedBuilding);
@@ -870,10 +870,10 @@ public partial class Game
 				}
 			}
 		}
-		int num = layerList.Count;
-		while (num-- > 0)
+		int layerIndex = layerList.Count;
+		while (layerIndex-- > 0)
 		{
-			layerList[num].AddPreparedOccupationCommandUId(commandUId);
+			layerList[layerIndex].AddPreparedOccupationCommandUId(commandUId);
 		}
 		ReusableData.Release(layerList);
 		return null;
@@ -927,30 +927,30 @@ public partial class Game
 			FloorTileLayer floorTileLayer = null;
 			this.tempTerrainRequirements.Clear();
 			this.tempRequirements.Clear();
-			bool flag = buildingBaseOffset.doesNeedUnoccupied;
+			bool needUnoccupied = buildingBaseOffset.doesNeedUnoccupied;
 			using (List<Requirement>.Enumerator enumerator3 = buildingBaseOffset.requirements.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
-					Requirement item = enumerator3.Current;
-					if (item.type == Requirement.Type.Terrain_Type)
+					Requirement requirement = enumerator3.Current;
+					if (requirement.type == Requirement.Type.Terrain_Type)
 					{
-						this.tempTerrainRequirements.Add(item);
+						this.tempTerrainRequirements.Add(requirement);
 					}
 					else
 					{
-						this.tempRequirements.Add(item);
+						this.tempRequirements.Add(requirement);
 					}
-					if (item.type == Requirement.Type.Mountain_Mine_Occupier)
+					if (requirement.type == Requirement.Type.Mountain_Mine_Occupier)
 					{
-						flag = false;
+						needUnoccupied = false;
 					}
 				}
 			}
-			if (flag)
+			if (needUnoccupied)
 			{
-				FloorIntVector2 floorIntVector = flagFloorTileLayer.coord + coord;
-				floorTileLayer = this.floorData.GetLandLayer(floorIntVector);
+				FloorIntVector2 tileCoord = flagFloorTileLayer.coord + coord;
+				floorTileLayer = this.floorData.GetLandLayer(tileCoord);
 				if (floorTileLayer != null)
 				{
 					floorTileLayer.UnsetPreparedOccupier();
@@ -961,10 +961,10 @@ public partial class Game
 		}
 		// RemovePreparedOccupationCommandUId takes no id, so every collected layer is released
 		// whatever command tagged it.
-		int num = layerList.Count;
-		while (num-- > 0)
+		int layerIndex = layerList.Count;
+		while (layerIndex-- > 0)
 		{
-			layerList[num].RemovePreparedOccupationCommandUId();
+			layerList[layerIndex].RemovePreparedOccupationCommandUId();
 		}
 		ReusableData.Release(layerList);
 	}
