@@ -1182,28 +1182,28 @@ public class Unit : Entity {
 		// choice deterministic. The same order is used in FindJobItemAtFlag and CheckJobAtFlag and
 		// should stay identical in all three.
 		itemList.Sort(delegate(Item item1, Item item2) {
-			bool hasPriorityFlag = false;
-			bool flag2 = false;
+			bool isItem1Prioritised = false;
+			bool isItem2Prioritised = false;
 			if (item1.destinationBuilding != null) {
-				hasPriorityFlag = item1.destinationBuilding.isPrioritised;
+				isItem1Prioritised = item1.destinationBuilding.isPrioritised;
 			}
 			if (item2.destinationBuilding != null) {
-				flag2 = item2.destinationBuilding.isPrioritised;
+				isItem2Prioritised = item2.destinationBuilding.isPrioritised;
 			}
-			if (hasPriorityFlag != flag2) {
-				if (hasPriorityFlag) {
+			if (isItem1Prioritised != isItem2Prioritised) {
+				if (isItem1Prioritised) {
 					return -1;
 				}
-				if (flag2) {
+				if (isItem2Prioritised) {
 					return 1;
 				}
 			}
-			int num3 = ownerData.owner.itemTransportPriorities[item1.typeId];
-			int num4 = ownerData.owner.itemTransportPriorities[item2.typeId];
-			if (num3 > num4) {
+			int item1Priority = ownerData.owner.itemTransportPriorities[item1.typeId];
+			int item2Priority = ownerData.owner.itemTransportPriorities[item2.typeId];
+			if (item1Priority > item2Priority) {
 				return 1;
 			}
-			if (num3 < num4) {
+			if (item1Priority < item2Priority) {
 				return -1;
 			}
 			ItemDemandBase.SourceType demandSourceType = item1.demandSourceType;
@@ -2041,28 +2041,28 @@ public class Unit : Entity {
 			return null;
 		}
 		ReusableData.tempItems.Sort(delegate(Item item1, Item item2) {
-			bool flag2 = false;
-			bool flag3 = false;
+			bool isItem1Prioritised = false;
+			bool isItem2Prioritised = false;
 			if (item1.destinationBuilding != null) {
-				flag2 = item1.destinationBuilding.isPrioritised;
+				isItem1Prioritised = item1.destinationBuilding.isPrioritised;
 			}
 			if (item2.destinationBuilding != null) {
-				flag3 = item2.destinationBuilding.isPrioritised;
+				isItem2Prioritised = item2.destinationBuilding.isPrioritised;
 			}
-			if (flag2 != flag3) {
-				if (flag2) {
+			if (isItem1Prioritised != isItem2Prioritised) {
+				if (isItem1Prioritised) {
 					return -1;
 				}
-				if (flag3) {
+				if (isItem2Prioritised) {
 					return 1;
 				}
 			}
-			int num = ownerData.owner.itemTransportPriorities[item1.typeId];
-			int num2 = ownerData.owner.itemTransportPriorities[item2.typeId];
-			if (num > num2) {
+			int item1Priority = ownerData.owner.itemTransportPriorities[item1.typeId];
+			int item2Priority = ownerData.owner.itemTransportPriorities[item2.typeId];
+			if (item1Priority > item2Priority) {
 				return 1;
 			}
-			if (num < num2) {
+			if (item1Priority < item2Priority) {
 				return -1;
 			}
 			ItemDemandBase.SourceType demandSourceType = item1.demandSourceType;
@@ -2104,28 +2104,28 @@ public class Unit : Entity {
 			}
 		}
 		itemList.Sort(delegate(Item item1, Item item2) {
-			bool flag1 = false;
-			bool flag2 = false;
+			bool isItem1Prioritised = false;
+			bool isItem2Prioritised = false;
 			if (item1.destinationBuilding != null) {
-				flag1 = item1.destinationBuilding.isPrioritised;
+				isItem1Prioritised = item1.destinationBuilding.isPrioritised;
 			}
 			if (item2.destinationBuilding != null) {
-				flag2 = item2.destinationBuilding.isPrioritised;
+				isItem2Prioritised = item2.destinationBuilding.isPrioritised;
 			}
-			if (flag1 != flag2) {
-				if (flag1) {
+			if (isItem1Prioritised != isItem2Prioritised) {
+				if (isItem1Prioritised) {
 					return -1;
 				}
-				if (flag2) {
+				if (isItem2Prioritised) {
 					return 1;
 				}
 			}
-			int num1 = ownerData.owner.itemTransportPriorities[item1.typeId];
-			int num2 = ownerData.owner.itemTransportPriorities[item2.typeId];
-			if (num1 > num2) {
+			int item1Priority = ownerData.owner.itemTransportPriorities[item1.typeId];
+			int item2Priority = ownerData.owner.itemTransportPriorities[item2.typeId];
+			if (item1Priority > item2Priority) {
 				return 1;
 			}
-			if (num1 < num2) {
+			if (item1Priority < item2Priority) {
 				return -1;
 			}
 			ItemDemandBase.SourceType demandSourceType = item1.demandSourceType;
@@ -2142,10 +2142,10 @@ public class Unit : Entity {
 		});
 
 		int count = itemList.Count;
-		int num = 0;
+		int itemIndex = 0;
 		bool success = false;
-		for (; num < count && !success; num++) {
-			Item item = itemList[num];
+		for (; itemIndex < count && !success; itemIndex++) {
+			Item item = itemList[itemIndex];
 			if (CheckItemAtFlagForPickUp(item, flag, otherFlag, isAtFlag)) {
 				ReusableData.Release(itemList);
 				return true;
