@@ -74,17 +74,17 @@ public partial class Game
 				this.mpNextFutureUserCommandStartWaitTime = float.MinValue;
 			}
 		}
-		int num = 0;
+		int count = 0;
 		int i = 0;
-		List<UserCommand> list;
+		List<UserCommand> userCommands;
 		// A tick's commands are run before anything else in the tick and are then removed, so each
 		// command list is processed exactly once.
-		if (this.allUserCommandsTimestampDict.TryGetValue(this.gameTick, out list))
+		if (this.allUserCommandsTimestampDict.TryGetValue(this.gameTick, out userCommands))
 		{
-			num = list.Count;
-			for (i = 0; i < num; i++)
+			count = userCommands.Count;
+			for (i = 0; i < count; i++)
 			{
-				this.ProcessUserCommand(list[i]);
+				this.ProcessUserCommand(userCommands[i]);
 			}
 			this.allUserCommandsTimestampDict.Remove(this.gameTick);
 			// A replay is finished when no future command ticks are left; the game pauses and play
@@ -108,32 +108,32 @@ public partial class Game
 		if (this.playbackMode == Game.PlaybackMode.DEFAULT && this.networkMode == Game.NetworkMode.LOCAL && this.gameTick % this.codex.globalInfo.syncCheckInterval == 0)
 		{
 			int playerCount = this.playerManager.playerCount;
-			int num2 = 10;
-			int num3 = 10;
-			int[] unitUIds = new int[num2 * playerCount];
-			int[] array = new int[num2 * playerCount];
-			int[] array2 = new int[num2 * playerCount];
-			int[] itemUIds = new int[num3 * playerCount];
-			int[] itemLastCurrentStorageAddedTicks = new int[num3 * playerCount];
-			this.GetSyncCheckDataV2(num2, num3, ref unitUIds, ref array, ref array2, ref itemUIds, ref itemLastCurrentStorageAddedTicks);
-			this.RecordUserCommand(new SyncCheckUserCommand(unitUIds, array, array2, itemUIds, itemLastCurrentStorageAddedTicks), Player.me);
+			int unitCount = 10;
+			int itemCount = 10;
+			int[] unitUIds = new int[unitCount * playerCount];
+			int[] unitPosXs = new int[unitCount * playerCount];
+			int[] unitPosYs = new int[unitCount * playerCount];
+			int[] itemUIds = new int[itemCount * playerCount];
+			int[] itemLastCurrentStorageAddedTicks = new int[itemCount * playerCount];
+			this.GetSyncCheckDataV2(unitCount, itemCount, ref unitUIds, ref unitPosXs, ref unitPosYs, ref itemUIds, ref itemLastCurrentStorageAddedTicks);
+			this.RecordUserCommand(new SyncCheckUserCommand(unitUIds, unitPosXs, unitPosYs, itemUIds, itemLastCurrentStorageAddedTicks), Player.me);
 		}
 		else if (this.playbackMode == Game.PlaybackMode.DEFAULT && this.networkMode == Game.NetworkMode.NETWORKED && this.gameTick % this.codex.globalInfo.syncCheckInterval == 0)
 		{
 			int playerCount2 = this.playerManager.playerCount;
-			int num4 = 10;
-			int num5 = 10;
-			int[] unitUIds2 = new int[num4 * playerCount2];
-			int[] array3 = new int[num4 * playerCount2];
-			int[] array4 = new int[num4 * playerCount2];
-			int[] itemUIds2 = new int[num5 * playerCount2];
-			int[] itemLastCurrentStorageAddedTicks2 = new int[num5 * playerCount2];
-			this.GetSyncCheckDataV2(num4, num5, ref unitUIds2, ref array3, ref array4, ref itemUIds2, ref itemLastCurrentStorageAddedTicks2);
+			int unitCount = 10;
+			int itemCount = 10;
+			int[] unitUIds2 = new int[unitCount * playerCount2];
+			int[] unitPosXs2 = new int[unitCount * playerCount2];
+			int[] unitPosYs2 = new int[unitCount * playerCount2];
+			int[] itemUIds2 = new int[itemCount * playerCount2];
+			int[] itemLastCurrentStorageAddedTicks2 = new int[itemCount * playerCount2];
+			this.GetSyncCheckDataV2(unitCount, itemCount, ref unitUIds2, ref unitPosXs2, ref unitPosYs2, ref itemUIds2, ref itemLastCurrentStorageAddedTicks2);
 			SyncCheckData syncCheckData = new SyncCheckData
 			{
 				unitUIds = unitUIds2,
-				unitPosXs = array3,
-				unitPosYs = array4,
+				unitPosXs = unitPosXs2,
+				unitPosYs = unitPosYs2,
 				itemUIds = itemUIds2,
 				itemLastCurrentStorageAddedTicks = itemLastCurrentStorageAddedTicks2
 			};
@@ -142,20 +142,20 @@ public partial class Game
 			if (GameNetworkManager.instance.IsHost())
 			{
 				ResourceSingleton<MultiplayerManager>.Instance.SetLastHostSyncCheckData(this.gameTick, syncCheckData);
-				this.RecordUserCommand(new MultiplayerSyncCheckUserCommand(this.gameTick, unitUIds2, array3, array4, itemUIds2, itemLastCurrentStorageAddedTicks2, true), Player.me);
+				this.RecordUserCommand(new MultiplayerSyncCheckUserCommand(this.gameTick, unitUIds2, unitPosXs2, unitPosYs2, itemUIds2, itemLastCurrentStorageAddedTicks2, true), Player.me);
 			}
 			else
 			{
 				this.multiplayerSyncCheckDataDict[this.gameTick] = syncCheckData;
 			}
 		}
-		List<PlayerActionTimestamp> list2;
-		if (this.playerActionTimestampDict.TryGetValue(this.gameTick, out list2))
+		List<PlayerActionTimestamp> playerActionTimestamps;
+		if (this.playerActionTimestampDict.TryGetValue(this.gameTick, out playerActionTimestamps))
 		{
-			num = list2.Count;
-			for (i = 0; i < num; i++)
+			count = playerActionTimestamps.Count;
+			for (i = 0; i < count; i++)
 			{
-				PlayerActionTimestamp playerActionTimestamp = list2[i];
+				PlayerActionTimestamp playerActionTimestamp = playerActionTimestamps[i];
 				// Each action is guarded on its own, so a failing action is reported without
 				// skipping the rest of the tick. A failed action is not released.
 				try
@@ -168,18 +168,18 @@ public partial class Game
 					BugReportManager.RegisterBug(exception, false, "");
 				}
 			}
-			ReusableData.Release(list2);
+			ReusableData.Release(playerActionTimestamps);
 			this.playerActionTimestampDict.Remove(this.gameTick);
 		}
-		List<ItemDemand> list3;
-		if (this.itemDemandTimestampDict.TryGetValue(this.gameTick, out list3))
+		List<ItemDemand> itemDemands;
+		if (this.itemDemandTimestampDict.TryGetValue(this.gameTick, out itemDemands))
 		{
 			// Iteration runs backwards. A demand that cannot be sourced gets checkTick -1, which
 			// marks it as no longer scheduled at this tick before the list is cleared and returned
 			// to the pool.
-			for (i = list3.Count; i-- > 0;)
+			for (i = itemDemands.Count; i-- > 0;)
 			{
-				ItemDemand itemDemand = list3[i];
+				ItemDemand itemDemand = itemDemands[i];
 				try
 				{
 					if (!this.TrySourceItem(itemDemand))
@@ -194,29 +194,29 @@ public partial class Game
 					continue;
 				}
 			}
-			list3.Clear();
-			ReusableData.Release(list3);
+			itemDemands.Clear();
+			ReusableData.Release(itemDemands);
 			this.itemDemandTimestampDict.Remove(this.gameTick);
 		}
-		List<ItemCategoryDemand> list4;
-		if (this.itemCategoryDemandTimestamps.TryGetValue(this.gameTick, out list4))
+		List<ItemCategoryDemand> itemCategoryDemands;
+		if (this.itemCategoryDemandTimestamps.TryGetValue(this.gameTick, out itemCategoryDemands))
 		{
-			for (i = list4.Count; i-- > 0;)
+			for (i = itemCategoryDemands.Count; i-- > 0;)
 			{
-				ItemCategoryDemand itemCategoryDemand = list4[i];
+				ItemCategoryDemand itemCategoryDemand = itemCategoryDemands[i];
 				if (!this.TrySourceCategoryItem(itemCategoryDemand))
 				{
 					itemCategoryDemand.checkTick = -1;
 				}
 			}
-			list4.Clear();
-			ReusableData.Release(list4);
+			itemCategoryDemands.Clear();
+			ReusableData.Release(itemCategoryDemands);
 			this.itemCategoryDemandTimestamps.Remove(this.gameTick);
 		}
-		List<UnitDemand> list5;
-		if (this.unitDemandTimestamps.TryGetValue(this.gameTick, out list5))
+		List<UnitDemand> unitDemands;
+		if (this.unitDemandTimestamps.TryGetValue(this.gameTick, out unitDemands))
 		{
-			foreach (UnitDemand unitDemand in list5)
+			foreach (UnitDemand unitDemand in unitDemands)
 			{
 				// A building first tries to make the unit itself and otherwise sources it through
 				// the route network. With no flag it cannot be reached, so it stops rechecking
@@ -252,14 +252,14 @@ public partial class Game
 				else if (unitDemand.sourcingEntity.type == EntityInfo.Type.LAND_ROUTE)
 				{
 					LandRoute landRoute = unitDemand.sourcingEntity as LandRoute;
-					Building building2 = null;
-					Flag deployFlag2 = null;
-					RoutePathfinder.SourceUnit(unitDemand.unitTypeId, null, landRoute.flag1, out building2, out deployFlag2);
+					Building sourceBuilding = null;
+					Flag deployFlag = null;
+					RoutePathfinder.SourceUnit(unitDemand.unitTypeId, null, landRoute.flag1, out sourceBuilding, out deployFlag);
 					// A land route sources from its flag1 end. The source building must have a
 					// flag to deploy from; if not, the demand retries after the same delay.
-					if (building2 != null && building2.flag != null)
+					if (sourceBuilding != null && sourceBuilding.flag != null)
 					{
-						building2.botCreationData.CreateAndDeployUnit(unitDemand, deployFlag2);
+						sourceBuilding.botCreationData.CreateAndDeployUnit(unitDemand, deployFlag);
 						this.RemoveUnitDemand(unitDemand, false);
 					}
 					else
@@ -270,18 +270,18 @@ public partial class Game
 			}
 			this.unitDemandTimestamps.Remove(this.gameTick);
 		}
-		List<EntityActionTimestamp> list6;
-		if (this.entityActionTimestampDict.TryGetValue(this.gameTick, out list6))
+		List<EntityActionTimestamp> entityActionTimestamps;
+		if (this.entityActionTimestampDict.TryGetValue(this.gameTick, out entityActionTimestamps))
 		{
 			// The tick's list is copied into a reusable list before processing, because Process
 			// may schedule new actions into the dictionary while it is being walked.
 			this.processEntityActionTimestampList.Clear();
-			foreach (EntityActionTimestamp item in list6)
+			foreach (EntityActionTimestamp timestamp in entityActionTimestamps)
 			{
-				this.processEntityActionTimestampList.Add(item);
+				this.processEntityActionTimestampList.Add(timestamp);
 			}
-			num = this.processEntityActionTimestampList.Count;
-			for (i = 0; i < num; i++)
+			count = this.processEntityActionTimestampList.Count;
+			for (i = 0; i < count; i++)
 			{
 				EntityActionTimestamp entityActionTimestamp = this.processEntityActionTimestampList[i];
 				try
@@ -297,7 +297,7 @@ public partial class Game
 					entityActionTimestamp.Release();
 				}
 			}
-			ReusableData.Release(list6);
+			ReusableData.Release(entityActionTimestamps);
 			this.entityActionTimestampDict.Remove(this.gameTick);
 		}
 		try
@@ -423,22 +423,22 @@ public partial class Game
 
 	public void GetFutureCommands(ref List<UserCommand> futureCommands)
 	{
-		List<Game.TempCommandSet> list = new List<Game.TempCommandSet>();
+		List<Game.TempCommandSet> commandSets = new List<Game.TempCommandSet>();
 		// Dictionary key order is not guaranteed, so commands are sorted by tick to return them in
 		// execution order. Commands within the same tick keep their list order.
-		foreach (int num in this.allUserCommandsTimestampDict.Keys)
+		foreach (int commandTick in this.allUserCommandsTimestampDict.Keys)
 		{
-			list.Add(new Game.TempCommandSet
+			commandSets.Add(new Game.TempCommandSet
 			{
-				tick = num,
-				commands = this.allUserCommandsTimestampDict[num]
+				tick = commandTick,
+				commands = this.allUserCommandsTimestampDict[commandTick]
 			});
 		}
-		list.Sort(delegate(Game.TempCommandSet command1, Game.TempCommandSet command2)
+		commandSets.Sort(delegate(Game.TempCommandSet command1, Game.TempCommandSet command2)
 		{
 			return command1.tick.CompareTo(command2.tick);
 		});
-		foreach (Game.TempCommandSet tempCommandSet in list)
+		foreach (Game.TempCommandSet tempCommandSet in commandSets)
 		{
 			futureCommands.AddRange(tempCommandSet.commands);
 		}
@@ -507,21 +507,21 @@ public partial class Game
 		offset = DataEncoder.EncodeObj(this.mapGenerationSettings, buffer, offset);
 		offset = DataEncoder.EncodeObj(this.multiplayerGameSettings, buffer, offset);
 		this.RecordSerialiseTimestamp("settings", ref prevOffset, offset);
-		int num = 0;
+		int terrainDataLength = 0;
 		Debug.Log("ENCODE----mode:" + this.mode);
 		if (this.mode == Game.Mode.MAP_EDITOR)
 		{
 			// The map editor re-encodes the terrain into a fresh 64 MiB (67108864-byte) buffer.
 			// Other modes reuse the buffer they already hold and write its full length.
 			ScenarioGame.scenarioTerrainDataBuffer = new byte[67108864];
-			num = SerialiseUtils.GetSerialisation(this.scenarioTerrainData, ScenarioGame.scenarioTerrainDataBuffer);
+			terrainDataLength = SerialiseUtils.GetSerialisation(this.scenarioTerrainData, ScenarioGame.scenarioTerrainDataBuffer);
 			this.scenarioTerrainDataBuffer = ScenarioGame.scenarioTerrainDataBuffer;
 		}
 		else
 		{
-			num = this.scenarioTerrainDataBuffer.Length;
+			terrainDataLength = this.scenarioTerrainDataBuffer.Length;
 		}
-		offset = DataEncoder.Encode(this.scenarioTerrainDataBuffer, buffer, offset, num);
+		offset = DataEncoder.Encode(this.scenarioTerrainDataBuffer, buffer, offset, terrainDataLength);
 		this.RecordSerialiseTimestamp("scenarioTerrainDataBuffer", ref prevOffset, offset);
 		// Editor saves end after the settings and terrain. Everything below is written only for
 		// games in play.
@@ -544,21 +544,21 @@ public partial class Game
 		for (int i = 0; i < this.playerManager.playerCount; i++)
 		{
 			Player player = this.playerManager.players[i];
-			foreach (Building item in player.buildings)
+			foreach (Building building in player.buildings)
 			{
-				this.serialiseAllBuildings.Add(item);
+				this.serialiseAllBuildings.Add(building);
 			}
-			foreach (Unit item2 in player.units)
+			foreach (Unit unit in player.units)
 			{
-				this.serialiseAllUnits.Add(item2);
+				this.serialiseAllUnits.Add(unit);
 			}
-			foreach (UnitDemand item3 in player.unitDemands)
+			foreach (UnitDemand unitDemand in player.unitDemands)
 			{
-				this.serialiseAllUnitDemands.Add(item3);
+				this.serialiseAllUnitDemands.Add(unitDemand);
 			}
-			foreach (Item item4 in player.items)
+			foreach (Item item in player.items)
 			{
-				this.serialiseAllItems.Add(item4);
+				this.serialiseAllItems.Add(item);
 			}
 		}
 		offset = DataEncoder.EncodeExtList<Animal>(this.animals, buffer, offset);
