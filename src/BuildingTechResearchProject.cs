@@ -53,10 +53,10 @@ public class BuildingTechResearchProject : ISerialisable
         this.techId = techId;
         TechInfo info = techId.ToInfo();
         runningCosts = Cost.CreateRunningCosts(info.costs);
-        int num = runningCosts.Count;
-        while (num-- > 0)
+        int costIndex = runningCosts.Count;
+        while (costIndex-- > 0)
         {
-            RunningCost runningCost = runningCosts[num];
+            RunningCost runningCost = runningCosts[costIndex];
             ItemID itemTypeId = runningCost.cost.itemTypeId;
             // Game-day rate for this item: the per-unit process time (already divided by total
             // units) divided by boost, scaled by this cost's share of all units. Example: 10s per
@@ -129,7 +129,7 @@ public class BuildingTechResearchProject : ISerialisable
 
     public bool OnIdleUnit(Unit unit)
     {
-        bool flag = unit.typeId == UnitID.UTILITY;
+        bool isUtilityUnit = unit.typeId == UnitID.UTILITY;
         // IDLE first gives the fuel system a chance to use the unit, filling in the job length if
         // none is set, before trying to move supplies into production storage.
         if (state == State.IDLE)
@@ -140,7 +140,7 @@ public class BuildingTechResearchProject : ISerialisable
                 {
                     building.fuelConsumptionData.SetProspectiveProcessTicksAndCheckFuel(GetTotalProcessTicks());
                 }
-                if (flag)
+                if (isUtilityUnit)
                 {
                     if (building.fuelConsumptionData.OnIdleUtilityUnit(unit))
                     {
@@ -156,13 +156,13 @@ public class BuildingTechResearchProject : ISerialisable
         }
         // A utility unit that was not taken above may still carry an already-allocated item,
         // whatever the state.
-        if (flag && TrySupplyTechResearchItem(unit))
+        if (isUtilityUnit && TrySupplyTechResearchItem(unit))
         {
             return true;
         }
         if (state == State.PREPARING)
         {
-            if (flag)
+            if (isUtilityUnit)
             {
                 if (TrySupplyTechResearchItem(unit))
                 {
@@ -195,10 +195,10 @@ public class BuildingTechResearchProject : ISerialisable
         // Passed by ref so each lookup can narrow the best distance found across all cost items.
         int distanceScore = 999;
         ReusableData.tempItems.Clear();
-        int num = runningCosts.Count;
-        while (num-- > 0)
+        int index = runningCosts.Count;
+        while (index-- > 0)
         {
-            building.incomingStorageData.TryFindStoredItems(runningCosts[num].cost.itemTypeId, ref distanceScore, ReusableData.tempItems);
+            building.incomingStorageData.TryFindStoredItems(runningCosts[index].cost.itemTypeId, ref distanceScore, ReusableData.tempItems);
         }
         if (ReusableData.tempItems.Count == 0)
         {
@@ -208,12 +208,12 @@ public class BuildingTechResearchProject : ISerialisable
         // Sorted latest arrival first, so walking backwards starts with the item that arrived
         // earliest.
         ReusableData.tempItems.Sort((Item item1, Item item2) => item2.destinationArrivalTick.CompareTo(item1.destinationArrivalTick));
-        num = ReusableData.tempItems.Count;
+        index = ReusableData.tempItems.Count;
         // Only one item is allocated per preparation; the break ends the loop after its first
         // pass.
-        while (num-- > 0)
+        while (index-- > 0)
         {
-            building.productionIncomingStorageData.AllocateItem(ReusableData.tempItems[num], true);
+            building.productionIncomingStorageData.AllocateItem(ReusableData.tempItems[index], true);
             break;
         }
         return true;
@@ -224,10 +224,10 @@ public class BuildingTechResearchProject : ISerialisable
         List<Item> itemList = ReusableData.GetItemList();
         building.incomingStorageData.GetUnassignedItems(itemList);
         itemList.Sort((Item item1, Item item2) => item2.destinationArrivalTick.CompareTo(item1.destinationArrivalTick));
-        int num = itemList.Count;
-        while (num-- > 0)
+        int itemIndex = itemList.Count;
+        while (itemIndex-- > 0)
         {
-            Item item = itemList[num];
+            Item item = itemList[itemIndex];
             // Only unassigned items already routed into production storage are fetched, moving
             // them on for the worker.
             if (item.nextStorageLocation != null && item.nextStorageLocation.storageBlock.entityStorage == building.productionIncomingStorageData)
@@ -257,17 +257,17 @@ public class BuildingTechResearchProject : ISerialisable
             }
             return false;
         }
-        bool flag = false;
-        int num = runningCosts.Count;
-        while (num-- > 0)
+        bool hasStoredCostItem = false;
+        int costIndex = runningCosts.Count;
+        while (costIndex-- > 0)
         {
-            if (building.productionIncomingStorageData.GetStoredAmountOfItem(runningCosts[num].cost.itemTypeId) > 0)
+            if (building.productionIncomingStorageData.GetStoredAmountOfItem(runningCosts[costIndex].cost.itemTypeId) > 0)
             {
-                flag = true;
+                hasStoredCostItem = true;
                 break;
             }
         }
-        if (!flag)
+        if (!hasStoredCostItem)
         {
             return false;
         }
@@ -290,13 +290,13 @@ public class BuildingTechResearchProject : ISerialisable
         {
             ReusableData.tempItems.Clear();
             building.productionIncomingStorageData.GetAllStoredItems(ReusableData.tempItems);
-            int num = ReusableData.tempItems.Count;
+            int itemIndex = ReusableData.tempItems.Count;
             // Consumes a single stored item per worker visit; the break stops after the last one
             // in the list.
-            while (num-- > 0)
+            while (itemIndex-- > 0)
             {
-                building.ConsumeItem(ReusableData.tempItems[num]);
-                item = ReusableData.tempItems[num];
+                building.ConsumeItem(ReusableData.tempItems[itemIndex]);
+                item = ReusableData.tempItems[itemIndex];
                 lastItemTypeIdConsumed = item.typeId;
                 break;
             }
@@ -307,17 +307,17 @@ public class BuildingTechResearchProject : ISerialisable
         {
             return false;
         }
-        int num2 = runningCosts.Count;
-        while (num2-- > 0)
+        int costIndex = runningCosts.Count;
+        while (costIndex-- > 0)
         {
-            if (runningCosts[num2].cost.itemTypeId == item.typeId)
+            if (runningCosts[costIndex].cost.itemTypeId == item.typeId)
             {
-                runningCosts[num2].currentAmount++;
+                runningCosts[costIndex].currentAmount++;
                 // Once nothing more of this item is needed, its research consumption stat is
                 // dropped.
-                if (runningCosts[num2].amountNeeded == 0)
+                if (runningCosts[costIndex].amountNeeded == 0)
                 {
-                    building.OnRemoveConsumptionStats(ItemDemandBase.SourceType.Research, runningCosts[num2].cost.itemTypeId);
+                    building.OnRemoveConsumptionStats(ItemDemandBase.SourceType.Research, runningCosts[costIndex].cost.itemTypeId);
                 }
                 break;
             }
@@ -353,68 +353,68 @@ public class BuildingTechResearchProject : ISerialisable
         {
             return;
         }
-        int num = 0;
-        int num2 = 0;
+        int costIndex = 0;
+        int startCostIndex = 0;
         int count = runningCosts.Count;
         // After a consumption, demand scanning begins at the first cost whose item differs from
         // the one just used, so other items get requested first.
         if (itemJustUsed != null)
         {
-            while (num < count)
+            while (costIndex < count)
             {
-                if (runningCosts[num].cost.itemTypeId != itemJustUsed.typeId)
+                if (runningCosts[costIndex].cost.itemTypeId != itemJustUsed.typeId)
                 {
-                    num2 = num;
+                    startCostIndex = costIndex;
                     break;
                 }
-                num++;
+                costIndex++;
             }
         }
         // Cap on items demanded plus held per cost: 4, or 3 when there are three or more costs, so
         // one item cannot fill shared storage.
-        int num3 = 4;
+        int maxPerCost = 4;
         if (runningCosts.Count >= 3)
         {
-            num3 = 3;
+            maxPerCost = 3;
         }
-        num = num2;
+        costIndex = startCostIndex;
         int capacity = building.incomingStorageData.capacity;
         // Free slots not already promised to outstanding demands; no new demand is made when this
         // is zero or less.
-        int num4 = building.incomingStorageData.GetSpacesAvailable() - building.GetAllDemandCount();
-        int num5 = 0;
-        int num6 = 0;
-        while (num4 > 0)
+        int spacesAvailable = building.incomingStorageData.GetSpacesAvailable() - building.GetAllDemandCount();
+        int scanCount = 0;
+        int costsWithoutDemand = 0;
+        while (spacesAvailable > 0)
         {
-            int num7 = building.GetItemDemandCountForItem(runningCosts[num].cost.itemTypeId, ItemDemandBase.SourceType.Research) + building.incomingStorageData.GetAmountOfItem(runningCosts[num].cost.itemTypeId);
-            int num8 = runningCosts[num].amountNeeded - num7;
+            int demandedAndHeld = building.GetItemDemandCountForItem(runningCosts[costIndex].cost.itemTypeId, ItemDemandBase.SourceType.Research) + building.incomingStorageData.GetAmountOfItem(runningCosts[costIndex].cost.itemTypeId);
+            int stillNeeded = runningCosts[costIndex].amountNeeded - demandedAndHeld;
             // Also limited to half the storage capacity per item, and never above what the cost
             // still needs.
-            if (num8 > 0 && num4 > 0 && num7 < capacity / 2 && num7 < num3)
+            if (stillNeeded > 0 && spacesAvailable > 0 && demandedAndHeld < capacity / 2 && demandedAndHeld < maxPerCost)
             {
-                building.ownerData.owner.DemandItem(building, runningCosts[num].cost.itemTypeId, 1, ItemDemandBase.SourceType.Research);
-                num4--;
-                num8--;
+                building.ownerData.owner.DemandItem(building, runningCosts[costIndex].cost.itemTypeId, 1, ItemDemandBase.SourceType.Research);
+                spacesAvailable--;
+                stillNeeded--;
             }
             else
             {
-                num6++;
+                costsWithoutDemand++;
             }
-            // A full pass over all costs without a demand ends the loop; num6 is only reset when
+            // A full pass over all costs without a demand ends the loop; costsWithoutDemand is only reset when
             // wrapping from the last cost to the first.
-            if (num6 == count)
+            if (costsWithoutDemand == count)
             {
                 break;
             }
-            num++;
-            if (num == count)
+            costIndex++;
+            if (costIndex == count)
             {
-                num = 0;
-                num6 = 0;
+                costIndex = 0;
+                costsWithoutDemand = 0;
             }
-            num5++;
+            scanCount++;
             // Guard log only: it reports a long scan but does not stop the loop.
-            if (num5 > 50)
+            if (scanCount > 50)
             {
                 Debug.LogError("oops, bad checkItemDemands - building:" + building);
             }
@@ -423,16 +423,16 @@ public class BuildingTechResearchProject : ISerialisable
 
     public void Cancel()
     {
-        int num = building.workerUnits.Count;
-        while (num-- > 0)
+        int index = building.workerUnits.Count;
+        while (index-- > 0)
         {
-            building.workerUnits[num].CancelProduction();
+            building.workerUnits[index].CancelProduction();
         }
         workingUnits.Clear();
-        num = building.itemDemands.Count;
-        while (num-- > 0)
+        index = building.itemDemands.Count;
+        while (index-- > 0)
         {
-            ItemDemand itemDemand = building.itemDemands[num];
+            ItemDemand itemDemand = building.itemDemands[index];
             if (itemDemand.sourceType == ItemDemandBase.SourceType.Research)
             {
                 building.ownerData.owner.RemoveItemDemand(itemDemand);
@@ -487,24 +487,24 @@ public class BuildingTechResearchProject : ISerialisable
     public float GetProgress()
     {
         int totalAmount = GetTotalAmount();
-        float num = 0f;
+        float workingUnitsProgress = 0f;
         for (int i = 0; i < workingUnits.Count; i++)
         {
-            num += workingUnits[i].GetProgress();
+            workingUnitsProgress += workingUnits[i].GetProgress();
         }
         // Progress as a fraction of all units, adding the partial progress of units still working.
         // Example: 3 done plus 0.5 under way out of 8 gives 0.4375.
-        return (completedCostCount + num) / totalAmount;
+        return (completedCostCount + workingUnitsProgress) / totalAmount;
     }
 
     public RunningCost GetRunningCost(ItemID itemTypeId)
     {
-        int num = runningCosts.Count;
-        while (num-- > 0)
+        int costIndex = runningCosts.Count;
+        while (costIndex-- > 0)
         {
-            if (runningCosts[num].cost.itemTypeId == itemTypeId)
+            if (runningCosts[costIndex].cost.itemTypeId == itemTypeId)
             {
-                return runningCosts[num];
+                return runningCosts[costIndex];
             }
         }
         return null;
@@ -512,10 +512,10 @@ public class BuildingTechResearchProject : ISerialisable
 
     public bool IsItemForResearch(ItemID itemTypeId)
     {
-        int num = runningCosts.Count;
-        while (num-- > 0)
+        int costIndex = runningCosts.Count;
+        while (costIndex-- > 0)
         {
-            if (runningCosts[num].cost.itemTypeId == itemTypeId && runningCosts[num].amountNeeded > 0)
+            if (runningCosts[costIndex].cost.itemTypeId == itemTypeId && runningCosts[costIndex].amountNeeded > 0)
             {
                 return true;
             }
@@ -544,53 +544,53 @@ public class BuildingTechResearchProject : ISerialisable
 
     public void UpdateProductivity()
     {
-        int num = idlePeriods.Count;
+        int periodIndex = idlePeriods.Count;
         // The day window is the last 1800 ticks; idle time is clipped to it for the daily factor
         // but counted in full for the total factor.
-        int num2 = Game.instance.gameTick - 1800;
-        int num3 = 1800;
-        int num4 = Game.instance.gameTick - startResearchTick;
+        int dayStartTick = Game.instance.gameTick - 1800;
+        int dayTicks = 1800;
+        int elapsedTicks = Game.instance.gameTick - startResearchTick;
         // At the starting tick there is no elapsed time, so both factors are set to zero to avoid
         // dividing by zero.
-        if (num4 == 0)
+        if (elapsedTicks == 0)
         {
             lastDayProductivityFactor = 0f;
             totalProductivityFactor = 0f;
             building.timestampData.ReplaceNextTimestamp(TimestampAction.BUILDING_RESEARCH_UPDATE_SCORE, 90);
             return;
         }
-        int num5 = 0;
-        int num6 = 0;
-        while (num-- > 0)
+        int dayIdleTicks = 0;
+        int totalIdleTicks = 0;
+        while (periodIndex-- > 0)
         {
-            BuildingIdlePeriod buildingIdlePeriod = idlePeriods[num];
+            BuildingIdlePeriod buildingIdlePeriod = idlePeriods[periodIndex];
             // An open period (endTick -1) counts as idle up to the current tick.
             if (buildingIdlePeriod.endTick == -1)
             {
-                if (buildingIdlePeriod.startTick > num2)
+                if (buildingIdlePeriod.startTick > dayStartTick)
                 {
-                    num5 += Game.instance.gameTick - buildingIdlePeriod.startTick;
+                    dayIdleTicks += Game.instance.gameTick - buildingIdlePeriod.startTick;
                 }
                 else
                 {
-                    num5 += Game.instance.gameTick - num2;
+                    dayIdleTicks += Game.instance.gameTick - dayStartTick;
                 }
-                num6 += Game.instance.gameTick - buildingIdlePeriod.startTick;
+                totalIdleTicks += Game.instance.gameTick - buildingIdlePeriod.startTick;
             }
-            else if (buildingIdlePeriod.startTick > num2)
+            else if (buildingIdlePeriod.startTick > dayStartTick)
             {
-                num5 += buildingIdlePeriod.endTick - buildingIdlePeriod.startTick;
-                num6 += buildingIdlePeriod.endTick - buildingIdlePeriod.startTick;
+                dayIdleTicks += buildingIdlePeriod.endTick - buildingIdlePeriod.startTick;
+                totalIdleTicks += buildingIdlePeriod.endTick - buildingIdlePeriod.startTick;
             }
-            else if (buildingIdlePeriod.endTick > num2)
+            else if (buildingIdlePeriod.endTick > dayStartTick)
             {
-                num5 += buildingIdlePeriod.endTick - num2;
-                num6 += buildingIdlePeriod.endTick - buildingIdlePeriod.startTick;
+                dayIdleTicks += buildingIdlePeriod.endTick - dayStartTick;
+                totalIdleTicks += buildingIdlePeriod.endTick - buildingIdlePeriod.startTick;
             }
         }
         // Example: 450 idle ticks in the last 1800 give a day factor of 0.75.
-        lastDayProductivityFactor = 1f - num5 / (float)num3;
-        totalProductivityFactor = 1f - num6 / (float)num4;
+        lastDayProductivityFactor = 1f - dayIdleTicks / (float)dayTicks;
+        totalProductivityFactor = 1f - totalIdleTicks / (float)elapsedTicks;
         Debug.Log("#TECH1# UpdateProductivity() - idlePeriods:" + idlePeriods.PrintInlineList());
         Debug.Log("#TECH1# UpdateProductivity() - lastDayProductivityFactor:" + lastDayProductivityFactor);
         Debug.Log("#TECH1# UpdateProductivity() - totalProductivityFactor:" + totalProductivityFactor);
@@ -600,26 +600,26 @@ public class BuildingTechResearchProject : ISerialisable
 
     public void RecordResearchRate()
     {
-        int num = Game.instance.codex.playerInfo.buildingProductionRecordsPerDay;
+        int recordsPerDay = Game.instance.codex.playerInfo.buildingProductionRecordsPerDay;
         // Each sample is binary: 1 while the building works, 0 while idle, keeping at most one
         // day's worth of samples.
-        float item = (building.IsIdle() ? 0f : 1f);
-        productivityFactorDayHistories.Enqueue(item);
-        if (productivityFactorDayHistories.Count > num)
+        float sample = (building.IsIdle() ? 0f : 1f);
+        productivityFactorDayHistories.Enqueue(sample);
+        if (productivityFactorDayHistories.Count > recordsPerDay)
         {
             productivityFactorDayHistories.Dequeue();
         }
         // A week record is taken every (recordsPerDay / 4 + 1) samples, averaging the day's
         // samples against the full day count even if fewer are held.
-        if (countSinceLastWeekRecord == num / 4)
+        if (countSinceLastWeekRecord == recordsPerDay / 4)
         {
             countSinceLastWeekRecord = 0;
-            float num2 = 0f;
+            float daySampleSum = 0f;
             foreach (float productivityFactorDayHistory in productivityFactorDayHistories)
             {
-                num2 += productivityFactorDayHistory;
+                daySampleSum += productivityFactorDayHistory;
             }
-            lastWeekProductivityFactor = num2 / num;
+            lastWeekProductivityFactor = daySampleSum / recordsPerDay;
             productivityFactorWeekHistories.Enqueue(lastWeekProductivityFactor);
             productivityFactorAllTimeHistories.Enqueue(lastWeekProductivityFactor);
             // Week history keeps the latest 28 records; the all-time queue is never trimmed.
@@ -633,7 +633,7 @@ public class BuildingTechResearchProject : ISerialisable
             countSinceLastWeekRecord++;
         }
         // Spreads recordsPerDay samples across 30 time units per day.
-        building.timestampData.MarkNextTimestamp(TimestampAction.BUILDING_RESEARCH_RECORD_RATE, 30f / num);
+        building.timestampData.MarkNextTimestamp(TimestampAction.BUILDING_RESEARCH_RECORD_RATE, 30f / recordsPerDay);
     }
 
     public int Serialise(byte[] buffer, int offset)
