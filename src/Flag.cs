@@ -461,26 +461,26 @@ public class Flag : Entity
 		// Prioritised destination first, then lower itemTransportPriorities value, then
 		// construction demand, then lowest uid.
 		itemList.Sort((Item item1, Item item2) => {
-			bool flag = item1.destinationBuilding != null && item1.destinationBuilding.isPrioritised;
-			bool flag2 = item2.destinationBuilding != null && item2.destinationBuilding.isPrioritised;
-			if (flag != flag2)
+			bool isItem1Prioritised = item1.destinationBuilding != null && item1.destinationBuilding.isPrioritised;
+			bool isItem2Prioritised = item2.destinationBuilding != null && item2.destinationBuilding.isPrioritised;
+			if (isItem1Prioritised != isItem2Prioritised)
 			{
-				if (flag)
+				if (isItem1Prioritised)
 				{
 					return -1;
 				}
-				if (flag2)
+				if (isItem2Prioritised)
 				{
 					return 1;
 				}
 			}
-			int num = this.ownerData.owner.itemTransportPriorities[item1.typeId];
-			int num2 = this.ownerData.owner.itemTransportPriorities[item2.typeId];
-			if (num > num2)
+			int item1Priority = this.ownerData.owner.itemTransportPriorities[item1.typeId];
+			int item2Priority = this.ownerData.owner.itemTransportPriorities[item2.typeId];
+			if (item1Priority > item2Priority)
 			{
 				return 1;
 			}
-			if (num < num2)
+			if (item1Priority < item2Priority)
 			{
 				return -1;
 			}
@@ -681,22 +681,22 @@ public class Flag : Entity
 				{
 					return 1;
 				}
-				bool flag = action1.item.destinationBuilding != null && action1.item.destinationBuilding.isPrioritised;
-				bool flag2 = action2.item.destinationBuilding != null && action2.item.destinationBuilding.isPrioritised;
-				if (flag != flag2)
+				bool isAction1Prioritised = action1.item.destinationBuilding != null && action1.item.destinationBuilding.isPrioritised;
+				bool isAction2Prioritised = action2.item.destinationBuilding != null && action2.item.destinationBuilding.isPrioritised;
+				if (isAction1Prioritised != isAction2Prioritised)
 				{
-					if (flag)
+					if (isAction1Prioritised)
 					{
 						return -1;
 					}
-					if (flag2)
+					if (isAction2Prioritised)
 					{
 						return 1;
 					}
 				}
-				int num = this.ownerData.owner.itemTransportPriorities[action1.item.typeId];
-				int num2 = this.ownerData.owner.itemTransportPriorities[action2.item.typeId];
-				if (num == num2)
+				int action1Priority = this.ownerData.owner.itemTransportPriorities[action1.item.typeId];
+				int action2Priority = this.ownerData.owner.itemTransportPriorities[action2.item.typeId];
+				if (action1Priority == action2Priority)
 				{
 					ItemDemandBase.SourceType sourceType = action1.item.demandSourceType;
 					ItemDemandBase.SourceType sourceType2 = action2.item.demandSourceType;
@@ -711,23 +711,23 @@ public class Flag : Entity
 							return 1;
 						}
 					}
-					int num3 = 0;
+					int action1BlockedTicks = 0;
 					if (action1.unit != null)
 					{
-						num3 = action1.unit.GetBlockedTicks();
+						action1BlockedTicks = action1.unit.GetBlockedTicks();
 					}
-					int num4 = 0;
+					int action2BlockedTicks = 0;
 					if (action2.unit != null)
 					{
-						num4 = action2.unit.GetBlockedTicks();
+						action2BlockedTicks = action2.unit.GetBlockedTicks();
 					}
-					if (num3 == num4)
+					if (action1BlockedTicks == action2BlockedTicks)
 					{
 						return action1.item.uid.CompareTo(action2.item.uid);
 					}
-					return num4.CompareTo(num3);
+					return action2BlockedTicks.CompareTo(action1BlockedTicks);
 				}
-				return num.CompareTo(num2);
+				return action1Priority.CompareTo(action2Priority);
 			});
 			FlagUnitAction flagUnitAction3 = tempFlagUnitActions[0];
 			switch (flagUnitAction3.type)
@@ -771,26 +771,26 @@ public class Flag : Entity
 			return null;
 		}
 		itemList.Sort((Item item1, Item item2) => {
-			bool flag = item1.destinationBuilding != null && item1.destinationBuilding.isPrioritised;
-			bool flag2 = item2.destinationBuilding != null && item2.destinationBuilding.isPrioritised;
-			if (flag != flag2)
+			bool isItem1Prioritised = item1.destinationBuilding != null && item1.destinationBuilding.isPrioritised;
+			bool isItem2Prioritised = item2.destinationBuilding != null && item2.destinationBuilding.isPrioritised;
+			if (isItem1Prioritised != isItem2Prioritised)
 			{
-				if (flag)
+				if (isItem1Prioritised)
 				{
 					return -1;
 				}
-				if (flag2)
+				if (isItem2Prioritised)
 				{
 					return 1;
 				}
 			}
-			int num = this.ownerData.owner.itemTransportPriorities[item1.typeId];
-			int num2 = this.ownerData.owner.itemTransportPriorities[item2.typeId];
-			if (num > num2)
+			int item1Priority = this.ownerData.owner.itemTransportPriorities[item1.typeId];
+			int item2Priority = this.ownerData.owner.itemTransportPriorities[item2.typeId];
+			if (item1Priority > item2Priority)
 			{
 				return 1;
 			}
-			if (num < num2)
+			if (item1Priority < item2Priority)
 			{
 				return -1;
 			}
@@ -861,8 +861,8 @@ public class Flag : Entity
 		for (int i = 0; i < count; i++)
 		{
 			LandRoute landRoute = this.connectedRoads[i];
-			Flag item = (landRoute.flag1.uid == this.uid) ? landRoute.flag2 : landRoute.flag1;
-			neighbours.Add(item);
+			Flag neighbourFlag = (landRoute.flag1.uid == this.uid) ? landRoute.flag2 : landRoute.flag1;
+			neighbours.Add(neighbourFlag);
 		}
 	}
 
