@@ -111,10 +111,10 @@ public class LandRoute : Entity
 		// saved flags are lost is reported.
 		if (flag1 != null && flag2 != null)
 		{
-			RoadConnection item = flag1.GetTransportConnection(flag2) as RoadConnection;
-			roadConnections.Add(item);
-			RoadConnection item2 = flag2.GetTransportConnection(flag1) as RoadConnection;
-			roadConnections.Add(item2);
+			RoadConnection forwardConnection = flag1.GetTransportConnection(flag2) as RoadConnection;
+			roadConnections.Add(forwardConnection);
+			RoadConnection backwardConnection = flag2.GetTransportConnection(flag1) as RoadConnection;
+			roadConnections.Add(backwardConnection);
 		}
 		else if (ppFlag1UId > -1 || ppFlag2UId > -1)
 		{
@@ -127,10 +127,10 @@ public class LandRoute : Entity
 		ownerData.owner.OnDestroyLandRoute(this);
 		flag1?.RemoveRoad(this);
 		flag2?.RemoveRoad(this);
-		int num = layers.Count;
-		while (num-- > 0)
+		int layerIndex = layers.Count;
+		while (layerIndex-- > 0)
 		{
-			layers[num].RemoveRoad(this);
+			layers[layerIndex].RemoveRoad(this);
 		}
 		base.OnDestroy();
 	}
@@ -197,10 +197,10 @@ public class LandRoute : Entity
 			{
 				return;
 			}
-			int num = layers.Count;
-			while (num-- > 0)
+			int layerIndex = layers.Count;
+			while (layerIndex-- > 0)
 			{
-				resultLayers.Add(layers[num]);
+				resultLayers.Add(layers[layerIndex]);
 			}
 		}
 	}
@@ -247,9 +247,9 @@ public class LandRoute : Entity
 		{
 			// Towards flag1 the walk runs down to index 0, and towards flag2 it runs up to the
 			// end. Both include the current tile.
-			for (int num = tileIndex; num >= 0; num--)
+			for (int layerIndex = tileIndex; layerIndex >= 0; layerIndex--)
 			{
-				layerList.Add(layers[num]);
+				layerList.Add(layers[layerIndex]);
 			}
 		}
 		else
@@ -276,9 +276,9 @@ public class LandRoute : Entity
 		// yields 3, 2, 1.
 		if (newIndex < curIndex)
 		{
-			for (int num = curIndex - 1; num >= newIndex; num--)
+			for (int layerIndex = curIndex - 1; layerIndex >= newIndex; layerIndex--)
 			{
-				resultLayers.Add(layers[num]);
+				resultLayers.Add(layers[layerIndex]);
 			}
 		}
 		else
@@ -327,13 +327,13 @@ public class LandRoute : Entity
 		offset = DataEncoder.Encode(flag2?.uid ?? (-1), buffer, offset);
 		offset = DataEncoder.Encode(unit?.uid ?? (-1), buffer, offset);
 		// Tiles are saved as references and resolved again through the floor data after loading.
-		List<FloorTileLayerRef> list = new List<FloorTileLayerRef>();
+		List<FloorTileLayerRef> layerRefs = new List<FloorTileLayerRef>();
 		int i = 0;
 		for (int count = layers.Count; i < count; i++)
 		{
-			list.Add(layers[i].GetRef());
+			layerRefs.Add(layers[i].GetRef());
 		}
-		offset = DataEncoder.EncodeList(list, buffer, offset);
+		offset = DataEncoder.EncodeList(layerRefs, buffer, offset);
 		return base.Serialise(buffer, offset);
 	}
 
