@@ -236,9 +236,9 @@ public class InputManager : BaseMonoBehaviour
 		isEnabled = true;
 		cam = CameraManager.instance.cam;
 		gameMode = game.mode;
-		foreach (KeyValuePair<InputMode, InputBaseState> item in inputStateDict)
+		foreach (KeyValuePair<InputMode, InputBaseState> entry in inputStateDict)
 		{
-			item.Value.InitGame();
+			entry.Value.InitGame();
 		}
 		// The SELECT state is entered directly first, so currentInputState is valid before
 		// RevertToSelectMode. In the editor this then switches on to GOD_SELECT.
@@ -259,9 +259,9 @@ public class InputManager : BaseMonoBehaviour
 		// in the next one.
 		InputManager.onInputModeUpdated = null;
 		currentHighlightFloorTileLayer = null;
-		foreach (KeyValuePair<InputMode, InputBaseState> item in inputStateDict)
+		foreach (KeyValuePair<InputMode, InputBaseState> entry in inputStateDict)
 		{
-			item.Value.UnInitGame();
+			entry.Value.UnInitGame();
 		}
 	}
 
@@ -439,7 +439,7 @@ public class InputManager : BaseMonoBehaviour
 		{
 			return;
 		}
-		bool flag = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
+		bool isShiftHeld = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
 		pointerData.position = Input.mousePosition;
 		EventSystem.current.RaycastAll(pointerData, results);
 		isOverBlockingUI = false;
@@ -526,28 +526,28 @@ public class InputManager : BaseMonoBehaviour
 			// A pan counts as a drag only after the cursor moves more than 10 pixels from the
 			// press point. A shorter press is treated as a click and reaches the cancel check on
 			// release.
-			Vector3 vector = Input.mousePosition - rightMouseDownStartPos;
-			if (vector.magnitude > 10f)
+			Vector3 dragOffset = Input.mousePosition - rightMouseDownStartPos;
+			if (dragOffset.magnitude > 10f)
 			{
 				isDragScrolling = true;
 			}
 			Vector3 resultPos2 = Vector3.zero;
 			float rayDistance2 = 0f;
-			bool flag2 = GetGroundPlanePointAtScreenPosition(mousePosition, ref resultPos2, ref rayDistance2);
-			if (Input.GetMouseButtonDown(panMouseButtonId) & flag2)
+			bool hasPanHit = GetGroundPlanePointAtScreenPosition(mousePosition, ref resultPos2, ref rayDistance2);
+			if (Input.GetMouseButtonDown(panMouseButtonId) & hasPanHit)
 			{
 				_previousWorldPosition = resultPos2;
 			}
-			if (isDragScrolling && flag2)
+			if (isDragScrolling && hasPanHit)
 			{
 				// The camera is moved by the ground-plane offset between the previous and current
 				// cursor hits, with the height offset zeroed. This keeps the grabbed world point
 				// under the cursor. For example, if the cursor hit moves from (10,0,5) to
 				// (12,0,5), the camera moves by (-2,0,0).
-				Vector3 vector2 = _previousWorldPosition - resultPos2;
-				vector2.y = 0f;
-				float num2 = 1f;
-				cam.transform.Translate(vector2.x * num2, vector2.y * num2, vector2.z * num2, Space.World);
+				Vector3 panDelta = _previousWorldPosition - resultPos2;
+				panDelta.y = 0f;
+				float panSpeed = 1f;
+				cam.transform.Translate(panDelta.x * panSpeed, panDelta.y * panSpeed, panDelta.z * panSpeed, Space.World);
 				// The reference point is re-sampled after the camera moves, so the next frame
 				// measures only new cursor motion and not the shift the camera just made.
 				GetGroundPlanePointAtScreenPosition(mousePosition, ref _previousWorldPosition, ref rayDistance2);
@@ -570,46 +570,46 @@ public class InputManager : BaseMonoBehaviour
 			}
 			Vector3 resultPos3 = Vector3.zero;
 			float rayDistance3 = 0f;
-			bool flag3 = GetGroundPlanePointAtScreenPosition(mousePosition, ref resultPos3, ref rayDistance3);
-			if (isRotateViewing & flag3)
+			bool hasRotateHit = GetGroundPlanePointAtScreenPosition(mousePosition, ref resultPos3, ref rayDistance3);
+			if (isRotateViewing & hasRotateHit)
 			{
-				Vector3 vector3 = previousMousePosition - mousePosition;
-				float num3 = 1f;
+				Vector3 mouseDelta = previousMousePosition - mousePosition;
+				float rotateSpeed = 1f;
 				// The horizontal delta turns into yaw about world up at 0.2 degrees per pixel,
 				// with the sign set by the X inversion setting.
-				cam.transform.RotateAround(fixedCentrePosition, Vector3.up, vector3.x * num3 * 0.2f * middleMouseXInversionFactor);
-				vector3.y *= middleMouseYInversionFactor;
+				cam.transform.RotateAround(fixedCentrePosition, Vector3.up, mouseDelta.x * rotateSpeed * 0.2f * middleMouseXInversionFactor);
+				mouseDelta.y *= middleMouseYInversionFactor;
 				Vector3 eulerAngles = cam.transform.localRotation.eulerAngles;
 				// The pitch step is applied only when it moves away from a tilt limit, or when the
 				// pitch is still inside the limits. The z below 180 test uses the Euler z value to
 				// reject orientations where the camera has flipped over.
-				if ((eulerAngles.x < CameraManager.instance.currentTiltMaxAngle && eulerAngles.z < 180f) || vector3.y < 0f)
+				if ((eulerAngles.x < CameraManager.instance.currentTiltMaxAngle && eulerAngles.z < 180f) || mouseDelta.y < 0f)
 				{
-					if (eulerAngles.x > CameraManager.instance.currentTiltMinAngle || vector3.y > 0f)
+					if (eulerAngles.x > CameraManager.instance.currentTiltMinAngle || mouseDelta.y > 0f)
 					{
-						cam.transform.RotateAround(fixedCentrePosition, cam.transform.right, vector3.y * num3 * 0.3f);
+						cam.transform.RotateAround(fixedCentrePosition, cam.transform.right, mouseDelta.y * rotateSpeed * 0.3f);
 					}
 				}
 				// Unity reports Euler angles from 0 to 360. Values above 180 are folded to
 				// negative, so that for example 350 becomes -10 and the min and max comparisons
 				// work.
-				float num4 = cam.transform.localRotation.eulerAngles.x;
-				if (num4 > 180f)
+				float pitch = cam.transform.localRotation.eulerAngles.x;
+				if (pitch > 180f)
 				{
-					num4 -= 360f;
+					pitch -= 360f;
 				}
-				float num5 = num4 - CameraManager.instance.currentTiltMinAngle;
-				float num6 = CameraManager.instance.currentTiltMaxAngle - num4;
+				float pitchAboveMin = pitch - CameraManager.instance.currentTiltMinAngle;
+				float pitchBelowMax = CameraManager.instance.currentTiltMaxAngle - pitch;
 				// If the pitch step still overshot, the camera is rotated back by the overshoot,
 				// which clamps the tilt to the range from currentTiltMinAngle to
 				// currentTiltMaxAngle.
-				if (num5 < 0f)
+				if (pitchAboveMin < 0f)
 				{
-					cam.transform.RotateAround(fixedCentrePosition, cam.transform.right, 0f - num5);
+					cam.transform.RotateAround(fixedCentrePosition, cam.transform.right, 0f - pitchAboveMin);
 				}
-				else if (num6 < 0f)
+				else if (pitchBelowMax < 0f)
 				{
-					cam.transform.RotateAround(fixedCentrePosition, cam.transform.right, num6);
+					cam.transform.RotateAround(fixedCentrePosition, cam.transform.right, pitchBelowMax);
 				}
 			}
 		}
@@ -900,10 +900,10 @@ public class InputManager : BaseMonoBehaviour
 					// Speed grows with the distance to the ground at screen centre and is scaled
 					// to 60 frames per second. For example, a distance of 400 at 60 fps with
 					// factors of 0.5 and 0.8 gives 400/40 × 1 × 0.5 × 0.8 = 4 units per frame.
-					float num7 = rayDistance4 / 40f;
-					float num8 = Time.deltaTime * 60f;
-					float num9 = num7 * num8 * edgePanningFactor * edgePanningMasterFactor;
-					cam.transform.Translate(zero.x * num9, 0f, zero.z * num9, Space.World);
+					float distanceFactor = rayDistance4 / 40f;
+					float frameFactor = Time.deltaTime * 60f;
+					float panStep = distanceFactor * frameFactor * edgePanningFactor * edgePanningMasterFactor;
+					cam.transform.Translate(zero.x * panStep, 0f, zero.z * panStep, Space.World);
 				}
 			}
 		}
@@ -946,15 +946,15 @@ public class InputManager : BaseMonoBehaviour
 		currentInputState.UpdateCoreInput(Input.mousePosition, currentHighlightFloorTileLayer, currentFloorTileLayerHitType, position, currentMouseLayer);
 		if (Input.GetMouseButtonDown(0))
 		{
-			bool flag4 = false;
+			bool isDoubleClick = false;
 			// A left press within 0.3 seconds of the previous press fires a double-click first,
 			// then the normal mouse-down. The timestamp is taken on press even though the field
 			// name says up.
 			if (Time.time - lastLeftMouseUpTime < 0.3f)
 			{
-				flag4 = true;
+				isDoubleClick = true;
 			}
-			if (flag4)
+			if (isDoubleClick)
 			{
 				currentInputState.OnLeftDoubleClick();
 			}
