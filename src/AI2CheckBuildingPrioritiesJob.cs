@@ -52,101 +52,101 @@ public class AI2CheckBuildingPrioritiesJob : AI2Job
 		{
 			return true;
 		}
-		bool flag = false;
-		bool flag2 = false;
-		bool value = player.buildingConstructionPriorityDict[BuildingID.Watchtower] == 0;
-		bool flag3 = player.buildingConstructionPriorityDict[BuildingID.Sheep_Farm] == 0;
-		bool flag4 = player.buildingConstructionPriorityDict[BuildingID.Residence] == 0;
+		bool shouldPrioritiseWatchtowers = false;
+		bool needsFood = false;
+		bool isWatchtowerPriorityRaised = player.buildingConstructionPriorityDict[BuildingID.Watchtower] == 0;
+		bool isFoodPriorityRaised = player.buildingConstructionPriorityDict[BuildingID.Sheep_Farm] == 0;
+		bool isResidencePriorityRaised = player.buildingConstructionPriorityDict[BuildingID.Residence] == 0;
 		// Watchtowers are pushed when trees are scarce (under 15) or no food building of the three
 		// kinds exists.
 		if (player.availableTreeCount < 15 || (player.buildingCountDict[BuildingID.Sheep_Farm] == 0 && player.buildingCountDict[BuildingID.Fishing_Hut] == 0 && player.buildingCountDict[BuildingID.Vegetable_Farm] == 0))
 		{
-			flag = true;
+			shouldPrioritiseWatchtowers = true;
 		}
-		if (flag)
+		if (shouldPrioritiseWatchtowers)
 		{
-			foreach (Building item in player.buildingsConstructionDict[BuildingID.Watchtower])
+			foreach (Building watchtower in player.buildingsConstructionDict[BuildingID.Watchtower])
 			{
-				if (!item.isPrioritised)
+				if (!watchtower.isPrioritised)
 				{
-					Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(item.uid, flag), player);
+					Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(watchtower.uid, shouldPrioritiseWatchtowers), player);
 				}
 			}
 		}
-		List<Building> list = player.buildingsUpgradeDict[BuildingID.Watchtower];
-		if (list.Count > 0)
+		List<Building> upgradingWatchtowers = player.buildingsUpgradeDict[BuildingID.Watchtower];
+		if (upgradingWatchtowers.Count > 0)
 		{
-			Building building = list[0];
+			Building building = upgradingWatchtowers[0];
 			if (!building.isPrioritised)
 			{
-				// The first upgrading watchtower is given flag, which may be false, so this can
+				// The first upgrading watchtower is given shouldPrioritiseWatchtowers, which may be false, so this can
 				// also unprioritise it.
-				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building.uid, flag), player);
+				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building.uid, shouldPrioritiseWatchtowers), player);
 			}
 		}
 		if (!player.HasProducedItem(ItemID.MEAT) && !player.HasProducedItem(ItemID.FISH))
 		{
-			flag2 = true;
+			needsFood = true;
 		}
 		// Priority commands are sent only when the wanted state differs from the current one, read
 		// as priority 0 meaning raised.
-		if (flag2 != flag3)
+		if (needsFood != isFoodPriorityRaised)
 		{
 			// 0 is sent while no meat or fish has been produced, 10 otherwise.
-			Game.instance.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Fishing_Hut, (byte)((!flag2) ? 10u : 0u)), player);
-			Game.instance.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Sheep_Farm, (byte)((!flag2) ? 10u : 0u)), player);
+			Game.instance.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Fishing_Hut, (byte)((!needsFood) ? 10u : 0u)), player);
+			Game.instance.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Sheep_Farm, (byte)((!needsFood) ? 10u : 0u)), player);
 		}
 		// Fewer than 4 residences raises residence priority.
-		bool flag5 = player.buildingCountDict[BuildingID.Residence] < 4;
-		if (flag5 != flag4)
+		bool needsResidences = player.buildingCountDict[BuildingID.Residence] < 4;
+		if (needsResidences != isResidencePriorityRaised)
 		{
-			Game.instance.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Residence, (byte)((!flag5) ? 10u : 0u)), player);
+			Game.instance.RecordUserCommand(new ChangeBuildingConstructionPriorityUserCommand(BuildingID.Residence, (byte)((!needsResidences) ? 10u : 0u)), player);
 		}
 		// The first workshop is prioritised only once food has been produced and at least 4
 		// residences exist.
-		if (!flag2 && !flag5 && player.buildingsDict.TryGetValue(BuildingID.Workshop, out var value2) && value2.Count > 0)
+		if (!needsFood && !needsResidences && player.buildingsDict.TryGetValue(BuildingID.Workshop, out var workshops) && workshops.Count > 0)
 		{
-			Building building2 = value2[0];
+			Building building2 = workshops[0];
 			if (!building2.isPrioritised)
 			{
 				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building2.uid, isOn: true), player);
 			}
 		}
 		buildingsUnderConstructionToCheck.Clear();
-		foreach (BuildingID item2 in buildingTypesNeedingPrioritisationHash)
+		foreach (BuildingID buildingTypeId in buildingTypesNeedingPrioritisationHash)
 		{
-			foreach (Building item3 in player.buildingsConstructionDict[item2])
+			foreach (Building constructionBuilding in player.buildingsConstructionDict[buildingTypeId])
 			{
-				bool flag6 = true;
-				foreach (RunningCost runningCost in item3.constructionData.runningCosts)
+				bool hasProducedAllCosts = true;
+				foreach (RunningCost runningCost in constructionBuilding.constructionData.runningCosts)
 				{
 					// A building qualifies only if the player has produced every item its
 					// construction still needs.
 					if (!player.HasProducedItem(runningCost.cost.itemTypeId))
 					{
-						flag6 = false;
+						hasProducedAllCosts = false;
 						break;
 					}
 				}
-				if (flag6)
+				if (hasProducedAllCosts)
 				{
-					buildingsUnderConstructionToCheck.Add(item3);
+					buildingsUnderConstructionToCheck.Add(constructionBuilding);
 				}
 			}
-			foreach (Building item4 in player.buildingsUpgradeDict[item2])
+			foreach (Building upgradingBuilding in player.buildingsUpgradeDict[buildingTypeId])
 			{
-				bool flag7 = true;
-				foreach (RunningCost runningCost2 in item4.constructionData.runningCosts)
+				bool hasProducedAllCosts = true;
+				foreach (RunningCost runningCost2 in upgradingBuilding.constructionData.runningCosts)
 				{
 					if (!player.HasProducedItem(runningCost2.cost.itemTypeId))
 					{
-						flag7 = false;
+						hasProducedAllCosts = false;
 						break;
 					}
 				}
-				if (flag7)
+				if (hasProducedAllCosts)
 				{
-					buildingsUnderConstructionToCheck.Add(item4);
+					buildingsUnderConstructionToCheck.Add(upgradingBuilding);
 				}
 			}
 		}
