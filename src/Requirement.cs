@@ -140,8 +140,8 @@ public class Requirement : ISerialisable
 		{
 			// Counts only finished buildings: the total for the type minus those still under
 			// construction. For example, 5 owned with 2 building gives 3.
-			int num = player.buildingCountDict[(BuildingID)requirement.targetId] - player.buildingsConstructionDict[(BuildingID)requirement.targetId].Count;
-			return num >= requirement.amount;
+			int constructedCount = player.buildingCountDict[(BuildingID)requirement.targetId] - player.buildingsConstructionDict[(BuildingID)requirement.targetId].Count;
+			return constructedCount >= requirement.amount;
 		}
 		case Requirement.Type.Occupied_Military_Buildings:
 		{
@@ -175,33 +175,33 @@ public class Requirement : ISerialisable
 			return player.landRoutes.Count >= requirement.amount;
 		case Requirement.Type.Has_Sheep_Fields:
 		{
-			int num2 = player.buildingsDict[BuildingID.Sheep_Farm].Count;
-			int num3 = 0;
-			while (num2-- > 0)
+			int buildingIndex = player.buildingsDict[BuildingID.Sheep_Farm].Count;
+			int fieldCount = 0;
+			while (buildingIndex-- > 0)
 			{
-				num3 += player.buildingsDict[BuildingID.Sheep_Farm][num2].structuresData.structures.Count;
+				fieldCount += player.buildingsDict[BuildingID.Sheep_Farm][buildingIndex].structuresData.structures.Count;
 			}
-			return num3 >= requirement.amount;
+			return fieldCount >= requirement.amount;
 		}
 		case Requirement.Type.Has_Forestry_Tiles:
 		{
-			int num4 = player.buildingsDict[BuildingID.Forestry].Count;
-			int num5 = 0;
-			while (num4-- > 0)
+			int buildingIndex = player.buildingsDict[BuildingID.Forestry].Count;
+			int tileCount = 0;
+			while (buildingIndex-- > 0)
 			{
-				num5 += player.buildingsDict[BuildingID.Forestry][num4].priorityLayersData.GetLayers().Count;
+				tileCount += player.buildingsDict[BuildingID.Forestry][buildingIndex].priorityLayersData.GetLayers().Count;
 			}
-			return num5 >= requirement.amount;
+			return tileCount >= requirement.amount;
 		}
 		case Requirement.Type.Has_Lumberjack_Tiles:
 		{
-			int num6 = player.buildingsDict[BuildingID.Lumberjack_Hut].Count;
-			int num7 = 0;
-			while (num6-- > 0)
+			int buildingIndex = player.buildingsDict[BuildingID.Lumberjack_Hut].Count;
+			int tileCount = 0;
+			while (buildingIndex-- > 0)
 			{
-				num7 += player.buildingsDict[BuildingID.Lumberjack_Hut][num6].priorityLayersData.GetLayers().Count;
+				tileCount += player.buildingsDict[BuildingID.Lumberjack_Hut][buildingIndex].priorityLayersData.GetLayers().Count;
 			}
-			return num7 >= requirement.amount;
+			return tileCount >= requirement.amount;
 		}
 		case Requirement.Type.Known_Players:
 			return player.GetKnownRelationshipCount() >= requirement.amount;
@@ -380,17 +380,17 @@ public class Requirement : ISerialisable
 
 	public int Deserialise(byte[] buffer, int offset)
 	{
-		byte b = 0;
-		offset = DataEncoder.Decode(out b, buffer, offset);
-		this.type = (Requirement.Type)b;
-		byte b2 = 0;
-		offset = DataEncoder.Decode(out b2, buffer, offset);
-		this.targetId = b2;
+		byte typeByte = 0;
+		offset = DataEncoder.Decode(out typeByte, buffer, offset);
+		this.type = (Requirement.Type)typeByte;
+		byte targetIdByte = 0;
+		offset = DataEncoder.Decode(out targetIdByte, buffer, offset);
+		this.targetId = targetIdByte;
 		offset = DataEncoder.Decode(out this.matchIdHash, buffer, offset);
 		offset = DataEncoder.Decode(out this.amount, buffer, offset);
-		byte b3 = 0;
-		offset = DataEncoder.Decode(out b3, buffer, offset);
-		this.compareType = (Requirement.CompareType)b3;
+		byte compareTypeByte = 0;
+		offset = DataEncoder.Decode(out compareTypeByte, buffer, offset);
+		this.compareType = (Requirement.CompareType)compareTypeByte;
 		return offset;
 	}
 
