@@ -105,19 +105,19 @@ public class EntityLocomotorData : EntityDataComponent
 		}
 		zzz_floorTileLayerSubSequence.Clear();
 		// Entries whose saved layer reference no longer resolves are dropped.
-		foreach (KeyValuePair<FloorIntVector2, FloorTileLayerRef> item in ppFloorTileLayerSubSequenceDict)
+		foreach (KeyValuePair<FloorIntVector2, FloorTileLayerRef> entry in ppFloorTileLayerSubSequenceDict)
 		{
-			FloorTileLayer layer = item.Value.GetLayer();
+			FloorTileLayer layer = entry.Value.GetLayer();
 			if (layer != null)
 			{
-				floorTileLayerSubSequenceDict[item.Key] = layer;
+				floorTileLayerSubSequenceDict[entry.Key] = layer;
 			}
 		}
 		FloorTileLayer floorTileLayer = null;
-		foreach (FloorTileLayerSubLocation item2 in floorTileLayerSubSequenceQueue)
+		foreach (FloorTileLayerSubLocation subLocation in floorTileLayerSubSequenceQueue)
 		{
-			item2.OnPostDeserialise();
-			floorTileLayer = item2.layer;
+			subLocation.OnPostDeserialise();
+			floorTileLayer = subLocation.layer;
 		}
 		currentRouteLength = floorTileLayerSubSequenceQueue.Count;
 		if (ppCurrentLayerRef != null)
@@ -249,9 +249,9 @@ public class EntityLocomotorData : EntityDataComponent
 
 	private void ClearFloorTileLayerSubSequence()
 	{
-		foreach (FloorTileLayerSubLocation item in floorTileLayerSubSequenceQueue)
+		foreach (FloorTileLayerSubLocation subLocation in floorTileLayerSubSequenceQueue)
 		{
-			item.Release();
+			subLocation.Release();
 		}
 		floorTileLayerSubSequenceQueue.Clear();
 		floorTileLayerSubSequenceDict.Clear();
@@ -343,25 +343,25 @@ public class EntityLocomotorData : EntityDataComponent
 		FloorIntVector2 coord = layer.coord;
 		// The four corner heights split the tile into two triangles along the diagonal, and the
 		// height is taken from the triangle the point is in, rounded up.
-		Vector3 vector = new Vector3(coord.x, layer.renderUpperHeightData[0], coord.y + 1);
-		Vector3 vector2 = new Vector3(coord.x + 1, layer.renderUpperHeightData[1], coord.y + 1);
-		Vector3 vector3 = new Vector3(coord.x, layer.renderUpperHeightData[2], coord.y);
-		Vector3 vector4 = new Vector3(coord.x + 1, layer.renderUpperHeightData[3], coord.y);
-		Vector2 vector5 = new Vector2(pos.x - coord.x, pos.y - coord.y);
-		float num;
-		if (vector5.y > vector5.x)
+		Vector3 corner0 = new Vector3(coord.x, layer.renderUpperHeightData[0], coord.y + 1);
+		Vector3 corner1 = new Vector3(coord.x + 1, layer.renderUpperHeightData[1], coord.y + 1);
+		Vector3 corner2 = new Vector3(coord.x, layer.renderUpperHeightData[2], coord.y);
+		Vector3 corner3 = new Vector3(coord.x + 1, layer.renderUpperHeightData[3], coord.y);
+		Vector2 localPos = new Vector2(pos.x - coord.x, pos.y - coord.y);
+		float height;
+		if (localPos.y > localPos.x)
 		{
-			float num2 = (vector3.y - vector.y) * (1f - vector5.y);
-			float num3 = (vector2.y - vector.y) * vector5.x;
-			num = vector.y + num2 + num3;
+			float deltaFromCorner2 = (corner2.y - corner0.y) * (1f - localPos.y);
+			float deltaFromCorner1 = (corner1.y - corner0.y) * localPos.x;
+			height = corner0.y + deltaFromCorner2 + deltaFromCorner1;
 		}
 		else
 		{
-			float num4 = (vector3.y - vector4.y) * (1f - vector5.x);
-			float num5 = (vector2.y - vector4.y) * vector5.y;
-			num = vector4.y + num4 + num5;
+			float deltaFromCorner2 = (corner2.y - corner3.y) * (1f - localPos.x);
+			float deltaFromCorner1 = (corner1.y - corner3.y) * localPos.y;
+			height = corner3.y + deltaFromCorner2 + deltaFromCorner1;
 		}
-		return Mathf.CeilToInt(num);
+		return Mathf.CeilToInt(height);
 	}
 
 	private void SetCurrentLayer(int x, int y)
@@ -448,28 +448,28 @@ public class EntityLocomotorData : EntityDataComponent
 	private void CalculateFinalSpeedFactor()
 	{
 		currentSpeed = maxSpeed;
-		float num = 1f;
-		float num2 = 1f;
+		float weSlopeFactor = 1f;
+		float nsSlopeFactor = 1f;
 		finalSpeedFactor = 0f;
 		if (movementDir.x != 0)
 		{
 			// Each axis factor is 1 + direction × slope / 16 when climbing and / 100 when
 			// descending, e.g. climbing a slope of 4 gives 1.25 and the same slope on the way down
 			// gives 1.04.
-			num = ((movementDir.x <= 0) ? ((!(currentLayer.slopeWE > 0f)) ? (1f + movementDir.x * (currentLayer.slopeWE / 100f)) : (1f + movementDir.x * (currentLayer.slopeWE / 16f))) : ((!(currentLayer.slopeWE < 0f)) ? (1f + movementDir.x * (currentLayer.slopeWE / 100f)) : (1f + movementDir.x * (currentLayer.slopeWE / 16f))));
+			weSlopeFactor = ((movementDir.x <= 0) ? ((!(currentLayer.slopeWE > 0f)) ? (1f + movementDir.x * (currentLayer.slopeWE / 100f)) : (1f + movementDir.x * (currentLayer.slopeWE / 16f))) : ((!(currentLayer.slopeWE < 0f)) ? (1f + movementDir.x * (currentLayer.slopeWE / 100f)) : (1f + movementDir.x * (currentLayer.slopeWE / 16f))));
 		}
 		if (movementDir.y != 0)
 		{
-			num2 = ((movementDir.y <= 0) ? ((!(currentLayer.slopeNS < 0f)) ? (1f + movementDir.y * (0f - currentLayer.slopeNS / 100f)) : (1f + movementDir.y * (0f - currentLayer.slopeNS / 16f))) : ((!(currentLayer.slopeNS > 0f)) ? (1f + movementDir.y * (0f - currentLayer.slopeNS / 100f)) : (1f + movementDir.y * (0f - currentLayer.slopeNS / 16f))));
+			nsSlopeFactor = ((movementDir.y <= 0) ? ((!(currentLayer.slopeNS < 0f)) ? (1f + movementDir.y * (0f - currentLayer.slopeNS / 100f)) : (1f + movementDir.y * (0f - currentLayer.slopeNS / 16f))) : ((!(currentLayer.slopeNS > 0f)) ? (1f + movementDir.y * (0f - currentLayer.slopeNS / 100f)) : (1f + movementDir.y * (0f - currentLayer.slopeNS / 16f))));
 		}
 		// Only the axis whose slope changes speed most is used; the two are not multiplied.
-		if (Mathf.Abs(1f - num) > Mathf.Abs(1f - num2))
+		if (Mathf.Abs(1f - weSlopeFactor) > Mathf.Abs(1f - nsSlopeFactor))
 		{
-			finalSpeedFactor = currentSpeed * baseBoostSpeedFactor * productionSpeedFactor * proximityBoostSpeedFactor * num;
+			finalSpeedFactor = currentSpeed * baseBoostSpeedFactor * productionSpeedFactor * proximityBoostSpeedFactor * weSlopeFactor;
 		}
 		else
 		{
-			finalSpeedFactor = currentSpeed * baseBoostSpeedFactor * productionSpeedFactor * proximityBoostSpeedFactor * num2;
+			finalSpeedFactor = currentSpeed * baseBoostSpeedFactor * productionSpeedFactor * proximityBoostSpeedFactor * nsSlopeFactor;
 		}
 		// Speed floors at 0.005 before the layer multiplier, so a steep slope cannot stop or
 		// reverse the unit.
@@ -494,7 +494,7 @@ public class EntityLocomotorData : EntityDataComponent
 	{
 		pos2.x += movement.x * finalSpeedFactor;
 		pos2.y += movement.y * finalSpeedFactor;
-		bool flag = false;
+		bool hasReachedTarget = false;
 		// A target counts as reached once the position passes it on every axis that is moving, and
 		// then the position is snapped to it.
 		if (movement.x > 0f)
@@ -505,19 +505,19 @@ public class EntityLocomotorData : EntityDataComponent
 				{
 					if (pos2.y > targetPos2.y)
 					{
-						flag = true;
+						hasReachedTarget = true;
 					}
 				}
 				else if (movement.y < 0f)
 				{
 					if (pos2.y < targetPos2.y)
 					{
-						flag = true;
+						hasReachedTarget = true;
 					}
 				}
 				else
 				{
-					flag = true;
+					hasReachedTarget = true;
 				}
 			}
 		}
@@ -529,19 +529,19 @@ public class EntityLocomotorData : EntityDataComponent
 				{
 					if (pos2.y > targetPos2.y)
 					{
-						flag = true;
+						hasReachedTarget = true;
 					}
 				}
 				else if (movement.y < 0f)
 				{
 					if (pos2.y < targetPos2.y)
 					{
-						flag = true;
+						hasReachedTarget = true;
 					}
 				}
 				else
 				{
-					flag = true;
+					hasReachedTarget = true;
 				}
 			}
 		}
@@ -549,26 +549,26 @@ public class EntityLocomotorData : EntityDataComponent
 		{
 			if (pos2.y > targetPos2.y)
 			{
-				flag = true;
+				hasReachedTarget = true;
 			}
 		}
 		else if (movement.y < 0f)
 		{
 			if (pos2.y < targetPos2.y)
 			{
-				flag = true;
+				hasReachedTarget = true;
 			}
 		}
 		// World positions are 10000 units per tile.
-		int num = Mathf.FloorToInt(pos2.x * 0.0001f);
-		int num2 = Mathf.FloorToInt(pos2.y * 0.0001f);
+		int tileX = Mathf.FloorToInt(pos2.x * 0.0001f);
+		int tileY = Mathf.FloorToInt(pos2.y * 0.0001f);
 		// The tile is updated before the target is checked, so occupancy follows the unit even
 		// partway through a step.
-		if (currentCoord.x != num || currentCoord.y != num2)
+		if (currentCoord.x != tileX || currentCoord.y != tileY)
 		{
-			SetCurrentLayer(num, num2);
+			SetCurrentLayer(tileX, tileY);
 		}
-		if (flag)
+		if (hasReachedTarget)
 		{
 			pos2.x = targetPos2.x;
 			pos2.y = targetPos2.y;
@@ -603,9 +603,9 @@ public class EntityLocomotorData : EntityDataComponent
 	private void SetLayerDebugSpheres()
 	{
 		ResourceSingleton<AssetPoolManager>.Instance.ResetItems<DebugSphere>();
-		foreach (FloorTileLayerSubLocation item in floorTileLayerSubSequenceQueue)
+		foreach (FloorTileLayerSubLocation subLocation in floorTileLayerSubSequenceQueue)
 		{
-			FloorVector2 floorVector = item.GetFloorVector2();
+			FloorVector2 floorVector = subLocation.GetFloorVector2();
 			DebugSphere debugSphere = ResourceSingleton<AssetPoolManager>.Instance.Get<DebugSphere>();
 			debugSphere.Activate();
 			debugSphere.transform.localScale = Vector3.one * 0.2f;
