@@ -131,12 +131,12 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 	{
 		this.SetShipState(BuildingAlliedTradeTerminalData.ShipState.WAITING_FOR_SHIP);
 		this.startShipProcessTick = Game.instance.gameTick;
-		float num = this.GetShipInterval();
+		float shipInterval = this.GetShipInterval();
 		if (!isOnConstruction)
 		{
-			num -= base.GetInfo<BuildingAlliedTradeTerminalDataInfo>().shipDepartDuration;
+			shipInterval -= base.GetInfo<BuildingAlliedTradeTerminalDataInfo>().shipDepartDuration;
 		}
-		this.completionShipProcessTick = this.building.timestampData.ReplaceNextTimestamp(TimestampAction.BUILDING_ALLIED_TRADE_TERMINAL_ACTION, num);
+		this.completionShipProcessTick = this.building.timestampData.ReplaceNextTimestamp(TimestampAction.BUILDING_ALLIED_TRADE_TERMINAL_ACTION, shipInterval);
 	}
 
 	private void OnTradeShipLanding()
@@ -200,27 +200,27 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 	/// </summary>
 	public void CalculateDemands()
 	{
-		int num = this.building.incomingStorageData.GetSpacesAvailable();
+		int spacesAvailable = this.building.incomingStorageData.GetSpacesAvailable();
 		foreach (BuildingAlliedTradeTerminalContributionRule buildingAlliedTradeTerminalContributionRule in this.contributionRules)
 		{
-			int num2 = 0;
+			int targetAmount = 0;
 			if (buildingAlliedTradeTerminalContributionRule.type == BuildingAlliedTradeTerminalContributionRule.Type.RECURRING)
 			{
-				num2 = buildingAlliedTradeTerminalContributionRule.recurringTargetAmount;
+				targetAmount = buildingAlliedTradeTerminalContributionRule.recurringTargetAmount;
 			}
 			else if (buildingAlliedTradeTerminalContributionRule.type == BuildingAlliedTradeTerminalContributionRule.Type.ONE_OFF)
 			{
-				num2 = buildingAlliedTradeTerminalContributionRule.currentAmount;
+				targetAmount = buildingAlliedTradeTerminalContributionRule.currentAmount;
 			}
-			int num3 = Mathf.Min(num2, num) - this.building.incomingStorageData.GetAmountOfItem(buildingAlliedTradeTerminalContributionRule.itemTypeId) - this.building.GetItemDemandCountForItem(buildingAlliedTradeTerminalContributionRule.itemTypeId, ItemDemandBase.SourceType.Team_Storage);
+			int demandAmount = Mathf.Min(targetAmount, spacesAvailable) - this.building.incomingStorageData.GetAmountOfItem(buildingAlliedTradeTerminalContributionRule.itemTypeId) - this.building.GetItemDemandCountForItem(buildingAlliedTradeTerminalContributionRule.itemTypeId, ItemDemandBase.SourceType.Team_Storage);
 			Debug.LogFormat("CalculateDemands - demandAmount: {0}", new object[]
 			{
-				num3
+				demandAmount
 			});
-			if (num3 > 0)
+			if (demandAmount > 0)
 			{
-				num -= num3;
-				ItemDemand itemDemand = this.building.ownerData.owner.DemandItem(this.building, buildingAlliedTradeTerminalContributionRule.itemTypeId, num3, ItemDemandBase.SourceType.Team_Storage, num3);
+				spacesAvailable -= demandAmount;
+				ItemDemand itemDemand = this.building.ownerData.owner.DemandItem(this.building, buildingAlliedTradeTerminalContributionRule.itemTypeId, demandAmount, ItemDemandBase.SourceType.Team_Storage, demandAmount);
 				// A checkTick of -1 means the demand is not yet scheduled, so it is queued for the
 				// next tick.
 				if (itemDemand.checkTick == -1)
@@ -242,10 +242,10 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 			this.contributionRules[i].OnShipVisitComplete();
 			if (this.contributionRules[i].type == BuildingAlliedTradeTerminalContributionRule.Type.RECURRING)
 			{
-				int num = this.contributionRules[i].recurringTargetAmount - this.building.incomingStorageData.GetAmountOfItem(this.contributionRules[i].itemTypeId);
-				if (num > 0)
+				int missingAmount = this.contributionRules[i].recurringTargetAmount - this.building.incomingStorageData.GetAmountOfItem(this.contributionRules[i].itemTypeId);
+				if (missingAmount > 0)
 				{
-					this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, this.contributionRules[i].itemTypeId, num);
+					this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, this.contributionRules[i].itemTypeId, missingAmount);
 				}
 			}
 		}
@@ -284,16 +284,16 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 		// Team credit is granted only when departure completes, not while items are being loaded.
 		this.CallNextTradeShip(false);
 		this.itemsLoadedThisVisit = 0;
-		List<ItemStack> list = new List<ItemStack>();
+		List<ItemStack> loadedStacks = new List<ItemStack>();
 		foreach (KeyValuePair<ItemID, int> keyValuePair in this.itemsLoadedThisVisitDict)
 		{
-			list.Add(new ItemStack
+			loadedStacks.Add(new ItemStack
 			{
 				itemTypeId = keyValuePair.Key,
 				quantity = keyValuePair.Value
 			});
 		}
-		this.building.ownerData.owner.team.AddSharedResources(this.building.ownerData.owner, list);
+		this.building.ownerData.owner.team.AddSharedResources(this.building.ownerData.owner, loadedStacks);
 		this.itemsLoadedThisVisitDict.Clear();
 		// Withdrawn stacks the workers did not unload are put back into team storage so they are
 		// not lost.
@@ -392,12 +392,12 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 		this.CalculateDemands();
 		itemList.Clear();
 		this.building.incomingStorageData.GetAllDestinedItems(itemList);
-		foreach (Item item2 in itemList)
+		foreach (Item destinedItem in itemList)
 		{
-			if (item2.typeId == itemTypeId)
+			if (destinedItem.typeId == itemTypeId)
 			{
-				item2.demandSourceType = ItemDemandBase.SourceType.None;
-				item2.UnsetDestinationBuilding();
+				destinedItem.demandSourceType = ItemDemandBase.SourceType.None;
+				destinedItem.UnsetDestinationBuilding();
 			}
 		}
 		ReusableData.Release<Item>(itemList);
@@ -440,10 +440,10 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 			// When targetAmount is 0 this divides by zero, which gives an infinite rate.
 			itemConsumptionStat.consumptionRate = NumberExtensions.ToGameDayRateFromSeconds(this.GetTotalShipIntervalTime() / targetAmount);
 			ItemDemand itemDemand = this.building.GetItemDemand(itemTypeId, ItemDemandBase.SourceType.Team_Storage);
-			int num = targetAmount - this.building.incomingStorageData.GetAmountOfItem(itemTypeId);
-			if (num > 0)
+			int missingAmount = targetAmount - this.building.incomingStorageData.GetAmountOfItem(itemTypeId);
+			if (missingAmount > 0)
 			{
-				this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, itemTypeId, num);
+				this.building.ownerData.owner.AdjustItemDemand(ItemDemandBase.SourceType.Team_Storage, this.building, itemTypeId, missingAmount);
 			}
 			else if (itemDemand != null)
 			{
@@ -477,9 +477,9 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 		// This counts every contributed item, even ones of a type that has no rule, and drives the
 		// load cap in CheckDeparture.
 		this.itemsLoadedThisVisit++;
-		int num;
-		this.itemsLoadedThisVisitDict.TryGetValue(itemTypeId, out num);
-		this.itemsLoadedThisVisitDict[itemTypeId] = num + 1;
+		int loadedCount;
+		this.itemsLoadedThisVisitDict.TryGetValue(itemTypeId, out loadedCount);
+		this.itemsLoadedThisVisitDict[itemTypeId] = loadedCount + 1;
 		BuildingAlliedTradeTerminalContributionRule buildingAlliedTradeTerminalContributionRule;
 		if (this.contributionRulesDict.TryGetValue(itemTypeId, out buildingAlliedTradeTerminalContributionRule))
 		{
@@ -517,12 +517,12 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 	/// </summary>
 	public int GetAvailableSellingCapacity()
 	{
-		int num = this.building.incomingStorageData.capacity;
+		int availableCapacity = this.building.incomingStorageData.capacity;
 		foreach (BuildingAlliedTradeTerminalContributionRule buildingAlliedTradeTerminalContributionRule in this.contributionRules)
 		{
-			num -= buildingAlliedTradeTerminalContributionRule.currentAmount;
+			availableCapacity -= buildingAlliedTradeTerminalContributionRule.currentAmount;
 		}
-		return Mathf.Max(0, num);
+		return Mathf.Max(0, availableCapacity);
 	}
 
 	/// <summary>
@@ -660,10 +660,10 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 			this.building.incomingStorageData.GetUnassignedItems(this.tempItems);
 			for (int i = this.tempItems.Count; i-- > 0; )
 			{
-				Item item2 = this.tempItems[i];
-				if (this.HasContributionRule(item2.typeId))
+				Item unassignedItem = this.tempItems[i];
+				if (this.HasContributionRule(unassignedItem.typeId))
 				{
-					this.validItemsToLoad.Add(item2);
+					this.validItemsToLoad.Add(unassignedItem);
 				}
 			}
 			if (this.validItemsToLoad.Count > 0)
@@ -683,8 +683,8 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 			return false;
 		}
 		int j = 0;
-		int num = this.possibleWorkActions.Count;
-		while (j < num)
+		int actionCount = this.possibleWorkActions.Count;
+		while (j < actionCount)
 		{
 			AlliedTradeTerminalWorkerAction alliedTradeTerminalWorkerAction = this.possibleWorkActions[j];
 			// The destroy hook lets a lost item drop its action, so the action cannot block
@@ -722,11 +722,11 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 
 	public void OnCompleteWorkerAction(Item item)
 	{
-		int num = this.activeWorkerActions.Count;
-		int num2 = 0;
-		while (num2 < num)
+		int actionCount = this.activeWorkerActions.Count;
+		int actionIndex = 0;
+		while (actionIndex < actionCount)
 		{
-			AlliedTradeTerminalWorkerAction alliedTradeTerminalWorkerAction = this.activeWorkerActions[num2];
+			AlliedTradeTerminalWorkerAction alliedTradeTerminalWorkerAction = this.activeWorkerActions[actionIndex];
 			if (alliedTradeTerminalWorkerAction.item == item)
 			{
 				if (alliedTradeTerminalWorkerAction.type == AlliedTradeTerminalWorkerAction.Type.Contribute)
@@ -737,11 +737,11 @@ public class BuildingAlliedTradeTerminalData : EntityDataComponent, IBuildingEnt
 				{
 					this.OnItemWithdrawn(item.typeId);
 				}
-				this.activeWorkerActions[num2].item.onDestroyed -= this.ItemOnonDestroyed;
-				this.activeWorkerActions.RemoveAt(num2);
+				this.activeWorkerActions[actionIndex].item.onDestroyed -= this.ItemOnonDestroyed;
+				this.activeWorkerActions.RemoveAt(actionIndex);
 				return;
 			}
-			num2++;
+			actionIndex++;
 		}
 	}
 
