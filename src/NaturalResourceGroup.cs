@@ -31,7 +31,7 @@ public class NaturalResourceGroup : ISerialisable
 	public void OnPostDeserialise()
 	{
 		int i = 0;
-		for (int num = ppNaturalResourceUIds.Length; i < num; i++)
+		for (int count = ppNaturalResourceUIds.Length; i < count; i++)
 		{
 			NaturalResource entityByUId = Game.instance.GetEntityByUId<NaturalResource>(ppNaturalResourceUIds[i]);
 			// Uids whose entity no longer resolves are dropped, so the list may be shorter than
@@ -65,34 +65,34 @@ public class NaturalResourceGroup : ISerialisable
 	{
 		// Bounds start at 1000 and 0, so coordinates are assumed to lie between them. With an
 		// empty list the result is (500, 500).
-		int num = 1000;
-		int num2 = 0;
-		int num3 = 1000;
-		int num4 = 0;
-		int num5 = naturalResources.Count;
-		while (num5-- > 0)
+		int minX = 1000;
+		int maxX = 0;
+		int minY = 1000;
+		int maxY = 0;
+		int index = naturalResources.Count;
+		while (index-- > 0)
 		{
-			FloorIntVector2 coord = naturalResources[num5].occupierData.mainBaseLayer.coord;
-			if (coord.x < num)
+			FloorIntVector2 coord = naturalResources[index].occupierData.mainBaseLayer.coord;
+			if (coord.x < minX)
 			{
-				num = coord.x;
+				minX = coord.x;
 			}
-			if (coord.x > num2)
+			if (coord.x > maxX)
 			{
-				num2 = coord.x;
+				maxX = coord.x;
 			}
-			if (coord.y < num3)
+			if (coord.y < minY)
 			{
-				num3 = coord.y;
+				minY = coord.y;
 			}
-			if (coord.y > num4)
+			if (coord.y > maxY)
 			{
-				num4 = coord.y;
+				maxY = coord.y;
 			}
 		}
 		// Midpoint of the bounding box, floored: x from 2 to 7 gives 2 + 2.5 = 4.5, which becomes
 		// 4.
-		return new FloorIntVector2(Mathf.FloorToInt(num + (num2 - num) / 2f), Mathf.FloorToInt(num3 + (num4 - num3) / 2f));
+		return new FloorIntVector2(Mathf.FloorToInt(minX + (maxX - minX) / 2f), Mathf.FloorToInt(minY + (maxY - minY) / 2f));
 	}
 
 	public int GetTotalAmount()
@@ -102,30 +102,30 @@ public class NaturalResourceGroup : ISerialisable
 
 	public int GetAvailableAmount(Player player)
 	{
-		int num = 0;
-		int num2 = naturalResources.Count;
-		while (num2-- > 0)
+		int availableAmount = 0;
+		int index = naturalResources.Count;
+		while (index-- > 0)
 		{
-			if (naturalResources[num2].occupierData.mainBaseLayer.parentTile.owner == player)
+			if (naturalResources[index].occupierData.mainBaseLayer.parentTile.owner == player)
 			{
-				num += naturalResources[num2].amount;
+				availableAmount += naturalResources[index].amount;
 			}
 		}
-		return num;
+		return availableAmount;
 	}
 
 	public int GetVisibleAmount(Player player)
 	{
-		int num = 0;
-		int num2 = naturalResources.Count;
-		while (num2-- > 0)
+		int visibleAmount = 0;
+		int index = naturalResources.Count;
+		while (index-- > 0)
 		{
-			if (naturalResources[num2].occupierData.mainBaseLayer.parentTile.GetFogOfWar(player) == FloorTile.FogOfWar.VISIBLE)
+			if (naturalResources[index].occupierData.mainBaseLayer.parentTile.GetFogOfWar(player) == FloorTile.FogOfWar.VISIBLE)
 			{
-				num += naturalResources[num2].amount;
+				visibleAmount += naturalResources[index].amount;
 			}
 		}
-		return num;
+		return visibleAmount;
 	}
 
 	public override string ToString()

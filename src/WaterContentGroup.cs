@@ -31,7 +31,7 @@ public class WaterContentGroup : ISerialisable
 	public void OnPostDeserialise()
 	{
 		int i = 0;
-		for (int num = ppWaterContentUIds.Length; i < num; i++)
+		for (int count = ppWaterContentUIds.Length; i < count; i++)
 		{
 			WaterContent entityByUId = Game.instance.GetEntityByUId<WaterContent>(ppWaterContentUIds[i]);
 			if (entityByUId != null)
@@ -58,32 +58,32 @@ public class WaterContentGroup : ISerialisable
 	{
 		// Bounds start at 1000 and 0, the same as NaturalResourceGroup. An empty group yields
 		// (500, 500).
-		int num = 1000;
-		int num2 = 0;
-		int num3 = 1000;
-		int num4 = 0;
-		int num5 = waterContents.Count;
-		while (num5-- > 0)
+		int minX = 1000;
+		int maxX = 0;
+		int minY = 1000;
+		int maxY = 0;
+		int index = waterContents.Count;
+		while (index-- > 0)
 		{
-			FloorIntVector2 coord = waterContents[num5].occupierData.mainBaseLayer.coord;
-			if (coord.x < num)
+			FloorIntVector2 coord = waterContents[index].occupierData.mainBaseLayer.coord;
+			if (coord.x < minX)
 			{
-				num = coord.x;
+				minX = coord.x;
 			}
-			if (coord.x > num2)
+			if (coord.x > maxX)
 			{
-				num2 = coord.x;
+				maxX = coord.x;
 			}
-			if (coord.y < num3)
+			if (coord.y < minY)
 			{
-				num3 = coord.y;
+				minY = coord.y;
 			}
-			if (coord.y > num4)
+			if (coord.y > maxY)
 			{
-				num4 = coord.y;
+				maxY = coord.y;
 			}
 		}
-		return new FloorIntVector2(Mathf.FloorToInt(num + (num2 - num) / 2f), Mathf.FloorToInt(num3 + (num4 - num3) / 2f));
+		return new FloorIntVector2(Mathf.FloorToInt(minX + (maxX - minX) / 2f), Mathf.FloorToInt(minY + (maxY - minY) / 2f));
 	}
 
 	public int GetTotalAmount()
@@ -93,30 +93,30 @@ public class WaterContentGroup : ISerialisable
 
 	public int GetAvailableAmount(Player player)
 	{
-		int num = 0;
-		int num2 = waterContents.Count;
-		while (num2-- > 0)
+		int ownedCount = 0;
+		int index = waterContents.Count;
+		while (index-- > 0)
 		{
-			if (waterContents[num2].occupierData.mainBaseLayer.parentTile.owner == player)
+			if (waterContents[index].occupierData.mainBaseLayer.parentTile.owner == player)
 			{
-				num++;
+				ownedCount++;
 			}
 		}
-		return num;
+		return ownedCount;
 	}
 
 	public int GetVisibleAmount(Player player)
 	{
-		int num = 0;
-		int num2 = waterContents.Count;
-		while (num2-- > 0)
+		int visibleCount = 0;
+		int index = waterContents.Count;
+		while (index-- > 0)
 		{
-			if (waterContents[num2].occupierData.mainBaseLayer.parentTile.GetFogOfWar(player) == FloorTile.FogOfWar.VISIBLE)
+			if (waterContents[index].occupierData.mainBaseLayer.parentTile.GetFogOfWar(player) == FloorTile.FogOfWar.VISIBLE)
 			{
-				num++;
+				visibleCount++;
 			}
 		}
-		return num;
+		return visibleCount;
 	}
 
 	public override string ToString()
