@@ -102,26 +102,26 @@ public partial class Player : ISerialisable
 		}
 		List<Item.Category> resourceCategories = Game.instance.codex.GetResourceCategories();
         Debug.LogFormat("resourceCategories: {0}", resourceCategories.PrintList());
-        foreach (Item.Category item in resourceCategories)
+        foreach (Item.Category category in resourceCategories)
 		{
-			itemCategoryHasProducedDict.Add(item, false);
-			itemCategoryQuantityDict.Add(item, 0);
-			itemCategoryQuantityDayHistoryDict.Add(item, new Queue<int>());
-			itemCategoryQuantityWeekHistoryDict.Add(item, new Queue<int>());
-			itemCategoryUrgentDemandBuildingUIdHashes[item] = new HashSet<int>();
-			itemCategoryUrgentDemandBuildingCounts[item] = 0;
-			itemCategoryProductionDatas[item] = new List<BuildingProductionData>();
+			itemCategoryHasProducedDict.Add(category, false);
+			itemCategoryQuantityDict.Add(category, 0);
+			itemCategoryQuantityDayHistoryDict.Add(category, new Queue<int>());
+			itemCategoryQuantityWeekHistoryDict.Add(category, new Queue<int>());
+			itemCategoryUrgentDemandBuildingUIdHashes[category] = new HashSet<int>();
+			itemCategoryUrgentDemandBuildingCounts[category] = 0;
+			itemCategoryProductionDatas[category] = new List<BuildingProductionData>();
 			// Consumption stats are nested by demand source type, then by an int key, then as a
 			// list of stats.
-			itemCategoryConsumptionStatsDict[item] = new Dictionary<ItemDemandBase.SourceType, Dictionary<int, List<ItemConsumptionStat>>>(ItemDemandBaseSourceTypeComparer.instance);
-			itemCategoryCurrentProductionRateDayHistoryDict.Add(item, new Queue<float>());
-			itemCategoryCurrentProductionRateWeekHistoryDict.Add(item, new Queue<float>());
-			itemCategoryMaximumProductionRateDayHistoryDict.Add(item, new Queue<float>());
-			itemCategoryMaximumProductionRateWeekHistoryDict.Add(item, new Queue<float>());
-			itemCategoryCurrentConsumptionRateDayHistoryDict.Add(item, new Queue<float>());
-			itemCategoryCurrentConsumptionRateWeekHistoryDict.Add(item, new Queue<float>());
-			itemCategoryMaximumConsumptionRateDayHistoryDict.Add(item, new Queue<float>());
-			itemCategoryMaximumConsumptionRateWeekHistoryDict.Add(item, new Queue<float>());
+			itemCategoryConsumptionStatsDict[category] = new Dictionary<ItemDemandBase.SourceType, Dictionary<int, List<ItemConsumptionStat>>>(ItemDemandBaseSourceTypeComparer.instance);
+			itemCategoryCurrentProductionRateDayHistoryDict.Add(category, new Queue<float>());
+			itemCategoryCurrentProductionRateWeekHistoryDict.Add(category, new Queue<float>());
+			itemCategoryMaximumProductionRateDayHistoryDict.Add(category, new Queue<float>());
+			itemCategoryMaximumProductionRateWeekHistoryDict.Add(category, new Queue<float>());
+			itemCategoryCurrentConsumptionRateDayHistoryDict.Add(category, new Queue<float>());
+			itemCategoryCurrentConsumptionRateWeekHistoryDict.Add(category, new Queue<float>());
+			itemCategoryMaximumConsumptionRateDayHistoryDict.Add(category, new Queue<float>());
+			itemCategoryMaximumConsumptionRateWeekHistoryDict.Add(category, new Queue<float>());
 		}
 		List<ItemID> defaultResourceTransportPriorities = Game.instance.codex.playerInfo.defaultResourceTransportPriorities;
 		for (int j = 0; j < defaultResourceTransportPriorities.Count; j++)
@@ -129,12 +129,12 @@ public partial class Player : ISerialisable
 			itemTransportPriorities.Add(defaultResourceTransportPriorities[j], j);
 		}
 		List<ItemID> resourceIds = Game.instance.codex.GetResourceIds();
-		int num = resourceIds.Count;
+		int resourceIndex = resourceIds.Count;
 		// Resources are walked from last to first. Any id missing from the default transport
 		// priorities is appended in that reverse order.
-		while (num-- > 0)
+		while (resourceIndex-- > 0)
 		{
-			ItemID itemID = resourceIds[num];
+			ItemID itemID = resourceIds[resourceIndex];
 			ResourceInfo resourceInfo = itemID.ToInfo();
 			// Unavailable and NON_GAME resources get no tracking entries at all. Code reading
 			// these dictionaries must expect such ids to be absent.
@@ -247,7 +247,7 @@ public partial class Player : ISerialisable
 		int count = alphabeticalBuildings.Count;
 		// An empty availability set means the save did not carry one, so it is rebuilt from the
 		// codex. Otherwise the saved set is kept as is.
-		bool flag = buildingAvailabilityHash.Count == 0;
+		bool isRebuildingAvailability = buildingAvailabilityHash.Count == 0;
 		for (int i = 0; i < count; i++)
 		{
 			BuildingID typeId = alphabeticalBuildings[i].typeId;
@@ -256,7 +256,7 @@ public partial class Player : ISerialisable
 			{
 				continue;
 			}
-			if (flag)
+			if (isRebuildingAvailability)
 			{
 				buildingAvailabilityHash.Add(buildingInfo.typeId);
 			}
@@ -299,14 +299,14 @@ public partial class Player : ISerialisable
 		}
 		// Priorities for buildings no longer present or available in the codex are dropped. This
 		// can leave gaps in the rank numbers, because new entries use Count as their rank.
-		List<BuildingID> list = buildingConstructionPriorityDict.Keys.ToList();
-		int num = list.Count;
-		while (num-- > 0)
+		List<BuildingID> priorityBuildingIds = buildingConstructionPriorityDict.Keys.ToList();
+		int buildingIndex = priorityBuildingIds.Count;
+		while (buildingIndex-- > 0)
 		{
-			BuildingInfo buildingInfo2 = list[num].ToInfo();
+			BuildingInfo buildingInfo2 = priorityBuildingIds[buildingIndex].ToInfo();
 			if (buildingInfo2 == null || !buildingInfo2.isAvailable)
 			{
-				buildingConstructionPriorityDict.Remove(list[num]);
+				buildingConstructionPriorityDict.Remove(priorityBuildingIds[buildingIndex]);
 			}
 		}
 		// Production and consumption data are runtime-only and are always rebuilt empty after
@@ -317,10 +317,10 @@ public partial class Player : ISerialisable
 			itemCategoryConsumptionStatsDict[resourceCategory] = new Dictionary<ItemDemandBase.SourceType, Dictionary<int, List<ItemConsumptionStat>>>(ItemDemandBaseSourceTypeComparer.instance);
 		}
 		List<ItemID> resourceIds = Game.instance.codex.GetResourceIds();
-		int num2 = resourceIds.Count;
-		while (num2-- > 0)
+		int resourceIndex = resourceIds.Count;
+		while (resourceIndex-- > 0)
 		{
-			ItemID itemID = resourceIds[num2];
+			ItemID itemID = resourceIds[resourceIndex];
 			ResourceInfo resourceInfo = itemID.ToInfo();
 			if (!resourceInfo.isAvailable || resourceInfo.category == Item.Category.NON_GAME)
 			{
@@ -394,10 +394,10 @@ public partial class Player : ISerialisable
 		// This repeats the transport priority, quantity and category checks so that resources
 		// added after the save exist in these dictionaries.
 		List<ResourceInfo> resourceInfos = Game.instance.codex.GetResourceInfos();
-		int num = resourceInfos.Count;
-		while (num-- > 0)
+		int index = resourceInfos.Count;
+		while (index-- > 0)
 		{
-			ItemID typeId = resourceInfos[num].typeId;
+			ItemID typeId = resourceInfos[index].typeId;
 			ResourceInfo resourceInfo = typeId.ToInfo();
 			if (resourceInfo.isAvailable && resourceInfo.category != Item.Category.NON_GAME && typeId != ItemID.SAPLING)
 			{
@@ -409,9 +409,9 @@ public partial class Player : ISerialisable
 				{
 					itemQuantityDict.Add(typeId, 0);
 				}
-				if (!itemCategoryQuantityDict.ContainsKey(resourceInfos[num].category))
+				if (!itemCategoryQuantityDict.ContainsKey(resourceInfos[index].category))
 				{
-					itemCategoryQuantityDict.Add(resourceInfos[num].category, 0);
+					itemCategoryQuantityDict.Add(resourceInfos[index].category, 0);
 				}
 			}
 		}
@@ -488,7 +488,7 @@ public partial class Player : ISerialisable
 		// after the loop so that the list is not changed while it is being indexed.
 		int i = 0;
 		int count = itemDemands.Count;
-		List<ItemDemand> list = new List<ItemDemand>();
+		List<ItemDemand> leftoverItemDemands = new List<ItemDemand>();
         for (; i < count; i++)
 		{
 			ItemDemand itemDemand = itemDemands[i];
@@ -504,17 +504,17 @@ public partial class Player : ISerialisable
 			else
 			{
 				Debug.LogErrorFormat("Oh dear, we have a leftover itemDemand[{0}] for building uid:{1} on player: {2}", itemDemand, itemDemand.ppSourceUId, name);
-				list.Add(itemDemand);
+				leftoverItemDemands.Add(itemDemand);
             }
 		}
-		num = list.Count;
-		while (num-- > 0)
+		index = leftoverItemDemands.Count;
+		while (index-- > 0)
 		{
-			itemDemands.Remove(list[num]);
+			itemDemands.Remove(leftoverItemDemands[index]);
 		}
 		i = 0;
 		count = itemCategoryDemands.Count;
-		List<ItemCategoryDemand> list2 = new List<ItemCategoryDemand>();
+		List<ItemCategoryDemand> leftoverItemCategoryDemands = new List<ItemCategoryDemand>();
 		for (; i < count; i++)
 		{
 			ItemCategoryDemand itemCategoryDemand = itemCategoryDemands[i];
@@ -528,13 +528,13 @@ public partial class Player : ISerialisable
 			else
 			{
 				Debug.LogError("oh dear, we have a leftover itemCategoryDemand[{0}]] for building uid:{1}".FormatString(itemCategoryDemand.category, itemCategoryDemand.ppSourceUId));
-				list2.Add(itemCategoryDemand);
+				leftoverItemCategoryDemands.Add(itemCategoryDemand);
 			}
 		}
-		num = list2.Count;
-		while (num-- > 0)
+		index = leftoverItemCategoryDemands.Count;
+		while (index-- > 0)
 		{
-			itemCategoryDemands.Remove(list2[num]);
+			itemCategoryDemands.Remove(leftoverItemCategoryDemands[index]);
 		}
 		// Saved PRINTING_1 and PRINTING_2 research is mapped to PRINTING_1a and PRINTING_2a. The
 		// same mapping is applied to techs still in progress below.
@@ -548,14 +548,14 @@ public partial class Player : ISerialisable
 			researchedTechHash.Remove(TechID.PRINTING_2);
 			researchedTechHash.Add(TechID.PRINTING_2a);
 		}
-		foreach (KeyValuePair<TechID, int> item in ppResearchingTechUIdDict)
+		foreach (KeyValuePair<TechID, int> techEntry in ppResearchingTechUIdDict)
 		{
 			// A tech whose researching building no longer resolves is dropped from the in-progress
 			// list.
-			Building entityByUId = Game.instance.GetEntityByUId<Building>(item.Value);
+			Building entityByUId = Game.instance.GetEntityByUId<Building>(techEntry.Value);
 			if (entityByUId != null)
 			{
-				TechID key = item.Key;
+				TechID key = techEntry.Key;
 				if (key == TechID.PRINTING_1)
 				{
 					key = TechID.PRINTING_1a;
@@ -567,12 +567,12 @@ public partial class Player : ISerialisable
 				researchingTechDict.Add(key, entityByUId);
 			}
 		}
-		foreach (KeyValuePair<BuildingID, int> item2 in ppPrioritisedBuildingUIdDict)
+		foreach (KeyValuePair<BuildingID, int> prioritisedEntry in ppPrioritisedBuildingUIdDict)
 		{
-			Building entityByUId = Game.instance.GetEntityByUId<Building>(item2.Value);
+			Building entityByUId = Game.instance.GetEntityByUId<Building>(prioritisedEntry.Value);
 			if (entityByUId != null)
 			{
-				prioritisedBuildingDict[item2.Key] = entityByUId;
+				prioritisedBuildingDict[prioritisedEntry.Key] = entityByUId;
 			}
 		}
 		foreach (int ppUnsatisfiedResidencesUId in ppUnsatisfiedResidencesUIds)
@@ -581,35 +581,35 @@ public partial class Player : ISerialisable
 			// unsatisfiedResidences.
 			unsatisfiedResidences.Add(Game.instance.GetEntityByUId<Building>(ppUnsatisfiedResidencesUId));
 		}
-		num = notifications2.Count;
-		while (num-- > 0)
+		index = notifications2.Count;
+		while (index-- > 0)
 		{
-			notifications2[num].OnPostDeserialise();
+			notifications2[index].OnPostDeserialise();
 		}
-		num = relationships.Count;
-		while (num-- > 0)
+		index = relationships.Count;
+		while (index-- > 0)
 		{
-			PlayerRelationship playerRelationship = relationships[num];
+			PlayerRelationship playerRelationship = relationships[index];
 			playerRelationship.OnPostDeserialise();
 			// The relationship dictionary is keyed by the other player's game id. A duplicate id
 			// would throw here.
 			relationshipDict.Add(playerRelationship.otherPlayer.gameId, playerRelationship);
 		}
-		num = trainSignals.Count;
-		while (num-- > 0)
+		index = trainSignals.Count;
+		while (index-- > 0)
 		{
-			trainSignals[num].OnPostDeserialise();
+			trainSignals[index].OnPostDeserialise();
 		}
 		traderData.OnPostDeserialise(this);
 		cashMoneyData.OnPostDeserialise(this);
 		// victoryPointData may be null in older saves, which is why it is null-conditional.
 		victoryPointData?.OnPostDeserialise(this);
-		foreach (KeyValuePair<NaturalResourceID, List<NaturalResourceGroup>> item3 in availableNaturalResourceGroupDict)
+		foreach (KeyValuePair<NaturalResourceID, List<NaturalResourceGroup>> groupEntry in availableNaturalResourceGroupDict)
 		{
-			num = item3.Value.Count;
-			while (num-- > 0)
+			index = groupEntry.Value.Count;
+			while (index-- > 0)
 			{
-				item3.Value[num].OnPostDeserialise();
+				groupEntry.Value[index].OnPostDeserialise();
 			}
 		}
 		// An empty military coordinate set is rebuilt by rechecking every owned tile.
@@ -639,11 +639,11 @@ public partial class Player : ISerialisable
 				availableMountainNaturalResourceMinesDict[ppAvailableMountainNaturalResourceMinesDict.Key].Add(Game.instance.GetEntityByUId<MountainNaturalResourceMine>(ppAvailableMountainNaturalResourceMinesDict.Value[i]));
 			}
 		}
-		num = currentAdviceItems.Count;
-		while (num-- > 0)
+		index = currentAdviceItems.Count;
+		while (index-- > 0)
 		{
-			currentAdviceItems[num].OnPostDeserialise();
-			currentAdviceItemsDict[currentAdviceItems[num].adviceType] = currentAdviceItems[num];
+			currentAdviceItems[index].OnPostDeserialise();
+			currentAdviceItemsDict[currentAdviceItems[index].adviceType] = currentAdviceItems[index];
 		}
 		// AI players always have free road post placement. Other players take the local user's
 		// setting.
@@ -773,12 +773,12 @@ public partial class Player : ISerialisable
 
 	private void DoRecheckAllItemExports()
 	{
-		int num = buildings.Count;
+		int buildingIndex = buildings.Count;
 
 		// Buildings are walked in reverse order.
-		while(num-- > 0)
+		while(buildingIndex-- > 0)
 		{
-			buildings[num].CheckStoredItemsForDestination();
+			buildings[buildingIndex].CheckStoredItemsForDestination();
 		}
 	}
 	public LandRouteID GetCurrentRoadTypeId()
