@@ -26,11 +26,11 @@ public class AI2CheckBuildingFlagsJob : AI2Job
 	/// </summary>
 	public override bool Process(ref AI2JobProcessLog processLog)
 	{
-		int num = player.buildings.Count;
+		int index = player.buildings.Count;
 		// Iterates backwards so commands that change the list during the loop do not skip entries.
-		while (num-- > 0)
+		while (index-- > 0)
 		{
-			Building building = player.buildings[num];
+			Building building = player.buildings[index];
 			if (building.occupierData.GetMainEntranceLayer() == null)
 			{
 				continue;
@@ -45,10 +45,10 @@ public class AI2CheckBuildingFlagsJob : AI2Job
 			// excluded. Non-short-circuit | keeps both terms evaluated.
 			if ((building.nearestFlagRouteLength > 6 && building.nearestFlagRouteLength < int.MaxValue) | builtPathToNearestUndevelopedResource)
 			{
-				bool flag = false;
+				bool hasMadeRoad = false;
 				if (outFlag != null)
 				{
-					flag = TryMakeNewRoadToLayer(outFlag.occupierData.mainBaseLayer, building);
+					hasMadeRoad = TryMakeNewRoadToLayer(outFlag.occupierData.mainBaseLayer, building);
 				}
 				else
 				{
@@ -57,14 +57,14 @@ public class AI2CheckBuildingFlagsJob : AI2Job
 					{
 						if (TryMakeNewRoadToLayer(building.flags[count].occupierData.mainBaseLayer, building))
 						{
-							flag = true;
+							hasMadeRoad = true;
 							break;
 						}
 					}
 				}
 				// Falls back to a full path to the nearest land route when no four-layer road
 				// segment could be laid.
-				if (!flag)
+				if (!hasMadeRoad)
 				{
 					if (processLog.shouldLog)
 					{
@@ -74,30 +74,30 @@ public class AI2CheckBuildingFlagsJob : AI2Job
 				}
 			}
 		}
-		num = player.flags.Count;
-		while (num-- > 0)
+		index = player.flags.Count;
+		while (index-- > 0)
 		{
-			Flag flag2 = player.flags[num];
+			Flag playerFlag = player.flags[index];
 			// Skips flags younger than 5000 ticks or with more than one outgoing connection.
-			if (flag2.isDestroyed || Game.instance.gameTick - flag2.lifetimeStatsData.creationTick <= 5000 || flag2.outgoingTransportConnections.Count > 1)
+			if (playerFlag.isDestroyed || Game.instance.gameTick - playerFlag.lifetimeStatsData.creationTick <= 5000 || playerFlag.outgoingTransportConnections.Count > 1)
 			{
 				continue;
 			}
-			bool flag3 = true;
+			bool isInterior = true;
 			foreach (FloorIntVector2 direction in FloorIntVector2.GetDirections())
 			{
-				FloorTileLayer landLayer = Game.instance.floorData.GetLandLayer(flag2.occupierData.mainBaseLayer.coord + direction * 4);
+				FloorTileLayer landLayer = Game.instance.floorData.GetLandLayer(playerFlag.occupierData.mainBaseLayer.coord + direction * 4);
 				// A land tile four steps away in any direction owned by someone else marks the
 				// flag as border and keeps it.
 				if (landLayer != null && landLayer.parentTile.owner != player)
 				{
-					flag3 = false;
+					isInterior = false;
 				}
 			}
 			// Flags within distance 6 of headquarters are never removed.
-			if (flag3 && (player.headquarters == null || FloorIntVector2.VeryCheapDistance(flag2.occupierData.mainBaseLayer.coord, player.headquarters.occupierData.mainBaseLayer.coord) > 6f))
+			if (isInterior && (player.headquarters == null || FloorIntVector2.VeryCheapDistance(playerFlag.occupierData.mainBaseLayer.coord, player.headquarters.occupierData.mainBaseLayer.coord) > 6f))
 			{
-				Game.instance.RecordUserCommand(new DestroyFlagUserCommand(flag2), player);
+				Game.instance.RecordUserCommand(new DestroyFlagUserCommand(playerFlag), player);
 			}
 		}
 		return true;
@@ -105,17 +105,17 @@ public class AI2CheckBuildingFlagsJob : AI2Job
 
 	private bool TryMakeNewRoadToLayer(FloorTileLayer flagLayer, Building building)
 	{
-		List<FloorTileLayer> list = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, flagLayer, building.occupierData.GetMainEntranceLayer(), -1);
+		List<FloorTileLayer> route = FloorTileLayerPathfinder.CalculateFloorTileLayerRouteForRoads(player, logicData, flagLayer, building.occupierData.GetMainEntranceLayer(), -1);
 		// Only the first four layers of the route are built per call; shorter routes produce no
 		// road.
-		if (list.Count >= 4)
+		if (route.Count >= 4)
 		{
-			List<FloorTileLayer> list2 = new List<FloorTileLayer>();
+			List<FloorTileLayer> roadLayers = new List<FloorTileLayer>();
 			for (int i = 0; i < 4; i++)
 			{
-				list2.Add(list[i]);
+				roadLayers.Add(route[i]);
 			}
-			Game.instance.RecordUserCommand(new CreateRoadUserCommand(player.GetCurrentRoadTypeId(), list2), player);
+			Game.instance.RecordUserCommand(new CreateRoadUserCommand(player.GetCurrentRoadTypeId(), roadLayers), player);
 			return true;
 		}
 		return false;
