@@ -340,8 +340,8 @@ public partial class Game {
         }
         // Without isRemoveTimestamp, the demand stays in its tick list and is only dropped from
         // its player and building.
-        if (isRemoveTimestamp && unitDemandTimestamps.TryGetValue(demand.checkTick, out var list)) {
-            list.Remove(demand);
+        if (isRemoveTimestamp && unitDemandTimestamps.TryGetValue(demand.checkTick, out var unitDemands)) {
+            unitDemands.Remove(demand);
         }
         demand.player.RemoveUnitDemand(demand);
     }
@@ -408,18 +408,18 @@ public partial class Game {
         return itemCategoryDemand.amount == 0;
     }
     public void MarkBuildingActiveNeedTimestamp(BuildingActiveNeedTimestamp buildingActiveNeedTimestamp, int tick) {
-        if (buildingActiveNeedsTimestamps.TryGetValue(tick, out var list)) {
-            list.Add(buildingActiveNeedTimestamp);
+        if (buildingActiveNeedsTimestamps.TryGetValue(tick, out var needTimestamps)) {
+            needTimestamps.Add(buildingActiveNeedTimestamp);
             return;
         }
         buildingActiveNeedsTimestamps.Add(tick, new List<BuildingActiveNeedTimestamp> { buildingActiveNeedTimestamp });
     }
     public void RemoveBuildingActiveNeedTimestamp(Building building, int tick) {
-        if (buildingActiveNeedsTimestamps.TryGetValue(tick, out var list)) {
+        if (buildingActiveNeedsTimestamps.TryGetValue(tick, out var needTimestamps)) {
             // Every timestamp for this building at the tick is removed, and an emptied tick key is
             // dropped.
-            list.RemoveAll(_timestamp => _timestamp.building == building);
-            if (list.Count == 0) {
+            needTimestamps.RemoveAll(_timestamp => _timestamp.building == building);
+            if (needTimestamps.Count == 0) {
                 buildingActiveNeedsTimestamps.Remove(tick);
             }
         }
@@ -444,11 +444,11 @@ public partial class Game {
         EntityActionTimestamp entityActionTimestamp = ReusableData.GetEntityActionTimestamp();
         entityActionTimestamp.entity = entity;
         entityActionTimestamp.action = action;
-        if (!entityActionTimestampDict.TryGetValue(tick, out var list)) {
-            list = ReusableData.GetEntityActionTimestampList();
-            entityActionTimestampDict[tick] = list;
+        if (!entityActionTimestampDict.TryGetValue(tick, out var entityActionTimestamps)) {
+            entityActionTimestamps = ReusableData.GetEntityActionTimestampList();
+            entityActionTimestampDict[tick] = entityActionTimestamps;
         }
-        list.Add(entityActionTimestamp);
+        entityActionTimestamps.Add(entityActionTimestamp);
     }
     public void RemoveNextTimestamp(Entity entity, int tick, int action) {
         if (entityActionTimestampDict.TryGetValue(tick, out var timestamps)) {
@@ -470,11 +470,11 @@ public partial class Game {
         PlayerActionTimestamp playerActionTimestamp = ReusableData.GetPlayerActionTimestamp();
         playerActionTimestamp.player = player;
         playerActionTimestamp.action = action;
-        if (!playerActionTimestampDict.TryGetValue(tick, out var list)) {
-            list = ReusableData.GetPlayerActionTimestampList();
-            playerActionTimestampDict[tick] = list;
+        if (!playerActionTimestampDict.TryGetValue(tick, out var playerActionTimestamps)) {
+            playerActionTimestamps = ReusableData.GetPlayerActionTimestampList();
+            playerActionTimestampDict[tick] = playerActionTimestamps;
         }
-        list.Add(playerActionTimestamp);
+        playerActionTimestamps.Add(playerActionTimestamp);
     }
     public bool HasNextPlayerTimestamp(Player player, int action) {
         foreach (KeyValuePair<int, List<PlayerActionTimestamp>> pair in playerActionTimestampDict) {
