@@ -44,10 +44,10 @@ public class Team : ISerialisable
 	{
 		foreach (ItemStack itemStack in itemStacks)
 		{
-			int num = 0;
-			if (this.availableItemDict.TryGetValue(itemStack.itemTypeId, out num))
+			int storedAmount = 0;
+			if (this.availableItemDict.TryGetValue(itemStack.itemTypeId, out storedAmount))
 			{
-				this.availableItemDict[itemStack.itemTypeId] = num + itemStack.quantity;
+				this.availableItemDict[itemStack.itemTypeId] = storedAmount + itemStack.quantity;
 			}
 			else
 			{
@@ -78,10 +78,10 @@ public class Team : ISerialisable
 	{
 		foreach (ItemStack itemStack in itemStacks)
 		{
-			int num = 0;
-			if (this.availableItemDict.TryGetValue(itemStack.itemTypeId, out num))
+			int storedAmount = 0;
+			if (this.availableItemDict.TryGetValue(itemStack.itemTypeId, out storedAmount))
 			{
-				this.availableItemDict[itemStack.itemTypeId] = Mathf.Max(0, num - itemStack.quantity);
+				this.availableItemDict[itemStack.itemTypeId] = Mathf.Max(0, storedAmount - itemStack.quantity);
 			}
 		}
 		Action<List<ItemStack>> action = this.onItemsChanged;
@@ -119,26 +119,26 @@ public class Team : ISerialisable
 		withdrawnItems.Clear();
 		foreach (BuildingAlliedTradeTerminalWithdrawalOrder buildingAlliedTradeTerminalWithdrawalOrder in withdrawalOrders)
 		{
-			int num = 0;
-			if (this.availableItemDict.TryGetValue(buildingAlliedTradeTerminalWithdrawalOrder.itemTypeId, out num))
+			int storedAmount = 0;
+			if (this.availableItemDict.TryGetValue(buildingAlliedTradeTerminalWithdrawalOrder.itemTypeId, out storedAmount))
 			{
-				int num2 = Mathf.Min(buildingAlliedTradeTerminalWithdrawalOrder.GetAmount(), num);
+				int takeAmount = Mathf.Min(buildingAlliedTradeTerminalWithdrawalOrder.GetAmount(), storedAmount);
 				Debug.LogFormat("currentAmount: {0}, takeAmount: {1}", new object[]
 				{
-					num,
-					num2
+					storedAmount,
+					takeAmount
 				});
-				this.availableItemDict[buildingAlliedTradeTerminalWithdrawalOrder.itemTypeId] = num - num2;
+				this.availableItemDict[buildingAlliedTradeTerminalWithdrawalOrder.itemTypeId] = storedAmount - takeAmount;
 				if (buildingAlliedTradeTerminalWithdrawalOrder.type == BuildingAlliedTradeTerminalWithdrawalOrder.Type.ONE_OFF)
 				{
 					// A one-off order keeps its remaining amount across calls, so repeated
 					// withdrawals count down toward it.
-					buildingAlliedTradeTerminalWithdrawalOrder.currentAmount -= num2;
+					buildingAlliedTradeTerminalWithdrawalOrder.currentAmount -= takeAmount;
 				}
 				withdrawnItems.Add(new ItemStack
 				{
 					itemTypeId = buildingAlliedTradeTerminalWithdrawalOrder.itemTypeId,
-					quantity = num2
+					quantity = takeAmount
 				});
 			}
 		}
@@ -161,14 +161,14 @@ public class Team : ISerialisable
 	public bool TryWithdrawItem(ItemID itemTypeId, out int amount)
 	{
 		amount = 0;
-		int num;
-		if (!this.availableItemDict.TryGetValue(itemTypeId, out num))
+		int storedAmount;
+		if (!this.availableItemDict.TryGetValue(itemTypeId, out storedAmount))
 		{
 			return false;
 		}
-		amount = num;
-		int num2 = Mathf.Min(amount, num);
-		this.availableItemDict[itemTypeId] = num - num2;
+		amount = storedAmount;
+		int takeAmount = Mathf.Min(amount, storedAmount);
+		this.availableItemDict[itemTypeId] = storedAmount - takeAmount;
 		Action<List<ItemStack>> action = this.onItemsChanged;
 		if (action != null)
 		{
