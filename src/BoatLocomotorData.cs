@@ -106,10 +106,10 @@ public class BoatLocomotorData : EntityDataComponent
 		}
 		zzz_floorTileLayerSubSequence.Clear();
 		FloorTileLayer layer = null;
-		foreach (FloorTileLayerSubLocation item in floorTileLayerSubSequenceQueue)
+		foreach (FloorTileLayerSubLocation subLocation in floorTileLayerSubSequenceQueue)
 		{
-			item.OnPostDeserialise();
-			layer = item.layer;
+			subLocation.OnPostDeserialise();
+			layer = subLocation.layer;
 		}
 		// Current and previous layer are set equal, so the next SetCurrentLayer call sees a real
 		// change only when the tile differs.
@@ -146,10 +146,10 @@ public class BoatLocomotorData : EntityDataComponent
 	{
 		// The speed boost is added to the multiplier, and acceleration uses that sum twice, so a
 		// multiplier of 2 doubles top speed and makes acceleration four times larger.
-		float num = entity.ownerData.owner.GetVehicleSpeedMultiplier();
-		num += entity.ownerData.owner.GetBoatSpeedBoost();
-		maxSpeed = GetInfo<BoatLocomotorDataInfo>().maxSpeed * num;
-		acceleration = maxSpeed * GetInfo<BoatLocomotorDataInfo>().accelerationFactor * num;
+		float speedMultiplier = entity.ownerData.owner.GetVehicleSpeedMultiplier();
+		speedMultiplier += entity.ownerData.owner.GetBoatSpeedBoost();
+		maxSpeed = GetInfo<BoatLocomotorDataInfo>().maxSpeed * speedMultiplier;
+		acceleration = maxSpeed * GetInfo<BoatLocomotorDataInfo>().accelerationFactor * speedMultiplier;
 	}
 
 	private void OnLayersChanged()
@@ -223,9 +223,9 @@ public class BoatLocomotorData : EntityDataComponent
 	{
 		// Locations are released back to the reusable pool before clearing; onNewRoute fires here
 		// and again in SetFloorTileLayerSequence.
-		foreach (FloorTileLayerSubLocation item in floorTileLayerSubSequenceQueue)
+		foreach (FloorTileLayerSubLocation subLocation in floorTileLayerSubSequenceQueue)
 		{
-			item.Release();
+			subLocation.Release();
 		}
 		floorTileLayerSubSequenceQueue.Clear();
 		if (this.onNewRoute != null)
@@ -250,12 +250,12 @@ public class BoatLocomotorData : EntityDataComponent
 	{
 		if (currentRouteLength > 0)
 		{
-			float num = 1f / currentRouteLength;
+			float stepFraction = 1f / currentRouteLength;
 			// The dequeued waypoint counts as done as well, so with a route of 4 and 2 still
 			// queued progress is 1 - 3/4 = 0.25.
-			float num2 = 1f - (floorTileLayerSubSequenceQueue.Count + 1) / (float)currentRouteLength;
-			float num3 = 0f;
-			return num2 + num3 * num;
+			float completedFraction = 1f - (floorTileLayerSubSequenceQueue.Count + 1) / (float)currentRouteLength;
+			float currentStepProgress = 0f;
+			return completedFraction + currentStepProgress * stepFraction;
 		}
 		return 0f;
 	}
@@ -430,11 +430,11 @@ public class BoatLocomotorData : EntityDataComponent
 
 	public void CustomUpdate()
 	{
-		float num = CalculateFinalSpeedFactor();
-		pos2.x += movement.x * num;
-		pos2.y += movement.y * num;
+		float stepSpeedFactor = CalculateFinalSpeedFactor();
+		pos2.x += movement.x * stepSpeedFactor;
+		pos2.y += movement.y * stepSpeedFactor;
 		rotation = targetRotation;
-		bool flag = false;
+		bool hasReachedTarget = false;
 		// Overshoot test: the target counts as passed only once pos2 has crossed it along every
 		// axis with nonzero movement, so diagonal moves need both axes past.
 		if (movement.x > 0f && pos2.x > targetPos2.x)
@@ -443,19 +443,19 @@ public class BoatLocomotorData : EntityDataComponent
 			{
 				if (pos2.y > targetPos2.y)
 				{
-					flag = true;
+					hasReachedTarget = true;
 				}
 			}
 			else if (movement.y < 0f)
 			{
 				if (pos2.y < targetPos2.y)
 				{
-					flag = true;
+					hasReachedTarget = true;
 				}
 			}
 			else
 			{
-				flag = true;
+				hasReachedTarget = true;
 			}
 		}
 		else if (movement.x < 0f && pos2.x < targetPos2.x)
@@ -464,46 +464,46 @@ public class BoatLocomotorData : EntityDataComponent
 			{
 				if (pos2.y > targetPos2.y)
 				{
-					flag = true;
+					hasReachedTarget = true;
 				}
 			}
 			else if (movement.y < 0f)
 			{
 				if (pos2.y < targetPos2.y)
 				{
-					flag = true;
+					hasReachedTarget = true;
 				}
 			}
 			else
 			{
-				flag = true;
+				hasReachedTarget = true;
 			}
 		}
 		else if (movement.y > 0f)
 		{
 			if (pos2.y > targetPos2.y)
 			{
-				flag = true;
+				hasReachedTarget = true;
 			}
 		}
 		else if (movement.y < 0f)
 		{
 			if (pos2.y < targetPos2.y)
 			{
-				flag = true;
+				hasReachedTarget = true;
 			}
 		}
 		// World units per tile are 10000: pos2.x of 25000 floors to tile 2, and a negative
 		// coordinate such as -1 floors to tile -1, not 0.
-		int num2 = Mathf.FloorToInt(pos2.x * 0.0001f);
-		int num3 = Mathf.FloorToInt(pos2.y * 0.0001f);
+		int tileX = Mathf.FloorToInt(pos2.x * 0.0001f);
+		int tileY = Mathf.FloorToInt(pos2.y * 0.0001f);
 		// The layer is updated before advancing, so the tile the boat is now over takes occupancy
 		// and fog checks before the next waypoint is set.
-		if (currentCoord.x != num2 || currentCoord.y != num3)
+		if (currentCoord.x != tileX || currentCoord.y != tileY)
 		{
-			SetCurrentLayer(num2, num3);
+			SetCurrentLayer(tileX, tileY);
 		}
-		if (flag)
+		if (hasReachedTarget)
 		{
 			GoToNextFloorTileLayerSubLocation();
 		}
@@ -537,9 +537,9 @@ public class BoatLocomotorData : EntityDataComponent
 	private void SetLayerDebugSpheres()
 	{
 		ResourceSingleton<AssetPoolManager>.Instance.ResetItems<DebugSphere>();
-		foreach (FloorTileLayerSubLocation item in floorTileLayerSubSequenceQueue)
+		foreach (FloorTileLayerSubLocation subLocation in floorTileLayerSubSequenceQueue)
 		{
-			FloorVector2 floorVector = item.GetFloorVector2();
+			FloorVector2 floorVector = subLocation.GetFloorVector2();
 			DebugSphere debugSphere = ResourceSingleton<AssetPoolManager>.Instance.Get<DebugSphere>();
 			debugSphere.Activate();
 			debugSphere.transform.localScale = Vector3.one * 0.2f;
