@@ -159,20 +159,20 @@ public class AI2CheckBuildingEfficiencyJob : AI2Job
 			}
 			foreach (ItemID checkItemType in checkItemTypes)
 			{
-				int num = 0;
-				int num2 = 0;
+				int totalJourneyLayers = 0;
+				int arrivalCount = 0;
 				foreach (BuildingItemArrivalRecord recentItemArrival in building.buildingLifetimeStatsData.recentItemArrivals)
 				{
 					if (recentItemArrival.itemTypeId == checkItemType)
 					{
-						num += recentItemArrival.journeyLayerRefs.Count;
-						num2++;
+						totalJourneyLayers += recentItemArrival.journeyLayerRefs.Count;
+						arrivalCount++;
 					}
 				}
 				// Needs at least 4 arrivals of the item and an average route of 24 or more layers,
 				// e.g. 4 arrivals totalling 100 layers average 25 and qualify, while 3 arrivals
 				// never do.
-				if (num2 < 4 || !(num / (float)num2 >= 24f))
+				if (arrivalCount < 4 || !(totalJourneyLayers / (float)arrivalCount >= 24f))
 				{
 					continue;
 				}
@@ -204,21 +204,21 @@ public class AI2CheckBuildingEfficiencyJob : AI2Job
 			// on later checks.
 			if (!residenceWellProcessedBuildingHash.Contains(building))
 			{
-				int num3 = int.MaxValue;
+				int shortestJourney = int.MaxValue;
 				foreach (BuildingItemArrivalRecord recentItemArrival2 in building.buildingLifetimeStatsData.recentItemArrivals)
 				{
 					if (recentItemArrival2.itemTypeId == ItemID.WATER)
 					{
 						int count = recentItemArrival2.journeyLayerRefs.Count;
-						if (count < num3)
+						if (count < shortestJourney)
 						{
-							num3 = count;
+							shortestJourney = count;
 						}
 					}
 				}
 				// Needs at least one water arrival whose shortest route exceeds 20 layers, and no
 				// well already under construction anywhere for this player.
-				if (num3 < int.MaxValue && num3 > RESIDENCE_WELL_MAX_DISTANCE && player.buildingsConstructionDict[BuildingID.Well].Count == 0 && logicData.TryBuildBuildingClosestToLayer(BuildingID.Well, building.occupierData.entranceLayers[0].coord, 10))
+				if (shortestJourney < int.MaxValue && shortestJourney > RESIDENCE_WELL_MAX_DISTANCE && player.buildingsConstructionDict[BuildingID.Well].Count == 0 && logicData.TryBuildBuildingClosestToLayer(BuildingID.Well, building.occupierData.entranceLayers[0].coord, 10))
 				{
 					residenceWellProcessedBuildingHash.Add(building);
 				}
