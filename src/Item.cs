@@ -321,25 +321,25 @@ public class Item : Entity
 		float travelCost = 0f;
 		// The temporary-storage flag tells the pathfinder whether the item is waiting in a
 		// temporary store.
-		List<RoutePathfinderResult> list = RoutePathfinder.FindDestinationBuilding(this, startFlag, lastFlag, currentBuilding, currentStorageLocation.storageBlock.entityStorage.typeId == EntityDataComponent.TypeID.Building_Storage_Temporary, ref travelCost);
+		List<RoutePathfinderResult> destinationResults = RoutePathfinder.FindDestinationBuilding(this, startFlag, lastFlag, currentBuilding, currentStorageLocation.storageBlock.entityStorage.typeId == EntityDataComponent.TypeID.Building_Storage_Temporary, ref travelCost);
 		if (limitedTargetBuildingsHash != null)
 		{
-			int num = list.Count;
+			int resultIndex = destinationResults.Count;
 			// Goes backwards so that RemoveAt does not shift entries that have not yet been
 			// checked.
-			while (num-- > 0)
+			while (resultIndex-- > 0)
 			{
-				RoutePathfinderResult routePathfinderResult = list[num];
+				RoutePathfinderResult routePathfinderResult = destinationResults[resultIndex];
 				if (!limitedTargetBuildingsHash.Contains(routePathfinderResult.destinationBuilding))
 				{
-					list.RemoveAt(num);
+					destinationResults.RemoveAt(resultIndex);
 				}
 			}
 		}
 		// Higher priority comes first; equal priorities fall back to ascending subPriority. For
 		// example, priority 5 sorts ahead of 3, and among two with priority 5, subPriority 1 comes
 		// before 2.
-		list.Sort(delegate(RoutePathfinderResult res1, RoutePathfinderResult res2)
+		destinationResults.Sort(delegate(RoutePathfinderResult res1, RoutePathfinderResult res2)
 		{
 			if (res1.priority >= res2.priority)
 			{
@@ -347,9 +347,9 @@ public class Item : Entity
 			}
 			return 1;
 		});
-		if (list.Count > 0)
+		if (destinationResults.Count > 0)
 		{
-			RoutePathfinderResult routePathfinderResult = list[0];
+			RoutePathfinderResult routePathfinderResult = destinationResults[0];
 			Building destinationBuilding = routePathfinderResult.destinationBuilding;
 			List<TransportConnection> solution = routePathfinderResult.solution;
 			int cost = routePathfinderResult.cost;
@@ -615,14 +615,14 @@ public class Item : Entity
 			// When the trail already has entries, the shared tile was added last time, so one
 			// fewer layer is appended. For example, 5 layers add 5 on the first leg and 4 after
 			// that.
-			int num = layerList.Count - 1;
+			int lastIndex = layerList.Count - 1;
 			if (journeySoFarLayerRefs.Count > 0)
 			{
-				num--;
+				lastIndex--;
 			}
-			for (int num2 = num; num2 >= 0; num2--)
+			for (int layerIndex = lastIndex; layerIndex >= 0; layerIndex--)
 			{
-				journeySoFarLayerRefs.Add(layerList[num2].GetRef());
+				journeySoFarLayerRefs.Add(layerList[layerIndex].GetRef());
 			}
 			ReusableData.Release(layerList);
 		}
@@ -634,9 +634,9 @@ public class Item : Entity
 			// layer.
 			FloorTileLayer fromLayer = ((fromBuilding.pierData != null && !fromBuilding.IsUnderDeconstruction()) ? fromBuilding.pierData.GetVisualPierLoadingLayer() : ((fromBuilding.trainStationData == null || fromBuilding.IsUnderDeconstruction()) ? fromBuilding.occupierData.mainBaseLayer : fromBuilding.trainStationData.GetVisualPlatformLoadingLayer(0)));
 			FloorTileLayerPathfinder.CalculateFloorTileLayerRouteOverLandRoutes(layerList2, fromLayer, currentFlag.layer);
-			foreach (FloorTileLayer item in layerList2)
+			foreach (FloorTileLayer routeLayer in layerList2)
 			{
-				journeySoFarLayerRefs.Add(item.GetRef());
+				journeySoFarLayerRefs.Add(routeLayer.GetRef());
 			}
 			ReusableData.Release(layerList2);
 		}
@@ -727,15 +727,15 @@ public class Item : Entity
 					// empty, so the loop below adds nothing for them.
 					TrackPathfinder.CalculateFloorTileLayerTrackRoute(trackList, track, (entity as Building).trainStationData, 3);
 					Track previousTrack = null;
-					foreach (Track item in trackList)
+					foreach (Track routeTrack in trackList)
 					{
 						layerList2.Clear();
-						item.GetTrackDirectionLayers(previousTrack, layerList2);
-						foreach (FloorTileLayer item2 in layerList2)
+						routeTrack.GetTrackDirectionLayers(previousTrack, layerList2);
+						foreach (FloorTileLayer trackLayer in layerList2)
 						{
-							journeySoFarLayerRefs.Add(item2.GetRef());
+							journeySoFarLayerRefs.Add(trackLayer.GetRef());
 						}
-						previousTrack = item;
+						previousTrack = routeTrack;
 					}
 					ReusableData.Release(trackList);
 					ReusableData.Release(layerList2);
@@ -1097,28 +1097,28 @@ public class Item : Entity
 	{
 		// Save-format version of the bundle being loaded; every gate below compares against it, so
 		// a new field needs a new gate at a higher number.
-		int num = Game.instance.currentBundleVersion;
+		int bundleVersion = Game.instance.currentBundleVersion;
 		offset = DataEncoder.Decode(out ppDestinationBuildingUId, buffer, offset);
 		offset = DataEncoder.Decode(out destinationDeliveryStartTick, buffer, offset);
 		offset = DataEncoder.Decode(out isFinalDestination, buffer, offset);
 		// Field order here must match Serialise exactly; each version gate skips a field that
 		// older saves never wrote, leaving its initial value in place.
 		offset = DataEncoder.Decode(out zzz_destinationSourceType, buffer, offset);
-		if (num >= 241)
+		if (bundleVersion >= 241)
 		{
 			offset = DataEncoder.DecodeEntity(out ppCarryingEntityUId, buffer, offset);
 		}
 		offset = DataEncoder.DecodeObj(out destinationStorageLocation, buffer, offset);
 		offset = DataEncoder.DecodeObj(out currentStorageLocation, buffer, offset);
 		offset = DataEncoder.DecodeObj(out nextStorageLocation, buffer, offset);
-		if (num >= 329)
+		if (bundleVersion >= 329)
 		{
 			offset = DataEncoder.Decode(out estimatedTicksToDestination, buffer, offset);
 		}
 		offset = DataEncoder.Decode(out zzz_estimatedTickToDestination, buffer, offset);
 		// From this version on, transport connections are stored as uids and resolved after load
 		// in OnPostDeserialise; older saves hold the connection object itself.
-		if (num >= 1653)
+		if (bundleVersion >= 1653)
 		{
 			offset = DataEncoder.Decode(out ppNextTransportConnectionUId, buffer, offset);
 		}
@@ -1126,7 +1126,7 @@ public class Item : Entity
 		{
 			offset = DataEncoder.Decode(out nextTransportConnection, buffer, offset);
 		}
-		if (num >= 1653)
+		if (bundleVersion >= 1653)
 		{
 			offset = DataEncoder.Decode(out ppNextAfterTransportConnectionUId, buffer, offset);
 		}
@@ -1134,9 +1134,9 @@ public class Item : Entity
 		{
 			offset = DataEncoder.Decode(out nextAfterTransportConnection, buffer, offset);
 		}
-		if (num >= 631)
+		if (bundleVersion >= 631)
 		{
-			if (num >= 1653)
+			if (bundleVersion >= 1653)
 			{
 				offset = DataEncoder.Decode(out ppPreviousTransportConnectionUId, buffer, offset);
 			}
@@ -1150,13 +1150,13 @@ public class Item : Entity
 		offset = DataEncoder.Decode(out demandType, buffer, offset);
 		offset = DataEncoder.Decode(out demandSourceType, buffer, offset);
 		offset = DataEncoder.Decode(out demandTimeMark, buffer, offset);
-		if (num >= 193)
+		if (bundleVersion >= 193)
 		{
 			offset = DataEncoder.Decode(out zzz_journeyFlagUIds, buffer, offset);
 		}
-		if (num >= 327)
+		if (bundleVersion >= 327)
 		{
-			if (num >= 1653)
+			if (bundleVersion >= 1653)
 			{
 				// Newer saves carry only connection uids here; the list is rebuilt in
 				// OnPostDeserialise through the owner, so a null
@@ -1169,36 +1169,36 @@ public class Item : Entity
 			}
 			offset = DataEncoder.DecodeList(out journeySoFarLayerRefs, buffer, offset);
 		}
-		if (num >= 331)
+		if (bundleVersion >= 331)
 		{
 			offset = DataEncoder.Decode(out startedAnimatingTick, buffer, offset);
 			offset = DataEncoder.Decode(out completionAnimatingTick, buffer, offset);
 		}
-		if (num >= 356)
+		if (bundleVersion >= 356)
 		{
 			offset = DataEncoder.Decode(out positionChangeMode, buffer, offset);
 		}
-		if (num >= 435)
+		if (bundleVersion >= 435)
 		{
 			offset = DataEncoder.DecodeEntity(out ppAssignedUnitUId, buffer, offset);
 		}
-		if (num >= 474)
+		if (bundleVersion >= 474)
 		{
 			offset = DataEncoder.Decode(out destinationArrivalTick, buffer, offset);
 		}
-		if (num >= 475)
+		if (bundleVersion >= 475)
 		{
 			offset = DataEncoder.Decode(out destinationArrivalBuildingUId, buffer, offset);
 		}
-		if (num >= 634)
+		if (bundleVersion >= 634)
 		{
 			offset = DataEncoder.Decode(out lastStorageBuildingUId, buffer, offset);
 		}
-		if (num >= 949)
+		if (bundleVersion >= 949)
 		{
 			offset = DataEncoder.DecodeEntity(out ppLastFlagUId, buffer, offset);
 		}
-		if (num >= 985)
+		if (bundleVersion >= 985)
 		{
 			offset = DataEncoder.Decode(out lastCurrentStorageSetTick, buffer, offset);
 		}
