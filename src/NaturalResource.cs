@@ -80,15 +80,15 @@ public class NaturalResource : Entity
 	{
 		// The return is the amount actually removed after clamping, e.g. amount 3 and removeAmount
 		// 5 returns 3. The group is still reduced by the full removeAmount.
-		int num = amount;
-		int num3 = groupId;
+		int previousAmount = amount;
+		int originalGroupId = groupId;
 		AdjustAmount(-removeAmount);
-		int num2 = amount;
-		if (Game.instance.naturalResourceGroupDict.TryGetValue(num3, out var value))
+		int newAmount = amount;
+		if (Game.instance.naturalResourceGroupDict.TryGetValue(originalGroupId, out var group))
 		{
-			value.AdjustAmount(-removeAmount);
+			group.AdjustAmount(-removeAmount);
 		}
-		return num - num2;
+		return previousAmount - newAmount;
 	}
 
 	public void AdjustAmount(int change)
