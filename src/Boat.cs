@@ -74,8 +74,8 @@ public class Boat : Entity {
             }
         }
 
-        int num = this.ppTargetPierDockingLayers.Count;
-        for(int j = 0; j < num; j++) {
+        int dockingLayerCount = this.ppTargetPierDockingLayers.Count;
+        for(int j = 0; j < dockingLayerCount; j++) {
             this.targetPierDockingLayers.Add(this.ppTargetPierDockingLayers[j].GetLayer());
         }
 
@@ -286,14 +286,14 @@ public class Boat : Entity {
     public void UpdateFogOfWar() {
         // Radius is 6 plus the terrain's default fog distance. With a default of 4 that is 10,
         // scanning a 21 by 21 square, trimmed by CheapDistanceCheck.
-        int num = 6;
+        int baseRadius = 6;
         this.affectedTiles.Clear();
-        int num2 = num + Game.instance.codex.terrainInfo.defaultFogOfWarDistance;
-        for(int i = -num2; i <= num2; i++) {
-            for(int j = -num2; j <= num2; j++) {
+        int radius = baseRadius + Game.instance.codex.terrainInfo.defaultFogOfWarDistance;
+        for(int i = -radius; i <= radius; i++) {
+            for(int j = -radius; j <= radius; j++) {
                 FloorIntVector2 coord = this.boatLocomotorData.currentLayer.coord + new FloorIntVector2(i, j);
                 FloorTile floorTile = Game.instance.floorData.GetFloorTile(coord);
-                if(floorTile != null && FloorIntVector2.CheapDistanceCheck(this.boatLocomotorData.currentLayer.coord, coord, num2) && floorTile.UpdateFogOfWar(this.ownerData.owner, FloorTile.FogOfWar.VISIBLE, false)) {
+                if(floorTile != null && FloorIntVector2.CheapDistanceCheck(this.boatLocomotorData.currentLayer.coord, coord, radius) && floorTile.UpdateFogOfWar(this.ownerData.owner, FloorTile.FogOfWar.VISIBLE, false)) {
                     this.affectedTiles.Add(floorTile);
                 }
             }
@@ -367,13 +367,13 @@ public class Boat : Entity {
         offset = DataEncoder.EncodeEntity(this.constructionBoatYard, buffer, offset);
         offset = DataEncoder.Encode(this.constructionBoatYardDockIndex, buffer, offset);
         // Only uids are saved; units are resolved again in OnPostDeserialise.
-        List<int> list = new List<int>();
+        List<int> workerUnitUIds = new List<int>();
         int count = this.workerUnits.Count;
         for(int i = 0; i < count; i++) {
-            list.Add(this.workerUnits[i].uid);
+            workerUnitUIds.Add(this.workerUnits[i].uid);
         }
 
-        offset = DataEncoder.Encode(list.ToArray(), buffer, offset);
+        offset = DataEncoder.Encode(workerUnitUIds.ToArray(), buffer, offset);
         offset = DataEncoder.EncodeObj((this.targetMainDockingLayer != null) ? this.targetMainDockingLayer.GetRef() : null, buffer, offset);
         offset = DataEncoder.Encode(this.targetMainDockingRotation, buffer, offset);
         offset = DataEncoder.Encode(this.targetPierDockingLayers, buffer, offset);
