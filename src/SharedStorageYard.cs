@@ -15,19 +15,19 @@ public class SharedStorageYard : BuildingInfo
 	private static void OnInit()
 	{
 		List<BuildingInfo> buildings = Buildings.buildings;
-		BuildingInfo obj = new BuildingInfo
+		BuildingInfo sharedStorageYardInfo = new BuildingInfo
 		{
 			typeId = BuildingID.Shared_Storage_Yard,
 			category = Building.Category.Storage
 		};
-		List<BuildingBaseOffset> list = new List<BuildingBaseOffset>();
-		list.Add(new BuildingBaseOffset
+		List<BuildingBaseOffset> baseOffsetList = new List<BuildingBaseOffset>();
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 0)
 		});
 		// Tiles with isMatchBuilding and a MeOrOtherOwner requirement relax the territory and
 		// unoccupied checks, letting the footprint sit on land owned by this or another owner.
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 0),
 			inaccessibleDirections = new List<FloorIntVector2>
@@ -48,7 +48,7 @@ public class SharedStorageYard : BuildingInfo
 		});
 		// Impassable end tile; together with the blocked SOUTH and EAST sides it walls off that
 		// corner of the yard.
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 0),
 			isPassable = false,
@@ -68,7 +68,7 @@ public class SharedStorageYard : BuildingInfo
 			},
 			isMatchBuilding = true
 		});
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 1),
 			isOwnedTerritoryRequired = false,
@@ -82,7 +82,7 @@ public class SharedStorageYard : BuildingInfo
 			},
 			isMatchBuilding = true
 		});
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 1),
 			isPassable = false,
@@ -97,7 +97,7 @@ public class SharedStorageYard : BuildingInfo
 			},
 			isMatchBuilding = true
 		});
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 1),
 			isPassable = false,
@@ -114,7 +114,7 @@ public class SharedStorageYard : BuildingInfo
 		});
 		// From row 2 up the tiles are not occupied by the building, so they constrain placement
 		// without claiming the ground.
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 2),
 			isOccupy = false,
@@ -131,7 +131,7 @@ public class SharedStorageYard : BuildingInfo
 		});
 		// Unlike its neighbours this tile has no isMatchBuilding flag, so it is checked only by
 		// its requirement.
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 2),
 			isOccupy = false,
@@ -145,7 +145,7 @@ public class SharedStorageYard : BuildingInfo
 				}
 			}
 		});
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 2),
 			isOccupy = false,
@@ -162,7 +162,7 @@ public class SharedStorageYard : BuildingInfo
 		});
 		// The only tile requiring OtherOwner rather than MeOrOtherOwner; it is also the offset
 		// named as the shared storage point below.
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 3),
 			isOccupy = false,
@@ -177,7 +177,7 @@ public class SharedStorageYard : BuildingInfo
 			},
 			isMatchBuilding = true
 		});
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 3),
 			isOccupy = false,
@@ -192,7 +192,7 @@ public class SharedStorageYard : BuildingInfo
 			},
 			isMatchBuilding = true
 		});
-		list.Add(new BuildingBaseOffset
+		baseOffsetList.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 3),
 			isOccupy = false,
@@ -207,10 +207,9 @@ public class SharedStorageYard : BuildingInfo
 			},
 			isMatchBuilding = true
 		});
-		obj.baseOffsets = list;
-		BuildingInfo obj2 = obj;
+		sharedStorageYardInfo.baseOffsets = baseOffsetList;
 		// Age 0 cost: 30 seconds plus 2 logs and 4 stone.
-		obj2.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
+		sharedStorageYardInfo.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 		{
 			{
 				0,
@@ -238,7 +237,7 @@ public class SharedStorageYard : BuildingInfo
 				}
 			}
 		};
-		obj.componentInfos = new List<EntityDataComponentInfo>
+		sharedStorageYardInfo.componentInfos = new List<EntityDataComponentInfo>
 		{
 			new BuildingStorageConstructionIncomingDataInfo
 			{
@@ -311,7 +310,7 @@ public class SharedStorageYard : BuildingInfo
 			}
 		};
 		// Three initial utility units share home tile (0,0), separated only by sub-tile offsets.
-		obj.unitPositions = new List<UnitPositionInfo>
+		sharedStorageYardInfo.unitPositions = new List<UnitPositionInfo>
 		{
 			new UnitPositionInfo
 			{
@@ -349,7 +348,7 @@ public class SharedStorageYard : BuildingInfo
 		};
 		// Registered but flagged unavailable, so it is in the list yet not offered as normally
 		// available.
-		obj.isAvailable = false;
-		buildings.Add(obj);
+		sharedStorageYardInfo.isAvailable = false;
+		buildings.Add(sharedStorageYardInfo);
 	}
 }
