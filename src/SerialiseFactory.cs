@@ -2516,18 +2516,18 @@ public class SerialiseFactory
       // The cast assumes the registered type derives from T. A mod entry added through AddCustom
       // with an unrelated type makes this throw InvalidCastException at load time rather than at
       // registration.
-      T obj = (T) Activator.CreateInstance(type);
+      T instance = (T) Activator.CreateInstance(type);
       // Set after construction, so a constructor that reads byteTypeId sees the default value, not
       // the code.
-      obj.byteTypeId = typeId;
-      return obj;
+      instance.byteTypeId = typeId;
+      return instance;
     }
 
     // Types with no table at all take this path, which behaves the same as the fallback above: T
     // is built directly and keeps the code.
-    T obj1 = (T) Activator.CreateInstance(typeof (T));
-    obj1.byteTypeId = typeId;
-    return obj1;
+    T defaultInstance = (T) Activator.CreateInstance(typeof (T));
+    defaultInstance.byteTypeId = typeId;
+    return defaultInstance;
   }
 
   /// <summary>
