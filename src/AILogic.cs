@@ -1650,9 +1650,9 @@ public class AILogic : ISerialisable
 
                 List<BuildingBaseOffset> baseOffsets = shaftMineInfo.baseOffsets;
                 int baseOffsetsCount = baseOffsets.Count;
-                for (int b = 0; b < baseOffsetsCount; b++)
+                for (int offsetIndex = 0; offsetIndex < baseOffsetsCount; offsetIndex++)
                 {
-                    FloorIntVector2 offsetCoordAdj = baseOffsets[b].coord;
+                    FloorIntVector2 offsetCoordAdj = baseOffsets[offsetIndex].coord;
                     if (isFlipped)
                     {
                         offsetCoordAdj = FloorIntVector2.Flip(offsetCoordAdj);
@@ -3077,8 +3077,8 @@ public class AILogic : ISerialisable
             { new FloorIntVector2(1, 0) }
         };
 
-        int num = relDirsAll.Count;
-        for (int index = 0; index < num; index++)
+        int relDirCount = relDirsAll.Count;
+        for (int index = 0; index < relDirCount; index++)
         {
             FloorIntVector2 relDir = relDirsAll[index];
             FloorIntVector2 relDirs0Coord = FloorIntVector2.Rotate(relDirs0[index], player.headquarters.occupierData.rotation.ToRotationInt());
@@ -3153,7 +3153,7 @@ public class AILogic : ISerialisable
                         {
                             // Extends a short path up to 4 tiles past the end of the road,
                             // stopping to advance only over unoccupied owned tiles.
-                            for (int b = 0; b < 4; b++)
+                            for (int step = 0; step < 4; step++)
                             {
                                 FloorTileLayer checkLayer = Game.instance.floorData.GetLandLayer(newLayer.coord + relDir);
                                 if (checkLayer != null && checkLayer.parentTile.owner == player)
