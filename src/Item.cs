@@ -664,8 +664,8 @@ public class Item : Entity
 		}
 		if (previousTransportConnection != null)
 		{
-			FloorTileLayer floorTileLayer = null;
-			FloorTileLayer floorTileLayer2 = null;
+			FloorTileLayer startLayer = null;
+			FloorTileLayer endLayer = null;
 			Track track = null;
 			Entity entity = currentStorageLocation?.storageBlock.entityStorage.entity;
 			bool isSeaFreightRoute = false;
@@ -676,7 +676,7 @@ public class Item : Entity
 				if (previousTransportConnection.type == TransportConnection.Type.SEA)
 				{
 					isSeaFreightRoute = true;
-					floorTileLayer = startBuilding.pierData.GetVisualDockingLayer();
+					startLayer = startBuilding.pierData.GetVisualDockingLayer();
 				}
 				else if (previousTransportConnection.type == TransportConnection.Type.TRACK)
 				{
@@ -685,39 +685,39 @@ public class Item : Entity
 				}
 				else if (CustomEnumExt.IsHarbour(startBuilding.typeId))
 				{
-					floorTileLayer = startBuilding.pierData.GetVisualPierLoadingLayer();
+					startLayer = startBuilding.pierData.GetVisualPierLoadingLayer();
 				}
 				else
 				{
-					floorTileLayer = startBuilding.occupierData.mainBaseLayer;
+					startLayer = startBuilding.occupierData.mainBaseLayer;
 				}
 			}
 			else if (previousTransportConnection.GetStartFlag() != null)
 			{
-				floorTileLayer = previousTransportConnection.GetStartFlag().occupierData.mainBaseLayer;
+				startLayer = previousTransportConnection.GetStartFlag().occupierData.mainBaseLayer;
 			}
 			if (entity != null && entity.type == EntityInfo.Type.BUILDING)
 			{
-				Building building2 = entity as Building;
-				if (building2.pierData != null && !building2.IsUnderDeconstruction())
+				Building storageBuilding = entity as Building;
+				if (storageBuilding.pierData != null && !storageBuilding.IsUnderDeconstruction())
 				{
-					floorTileLayer2 = ((!isSeaFreightRoute) ? building2.pierData.GetVisualPierLoadingLayer() : building2.pierData.GetVisualDockingLayer());
+					endLayer = ((!isSeaFreightRoute) ? storageBuilding.pierData.GetVisualPierLoadingLayer() : storageBuilding.pierData.GetVisualDockingLayer());
 				}
-				else if (building2.trainStationData != null && !building2.IsUnderDeconstruction())
+				else if (storageBuilding.trainStationData != null && !storageBuilding.IsUnderDeconstruction())
 				{
-					floorTileLayer2 = building2.trainStationData.GetVisualPlatformLoadingLayer(0);
+					endLayer = storageBuilding.trainStationData.GetVisualPlatformLoadingLayer(0);
 				}
 				else
 				{
-					floorTileLayer2 = entity.occupierData.mainBaseLayer;
+					endLayer = entity.occupierData.mainBaseLayer;
 				}
 			}
-			if ((floorTileLayer != null && floorTileLayer2 != null) || track != null)
+			if ((startLayer != null && endLayer != null) || track != null)
 			{
 				List<FloorTileLayer> layerList = ReusableData.GetLayerList();
 				if (isSeaFreightRoute)
 				{
-					FloorTileLayerPathfinder.CalculateFloorTileLayerHarbourSeaRoute(floorTileLayer, floorTileLayer2, FloorData.defaultBoatHeight, layerList);
+					FloorTileLayerPathfinder.CalculateFloorTileLayerHarbourSeaRoute(startLayer, endLayer, FloorData.defaultBoatHeight, layerList);
 				}
 				else if (isTrackFreightRoute)
 				{
@@ -742,7 +742,7 @@ public class Item : Entity
 				}
 				else
 				{
-					FloorTileLayerPathfinder.CalculateFloorTileLayerRouteOverLandRoutes(layerList, floorTileLayer, floorTileLayer2);
+					FloorTileLayerPathfinder.CalculateFloorTileLayerRouteOverLandRoutes(layerList, startLayer, endLayer);
 				}
 				// Starts at 1 because the first tile is already the end of the previous part of
 				// the trail.
