@@ -75,15 +75,15 @@ public class AI2CheckBuildingEfficiencyJob : AI2Job
 		for (int i = 0; i < 5; i++)
 		{
 			Building building = null;
-			int value = int.MaxValue;
-			foreach (Building building2 in player.buildings)
+			int oldestCheckTick = int.MaxValue;
+			foreach (Building candidate in player.buildings)
 			{
-				int value2;
+				int lastCheckedTick;
 				// Strict less-than means ties keep the first building in list order.
-				if (lastCheckedDict.TryGetValue(building2.uid, out value2) && value2 < value)
+				if (lastCheckedDict.TryGetValue(candidate.uid, out lastCheckedTick) && lastCheckedTick < oldestCheckTick)
 				{
-					value = value2;
-					building = building2;
+					oldestCheckTick = lastCheckedTick;
+					building = candidate;
 				}
 			}
 			if (building != null)
