@@ -106,10 +106,10 @@ public class AI2CheckBuildingPrioritiesJob : AI2Job
 		// residences exist.
 		if (!needsFood && !needsResidences && player.buildingsDict.TryGetValue(BuildingID.Workshop, out var workshops) && workshops.Count > 0)
 		{
-			Building building2 = workshops[0];
-			if (!building2.isPrioritised)
+			Building firstWorkshop = workshops[0];
+			if (!firstWorkshop.isPrioritised)
 			{
-				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building2.uid, isOn: true), player);
+				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(firstWorkshop.uid, isOn: true), player);
 			}
 		}
 		buildingsUnderConstructionToCheck.Clear();
@@ -155,10 +155,10 @@ public class AI2CheckBuildingPrioritiesJob : AI2Job
 			// Oldest qualifying building first by creation tick; only that one is prioritised per
 			// call.
 			buildingsUnderConstructionToCheck.Sort((Building b1, Building b2) => b1.buildingLifetimeStatsData.creationTick.CompareTo(b2.buildingLifetimeStatsData.creationTick));
-			Building building3 = buildingsUnderConstructionToCheck[0];
-			if (!building3.isPrioritised)
+			Building oldestBuilding = buildingsUnderConstructionToCheck[0];
+			if (!oldestBuilding.isPrioritised)
 			{
-				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(building3.uid, isOn: true), player);
+				Game.instance.RecordUserCommand(new ChangeBuildingPrioritisationUserCommand(oldestBuilding.uid, isOn: true), player);
 			}
 		}
 		return true;
