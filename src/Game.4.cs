@@ -577,8 +577,8 @@ public partial class Game
 			this.tempRequirements.Clear();
 			FloorIntVector2 tileCoord = landLayer.coord + coord;
 			floorTileLayer = this.floorData.GetLandLayer(tileCoord);
-			FloorTileLayer floorTileLayer2 = floorTileLayer.parentTile.AddBridgeLayer(bridgeTypeId, rotation, i, height, 4);
-			bridgeLayers.Add(floorTileLayer2);
+			FloorTileLayer bridgeLayer = floorTileLayer.parentTile.AddBridgeLayer(bridgeTypeId, rotation, i, height, 4);
+			bridgeLayers.Add(bridgeLayer);
 			if (isSupported)
 			{
 				foreach (BridgeBaseOffsetSupportInfo bridgeBaseOffsetSupportInfo in bridgeBaseOffset.supports)
@@ -590,7 +590,7 @@ public partial class Game
 						id = bridgeBaseOffsetSupportInfo.id,
 						cornerIndex = bridgeBaseOffsetSupportInfo.cornerIndex,
 						offsetPos = bridgeBaseOffsetSupportInfo.offset,
-						layer = floorTileLayer2,
+						layer = bridgeLayer,
 						belowLayer = floorTileLayer,
 						heightChange = bridgeBaseOffsetSupportInfo.heightChange,
 						inaccessibleNeighbours = ((bridgeBaseOffset.inaccessibleNeighbourDirections == null) ? null : new HashSet<FloorIntVector2>(bridgeBaseOffset.inaccessibleNeighbourDirections, FloorIntVector2IDComparer.instance))

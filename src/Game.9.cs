@@ -389,10 +389,10 @@ public partial class Game
 			}
 			for (int l = 0; l < this.playerManager.playerCount; l++)
 			{
-				Player player2 = this.playerManager.players[l];
-				if (this.environmentVariables.IsPlayerTerritoryVisible(player2))
+				Player player = this.playerManager.players[l];
+				if (this.environmentVariables.IsPlayerTerritoryVisible(player))
 				{
-					player2.UpdateFogOfWar();
+					player.UpdateFogOfWar();
 				}
 			}
 			for (int m = 0; m < this.playerManager.playerCount; m++)
