@@ -219,9 +219,9 @@ public class GameMenuWindow : ProjectRomeWindow
     }
     // Saving, loading and bug reports are available offline, for the host in networked games, or
     // whenever dev tools are on.
-    bool flag = Game.instance.networkMode == Game.NetworkMode.LOCAL || ResourceSingleton<DevTools>.Instance.isOn || Game.instance.networkMode == Game.NetworkMode.NETWORKED && GameNetworkManager.instance.IsHost();
-    this.saveGameBtn.gameObject.SetActive(flag);
-    this.loadGameBtn.gameObject.SetActive(flag);
+    bool canSaveLoadAndReport = Game.instance.networkMode == Game.NetworkMode.LOCAL || ResourceSingleton<DevTools>.Instance.isOn || Game.instance.networkMode == Game.NetworkMode.NETWORKED && GameNetworkManager.instance.IsHost();
+    this.saveGameBtn.gameObject.SetActive(canSaveLoadAndReport);
+    this.loadGameBtn.gameObject.SetActive(canSaveLoadAndReport);
     // A published file id of 0 means there is no workshop item to rate.
     this.rateMapBtn.gameObject.SetActive(Game.instance.publishedFileId != 0UL);
     this.returnToMapEditorBtn.gameObject.SetActive(Game.instance.isScenarioTest);
@@ -229,7 +229,7 @@ public class GameMenuWindow : ProjectRomeWindow
     // Concede is offered only in networked games to players not yet defeated, and in team mode
     // only when more than one team exists.
     this.concedeGameGrp.SetActive(Game.instance.networkMode == Game.NetworkMode.NETWORKED && Player.me.gameplayState != Player.GameplayState.Defeated && (!Game.instance.playerManager.isTeamMode || Game.instance.playerManager.teams.Count > 1));
-    this.reportBugBtn.gameObject.SetActive(flag);
+    this.reportBugBtn.gameObject.SetActive(canSaveLoadAndReport);
     this.versionLbl.text = ResourceSingleton<ProjectRomeSettings>.Instance.version;
     return base.ProcessOpen(parameters);
   }
