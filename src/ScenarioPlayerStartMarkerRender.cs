@@ -79,16 +79,16 @@ public class ScenarioPlayerStartMarkerRender : UtilityRender
                 FloorTile floorTile = Game.instance.floorData.GetFloorTile(floorIntVector3);
                 if (floorTile != null)
                 {
-                    float num = FloorIntVector2.Distance(floorIntVector2, floorIntVector3);
+                    float distance = FloorIntVector2.Distance(floorIntVector2, floorIntVector3);
                     if (this.scenarioPlayerStartMarker.occupierData.IsAdditionalLayer(floorIntVector3))
                     {
                         // Tiles on the marker's own additional layers count as distance 0, so they
                         // are always included.
-                        num = 0f;
+                        distance = 0f;
                     }
                     // Keeps tiles where 1 - (d/r)^2 > 0, meaning d < r. With r 5, a tile at
                     // distance 4 is kept and one at distance 5 is not.
-                    if (1f - num / ownershipRange * (num / ownershipRange) > 0f)
+                    if (1f - distance / ownershipRange * (distance / ownershipRange) > 0f)
                     {
                         this.initialTerritoryOverlayGroup.Add(floorTile.GetTopSolidLayer(), TerrainOverlayTypeId.MapEditorHeadquartersMarkerFloor, color, -1);
                     }
@@ -100,10 +100,10 @@ public class ScenarioPlayerStartMarkerRender : UtilityRender
     private void UpdateColour()
     {
         EntityRender.propertyBlock.Clear();
-        Color value;
-        if (ResourceSingleton<GlobalAssetManager>.Instance.playerColourPrimaryColDict.TryGetValue(this.scenarioPlayerStartMarker.scenarioPlayer.colourId, out value))
+        Color playerColour;
+        if (ResourceSingleton<GlobalAssetManager>.Instance.playerColourPrimaryColDict.TryGetValue(this.scenarioPlayerStartMarker.scenarioPlayer.colourId, out playerColour))
         {
-            EntityRender.propertyBlock.SetColor("_Color", value);
+            EntityRender.propertyBlock.SetColor("_Color", playerColour);
         }
         foreach (UnitMeshRendererMaterialRef unitMeshRendererMaterialRef in this.colouredMeshRendererRefs)
         {
