@@ -21,8 +21,8 @@ public class VegetableFarmerUnit : Unit
 		// Saves from versions 700 up to 1034 also hold an int, which is read and thrown away.
 		if (Game.instance.currentBundleVersion >= 700 && Game.instance.currentBundleVersion < 1035)
 		{
-			int num;
-			offset = DataEncoder.Decode(out num, buffer, offset);
+			int skippedValue;
+			offset = DataEncoder.Decode(out skippedValue, buffer, offset);
 		}
 		return base.Deserialise(buffer, offset);
 	}
