@@ -20,28 +20,28 @@ public class HostNetworkTimeSettings
 		int count = pingDict.Count;
 		// Fixed 320-byte buffer; the whole array is returned, so trailing zeros are sent too. The
 		// two dictionaries must fit in it.
-		byte[] array = new byte[320];
+		byte[] buffer = new byte[320];
 		int destinationOffset = 0;
-		destinationOffset = DataEncoder.EncodePure(currentTick, array, destinationOffset);
-		destinationOffset = DataEncoder.EncodePure(targetTick, array, destinationOffset);
+		destinationOffset = DataEncoder.EncodePure(currentTick, buffer, destinationOffset);
+		destinationOffset = DataEncoder.EncodePure(targetTick, buffer, destinationOffset);
 		// Only the ping count is written; the fps dictionary is decoded with the same count, so
 		// both dictionaries must hold the same number of entries.
-		destinationOffset = DataEncoder.EncodePure(pingDict.Count, array, destinationOffset);
-		destinationOffset = DataEncoder.EncodeIntIntDictPure(pingDict, array, destinationOffset);
-		destinationOffset = DataEncoder.EncodeIntIntDictPure(fpsDict, array, destinationOffset);
-		return array;
+		destinationOffset = DataEncoder.EncodePure(pingDict.Count, buffer, destinationOffset);
+		destinationOffset = DataEncoder.EncodeIntIntDictPure(pingDict, buffer, destinationOffset);
+		destinationOffset = DataEncoder.EncodeIntIntDictPure(fpsDict, buffer, destinationOffset);
+		return buffer;
 	}
 
 	public static HostNetworkTimeSettings Deserialise(byte[] buffer)
 	{
-		HostNetworkTimeSettings obj = new HostNetworkTimeSettings();
+		HostNetworkTimeSettings settings = new HostNetworkTimeSettings();
 		int sourceOffset = 0;
-		sourceOffset = DataEncoder.DecodePure(out obj.currentTick, buffer, sourceOffset);
-		sourceOffset = DataEncoder.DecodePure(out obj.targetTick, buffer, sourceOffset);
+		sourceOffset = DataEncoder.DecodePure(out settings.currentTick, buffer, sourceOffset);
+		sourceOffset = DataEncoder.DecodePure(out settings.targetTick, buffer, sourceOffset);
 		// This single count drives both dictionary reads below.
-		sourceOffset = DataEncoder.DecodePure(out var data, buffer, sourceOffset);
-		sourceOffset = DataEncoder.DecodeIntIntDictPure(out obj.pingDict, data, buffer, sourceOffset);
-		sourceOffset = DataEncoder.DecodeIntIntDictPure(out obj.fpsDict, data, buffer, sourceOffset);
-		return obj;
+		sourceOffset = DataEncoder.DecodePure(out var entryCount, buffer, sourceOffset);
+		sourceOffset = DataEncoder.DecodeIntIntDictPure(out settings.pingDict, entryCount, buffer, sourceOffset);
+		sourceOffset = DataEncoder.DecodeIntIntDictPure(out settings.fpsDict, entryCount, buffer, sourceOffset);
+		return settings;
 	}
 }
