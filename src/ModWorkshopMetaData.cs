@@ -14,9 +14,9 @@ public class ModWorkshopMetaData : ISerialisable
 	/// </summary>
 	public string EncodeToStr()
 	{
-		byte[] array = new byte[1024];
-		int serialisation = SerialiseUtils.GetSerialisation(this, array);
-		return Convert.ToBase64String(array, 0, serialisation);
+		byte[] buffer = new byte[1024];
+		int serialisation = SerialiseUtils.GetSerialisation(this, buffer);
+		return Convert.ToBase64String(buffer, 0, serialisation);
 	}
 
 	public void DecodeFromStr(string data)
