@@ -122,13 +122,13 @@ public class ItemInfoStorageBuildingTypeListUI : AssetPoolItem
 
         for (int i = 0; i < j; i++)
         {
-            ItemInfoStorageBuildingTypeRowUI b = ResourceSingleton<AssetPoolManager>.Instance.Get<ItemInfoStorageBuildingTypeRowUI>();
+            ItemInfoStorageBuildingTypeRowUI rowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<ItemInfoStorageBuildingTypeRowUI>();
 
             // Init has to come before Activate, because the row's Activate subscribes to events on
             // the building that Init stores.
-            b.Init(buildings[i], itemTypeId, itemCategory);
-            b.Activate(rowHolder);
-            buildingRows.Add(b);
+            rowUI.Init(buildings[i], itemTypeId, itemCategory);
+            rowUI.Activate(rowHolder);
+            buildingRows.Add(rowUI);
         }
     }
 
