@@ -70,9 +70,9 @@ public class EditVictoryFulfilSupplyTaskConditionRowUI : EditVictoryConditionRow
     private void DrawSubRows() {
         ClearSubRows();
 
-        foreach (ItemStack value in fulfilSupplyTaskInfo.itemStacks) {
+        foreach (ItemStack itemStack in fulfilSupplyTaskInfo.itemStacks) {
             EditVictoryFulfilSupplyTaskConditionSubRowUI rowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<EditVictoryFulfilSupplyTaskConditionSubRowUI>();
-            rowUI.Init(fulfilSupplyTaskInfo, value);
+            rowUI.Init(fulfilSupplyTaskInfo, itemStack);
             rowUI.onRemove += RowUIOnonRemove;
 
             rowUI.Activate(subRowHolderTfm, true);
