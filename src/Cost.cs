@@ -65,23 +65,23 @@ public class Cost : ISerialisable {
 
     private static bool SpendCost(Player player, Building building, Cost cost, string message) {
         if(cost.type == Cost.Type.ITEM) {
-            int num = cost.quantity;
+            int remaining = cost.quantity;
             ReusableData.tempItems.Clear();
             building.incomingStorageData.GetAllStoredItems(ReusableData.tempItems);
             int i = ReusableData.tempItems.Count;
             // Walks the stored items from last to first, so when several match, the most recently
             // listed are consumed first; stops once the quantity is met.
-            while(i-- > 0 && num > 0) {
+            while(i-- > 0 && remaining > 0) {
                 Item item = ReusableData.tempItems[i];
                 if(item.typeId == cost.itemTypeId) {
                     building.ConsumeItem(item);
-                    num--;
+                    remaining--;
                 }
             }
 
             // Returns false when the building held fewer matching items than the quantity; those
             // it did hold are still consumed.
-            if(num == 0) {
+            if(remaining == 0) {
                 return true;
             }
         }
@@ -109,12 +109,12 @@ public class Cost : ISerialisable {
     /// Sums quantities across all item types, e.g. 2 wood and 3 stone give 5.
     /// </summary>
     public static int GetTotalAmount(System.Collections.Generic.List<Cost> costs) {
-        int num = 0;
+        int total = 0;
         for(int i = costs.Count - 1; i >= 0; i--) {
-            num += costs[i].quantity;
+            total += costs[i].quantity;
         }
 
-        return num;
+        return total;
     }
 
     public static void DemandCosts(Building building, System.Collections.Generic.List<Cost> costs, ItemDemandBase.SourceType sourceType) {
