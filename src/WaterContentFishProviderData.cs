@@ -115,10 +115,10 @@ public class WaterContentFishProviderData : EntityDataComponent
 		}
 		if (ppExpectedBoatUIds != null)
 		{
-			int[] array = ppExpectedBoatUIds;
-			for (int i = 0; i < array.Length; i++)
+			int[] expectedBoatUIds = ppExpectedBoatUIds;
+			for (int i = 0; i < expectedBoatUIds.Length; i++)
 			{
-				Entity entityByUId2 = Game.instance.GetEntityByUId<Entity>(array[i]);
+				Entity entityByUId2 = Game.instance.GetEntityByUId<Entity>(expectedBoatUIds[i]);
 				if (entityByUId2 != null)
 				{
 					zzz_expectedBoats.Add(entityByUId2);
