@@ -1803,18 +1803,18 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 				// The crossing fraction is measured from the far corner. For example, heights 2
 				// (near) and 6 (far) with mark 4 give (4-6)/(2-6) = 0.5. That is not above 0.5, so
 				// it rounds up to 2*0.5 = 1, giving 1*2 = 2 steps in.
-				float value = (borderMark - (float)upperHeightData[borders1[i]]) / (upperHeightData[borders0[i]] - upperHeightData[borders1[i]]);
-				if (value > 0.5f) {
-					hasEarlyOut.Add(Mathf.FloorToInt(2 * value) * 2 + i * 4);
+				float crossingFraction = (borderMark - (float)upperHeightData[borders1[i]]) / (upperHeightData[borders0[i]] - upperHeightData[borders1[i]]);
+				if (crossingFraction > 0.5f) {
+					hasEarlyOut.Add(Mathf.FloorToInt(2 * crossingFraction) * 2 + i * 4);
 				} else {
-					hasEarlyOut.Add(Mathf.CeilToInt(2 * value) * 2 + i * 4);
+					hasEarlyOut.Add(Mathf.CeilToInt(2 * crossingFraction) * 2 + i * 4);
 				}
 			} else if (upperHeightData[borders0[i]] > borderMark && upperHeightData[borders1[i]] < borderMark) {
-				float value = (borderMark - (float)upperHeightData[borders0[i]]) / (upperHeightData[borders1[i]] - upperHeightData[borders0[i]]);
-				if (value > 0.5f) {
-					hasEarlyOut.Add(Mathf.FloorToInt(2 * value) * 2 + i * 4);
+				float crossingFraction = (borderMark - (float)upperHeightData[borders0[i]]) / (upperHeightData[borders1[i]] - upperHeightData[borders0[i]]);
+				if (crossingFraction > 0.5f) {
+					hasEarlyOut.Add(Mathf.FloorToInt(2 * crossingFraction) * 2 + i * 4);
 				} else {
-					hasEarlyOut.Add(Mathf.CeilToInt(2 * value) * 2 + i * 4);
+					hasEarlyOut.Add(Mathf.CeilToInt(2 * crossingFraction) * 2 + i * 4);
 				}
 			}
 		}
@@ -3858,8 +3858,8 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 						// With three road directions, the one direction left over is the open side
 						// of the T and sets its rotation.
 						foreach (var neighbour in roadNeighbourDirections) {
-							removeNeighbourDir.RemoveAll(delegate (FloorIntVector2 obj) {
-								return obj == neighbour;
+							removeNeighbourDir.RemoveAll(delegate (FloorIntVector2 direction) {
+								return direction == neighbour;
 							});
 						}
 						landRouteNeighbourStatus = RoadPathNeighbourStatus.ROAD_T;
@@ -3925,8 +3925,8 @@ public class FloorTileLayer : FastPriorityQueueNode, ISerialisable
 					removeNeighbourDir.Add(new FloorIntVector2(1, 0));
 					removeNeighbourDir.Add(new FloorIntVector2(-1, 0));
 					foreach (var neighbour in pathNeighbourDirections) {
-						removeNeighbourDir.RemoveAll(delegate (FloorIntVector2 obj) {
-							return obj == neighbour;
+						removeNeighbourDir.RemoveAll(delegate (FloorIntVector2 direction) {
+							return direction == neighbour;
 						});
 					}
 					landRouteNeighbourStatus = RoadPathNeighbourStatus.PATH_T;
