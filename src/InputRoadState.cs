@@ -140,11 +140,11 @@ public class InputRoadState : InputBaseState
 		}
 
 		proximityBoostDatas.Clear ();
-		List<Building> list = ReusableData.GetBuildingList ();
-		Player.me.GetProximityBoostBuildings (list);
+		List<Building> proximityBoostBuildings = ReusableData.GetBuildingList ();
+		Player.me.GetProximityBoostBuildings (proximityBoostBuildings);
 		// maxBoostBuildingData is worked out here but never read afterwards in this method.
 		BuildingProximityBoostData maxBoostBuildingData = null;
-		foreach (Building building in list) {
+		foreach (Building building in proximityBoostBuildings) {
 			BuildingProximityBoostData bpbd = building.GetDataComponent<BuildingProximityBoostData> (EntityDataComponent.TypeID.Building_Proximity_Boost);
 			if (bpbd != null) {
 				proximityBoostDatas.Add (bpbd);
@@ -158,7 +158,7 @@ public class InputRoadState : InputBaseState
 		
 		// The list came from ReusableData and goes back to it. Nothing may keep a reference to it
 		// after this.
-		ReusableData.Release (list);
+		ReusableData.Release (proximityBoostBuildings);
 
 		UpdateStartRoadHighlight(true);
 	}
