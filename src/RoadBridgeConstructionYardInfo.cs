@@ -9,7 +9,6 @@ public class RoadBridgeConstructionYardInfo : BuildingInfo {
 	[RuntimeInitializeOnLoadMethod]
 	static void OnInit() {
 		// Appended to the shared building list, so look it up by typeId rather than by position.
-		var array = Buildings.buildings;
 		var info = new BuildingInfo() {
 			typeId   = BuildingID.RoadBridge_ConstructionDepot,
 			category = Building.Category.Road_Bridge_Construction,
@@ -120,6 +119,6 @@ public class RoadBridgeConstructionYardInfo : BuildingInfo {
 		info.isAvailable = false;
 
 		// Registered only once the definition is fully built.
-		array.Add(info);
+		Buildings.buildings.Add(info);
 	}
 }
