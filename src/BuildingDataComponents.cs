@@ -229,7 +229,7 @@ public class BuildingStructuresData:EntityDataComponent, IBuildingEntityDataComp
 	/// </summary>
 	public int GetPreparedStructuresCount()
 	{
-		int num = this.structures.Count;
+		int preparedCount = this.structures.Count;
 		foreach (UserCommand current in this.mpPreparedStructureCommands)
 		{
 			CreateStructureUserCommand createStructureUserCommand = current as CreateStructureUserCommand;
@@ -237,19 +237,19 @@ public class BuildingStructuresData:EntityDataComponent, IBuildingEntityDataComp
 			{
 				if (createStructureUserCommand.floorTileLayerRef != null)
 				{
-					num++;
+					preparedCount++;
 				}
 				else if (createStructureUserCommand.floorTileLayerRefs != null)
 				{
-					num += createStructureUserCommand.floorTileLayerRefs.Count;
+					preparedCount += createStructureUserCommand.floorTileLayerRefs.Count;
 				}
 			}
 			else if (current is DestroyStructureUserCommand)
 			{
-				num--;
+				preparedCount--;
 			}
 		}
-		return num;
+		return preparedCount;
 	}
 
 	public void OnConstructionComplete()
@@ -380,7 +380,7 @@ public class BuildingStructuresData:EntityDataComponent, IBuildingEntityDataComp
 	/// </summary>
 	public bool IsAtStructureLimit()
 	{
-		int num = this.structures.Count;
+		int preparedCount = this.structures.Count;
 		foreach (UserCommand current in this.mpPreparedStructureCommands)
 		{
 			CreateStructureUserCommand createStructureUserCommand = current as CreateStructureUserCommand;
@@ -388,19 +388,19 @@ public class BuildingStructuresData:EntityDataComponent, IBuildingEntityDataComp
 			{
 				if (createStructureUserCommand.floorTileLayerRef != null)
 				{
-					num++;
+					preparedCount++;
 				}
 				else if (createStructureUserCommand.floorTileLayerRefs != null)
 				{
-					num += createStructureUserCommand.floorTileLayerRefs.Count;
+					preparedCount += createStructureUserCommand.floorTileLayerRefs.Count;
 				}
 			}
 			else if (current is DestroyStructureUserCommand)
 			{
-				num--;
+				preparedCount--;
 			}
 		}
-		return num >= this.GetInfo().structureAllowances[0].amount;
+		return preparedCount >= this.GetInfo().structureAllowances[0].amount;
 	}
 
 	public float GetPercentStructureComplete()
@@ -419,10 +419,10 @@ public class BuildingStructuresData:EntityDataComponent, IBuildingEntityDataComp
 		}
 		// Only structures beyond the minimum give a bonus. Example: 5 structures, minAmount 2 and
 		// 0.1 reduction each give 3 × 0.1 = 0.3.
-		int num = this.structures.Count - info.structureAllowances[0].minAmount;
-		if (num > 0)
+		int extraStructures = this.structures.Count - info.structureAllowances[0].minAmount;
+		if (extraStructures > 0)
 		{
-			this.processReduction = num * info.structureAllowances[0].reductionInProcessTime;
+			this.processReduction = extraStructures * info.structureAllowances[0].reductionInProcessTime;
 		}
 		else
 		{
@@ -575,17 +575,17 @@ public class BuildingTechResearchData:EntityDataComponent
 		{
 			return false;
 		}
-		bool flag = false;
+		bool matchesBuildingAge = false;
 		// The building must match one listed type at that age or later; the other requirements are
 		// checked only after that match.
 		foreach (BuildingAge current in techInfo.researchBuildingAges)
 		{
 			if (current.buildingTypeId == this.building.typeId && (int)this.building.age >= (int)current.age)
 			{
-				flag = true;
+				matchesBuildingAge = true;
 			}
 		}
-		return flag && Requirement.CheckRequirements(this.building.ownerData.owner, techInfo.requirements);
+		return matchesBuildingAge && Requirement.CheckRequirements(this.building.ownerData.owner, techInfo.requirements);
 	}
 
 	public bool InitiateTechResearch(TechID techId)
