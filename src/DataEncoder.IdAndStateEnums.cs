@@ -88,10 +88,10 @@ public partial class DataEncoder
         {
             ItemID itemID;
             offset = Decode(out itemID, buffer, offset);
-            bool flag;
-            offset = Decode(out flag, buffer, offset);
+            bool value;
+            offset = Decode(out value, buffer, offset);
             // Add throws if the same ItemID appears twice in the buffer.
-            dict.Add(itemID, flag);
+            dict.Add(itemID, value);
         }
 
         return offset;
@@ -135,10 +135,10 @@ public partial class DataEncoder
             // The category is read as a plain byte and cast back, mirroring the (byte) cast on the
             // write side. An unknown byte still becomes a key.
             offset = Decode(out cat, buffer, offset);
-            bool flag;
-            offset = Decode(out flag, buffer, offset);
+            bool value;
+            offset = Decode(out value, buffer, offset);
             // Add throws on a repeated category.
-            dict.Add((Item.Category)cat, flag);
+            dict.Add((Item.Category)cat, value);
         }
 
         return offset;
@@ -181,12 +181,12 @@ public partial class DataEncoder
         {
             byte cat;
             offset = Decode(out cat, buffer, offset);
-            int num;
+            int value;
             // Must read with the same int overload the encoder used, or every following entry will
             // be misaligned.
-            offset = Decode(out num, buffer, offset);
+            offset = Decode(out value, buffer, offset);
             // Add throws on a repeated category.
-            dict.Add((Item.Category)cat, num);
+            dict.Add((Item.Category)cat, value);
         }
 
         return offset;
@@ -228,10 +228,10 @@ public partial class DataEncoder
             // The key is read through the typed SatisfactionState overload, which wraps the same
             // one-byte cast.
             offset = Decode(out state, buffer, offset);
-            int num;
-            offset = Decode(out num, buffer, offset);
+            int value;
+            offset = Decode(out value, buffer, offset);
             // Add throws on a repeated state.
-            dict.Add(state, num);
+            dict.Add(state, value);
         }
 
         return offset;
