@@ -319,25 +319,25 @@ public class InWorldBoatOverlayHolderUI : InWorldOverlayUI, IPointerDownHandler
             int count = boat.vehicleStops.Count;
             for (int i = 0; i < count; i++)
             {
-                var flag = boat.vehicleStops[i];
-                foreach (var entry in flag.bannedFullItemTypeIds)
+                var vehicleStop = boat.vehicleStops[i];
+                foreach (var entry in vehicleStop.bannedFullItemTypeIds)
                 {
                     matchList.Add(AddBoatTransportRuleOverlay<InWorldEntityOverlayTransportRuleUI>(InWorldEntityOverlayBaseUI.Type.BOAT_TRANSPORT_RULES, boat, entry, TransportRuleType.BLACKLIST_FULL, 100));
                 }
-                foreach (var entry in flag.bannedExceptStorageItemTypeIds)
+                foreach (var entry in vehicleStop.bannedExceptStorageItemTypeIds)
                 {
                     matchList.Add(AddBoatTransportRuleOverlay<InWorldEntityOverlayTransportRuleUI>(InWorldEntityOverlayBaseUI.Type.BOAT_TRANSPORT_RULES, boat, entry, TransportRuleType.BLACKLIST_EXCEPTSTORAGE, 99));
                 }
-                if (flag.allowedFullItemTypeIds != null)
+                if (vehicleStop.allowedFullItemTypeIds != null)
                 {
-                    foreach (var entry in flag.allowedFullItemTypeIds)
+                    foreach (var entry in vehicleStop.allowedFullItemTypeIds)
                     {
                         matchList.Add(AddBoatTransportRuleOverlay<InWorldEntityOverlayTransportRuleUI>(InWorldEntityOverlayBaseUI.Type.BOAT_TRANSPORT_RULES, boat, entry, TransportRuleType.WHITELIST_FULL, 98));
                     }
                 }
-                if (flag.allowedOnlyStorageItemTypeIds != null)
+                if (vehicleStop.allowedOnlyStorageItemTypeIds != null)
                 {
-                    foreach (var entry in flag.allowedOnlyStorageItemTypeIds)
+                    foreach (var entry in vehicleStop.allowedOnlyStorageItemTypeIds)
                     {
                         matchList.Add(AddBoatTransportRuleOverlay<InWorldEntityOverlayTransportRuleUI>(InWorldEntityOverlayBaseUI.Type.BOAT_TRANSPORT_RULES, boat, entry, TransportRuleType.WHITELIST_ONLY_STORAGE, 97));
                     }
