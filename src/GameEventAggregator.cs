@@ -51,13 +51,13 @@ public static class GameEventAggregator
 	public static void FlushStaleListeners()
 	{
 		// Keys are copied first because removing from a dictionary while enumerating it throws.
-		foreach (string item in _listeners.Keys.ToArray())
+		foreach (string eventName in _listeners.Keys.ToArray())
 		{
-			List<WeakListener> list = _listeners[item];
+			List<WeakListener> list = _listeners[eventName];
 			list.RemoveAll((WeakListener l) => !l.IsAlive);
 			if (list.Count == 0)
 			{
-				_listeners.Remove(item);
+				_listeners.Remove(eventName);
 			}
 		}
 	}
@@ -67,12 +67,12 @@ public static class GameEventAggregator
 		List<WeakListener> liveListeners = GetLiveListeners(eventName);
 		if (liveListeners != null)
 		{
-			int num = liveListeners.Count;
+			int i = liveListeners.Count;
 			// Runs from the end, so the newest listener is called first. A handler that removes
 			// its own entry does not shift the ones still to be called.
-			while (num-- > 0)
+			while (i-- > 0)
 			{
-				CallListener(liveListeners[num]);
+				CallListener(liveListeners[i]);
 			}
 		}
 	}
@@ -82,10 +82,10 @@ public static class GameEventAggregator
 		List<WeakListener> liveListeners = GetLiveListeners(eventName);
 		if (liveListeners != null)
 		{
-			int num = liveListeners.Count;
-			while (num-- > 0)
+			int i = liveListeners.Count;
+			while (i-- > 0)
 			{
-				CallListener(liveListeners[num], param0);
+				CallListener(liveListeners[i], param0);
 			}
 		}
 	}
@@ -95,10 +95,10 @@ public static class GameEventAggregator
 		List<WeakListener> liveListeners = GetLiveListeners(eventName);
 		if (liveListeners != null)
 		{
-			int num = liveListeners.Count;
-			while (num-- > 0)
+			int i = liveListeners.Count;
+			while (i-- > 0)
 			{
-				CallListener(liveListeners[num], param0, param1);
+				CallListener(liveListeners[i], param0, param1);
 			}
 		}
 	}
@@ -157,11 +157,11 @@ public static class GameEventAggregator
 			return null;
 		}
 		List<WeakListener> list = _listeners[eventName];
-		for (int num = list.Count - 1; num >= 0; num--)
+		for (int i = list.Count - 1; i >= 0; i--)
 		{
-			if (!list[num].IsAlive)
+			if (!list[i].IsAlive)
 			{
-				list.RemoveAt(num);
+				list.RemoveAt(i);
 			}
 		}
 		return list;
@@ -196,11 +196,11 @@ public static class GameEventAggregator
 
 	public static void StopListening(this UnityEngine.Object listener, string eventName)
 	{
-		List<WeakListener> value;
-		if (_listeners.TryGetValue(eventName, out value))
+		List<WeakListener> listeners;
+		if (_listeners.TryGetValue(eventName, out listeners))
 		{
 			// Removes every handler this listener has for the event.
-			value.RemoveAll((WeakListener l) => l.IsAlive && l.Listener.Target == listener);
+			listeners.RemoveAll((WeakListener l) => l.IsAlive && l.Listener.Target == listener);
 		}
 	}
 }
