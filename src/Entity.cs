@@ -683,21 +683,21 @@ public class Entity : Priority_Queue.FastPriorityQueueNode, IExtSerialisable, IS
     // ================================================================================
 
     public static T GenerateObject<T>(byte id) where T : Entity {
-        T obj = SerialiseFactory.Create<T>(id);
-        if (obj != null) {
+        T entity = SerialiseFactory.Create<T>(id);
+        if (entity != null) {
             // The type is taken from the object itself here, but from T in the overload that takes
             // an info.
-            obj.type = EntityInfo.GetEntityType(obj);
+            entity.type = EntityInfo.GetEntityType(entity);
         }
-        return obj;
+        return entity;
     }
 
     public static T GenerateObject<T>(EntityInfo entityInfo) where T : Entity {
-        T obj = SerialiseFactory.Create<T>(entityInfo);
-        if (obj != null) {
-            obj.type = EntityInfo.GetEntityType(typeof(T));
+        T entity = SerialiseFactory.Create<T>(entityInfo);
+        if (entity != null) {
+            entity.type = EntityInfo.GetEntityType(typeof(T));
         }
-        return obj;
+        return entity;
     }
 
     // ================================================================================
