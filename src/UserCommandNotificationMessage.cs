@@ -11,13 +11,13 @@ public class UserCommandNotificationMessage
 
 	public byte[] Serialize()
 	{
-		byte[] array = new byte[8];
-		int num = 0;
-		Buffer.BlockCopy(BitConverter.GetBytes(userCommandUId), 0, array, num, 4);
-		num += 4;
-		Buffer.BlockCopy(BitConverter.GetBytes(gameTimeMark), 0, array, num, 4);
-		num += 4;
-		return array;
+		byte[] buffer = new byte[8];
+		int offset = 0;
+		Buffer.BlockCopy(BitConverter.GetBytes(userCommandUId), 0, buffer, offset, 4);
+		offset += 4;
+		Buffer.BlockCopy(BitConverter.GetBytes(gameTimeMark), 0, buffer, offset, 4);
+		offset += 4;
+		return buffer;
 	}
 
 	/// <summary>
