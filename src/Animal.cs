@@ -38,19 +38,19 @@ public class Animal : Entity {
         this.parentStructure = parentStructure;
         this.SetOwner(ownerBuilding.ownerData.owner);
         this.CreateLocomotor(layer, FloorIntVector2.DEFAULT_ROTATION);
-        int num;
+        int scatterRange;
         // Cows scatter within plus or minus 25 hundredths of 10000 units from the locomotor start
         // (up to 2500 per axis); other animals within 40 (up to 4000).
         if(this.typeId == AnimalID.COW) {
-            num = 25;
+            scatterRange = 25;
             // Seeds uid+10 and uid+20 give each axis its own offset, and give the same offset for
             // the same uid each time.
-            this.locomotorData.pos2.x += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 10) / 100f * FloorVector2.WORLD_SCALE;
-            this.locomotorData.pos2.y += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 20) / 100f * FloorVector2.WORLD_SCALE;
+            this.locomotorData.pos2.x += ownerBuilding.ownerData.owner.GetRandomRange(-scatterRange, scatterRange, this.uid + 10) / 100f * FloorVector2.WORLD_SCALE;
+            this.locomotorData.pos2.y += ownerBuilding.ownerData.owner.GetRandomRange(-scatterRange, scatterRange, this.uid + 20) / 100f * FloorVector2.WORLD_SCALE;
         } else {
-            num = 40;
-            this.locomotorData.pos2.x += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 10) / 100f * FloorVector2.WORLD_SCALE;
-            this.locomotorData.pos2.y += ownerBuilding.ownerData.owner.GetRandomRange(-num, num, this.uid + 20) / 100f * FloorVector2.WORLD_SCALE;
+            scatterRange = 40;
+            this.locomotorData.pos2.x += ownerBuilding.ownerData.owner.GetRandomRange(-scatterRange, scatterRange, this.uid + 10) / 100f * FloorVector2.WORLD_SCALE;
+            this.locomotorData.pos2.y += ownerBuilding.ownerData.owner.GetRandomRange(-scatterRange, scatterRange, this.uid + 20) / 100f * FloorVector2.WORLD_SCALE;
 
         }
         // Runs last, after owner, locomotor and offset are set.
