@@ -128,9 +128,9 @@ public class InputFlagBuildingState : InputBaseState
     /// </summary>
     private void ClearAdjustedLayers()
     {
-        for (int num = affectedLayers.Count - 1; num >= 0; num--)
+        for (int i = affectedLayers.Count - 1; i >= 0; i--)
         {
-            affectedLayers[num].ResetFromStoredHeight();
+            affectedLayers[i].ResetFromStoredHeight();
         }
     }
 }
