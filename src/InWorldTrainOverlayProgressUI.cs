@@ -90,7 +90,7 @@ public class InWorldTrainOverlayProgressUI : InWorldEntityOverlayBaseUI
 		{
 			this.trainState = TrainState.Unassigned;
 		}
-		float num = train.GetJourneyProgress();
+		float progress = train.GetJourneyProgress();
 		// Icons and the tooltip are rebuilt only on a state change, while the fill is written on
 		// every refresh.
 		if (this.trainState != trainState)
@@ -114,11 +114,11 @@ public class InWorldTrainOverlayProgressUI : InWorldEntityOverlayBaseUI
 				queueIconImg.gameObject.SetActive(value: true);
 				// The progress is zeroed only on the refresh where the state changes, so later
 				// refreshes in this state show GetJourneyProgress again.
-				num = 0f;
+				progress = 0f;
 				break;
 			case TrainState.Unassigned:
 				unassignedIconImg.gameObject.SetActive(value: true);
-				num = 0f;
+				progress = 0f;
 				break;
 			case TrainState.Stuck:
 				stuckIconImg.gameObject.SetActive(value: true);
@@ -129,8 +129,8 @@ public class InWorldTrainOverlayProgressUI : InWorldEntityOverlayBaseUI
 			UpdateTooltip();
 		}
 		// The negative bar fills the rest, e.g. 0.3 progress gives a fill of 0.3 and 0.7.
-		fillImg.fillAmount = (fillInsideImg.fillAmount = num);
-		fillNegImg.fillAmount = 1f - num;
+		fillImg.fillAmount = (fillInsideImg.fillAmount = progress);
+		fillNegImg.fillAmount = 1f - progress;
 	}
 
 	private void UpdateTooltip()
