@@ -89,15 +89,13 @@ public class EntityInfoSelectChurchTargetSidePanelRowUI : AssetPoolItem
     /// </summary>
     public void ChangeHover(bool isHover)
     {
-        GameObject[] array = defaultGrps;
-        foreach (GameObject gameObject in array)
+        foreach (GameObject defaultGrp in defaultGrps)
         {
-            gameObject.SetActive(!isHover);
+            defaultGrp.SetActive(!isHover);
         }
-        array = hoverGrps;
-        foreach (GameObject gameObject2 in array)
+        foreach (GameObject hoverGrp in hoverGrps)
         {
-            gameObject2.SetActive(isHover);
+            hoverGrp.SetActive(isHover);
         }
     }
 
