@@ -70,18 +70,18 @@ public class InputDeconstructState : InputBaseState
     {
         GetEntityRenderAtInputPosition(out currentEntityRender);
         Entity entity = GetCurrentEntity();
-        bool flag = true;
+        bool isFocusChanged = true;
         // Hovering the entity that already has focus keeps the existing highlight and tooltip, so
         // they are not cleared and re-added on every frame.
         if (focusEntity != null && focusEntity == entity)
         {
-            flag = false;
+            isFocusChanged = false;
         }
         if (entity == null && currentFloorTileLayer == previousFloorTileLayer)
         {
-            flag = false;
+            isFocusChanged = false;
         }
-        if (!flag)
+        if (!isFocusChanged)
         {
             return;
         }
