@@ -732,9 +732,9 @@ public class GlobalAssetManager : ResourceSingleton<GlobalAssetManager>
 
 			if (customLandRouteTextureRefs != null)
 			{
-				LandRouteTextureRef _customRef = customLandRouteTextureRefs?.Find(obj =>
+				LandRouteTextureRef _customRef = customLandRouteTextureRefs?.Find(customTextureRef =>
 				{
-					return obj.pathLandRouteId == defaultTextureRef.pathLandRouteId;
+					return customTextureRef.pathLandRouteId == defaultTextureRef.pathLandRouteId;
 				});
 				if (_customRef != null)
 				{
@@ -1307,28 +1307,28 @@ public class GlobalAssetManager : ResourceSingleton<GlobalAssetManager>
 
 		// Entries are applied in order, so a later off entry removes an id that an earlier entry
 		// added. Custom specs come last and can switch default units on or off.
-		foreach (var item in defaultFloorColliderUnitIdSpecs)
+		foreach (var spec in defaultFloorColliderUnitIdSpecs)
 		{
-			if (item.isOn)
+			if (spec.isOn)
 			{
-				floorColliderUnitIdHash.Add(item.unitId);
+				floorColliderUnitIdHash.Add(spec.unitId);
 			}
 			else
 			{
-				floorColliderUnitIdHash.Remove(item.unitId);
+				floorColliderUnitIdHash.Remove(spec.unitId);
 			}
 		}
 		if (customFloorColliderUnitIdSpecs != null)
 		{
-			foreach (var item in customFloorColliderUnitIdSpecs)
+			foreach (var spec in customFloorColliderUnitIdSpecs)
 			{
-				if (item.isOn)
+				if (spec.isOn)
 				{
-					floorColliderUnitIdHash.Add(item.unitId);
+					floorColliderUnitIdHash.Add(spec.unitId);
 				}
 				else
 				{
-					floorColliderUnitIdHash.Remove(item.unitId);
+					floorColliderUnitIdHash.Remove(spec.unitId);
 				}
 			}
 		}
@@ -1336,28 +1336,28 @@ public class GlobalAssetManager : ResourceSingleton<GlobalAssetManager>
 		floorColliderUtilityUnitSpecificBuildingIdHash.Clear();
 
 		// Same ordering rule: custom building entries are applied last and override the defaults.
-		foreach (var item in defaultFloorColliderUtilityUnitSpecificBuildingIdSpecs)
+		foreach (var spec in defaultFloorColliderUtilityUnitSpecificBuildingIdSpecs)
 		{
-			if (item.isOn)
+			if (spec.isOn)
 			{
-				floorColliderUtilityUnitSpecificBuildingIdHash.Add(item.buildingId);
+				floorColliderUtilityUnitSpecificBuildingIdHash.Add(spec.buildingId);
 			}
 			else
 			{
-				floorColliderUtilityUnitSpecificBuildingIdHash.Remove(item.buildingId);
+				floorColliderUtilityUnitSpecificBuildingIdHash.Remove(spec.buildingId);
 			}
 		}
 		if (customFloorColliderUtilityUnitSpecificBuildingIdSpecs != null)
 		{
-			foreach (var item in customFloorColliderUtilityUnitSpecificBuildingIdSpecs)
+			foreach (var spec in customFloorColliderUtilityUnitSpecificBuildingIdSpecs)
 			{
-				if (item.isOn)
+				if (spec.isOn)
 				{
-					floorColliderUtilityUnitSpecificBuildingIdHash.Add(item.buildingId);
+					floorColliderUtilityUnitSpecificBuildingIdHash.Add(spec.buildingId);
 				}
 				else
 				{
-					floorColliderUtilityUnitSpecificBuildingIdHash.Remove(item.buildingId);
+					floorColliderUtilityUnitSpecificBuildingIdHash.Remove(spec.buildingId);
 				}
 			}
 		}
