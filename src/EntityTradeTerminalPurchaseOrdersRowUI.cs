@@ -103,9 +103,9 @@ public class EntityTradeTerminalPurchaseOrdersRowUI : AssetPoolItem
 		float currentPrice = Game.instance.marketData.itemDict[purchaseOrder.itemTypeId].currentPrice;
 		// Commission is the price times the owner's commission value, which is treated as a
 		// fraction. A price of 12.5 and 0.1 gives 1.25, shown as "1.3" by the "0.#" format.
-		float num = currentPrice * tradeTerminal.ownerData.owner.traderData.currentMarketCommissionPercent;
+		float commission = currentPrice * tradeTerminal.ownerData.owner.traderData.currentMarketCommissionPercent;
 		priceLbl.text = currentPrice.ToString("0.#");
-		commissionLbl.text = num.ToString("0.#");
+		commissionLbl.text = commission.ToString("0.#");
 	}
 
 	public void ClickIncAmount()
