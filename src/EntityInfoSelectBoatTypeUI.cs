@@ -57,10 +57,10 @@ public class EntityInfoSelectBoatTypeUI : DraggablePanel
 	/// </summary>
 	private void Refresh()
 	{
-		int num = boatRows.Count;
-		while (num-- > 0)
+		int i = boatRows.Count;
+		while (i-- > 0)
 		{
-			boatRows[num].Refresh();
+			boatRows[i].Refresh();
 		}
 	}
 
