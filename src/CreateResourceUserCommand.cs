@@ -31,7 +31,7 @@ public class CreateResourceUserCommand : UserCommand {
 
 		if (Game.instance.isSandbox && Game.instance.isFreeResourceCreation) {
 
-			bool flag = false;
+			bool isItemAdded = false;
 			// An amount of -1 means fill up to capacity. Each loop stops adding once HasRoom is
 			// false, so extra iterations do nothing.
 			for (int i = amount == -1 ? building.temporaryStorageData.capacity : amount; i-- > 0;) {
@@ -40,11 +40,11 @@ public class CreateResourceUserCommand : UserCommand {
 					building.temporaryStorageData.AutoAddItem(item);
 					item.CreateRender();
 
-					flag = true;
+					isItemAdded = true;
 				}
 			}
 
-			if (flag) {
+			if (isItemAdded) {
 				// Called once after the loop instead of once per item.
 				building.temporaryStorageData.ForceItemCountChange(itemTypeId);
 			}
