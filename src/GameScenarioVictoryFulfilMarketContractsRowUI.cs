@@ -74,7 +74,7 @@ public class GameScenarioVictoryFulfilMarketContractsRowUI : AssetPoolItem
 		{
 		}
 		rowUIs.Clear();
-		for (int num = teamRowUIs.Count; num-- > 0; ResourceSingleton<AssetPoolManager>.Instance.ResetItem(teamRowUIs[num]))
+		for (int i = teamRowUIs.Count; i-- > 0; ResourceSingleton<AssetPoolManager>.Instance.ResetItem(teamRowUIs[i]))
 		{
 		}
 		teamRowUIs.Clear();
