@@ -20,11 +20,11 @@ public class FlagLifetimeStatsData : EntityLifetimeStatsData
 
 	public void RegisterItem(Item item)
 	{
-		int value = 0;
+		int count = 0;
 		// The first sighting of a type adds it with a count of 1, and later sightings add one.
-		if (itemStats.TryGetValue(item.typeId, out value))
+		if (itemStats.TryGetValue(item.typeId, out count))
 		{
-			itemStats[item.typeId] = value + 1;
+			itemStats[item.typeId] = count + 1;
 		}
 		else
 		{
