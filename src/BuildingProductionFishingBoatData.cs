@@ -237,8 +237,8 @@ public class BuildingProductionFishingBoatData : BuildingProductionData {
         }
 
         this.activeUnloadingResourceStacks.Clear();
-        foreach (ItemStack item in caught_item_stacks) {
-            this.activeUnloadingResourceStacks.Add(item);
+        foreach (ItemStack itemStack in caught_item_stacks) {
+            this.activeUnloadingResourceStacks.Add(itemStack);
         }
 
         // The catch is moved to activeUnloadingResourceStacks before it is cleared from the boat,
