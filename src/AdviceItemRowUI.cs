@@ -123,10 +123,10 @@ public class AdviceItemRowUI : AssetPoolItem
 
 		for (int i = 0; i < count; i++)
 		{
-			var item = ResourceSingleton<AssetPoolManager>.Instance.Get<AdviceItemExtraRowUI>();
-			item.Init(playerAdviceItem.entities[i]);
-			item.Activate(rowHolder);
-			extraRows.Add(item);
+			var extraRow = ResourceSingleton<AssetPoolManager>.Instance.Get<AdviceItemExtraRowUI>();
+			extraRow.Init(playerAdviceItem.entities[i]);
+			extraRow.Activate(rowHolder);
+			extraRows.Add(extraRow);
 		}
 	}
 
