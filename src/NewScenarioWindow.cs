@@ -149,7 +149,7 @@ public class NewScenarioWindow : ProjectRomeWindow {
 		decBiomeBtn.interactable = biomeId > 0;
 		// A missing translation is shown as the key with a leading "!" so that it stands out on
 		// screen.
-		biomeLbl.text = LocalizationManager.TryGetTranslation(ReusableData.FormatString("Biome_{0}", (int) CoreManager.instance.scenarioCreationSettings.biomeId), out var value) ? value : ReusableData.FormatString("!Biome_{0}", (int) CoreManager.instance.scenarioCreationSettings.biomeId);
+		biomeLbl.text = LocalizationManager.TryGetTranslation(ReusableData.FormatString("Biome_{0}", (int) CoreManager.instance.scenarioCreationSettings.biomeId), out var biomeName) ? biomeName : ReusableData.FormatString("!Biome_{0}", (int) CoreManager.instance.scenarioCreationSettings.biomeId);
 	}
 	/// <summary>
 	/// Water, natural resources, trees and fish all treat their enum as a range starting at 0 with
