@@ -1467,9 +1467,9 @@ public class RoutePathfinder {
             }
             solution2.Reverse();
 
-            foreach(RoutePathfinderTransportRouteSolution item in transportRouteSolutions) {
-                ReusableData.Release(item.cameFromDict);
-                item.Release();
+            foreach(RoutePathfinderTransportRouteSolution routeSolution in transportRouteSolutions) {
+                ReusableData.Release(routeSolution.cameFromDict);
+                routeSolution.Release();
             }
         }
 
