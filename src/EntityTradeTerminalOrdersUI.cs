@@ -77,10 +77,10 @@ public class EntityTradeTerminalOrdersUI : EntitySubInfoUI
 		allItemTypeIds = Game.instance.codex.GetAlphabeticalItemTypes();
 		// A scenario with a supply-task victory condition shows only the supply section; all
 		// others show only selling and purchasing.
-		bool flag = Game.instance.victoryData.victoryConditions.Exists((ScenarioVictoryConditionInfo _cond) => _cond.typeId == ScenarioVictoryID.Fulfil_Supply_Task);
-		sellGrp.gameObject.SetActive(!flag);
-		purchaseGrp.gameObject.SetActive(!flag);
-		supplyGrp.gameObject.SetActive(flag);
+		bool isSupplyTask = Game.instance.victoryData.victoryConditions.Exists((ScenarioVictoryConditionInfo _cond) => _cond.typeId == ScenarioVictoryID.Fulfil_Supply_Task);
+		sellGrp.gameObject.SetActive(!isSupplyTask);
+		purchaseGrp.gameObject.SetActive(!isSupplyTask);
+		supplyGrp.gameObject.SetActive(isSupplyTask);
 		// Draw runs before RefreshVisit so the row lists RefreshVisit walks are already filled for
 		// this terminal.
 		Draw();
@@ -210,24 +210,24 @@ public class EntityTradeTerminalOrdersUI : EntitySubInfoUI
 		// Bar fill rises from 0 at the start tick to 1 at the completion tick. With start 100,
 		// completion 300 and tick 250, progress is 1 - 50/200 = 0.75.
 		int gameTick = Game.instance.gameTick;
-		int num = tradeTerminal.tradeTerminalData.completionShipProcessTick;
+		int completionTick = tradeTerminal.tradeTerminalData.completionShipProcessTick;
 		float progress = 1f;
-		if (gameTick < num)
+		if (gameTick < completionTick)
 		{
 			// If completion equals start while the tick is still earlier, the divisor is zero.
-			progress = 1f - (num - gameTick) / (float)(num - tradeTerminal.tradeTerminalData.startShipProcessTick);
+			progress = 1f - (completionTick - gameTick) / (float)(completionTick - tradeTerminal.tradeTerminalData.startShipProcessTick);
 		}
 		else
 		{
 			// Once the completion tick has passed, the tick is clamped so the countdown reads 0.0
 			// instead of a negative number.
-			gameTick = num;
+			gameTick = completionTick;
 		}
 		switch (tradeTerminal.tradeTerminalData.shipState)
 		{
 		case BuildingTradeTerminalData.ShipState.WAITING_FOR_SHIP:
 			shipInfoLbl.text = LocalizationManager.GetTranslation("TradeTerminalArrivingIn");
-			shipTimerLbl.text = (num - gameTick).ToGameDays().ToString("0.0");
+			shipTimerLbl.text = (completionTick - gameTick).ToGameDays().ToString("0.0");
 			shipDaysLbl.gameObject.SetActive(true);
 			break;
 		case BuildingTradeTerminalData.ShipState.SHIP_LANDING:
@@ -239,7 +239,7 @@ public class EntityTradeTerminalOrdersUI : EntitySubInfoUI
 			break;
 		case BuildingTradeTerminalData.ShipState.SHIP_LANDED:
 			shipInfoLbl.text = LocalizationManager.GetTranslation("TradeTerminalDepartingIn");
-			shipTimerLbl.text = (num - gameTick).ToGameDays().ToString("0.0");
+			shipTimerLbl.text = (completionTick - gameTick).ToGameDays().ToString("0.0");
 			shipDaysLbl.gameObject.SetActive(true);
 			break;
 		case BuildingTradeTerminalData.ShipState.SHIP_DEPARTING:
@@ -256,9 +256,9 @@ public class EntityTradeTerminalOrdersUI : EntitySubInfoUI
 	{
 		// The visit group shows only while the ship is landed or departing, when loaded counts
 		// apply.
-		bool flag = tradeTerminal.tradeTerminalData.shipState == BuildingTradeTerminalData.ShipState.SHIP_LANDED || tradeTerminal.tradeTerminalData.shipState == BuildingTradeTerminalData.ShipState.SHIP_DEPARTING;
-		thisVisitGrp.SetActive(flag);
-		if (flag)
+		bool isShipVisiting = tradeTerminal.tradeTerminalData.shipState == BuildingTradeTerminalData.ShipState.SHIP_LANDED || tradeTerminal.tradeTerminalData.shipState == BuildingTradeTerminalData.ShipState.SHIP_DEPARTING;
+		thisVisitGrp.SetActive(isShipVisiting);
+		if (isShipVisiting)
 		{
 			thisVisitCurrentLbl.text = tradeTerminal.tradeTerminalData.itemsLoadedThisVisit.ToString();
 			thisVisitTotalLbl.text = tradeTerminal.tradeTerminalData.maxItemsLoadedThisVisit.ToString();
@@ -266,25 +266,25 @@ public class EntityTradeTerminalOrdersUI : EntitySubInfoUI
 			// maximum of 0 makes the float division give NaN or infinity.
 			visitSalesBar.rectTransform.sizeDelta = new Vector2(maxVisitBarWidth * (tradeTerminal.tradeTerminalData.itemsLoadedThisVisit / (float)tradeTerminal.tradeTerminalData.maxItemsLoadedThisVisit), visitSalesBar.rectTransform.sizeDelta.y);
 		}
-		int num = sellingRuleRows.Count;
-		while (num-- > 0)
+		int rowIndex = sellingRuleRows.Count;
+		while (rowIndex-- > 0)
 		{
-			sellingRuleRows[num].RefreshVisit();
+			sellingRuleRows[rowIndex].RefreshVisit();
 		}
-		num = purchaseOrderRows.Count;
-		while (num-- > 0)
+		rowIndex = purchaseOrderRows.Count;
+		while (rowIndex-- > 0)
 		{
-			purchaseOrderRows[num].RefreshVisit();
+			purchaseOrderRows[rowIndex].RefreshVisit();
 		}
-		num = marketContractItemEngagementRows.Count;
-		while (num-- > 0)
+		rowIndex = marketContractItemEngagementRows.Count;
+		while (rowIndex-- > 0)
 		{
-			marketContractItemEngagementRows[num].RefreshVisit();
+			marketContractItemEngagementRows[rowIndex].RefreshVisit();
 		}
-		num = supplyRuleRows.Count;
-		while (num-- > 0)
+		rowIndex = supplyRuleRows.Count;
+		while (rowIndex-- > 0)
 		{
-			supplyRuleRows[num].RefreshVisit();
+			supplyRuleRows[rowIndex].RefreshVisit();
 		}
 	}
 
