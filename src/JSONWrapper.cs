@@ -93,13 +93,13 @@ public class JSONWrapper
 	/// </summary>
 	public void Get(string key, ref List<int> list)
 	{
-		JArray array = obj[key] as JArray;
-		if (array == null)
+		JArray storedArray = obj[key] as JArray;
+		if (storedArray == null)
 		{
 			return;
 		}
 		list = new List<int>();
-		foreach (JToken token in array)
+		foreach (JToken token in storedArray)
 		{
 			list.Add(token.Value<int>());
 		}
