@@ -341,11 +341,11 @@ public class FloorData : ISerialisable
 	{
 		// There is no bounds check here, so the reference must point inside the grid. The search
 		// runs from the top layer down.
-		List<FloorTileLayer> list = tiles[layerRef.coord.x, layerRef.coord.y].layers;
-		int count = list.Count;
+		List<FloorTileLayer> layers = tiles[layerRef.coord.x, layerRef.coord.y].layers;
+		int count = layers.Count;
 		while (count-- > 0)
 		{
-			FloorTileLayer layer = list[count];
+			FloorTileLayer layer = layers[count];
 			if (layer.id == layerRef.layerId)
 			{
 				return layer;
@@ -716,7 +716,7 @@ public class FloorData : ISerialisable
 			var baseOffset = baseOffsets[i];
 			// A tile that needs water pins the building height to the top of that water + 1 (set
 			// below). The first water layer found replaces the local sea level.
-			if(baseOffset.requirements.Exists((obj) => obj.type == Requirement.Type.Terrain_Type && obj.targetId == (int)Requirement.TerrainType.WATER))
+			if(baseOffset.requirements.Exists((requirement) => requirement.type == Requirement.Type.Terrain_Type && requirement.targetId == (int)Requirement.TerrainType.WATER))
 			{
 				hasWaterBasedRequirement = true;
 				
