@@ -26,9 +26,9 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Decode(out ScenarioGame.Type id, byte[] buffer, int offset)
 	{
-		int value = 0;
-		offset = Decode(out value, buffer, offset);
-		id = (ScenarioGame.Type)(byte)value;
+		int typeValue = 0;
+		offset = Decode(out typeValue, buffer, offset);
+		id = (ScenarioGame.Type)(byte)typeValue;
 		return offset;
 	}
 
@@ -79,10 +79,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = DICT_ITEMID_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<AI2BuildingPlacementSpec.Type, int> item in dict)
+		foreach (KeyValuePair<AI2BuildingPlacementSpec.Type, int> kvp in dict)
 		{
-			offset = Encode((byte)item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode((byte)kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -95,18 +95,18 @@ public partial class DataEncoder
 		{
 			throw new Exception("Expected DICT_ITEMID_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
-		int value = 0;
-		offset = Decode(out value, buffer, offset);
+		int count = 0;
+		offset = Decode(out count, buffer, offset);
 		// Add throws on a repeated key, so a stream holding two entries with the same byte key
 		// fails to decode.
 		dict = new Dictionary<AI2BuildingPlacementSpec.Type, int>(AI2BuildingPlacementSpecTypeComparer.instance);
-		for (int i = 0; i < value; i++)
+		for (int i = 0; i < count; i++)
 		{
 			byte id;
 			offset = Decode(out id, buffer, offset);
-			int value2;
-			offset = Decode(out value2, buffer, offset);
-			dict.Add((AI2BuildingPlacementSpec.Type)id, value2);
+			int entryValue;
+			offset = Decode(out entryValue, buffer, offset);
+			dict.Add((AI2BuildingPlacementSpec.Type)id, entryValue);
 		}
 		return offset;
 	}
@@ -115,10 +115,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = DICT_ITEMID_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<AI2BuildingPlacementSpec.Type, AI2BuildingPlacementSpec.LimitedReason> item in dict)
+		foreach (KeyValuePair<AI2BuildingPlacementSpec.Type, AI2BuildingPlacementSpec.LimitedReason> kvp in dict)
 		{
-			offset = Encode((byte)item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode((byte)kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -129,16 +129,16 @@ public partial class DataEncoder
 		{
 			throw new Exception("Expected DICT_ITEMID_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
-		int value = 0;
-		offset = Decode(out value, buffer, offset);
+		int count = 0;
+		offset = Decode(out count, buffer, offset);
 		dict = new Dictionary<AI2BuildingPlacementSpec.Type, AI2BuildingPlacementSpec.LimitedReason>(AI2BuildingPlacementSpecTypeComparer.instance);
-		for (int i = 0; i < value; i++)
+		for (int i = 0; i < count; i++)
 		{
 			byte id;
 			offset = Decode(out id, buffer, offset);
-			AI2BuildingPlacementSpec.LimitedReason value2;
-			offset = Decode(out value2, buffer, offset);
-			dict.Add((AI2BuildingPlacementSpec.Type)id, value2);
+			AI2BuildingPlacementSpec.LimitedReason limitedReason;
+			offset = Decode(out limitedReason, buffer, offset);
+			dict.Add((AI2BuildingPlacementSpec.Type)id, limitedReason);
 		}
 		return offset;
 	}
@@ -182,27 +182,27 @@ public partial class DataEncoder
 	/// </summary>
 	public static int EncodePure(int i, byte[] buffer, int offset)
 	{
-		byte[] array = BitConverter.GetBytes(i);
+		byte[] bytes = BitConverter.GetBytes(i);
 		if (!BitConverter.IsLittleEndian)
 		{
-			Array.Reverse(array);
+			Array.Reverse(bytes);
 		}
-		Buffer.BlockCopy(array, 0, buffer, offset, array.Length);
-		offset += array.Length;
+		Buffer.BlockCopy(bytes, 0, buffer, offset, bytes.Length);
+		offset += bytes.Length;
 		return offset;
 	}
 
 	public static int DecodePure(out int i, byte[] buffer, int offset)
 	{
-		int num = 4;
-		byte[] array = new byte[num];
-		Buffer.BlockCopy(buffer, offset, array, 0, num);
-		offset += num;
+		int intSize = 4;
+		byte[] bytes = new byte[intSize];
+		Buffer.BlockCopy(buffer, offset, bytes, 0, intSize);
+		offset += intSize;
 		if (!BitConverter.IsLittleEndian)
 		{
-			Array.Reverse(array);
+			Array.Reverse(bytes);
 		}
-		i = BitConverter.ToInt32(array, 0);
+		i = BitConverter.ToInt32(bytes, 0);
 		return offset;
 	}
 
@@ -212,10 +212,10 @@ public partial class DataEncoder
 	/// </summary>
 	public static int EncodeIntIntDictPure(Dictionary<int, int> dict, byte[] buffer, int offset)
 	{
-		foreach (KeyValuePair<int, int> item in dict)
+		foreach (KeyValuePair<int, int> kvp in dict)
 		{
-			offset = EncodePure(item.Key, buffer, offset);
-			offset = EncodePure(item.Value, buffer, offset);
+			offset = EncodePure(kvp.Key, buffer, offset);
+			offset = EncodePure(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
