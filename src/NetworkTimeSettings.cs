@@ -16,16 +16,16 @@ public class NetworkTimeSettings
 
 	public byte[] Serialize()
 	{
-		byte[] array = new byte[16];
-		int num = 0;
-		Buffer.BlockCopy(BitConverter.GetBytes(currentTick), 0, array, num, 4);
-		num += 4;
-		Buffer.BlockCopy(BitConverter.GetBytes(targetTick), 0, array, num, 4);
-		num += 4;
-		Buffer.BlockCopy(BitConverter.GetBytes(fps), 0, array, num, 4);
-		num += 4;
-		Buffer.BlockCopy(BitConverter.GetBytes(ping), 0, array, num, 4);
-		return array;
+		byte[] buffer = new byte[16];
+		int offset = 0;
+		Buffer.BlockCopy(BitConverter.GetBytes(currentTick), 0, buffer, offset, 4);
+		offset += 4;
+		Buffer.BlockCopy(BitConverter.GetBytes(targetTick), 0, buffer, offset, 4);
+		offset += 4;
+		Buffer.BlockCopy(BitConverter.GetBytes(fps), 0, buffer, offset, 4);
+		offset += 4;
+		Buffer.BlockCopy(BitConverter.GetBytes(ping), 0, buffer, offset, 4);
+		return buffer;
 	}
 
 	/// <summary>
