@@ -11,14 +11,14 @@ public class UserCommandConfirmationMessage
 
 	public byte[] Serialize()
 	{
-		byte[] array = new byte[5];
-		int num = 0;
-		Buffer.BlockCopy(BitConverter.GetBytes(userCommandUId), 0, array, num, 4);
-		num += 4;
+		byte[] buffer = new byte[5];
+		int offset = 0;
+		Buffer.BlockCopy(BitConverter.GetBytes(userCommandUId), 0, buffer, offset, 4);
+		offset += 4;
 		// BitConverter.GetBytes(bool) yields exactly one byte, so isOk fits in the fifth slot.
-		Buffer.BlockCopy(BitConverter.GetBytes(isOk), 0, array, num, 1);
-		num++;
-		return array;
+		Buffer.BlockCopy(BitConverter.GetBytes(isOk), 0, buffer, offset, 1);
+		offset++;
+		return buffer;
 	}
 
 	/// <summary>
