@@ -55,10 +55,10 @@ public class GameScenarioVictoryFulfilMarketContractsRowEntryRowUI : AssetPoolIt
 		successImg.color = color;
 		// A player with ai2 set shows the AI icon, any other the player icon; the inactive icon is
 		// always hidden.
-		bool flag = player.ai2 != null;
-		activePlayerImg.gameObject.SetActive(!flag);
+		bool isAI = player.ai2 != null;
+		activePlayerImg.gameObject.SetActive(!isAI);
 		inactivePlayerImg.gameObject.SetActive(false);
-		activeAIImg.gameObject.SetActive(flag);
+		activeAIImg.gameObject.SetActive(isAI);
 		base.gameObject.SetActive(value: true);
 		Refresh();
 	}
@@ -76,28 +76,28 @@ public class GameScenarioVictoryFulfilMarketContractsRowEntryRowUI : AssetPoolIt
 	}
 
 	/// <summary>
-	/// A missing dictionary entry leaves value at 0, so an item never supplied reads as 0 rather
+	/// A missing dictionary entry leaves suppliedQuantity at 0, so an item never supplied reads as 0 rather
 	/// than failing.
 	/// </summary>
 	public void Refresh()
 	{
-		player.tradeTerminalItemSuppliedDict.TryGetValue(itemStack.itemTypeId, out var value);
-		bool flag = value >= itemStack.quantity;
+		player.tradeTerminalItemSuppliedDict.TryGetValue(itemStack.itemTypeId, out var suppliedQuantity);
+		bool isFulfilled = suppliedQuantity >= itemStack.quantity;
 		// The success marker replaces the count label only outside team mode; team members always
 		// show their count.
-		successGrp.SetActive(!isTeamMode && flag);
-		progressLbl.gameObject.SetActive(isTeamMode || !flag);
+		successGrp.SetActive(!isTeamMode && isFulfilled);
+		progressLbl.gameObject.SetActive(isTeamMode || !isFulfilled);
 		if (isTeamMode)
 		{
-			progressLbl.text = value.ToString();
+			progressLbl.text = suppliedQuantity.ToString();
 		}
 		else
 		{
-			progressLbl.text = ReusableData.FormatString($"{{0}}/{{1}}", value, itemStack.quantity);
+			progressLbl.text = ReusableData.FormatString($"{{0}}/{{1}}", suppliedQuantity, itemStack.quantity);
 		}
 		// The fill is capped at 1, e.g. 150 supplied against 100 required fills the bar fully
 		// while the label reads "150/100".
-		float num = Mathf.Min(value / (float)itemStack.quantity, 1f);
-		progressBar.fillAmount = num;
+		float fill = Mathf.Min(suppliedQuantity / (float)itemStack.quantity, 1f);
+		progressBar.fillAmount = fill;
 	}
 }
