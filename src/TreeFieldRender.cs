@@ -24,10 +24,10 @@ public class TreeFieldRender : StructureRender
 	/// </summary>
 	public override void Reset()
 	{
-		int num = trees.Count;
-		while (num-- > 0)
+		int treeIndex = trees.Count;
+		while (treeIndex-- > 0)
 		{
-			ResourceSingleton<AssetPoolManager>.Instance.ResetSubAssetItem<TreeFieldTreeRender>(trees[num]);
+			ResourceSingleton<AssetPoolManager>.Instance.ResetSubAssetItem<TreeFieldTreeRender>(trees[treeIndex]);
 		}
 		trees.Clear();
 		base.Reset();
@@ -90,10 +90,10 @@ public class TreeFieldRender : StructureRender
 	/// </summary>
 	private void RefreshFruitState()
 	{
-		int num = trees.Count;
-		while (num-- > 0)
+		int treeIndex = trees.Count;
+		while (treeIndex-- > 0)
 		{
-			trees[num].fruit.SetActive(field.parentBuilding != null && !field.parentBuilding.IsUnderConstruction() && field.IsFullyGrown());
+			trees[treeIndex].fruit.SetActive(field.parentBuilding != null && !field.parentBuilding.IsUnderConstruction() && field.IsFullyGrown());
 		}
 	}
 
