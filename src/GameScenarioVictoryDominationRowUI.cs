@@ -70,7 +70,7 @@ public class GameScenarioVictoryDominationRowUI : AssetPoolItem
 		{
 		}
 		teamRowUIs.Clear();
-		for (int num = rowUIs.Count; num-- > 0; ResourceSingleton<AssetPoolManager>.Instance.ResetItem(rowUIs[num]))
+		for (int i = rowUIs.Count; i-- > 0; ResourceSingleton<AssetPoolManager>.Instance.ResetItem(rowUIs[i]))
 		{
 		}
 		rowUIs.Clear();
