@@ -37,17 +37,17 @@ public class ScenarioVictoryConstructBuildingsInfo : ScenarioVictoryConditionInf
         {
             return false;
         }
-        int num = 0;
+        int finishedCount = 0;
         foreach (Building building in player.buildingsDict[buildingTypeId])
         {
             // Only finished buildings count; those under construction, being deconstructed or
             // destroyed are skipped.
             if (!building.IsUnderConstruction() && !building.IsUnderDeconstruction() && !building.isDestroyed)
             {
-                num++;
+                finishedCount++;
             }
         }
-        return num >= amount;
+        return finishedCount >= amount;
     }
 
     public override bool HasMet(Team team)
