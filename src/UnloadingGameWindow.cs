@@ -37,9 +37,9 @@ public class UnloadingGameWindow : ProjectRomeWindow
 		param = parameters as UnloadingGameWindowParams;
 		// Resync modes show their own group. A null or wrong params type counts as the default
 		// view, though UnloadGame later reads param.mode.
-		bool flag = param != null && (param.mode == Mode.MultiplayerResync_Host || param.mode == Mode.MultiplayerResync_Client);
-		defaultGrp.SetActive(!flag);
-		resyncingGrp.SetActive(flag);
+		bool isResync = param != null && (param.mode == Mode.MultiplayerResync_Host || param.mode == Mode.MultiplayerResync_Client);
+		defaultGrp.SetActive(!isResync);
+		resyncingGrp.SetActive(isResync);
 		return base.ProcessOpen(parameters);
 	}
 
