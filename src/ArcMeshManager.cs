@@ -89,9 +89,9 @@ public class ArcMeshManager : BaseMonoBehaviour
 
 	public void HideAllParabolaMeshes( )
 	{
-		foreach ( ArcMesh obj in meshDict.Values )
+		foreach ( ArcMesh arcMesh in meshDict.Values )
 		{
-			obj.gameObject.SetActive( false );
+			arcMesh.gameObject.SetActive( false );
 		}
 	}
 
@@ -122,9 +122,9 @@ public class ArcMeshManager : BaseMonoBehaviour
 			meshDict.Remove( meshId );
 		}
 		
-		GameObject obj = new GameObject( "Parabola_" + meshId );
-		ArcMesh    mm  = obj.AddComponent< ArcMesh >( );
-		obj.transform.SetParent( parentTransform, false );
+		GameObject parabolaObject = new GameObject( "Parabola_" + meshId );
+		ArcMesh    mm  = parabolaObject.AddComponent< ArcMesh >( );
+		parabolaObject.transform.SetParent( parentTransform, false );
 		
 		meshDict.Add( meshId, mm );
 		return mm;
