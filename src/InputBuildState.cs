@@ -731,18 +731,18 @@ public class InputBuildState : InputBaseState {
                 // When the player has precomputed military coordinates, only those within a cheap
                 // distance of 15 are shown. Otherwise the code scans a square around the core.
                 if (Player.me.availableMilitaryCoordHash.Count > 0) {
-                    foreach (FloorIntVector2 item in Player.me.availableMilitaryCoordHash) {
-                        if (FloorIntVector2.CheapIntDistance(item, coreCoord) <= 15) {
-                            var floorTileLayer2 = Game.instance.floorData.GetLandLayer(item);
+                    foreach (FloorIntVector2 militaryCoord in Player.me.availableMilitaryCoordHash) {
+                        if (FloorIntVector2.CheapIntDistance(militaryCoord, coreCoord) <= 15) {
+                            var floorTileLayer2 = Game.instance.floorData.GetLandLayer(militaryCoord);
                             if (floorTileLayer2 != null && !floorTileLayer2.IsFullyBelowWater() && floorTileLayer2.IsUnoccupied() && !floorTileLayer2.HasAnyLandRoutes()) {
                                 var isGood = true;
                                 if (this.isFilteringMinMaxCoord) {
-                                    if (item.x < this.filteredMinCoord.x || item.x > this.filteredMaxCoord.x || item.y < this.filteredMinCoord.y || item.y > this.filteredMaxCoord.y) {
+                                    if (militaryCoord.x < this.filteredMinCoord.x || militaryCoord.x > this.filteredMaxCoord.x || militaryCoord.y < this.filteredMinCoord.y || militaryCoord.y > this.filteredMaxCoord.y) {
                                         isGood = false;
                                     }
                                 }
                                 if (isGood) {
-                                    this.customTargetLayers.Add(Game.instance.floorData.GetLandLayer(item));
+                                    this.customTargetLayers.Add(Game.instance.floorData.GetLandLayer(militaryCoord));
                                 }
                             }
                         }
