@@ -104,25 +104,25 @@ public class ItemInfoFlagRulesUI : ItemInfoSubPanelUI
                 }
             }
 
-            foreach (Building b in Player.me.buildings)
+            foreach (Building building in Player.me.buildings)
             {
-                if (b.HasOutgoingRuleFor(itemTypeId) || b.HasIncomingRuleFor(itemTypeId))
+                if (building.HasOutgoingRuleFor(itemTypeId) || building.HasIncomingRuleFor(itemTypeId))
                 {
-                    ruleEntities.Add(b);
+                    ruleEntities.Add(building);
                 }
             }
-            foreach (Boat b in Player.me.boats)
+            foreach (Boat boat in Player.me.boats)
             {
-                if (b is TransportBoat && (b as TransportBoat).HasRuleFor(itemTypeId))
+                if (boat is TransportBoat && (boat as TransportBoat).HasRuleFor(itemTypeId))
                 {
-                    ruleEntities.Add(b);
+                    ruleEntities.Add(boat);
                 }
             }
-            foreach (Train b in Player.me.trains)
+            foreach (Train train in Player.me.trains)
             {
-                if (b.HasRuleFor(itemTypeId))
+                if (train.HasRuleFor(itemTypeId))
                 {
-                    ruleEntities.Add(b);
+                    ruleEntities.Add(train);
                 }
             }
         }
@@ -143,36 +143,36 @@ public class ItemInfoFlagRulesUI : ItemInfoSubPanelUI
                 }
             }
 
-            foreach (Building b in Player.me.buildings)
+            foreach (Building building in Player.me.buildings)
             {
                 foreach (ItemID itemId in itemIds)
                 {
-                    if (b.HasOutgoingRuleFor(itemId) || b.HasIncomingRuleFor(itemId))
+                    if (building.HasOutgoingRuleFor(itemId) || building.HasIncomingRuleFor(itemId))
                     {
-                        if (!ruleEntities.Contains(b))
+                        if (!ruleEntities.Contains(building))
                         {
-                            ruleEntities.Add(b);
+                            ruleEntities.Add(building);
                         }
                     }
                 }
             }
-            foreach (Boat b in Player.me.boats)
+            foreach (Boat boat in Player.me.boats)
             {
                 foreach (ItemID itemId in itemIds)
                 {
-                    if (b is TransportBoat && (b as TransportBoat).HasRuleFor(itemId) && !ruleEntities.Contains(b))
+                    if (boat is TransportBoat && (boat as TransportBoat).HasRuleFor(itemId) && !ruleEntities.Contains(boat))
                     {
-                        ruleEntities.Add(b);
+                        ruleEntities.Add(boat);
                     }
                 }
             }
-            foreach (Train b in Player.me.trains)
+            foreach (Train train in Player.me.trains)
             {
                 foreach (ItemID itemId in itemIds)
                 {
-                    if (b.HasRuleFor(itemId) && !ruleEntities.Contains(b))
+                    if (train.HasRuleFor(itemId) && !ruleEntities.Contains(train))
                     {
-                        ruleEntities.Add(b);
+                        ruleEntities.Add(train);
                     }
                 }
             }
