@@ -144,9 +144,9 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
             {
                 if (building.HasPreparedRule(itemTypeId) || building.GetAmountOfItem(itemTypeId) > 0)
                 {
-                    if (storageBuildingsDict.TryGetValue(actualBuilding.typeId, out List<Building> list))
+                    if (storageBuildingsDict.TryGetValue(actualBuilding.typeId, out List<Building> buildingsOfType))
                     {
-                        list.Add(actualBuilding);
+                        buildingsOfType.Add(actualBuilding);
                     }
                     else
                     {
@@ -162,9 +162,9 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                 {
                     if (building.HasPreparedRule(i2) || building.GetAmountOfItem(i2) > 0)
                     {
-                        if (storageBuildingsDict.TryGetValue(actualBuilding.typeId, out List<Building> list))
+                        if (storageBuildingsDict.TryGetValue(actualBuilding.typeId, out List<Building> buildingsOfType))
                         {
-                            list.Add(actualBuilding);
+                            buildingsOfType.Add(actualBuilding);
                         }
                         else
                         {
@@ -181,11 +181,11 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
 
         foreach (KeyValuePair<BuildingID, List<Building>> kvp in storageBuildingsDict)
         {
-            ItemInfoStorageBuildingTypeListUI b = ResourceSingleton<AssetPoolManager>.Instance.Get<ItemInfoStorageBuildingTypeListUI>();
+            ItemInfoStorageBuildingTypeListUI buildingListUI = ResourceSingleton<AssetPoolManager>.Instance.Get<ItemInfoStorageBuildingTypeListUI>();
 
-            b.Init(itemTypeId, itemCategory, kvp.Key, kvp.Value);
-            b.Activate(buildingListHolder);
-            buildingListUIs.Add(b);
+            buildingListUI.Init(itemTypeId, itemCategory, kvp.Key, kvp.Value);
+            buildingListUI.Activate(buildingListHolder);
+            buildingListUIs.Add(buildingListUI);
         }
 
 
@@ -204,9 +204,9 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                 {
                     if (building.tradeTerminalData.HasPurchaseOrder(itemTypeId) || building.outgoingStorageData.GetAmountOfItem(itemTypeId) > 0)
                     {
-                        if (tradeTerminalBuildingsDict.TryGetValue(building.typeId, out List<Building> list))
+                        if (tradeTerminalBuildingsDict.TryGetValue(building.typeId, out List<Building> buildingsOfType))
                         {
-                            list.Add(building);
+                            buildingsOfType.Add(building);
                         }
                         else
                         {
@@ -229,9 +229,9 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                 {
                     if (building.tradeTerminalData.HasPurchaseOrder(itemTypeId) || building.outgoingStorageData.GetAmountOfItem(itemTypeId) > 0)
                     {
-                        if (tradeTerminalBuildingsDict.TryGetValue(building.typeId, out List<Building> list))
+                        if (tradeTerminalBuildingsDict.TryGetValue(building.typeId, out List<Building> buildingsOfType))
                         {
-                            list.Add(building);
+                            buildingsOfType.Add(building);
                         }
                         else
                         {
@@ -243,18 +243,18 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
         }
         foreach (KeyValuePair<BuildingID, List<Building>> kvp in tradeTerminalBuildingsDict)
         {
-            ItemInfoStorageBuildingTypeListUI b = ResourceSingleton<AssetPoolManager>.Instance.Get<ItemInfoStorageBuildingTypeListUI>();
+            ItemInfoStorageBuildingTypeListUI buildingListUI = ResourceSingleton<AssetPoolManager>.Instance.Get<ItemInfoStorageBuildingTypeListUI>();
 
-            b.Init(itemTypeId, itemCategory, kvp.Key, kvp.Value);
-            b.Activate(buildingListHolder);
-            buildingListUIs.Add(b);
+            buildingListUI.Init(itemTypeId, itemCategory, kvp.Key, kvp.Value);
+            buildingListUI.Activate(buildingListHolder);
+            buildingListUIs.Add(buildingListUI);
         }
 
 
         // draw the building types that produce the item
         foreach (BuildingAge ba in buildingTypeAges)
         {
-            ItemInfoStorageBuildingTypeListUI b = ResourceSingleton<AssetPoolManager>.Instance.Get<ItemInfoStorageBuildingTypeListUI>();
+            ItemInfoStorageBuildingTypeListUI buildingListUI = ResourceSingleton<AssetPoolManager>.Instance.Get<ItemInfoStorageBuildingTypeListUI>();
 
             // Mines are narrowed to those whose target natural resource matches the item, or any
             // item in the category; other producer types list every building of that type and age.
@@ -295,7 +295,7 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                     }
                 }
 
-                b.Init(itemTypeId, itemCategory, ba.buildingTypeId, new List<Building>(subList));
+                buildingListUI.Init(itemTypeId, itemCategory, ba.buildingTypeId, new List<Building>(subList));
                 // The sub-list goes back to ReusableData right after Init; the list UI keeps its
                 // own copy.
                 ReusableData.Release(subList);
@@ -337,16 +337,16 @@ public class ItemInfoStorageUI : ItemInfoSubPanelUI
                     }
                 }
 
-                b.Init(itemTypeId, itemCategory, ba.buildingTypeId, new List<Building>(subList));
+                buildingListUI.Init(itemTypeId, itemCategory, ba.buildingTypeId, new List<Building>(subList));
                 ReusableData.Release(subList);
             }
             else
             {
-                b.Init(itemTypeId, itemCategory, ba.buildingTypeId, Player.me.ageBuildingsDict[ba.age][ba.buildingTypeId]);
+                buildingListUI.Init(itemTypeId, itemCategory, ba.buildingTypeId, Player.me.ageBuildingsDict[ba.age][ba.buildingTypeId]);
             }
 
-            b.Activate(buildingListHolder);
-            buildingListUIs.Add(b);
+            buildingListUI.Activate(buildingListHolder);
+            buildingListUIs.Add(buildingListUI);
         }
 
         // The dictionaries are cleared again, so their lists are not kept between redraws while
