@@ -213,9 +213,9 @@ public partial class DataEncoder
     /// </summary>
     public static int DecodeEnum(out byte i, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != ENUM_VALUE)
+        if (tag != ENUM_VALUE)
         {
             throw new System.Exception("Expected ENUM_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -255,9 +255,9 @@ public partial class DataEncoder
     }
     public static int DecodeEnum(out int i, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != ENUM_INT_VALUE)
+        if (tag != ENUM_INT_VALUE)
         {
             throw new System.Exception("Expected ENUM_INT_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -299,9 +299,9 @@ public partial class DataEncoder
     }
     public static int Decode(out Texture2D tex, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != TEXTURE_2D_VALUE)
+        if (tag != TEXTURE_2D_VALUE)
         {
             throw new System.Exception("Expected BYTE_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -352,9 +352,9 @@ public partial class DataEncoder
     }
     public static int DecodeNullable(out Texture2D tex, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != TEXTURE_2D_VALUE)
+        if (tag != TEXTURE_2D_VALUE)
         {
             throw new System.Exception("Expected BYTE_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -407,9 +407,9 @@ public partial class DataEncoder
     }
     public static int Decode(out byte i, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != BYTE_VALUE)
+        if (tag != BYTE_VALUE)
         {
             throw new System.Exception("Expected BYTE_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -448,9 +448,9 @@ public partial class DataEncoder
     /// </summary>
     public static int Decode(out byte[] bytes, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != ARRAY_INT_VALUE)
+        if (tag != ARRAY_INT_VALUE)
         {
             throw new System.Exception("Expected ARRAY_INT_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -470,9 +470,9 @@ public partial class DataEncoder
     /// </summary>
     public static int DecodeBytes(ref byte[] bytes, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != ARRAY_INT_VALUE)
+        if (tag != ARRAY_INT_VALUE)
         {
             throw new System.Exception("Expected ARRAY_INT_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -503,9 +503,9 @@ public partial class DataEncoder
     }
     public static int Decode(out long i, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != LONG_VALUE)
+        if (tag != LONG_VALUE)
         {
             throw new System.Exception("Expected LONG_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -545,9 +545,9 @@ public partial class DataEncoder
     /// </summary>
     public static int DecodeByte(out int i, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != BYTE_VALUE)
+        if (tag != BYTE_VALUE)
         {
             throw new System.Exception("Expected BYTE_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -566,9 +566,9 @@ public partial class DataEncoder
     }
     public static int Decode(out int i, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != INT_VALUE)
+        if (tag != INT_VALUE)
         {
             throw new System.Exception("Expected INT_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -603,9 +603,9 @@ public partial class DataEncoder
     }
     public static int Decode(out float f, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != FLOAT_VALUE)
+        if (tag != FLOAT_VALUE)
         {
             throw new System.Exception("Expected FLOAT_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -646,9 +646,9 @@ public partial class DataEncoder
     /// </summary>
     public static int Decode(out ulong f, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != FLOAT_VALUE)
+        if (tag != FLOAT_VALUE)
         {
             throw new System.Exception("Expected FLOAT_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -684,9 +684,9 @@ public partial class DataEncoder
     }
     public static int Decode(out double d, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != DOUBLE_VALUE)
+        if (tag != DOUBLE_VALUE)
         {
             throw new System.Exception("Expected DOUBLE_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -720,9 +720,9 @@ public partial class DataEncoder
     }
     public static int Decode(out bool b, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != BOOL_VALUE)
+        if (tag != BOOL_VALUE)
         {
             throw new System.Exception("Expected BOOL_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
@@ -771,9 +771,9 @@ public partial class DataEncoder
     }
     public static int Decode(out Vector3 vec, byte[] buffer, int offset)
     {
-        byte value = buffer[offset];
+        byte tag = buffer[offset];
         offset = offset + 1;
-        if (value != VECTOR_VALUE)
+        if (tag != VECTOR_VALUE)
         {
             throw new System.Exception("Expected VECTOR_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1].ToString() + "'");
         }
