@@ -544,17 +544,17 @@ public partial class DataEncoder
 		// arr starts as null so that the byte.MaxValue path hands the caller null rather than an
 		// empty set.
 		arr = null;
-		offset = Decode(out byte value, buffer, offset);
+		offset = Decode(out byte presenceFlag, buffer, offset);
 		// Any flag other than byte.MaxValue counts as present, not only 1.
-		if (value != byte.MaxValue)
+		if (presenceFlag != byte.MaxValue)
 		{
 			int count = 0;
 			offset = Decode(out count, buffer, offset);
 			arr = new HashSet<int>();
 			for (int i = 0; i < count; i++)
 			{
-				offset = Decode(out int value2, buffer, offset);
-				arr.Add(value2);
+				offset = Decode(out int value, buffer, offset);
+				arr.Add(value);
 			}
 		}
 		return offset;
@@ -590,17 +590,17 @@ public partial class DataEncoder
 			throw new Exception("Expected HASHSET_STRING_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
 		arr = null;
-		offset = Decode(out byte value, buffer, offset);
-		if (value != byte.MaxValue)
+		offset = Decode(out byte presenceFlag, buffer, offset);
+		if (presenceFlag != byte.MaxValue)
 		{
 			int count = 0;
 			offset = Decode(out count, buffer, offset);
 			arr = new HashSet<string>();
 			for (int i = 0; i < count; i++)
 			{
-				string value2 = "";
-				offset = Decode(out value2, buffer, offset);
-				arr.Add(value2);
+				string value = "";
+				offset = Decode(out value, buffer, offset);
+				arr.Add(value);
 			}
 		}
 		return offset;
@@ -637,16 +637,16 @@ public partial class DataEncoder
 			throw new Exception("Expected HASHSET_FLORAID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
 		arr = null;
-		offset = Decode(out byte value, buffer, offset);
-		if (value != byte.MaxValue)
+		offset = Decode(out byte presenceFlag, buffer, offset);
+		if (presenceFlag != byte.MaxValue)
 		{
 			int count = 0;
 			offset = Decode(out count, buffer, offset);
 			arr = new HashSet<FloraID>();
 			for (int i = 0; i < count; i++)
 			{
-				offset = Decode(out FloraID value2, buffer, offset);
-				arr.Add(value2);
+				offset = Decode(out FloraID value, buffer, offset);
+				arr.Add(value);
 			}
 		}
 		return offset;
@@ -805,9 +805,9 @@ public partial class DataEncoder
 		{
 			throw new Exception("Expected LIST_NULLABLE_FLORAID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
-		byte b = 0;
-		offset = Decode(out b, buffer, offset);
-		if (b != byte.MaxValue)
+		byte presenceFlag = 0;
+		offset = Decode(out presenceFlag, buffer, offset);
+		if (presenceFlag != byte.MaxValue)
 		{
 			int count = 0;
 			offset = Decode(out count, buffer, offset);
@@ -854,9 +854,9 @@ public partial class DataEncoder
 		{
 			throw new Exception("Expected HASHSET_ITEMID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
-		byte value;
-		offset = Decode(out value, buffer, offset);
-		if (value != byte.MaxValue)
+		byte presenceFlag;
+		offset = Decode(out presenceFlag, buffer, offset);
+		if (presenceFlag != byte.MaxValue)
 		{
 			int count = 0;
 			offset = Decode(out count, buffer, offset);
@@ -865,8 +865,8 @@ public partial class DataEncoder
 			arr = new HashSet<ItemID>(ItemIDComparer.instance);
 			for (int i = 0; i < count; i++)
 			{
-				offset = Decode(out ItemID value2, buffer, offset);
-				arr.Add(value2);
+				offset = Decode(out ItemID value, buffer, offset);
+				arr.Add(value);
 			}
 		}
 		else
