@@ -212,9 +212,9 @@ public partial class DataEncoder
                 // fresh object[] so that each value is boxed and goes through this same method. It
                 // is written under ARRAY_VALUE, so on decode it comes back as object[] and not as
                 // its original array type.
-                System.Array array = (System.Array)arr[i];
-                object[] values = new object[array.Length];
-                System.Array.Copy(array, values, array.Length);
+                System.Array nestedArray = (System.Array)arr[i];
+                object[] values = new object[nestedArray.Length];
+                System.Array.Copy(nestedArray, values, nestedArray.Length);
                 offset = Encode(values, buffer, offset);
             }
             else if (t == typeof(float))
@@ -577,13 +577,13 @@ public partial class DataEncoder
         dict = new Dictionary<FloorIntVector2, int>(FloorIntVector2IDComparer.instance);
         for (int i = 0; i < cnt; i++)
         {
-            FloorIntVector2 vector;
-            offset = DecodeRotation(out vector, buffer, offset);
+            FloorIntVector2 coord;
+            offset = DecodeRotation(out coord, buffer, offset);
             int entityId;
             offset = Decode(out entityId, buffer, offset);
             // The indexer is used, so a repeated key keeps the last uid and does not throw, unlike
             // the other dictionary decoders here.
-            dict[vector] = entityId;
+            dict[coord] = entityId;
         }
         return offset;
     }
@@ -772,10 +772,10 @@ public partial class DataEncoder
     {
         buffer[offset++] = DICT_ENTITY_FLOAT_VALUE;
         offset = Encode(dict.Count, buffer, offset);
-        foreach (KeyValuePair<T, float> item in dict)
+        foreach (KeyValuePair<T, float> kvp in dict)
         {
-            offset = Encode(item.Key.uid, buffer, offset);
-            offset = Encode(item.Value, buffer, offset);
+            offset = Encode(kvp.Key.uid, buffer, offset);
+            offset = Encode(kvp.Value, buffer, offset);
         }
         return offset;
     }
@@ -817,10 +817,10 @@ public partial class DataEncoder
             offset = Encode((byte)1, buffer, offset);
 
             offset = Encode(dict.Count, buffer, offset);
-            foreach (KeyValuePair<T, float> item in dict)
+            foreach (KeyValuePair<T, float> kvp in dict)
             {
-                offset = Encode(item.Key.uid, buffer, offset);
-                offset = Encode(item.Value, buffer, offset);
+                offset = Encode(kvp.Key.uid, buffer, offset);
+                offset = Encode(kvp.Value, buffer, offset);
             }
         }
         return offset;
