@@ -1557,13 +1557,13 @@ public static class CustomEnumExt
         }
 
         // random of sum
-        var value = UnityEngine.Random.Range(0, totalWeight);
+        var randomWeight = UnityEngine.Random.Range(0, totalWeight);
 
         var currentWeight = 0;
         foreach (T entry in weightingList)
         {
             currentWeight += entry.GetWeighting();
-            if (value < currentWeight)
+            if (randomWeight < currentWeight)
                 return entry;
         }
 
