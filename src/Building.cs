@@ -741,9 +741,9 @@ public partial class Building : Entity {
     /// </summary>
     public override void SetPreparedDestroy() {
         var addCoords = new List<FloorIntVector2>();
-        int num = (this.occupierData != null) ? this.occupierData.additionalBaseLayers.Count : 0;
-        while(num-- > 0) {
-            addCoords.Add(this.occupierData.additionalBaseLayers[num].coord);
+        int layerIndex = (this.occupierData != null) ? this.occupierData.additionalBaseLayers.Count : 0;
+        while(layerIndex-- > 0) {
+            addCoords.Add(this.occupierData.additionalBaseLayers[layerIndex].coord);
         }
         this.AddBuildingRemovedEvent(addCoords);
         if(occupierData != null) {
