@@ -61,10 +61,10 @@ public class EntityInfoSelectExpeditionTypeUI : DraggablePanel
 
 	private void Refresh()
 	{
-		int num = boatRows.Count;
-		while (num-- > 0)
+		int rowIndex = boatRows.Count;
+		while (rowIndex-- > 0)
 		{
-			boatRows[num].Refresh();
+			boatRows[rowIndex].Refresh();
 		}
 	}
 

@@ -40,19 +40,19 @@ public class TutorialManagerUI : BaseMonoBehaviour
 	public void Refresh(List<TutorialObjective.Type> activeTypes, List<TutorialObjective.Type> completedTypes)
 	{
 		HideAll();
-		int num = 0;
+		int itemIndex = 0;
 		for (int i = 0; i < completedTypes.Count; i++)
 		{
 			if (completedTypes[i] != TutorialObjective.Type._NONE)
 			{
-				items[num].Init(completedTypes[i], true);
-				num++;
+				items[itemIndex].Init(completedTypes[i], true);
+				itemIndex++;
 			}
 		}
 		for (int j = 0; j < activeTypes.Count; j++)
 		{
-			items[num].Init(activeTypes[j], false);
-			num++;
+			items[itemIndex].Init(activeTypes[j], false);
+			itemIndex++;
 		}
 	}
 
