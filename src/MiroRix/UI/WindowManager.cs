@@ -103,9 +103,9 @@ namespace MiroRix.UI
 			}
 			else
 			{
-				GameObject obj = new GameObject(typeof(T).Name);
-				obj.transform.SetParent(holder, false);
-				window = obj.AddComponent<T>();
+				GameObject windowObject = new GameObject(typeof(T).Name);
+				windowObject.transform.SetParent(holder, false);
+				window = windowObject.AddComponent<T>();
 			}
 
 			window.name = typeof(T).Name;
