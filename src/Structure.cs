@@ -331,7 +331,7 @@ public class Structure : Entity {
             neighbourBlankCoords.Add(new FloorIntVector2(-1, 0));   // WEST
 
             foreach(FloorIntVector2 neighbour in fieldNeighbourCoords) {
-                neighbourBlankCoords.RemoveAll((FloorIntVector2 obj) => { return obj == neighbour; });
+                neighbourBlankCoords.RemoveAll((FloorIntVector2 blankCoord) => { return blankCoord == neighbour; });
             }
 
             // With three neighbours, the one missing direction sets the T rotation.
