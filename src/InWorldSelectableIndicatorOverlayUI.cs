@@ -36,15 +36,13 @@ public class InWorldSelectableIndicatorOverlayUI : InWorldOverlayUI
 	public override void Deactivate()
 	{
 		GameUI.instance.RemoveActiveInWorldOverlay(this);
-		GameObject[] array = defaultGrps;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject defaultGrp in defaultGrps)
 		{
-			gameObject.SetActive(value: true);
+			defaultGrp.SetActive(value: true);
 		}
-		array = hoverGrps;
-		foreach (GameObject gameObject2 in array)
+		foreach (GameObject hoverGrp in hoverGrps)
 		{
-			gameObject2.SetActive(value: false);
+			hoverGrp.SetActive(value: false);
 		}
 		base.Deactivate();
 	}
@@ -59,15 +57,13 @@ public class InWorldSelectableIndicatorOverlayUI : InWorldOverlayUI
 
 	public void ChangeHover(bool isHover)
 	{
-		GameObject[] array = defaultGrps;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject defaultGrp in defaultGrps)
 		{
-			gameObject.SetActive(!isHover);
+			defaultGrp.SetActive(!isHover);
 		}
-		array = hoverGrps;
-		foreach (GameObject gameObject2 in array)
+		foreach (GameObject hoverGrp in hoverGrps)
 		{
-			gameObject2.SetActive(isHover);
+			hoverGrp.SetActive(isHover);
 		}
 	}
 
