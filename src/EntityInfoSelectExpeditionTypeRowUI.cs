@@ -44,9 +44,9 @@ public class EntityInfoSelectExpeditionTypeRowUI : AssetPoolItem
 		this.harbour = harbour;
 		mainLbl.text = expeditionId.ToName();
 		// If the expedition has no codex entry, the row falls back to the missing-icon sprite.
-		if (Game.instance.codex.portExpeditionsInfo.expeditionDict.TryGetValue(expeditionId, out var value))
+		if (Game.instance.codex.portExpeditionsInfo.expeditionDict.TryGetValue(expeditionId, out var expeditionInfo))
 		{
-			iconImg.sprite = IconManager.instance.GetSpriteIcon(value.targetBuildingId);
+			iconImg.sprite = IconManager.instance.GetSpriteIcon(expeditionInfo.targetBuildingId);
 		}
 		else
 		{
@@ -77,15 +77,15 @@ public class EntityInfoSelectExpeditionTypeRowUI : AssetPoolItem
 
 	public void Refresh()
 	{
-		// flag is always true, so rows never show as locked. Only the current type shows as
+		// isUnlocked is always true, so rows never show as locked. Only the current type shows as
 		// selected, and every other type shows its select button.
-		bool flag = true;
-		requirementLbl.gameObject.SetActive(!flag);
+		bool isUnlocked = true;
+		requirementLbl.gameObject.SetActive(!isUnlocked);
 		PortExpeditionId portExpeditionId = harbour.portExpeditionData.expeditionId;
-		selectBtn.gameObject.SetActive(flag && portExpeditionId != ExpeditionId);
-		lockedGrp.SetActive(!flag);
-		selectedGrp.gameObject.SetActive(flag && portExpeditionId == ExpeditionId);
-		mainLbl.color = ((!flag) ? lockedTextCol : mainTextCol);
+		selectBtn.gameObject.SetActive(isUnlocked && portExpeditionId != ExpeditionId);
+		lockedGrp.SetActive(!isUnlocked);
+		selectedGrp.gameObject.SetActive(isUnlocked && portExpeditionId == ExpeditionId);
+		mainLbl.color = ((!isUnlocked) ? lockedTextCol : mainTextCol);
 	}
 
 	public void Click()
