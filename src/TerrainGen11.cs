@@ -937,7 +937,7 @@ public class TerrainGen11 : TerrainGen
                                                 // from covering resource tiles.
                                                 tileDataForCheck.occupiers = null;
 
-                                                var flag = true;
+                                                var canPlaceRock = true;
                                                 foreach (var baseOffset in mountainFloraInfo.baseOffsets) {
                                                     var _coord2 = new FloorIntVector2 (coord.x + baseOffset.coord.x, coord.y + baseOffset.coord.y);
                                                     // Occupiers are read before the bounds check below.
@@ -946,21 +946,21 @@ public class TerrainGen11 : TerrainGen
                                                     if (tileDatas [_coord2.x, _coord2.y].occupiers != null) {
                                                         foreach (var occupier in tileDatas [_coord2.x, _coord2.y].occupiers) {
                                                             if (occupier.typeId == EntityInfo.Type.NATURAL_RESOURCE) {
-                                                                flag = false;
+                                                                canPlaceRock = false;
                                                                 break;
                                                             }
                                                         }
                                                     }
                                                     if (_coord2.x < 0 || _coord2.y < 0 || _coord2.x >= width || _coord2.y >= height) {
-                                                        flag = false;
+                                                        canPlaceRock = false;
                                                         break;
                                                     }
                                                     if (tileDatas [_coord2.x, _coord2.y].isFreeReserved) {
-                                                        flag = false;
+                                                        canPlaceRock = false;
                                                         break;
                                                     }
                                                 }
-                                                if (flag) {
+                                                if (canPlaceRock) {
 
                                                     tileDataForCheck.AddOccupier (new TerrainGenOccupierFlora {
                                                         floraTypeId = FloraID.MOUNTAIN_2_2_C_TALL,
