@@ -1574,11 +1574,11 @@ public class TerrainGen6 : TerrainGen
                                 // fallback, with the nearest stone winning, and the search
                                 // continues. If the mass has no stone groups, the site is not
                                 // kept.
-                                if (landMass.surfaceNaturalResourceGroupDict != null && landMass.surfaceNaturalResourceGroupDict.TryGetValue(NaturalResourceID.STONE, out List<TerrainGenSurfaceNaturalResourceGroup> list) == true)
+                                if (landMass.surfaceNaturalResourceGroupDict != null && landMass.surfaceNaturalResourceGroupDict.TryGetValue(NaturalResourceID.STONE, out List<TerrainGenSurfaceNaturalResourceGroup> stoneGroups) == true)
                                 {
                                     
 
-                                    foreach (TerrainGenSurfaceNaturalResourceGroup naturalResourceGroup in list)
+                                    foreach (TerrainGenSurfaceNaturalResourceGroup naturalResourceGroup in stoneGroups)
                                     {
                                         float distance = FloorIntVector2.Distance(buildingCoord, naturalResourceGroup.centreCoord);
 
