@@ -389,19 +389,19 @@ public class TerrainGen5 : TerrainGen
             }
             // Runs for every land mass, even one too small for shore rocks. Each mountain tile
             // becomes a tall rock and blocks its 2x2 footprint.
-            foreach (TerrainGenTileData item in landMass.mountainTiles)
+            foreach (TerrainGenTileData mountainTile in landMass.mountainTiles)
             {
-                item.hasRock = true;
-                item.AddOccupier(new TerrainGenOccupierFlora()
+                mountainTile.hasRock = true;
+                mountainTile.AddOccupier(new TerrainGenOccupierFlora()
                 {
                     floraTypeId = FloraID.MOUNTAIN_2_2_C_TALL,
                     offsetZ = UnityEngine.Random.Range(-20f, -30f),
                     subRotation = UnityEngine.Random.Range(0f, 360f),
                     color = ResourceSingleton<GameColours>.Instance.GetRandomColor(currentColourRange)
                 });
-                tileDatas[item.coord.x + 1, item.coord.y].hasRock = true;
-                tileDatas[item.coord.x, item.coord.y + 1].hasRock = true;
-                tileDatas[item.coord.x + 1, item.coord.y + 1].hasRock = true;
+                tileDatas[mountainTile.coord.x + 1, mountainTile.coord.y].hasRock = true;
+                tileDatas[mountainTile.coord.x, mountainTile.coord.y + 1].hasRock = true;
+                tileDatas[mountainTile.coord.x + 1, mountainTile.coord.y + 1].hasRock = true;
             }
         }
         // do natural resources
@@ -1406,9 +1406,9 @@ public class TerrainGen5 : TerrainGen
         if (settings.waterAmountType == MapGenerationSettings.WaterAmountType.Little
             || settings.waterAmountType == MapGenerationSettings.WaterAmountType.Some)
         {
-            foreach (var item in landMasses)
+            foreach (var landMass in landMasses)
             {
-                item.ProcessLandGroups(width, tileDatas);
+                landMass.ProcessLandGroups(width, tileDatas);
             }
         }
         return true;
@@ -1431,13 +1431,13 @@ public class TerrainGen5 : TerrainGen
                 List<TerrainGenOccupier> occupiers = tileDatas[x, y].occupiers;
                 if (occupiers != null)
                 {
-                    foreach (TerrainGenOccupier item in occupiers)
+                    foreach (TerrainGenOccupier occupier in occupiers)
                     {
-                        switch (item.typeId)
+                        switch (occupier.typeId)
                         {
                             case EntityInfo.Type.NATURAL_RESOURCE:
                                 {
-                                    TerrainGenOccupierNaturalResource terrainGenOccupierNaturalResource = item as TerrainGenOccupierNaturalResource;
+                                    TerrainGenOccupierNaturalResource terrainGenOccupierNaturalResource = occupier as TerrainGenOccupierNaturalResource;
                                     NaturalResource naturalResource = Game.instance.CreateNaturalResource(terrainGenOccupierNaturalResource.naturalResourceTypeId, landTileLayer);
                                     naturalResource.AdjustAmount(terrainGenOccupierNaturalResource.amount);
                                     List<FloorTileLayer> nonConnectedTopLandNeighbours = ReusableData.GetLayerList();
@@ -1463,9 +1463,9 @@ public class TerrainGen5 : TerrainGen
                                     // The mountain mine check must come before the flora check. A
                                     // mine is a flora occupier too, so reversing the order would
                                     // turn every mine into a plain rock if it is a subclass.
-                                    if (item is TerrainGenOccupierMountainMine)
+                                    if (occupier is TerrainGenOccupierMountainMine)
                                     {
-                                        TerrainGenOccupierMountainMine terraainGenOccupierMountainMine = item as TerrainGenOccupierMountainMine;
+                                        TerrainGenOccupierMountainMine terraainGenOccupierMountainMine = occupier as TerrainGenOccupierMountainMine;
                                         FloorIntVector2 rotation = terraainGenOccupierMountainMine.rotation;
                                         // Any occupier that fails the game's placement check is
                                         // quietly dropped. Sub occupiers hit neither branch, so
@@ -1476,9 +1476,9 @@ public class TerrainGen5 : TerrainGen
                                             (flora as MountainNaturalResourceMine).SetNaturalResource(terraainGenOccupierMountainMine.naturalResourceTypeId);
                                         }
                                     }
-                                    else if (item is TerrainGenOccupierFlora)
+                                    else if (occupier is TerrainGenOccupierFlora)
                                     {
-                                        TerrainGenOccupierFlora terrainGenOccupierFlora = item as TerrainGenOccupierFlora;
+                                        TerrainGenOccupierFlora terrainGenOccupierFlora = occupier as TerrainGenOccupierFlora;
                                         FloorIntVector2 rotation = FloorIntVector2.DEFAULT_ROTATION;
                                         if (Game.instance.IsValidFloraPosition(null, terrainGenOccupierFlora.floraTypeId, landTileLayer, rotation).isSuccess)
                                         {
