@@ -9,7 +9,7 @@ public class RicePaddyInfo : BuildingInfo {
 	static void OnInit() {
 		// Shares the same static list as the other buildings, and the order of entries follows
 		// initialiser order.
-		var array = Buildings.buildings;
+		var buildings = Buildings.buildings;
 		var info = new BuildingInfo() {
 			typeId   = BuildingID.Rice_Paddy,
 			category = Building.Category.Food_Production1,
@@ -197,6 +197,6 @@ public class RicePaddyInfo : BuildingInfo {
 		// Hidden from the build list until it is enabled elsewhere.
 		info.isAvailable = false;
 
-		array.Add(info);
+		buildings.Add(info);
 	}
 }
