@@ -49,11 +49,11 @@ public class MapEditorNaturalResourcesPanelUI : BaseMonoBehaviour
 		// cast gives null and this throws.
 		NaturalResourceID naturalResourceTypeId = (InputManager.instance.currentInputState as InputGodPaintNaturalResourcesState).currentNaturalResourceTypeId;
 
-		foreach (NaturalResourceInfo item in naturalResources)
+		foreach (NaturalResourceInfo naturalResourceInfo in naturalResources)
 		{
 			MapEditorNaturalResourcePaletteItemUI itemUI = ResourceSingleton<AssetPoolManager>.Instance.Get<MapEditorNaturalResourcePaletteItemUI>();
 			itemUI.mainTgl.group = toggleGrp;
-			itemUI.Init(item.typeId, item.typeId == naturalResourceTypeId);
+			itemUI.Init(naturalResourceInfo.typeId, naturalResourceInfo.typeId == naturalResourceTypeId);
 			itemUI.onSelect += OnSelectItem;
 			itemUI.Activate(itemHolder, true);
 		}
