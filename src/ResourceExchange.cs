@@ -14,7 +14,7 @@ public class ResourceExchange : BuildingInfo {
 	static void OnInit() {
 		// Entries are appended in the order the initialisers run, so list position does not
 		// identify a building; look it up by typeId.
-		var array = Buildings.buildings;
+		var buildings = Buildings.buildings;
 		var info = new BuildingInfo() {
 			typeId   = BuildingID.Resource_Exchange,
 			category = Building.Category.Storage,
@@ -247,6 +247,6 @@ public class ResourceExchange : BuildingInfo {
 		info.isAvailable = false;
 
 		// This must run last, because info is only complete after every field above is set.
-		array.Add(info);
+		buildings.Add(info);
 	}
 }
