@@ -25,9 +25,9 @@ public class EntityTrainReadyUI : EntitySubInfoUI
 	/// <summary>
 	/// Neither handler below is subscribed anywhere in this class.
 	/// </summary>
-	private void Boat_onChangeColonyShipState(bool obj)
+	private void Boat_onChangeColonyShipState(bool isColonyShip)
 	{
-		if (obj)
+		if (isColonyShip)
 		{
 			GameUI.instance.entityInfoPanel2UI.GoToSection(EntityInfo2PanelUI.Section.TRANSPORT_BOAT_COLONY_SHIP);
 		}
@@ -44,9 +44,9 @@ public class EntityTrainReadyUI : EntitySubInfoUI
 		readyGrp.SetActive(train.state != Train.State.UNDER_CONSTRUCTION);
 		// A route needs at least two stations, so with one or none the create button is disabled
 		// and a notice is shown.
-		bool flag = train.ownerData.owner.trainStations.Count <= 1;
-		createRouteBtn.interactable = !flag;
-		notEnoughTrainStationsGrp.SetActive(flag);
+		bool notEnoughStations = train.ownerData.owner.trainStations.Count <= 1;
+		createRouteBtn.interactable = !notEnoughStations;
+		notEnoughTrainStationsGrp.SetActive(notEnoughStations);
 	}
 
 	public override void Close()

@@ -43,10 +43,10 @@ public class EntityTransportBoatReadyUI : EntitySubInfoUI
         
     }
 
-    void Boat_onChangeColonyShipState(bool obj)
+    void Boat_onChangeColonyShipState(bool isColonyShip)
     {
         // Only a switch into colony ship state moves to that section; a switch out is ignored.
-        if(obj == true){
+        if(isColonyShip == true){
             GameUI.instance.entityInfoPanel2UI.GoToSection( EntityInfo2PanelUI.Section.TRANSPORT_BOAT_COLONY_SHIP );
         }
     }
