@@ -71,20 +71,20 @@ public class GameScenarioVictoryHasFlorasRowEntryTeamRowUI : AssetPoolItem
 	{
 		ClearPlayerRows();
 		// The sum is kept as a float, so the label is formatted with the current culture.
-		float num = 0f;
+		float floraCount = 0f;
 		foreach (Player player in team.players)
 		{
-			num += player.floraAvailableCountDict.GetValueOrDefault(_victoryBuildLargeSnowbotsInfo.floraTypeId, 0);
+			floraCount += player.floraAvailableCountDict.GetValueOrDefault(_victoryBuildLargeSnowbotsInfo.floraTypeId, 0);
 			GameScenarioVictoryHasFlorasRowEntryRowUI gameScenarioVictoryHasFlorasRowEntryRowUI = ResourceSingleton<AssetPoolManager>.Instance.Get<GameScenarioVictoryHasFlorasRowEntryRowUI>();
 			gameScenarioVictoryHasFlorasRowEntryRowUI.Init(_victoryBuildLargeSnowbotsInfo, player, isTeamMode: true);
 			gameScenarioVictoryHasFlorasRowEntryRowUI.Activate(playerHolderTfm);
 			playerEntryRowUIs.Add(gameScenarioVictoryHasFlorasRowEntryRowUI);
 		}
 		// Not capped; e.g. 10 against a target of 8 gives 1.25.
-		float fillAmount = num / _victoryBuildLargeSnowbotsInfo.amount;
-		bool flag = num >= _victoryBuildLargeSnowbotsInfo.amount;
-		completeGrp.SetActive(flag);
-		progressLbl.text = num.ToString(CultureInfo.CurrentCulture);
+		float fillAmount = floraCount / _victoryBuildLargeSnowbotsInfo.amount;
+		bool isComplete = floraCount >= _victoryBuildLargeSnowbotsInfo.amount;
+		completeGrp.SetActive(isComplete);
+		progressLbl.text = floraCount.ToString(CultureInfo.CurrentCulture);
 		progressBar.fillAmount = fillAmount;
 	}
 }

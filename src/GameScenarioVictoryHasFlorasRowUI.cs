@@ -66,7 +66,7 @@ public class GameScenarioVictoryHasFlorasRowUI : AssetPoolItem
 		{
 		}
 		rowUIs.Clear();
-		for (int num = teamRowUIs.Count; num-- > 0; ResourceSingleton<AssetPoolManager>.Instance.ResetItem(teamRowUIs[num]))
+		for (int i = teamRowUIs.Count; i-- > 0; ResourceSingleton<AssetPoolManager>.Instance.ResetItem(teamRowUIs[i]))
 		{
 		}
 		teamRowUIs.Clear();
