@@ -41,13 +41,13 @@ public class AutoDrawStructuresUserCommand : UserCommand
 		StructureID structureTypeId = info.structureAllowances[0].structureTypeId;
 		// Free slots: for example, an allowance of 6 with 4 existing structures places up to 2
 		// more.
-		int num = info.structureAllowances[0].amount - entityByUId.structuresData.structures.Count;
+		int freeSlots = info.structureAllowances[0].amount - entityByUId.structuresData.structures.Count;
 		FloorTileLayer closestLayer = null;
 		if (structureTypeId == StructureID.Sheep_Field)
 		{
 			// Each pass places one field, so the next search sees it as occupied; a zero or
 			// negative count places nothing.
-			while (num-- > 0)
+			while (freeSlots-- > 0)
 			{
 				closestLayer = null;
 				HashSet<FloorIntVector2> coordsToIgnore = null;
@@ -64,9 +64,9 @@ public class AutoDrawStructuresUserCommand : UserCommand
 				Requirement requirement = StructureID.Sheep_Field.ToInfo().baseOffsets[0].requirements.Find((Requirement _req) => _req.type == Requirement.Type.IsTerrainCategory);
 				if (requirement != null)
 				{
-					foreach (int item in requirement.matchIdHash)
+					foreach (int categoryId in requirement.matchIdHash)
 					{
-						wantedTerrainCategories.Add((TerrainCategory)item);
+						wantedTerrainCategories.Add((TerrainCategory)categoryId);
 					}
 				}
 				// 20 is the search limit handed to the pathfinder, shared by all three field
@@ -82,7 +82,7 @@ public class AutoDrawStructuresUserCommand : UserCommand
 		}
 		else if (structureTypeId == StructureID.Cow_Field)
 		{
-			while (num-- > 0)
+			while (freeSlots-- > 0)
 			{
 				closestLayer = null;
 				HashSet<FloorIntVector2> coordsToIgnore2 = null;
@@ -102,7 +102,7 @@ public class AutoDrawStructuresUserCommand : UserCommand
 		}
 		else if (structureTypeId == StructureID.Orchard_Field)
 		{
-			while (num-- > 0)
+			while (freeSlots-- > 0)
 			{
 				closestLayer = null;
 				HashSet<FloorIntVector2> coordsToIgnore3 = null;
