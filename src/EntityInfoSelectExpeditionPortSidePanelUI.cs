@@ -60,11 +60,11 @@ public class EntityInfoSelectExpeditionPortSidePanelUI : DraggablePanel
 
 	public override void CustomRefresh()
 	{
-		int num = targetBuildingRows.Count;
+		int i = targetBuildingRows.Count;
 		// Runs from the end to the start. With zero rows, nothing runs.
-		while (num-- > 0)
+		while (i-- > 0)
 		{
-			targetBuildingRows[num].Refresh();
+			targetBuildingRows[i].Refresh();
 		}
 	}
 

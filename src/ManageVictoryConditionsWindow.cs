@@ -93,17 +93,17 @@ public class ManageVictoryConditionsWindow : ProjectRomeWindow
         addVictoryConditionGroupBtn.gameObject.SetActive(n > 0 && n < 3 && param.timeLimitInMonths <= 0);
     }
 
-    private void RowUIOnonRemove(HostMultiplayerVictoryConditionGroupRowUI obj)
+    private void RowUIOnonRemove(HostMultiplayerVictoryConditionGroupRowUI rowUI)
     {
         // Removal, saving and redrawing happen in that order, so the redraw reflects the saved
         // list.
         if (param.timeLimitInMonths > 0)
         {
-            param.timeLimitVictoryConditionGroups.Remove(obj.victoryConditionGroup);
+            param.timeLimitVictoryConditionGroups.Remove(rowUI.victoryConditionGroup);
         }
         else
         {
-            param.victoryConditionGroups.Remove(obj.victoryConditionGroup);
+            param.victoryConditionGroups.Remove(rowUI.victoryConditionGroup);
         }
         ProjectRomeUser.me.Save();
         DrawVictoryConditions();

@@ -652,9 +652,9 @@ public class TerrainGen14 : TerrainGen
         {
             float multiplier = 1.0f;
 
-            if (this.naturalResourceMultiplierDict.TryGetValue(resTypeId, out float value))
+            if (this.naturalResourceMultiplierDict.TryGetValue(resTypeId, out float resourceMultiplier))
             {
-                multiplier = (float)value;
+                multiplier = (float)resourceMultiplier;
             }
 
             // Random.Range with ints excludes the maximum. The per-resource surface multiplier
