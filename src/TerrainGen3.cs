@@ -107,20 +107,20 @@ public class TerrainGen3 : TerrainGen
 								
 				// This base layer lies in [0, height1]. The wide layer below spans roughly
 				// -height1 to +height1, and the fine layer roughly ±0.3 × height1.
-				int value = Mathf.FloorToInt (Mathf.PerlinNoise ((float)randX, (float)randY) * height1);
+				int baseNoiseHeight = Mathf.FloorToInt (Mathf.PerlinNoise ((float)randX, (float)randY) * height1);
 
 				double randX2 = (seed % 11111 + x) / (seedScale * 2.5d);
 				double randY2 = (seed % 11111 + y) / (seedScale * 2.5d);
 								
-				int value2 = Mathf.FloorToInt ((Mathf.PerlinNoise ((float)randX2, (float)randY2) - 0.5f) * (height1 * 2f));
+				int wideNoiseHeight = Mathf.FloorToInt ((Mathf.PerlinNoise ((float)randX2, (float)randY2) - 0.5f) * (height1 * 2f));
 
 				double randX3 = (seed % 9999 + x) / (seedScale * 0.4f);
 				double randY3 = (seed % 9999 + y) / (seedScale * 0.4f);
 
 				Mathf.PerlinNoise ((float)randX3, (float)randY3);
-				int value3 = Mathf.FloorToInt ((Mathf.PerlinNoise ((float)randX3, (float)randY3) - 0.5f) * (height1 * 0.6f));
+				int fineNoiseHeight = Mathf.FloorToInt ((Mathf.PerlinNoise ((float)randX3, (float)randY3) - 0.5f) * (height1 * 0.6f));
 
-				int height = height0 + value + value3 + value2;
+				int height = height0 + baseNoiseHeight + fineNoiseHeight + wideNoiseHeight;
 
 				int seaLevel = FloorData.seaLevel;
 				int capHeight = 130;
