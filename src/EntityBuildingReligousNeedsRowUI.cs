@@ -85,12 +85,12 @@ public class EntityBuildingReligousNeedsRowUI:AssetPoolItem
         }
 
         // The main bar is capped at full width; anything above 1 goes to the overflow bar.
-        var value = amount;
-        if (value > 1f) {
-            value = 1f;
+        var barFill = amount;
+        if (barFill > 1f) {
+            barFill = 1f;
         }
 
-        mainBar.rectTransform.sizeDelta = new Vector2(maxWidth * value, mainBar.rectTransform.sizeDelta.y);
+        mainBar.rectTransform.sizeDelta = new Vector2(maxWidth * barFill, mainBar.rectTransform.sizeDelta.y);
 
         if (amount <= 0f) {
             backgroundBar.color = ResourceSingleton<GameColours>.Instance.EMPTY_SUPPLY;

@@ -34,9 +34,9 @@ public class EntityInfoSelectBoatTypeRowUI : AssetPoolItem
 		iconImg.sprite = IconManager.instance.GetSpriteIcon(boatTypeId);
 		// When the boat can't be built, the label names the first requirement's target as a tech;
 		// this assumes requirement 0 is a tech.
-		bool flag = Player.me.CanBuildBoat(boatTypeId);
-		requirementLbl.gameObject.SetActive(!flag);
-		if (!flag)
+		bool canBuild = Player.me.CanBuildBoat(boatTypeId);
+		requirementLbl.gameObject.SetActive(!canBuild);
+		if (!canBuild)
 		{
 			requirementLbl.text = ((TechID)boatTypeId.ToInfo().requirements[0].targetId).ToName();
 		}
@@ -63,16 +63,16 @@ public class EntityInfoSelectBoatTypeRowUI : AssetPoolItem
 
 	public void Refresh()
 	{
-		bool flag = Player.me.CanBuildBoat(boatTypeId);
-		requirementLbl.gameObject.SetActive(!flag);
+		bool canBuild = Player.me.CanBuildBoat(boatTypeId);
+		requirementLbl.gameObject.SetActive(!canBuild);
 		// Only dock 0 is read; the selected boat type is taken to be held there.
 		BoatID selectedBoatTypeId = boatyard.boatyardDocksData.docks[0].selectedBoatTypeId;
 		// The select button is hidden for the current choice, which shows the selected group
 		// instead.
-		selectBtn.gameObject.SetActive(flag && selectedBoatTypeId != boatTypeId);
-		lockedGrp.SetActive(!flag);
-		selectedGrp.gameObject.SetActive(flag && selectedBoatTypeId == boatTypeId);
-		mainLbl.color = ((!flag) ? lockedTextCol : mainTextCol);
+		selectBtn.gameObject.SetActive(canBuild && selectedBoatTypeId != boatTypeId);
+		lockedGrp.SetActive(!canBuild);
+		selectedGrp.gameObject.SetActive(canBuild && selectedBoatTypeId == boatTypeId);
+		mainLbl.color = ((!canBuild) ? lockedTextCol : mainTextCol);
 	}
 
 	public void Click()
