@@ -36,10 +36,10 @@ public class GlobalStorageItemGridUI : BaseMonoBehaviour {
     public void FilterVisibleItems(List<ItemSpecGroup> visibleItemsFilterHash) {
         this.visibleItemsFilterHash.Clear();
 
-        foreach (var item in visibleItemsFilterHash) {
+        foreach (var itemSpec in visibleItemsFilterHash) {
             this.visibleItemsFilterHash.Add(new UISettingsManager.GlobalStorageUIGroupEntry() {
-                resourceId = item.itemTypeId,
-                resourceCategoryId = item.itemCategory
+                resourceId = itemSpec.itemTypeId,
+                resourceCategoryId = itemSpec.itemCategory
             });
         }
 
@@ -111,8 +111,8 @@ public class GlobalStorageItemGridUI : BaseMonoBehaviour {
         }
 
         foreach(var groupSpec in ResourceSingleton<UISettingsManager>.Instance.globalStorageUISpec.groupSpecs) {
-            foreach(var item in groupSpec.entries) {
-                if (item.resourceId == resourceId) {
+            foreach(var entry in groupSpec.entries) {
+                if (entry.resourceId == resourceId) {
                     DrawGroupEntryItems(groupSpec.category);
 
                     foreach(var iconUI in itemIconDict) {
@@ -128,8 +128,8 @@ public class GlobalStorageItemGridUI : BaseMonoBehaviour {
 
     public void ForceSelectItemCategory(Item.Category resourceCategory) {
         foreach (var groupSpec in ResourceSingleton<UISettingsManager>.Instance.globalStorageUISpec.groupSpecs) {
-            foreach (var item in groupSpec.entries) {
-                if (item.resourceCategoryId == resourceCategory) {
+            foreach (var entry in groupSpec.entries) {
+                if (entry.resourceCategoryId == resourceCategory) {
                     DrawGroupEntryItems(groupSpec.category);
 
                     foreach (var iconUI in itemIconDict) {
@@ -143,8 +143,8 @@ public class GlobalStorageItemGridUI : BaseMonoBehaviour {
         }
     }
 
-    void ItemIcon_onClick(GlobalItemIconUI obj) {
-        SelectItem(obj.itemSpecGroup);
+    void ItemIcon_onClick(GlobalItemIconUI itemIcon) {
+        SelectItem(itemIcon.itemSpecGroup);
     }
 
     void SelectItem(UISettingsManager.GlobalStorageUIGroupEntry groupEntry) {
