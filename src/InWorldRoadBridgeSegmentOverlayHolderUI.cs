@@ -101,10 +101,10 @@ public class InWorldRoadBridgeSegmentOverlayHolderUI : InWorldOverlayUI, IPointe
 		// none of them is reset twice.
 		if (icons != null)
 		{
-			int num = icons.Count;
-			while (num-- > 0)
+			int i = icons.Count;
+			while (i-- > 0)
 			{
-				ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[num]);
+				ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[i]);
 			}
 			icons.Clear();
 		}
@@ -226,10 +226,10 @@ public class InWorldRoadBridgeSegmentOverlayHolderUI : InWorldOverlayUI, IPointe
 
 	private void Clear()
 	{
-		int num = icons.Count;
-		while (num-- > 0)
+		int i = icons.Count;
+		while (i-- > 0)
 		{
-			ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[num]);
+			ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[i]);
 		}
 		icons.Clear();
 	}

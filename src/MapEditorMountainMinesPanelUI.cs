@@ -53,11 +53,11 @@ public class MapEditorMountainMinesPanelUI : BaseMonoBehaviour
 		// The cast gives null if another input state is active, which would throw here.
 		NaturalResourceID naturalResourceTypeId = (InputManager.instance.currentInputState as InputGodPaintMountainMineState).currentNaturalResourceTypeId;
 
-		foreach (NaturalResourceInfo item in naturalResources)
+		foreach (NaturalResourceInfo resourceInfo in naturalResources)
 		{
 			MapEditorMountainMinePaletteItemUI itemUI = ResourceSingleton<AssetPoolManager>.Instance.Get<MapEditorMountainMinePaletteItemUI>();
 			itemUI.mainTgl.group = natResToggleGrp;
-			itemUI.Init(item.typeId, item.typeId == naturalResourceTypeId);
+			itemUI.Init(resourceInfo.typeId, resourceInfo.typeId == naturalResourceTypeId);
 			itemUI.onSelect += OnSelectNatResItem;
 			itemUI.Activate(natResItemHolder, true);
 		}
@@ -78,13 +78,13 @@ public class MapEditorMountainMinesPanelUI : BaseMonoBehaviour
 		ClearEnvItems();
 
 		ColourRange colourRange = (InputManager.instance.currentInputState as InputGodPaintMountainMineState).currentColour1Range;
-		foreach (KeyValuePair<ColourRangeID, ColourRange> item in ResourceSingleton<GameColours>.Instance.rocksColourDict)
+		foreach (KeyValuePair<ColourRangeID, ColourRange> rocksColour in ResourceSingleton<GameColours>.Instance.rocksColourDict)
 		{
 			MapEditorColourRangePaletteItemUI itemUI = ResourceSingleton<AssetPoolManager>.Instance.Get<MapEditorColourRangePaletteItemUI>();
 			itemUI.mainTgl.group = envToggleGrp;
 			// Colour ranges are compared as whole values, so the item matching the state's current
 			// range starts switched on.
-			itemUI.Init(item.Value, colourRange == item.Value);
+			itemUI.Init(rocksColour.Value, colourRange == rocksColour.Value);
 			itemUI.onSelect += OnSelectEnvItem;
 			itemUI.Activate(envItemHolder, true);
 		}
