@@ -65,11 +65,11 @@ public class ModBrowserManageRowUI : AssetPoolItem
 		base.Deactivate();
 	}
 
-	private void WorkshopManagerOnonPreviewImageLoaded(Steamworks.PublishedFileId_t obj)
+	private void WorkshopManagerOnonPreviewImageLoaded(Steamworks.PublishedFileId_t publishedFileId)
 	{
 		// Every row hears every preview load; only the one for this entry's published id redraws,
 		// and a missing entry is skipped.
-		if (modEntry == null || modEntry.workshopPublishedFileId != (ulong)obj)
+		if (modEntry == null || modEntry.workshopPublishedFileId != (ulong)publishedFileId)
 		{
 			return;
 		}
@@ -82,9 +82,9 @@ public class ModBrowserManageRowUI : AssetPoolItem
 		RefreshAuthorName();
 	}
 
-	private void WorkshopManagerOnonDownloadEvent(ulong obj)
+	private void WorkshopManagerOnonDownloadEvent(ulong publishedFileId)
 	{
-		if (modEntry == null || obj != modEntry.workshopPublishedFileId)
+		if (modEntry == null || publishedFileId != modEntry.workshopPublishedFileId)
 		{
 			return;
 		}

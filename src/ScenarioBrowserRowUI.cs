@@ -180,10 +180,10 @@ public class ScenarioBrowserRowUI : AssetPoolItem
 		base.Deactivate();
 	}
 
-	void WorkshopManager_onPersonaNameChange(ulong obj)
+	void WorkshopManager_onPersonaNameChange(ulong steamId)
 	{
 		// The event is shared by all rows, so only the row whose owner changed refreshes.
-		if (obj == scenarioDetails.m_ulSteamIDOwner)
+		if (steamId == scenarioDetails.m_ulSteamIDOwner)
 		{
 			RefreshCreatorName();
 		}
