@@ -92,12 +92,12 @@ public class EntityDirectLocomotorData : EntityDataComponent
 		dir.x = targetPos3.x - pos3.x;
 		dir.z = targetPos3.z - pos3.z;
 		float magnitude = dir.magnitude;
-		float num = targetPos3.y - pos3.y;
+		float heightGap = targetPos3.y - pos3.y;
 		dir.Normalise();
 		// Vertical launch speed grows with horizontal distance plus a small share of the height
 		// gap. For example, a target 4 units away horizontally and 8 units higher gives dir.y =
 		// 4/2 + 8/16 = 2.5, while x and z form a unit vector.
-		dir.y = magnitude / 2f + num / 16f;
+		dir.y = magnitude / 2f + heightGap / 16f;
 	}
 
 	private void ReachTarget()
@@ -113,37 +113,37 @@ public class EntityDirectLocomotorData : EntityDataComponent
 	{
 		// A preset factor of zero or more overrides the info speed. The default of -1 means use
 		// maxSpeed.
-		float num = ((presetFinalSpeedFactor >= 0f) ? presetFinalSpeedFactor : maxSpeed);
+		float speed = ((presetFinalSpeedFactor >= 0f) ? presetFinalSpeedFactor : maxSpeed);
 		previousPos3 = pos3;
-		pos3.x += dir.x * num;
-		pos3.y += dir.y * num;
-		pos3.z += dir.z * num;
+		pos3.x += dir.x * speed;
+		pos3.y += dir.y * speed;
+		pos3.z += dir.z * speed;
 		if (hasGravity)
 		{
 			dir.y -= FloorData.gravityFactor;
 		}
 		// Arrival means the unit has passed the target on every horizontal axis it moves along. If
 		// it moves along both x and z, both must be passed.
-		bool flag = false;
+		bool hasPassedTarget = false;
 		if (dir.x > 0f && pos3.x > targetPos3.x)
 		{
 			if (dir.z > 0f)
 			{
 				if (pos3.z > targetPos3.z)
 				{
-					flag = true;
+					hasPassedTarget = true;
 				}
 			}
 			else if (dir.z < 0f)
 			{
 				if (pos3.z < targetPos3.z)
 				{
-					flag = true;
+					hasPassedTarget = true;
 				}
 			}
 			else
 			{
-				flag = true;
+				hasPassedTarget = true;
 			}
 		}
 		else if (dir.x < 0f && pos3.x < targetPos3.x)
@@ -152,33 +152,33 @@ public class EntityDirectLocomotorData : EntityDataComponent
 			{
 				if (pos3.z > targetPos3.z)
 				{
-					flag = true;
+					hasPassedTarget = true;
 				}
 			}
 			else if (dir.z < 0f)
 			{
 				if (pos3.z < targetPos3.z)
 				{
-					flag = true;
+					hasPassedTarget = true;
 				}
 			}
 			else
 			{
-				flag = true;
+				hasPassedTarget = true;
 			}
 		}
 		else if (dir.z > 0f)
 		{
 			if (pos3.z > targetPos3.z)
 			{
-				flag = true;
+				hasPassedTarget = true;
 			}
 		}
 		else if (dir.z < 0f)
 		{
 			if (pos3.z < targetPos3.z)
 			{
-				flag = true;
+				hasPassedTarget = true;
 			}
 		}
 		// The tile is updated before arrival is handled, so the tile and fog state match the final
@@ -187,11 +187,11 @@ public class EntityDirectLocomotorData : EntityDataComponent
 		{
 			SetCurrentCoord(new FloorIntVector2(Mathf.FloorToInt(pos3.x), Mathf.FloorToInt(pos3.z)));
 		}
-		if (flag)
+		if (hasPassedTarget)
 		{
 			ReachTarget();
 		}
-		return num;
+		return speed;
 	}
 
 	public override int Serialise(byte[] buffer, int offset)
