@@ -85,10 +85,10 @@ public class InWorldTrainOverlayHolderUI : InWorldOverlayUI, IPointerDownHandler
 		train.onDestroyed -= Train_onDestroyed;
 		if (icons != null)
 		{
-			int num = icons.Count;
-			while (num-- > 0)
+			int i = icons.Count;
+			while (i-- > 0)
 			{
-				ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[num]);
+				ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[i]);
 			}
 			icons.Clear();
 		}
@@ -214,10 +214,10 @@ public class InWorldTrainOverlayHolderUI : InWorldOverlayUI, IPointerDownHandler
 
 	private void Clear()
 	{
-		int num = icons.Count;
-		while (num-- > 0)
+		int i = icons.Count;
+		while (i-- > 0)
 		{
-			ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[num]);
+			ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[i]);
 		}
 		icons.Clear();
 	}

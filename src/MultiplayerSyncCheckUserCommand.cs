@@ -234,9 +234,9 @@ public class MultiplayerSyncCheckUserCommand : UserCommand
         stringBuilder.AppendLine();
 
         stringBuilder.AppendLine("Item LastStorageTicks:");
-        foreach (var item in syncCheckData.itemLastCurrentStorageAddedTicks)
+        foreach (var storageTick in syncCheckData.itemLastCurrentStorageAddedTicks)
         {
-            stringBuilder.Append(item);
+            stringBuilder.Append(storageTick);
             stringBuilder.Append(",");
         }
 
@@ -278,9 +278,9 @@ public class MultiplayerSyncCheckUserCommand : UserCommand
         stringBuilder.AppendLine();
 
         stringBuilder.AppendLine("Item LastStorageTicks:");
-        foreach (var item in itemLastCurrentStorageAddedTicks)
+        foreach (var storageTick in itemLastCurrentStorageAddedTicks)
         {
-            stringBuilder.Append(item);
+            stringBuilder.Append(storageTick);
             stringBuilder.Append(",");
         }
 

@@ -64,16 +64,16 @@ public class PlayScenario2Window : ProjectRomeWindow
 			SelectScenario(ProjectRomeUser.me.GetLowestUnlockedUncompletedBaseScenarioId());
 		}
 
-		foreach (var item in scenarioSpecs)
+		foreach (var scenarioSpec in scenarioSpecs)
 		{
-			var scenarioPrefab = ResourceSingleton<ScenarioManager>.Instance.GetCoreScenario(item.scenarioId);
+			var scenarioPrefab = ResourceSingleton<ScenarioManager>.Instance.GetCoreScenario(scenarioSpec.scenarioId);
 			// A spec whose scenario has no core scenario prefab gets a disabled icon, which also
 			// keeps it locked.
 			bool isEnabled = scenarioPrefab != null;
 
 			// Init sets the icon's toggle, so the preselected icon can call back into
 			// SelectScenario during this loop.
-			item.iconUI.Init(this, item.scenarioId, selectedScenarioId == item.scenarioId, isEnabled);
+			scenarioSpec.iconUI.Init(this, scenarioSpec.scenarioId, selectedScenarioId == scenarioSpec.scenarioId, isEnabled);
 		}
 
 		return base.ProcessOpen(parameters);		
@@ -237,9 +237,9 @@ public class PlayScenario2Window : ProjectRomeWindow
 		// Each click flips the state, so the same button both unlocks and relocks every scenario.
 		isUnlockAll = !isUnlockAll;
 
-		foreach (var item in scenarioSpecs)
+		foreach (var scenarioSpec in scenarioSpecs)
 		{
-			item.iconUI.OverrideUnlocked(isUnlockAll);
+			scenarioSpec.iconUI.OverrideUnlocked(isUnlockAll);
 		}
 	}
 
