@@ -1658,7 +1658,7 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
     public float GetProductivityFactor(ItemStatsMode itemStatsMode)
     {
         float total = 0;
-        int num = 0;
+        int count = 0;
         switch (itemStatsMode)
         {
             case ItemStatsMode.LAST_DAY:
@@ -1667,25 +1667,25 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
                 foreach (float productivity in lastWeekProductivityFactors)
                 {
                     total += productivity;
-                    num += 1;
+                    count += 1;
                 }
                 // An empty history reports zero rather than dividing by zero.
-                if (num == 0)
+                if (count == 0)
                 {
                     return 0f;
                 }
-                return total / num;
+                return total / count;
             case ItemStatsMode.LAST_MONTH:
                 foreach (float productivity in lastMonthProductivityFactors)
                 {
                     total += productivity;
-                    num += 1;
+                    count += 1;
                 }
-                if (num == 0)
+                if (count == 0)
                 {
                     return 0f;
                 }
-                return total / num;
+                return total / count;
             case ItemStatsMode.NOW:
                 if (!building.IsIdle() && !building.IsUnderConstruction())
                 {
