@@ -44,10 +44,10 @@ public partial class DataEncoder
 		// throws IndexOutOfRangeException partway through and leaves a partly written record.
 		buffer[offset++] = 160;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<FloorIntVector2, HashSet<int>> item in dict)
+		foreach (KeyValuePair<FloorIntVector2, HashSet<int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -76,10 +76,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 48;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, List<float>> item in dict)
+		foreach (KeyValuePair<ItemID, List<float>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -106,10 +106,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 47;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, float> item in dict)
+		foreach (KeyValuePair<ItemID, float> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -136,10 +136,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 151;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, ProjectileID> item in dict)
+		foreach (KeyValuePair<ItemID, ProjectileID> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -166,10 +166,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 111;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, float> item in dict)
+		foreach (KeyValuePair<Item.Category, float> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -201,10 +201,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 134;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ScenarioID, Dictionary<ScenarioDifficulty, int>> item in dict)
+		foreach (KeyValuePair<ScenarioID, Dictionary<ScenarioDifficulty, int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -236,10 +236,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 134;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<string, Dictionary<ScenarioDifficulty, int>> item in dict)
+		foreach (KeyValuePair<string, Dictionary<ScenarioDifficulty, int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -270,10 +270,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 134;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ScenarioDifficulty, Dictionary<VictoryMedalType, int>> item in dict)
+		foreach (KeyValuePair<ScenarioDifficulty, Dictionary<VictoryMedalType, int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -302,10 +302,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 133;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<VictoryMedalType, int> item in dict)
+		foreach (KeyValuePair<VictoryMedalType, int> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -334,10 +334,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 143;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ScenarioDifficulty, int> item in dict)
+		foreach (KeyValuePair<ScenarioDifficulty, int> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -366,10 +366,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 150;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<string, int> item in dict)
+		foreach (KeyValuePair<string, int> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -401,10 +401,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 90;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, StorageBlock> item in dict)
+		foreach (KeyValuePair<ItemID, StorageBlock> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value != null ? item.Value.id : -1, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value != null ? kvp.Value.id : -1, buffer, offset);
 		}
 		return offset;
 	}
@@ -437,12 +437,12 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 107;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<AdviceType, T> item in dict)
+		foreach (KeyValuePair<AdviceType, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
 			// Each value goes through EncodeObj, so the matching decoder must use DecodeObj with
 			// the same T or the nested layout will not line up.
-			offset = EncodeObj(item.Value, buffer, offset);
+			offset = EncodeObj(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -472,10 +472,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 62;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, T> item in dict)
+		foreach (KeyValuePair<ItemID, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = EncodeObj(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = EncodeObj(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -503,10 +503,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 108;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, T> item in dict)
+		foreach (KeyValuePair<Item.Category, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = EncodeObj(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = EncodeObj(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -539,13 +539,13 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 164;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, T> item in dict)
+		foreach (KeyValuePair<Item.Category, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value.byteTypeId, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value.byteTypeId, buffer, offset);
 			// Serialise must return the offset just past what it wrote, because the next key is
 			// written from that offset.
-			offset = item.Value.Serialise(buffer, offset);
+			offset = kvp.Value.Serialise(buffer, offset);
 		}
 		return offset;
 	}
@@ -578,12 +578,12 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 141;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<int, HashSet<T>> item in dict)
+		foreach (KeyValuePair<int, HashSet<T>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
 			// The set goes through Encode<T>, which writes its own tag and count, so the matching
 			// decoder must call Decode<T> rather than the int set decoder.
-			offset = Encode<T>(item.Value, buffer, offset);
+			offset = Encode<T>(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -612,10 +612,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 66;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<int, T> item in dict)
+		foreach (KeyValuePair<int, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = EncodeObj(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = EncodeObj(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -647,10 +647,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 50;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, Queue<int>> item in dict)
+		foreach (KeyValuePair<ItemID, Queue<int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -677,10 +677,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 116;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, Queue<int>> item in dict)
+		foreach (KeyValuePair<Item.Category, Queue<int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -707,10 +707,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 55;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, Queue<float>> item in dict)
+		foreach (KeyValuePair<ItemID, Queue<float>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -737,10 +737,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 113;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, Queue<float>> item in dict)
+		foreach (KeyValuePair<Item.Category, Queue<float>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -771,10 +771,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 118;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, HashSet<int>> item in dict)
+		foreach (KeyValuePair<ItemID, HashSet<int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
