@@ -279,9 +279,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.List<string>();
         for (int t = 0; t < count; t++)
         {
-            string item = "";
-            offset = Decode(out item, buffer, offset);
-            arr.Add(item);
+            string element = "";
+            offset = Decode(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -311,9 +311,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.List<int>();
         for (int t = 0; t < count; t++)
         {
-            int item = 0;
-            offset = Decode(out item, buffer, offset);
-            arr.Add(item);
+            int element = 0;
+            offset = Decode(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -388,9 +388,9 @@ public partial class DataEncoder
             objects = new System.Collections.Generic.List<Rect>();
             for (int t = 0; t < count; t++)
             {
-                Rect obj = new Rect();
-                offset = Decode(out obj, buffer, offset);
-                objects.Add(obj);
+                Rect element = new Rect();
+                offset = Decode(out element, buffer, offset);
+                objects.Add(element);
             }
         }
 
@@ -436,9 +436,9 @@ public partial class DataEncoder
             objects = new System.Collections.Generic.List<string>();
             for (int t = 0; t < count; t++)
             {
-                string obj = null;
-                offset = Decode(out obj, buffer, offset);
-                objects.Add(obj);
+                string element = null;
+                offset = Decode(out element, buffer, offset);
+                objects.Add(element);
             }
         }
 
@@ -469,9 +469,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.List<float>();
         for (int t = 0; t < count; t++)
         {
-            float item = 0;
-            offset = Decode(out item, buffer, offset);
-            arr.Add(item);
+            float element = 0;
+            offset = Decode(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -501,9 +501,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.List<byte>();
         for (int t = 0; t < count; t++)
         {
-            byte item = 0;
-            offset = Decode(out item, buffer, offset);
-            arr.Add(item);
+            byte element = 0;
+            offset = Decode(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -533,9 +533,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.List<FloorIntVector2>();
         for (int t = 0; t < count; t++)
         {
-            FloorIntVector2 obj;
-            offset = DecodeObj(out obj, buffer, offset);
-            arr.Add(obj);
+            FloorIntVector2 element;
+            offset = DecodeObj(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -579,9 +579,9 @@ public partial class DataEncoder
             arr = new System.Collections.Generic.List<FloorTileLayerRef>();
             for (int t = 0; t < count; t++)
             {
-                FloorTileLayerRef obj;
-                offset = DecodeObj(out obj, buffer, offset);
-                arr.Add(obj);
+                FloorTileLayerRef element;
+                offset = DecodeObj(out element, buffer, offset);
+                arr.Add(element);
             }
         }
         else
@@ -616,9 +616,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.List<FloorTileLayerRef>();
         for (int t = 0; t < count; t++)
         {
-            FloorTileLayerRef obj;
-            offset = DecodeObj(out obj, buffer, offset);
-            arr.Add(obj);
+            FloorTileLayerRef element;
+            offset = DecodeObj(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -648,9 +648,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.HashSet<FloorTileLayerRef>();
         for (int t = 0; t < count; t++)
         {
-            FloorTileLayerRef obj;
-            offset = DecodeObj(out obj, buffer, offset);
-            arr.Add(obj);
+            FloorTileLayerRef element;
+            offset = DecodeObj(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -680,9 +680,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.Queue<FloorTileLayerRef>();
         for (int t = 0; t < count; t++)
         {
-            FloorTileLayerRef obj;
-            offset = DecodeObj(out obj, buffer, offset);
-            arr.Enqueue(obj);
+            FloorTileLayerRef element;
+            offset = DecodeObj(out element, buffer, offset);
+            arr.Enqueue(element);
         }
 
         return offset;
@@ -719,9 +719,9 @@ public partial class DataEncoder
         arr = new byte[count];
         for (int t = 0; t < count; t++)
         {
-            byte obj;
-            offset = Decode(out obj, buffer, offset);
-            arr[t] = obj;
+            byte element;
+            offset = Decode(out element, buffer, offset);
+            arr[t] = element;
         }
 
         return offset;
@@ -751,9 +751,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.Queue<byte>();
         for (int t = 0; t < count; t++)
         {
-            byte obj;
-            offset = Decode(out obj, buffer, offset);
-            arr.Enqueue(obj);
+            byte element;
+            offset = Decode(out element, buffer, offset);
+            arr.Enqueue(element);
         }
 
         return offset;
@@ -783,9 +783,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.HashSet<byte>();
         for (int t = 0; t < count; t++)
         {
-            byte obj;
-            offset = Decode(out obj, buffer, offset);
-            arr.Add(obj);
+            byte element;
+            offset = Decode(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -816,9 +816,9 @@ public partial class DataEncoder
         arr = new int[count];
         for (int t = 0; t < count; t++)
         {
-            int obj;
-            offset = Decode(out obj, buffer, offset);
-            arr[t] = obj;
+            int element;
+            offset = Decode(out element, buffer, offset);
+            arr[t] = element;
         }
 
         return offset;
@@ -849,9 +849,9 @@ public partial class DataEncoder
         arr = new int[count];
         for (int t = 0; t < count; t++)
         {
-            int obj;
-            offset = Decode(out obj, buffer, offset);
-            arr[t] = obj;
+            int element;
+            offset = Decode(out element, buffer, offset);
+            arr[t] = element;
         }
 
         return offset;
@@ -881,9 +881,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.Queue<int>();
         for (int t = 0; t < count; t++)
         {
-            int obj;
-            offset = Decode(out obj, buffer, offset);
-            arr.Enqueue(obj);
+            int element;
+            offset = Decode(out element, buffer, offset);
+            arr.Enqueue(element);
         }
 
         return offset;
@@ -913,9 +913,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.HashSet<int>();
         for (int t = 0; t < count; t++)
         {
-            int obj;
-            offset = Decode(out obj, buffer, offset);
-            arr.Add(obj);
+            int element;
+            offset = Decode(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -948,9 +948,9 @@ public partial class DataEncoder
         arr = new int[count];
         for (int t = 0; t < count; t++)
         {
-            int obj;
-            offset = Decode(out obj, buffer, offset);
-            arr[t] = obj;
+            int element;
+            offset = Decode(out element, buffer, offset);
+            arr[t] = element;
         }
 
         return offset;
@@ -980,9 +980,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.List<BiomeId>();
         for (int t = 0; t < count; t++)
         {
-            BiomeId item = 0;
-            offset = Decode(out item, buffer, offset);
-            arr.Add(item);
+            BiomeId element = 0;
+            offset = Decode(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
@@ -1014,9 +1014,9 @@ public partial class DataEncoder
         arr = new System.Collections.Generic.List<BoatID>();
         for (int t = 0; t < count; t++)
         {
-            BoatID item;
-            offset = Decode(out item, buffer, offset);
-            arr.Add(item);
+            BoatID element;
+            offset = Decode(out element, buffer, offset);
+            arr.Add(element);
         }
 
         return offset;
