@@ -180,31 +180,31 @@ public partial class Building : Entity {
         // category Upgrade demand therefore reaches default and is filtered against
         // incomingStorageData.
         while (categoryCount-- > 0) {
-            ItemDemandBase demand2 = itemCategoryDemandDictList[item.category][categoryCount];
-            switch (demand2.sourceType) {
+            ItemDemandBase categoryDemand = itemCategoryDemandDictList[item.category][categoryCount];
+            switch (categoryDemand.sourceType) {
                 case ItemDemandBase.SourceType.Construction:
                     if (constructionIncomingStorageData?.importBuildingHash == null || constructionIncomingStorageData.importBuildingHash.Contains(sourceBuilding)) {
-                        demands.Add(demand2);
+                        demands.Add(categoryDemand);
                         demandsCount++;
                     }
                     break;
                 case ItemDemandBase.SourceType.Expedition:
                     if (harbourExpeditionStorageData?.importBuildingHash == null || harbourExpeditionStorageData.importBuildingHash.Contains(sourceBuilding)) {
-                        demands.Add(demand2);
+                        demands.Add(categoryDemand);
                         demandsCount++;
                     }
                     break;
                 default:
                     // A Storage category demand uses the temporary storage filter, just as a
                     // Storage type demand does.
-                    if (demand2.sourceType == ItemDemandBase.SourceType.Storage) {
+                    if (categoryDemand.sourceType == ItemDemandBase.SourceType.Storage) {
                         if (temporaryStorageData?.importBuildingHash == null || temporaryStorageData.importBuildingHash.Contains(sourceBuilding)) {
-                            demands.Add(demand2);
+                            demands.Add(categoryDemand);
                             demandsCount++;
                         }
                     } else {
                         if (incomingStorageData?.importBuildingHash == null || incomingStorageData.importBuildingHash.Contains(sourceBuilding)) {
-                            demands.Add(demand2);
+                            demands.Add(categoryDemand);
                             demandsCount++;
                         }
                     }

@@ -561,9 +561,9 @@ public class EntityBuildingStorageUI : EntitySubInfoUI
         RefreshImportExportRoute();
     }
 
-    private void SubInfo_onClick_ConstructionImport(EntityBuildingImportRulesBuildingRowUI obj)
+    private void SubInfo_onClick_ConstructionImport(EntityBuildingImportRulesBuildingRowUI rowUI)
     {
-        ChangeSelectedConstructionImportBuilding(obj);
+        ChangeSelectedConstructionImportBuilding(rowUI);
     }
 
     private void OnAddBuildingExportRule()
@@ -688,14 +688,14 @@ public class EntityBuildingStorageUI : EntitySubInfoUI
         RefreshImportExportRoute();
     }
 
-    private void SubInfo_onClick(EntityBuildingExportRulesBuildingRowUI obj)
+    private void SubInfo_onClick(EntityBuildingExportRulesBuildingRowUI rowUI)
     {
-        ChangeSelectedExportImportBuilding(obj);
+        ChangeSelectedExportImportBuilding(rowUI);
     }
 
-    private void SubInfo_onClick(EntityBuildingImportRulesBuildingRowUI obj)
+    private void SubInfo_onClick(EntityBuildingImportRulesBuildingRowUI rowUI)
     {
-        ChangeSelectedExportImportBuilding(obj);
+        ChangeSelectedExportImportBuilding(rowUI);
     }
 
     public void OnRemoveBuildingExportRule(Building targetBuilding)
