@@ -221,9 +221,9 @@ public class BuildingsPanelBuildingRowUI : AssetPoolItem {
 
     public void Refresh() {
         if (building.productionData != null) {
-            float val = building.productionData.GetMainProductionRate();
+            float productionRate = building.productionData.GetMainProductionRate();
 
-            productionRateLbl.text = val.ToString("0.0");
+            productionRateLbl.text = productionRate.ToString("0.0");
 
             // Both fill images are driven as a binary on/off: 0 while idle and 1 otherwise. The
             // rate label carries the actual figure.
@@ -232,17 +232,17 @@ public class BuildingsPanelBuildingRowUI : AssetPoolItem {
         else if (building.IsAttackingMilitaryBuilding()) {
             // The factor is used as a 0 to 1 fill. For example, 0.25 gives a fill of 0.25 and a
             // negative fill of 0.75.
-            float val = building.militaryData.GetHitPointsFactor();
+            float hitPointsFactor = building.militaryData.GetHitPointsFactor();
 
-            hitPointFillImg.fillAmount = val;
-            hitPointFillNegImg.fillAmount = 1 - val;
+            hitPointFillImg.fillAmount = hitPointsFactor;
+            hitPointFillNegImg.fillAmount = 1 - hitPointsFactor;
 
             // Below 0.3 counts as heavy damage. From 0.3 up to just under 1 counts as some damage.
             // Only a factor of 1 or more counts as full.
-            if (val < 0.3f) {
+            if (hitPointsFactor < 0.3f) {
                 hitPointIconImg.color = hitPointIconLotsDamageCol;
             }
-            else if (val < 1f) {
+            else if (hitPointsFactor < 1f) {
                 hitPointIconImg.color = hitPointIconSomeDamageCol;
             }
             else {

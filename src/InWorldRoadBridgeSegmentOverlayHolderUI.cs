@@ -265,16 +265,16 @@ public class InWorldRoadBridgeSegmentOverlayHolderUI : InWorldOverlayUI, IPointe
 
 	private static InWorldEntityOverlayBaseUI AddNoConstructionYardOverlay<T>(InWorldEntityOverlayBaseUI.Type type, RoadBridge roadBridge, int priority) where T : InWorldRoadBridgeSegmentOverlayNoConstructionYardUI
 	{
-		T val = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
-		val.Init(roadBridge, priority);
-		return val;
+		T overlay = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
+		overlay.Init(roadBridge, priority);
+		return overlay;
 	}
 
 	private static InWorldEntityOverlayBaseUI AddConstructionOverlay<T>(InWorldEntityOverlayBaseUI.Type type, RoadBridge roadBridge, int priority) where T : InWorldRoadBridgeSegmentOverlayConstructionUI
 	{
-		T val = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
-		val.Init(roadBridge, priority);
-		return val;
+		T overlay = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
+		overlay.Init(roadBridge, priority);
+		return overlay;
 	}
 
 	/// <summary>

@@ -249,23 +249,23 @@ public class InWorldTrainOverlayHolderUI : InWorldOverlayUI, IPointerDownHandler
 
 	private static InWorldEntityOverlayBaseUI AddTransportRuleOverlay<T>(InWorldEntityOverlayBaseUI.Type type, Flag flag, ItemID itemTypeId, TransportRuleType transportRuleType, int priority) where T : InWorldFlagOverlayTransportRuleUI
 	{
-		T val = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
-		val.Init(flag, priority, itemTypeId, transportRuleType);
-		return val;
+		T overlay = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
+		overlay.Init(flag, priority, itemTypeId, transportRuleType);
+		return overlay;
 	}
 
 	private static InWorldEntityOverlayBaseUI AddProgressOverlay<T>(InWorldEntityOverlayBaseUI.Type type, Train train, int priority) where T : InWorldTrainOverlayProgressUI
 	{
-		T val = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
-		val.Init(train, priority);
-		return val;
+		T overlay = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
+		overlay.Init(train, priority);
+		return overlay;
 	}
 
 	private static InWorldEntityOverlayBaseUI AddTrainTransportRuleOverlay<T>(InWorldEntityOverlayBaseUI.Type type, Train train, ItemID itemTypeId, TransportRuleType transportRuleType, int priority) where T : InWorldEntityOverlayTransportRuleUI
 	{
-		T val = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
-		val.Init(train, priority, itemTypeId, transportRuleType, TransportRuleDirection._Unset);
-		return val;
+		T overlay = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
+		overlay.Init(train, priority, itemTypeId, transportRuleType, TransportRuleDirection._Unset);
+		return overlay;
 	}
 
 	/// <summary>
