@@ -564,10 +564,10 @@ public partial class DataEncoder
 			offset = Decode(out Item.Category key, buffer, offset);
 			// This byte selects the concrete type. It must be read before Deserialise, since the
 			// object that consumes the following bytes depends on it.
-			offset = Decode(out byte value, buffer, offset);
+			offset = Decode(out byte typeId, buffer, offset);
 			// A type byte that SerialiseFactory.Create does not recognise determines what happens
 			// here. Deserialise then reads from the same offset the writer's Serialise started at.
-			T val = SerialiseFactory.Create<T>(value);
+			T val = SerialiseFactory.Create<T>(typeId);
 			offset = val.Deserialise(buffer, offset);
 			dict.Add(key, val);
 		}
