@@ -65,9 +65,9 @@ public partial class DataEncoder
     }
     public static int Encode(HashSet<AchievementID> arr, byte[] buffer, int offset)
     {
-        // This set is written under the literal tag 149, and its decoder checks that same literal.
+        // This set is written under the HASHSET_ACHIEVEMENTID_VALUE tag, and its decoder checks that same tag.
         // Both sides must change together.
-        buffer[offset++] = 149;
+        buffer[offset++] = HASHSET_ACHIEVEMENTID_VALUE;
         offset = Encode(arr.Count, buffer, offset);
         foreach (var element in arr)
         {
@@ -77,7 +77,7 @@ public partial class DataEncoder
     }
     public static int Decode(out HashSet<AchievementID> arr, byte[] buffer, int offset)
     {
-        if (buffer[offset++] != 149)
+        if (buffer[offset++] != HASHSET_ACHIEVEMENTID_VALUE)
         {
             throw new System.Exception("Expected HASHSET_TECHID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
         }
@@ -856,11 +856,11 @@ public partial class DataEncoder
     }
 
     /// <summary>
-    /// The literal tag 26 here has to match the check in DecodeByteByteDict.
+    /// The DICT_BYTE_BYTE_VALUE tag here has to match the check in DecodeByteByteDict.
     /// </summary>
     public static int EncodeByteByteDict(Dictionary<byte, byte> dict, byte[] buffer, int offset)
     {
-        buffer[offset++] = 26;
+        buffer[offset++] = DICT_BYTE_BYTE_VALUE;
         offset = Encode(dict.Count, buffer, offset);
 
         foreach (KeyValuePair<byte, byte> kvp in dict)
@@ -872,7 +872,7 @@ public partial class DataEncoder
     }
     public static int DecodeByteByteDict(out Dictionary<byte, byte> dict, byte[] buffer, int offset)
     {
-        if (buffer[offset++] != 26)
+        if (buffer[offset++] != DICT_BYTE_BYTE_VALUE)
         {
             throw new System.Exception("Expected DICT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
         }
@@ -1031,12 +1031,12 @@ public partial class DataEncoder
         return offset;
     }
     /// <summary>
-    /// The literal tag 166 has to match the check in the string dictionary decoder. A null key
+    /// The DICT_STRING_STRING_VALUE tag has to match the check in the string dictionary decoder. A null key
     /// throws, since Dictionary does not allow null keys.
     /// </summary>
     public static int Encode(Dictionary<string, string> dict, byte[] buffer, int offset)
     {
-        buffer[offset++] = 166;
+        buffer[offset++] = DICT_STRING_STRING_VALUE;
         offset = Encode(dict.Count, buffer, offset);
 
         foreach (KeyValuePair<string, string> kvp in dict)
@@ -1048,7 +1048,7 @@ public partial class DataEncoder
     }
     public static int Decode(out Dictionary<string, string> dict, byte[] buffer, int offset)
     {
-        if (buffer[offset++] != 166)
+        if (buffer[offset++] != DICT_STRING_STRING_VALUE)
         {
             throw new System.Exception("Expected DICT_INT_STRING_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
         }
