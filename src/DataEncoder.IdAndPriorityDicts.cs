@@ -116,9 +116,8 @@ public partial class DataEncoder
     /// </summary>
     public static int EncodeEnumIntByteDict(Dictionary<ItemID, int> dict, byte[] buffer, int offset)
     {
-        // The tag is a literal here, not a named constant. Decode compares against the same
-        // literal, so both must change together.
-        buffer[offset++] = 0x20;
+        // Decode compares against the same constant, so both change together.
+        buffer[offset++] = DICT_ENUM_ITEMID_INT_BYTE_VALUE;
         offset = DataEncoder.Encode(dict.Count, buffer, offset);
         foreach (KeyValuePair<ItemID, int> kvp in dict)
         {
@@ -135,7 +134,7 @@ public partial class DataEncoder
     /// </summary>
     public static int DecodeEnumIntByteDict(out Dictionary<ItemID, int> dict, byte[] buffer, int offset)
     {
-        if (buffer[offset++] != 0x20)
+        if (buffer[offset++] != DICT_ENUM_ITEMID_INT_BYTE_VALUE)
         {
             throw new System.Exception("Expected DICT_ENUM_BUILDINGID_INT_BYTE_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1] + "'");
         }
@@ -211,9 +210,9 @@ public partial class DataEncoder
     /// </summary>
     public static int Encode(Dictionary<Age, FloorIntVector2SubLocation> dict, byte[] buffer, int offset)
     {
-        // The literal tag 0x89 is compared again in the matching Decode. Both sides must keep the
+        // The tag is compared again in the matching Decode. Both sides must keep the
         // same byte.
-        buffer[offset++] = 0x89;
+        buffer[offset++] = DICT_AGE_FLOORINTVECTOR2SUBLOCATION_VALUE;
         offset = DataEncoder.Encode(dict.Count, buffer, offset);
         foreach (KeyValuePair<Age, FloorIntVector2SubLocation> kvp in dict)
         {
@@ -230,7 +229,7 @@ public partial class DataEncoder
     /// </summary>
     public static int Decode(out Dictionary<Age, FloorIntVector2SubLocation> dict, byte[] buffer, int offset)
     {
-        if (buffer[offset++] != 0x89)
+        if (buffer[offset++] != DICT_AGE_FLOORINTVECTOR2SUBLOCATION_VALUE)
         {
             throw new System.Exception("Expected DICT_AGE_FLOORTILELAYERSUBLOCATION_VALUE at " + (offset - 1).ToString() + " got '" + buffer[offset - 1] + "'");
         }
@@ -980,12 +979,12 @@ public partial class DataEncoder
         return offset;
     }
     /// <summary>
-    /// The literal tag 0x9D identifies this layout. Any reader of this table must compare against
+    /// The tag identifies this layout. Any reader of this table must compare against
     /// the same byte.
     /// </summary>
     public static int Encode(Dictionary<Item.Category, Dictionary<ItemDemandBase.SourceType, Dictionary<int, int>>> dict, byte[] buffer, int offset)
     {
-        buffer[offset++] = 0x9D;
+        buffer[offset++] = DICT_ENUM_ITEMCATEGORY_ITEMDEMANDSOURCETYPE_INT_INT_VALUE;
         offset = DataEncoder.Encode(dict.Count, buffer, offset);
         foreach (KeyValuePair<Item.Category, Dictionary<ItemDemandBase.SourceType, Dictionary<int, int>>> kvp in dict)
         {
