@@ -14,7 +14,7 @@ public partial class DataEncoder
 	{
 		// The marker must match the one checked in the paired Decode. Changing it makes every
 		// saved game that holds this collection unreadable.
-		buffer[offset++] = 154;
+		buffer[offset++] = LIST_PORTEXPEDITIONTYPE_VALUE;
 		// The count goes before the elements because the decoder has no end marker and reads
 		// exactly this many elements.
 		offset = Encode(arr.Count, buffer, offset);
@@ -32,7 +32,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Decode(out List<PortExpeditionId> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 154)
+		if (buffer[offset++] != LIST_PORTEXPEDITIONTYPE_VALUE)
 		{
 			// offset has already moved past the marker, so offset - 1 is the position of the bad
 			// byte.
@@ -53,7 +53,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<BuildingID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 30;
+		buffer[offset++] = LIST_BUILDINGID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (BuildingID item in arr)
 		{
@@ -64,7 +64,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<BuildingID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 30)
+		if (buffer[offset++] != LIST_BUILDINGID_VALUE)
 		{
 			throw new Exception("Expected LIST_BUILDINGID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -81,7 +81,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<TutorialActionType> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 87;
+		buffer[offset++] = LIST_TUTORIALACTIONTYPE_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (TutorialActionType item in arr)
 		{
@@ -92,7 +92,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<TutorialActionType> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 87)
+		if (buffer[offset++] != LIST_TUTORIALACTIONTYPE_VALUE)
 		{
 			throw new Exception("Expected LIST_TUTORIALPROMPTTYPE_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -109,7 +109,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<ItemDemandBase.SourceType> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 68;
+		buffer[offset++] = LIST_ITEMDEMANDBASESOURCETYPE_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (ItemDemandBase.SourceType item in arr)
 		{
@@ -120,7 +120,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<ItemDemandBase.SourceType> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 68)
+		if (buffer[offset++] != LIST_ITEMDEMANDBASESOURCETYPE_VALUE)
 		{
 			throw new Exception("Expected LIST_ITEMDEMANDBASESOURCETYPE_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -137,7 +137,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<TerrainId> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 82;
+		buffer[offset++] = LIST_TERRAINTYPE_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (TerrainId item in arr)
 		{
@@ -148,7 +148,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<TerrainId> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 82)
+		if (buffer[offset++] != LIST_TERRAINTYPE_VALUE)
 		{
 			throw new Exception("Expected LIST_TERRAINTYPE_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -165,7 +165,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<ItemID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 35;
+		buffer[offset++] = LIST_ITEMID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (ItemID item in arr)
 		{
@@ -176,7 +176,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<ItemID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 35)
+		if (buffer[offset++] != LIST_ITEMID_VALUE)
 		{
 			throw new Exception("Expected LIST_ITEMID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -193,7 +193,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<ModEntry.Type> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 159;
+		buffer[offset++] = LIST_MODENTRYTYPE_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (ModEntry.Type item in arr)
 		{
@@ -204,7 +204,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<ModEntry.Type> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 159)
+		if (buffer[offset++] != LIST_MODENTRYTYPE_VALUE)
 		{
 			throw new Exception("Expected LIST_MODENTRYTYPE_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -221,7 +221,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<NaturalResourceID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 125;
+		buffer[offset++] = LIST_NATURALRESOURCEID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (NaturalResourceID item in arr)
 		{
@@ -232,7 +232,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<NaturalResourceID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 125)
+		if (buffer[offset++] != LIST_NATURALRESOURCEID_VALUE)
 		{
 			throw new Exception("Expected LIST_NATURALRESOURCEID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -249,7 +249,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<FloraID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 61;
+		buffer[offset++] = LIST_FLORAID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (FloraID item in arr)
 		{
@@ -260,7 +260,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<FloraID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 61)
+		if (buffer[offset++] != LIST_FLORAID_VALUE)
 		{
 			throw new Exception("Expected LIST_FLORAID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -277,7 +277,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<TrainID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 41;
+		buffer[offset++] = LIST_TRAINID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (TrainID item in arr)
 		{
@@ -288,7 +288,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<TrainID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 41)
+		if (buffer[offset++] != LIST_TRAINID_VALUE)
 		{
 			throw new Exception("Expected LIST_TRAINID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -305,7 +305,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<TrainEngineID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 39;
+		buffer[offset++] = LIST_TRAINENGINEID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (TrainEngineID item in arr)
 		{
@@ -316,7 +316,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<TrainEngineID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 39)
+		if (buffer[offset++] != LIST_TRAINENGINEID_VALUE)
 		{
 			throw new Exception("Expected LIST_TRAINENGINEID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -333,7 +333,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<TrainHopperID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 40;
+		buffer[offset++] = LIST_TRAINHOPPERID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (TrainHopperID item in arr)
 		{
@@ -344,7 +344,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<TrainHopperID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 40)
+		if (buffer[offset++] != LIST_TRAINHOPPERID_VALUE)
 		{
 			throw new Exception("Expected LIST_TRAINHOPPERID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -361,7 +361,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<Age> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 105;
+		buffer[offset++] = LIST_AGE_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (Age item in arr)
 		{
@@ -372,7 +372,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<Age> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 105)
+		if (buffer[offset++] != LIST_AGE_VALUE)
 		{
 			throw new Exception("Expected LIST_AGE_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -393,7 +393,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(Queue<AILogic.JobType> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 69;
+		buffer[offset++] = QUEUE_JOBTYPE_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (AILogic.JobType item in arr)
 		{
@@ -404,7 +404,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Queue<AILogic.JobType> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 69)
+		if (buffer[offset++] != QUEUE_JOBTYPE_VALUE)
 		{
 			throw new Exception("Expected QUEUE_JOBTYPE_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -422,7 +422,7 @@ public partial class DataEncoder
 
 	public static int Encode(Queue<AdviceType> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 106;
+		buffer[offset++] = QUEUE_ADVICETYPE_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (AdviceType item in arr)
 		{
@@ -433,7 +433,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Queue<AdviceType> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 106)
+		if (buffer[offset++] != QUEUE_ADVICETYPE_VALUE)
 		{
 			throw new Exception("Expected QUEUE_ADVICETYPE_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -450,7 +450,7 @@ public partial class DataEncoder
 
 	public static int Encode(List<TutorialObjective.Type> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 37;
+		buffer[offset++] = LIST_TUTORIAL_OBJECTIVES_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (TutorialObjective.Type item in arr)
 		{
@@ -461,7 +461,7 @@ public partial class DataEncoder
 
 	public static int Decode(out List<TutorialObjective.Type> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 37)
+		if (buffer[offset++] != LIST_TUTORIAL_OBJECTIVES_VALUE)
 		{
 			throw new Exception("Expected LIST_TUTORIAL_OBJECTIVES_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -482,7 +482,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(HashSet<byte> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 22;
+		buffer[offset++] = HASHSET_BYTE_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (byte item in arr)
 		{
@@ -493,7 +493,7 @@ public partial class DataEncoder
 
 	public static int Decode(out HashSet<byte> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 22)
+		if (buffer[offset++] != HASHSET_BYTE_VALUE)
 		{
 			throw new Exception("Expected HASHSET_BYTE_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -518,7 +518,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(HashSet<int> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 23;
+		buffer[offset++] = HASHSET_INT_VALUE;
 		if (arr != null)
 		{
 			offset = Encode((byte)1, buffer, offset);
@@ -537,7 +537,7 @@ public partial class DataEncoder
 
 	public static int Decode(out HashSet<int> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 23)
+		if (buffer[offset++] != HASHSET_INT_VALUE)
 		{
 			throw new Exception("Expected HASHSET_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -566,7 +566,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(HashSet<string> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 57;
+		buffer[offset++] = HASHSET_STRING_VALUE;
 		if (arr != null)
 		{
 			offset = Encode((byte)1, buffer, offset);
@@ -585,7 +585,7 @@ public partial class DataEncoder
 
 	public static int Decode(out HashSet<string> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 57)
+		if (buffer[offset++] != HASHSET_STRING_VALUE)
 		{
 			throw new Exception("Expected HASHSET_STRING_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -613,7 +613,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(HashSet<FloraID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 99;
+		buffer[offset++] = HASHSET_FLORAID_VALUE;
 		if (arr != null)
 		{
 			offset = Encode((byte)1, buffer, offset);
@@ -632,7 +632,7 @@ public partial class DataEncoder
 
 	public static int Decode(out HashSet<FloraID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 99)
+		if (buffer[offset++] != HASHSET_FLORAID_VALUE)
 		{
 			throw new Exception("Expected HASHSET_FLORAID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -654,7 +654,7 @@ public partial class DataEncoder
 
 	public static int Encode(Queue<ItemID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 72;
+		buffer[offset++] = QUEUE_ITEMID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (ItemID item in arr)
 		{
@@ -665,7 +665,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Queue<ItemID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 72)
+		if (buffer[offset++] != QUEUE_ITEMID_VALUE)
 		{
 			throw new Exception("Expected QUEUE_ITEMID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -682,7 +682,7 @@ public partial class DataEncoder
 
 	public static int Encode(Queue<Item.Category> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 73;
+		buffer[offset++] = QUEUE_ITEMCATEGORY_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (Item.Category item in arr)
 		{
@@ -693,7 +693,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Queue<Item.Category> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 73)
+		if (buffer[offset++] != QUEUE_ITEMCATEGORY_VALUE)
 		{
 			throw new Exception("Expected QUEUE_ITEMCATEGORY_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -710,7 +710,7 @@ public partial class DataEncoder
 
 	public static int Encode(Queue<NaturalResourceID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 75;
+		buffer[offset++] = QUEUE_NATURALRESOURCEID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (NaturalResourceID item in arr)
 		{
@@ -721,7 +721,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Queue<NaturalResourceID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 75)
+		if (buffer[offset++] != QUEUE_NATURALRESOURCEID_VALUE)
 		{
 			throw new Exception("Expected QUEUE_NATURALRESOURCEID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -743,7 +743,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(HashSet<ItemID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 28;
+		buffer[offset++] = HASHSET_ITEMID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (ItemID item in arr)
 		{
@@ -754,7 +754,7 @@ public partial class DataEncoder
 
 	public static int Decode(out HashSet<ItemID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 28)
+		if (buffer[offset++] != HASHSET_ITEMID_VALUE)
 		{
 			throw new Exception("Expected HASHSET_ITEMID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -778,7 +778,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int EncodeNullable(List<FloraID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 170;
+		buffer[offset++] = LIST_NULLABLE_FLORAID_VALUE;
 		if (arr != null)
 		{
 			offset = Encode((byte)1, buffer, offset);
@@ -801,7 +801,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int DecodeNullable(out List<FloraID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 170)
+		if (buffer[offset++] != LIST_NULLABLE_FLORAID_VALUE)
 		{
 			throw new Exception("Expected LIST_NULLABLE_FLORAID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -831,7 +831,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int EncodeNullable(HashSet<ItemID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 28;
+		buffer[offset++] = HASHSET_ITEMID_VALUE;
 		if (arr != null)
 		{
 			offset = Encode((byte)1, buffer, offset);
@@ -850,7 +850,7 @@ public partial class DataEncoder
 
 	public static int DecodeNullable(out HashSet<ItemID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 28)
+		if (buffer[offset++] != HASHSET_ITEMID_VALUE)
 		{
 			throw new Exception("Expected HASHSET_ITEMID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -882,7 +882,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(HashSet<TerrainId> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 145;
+		buffer[offset++] = HASHSET_FLOORTILELAYERTERRAINTYPE_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (TerrainId item in arr)
 		{
@@ -893,7 +893,7 @@ public partial class DataEncoder
 
 	public static int Decode(out HashSet<TerrainId> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 145)
+		if (buffer[offset++] != HASHSET_FLOORTILELAYERTERRAINTYPE_VALUE)
 		{
 			throw new Exception("Expected HASHSET_FLOORTILELAYERTERRAINTYPE_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -944,7 +944,7 @@ public partial class DataEncoder
 
 	public static int Encode(HashSet<NaturalResourceID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 124;
+		buffer[offset++] = HASHSET_NATURALRESOURCEID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (NaturalResourceID item in arr)
 		{
@@ -955,7 +955,7 @@ public partial class DataEncoder
 
 	public static int Decode(out HashSet<NaturalResourceID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 124)
+		if (buffer[offset++] != HASHSET_NATURALRESOURCEID_VALUE)
 		{
 			throw new Exception("Expected HASHSET_NATURALRESOURCEID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -974,7 +974,7 @@ public partial class DataEncoder
 
 	public static int Encode(HashSet<BoatID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 147;
+		buffer[offset++] = HASHSET_BOATID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (BoatID item in arr)
 		{
@@ -985,7 +985,7 @@ public partial class DataEncoder
 
 	public static int Decode(out HashSet<BoatID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 147)
+		if (buffer[offset++] != HASHSET_BOATID_VALUE)
 		{
 			throw new Exception("Expected HASHSET_BOATID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -1003,7 +1003,7 @@ public partial class DataEncoder
 
 	public static int Encode(HashSet<BuildingID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 88;
+		buffer[offset++] = HASHSET_BUILDINGID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (BuildingID item in arr)
 		{
@@ -1014,7 +1014,7 @@ public partial class DataEncoder
 
 	public static int Decode(out HashSet<BuildingID> arr, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 88)
+		if (buffer[offset++] != HASHSET_BUILDINGID_VALUE)
 		{
 			throw new Exception("Expected HASHSET_BUILDINGID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -1037,7 +1037,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(HashSet<UnitID> arr, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 101;
+		buffer[offset++] = HASHSET_UNITID_VALUE;
 		offset = Encode(arr.Count, buffer, offset);
 		foreach (UnitID item in arr)
 		{
