@@ -13,7 +13,7 @@ public partial class DataEncoder
 	{
 		// The tag byte is consumed before the check, so offset - 1 in the message points at the
 		// byte that failed. Example: a call at offset 10 that finds 50 reports "at 10 got '50'".
-		if (buffer[offset++] != 163)
+		if (buffer[offset++] != DICT_ENTITY_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_ENTITY_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -42,7 +42,7 @@ public partial class DataEncoder
 	{
 		// Nothing here checks buffer capacity. The caller must size the buffer, or the array write
 		// throws IndexOutOfRangeException partway through and leaves a partly written record.
-		buffer[offset++] = 160;
+		buffer[offset++] = DICT_FLOORINTVECTOR2_INTHASHSET_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<FloorIntVector2, HashSet<int>> item in dict)
 		{
@@ -54,7 +54,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<FloorIntVector2, HashSet<int>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 160)
+		if (buffer[offset++] != DICT_FLOORINTVECTOR2_INTHASHSET_VALUE)
 		{
 			throw new Exception("Expected DICT_FLOORINTVECTOR2_INTHASHSET_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -74,7 +74,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ItemID, List<float>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 48;
+		buffer[offset++] = DICT_ITEMID_FLOATLIST_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ItemID, List<float>> item in dict)
 		{
@@ -86,7 +86,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<ItemID, List<float>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 48)
+		if (buffer[offset++] != DICT_ITEMID_FLOATLIST_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_FLOATLIST_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -104,7 +104,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ItemID, float> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 47;
+		buffer[offset++] = DICT_ITEMID_FLOAT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ItemID, float> item in dict)
 		{
@@ -116,7 +116,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<ItemID, float> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 47)
+		if (buffer[offset++] != DICT_ITEMID_FLOAT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_FLOAT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -134,7 +134,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ItemID, ProjectileID> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 151;
+		buffer[offset++] = DICT_ITEMID_PROJECTILEID_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ItemID, ProjectileID> item in dict)
 		{
@@ -146,7 +146,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<ItemID, ProjectileID> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 151)
+		if (buffer[offset++] != DICT_ITEMID_PROJECTILEID_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_PROJECTILEID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -164,7 +164,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<Item.Category, float> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 111;
+		buffer[offset++] = DICT_ITEMCATEGORY_FLOAT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<Item.Category, float> item in dict)
 		{
@@ -176,7 +176,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<Item.Category, float> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 111)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_FLOAT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_FLOAT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -268,7 +268,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ScenarioDifficulty, Dictionary<VictoryMedalType, int>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 134;
+		buffer[offset++] = DICT_SCENARIODIFFICULTY_VICTORYMEDALTYPE_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ScenarioDifficulty, Dictionary<VictoryMedalType, int>> item in dict)
 		{
@@ -280,7 +280,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<ScenarioDifficulty, Dictionary<VictoryMedalType, int>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 134)
+		if (buffer[offset++] != DICT_SCENARIODIFFICULTY_VICTORYMEDALTYPE_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_SCENARIODIFFICULTY_VICTORYMEDALTYPE_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -300,7 +300,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<VictoryMedalType, int> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 133;
+		buffer[offset++] = DICT_VICTORYMEDALTYPE_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<VictoryMedalType, int> item in dict)
 		{
@@ -312,7 +312,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<VictoryMedalType, int> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 133)
+		if (buffer[offset++] != DICT_VICTORYMEDALTYPE_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_VICTORYMEDALTYPE_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -332,7 +332,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ScenarioDifficulty, int> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 143;
+		buffer[offset++] = DICT_SCENARIODIFFICULTY_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ScenarioDifficulty, int> item in dict)
 		{
@@ -344,7 +344,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<ScenarioDifficulty, int> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 143)
+		if (buffer[offset++] != DICT_SCENARIODIFFICULTY_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_SCENARIODIFFICULTY_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -364,7 +364,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<string, int> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 150;
+		buffer[offset++] = DICT_STRING_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<string, int> item in dict)
 		{
@@ -376,7 +376,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<string, int> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 150)
+		if (buffer[offset++] != DICT_STRING_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_STRING_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -399,7 +399,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int EncodeStorageBlockDict(Dictionary<ItemID, StorageBlock> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 90;
+		buffer[offset++] = DICT_ITEMID_STORAGEBLOCK_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ItemID, StorageBlock> item in dict)
 		{
@@ -415,7 +415,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int DecodeStorageBlockDict(out Dictionary<ItemID, int> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 90)
+		if (buffer[offset++] != DICT_ITEMID_STORAGEBLOCK_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_STORAGEBLOCK_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -435,7 +435,7 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<AdviceType, T> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 107;
+		buffer[offset++] = DICT_ADVICETYPE_OBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<AdviceType, T> item in dict)
 		{
@@ -449,7 +449,7 @@ public partial class DataEncoder
 
 	public static int Decode<T>(out Dictionary<AdviceType, T> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 107)
+		if (buffer[offset++] != DICT_ADVICETYPE_OBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_ADVICETYPE_OBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -470,7 +470,7 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<ItemID, T> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 62;
+		buffer[offset++] = DICT_ITEMID_OBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ItemID, T> item in dict)
 		{
@@ -482,7 +482,7 @@ public partial class DataEncoder
 
 	public static int Decode<T>(out Dictionary<ItemID, T> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 62)
+		if (buffer[offset++] != DICT_ITEMID_OBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_OBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -501,7 +501,7 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<Item.Category, T> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 108;
+		buffer[offset++] = DICT_ITEMCATEGORY_OBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<Item.Category, T> item in dict)
 		{
@@ -513,7 +513,7 @@ public partial class DataEncoder
 
 	public static int Decode<T>(out Dictionary<Item.Category, T> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 108)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_OBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_OBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -537,7 +537,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int EncodeExtDict<T>(Dictionary<Item.Category, T> dict, byte[] buffer, int offset) where T : IExtSerialisable
 	{
-		buffer[offset++] = 164;
+		buffer[offset++] = DICT_ITEMCATEGORY_EXTOBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<Item.Category, T> item in dict)
 		{
@@ -552,7 +552,7 @@ public partial class DataEncoder
 
 	public static int DecodeExtDict<T>(out Dictionary<Item.Category, T> dict, byte[] buffer, int offset) where T : IExtSerialisable, new()
 	{
-		if (buffer[offset++] != 164)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_EXTOBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_EXTOBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -576,7 +576,7 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<int, HashSet<T>> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 141;
+		buffer[offset++] = DICT_INT_HASHSET_T_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<int, HashSet<T>> item in dict)
 		{
@@ -590,7 +590,7 @@ public partial class DataEncoder
 
 	public static int Decode<T>(out Dictionary<int, HashSet<T>> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 141)
+		if (buffer[offset++] != DICT_INT_HASHSET_T_VALUE)
 		{
 			throw new Exception("Expected DICT_INT_HASHSET_T_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -610,7 +610,7 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<int, T> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 66;
+		buffer[offset++] = DICT_INT_OBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<int, T> item in dict)
 		{
@@ -622,7 +622,7 @@ public partial class DataEncoder
 
 	public static int Decode<T>(out Dictionary<int, T> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 66)
+		if (buffer[offset++] != DICT_INT_OBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_INT_OBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -645,7 +645,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(Dictionary<ItemID, Queue<int>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 50;
+		buffer[offset++] = DICT_ITEMID_QUEUEINT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ItemID, Queue<int>> item in dict)
 		{
@@ -657,7 +657,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<ItemID, Queue<int>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 50)
+		if (buffer[offset++] != DICT_ITEMID_QUEUEINT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_QUEUEINT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -675,7 +675,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<Item.Category, Queue<int>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 116;
+		buffer[offset++] = DICT_ITEMCATEGORY_QUEUEINT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<Item.Category, Queue<int>> item in dict)
 		{
@@ -687,7 +687,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<Item.Category, Queue<int>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 116)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_QUEUEINT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_QUEUEINT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -705,7 +705,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ItemID, Queue<float>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 55;
+		buffer[offset++] = DICT_ITEMID_QUEUEFLOAT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ItemID, Queue<float>> item in dict)
 		{
@@ -717,7 +717,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<ItemID, Queue<float>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 55)
+		if (buffer[offset++] != DICT_ITEMID_QUEUEFLOAT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_QUEUEFLOAT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -735,7 +735,7 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<Item.Category, Queue<float>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 113;
+		buffer[offset++] = DICT_ITEMCATEGORY_QUEUEFLOAT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<Item.Category, Queue<float>> item in dict)
 		{
@@ -747,7 +747,7 @@ public partial class DataEncoder
 
 	public static int Decode(out Dictionary<Item.Category, Queue<float>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 113)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_QUEUEFLOAT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_QUEUEFLOAT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -769,7 +769,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(Dictionary<ItemID, HashSet<int>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 118;
+		buffer[offset++] = DICT_ITEMID_HASHINT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
 		foreach (KeyValuePair<ItemID, HashSet<int>> item in dict)
 		{
