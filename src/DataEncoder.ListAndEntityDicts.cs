@@ -8,9 +8,9 @@ public partial class DataEncoder {
     // Dict Encoding Methods <
     //
     public static int Decode(out Dictionary<Item.Category, Dictionary<ItemDemandBase.SourceType, Dictionary<int, int>>> dict, byte[] buffer, int offset) {
-        // The literal tag here has to equal the byte the matching encoder writes. The error text
+        // The tag here has to equal the byte the matching encoder writes. The error text
         // names the layout it expects, because a bare number is hard to trace when a load fails.
-        if (buffer[offset++] != 157) { throw new Exception("Expected DICT_ENUM_ITEMCATEGORY_ITEMDEMANDSOURCETYPE_INT_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'"); }
+        if (buffer[offset++] != DICT_ENUM_ITEMCATEGORY_ITEMDEMANDSOURCETYPE_INT_INT_VALUE) { throw new Exception("Expected DICT_ENUM_ITEMCATEGORY_ITEMDEMANDSOURCETYPE_INT_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'"); }
 
         // Every dictionary in this file uses the same layout: one tag byte, the entry count, then
         // key and value pairs in the order the dictionary enumerates them. Decoders must read the
@@ -603,9 +603,9 @@ public partial class DataEncoder {
     }
 
     public static int Encode(Dictionary<int, HashSet<string>> dict, byte[] buffer, int offset) {
-        // The literal tag must stay equal to the one checked in the decoder below. If only one of
+        // The tag must stay equal to the one checked in the decoder below. If only one of
         // them changes, every load of this dictionary fails.
-        buffer[offset++] = 56;
+        buffer[offset++] = DICT_INT_STRINGHASHSET_VALUE;
         offset = Encode(dict.Count, buffer, offset);
 
         foreach (var kvp in dict) {
@@ -617,9 +617,9 @@ public partial class DataEncoder {
     }
 
     public static int Decode(out Dictionary<int, HashSet<string>> dict, byte[] buffer, int offset) {
-        // The tag checked here is the literal written by the encoder above. The message name is
+        // The tag checked here is the one written by the encoder above. The message name is
         // only for reading, and the check does not use it.
-        if (buffer[offset++] != 56) { throw new Exception("Expected DICT_INT_STRINGLIST_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'"); }
+        if (buffer[offset++] != DICT_INT_STRINGHASHSET_VALUE) { throw new Exception("Expected DICT_INT_STRINGLIST_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'"); }
 
         int size;
         offset = Decode(out size, buffer, offset);
@@ -739,9 +739,9 @@ public partial class DataEncoder {
     //
     
     public static int EncodeEntityIntDict(Dictionary<Entity, int> dict, byte[] buffer, int offset) {
-        // The literal tag must be kept unique among the tags in this encoder, or a reader could
+        // The tag must be kept unique among the tags in this encoder, or a reader could
         // accept the wrong layout.
-        buffer[offset++] = 163;
+        buffer[offset++] = DICT_ENTITY_INT_VALUE;
         offset = Encode(dict.Count, buffer, offset);
 
         foreach (var kvp in dict) {
