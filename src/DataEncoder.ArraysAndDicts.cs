@@ -277,7 +277,7 @@ public partial class DataEncoder
             // and checks its own tag. The branch order has to stay in step with the tags the
             // element encoders write.
             byte valueType = buffer[offset];
-            if (valueType == 0)
+            if (valueType == ENUM_VALUE)
             {
                 byte value;
                 // Enums come back as a boxed byte, or as an int under tag 11, and never as their
@@ -285,7 +285,7 @@ public partial class DataEncoder
                 offset = DecodeEnum(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 11)
+            else if (valueType == ENUM_INT_VALUE)
             {
                 int value;
                 offset = DecodeEnum(out value, buffer, offset);
@@ -297,43 +297,43 @@ public partial class DataEncoder
                 offset = Decode(out values, buffer, offset);
                 arr[i] = values;
             }
-            else if (valueType == 2)
+            else if (valueType == FLOAT_VALUE)
             {
                 float value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 1)
+            else if (valueType == INT_VALUE)
             {
                 int value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 4)
+            else if (valueType == BOOL_VALUE)
             {
                 bool value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 7)
+            else if (valueType == DOUBLE_VALUE)
             {
                 double value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 3)
+            else if (valueType == STRING_VALUE)
             {
                 string value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 9)
+            else if (valueType == VECTOR_VALUE)
             {
                 UnityEngine.Vector3 value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 10)
+            else if (valueType == COLOR_VALUE)
             {
                 UnityEngine.Color value;
                 offset = Decode(out value, buffer, offset);
