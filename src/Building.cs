@@ -225,7 +225,7 @@ public partial class Building : Entity {
             if(offset.isOccupy) {
                 // A heightOccupation of -1 means "use the default unit leeway" rather than a real
                 // height.
-                int requiredHeightOccupation = Mathf.CeilToInt((float)offset.heightOccupation);
+                int requiredHeightOccupation = Mathf.CeilToInt(offset.heightOccupation);
                 if(requiredHeightOccupation == -1) {
                     requiredHeightOccupation = FloorData.unitHeightLeewayNeeded;
                 }
@@ -741,9 +741,9 @@ public partial class Building : Entity {
     /// </summary>
     public override void SetPreparedDestroy() {
         var addCoords = new List<FloorIntVector2>();
-        int num = (this.occupierData != null) ? this.occupierData.additionalBaseLayers.Count : 0;
-        while(num-- > 0) {
-            addCoords.Add(this.occupierData.additionalBaseLayers[num].coord);
+        int layerIndex = (this.occupierData != null) ? this.occupierData.additionalBaseLayers.Count : 0;
+        while(layerIndex-- > 0) {
+            addCoords.Add(this.occupierData.additionalBaseLayers[layerIndex].coord);
         }
         this.AddBuildingRemovedEvent(addCoords);
         if(occupierData != null) {

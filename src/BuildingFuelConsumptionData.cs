@@ -395,7 +395,7 @@ public class BuildingFuelConsumptionData : EntityDataComponent
 
         //The reserve is the amount of ticks that you can run at 100% capacity on the current fuel type.
         //It runs for a specific amount of time.
-        int processTicks = Mathf.FloorToInt((1f / (GetCurrentFuelType().usageRatePerDay) * 1800f));
+        int processTicks = Mathf.FloorToInt((1f / (GetCurrentFuelType().usageRatePerDay) * NumberExtensions.dayTicks));
 
         // For example, a usageRatePerDay of 2 gives floor(1/2 * 1800) = 900 ticks per item. A rate
         // of 0 divides by zero in float, giving infinity, which FloorToInt does not turn into a
@@ -481,7 +481,7 @@ public class BuildingFuelConsumptionData : EntityDataComponent
     public float GetProgress()
     {
         // Only meaningful while a process is running; when start equals end, the divisor is zero.
-        return (float)(Game.instance.gameTick - startProcessTick) / (float)(endProcessTick - startProcessTick);
+        return (Game.instance.gameTick - startProcessTick) / (float)(endProcessTick - startProcessTick);
     }
 
     public float GetCurrentPercentage()
@@ -497,7 +497,7 @@ public class BuildingFuelConsumptionData : EntityDataComponent
 
         // For example, a budget of 900 ticks against a 300-tick process that is half done gives
         // 900/300 - 0.5 = 2.5 processes left.
-        return (float)availableProcessTicks / (float)processTicks - (startProcessTick > -1 ? GetProgress() : 0f);
+        return availableProcessTicks / (float)processTicks - (startProcessTick > -1 ? GetProgress() : 0f);
     }
 
     /// <summary>

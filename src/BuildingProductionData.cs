@@ -708,7 +708,7 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
         int idx = staggeredRunningCosts.Count;
         while (idx-- > 0)
         {
-            float progress = (float)staggeredRunningCosts[idx].currentAmount / (float)staggeredRunningCosts[idx].cost.quantity;
+            float progress = staggeredRunningCosts[idx].currentAmount / (float)staggeredRunningCosts[idx].cost.quantity;
         }
     }
 
@@ -1658,7 +1658,7 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
     public float GetProductivityFactor(ItemStatsMode itemStatsMode)
     {
         float total = 0;
-        int num = 0;
+        int count = 0;
         switch (itemStatsMode)
         {
             case ItemStatsMode.LAST_DAY:
@@ -1667,25 +1667,25 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
                 foreach (float productivity in lastWeekProductivityFactors)
                 {
                     total += productivity;
-                    num += 1;
+                    count += 1;
                 }
                 // An empty history reports zero rather than dividing by zero.
-                if (num == 0)
+                if (count == 0)
                 {
                     return 0f;
                 }
-                return total / num;
+                return total / count;
             case ItemStatsMode.LAST_MONTH:
                 foreach (float productivity in lastMonthProductivityFactors)
                 {
                     total += productivity;
-                    num += 1;
+                    count += 1;
                 }
-                if (num == 0)
+                if (count == 0)
                 {
                     return 0f;
                 }
-                return total / num;
+                return total / count;
             case ItemStatsMode.NOW:
                 if (!building.IsIdle() && !building.IsUnderConstruction())
                 {
@@ -1745,9 +1745,9 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
         // The window is the last 1800 ticks, one day, shortened to the time since
         // StartProductivityCheck. Without the shortening, a building started 900 ticks ago would
         // be judged against a full day.
-        int tickForPreviousDay = Game.instance.gameTick - 1800;
+        int tickForPreviousDay = Game.instance.gameTick - NumberExtensions.dayTicks;
         int trueTicksSinceStartProductivityTick = Game.instance.gameTick - startProductivityTick;
-        int ticksInDayAfterStart = 1800;
+        int ticksInDayAfterStart = NumberExtensions.dayTicks;
         if (ticksInDayAfterStart > trueTicksSinceStartProductivityTick)
         {
             ticksInDayAfterStart = trueTicksSinceStartProductivityTick;
@@ -1792,7 +1792,7 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
 
         // For example, 450 idle ticks in a 1800-tick window gives a factor of 0.75. If
         // startProductivityTick equals the current tick, the divisor is zero.
-        lastDayProductivityFactor = 1f - ((float)timeWastedWaitingForItems / (float)ticksInDayAfterStart);
+        lastDayProductivityFactor = 1f - (timeWastedWaitingForItems / (float)ticksInDayAfterStart);
         // After the first check, which runs one unit after StartProductivityCheck, the factor is
         // refreshed every 90 units.
         building.timestampData.ReplaceNextTimestamp(TimestampAction.BUILDING_PRODUCTION_UPDATE_SCORE, 90);

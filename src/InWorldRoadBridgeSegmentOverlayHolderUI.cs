@@ -101,10 +101,10 @@ public class InWorldRoadBridgeSegmentOverlayHolderUI : InWorldOverlayUI, IPointe
 		// none of them is reset twice.
 		if (icons != null)
 		{
-			int num = icons.Count;
-			while (num-- > 0)
+			int i = icons.Count;
+			while (i-- > 0)
 			{
-				ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[num]);
+				ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[i]);
 			}
 			icons.Clear();
 		}
@@ -226,10 +226,10 @@ public class InWorldRoadBridgeSegmentOverlayHolderUI : InWorldOverlayUI, IPointe
 
 	private void Clear()
 	{
-		int num = icons.Count;
-		while (num-- > 0)
+		int i = icons.Count;
+		while (i-- > 0)
 		{
-			ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[num]);
+			ResourceSingleton<AssetPoolManager>.Instance.ResetItem(icons[i]);
 		}
 		icons.Clear();
 	}
@@ -265,16 +265,16 @@ public class InWorldRoadBridgeSegmentOverlayHolderUI : InWorldOverlayUI, IPointe
 
 	private static InWorldEntityOverlayBaseUI AddNoConstructionYardOverlay<T>(InWorldEntityOverlayBaseUI.Type type, RoadBridge roadBridge, int priority) where T : InWorldRoadBridgeSegmentOverlayNoConstructionYardUI
 	{
-		T val = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
-		val.Init(roadBridge, priority);
-		return val;
+		T overlay = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
+		overlay.Init(roadBridge, priority);
+		return overlay;
 	}
 
 	private static InWorldEntityOverlayBaseUI AddConstructionOverlay<T>(InWorldEntityOverlayBaseUI.Type type, RoadBridge roadBridge, int priority) where T : InWorldRoadBridgeSegmentOverlayConstructionUI
 	{
-		T val = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
-		val.Init(roadBridge, priority);
-		return val;
+		T overlay = ResourceSingleton<AssetPoolManager>.Instance.Get<T>();
+		overlay.Init(roadBridge, priority);
+		return overlay;
 	}
 
 	/// <summary>

@@ -14,7 +14,7 @@ public class ResourceExchange : BuildingInfo {
 	static void OnInit() {
 		// Entries are appended in the order the initialisers run, so list position does not
 		// identify a building; look it up by typeId.
-		var array = Buildings.buildings;
+		var buildings = Buildings.buildings;
 		var info = new BuildingInfo() {
 			typeId   = BuildingID.Resource_Exchange,
 			category = Building.Category.Storage,
@@ -124,7 +124,7 @@ public class ResourceExchange : BuildingInfo {
 		// No upgrades
 		info.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>() {
 			{
-				(Age)0, new List<EntityDataComponentInfo>() {
+				Age.LEVEL_1, new List<EntityDataComponentInfo>() {
 				new BuildingConstructionDataInfo() {
 					// Build time is 30 with 2 logs and 4 stone, double the 15 used by the paddy
 					// and the yard.
@@ -247,6 +247,6 @@ public class ResourceExchange : BuildingInfo {
 		info.isAvailable = false;
 
 		// This must run last, because info is only complete after every field above is set.
-		array.Add(info);
+		buildings.Add(info);
 	}
 }

@@ -9,7 +9,7 @@ public class RicePaddyInfo : BuildingInfo {
 	static void OnInit() {
 		// Shares the same static list as the other buildings, and the order of entries follows
 		// initialiser order.
-		var array = Buildings.buildings;
+		var buildings = Buildings.buildings;
 		var info = new BuildingInfo() {
 			typeId   = BuildingID.Rice_Paddy,
 			category = Building.Category.Food_Production1,
@@ -69,7 +69,7 @@ public class RicePaddyInfo : BuildingInfo {
 		// No upgrades
 		info.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>() {
 			{
-				(Age)0, new List<EntityDataComponentInfo>() {
+				Age.LEVEL_1, new List<EntityDataComponentInfo>() {
 				new BuildingConstructionDataInfo() {
 					// Age 0 is the only age defined, so there are no upgrade steps.
 					time  = 15,
@@ -197,6 +197,6 @@ public class RicePaddyInfo : BuildingInfo {
 		// Hidden from the build list until it is enabled elsewhere.
 		info.isAvailable = false;
 
-		array.Add(info);
+		buildings.Add(info);
 	}
 }

@@ -9,7 +9,6 @@ public class RoadBridgeConstructionYardInfo : BuildingInfo {
 	[RuntimeInitializeOnLoadMethod]
 	static void OnInit() {
 		// Appended to the shared building list, so look it up by typeId rather than by position.
-		var array = Buildings.buildings;
 		var info = new BuildingInfo() {
 			typeId   = BuildingID.RoadBridge_ConstructionDepot,
 			category = Building.Category.Road_Bridge_Construction,
@@ -40,7 +39,7 @@ public class RoadBridgeConstructionYardInfo : BuildingInfo {
 		// No upgrades
 		info.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>() {
 			{
-				(Age)0, new List<EntityDataComponentInfo>() {
+				Age.LEVEL_1, new List<EntityDataComponentInfo>() {
 				new BuildingConstructionDataInfo() {
 					// Costs are empty, so the only gate on building it is the tech requirement
 					// below.
@@ -120,6 +119,6 @@ public class RoadBridgeConstructionYardInfo : BuildingInfo {
 		info.isAvailable = false;
 
 		// Registered only once the definition is fully built.
-		array.Add(info);
+		Buildings.buildings.Add(info);
 	}
 }

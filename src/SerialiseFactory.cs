@@ -2516,18 +2516,18 @@ public class SerialiseFactory
       // The cast assumes the registered type derives from T. A mod entry added through AddCustom
       // with an unrelated type makes this throw InvalidCastException at load time rather than at
       // registration.
-      T obj = (T) Activator.CreateInstance(type);
+      T instance = (T) Activator.CreateInstance(type);
       // Set after construction, so a constructor that reads byteTypeId sees the default value, not
       // the code.
-      obj.byteTypeId = typeId;
-      return obj;
+      instance.byteTypeId = typeId;
+      return instance;
     }
 
     // Types with no table at all take this path, which behaves the same as the fallback above: T
     // is built directly and keeps the code.
-    T obj1 = (T) Activator.CreateInstance(typeof (T));
-    obj1.byteTypeId = typeId;
-    return obj1;
+    T defaultInstance = (T) Activator.CreateInstance(typeof (T));
+    defaultInstance.byteTypeId = typeId;
+    return defaultInstance;
   }
 
   /// <summary>
@@ -2567,7 +2567,7 @@ public class SerialiseFactory
     // earlier one; the count in the log stays the same when an entry is replaced.
     dictionary[byteTypeId] = subType;
     UnityEngine.Debug.LogFormat("#SFACT# AddCustom 2 mainType: {0}, byteTypeId: {1}, subType: {2} ---new count: {3}",
-      (object) mainType, (object) byteTypeId, (object) subType, (object) dictionary.Count);
+      mainType, byteTypeId, subType, dictionary.Count);
   }
 
   /// <summary>
@@ -2580,9 +2580,9 @@ public class SerialiseFactory
   {
     UnityEngine.Debug.LogFormat(
       "#SFACT# AddCustomInfo - mainType: {0}, byteTypeId: {1}, subInfoType: {2}",
-      (object) infoType,
-      (object) byteTypeId,
-      (object) subInfoType);
+      infoType,
+      byteTypeId,
+      subInfoType);
     Type subType;
     // Looks up subInfoType itself, not infoType, so the entity class comes from the pairing of the
     // sub info type.

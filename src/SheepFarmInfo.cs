@@ -10,34 +10,32 @@ public class SheepFarmInfo : BuildingInfo
 	private static void OnInit()
 	{
 		List<BuildingInfo> buildings = Buildings.buildings;
-		BuildingInfo obj = new BuildingInfo
+		BuildingInfo buildingInfo = new BuildingInfo
 		{
 			typeId = BuildingID.Sheep_Farm,
 			category = Building.Category.Food_Production1
 		};
-		List<BuildingBaseOffset> list = new List<BuildingBaseOffset>();
+		List<BuildingBaseOffset> offsets = new List<BuildingBaseOffset>();
 		// Every body tile occupies height 12; keep these equal or the footprint will have uneven
 		// height.
-		list.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 0),
 			heightOccupation = 12
 		});
-		list.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 1),
 			heightOccupation = 12
 		});
-		List<BuildingBaseOffset> obj2 = list;
 		// Only this tile adjusts toward NORTH, the side facing the field row.
-		obj2.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 2),
 			heightOccupation = 12,
 			sidesToAdjust = new List<FloorIntVector2>{ FloorIntVector2.NORTH }
 		});
-		List<BuildingBaseOffset> obj3 = list;
-		obj3.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 0),
 			heightOccupation = 12,
@@ -48,8 +46,7 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.NORTH
 			}
 		});
-		List<BuildingBaseOffset> obj4 = list;
-		obj4.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 1),
 			heightOccupation = 12,
@@ -60,8 +57,7 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.SOUTH
 			}
 		});
-		List<BuildingBaseOffset> obj5 = list;
-		obj5.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(1, 2),
 			heightOccupation = 12,
@@ -71,8 +67,7 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.NORTH
 			}
 		});
-		List<BuildingBaseOffset> obj6 = list;
-		obj6.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 0),
 			heightOccupation = 12,
@@ -83,15 +78,13 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.SOUTH
 			}
 		});
-		List<BuildingBaseOffset> obj7 = list;
-		obj7.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 1),
 			heightOccupation = 12,
 			inaccessibleDirections = new List<FloorIntVector2>{ FloorIntVector2.WEST }
 		});
-		List<BuildingBaseOffset> obj8 = list;
-		obj8.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(-1, 2),
 			heightOccupation = 12,
@@ -102,10 +95,9 @@ public class SheepFarmInfo : BuildingInfo
 				FloorIntVector2.NORTH
 			}
 		});
-		List<BuildingBaseOffset> obj9 = list;
 		// Field anchor: not occupied, bypasses verification and spawns a Sheep_Field, yet still
 		// needs terrain category 0 or 4.
-		obj9.Add(new BuildingBaseOffset
+		offsets.Add(new BuildingBaseOffset
 		{
 			coord = new FloorIntVector2(0, 3),
 			isOccupy = false,
@@ -121,15 +113,14 @@ public class SheepFarmInfo : BuildingInfo
 				}
 			}
 		});
-		obj.baseOffsets = list;
-		BuildingInfo obj10 = obj;
-		obj10.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
+		buildingInfo.baseOffsets = offsets;
+		buildingInfo.ageComponentsDict = new Dictionary<Age, List<EntityDataComponentInfo>>
 		{
 			{
-				0,
+				Age.LEVEL_1,
 				new List<EntityDataComponentInfo>
 				{
-					(EntityDataComponentInfo)new BuildingConstructionDataInfo
+					new BuildingConstructionDataInfo
 					{
 						// Age 0 cost: 15 seconds and 2 logs.
 						time = 15f,
@@ -143,7 +134,7 @@ public class SheepFarmInfo : BuildingInfo
 							}
 						}
 					},
-					(EntityDataComponentInfo)new BuildingProductionDataInfo
+					new BuildingProductionDataInfo
 					{
 						// One meat per cycle, needing sheep; base 37.5 s with a 7.5 s floor.
 						processTime = 37.5f,
@@ -172,7 +163,7 @@ public class SheepFarmInfo : BuildingInfo
 							}
 						}
 					},
-					(EntityDataComponentInfo)new BuildingStructuresDataInfo
+					new BuildingStructuresDataInfo
 					{
 						structureAllowances = new List<BuildingStructureAllowanceDataInfo>
 						{
@@ -193,9 +184,9 @@ public class SheepFarmInfo : BuildingInfo
 				}
 			}
 		};
-		obj.componentInfos = new List<EntityDataComponentInfo>
+		buildingInfo.componentInfos = new List<EntityDataComponentInfo>
 		{
-			(EntityDataComponentInfo)new BuildingStorageConstructionIncomingDataInfo
+			new BuildingStorageConstructionIncomingDataInfo
 			{
 				storageOffsets = new List<StorageOffset>
 				{
@@ -206,7 +197,7 @@ public class SheepFarmInfo : BuildingInfo
 					}
 				}
 			},
-			(EntityDataComponentInfo)new BuildingStorageConstructionDataInfo
+			new BuildingStorageConstructionDataInfo
 			{
 				storageOffsets = new List<StorageOffset>
 				{
@@ -217,7 +208,7 @@ public class SheepFarmInfo : BuildingInfo
 					}
 				}
 			},
-			(EntityDataComponentInfo)new BuildingStorageOutgoingDataInfo
+			new BuildingStorageOutgoingDataInfo
 			{
 				// Outgoing slots are split by item: meat on (-1,2), wool on (-1,0), two each.
 				storageOffsets = new List<StorageOffset>
@@ -236,7 +227,7 @@ public class SheepFarmInfo : BuildingInfo
 					}
 				}
 			},
-			(EntityDataComponentInfo)new BuildingStorageProductionDataInfo
+			new BuildingStorageProductionDataInfo
 			{
 				storageOffsets = new List<StorageOffset>
 				{
@@ -250,7 +241,7 @@ public class SheepFarmInfo : BuildingInfo
 				}
 			}
 		};
-		obj.unitPositions = new List<UnitPositionInfo>
+		buildingInfo.unitPositions = new List<UnitPositionInfo>
 		{
 			new UnitPositionInfo
 			{
@@ -282,6 +273,6 @@ public class SheepFarmInfo : BuildingInfo
 				}
 			}
 		};
-		buildings.Add(obj);
+		buildings.Add(buildingInfo);
 	}
 }

@@ -126,7 +126,7 @@ public class Structure : Entity {
             // Temporary uids count down from int.MaxValue so they stay clear of normal uids.
             uid = (int.MaxValue - presetUId);
         } else {
-            this.uid = (UID_TEMP_BUILDING - (int)byteTypeId);
+            this.uid = (UID_TEMP_BUILDING - byteTypeId);
         }
 
         CreateDataComponent(new EntityTemporaryOccupierData());
@@ -331,7 +331,7 @@ public class Structure : Entity {
             neighbourBlankCoords.Add(new FloorIntVector2(-1, 0));   // WEST
 
             foreach(FloorIntVector2 neighbour in fieldNeighbourCoords) {
-                neighbourBlankCoords.RemoveAll((FloorIntVector2 obj) => { return obj == neighbour; });
+                neighbourBlankCoords.RemoveAll((FloorIntVector2 blankCoord) => { return blankCoord == neighbour; });
             }
 
             // With three neighbours, the one missing direction sets the T rotation.

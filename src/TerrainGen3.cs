@@ -107,20 +107,20 @@ public class TerrainGen3 : TerrainGen
 								
 				// This base layer lies in [0, height1]. The wide layer below spans roughly
 				// -height1 to +height1, and the fine layer roughly ±0.3 × height1.
-				int value = Mathf.FloorToInt (Mathf.PerlinNoise ((float)randX, (float)randY) * height1);
+				int baseNoiseHeight = Mathf.FloorToInt (Mathf.PerlinNoise ((float)randX, (float)randY) * height1);
 
 				double randX2 = (seed % 11111 + x) / (seedScale * 2.5d);
 				double randY2 = (seed % 11111 + y) / (seedScale * 2.5d);
 								
-				int value2 = Mathf.FloorToInt ((Mathf.PerlinNoise ((float)randX2, (float)randY2) - 0.5f) * (height1 * 2f));
+				int wideNoiseHeight = Mathf.FloorToInt ((Mathf.PerlinNoise ((float)randX2, (float)randY2) - 0.5f) * (height1 * 2f));
 
 				double randX3 = (seed % 9999 + x) / (seedScale * 0.4f);
 				double randY3 = (seed % 9999 + y) / (seedScale * 0.4f);
 
 				Mathf.PerlinNoise ((float)randX3, (float)randY3);
-				int value3 = Mathf.FloorToInt ((Mathf.PerlinNoise ((float)randX3, (float)randY3) - 0.5f) * (height1 * 0.6f));
+				int fineNoiseHeight = Mathf.FloorToInt ((Mathf.PerlinNoise ((float)randX3, (float)randY3) - 0.5f) * (height1 * 0.6f));
 
-				int height = height0 + value + value3 + value2;
+				int height = height0 + baseNoiseHeight + fineNoiseHeight + wideNoiseHeight;
 
 				int seaLevel = FloorData.seaLevel;
 				int capHeight = 130;
@@ -130,7 +130,7 @@ public class TerrainGen3 : TerrainGen
 				// and 130.
 				if(height > seaLevel)
 				{
-					float difMultiplier = (float)(height - seaLevel) / (float)capDif;
+					float difMultiplier = (height - seaLevel) / (float)capDif;
 					height = Mathf.FloorToInt(seaLevel + ((capHeight - seaLevel) * difMultiplier));
 				}
 
@@ -188,7 +188,7 @@ public class TerrainGen3 : TerrainGen
 
 		// This fraction scales fish counts below. More water overall means fewer fish per shore
 		// tile.
-		float percentWater = (float)totalWaterTiles / (float)(width * height);
+		float percentWater = totalWaterTiles / (float)(width * height);
 
 		foreach(TerrainGenLandMass landMass in landMasses)
 		{
@@ -903,8 +903,8 @@ public class TerrainGen3 : TerrainGen
 										// Adding numberUntilT shifts the noise for each cluster.
 										// Tiles where the noise exceeds valueMin are skipped, so a
 										// lower valueMin gives sparser clusters.
-										double randX = (float)(seed % 8888 + newCoord.x + numberUntilT) / (seedScale * 0.2f);
-										double randY = (float)(seed % 8888 + newCoord.y + numberUntilT) / (seedScale * 0.2f);
+										double randX = (seed % 8888 + newCoord.x + numberUntilT) / (seedScale * 0.2f);
+										double randY = (seed % 8888 + newCoord.y + numberUntilT) / (seedScale * 0.2f);
 
 										if (Mathf.PerlinNoise ((float)randX, (float)randY) > valueMin) 
 											continue;												

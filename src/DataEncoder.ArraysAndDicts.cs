@@ -65,9 +65,9 @@ public partial class DataEncoder
     }
     public static int Encode(HashSet<AchievementID> arr, byte[] buffer, int offset)
     {
-        // This set is written under the literal tag 149, and its decoder checks that same literal.
+        // This set is written under the HASHSET_ACHIEVEMENTID_VALUE tag, and its decoder checks that same tag.
         // Both sides must change together.
-        buffer[offset++] = 149;
+        buffer[offset++] = HASHSET_ACHIEVEMENTID_VALUE;
         offset = Encode(arr.Count, buffer, offset);
         foreach (var element in arr)
         {
@@ -77,7 +77,7 @@ public partial class DataEncoder
     }
     public static int Decode(out HashSet<AchievementID> arr, byte[] buffer, int offset)
     {
-        if (buffer[offset++] != 149)
+        if (buffer[offset++] != HASHSET_ACHIEVEMENTID_VALUE)
         {
             throw new System.Exception("Expected HASHSET_TECHID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
         }
@@ -212,9 +212,9 @@ public partial class DataEncoder
                 // fresh object[] so that each value is boxed and goes through this same method. It
                 // is written under ARRAY_VALUE, so on decode it comes back as object[] and not as
                 // its original array type.
-                System.Array array = (System.Array)arr[i];
-                object[] values = new object[array.Length];
-                System.Array.Copy(array, values, array.Length);
+                System.Array nestedArray = (System.Array)arr[i];
+                object[] values = new object[nestedArray.Length];
+                System.Array.Copy(nestedArray, values, nestedArray.Length);
                 offset = Encode(values, buffer, offset);
             }
             else if (t == typeof(float))
@@ -277,7 +277,7 @@ public partial class DataEncoder
             // and checks its own tag. The branch order has to stay in step with the tags the
             // element encoders write.
             byte valueType = buffer[offset];
-            if (valueType == 0)
+            if (valueType == ENUM_VALUE)
             {
                 byte value;
                 // Enums come back as a boxed byte, or as an int under tag 11, and never as their
@@ -285,7 +285,7 @@ public partial class DataEncoder
                 offset = DecodeEnum(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 11)
+            else if (valueType == ENUM_INT_VALUE)
             {
                 int value;
                 offset = DecodeEnum(out value, buffer, offset);
@@ -297,43 +297,43 @@ public partial class DataEncoder
                 offset = Decode(out values, buffer, offset);
                 arr[i] = values;
             }
-            else if (valueType == 2)
+            else if (valueType == FLOAT_VALUE)
             {
                 float value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 1)
+            else if (valueType == INT_VALUE)
             {
                 int value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 4)
+            else if (valueType == BOOL_VALUE)
             {
                 bool value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 7)
+            else if (valueType == DOUBLE_VALUE)
             {
                 double value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 3)
+            else if (valueType == STRING_VALUE)
             {
                 string value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 9)
+            else if (valueType == VECTOR_VALUE)
             {
                 UnityEngine.Vector3 value;
                 offset = Decode(out value, buffer, offset);
                 arr[i] = value;
             }
-            else if (valueType == 10)
+            else if (valueType == COLOR_VALUE)
             {
                 UnityEngine.Color value;
                 offset = Decode(out value, buffer, offset);
@@ -577,13 +577,13 @@ public partial class DataEncoder
         dict = new Dictionary<FloorIntVector2, int>(FloorIntVector2IDComparer.instance);
         for (int i = 0; i < cnt; i++)
         {
-            FloorIntVector2 vector;
-            offset = DecodeRotation(out vector, buffer, offset);
+            FloorIntVector2 coord;
+            offset = DecodeRotation(out coord, buffer, offset);
             int entityId;
             offset = Decode(out entityId, buffer, offset);
             // The indexer is used, so a repeated key keeps the last uid and does not throw, unlike
             // the other dictionary decoders here.
-            dict[vector] = entityId;
+            dict[coord] = entityId;
         }
         return offset;
     }
@@ -772,10 +772,10 @@ public partial class DataEncoder
     {
         buffer[offset++] = DICT_ENTITY_FLOAT_VALUE;
         offset = Encode(dict.Count, buffer, offset);
-        foreach (KeyValuePair<T, float> item in dict)
+        foreach (KeyValuePair<T, float> kvp in dict)
         {
-            offset = Encode(item.Key.uid, buffer, offset);
-            offset = Encode(item.Value, buffer, offset);
+            offset = Encode(kvp.Key.uid, buffer, offset);
+            offset = Encode(kvp.Value, buffer, offset);
         }
         return offset;
     }
@@ -817,10 +817,10 @@ public partial class DataEncoder
             offset = Encode((byte)1, buffer, offset);
 
             offset = Encode(dict.Count, buffer, offset);
-            foreach (KeyValuePair<T, float> item in dict)
+            foreach (KeyValuePair<T, float> kvp in dict)
             {
-                offset = Encode(item.Key.uid, buffer, offset);
-                offset = Encode(item.Value, buffer, offset);
+                offset = Encode(kvp.Key.uid, buffer, offset);
+                offset = Encode(kvp.Value, buffer, offset);
             }
         }
         return offset;
@@ -856,11 +856,11 @@ public partial class DataEncoder
     }
 
     /// <summary>
-    /// The literal tag 26 here has to match the check in DecodeByteByteDict.
+    /// The DICT_BYTE_BYTE_VALUE tag here has to match the check in DecodeByteByteDict.
     /// </summary>
     public static int EncodeByteByteDict(Dictionary<byte, byte> dict, byte[] buffer, int offset)
     {
-        buffer[offset++] = 26;
+        buffer[offset++] = DICT_BYTE_BYTE_VALUE;
         offset = Encode(dict.Count, buffer, offset);
 
         foreach (KeyValuePair<byte, byte> kvp in dict)
@@ -872,7 +872,7 @@ public partial class DataEncoder
     }
     public static int DecodeByteByteDict(out Dictionary<byte, byte> dict, byte[] buffer, int offset)
     {
-        if (buffer[offset++] != 26)
+        if (buffer[offset++] != DICT_BYTE_BYTE_VALUE)
         {
             throw new System.Exception("Expected DICT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
         }
@@ -957,7 +957,7 @@ public partial class DataEncoder
             int value;
             offset = Decode(out value, buffer, offset);
             // The byte key is widened back to int, so decoded keys are always between 0 and 255.
-            dict.Add((int) key, value);
+            dict.Add(key, value);
         }
         return offset;
     }
@@ -1031,12 +1031,12 @@ public partial class DataEncoder
         return offset;
     }
     /// <summary>
-    /// The literal tag 166 has to match the check in the string dictionary decoder. A null key
+    /// The DICT_STRING_STRING_VALUE tag has to match the check in the string dictionary decoder. A null key
     /// throws, since Dictionary does not allow null keys.
     /// </summary>
     public static int Encode(Dictionary<string, string> dict, byte[] buffer, int offset)
     {
-        buffer[offset++] = 166;
+        buffer[offset++] = DICT_STRING_STRING_VALUE;
         offset = Encode(dict.Count, buffer, offset);
 
         foreach (KeyValuePair<string, string> kvp in dict)
@@ -1048,7 +1048,7 @@ public partial class DataEncoder
     }
     public static int Decode(out Dictionary<string, string> dict, byte[] buffer, int offset)
     {
-        if (buffer[offset++] != 166)
+        if (buffer[offset++] != DICT_STRING_STRING_VALUE)
         {
             throw new System.Exception("Expected DICT_INT_STRING_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
         }

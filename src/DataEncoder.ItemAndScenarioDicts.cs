@@ -13,7 +13,7 @@ public partial class DataEncoder
 	{
 		// The tag byte is consumed before the check, so offset - 1 in the message points at the
 		// byte that failed. Example: a call at offset 10 that finds 50 reports "at 10 got '50'".
-		if (buffer[offset++] != 163)
+		if (buffer[offset++] != DICT_ENTITY_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_ENTITY_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -42,19 +42,19 @@ public partial class DataEncoder
 	{
 		// Nothing here checks buffer capacity. The caller must size the buffer, or the array write
 		// throws IndexOutOfRangeException partway through and leaves a partly written record.
-		buffer[offset++] = 160;
+		buffer[offset++] = DICT_FLOORINTVECTOR2_INTHASHSET_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<FloorIntVector2, HashSet<int>> item in dict)
+		foreach (KeyValuePair<FloorIntVector2, HashSet<int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<FloorIntVector2, HashSet<int>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 160)
+		if (buffer[offset++] != DICT_FLOORINTVECTOR2_INTHASHSET_VALUE)
 		{
 			throw new Exception("Expected DICT_FLOORINTVECTOR2_INTHASHSET_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -74,19 +74,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ItemID, List<float>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 48;
+		buffer[offset++] = DICT_ITEMID_FLOATLIST_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, List<float>> item in dict)
+		foreach (KeyValuePair<ItemID, List<float>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<ItemID, List<float>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 48)
+		if (buffer[offset++] != DICT_ITEMID_FLOATLIST_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_FLOATLIST_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -104,19 +104,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ItemID, float> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 47;
+		buffer[offset++] = DICT_ITEMID_FLOAT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, float> item in dict)
+		foreach (KeyValuePair<ItemID, float> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<ItemID, float> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 47)
+		if (buffer[offset++] != DICT_ITEMID_FLOAT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_FLOAT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -134,19 +134,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ItemID, ProjectileID> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 151;
+		buffer[offset++] = DICT_ITEMID_PROJECTILEID_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, ProjectileID> item in dict)
+		foreach (KeyValuePair<ItemID, ProjectileID> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<ItemID, ProjectileID> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 151)
+		if (buffer[offset++] != DICT_ITEMID_PROJECTILEID_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_PROJECTILEID_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -164,19 +164,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<Item.Category, float> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 111;
+		buffer[offset++] = DICT_ITEMCATEGORY_FLOAT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, float> item in dict)
+		foreach (KeyValuePair<Item.Category, float> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<Item.Category, float> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 111)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_FLOAT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_FLOAT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -201,10 +201,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 134;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ScenarioID, Dictionary<ScenarioDifficulty, int>> item in dict)
+		foreach (KeyValuePair<ScenarioID, Dictionary<ScenarioDifficulty, int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -236,10 +236,10 @@ public partial class DataEncoder
 	{
 		buffer[offset++] = 134;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<string, Dictionary<ScenarioDifficulty, int>> item in dict)
+		foreach (KeyValuePair<string, Dictionary<ScenarioDifficulty, int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
@@ -268,19 +268,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ScenarioDifficulty, Dictionary<VictoryMedalType, int>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 134;
+		buffer[offset++] = DICT_SCENARIODIFFICULTY_VICTORYMEDALTYPE_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ScenarioDifficulty, Dictionary<VictoryMedalType, int>> item in dict)
+		foreach (KeyValuePair<ScenarioDifficulty, Dictionary<VictoryMedalType, int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<ScenarioDifficulty, Dictionary<VictoryMedalType, int>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 134)
+		if (buffer[offset++] != DICT_SCENARIODIFFICULTY_VICTORYMEDALTYPE_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_SCENARIODIFFICULTY_VICTORYMEDALTYPE_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -300,19 +300,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<VictoryMedalType, int> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 133;
+		buffer[offset++] = DICT_VICTORYMEDALTYPE_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<VictoryMedalType, int> item in dict)
+		foreach (KeyValuePair<VictoryMedalType, int> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<VictoryMedalType, int> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 133)
+		if (buffer[offset++] != DICT_VICTORYMEDALTYPE_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_VICTORYMEDALTYPE_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -332,19 +332,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ScenarioDifficulty, int> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 143;
+		buffer[offset++] = DICT_SCENARIODIFFICULTY_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ScenarioDifficulty, int> item in dict)
+		foreach (KeyValuePair<ScenarioDifficulty, int> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<ScenarioDifficulty, int> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 143)
+		if (buffer[offset++] != DICT_SCENARIODIFFICULTY_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_SCENARIODIFFICULTY_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -364,19 +364,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<string, int> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 150;
+		buffer[offset++] = DICT_STRING_INT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<string, int> item in dict)
+		foreach (KeyValuePair<string, int> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<string, int> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 150)
+		if (buffer[offset++] != DICT_STRING_INT_VALUE)
 		{
 			throw new Exception("Expected DICT_STRING_INT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -399,12 +399,12 @@ public partial class DataEncoder
 	/// </summary>
 	public static int EncodeStorageBlockDict(Dictionary<ItemID, StorageBlock> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 90;
+		buffer[offset++] = DICT_ITEMID_STORAGEBLOCK_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, StorageBlock> item in dict)
+		foreach (KeyValuePair<ItemID, StorageBlock> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value != null ? item.Value.id : -1, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value != null ? kvp.Value.id : -1, buffer, offset);
 		}
 		return offset;
 	}
@@ -415,7 +415,7 @@ public partial class DataEncoder
 	/// </summary>
 	public static int DecodeStorageBlockDict(out Dictionary<ItemID, int> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 90)
+		if (buffer[offset++] != DICT_ITEMID_STORAGEBLOCK_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_STORAGEBLOCK_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -435,21 +435,21 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<AdviceType, T> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 107;
+		buffer[offset++] = DICT_ADVICETYPE_OBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<AdviceType, T> item in dict)
+		foreach (KeyValuePair<AdviceType, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
 			// Each value goes through EncodeObj, so the matching decoder must use DecodeObj with
 			// the same T or the nested layout will not line up.
-			offset = EncodeObj(item.Value, buffer, offset);
+			offset = EncodeObj(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode<T>(out Dictionary<AdviceType, T> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 107)
+		if (buffer[offset++] != DICT_ADVICETYPE_OBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_ADVICETYPE_OBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -470,19 +470,19 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<ItemID, T> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 62;
+		buffer[offset++] = DICT_ITEMID_OBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, T> item in dict)
+		foreach (KeyValuePair<ItemID, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = EncodeObj(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = EncodeObj(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode<T>(out Dictionary<ItemID, T> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 62)
+		if (buffer[offset++] != DICT_ITEMID_OBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_OBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -501,19 +501,19 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<Item.Category, T> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 108;
+		buffer[offset++] = DICT_ITEMCATEGORY_OBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, T> item in dict)
+		foreach (KeyValuePair<Item.Category, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = EncodeObj(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = EncodeObj(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode<T>(out Dictionary<Item.Category, T> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 108)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_OBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_OBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -537,22 +537,22 @@ public partial class DataEncoder
 	/// </summary>
 	public static int EncodeExtDict<T>(Dictionary<Item.Category, T> dict, byte[] buffer, int offset) where T : IExtSerialisable
 	{
-		buffer[offset++] = 164;
+		buffer[offset++] = DICT_ITEMCATEGORY_EXTOBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, T> item in dict)
+		foreach (KeyValuePair<Item.Category, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value.byteTypeId, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value.byteTypeId, buffer, offset);
 			// Serialise must return the offset just past what it wrote, because the next key is
 			// written from that offset.
-			offset = item.Value.Serialise(buffer, offset);
+			offset = kvp.Value.Serialise(buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int DecodeExtDict<T>(out Dictionary<Item.Category, T> dict, byte[] buffer, int offset) where T : IExtSerialisable, new()
 	{
-		if (buffer[offset++] != 164)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_EXTOBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_EXTOBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -564,10 +564,10 @@ public partial class DataEncoder
 			offset = Decode(out Item.Category key, buffer, offset);
 			// This byte selects the concrete type. It must be read before Deserialise, since the
 			// object that consumes the following bytes depends on it.
-			offset = Decode(out byte value, buffer, offset);
+			offset = Decode(out byte typeId, buffer, offset);
 			// A type byte that SerialiseFactory.Create does not recognise determines what happens
 			// here. Deserialise then reads from the same offset the writer's Serialise started at.
-			T val = SerialiseFactory.Create<T>(value);
+			T val = SerialiseFactory.Create<T>(typeId);
 			offset = val.Deserialise(buffer, offset);
 			dict.Add(key, val);
 		}
@@ -576,21 +576,21 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<int, HashSet<T>> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 141;
+		buffer[offset++] = DICT_INT_HASHSET_T_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<int, HashSet<T>> item in dict)
+		foreach (KeyValuePair<int, HashSet<T>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
 			// The set goes through Encode<T>, which writes its own tag and count, so the matching
 			// decoder must call Decode<T> rather than the int set decoder.
-			offset = Encode<T>(item.Value, buffer, offset);
+			offset = Encode<T>(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode<T>(out Dictionary<int, HashSet<T>> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 141)
+		if (buffer[offset++] != DICT_INT_HASHSET_T_VALUE)
 		{
 			throw new Exception("Expected DICT_INT_HASHSET_T_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -610,19 +610,19 @@ public partial class DataEncoder
 
 	public static int Encode<T>(Dictionary<int, T> dict, byte[] buffer, int offset) where T : ISerialisable
 	{
-		buffer[offset++] = 66;
+		buffer[offset++] = DICT_INT_OBJ_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<int, T> item in dict)
+		foreach (KeyValuePair<int, T> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = EncodeObj(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = EncodeObj(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode<T>(out Dictionary<int, T> dict, byte[] buffer, int offset) where T : ISerialisable, new()
 	{
-		if (buffer[offset++] != 66)
+		if (buffer[offset++] != DICT_INT_OBJ_VALUE)
 		{
 			throw new Exception("Expected DICT_INT_OBJ_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -645,19 +645,19 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(Dictionary<ItemID, Queue<int>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 50;
+		buffer[offset++] = DICT_ITEMID_QUEUEINT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, Queue<int>> item in dict)
+		foreach (KeyValuePair<ItemID, Queue<int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<ItemID, Queue<int>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 50)
+		if (buffer[offset++] != DICT_ITEMID_QUEUEINT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_QUEUEINT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -675,19 +675,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<Item.Category, Queue<int>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 116;
+		buffer[offset++] = DICT_ITEMCATEGORY_QUEUEINT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, Queue<int>> item in dict)
+		foreach (KeyValuePair<Item.Category, Queue<int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<Item.Category, Queue<int>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 116)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_QUEUEINT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_QUEUEINT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -705,19 +705,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<ItemID, Queue<float>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 55;
+		buffer[offset++] = DICT_ITEMID_QUEUEFLOAT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, Queue<float>> item in dict)
+		foreach (KeyValuePair<ItemID, Queue<float>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<ItemID, Queue<float>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 55)
+		if (buffer[offset++] != DICT_ITEMID_QUEUEFLOAT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMID_QUEUEFLOAT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -735,19 +735,19 @@ public partial class DataEncoder
 
 	public static int Encode(Dictionary<Item.Category, Queue<float>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 113;
+		buffer[offset++] = DICT_ITEMCATEGORY_QUEUEFLOAT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<Item.Category, Queue<float>> item in dict)
+		foreach (KeyValuePair<Item.Category, Queue<float>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
 
 	public static int Decode(out Dictionary<Item.Category, Queue<float>> dict, byte[] buffer, int offset)
 	{
-		if (buffer[offset++] != 113)
+		if (buffer[offset++] != DICT_ITEMCATEGORY_QUEUEFLOAT_VALUE)
 		{
 			throw new Exception("Expected DICT_ITEMCATEGORY_QUEUEFLOAT_VALUE at " + (offset - 1) + " got '" + buffer[offset - 1] + "'");
 		}
@@ -769,12 +769,12 @@ public partial class DataEncoder
 	/// </summary>
 	public static int Encode(Dictionary<ItemID, HashSet<int>> dict, byte[] buffer, int offset)
 	{
-		buffer[offset++] = 118;
+		buffer[offset++] = DICT_ITEMID_HASHINT_VALUE;
 		offset = Encode(dict.Count, buffer, offset);
-		foreach (KeyValuePair<ItemID, HashSet<int>> item in dict)
+		foreach (KeyValuePair<ItemID, HashSet<int>> kvp in dict)
 		{
-			offset = Encode(item.Key, buffer, offset);
-			offset = Encode(item.Value, buffer, offset);
+			offset = Encode(kvp.Key, buffer, offset);
+			offset = Encode(kvp.Value, buffer, offset);
 		}
 		return offset;
 	}
