@@ -40,8 +40,8 @@ public class BridgeSupportsSupportRender
 
             layerHeight = bridgeSupport.overrideHeight > 0 ?
                             bridgeSupport.overrideHeight :
-                            bridgeSupport.layer.upperHeightData[ cornerIndex ] * 0.1f;
-            belowLayerHeight = bridgeSupport.belowLayer.upperHeightData[ cornerIndex ] * 0.1f;
+                            bridgeSupport.layer.upperHeightData[ cornerIndex ] * FloorTileLayerRender.HEIGHT_SCALE;
+            belowLayerHeight = bridgeSupport.belowLayer.upperHeightData[ cornerIndex ] * FloorTileLayerRender.HEIGHT_SCALE;
         }
         else
         {

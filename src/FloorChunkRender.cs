@@ -270,17 +270,17 @@ public class FloorChunkRender : BaseMonoBehaviour
 						// Corner order is 0 = (x, y+1), 1 = (x+1, y+1), 2 = (x, y), 3 = (x+1, y).
 						// The triangles below, 0-1-2 and 2-1-3, depend on this order. Heights are
 						// stored in tenths: 25 becomes 2.5 world units.
-						verts[vertCount] = new Vector3(0f + tileSize * x, (floorTileLayerRender.tileLayer.renderUpperHeightData[0] + yOffsets[0]) * 0.1f, 1f + tileSize * y);
-						verts[vertCount + 1] = new Vector3(1f + tileSize * x, (floorTileLayerRender.tileLayer.renderUpperHeightData[1] + yOffsets[1]) * 0.1f, 1f + tileSize * y);
-						verts[vertCount + 2] = new Vector3(0f + tileSize * x, (floorTileLayerRender.tileLayer.renderUpperHeightData[2] + yOffsets[2]) * 0.1f, 0f + tileSize * y);
-						verts[vertCount + 3] = new Vector3(1f + tileSize * x, (floorTileLayerRender.tileLayer.renderUpperHeightData[3] + yOffsets[3]) * 0.1f, 0f + tileSize * y);
+						verts[vertCount] = new Vector3(0f + tileSize * x, (floorTileLayerRender.tileLayer.renderUpperHeightData[0] + yOffsets[0]) * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * y);
+						verts[vertCount + 1] = new Vector3(1f + tileSize * x, (floorTileLayerRender.tileLayer.renderUpperHeightData[1] + yOffsets[1]) * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * y);
+						verts[vertCount + 2] = new Vector3(0f + tileSize * x, (floorTileLayerRender.tileLayer.renderUpperHeightData[2] + yOffsets[2]) * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * y);
+						verts[vertCount + 3] = new Vector3(1f + tileSize * x, (floorTileLayerRender.tileLayer.renderUpperHeightData[3] + yOffsets[3]) * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * y);
 					}
 					else
 					{
-						verts[vertCount] = new Vector3(0f + tileSize * x, floorTileLayerRender.tileLayer.renderUpperHeightData[0] * 0.1f, 1f + tileSize * y);
-						verts[vertCount + 1] = new Vector3(1f + tileSize * x, floorTileLayerRender.tileLayer.renderUpperHeightData[1] * 0.1f, 1f + tileSize * y);
-						verts[vertCount + 2] = new Vector3(0f + tileSize * x, floorTileLayerRender.tileLayer.renderUpperHeightData[2] * 0.1f, 0f + tileSize * y);
-						verts[vertCount + 3] = new Vector3(1f + tileSize * x, floorTileLayerRender.tileLayer.renderUpperHeightData[3] * 0.1f, 0f + tileSize * y);
+						verts[vertCount] = new Vector3(0f + tileSize * x, floorTileLayerRender.tileLayer.renderUpperHeightData[0] * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * y);
+						verts[vertCount + 1] = new Vector3(1f + tileSize * x, floorTileLayerRender.tileLayer.renderUpperHeightData[1] * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * y);
+						verts[vertCount + 2] = new Vector3(0f + tileSize * x, floorTileLayerRender.tileLayer.renderUpperHeightData[2] * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * y);
+						verts[vertCount + 3] = new Vector3(1f + tileSize * x, floorTileLayerRender.tileLayer.renderUpperHeightData[3] * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * y);
 					}
 					floorTileLayerRender.PopColour(ref colours, vertCount, true);
 					floorTileLayerRender.PopBaseUVs(ref baseUVs, vertCount);
@@ -329,10 +329,10 @@ public class FloorChunkRender : BaseMonoBehaviour
 		tileLayerRender.refreshTypes |= FloorTileLayerRender.RefreshTypes.FOG_OF_WAR;
 		int x = tileLayerRender.tileLayer.coord.x;
 		int y = tileLayerRender.tileLayer.coord.y;
-		Vector3 corner0 = new Vector3(0f + tileSize * x, tileLayerRender.tileLayer.renderUpperHeightData[0] * 0.1f, 1f + tileSize * y);
-		Vector3 corner1 = new Vector3(1f + tileSize * x, tileLayerRender.tileLayer.renderUpperHeightData[1] * 0.1f, 1f + tileSize * y);
-		Vector3 corner2 = new Vector3(0f + tileSize * x, tileLayerRender.tileLayer.renderUpperHeightData[2] * 0.1f, 0f + tileSize * y);
-		Vector3 corner3 = new Vector3(1f + tileSize * x, tileLayerRender.tileLayer.renderUpperHeightData[3] * 0.1f, 0f + tileSize * y);
+		Vector3 corner0 = new Vector3(0f + tileSize * x, tileLayerRender.tileLayer.renderUpperHeightData[0] * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * y);
+		Vector3 corner1 = new Vector3(1f + tileSize * x, tileLayerRender.tileLayer.renderUpperHeightData[1] * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * y);
+		Vector3 corner2 = new Vector3(0f + tileSize * x, tileLayerRender.tileLayer.renderUpperHeightData[2] * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * y);
+		Vector3 corner3 = new Vector3(1f + tileSize * x, tileLayerRender.tileLayer.renderUpperHeightData[3] * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * y);
 		if (tileLayerRender.tileLayer.type == FloorTileLayer.Type.WATER || tileLayerRender.tileLayer.type == FloorTileLayer.Type.MARSH)
 		{
 			return;
@@ -706,10 +706,10 @@ public class FloorChunkRender : BaseMonoBehaviour
 			{
 				terrainChanged = true;
 				dirtyTileLayerRender.CheckOccupierHeightChange();
-				Vector3 corner0 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] * 0.1f, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
-				Vector3 corner1 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] * 0.1f, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
-				Vector3 corner2 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] * 0.1f, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
-				Vector3 corner3 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] * 0.1f, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+				Vector3 corner0 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+				Vector3 corner1 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+				Vector3 corner2 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+				Vector3 corner3 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
 				switch (dirtyTileLayerRender.tileLayer.type)
 				{
 				case FloorTileLayer.Type.LAND:
@@ -720,17 +720,17 @@ public class FloorChunkRender : BaseMonoBehaviour
 					// Draw. Otherwise a refresh would undo them.
 					if (floor.chunkRenderFloorTileLayerRenderYOffsetsDict.TryGetValue(uid + dirtyTileLayerRender.tileLayer.uid * 100000, out yOffsets))
 					{
-						corner0 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, (dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] + yOffsets[0]) * 0.1f, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
-						corner1 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, (dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] + yOffsets[1]) * 0.1f, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
-						corner2 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, (dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] + yOffsets[2]) * 0.1f, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
-						corner3 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, (dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] + yOffsets[3]) * 0.1f, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+						corner0 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, (dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] + yOffsets[0]) * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+						corner1 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, (dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] + yOffsets[1]) * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+						corner2 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, (dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] + yOffsets[2]) * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+						corner3 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, (dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] + yOffsets[3]) * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
 					}
 					else
 					{
-						corner0 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] * 0.1f, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
-						corner1 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] * 0.1f, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
-						corner2 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] * 0.1f, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
-						corner3 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] * 0.1f, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+						corner0 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+						corner1 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+						corner2 = new Vector3(0f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
+						corner3 = new Vector3(1f + tileSize * dirtyTileLayerRender.tileLayer.coord.x, dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * dirtyTileLayerRender.tileLayer.coord.y);
 					}
 					int key = this.uid + dirtyTileLayerRender.tileLayer.uid * 100000;
 					int vertIndex = floor.chunkRenderFloorTileLayerRenderVertIndicesDict[key];
@@ -956,10 +956,10 @@ public class FloorChunkRender : BaseMonoBehaviour
 					{
 						// Water sits 0.2 height units (0.02 world units) below the tile top, the
 						// same drop applied in the update branch below.
-						corner0.y = (dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] - 0.2f) * 0.1f;
-						corner1.y = (dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] - 0.2f) * 0.1f;
-						corner2.y = (dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] - 0.2f) * 0.1f;
-						corner3.y = (dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] - 0.2f) * 0.1f;
+						corner0.y = (dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] - 0.2f) * FloorTileLayerRender.HEIGHT_SCALE;
+						corner1.y = (dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] - 0.2f) * FloorTileLayerRender.HEIGHT_SCALE;
+						corner2.y = (dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] - 0.2f) * FloorTileLayerRender.HEIGHT_SCALE;
+						corner3.y = (dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] - 0.2f) * FloorTileLayerRender.HEIGHT_SCALE;
 						int newWaterVertIndex = dirtyTileLayerRender.waterVertIndex = waterMeshVerts.Count;
 						dirtyTileLayerRender.waterTriIndex = waterMeshTris.Count;
 						waterMeshVerts.Add(corner0);
@@ -988,10 +988,10 @@ public class FloorChunkRender : BaseMonoBehaviour
 						// it is first created.
 						if (dirtyTileLayerRender.tileLayer.subHeightData != null)
 						{
-							corner0.y += dirtyTileLayerRender.tileLayer.subHeightData.subHeights[0] * 0.1f;
-							corner1.y += dirtyTileLayerRender.tileLayer.subHeightData.subHeights[1] * 0.1f;
-							corner2.y += dirtyTileLayerRender.tileLayer.subHeightData.subHeights[2] * 0.1f;
-							corner3.y += dirtyTileLayerRender.tileLayer.subHeightData.subHeights[3] * 0.1f;
+							corner0.y += dirtyTileLayerRender.tileLayer.subHeightData.subHeights[0] * FloorTileLayerRender.HEIGHT_SCALE;
+							corner1.y += dirtyTileLayerRender.tileLayer.subHeightData.subHeights[1] * FloorTileLayerRender.HEIGHT_SCALE;
+							corner2.y += dirtyTileLayerRender.tileLayer.subHeightData.subHeights[2] * FloorTileLayerRender.HEIGHT_SCALE;
+							corner3.y += dirtyTileLayerRender.tileLayer.subHeightData.subHeights[3] * FloorTileLayerRender.HEIGHT_SCALE;
 						}
 						waterMeshVerts[dirtyTileLayerRender.waterVertIndex] = corner0;
 						waterMeshVerts[dirtyTileLayerRender.waterVertIndex + 1] = corner1;
@@ -1004,10 +1004,10 @@ public class FloorChunkRender : BaseMonoBehaviour
 					if (dirtyTileLayerRender.waterMarshVertIndex == -1)
 					{
 						// Marsh sits exactly at the tile top, with no drop.
-						corner0.y = dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] * 0.1f;
-						corner1.y = dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] * 0.1f;
-						corner2.y = dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] * 0.1f;
-						corner3.y = dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] * 0.1f;
+						corner0.y = dirtyTileLayerRender.tileLayer.renderUpperHeightData[0] * FloorTileLayerRender.HEIGHT_SCALE;
+						corner1.y = dirtyTileLayerRender.tileLayer.renderUpperHeightData[1] * FloorTileLayerRender.HEIGHT_SCALE;
+						corner2.y = dirtyTileLayerRender.tileLayer.renderUpperHeightData[2] * FloorTileLayerRender.HEIGHT_SCALE;
+						corner3.y = dirtyTileLayerRender.tileLayer.renderUpperHeightData[3] * FloorTileLayerRender.HEIGHT_SCALE;
 						int newMarshVertIndex = dirtyTileLayerRender.waterMarshVertIndex = waterMarshMeshVerts.Count;
 						dirtyTileLayerRender.waterMarshTriIndex = waterMarshMeshTris.Count;
 						waterMarshMeshVerts.Add(corner0);
@@ -1350,37 +1350,37 @@ public class FloorChunkRender : BaseMonoBehaviour
 				lowerB = Mathf.Min(lowerB, upperB);
 				lowerA = Mathf.Max(tileLayerRender.tileLayer.lowerHeightData[0], neighbourLayer.renderUpperHeightData[2]);
 				lowerA = Mathf.Min(lowerA, upperA);
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * 0.1f, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
 				// V comes from world height times 0.25, so the wall texture repeats every 4 world
 				// units (40 height units). Walls of differing heights then line up without
 				// stretching.
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * 0.1f * wallUVScale));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * 0.1f, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
 				// The top fringe leans 0.05 outward and drops 0.1 below the upper edge, covering
 				// the seam where the wall meets the ground above.
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * 0.1f - 0.1f, 1f + tileSize * coord.y + 0.05f));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * 0.1f - 0.1f, 1f + tileSize * coord.y + 0.05f));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * 0.1f - 0.1f, 1f + tileSize * coord.y + 0.05f));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * 0.1f, 1f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 1f + tileSize * coord.y + 0.05f));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 1f + tileSize * coord.y + 0.05f));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 1f + tileSize * coord.y + 0.05f));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
 				// The bottom fringe rises 0.1 from the wall foot and sits 0.02 out from the wall
 				// face.
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * 0.1f + 0.1f, 1f + tileSize * coord.y + 0.02f));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * 0.1f + 0.1f, 1f + tileSize * coord.y + 0.02f));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * 0.1f + 0.1f, 1f + tileSize * coord.y + 0.02f));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 1f + tileSize * coord.y + 0.02f));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 1f + tileSize * coord.y + 0.02f));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 1f + tileSize * coord.y + 0.02f));
 				break;
 			case 1:
 				upperA = tileLayerRender.tileLayer.renderUpperHeightData[3];
@@ -1389,30 +1389,30 @@ public class FloorChunkRender : BaseMonoBehaviour
 				lowerB = Mathf.Min(lowerB, upperB);
 				lowerA = Mathf.Max(tileLayerRender.tileLayer.lowerHeightData[3], neighbourLayer.renderUpperHeightData[1]);
 				lowerA = Mathf.Min(lowerA, upperA);
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * 0.1f * wallUVScale));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * 0.1f - 0.1f, 0f + tileSize * coord.y - 0.05f));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * 0.1f - 0.1f, 0f + tileSize * coord.y - 0.05f));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * 0.1f - 0.1f, 0f + tileSize * coord.y - 0.05f));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * 0.1f + 0.1f, 0f + tileSize * coord.y - 0.02f));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * 0.1f + 0.1f, 0f + tileSize * coord.y - 0.02f));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * 0.1f + 0.1f, 0f + tileSize * coord.y - 0.02f));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 0f + tileSize * coord.y - 0.05f));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 0f + tileSize * coord.y - 0.05f));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 0f + tileSize * coord.y - 0.05f));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 0f + tileSize * coord.y - 0.02f));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 0f + tileSize * coord.y - 0.02f));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 0f + tileSize * coord.y - 0.02f));
 				break;
 			case 2:
 				upperA = tileLayerRender.tileLayer.renderUpperHeightData[3];
@@ -1421,30 +1421,30 @@ public class FloorChunkRender : BaseMonoBehaviour
 				lowerB = Mathf.Min(lowerB, upperB);
 				lowerA = Mathf.Max(tileLayerRender.tileLayer.lowerHeightData[3], neighbourLayer.renderUpperHeightData[2]);
 				lowerA = Mathf.Min(lowerA, upperA);
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * 0.1f * wallUVScale));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, upperA * 0.1f - 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, upperA * 0.1f - 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, upperB * 0.1f - 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, lowerB * 0.1f + 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, lowerB * 0.1f + 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, lowerA * 0.1f + 0.1f, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, upperA * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 0f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, upperA * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 0f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, upperB * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 1f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, lowerB * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 1f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, lowerB * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 1f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(1f + tileSize * coord.x + 0.02f, lowerA * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 0f + tileSize * coord.y));
 				break;
 			case 3:
 				upperA = tileLayerRender.tileLayer.renderUpperHeightData[0];
@@ -1453,30 +1453,30 @@ public class FloorChunkRender : BaseMonoBehaviour
 				lowerB = Mathf.Min(lowerB, upperB);
 				lowerA = Mathf.Max(tileLayerRender.tileLayer.lowerHeightData[0], neighbourLayer.renderUpperHeightData[1]);
 				lowerA = Mathf.Min(lowerA, upperA);
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * 0.1f * wallUVScale));
-				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * 0.1f * wallUVScale));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.05f, upperA * 0.1f - 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.05f, upperA * 0.1f - 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.05f, upperB * 0.1f - 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.02f, lowerB * 0.1f + 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.02f, lowerB * 0.1f + 0.1f, 0f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * 0.1f, 1f + tileSize * coord.y));
-				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.02f, lowerA * 0.1f + 0.1f, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopLeft.x, upperA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomLeft.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVTopRight.x, upperB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallMeshUVs.Add(new Vector2(wallUVBottomRight.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE * wallUVScale));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.05f, upperA * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 1f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.05f, upperA * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 1f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, upperB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallTopFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.05f, upperB * FloorTileLayerRender.HEIGHT_SCALE - 0.1f, 0f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerB * FloorTileLayerRender.HEIGHT_SCALE, 0f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.02f, lowerB * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 0f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.02f, lowerB * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 0f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x, lowerA * FloorTileLayerRender.HEIGHT_SCALE, 1f + tileSize * coord.y));
+				floorChunkRender.wallBottomFringeMeshVerts.Add(new Vector3(0f + tileSize * coord.x - 0.02f, lowerA * FloorTileLayerRender.HEIGHT_SCALE + 0.1f, 1f + tileSize * coord.y));
 				break;
 			}
 			if (wallIndex >= 0 && wallIndex <= 3)

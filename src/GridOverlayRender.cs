@@ -256,10 +256,10 @@ public class GridOverlayRender : BaseMonoBehaviour
 
             // Vertex order is top-left, top-right, bottom-left, bottom-right. The two triangles
             // below (0,1,2) and (2,1,3) depend on this order.
-            vertices.Add(new Vector3(adjustedCoord.x, (Mathf.Max(minHeight, heightA) + Y_OFFSET) * 0.1f, adjustedCoord.y + 1));
-            vertices.Add(new Vector3(adjustedCoord.x + 1, (Mathf.Max(minHeight, heightB) + Y_OFFSET) * 0.1f, adjustedCoord.y + 1));
-            vertices.Add(new Vector3(adjustedCoord.x, (Mathf.Max(minHeight, heightC) + Y_OFFSET) * 0.1f, adjustedCoord.y));
-            vertices.Add(new Vector3(adjustedCoord.x + 1, (Mathf.Max(minHeight, heightD) + Y_OFFSET) * 0.1f, adjustedCoord.y));
+            vertices.Add(new Vector3(adjustedCoord.x, (Mathf.Max(minHeight, heightA) + Y_OFFSET) * FloorTileLayerRender.HEIGHT_SCALE, adjustedCoord.y + 1));
+            vertices.Add(new Vector3(adjustedCoord.x + 1, (Mathf.Max(minHeight, heightB) + Y_OFFSET) * FloorTileLayerRender.HEIGHT_SCALE, adjustedCoord.y + 1));
+            vertices.Add(new Vector3(adjustedCoord.x, (Mathf.Max(minHeight, heightC) + Y_OFFSET) * FloorTileLayerRender.HEIGHT_SCALE, adjustedCoord.y));
+            vertices.Add(new Vector3(adjustedCoord.x + 1, (Mathf.Max(minHeight, heightD) + Y_OFFSET) * FloorTileLayerRender.HEIGHT_SCALE, adjustedCoord.y));
 
             col = entry.col;
             // Alpha 0..1 maps to 0..255, so 0.5 becomes 127.

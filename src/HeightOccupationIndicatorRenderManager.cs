@@ -44,8 +44,8 @@ public class HeightOccupationIndicatorRenderManager : BaseMonoBehaviour
         render.Activate(transform, true);
 
         var renderTransform = render.transform;
-        renderTransform.position = new Vector3(floorTileLayer.coord.x + 0.5f, floorTileLayer.avgUpperHeight * 0.1f, floorTileLayer.coord.y + 0.5f);
-        renderTransform.localScale = new Vector3(1, 1f * floorTileLayer.heightOccupation * 0.1f, 1);
+        renderTransform.position = new Vector3(floorTileLayer.coord.x + 0.5f, floorTileLayer.avgUpperHeight * FloorTileLayerRender.HEIGHT_SCALE, floorTileLayer.coord.y + 0.5f);
+        renderTransform.localScale = new Vector3(1, 1f * floorTileLayer.heightOccupation * FloorTileLayerRender.HEIGHT_SCALE, 1);
     }
 
     public void Clear()

@@ -113,10 +113,10 @@ public class HighlightOverlayRender : BaseMonoBehaviour
             // coord.y + 1. The triangle indices and the UV orderings in SetBaseUVs assume this
             // order. Heights are clamped to sea level so overlays sit on the water surface rather
             // than the seabed, then scaled by 0.1 into world units.
-            tempVertices.Add(new Vector3(layer.coord.x + 0, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[0]) + yOffset) * 0.1f, layer.coord.y + 1));
-            tempVertices.Add(new Vector3(layer.coord.x + 1, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[1]) + yOffset) * 0.1f, layer.coord.y + 1));
-            tempVertices.Add(new Vector3(layer.coord.x + 0, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[2]) + yOffset) * 0.1f, layer.coord.y + 0));
-            tempVertices.Add(new Vector3(layer.coord.x + 1, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[3]) + yOffset) * 0.1f, layer.coord.y + 0));
+            tempVertices.Add(new Vector3(layer.coord.x + 0, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[0]) + yOffset) * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y + 1));
+            tempVertices.Add(new Vector3(layer.coord.x + 1, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[1]) + yOffset) * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y + 1));
+            tempVertices.Add(new Vector3(layer.coord.x + 0, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[2]) + yOffset) * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y + 0));
+            tempVertices.Add(new Vector3(layer.coord.x + 1, (Mathf.Max(FloorData.seaLevel, layer.renderUpperHeightData[3]) + yOffset) * FloorTileLayerRender.HEIGHT_SCALE, layer.coord.y + 0));
             Color32 tileColor;
 			switch (layerEntry.overlayTypeId)
 			{

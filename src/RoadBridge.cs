@@ -198,7 +198,7 @@ public class RoadBridge : Entity
         }
         var floorMiddlePosition = middleLayer.coord.ToFloorVector2();
         // Heights are stored in tenths of a world unit: a topHeight of 35 gives y = 3.5.
-        return new Vector3(floorMiddlePosition.x + offset.x, middleLayer.topHeight * 0.1f, floorMiddlePosition.y + offset.y);
+        return new Vector3(floorMiddlePosition.x + offset.x, middleLayer.topHeight * FloorTileLayerRender.HEIGHT_SCALE, floorMiddlePosition.y + offset.y);
     }
 
     /// <summary>

@@ -486,10 +486,10 @@ public class RouteOverlayRender : BaseMonoBehaviour
 				// Vertex order is top-left, top-right, bottom-left, bottom-right. The four entries
 				// of renderUpperHeightData line up with the corners in that order. The extra 0.01
 				// lift and the tile height are scaled together by 0.1.
-				tempVertices.Add(new Vector3(routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[0] + lift) * 0.1f, 1 + routeOverlayLayerInstance.coord.y));
-				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[1] + lift) * 0.1f, 1 + routeOverlayLayerInstance.coord.y));
-				tempVertices.Add(new Vector3(routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[2] + lift) * 0.1f, routeOverlayLayerInstance.coord.y));
-				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[3] + lift) * 0.1f, routeOverlayLayerInstance.coord.y));
+				tempVertices.Add(new Vector3(routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[0] + lift) * FloorTileLayerRender.HEIGHT_SCALE, 1 + routeOverlayLayerInstance.coord.y));
+				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[1] + lift) * FloorTileLayerRender.HEIGHT_SCALE, 1 + routeOverlayLayerInstance.coord.y));
+				tempVertices.Add(new Vector3(routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[2] + lift) * FloorTileLayerRender.HEIGHT_SCALE, routeOverlayLayerInstance.coord.y));
+				tempVertices.Add(new Vector3(1 + routeOverlayLayerInstance.coord.x, (routeOverlayLayerInstance.renderUpperHeightData[3] + lift) * FloorTileLayerRender.HEIGHT_SCALE, routeOverlayLayerInstance.coord.y));
 				tempColors.Add(color);
 				tempColors.Add(color);
 				tempColors.Add(color);

@@ -25,7 +25,7 @@ public class TrainEntityRender : EntityRender
 	private void UpdateHeight()
     {
 		// Track height is scaled by 0.1 into world units.
-		this.currentPos.y = this.trainLocomotorData.currentTrackSubLoc.track.GetProgressHeight(this.trainLocomotorData.currentTrackSubLoc.entryDirection, this.trainLocomotorData.GetProgress()) * 0.1f;
+		this.currentPos.y = this.trainLocomotorData.currentTrackSubLoc.track.GetProgressHeight(this.trainLocomotorData.currentTrackSubLoc.entryDirection, this.trainLocomotorData.GetProgress()) * FloorTileLayerRender.HEIGHT_SCALE;
     }
 
 	public void InstantRefresh()

@@ -96,7 +96,7 @@ public class WatchtowerRender : BuildingRender
         var offset = building.militaryData.GetInfo().targetLocations[0];
         var pos = (building.occupierData.mainBaseLayer.coord + FloorIntVector2.Rotate(offset.coord, building.occupierData.rotation)).ToWorldFloorVector3FromCoord().ToVector3();
         // Example: avgUpperHeight 20 plus offset height 5 gives a world y of 2.5.
-        pos.y = (building.occupierData.mainBaseLayer.avgUpperHeight + offset.height) * 0.1f;
+        pos.y = (building.occupierData.mainBaseLayer.avgUpperHeight + offset.height) * FloorTileLayerRender.HEIGHT_SCALE;
 
         GameUI.instance.CreateInWorldDamageTakenOverlay(amount, pos);
     }
