@@ -547,8 +547,8 @@ public class BuildingTechResearchProject : ISerialisable
         int periodIndex = idlePeriods.Count;
         // The day window is the last 1800 ticks; idle time is clipped to it for the daily factor
         // but counted in full for the total factor.
-        int dayStartTick = Game.instance.gameTick - 1800;
-        int dayTicks = 1800;
+        int dayStartTick = Game.instance.gameTick - NumberExtensions.dayTicks;
+        int dayTicks = NumberExtensions.dayTicks;
         int elapsedTicks = Game.instance.gameTick - startResearchTick;
         // At the starting tick there is no elapsed time, so both factors are set to zero to avoid
         // dividing by zero.

@@ -155,7 +155,7 @@ public partial class Game
 
         // There are 50400 ticks per month, so a three-month limit gives 151200 ticks. A limit of
         // zero months means no limit, which is handled next.
-        gameTickLimit = 50400 * scenarioData.timeLimitInMonths;
+        gameTickLimit = NumberExtensions.monthTicks * scenarioData.timeLimitInMonths;
 
         // Zero months would end the game at once, so it is turned into an effectively unbounded
         // limit.
