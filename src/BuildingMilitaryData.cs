@@ -1171,7 +1171,7 @@ public class BuildingMilitaryData : EntityDataComponent, IBuildingEntityDataComp
         hasEnemyBuildingsInRange = false;
         // Buildings owned by the player with game id 254 never scan. Their range list stays empty
         // and no enemies are flagged.
-        if(building.ownerData.owner.gameId == 254)
+        if(building.ownerData.owner.gameId == Player.NO_ONE)
         {
             return;
         }

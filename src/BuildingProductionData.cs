@@ -172,7 +172,7 @@ public class BuildingProductionData : EntityDataComponent, IBuildingEntityDataCo
         base.OnLose();
 
         // Owner id 254 is skipped when deregistering production data.
-        if (building.ownerData.owner.gameId != 254)
+        if (building.ownerData.owner.gameId != Player.NO_ONE)
         {
             building.ownerData.owner.OnRemoveProductionData(building);
         }

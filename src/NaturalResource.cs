@@ -57,7 +57,7 @@ public class NaturalResource : Entity
 		}
 		// Owner game id 254 is skipped here, the same value PlayerActionTimestamp treats as no
 		// player.
-		if (Game.instance.mode == Game.Mode.GAME && occupierData.mainBaseLayer.parentTile.owner != null && occupierData.mainBaseLayer.parentTile.owner.gameId != 254)
+		if (Game.instance.mode == Game.Mode.GAME && occupierData.mainBaseLayer.parentTile.owner != null && occupierData.mainBaseLayer.parentTile.owner.gameId != Player.NO_ONE)
 		{
 			occupierData.mainBaseLayer.parentTile.owner.OnNaturalResourceDestroyed(this);
 		}

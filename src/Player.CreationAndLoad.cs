@@ -762,7 +762,7 @@ public partial class Player : ISerialisable
 	public void RecheckAllItemExports()
 	{
 		// Game id 254 is the id the log labels as NO_ONE.
-		if (gameId == 254)
+		if (gameId == NO_ONE)
 		{
 			Debug.LogErrorFormat("RecheckAllItemExports for NO_ONE");
 		}
