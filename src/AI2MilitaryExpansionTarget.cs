@@ -84,10 +84,6 @@ public class AI2MilitaryExpansionTarget : ObjectCacheItem, ISerialisable
 	}
 	public AI2MilitaryExpansionTarget.ProcessResult Process(AI2CheckMilitaryJob job)
     {
-		// Reset runs first and clears lastProcessedTick to -1, so the 5000-tick deferral check
-		// below always sees -1 and never defers. It also zeroes the counts, so a DEFERRED or early
-		// SHOULD_REMOVE result leaves them empty.
-		Reset();
         if (!this.shouldReattemptBuild)
         {
             return AI2MilitaryExpansionTarget.ProcessResult.SHOULD_REMOVE;
@@ -104,6 +100,9 @@ public class AI2MilitaryExpansionTarget : ObjectCacheItem, ISerialisable
         {
             return AI2MilitaryExpansionTarget.ProcessResult.DEFERRED;
         }
+		// Reset comes after the deferral check, because it clears lastProcessedTick to -1. A
+		// DEFERRED or early SHOULD_REMOVE result keeps the counts of the last survey.
+		Reset();
 
         // Too close to any of the player's own military buildings, harbours and the headquarters
         // excepted. For example, ownershipRange 10 and a factor of 1 give a radius of 5.

@@ -84,6 +84,29 @@ public class AITests
 	}
 
 	[Fact]
+	public void AIMilitaryExpansionTargetSurveyedLatelyIsDeferred()
+	{
+		EnsureMapWithAnAIPlayer();
+		Harness.ToMainMenu();
+		Harness.Click("MainMenuWindow.ClickMyScenarios");
+		Object.FindObjectsOfType<PlayScenarioGameRowUI>().First(r => r.scenarioGameFile.filename.StartsWith(MapName + ".")).Click();
+		Harness.WaitForTicks();
+		Player ai = Game.instance.playerManager.players.Single(p => p != Player.me);
+		List<AI2MilitaryExpansionTarget> targets = ai.ai2.militaryExpansionTargets;
+		for (int i = 0; i < 40 && !targets.Any(t => t.lastProcessedTick > -1); i++)
+			Harness.Frames(100);
+
+		// A target surveyed fewer than 5000 ticks ago is deferred and keeps its tick.
+		AI2MilitaryExpansionTarget target = targets.OrderBy(t => t.lastProcessedTick).Last();
+		int tick = target.lastProcessedTick;
+		Assert.InRange(Game.instance.gameTick - tick, 0, 4999);
+		Assert.Equal(AI2MilitaryExpansionTarget.ProcessResult.DEFERRED, target.Process(ai.ai2.GetJob<AI2CheckMilitaryJob>(AI2Job.Type.CheckMilitary)));
+		Assert.Equal(tick, target.lastProcessedTick);
+		Assert.Empty(Harness.Exceptions);
+		Harness.ToMainMenu();
+	}
+
+	[Fact]
 	public void BuildersOfAFlippedBuildingLeaveTheWorkSitesOfItsTypeAsTheyAre()
 	{
 		// The AI places mirrored buildings; a builder heading to a mirrored site once turned the type's own work site, so
