@@ -110,8 +110,8 @@ public class AI2CheckFarmLocationsJob : AI2Job
 
 		List<AI2BuildingPlacementSpec> orchardSpecs = logicData.GetBuildingPlacementSpecs(AI2BuildingPlacementSpec.Type.Orchard);
 
-		// With two or more sheep farms and no orchard, further sheep sites are held back while
-		// orchard specs exist.
+		// With two or more sheep farms and no orchard, further sheep sites are held back until an
+		// orchard spec exists, since candidates are offered to sheep before orchards.
 		if (sheepFarmCount >= 2 && orchardCount == 0)
 		{
 			if (orchardSpecs == null || orchardSpecs.Count == 0)
