@@ -22,7 +22,7 @@ public class EditVictoryConditionWindow : ProjectRomeWindow {
 
 	public Transform rowHolderTfm;
 
-	private EditVictoryConditionWindowParams param;
+	public EditVictoryConditionWindowParams param { get; private set; }
 
 	/// <summary>
 	/// Static, so the value is shared by every instance of this window.

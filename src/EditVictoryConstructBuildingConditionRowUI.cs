@@ -94,11 +94,15 @@ public class EditVictoryConstructBuildingConditionRowUI : EditVictoryConditionRo
     /// </summary>
     public void ClickChangeBuilding() {
         EditVictoryConditionWindow.scenarioVictoryConditionInfo = constructBuildingsInfo;
+        EditVictoryConditionWindowParams windowParams = ((EditVictoryConditionWindow)MiroRix.UI.WindowManager.instance.GetCurrentWindow()).param;
         MiroRix.UI.WindowManager.instance.OpenWindow<SelectBuildingTypeWindow>(new SelectBuildingTypeWindowParams() {
             constructBuildingsInfo = constructBuildingsInfo,
             closeFunc = () => {
                 MiroRix.UI.WindowManager.instance.OpenWindow<EditVictoryConditionWindow>(new EditVictoryConditionWindowParams {
-                    scenarioVictoryConditionInfo = EditVictoryConditionWindow.scenarioVictoryConditionInfo
+                    scenarioVictoryConditionInfo = EditVictoryConditionWindow.scenarioVictoryConditionInfo,
+                    timeLimitInMonths = windowParams.timeLimitInMonths,
+                    victoryConditionGroups = windowParams.victoryConditionGroups,
+                    timeLimitVictoryConditionGroups = windowParams.timeLimitVictoryConditionGroups
                 });
 
                 EditVictoryConditionWindow.scenarioVictoryConditionInfo = null;

@@ -157,13 +157,17 @@ public class EditVictoryResourceStorageConditionSubRowUI : AssetPoolItem {
     /// </summary>
     public void ClickChangeResourceType() {
         EditVictoryConditionWindow.scenarioVictoryConditionInfo = resourceStorageInfo;
+        EditVictoryConditionWindowParams windowParams = ((EditVictoryConditionWindow)MiroRix.UI.WindowManager.instance.GetCurrentWindow()).param;
         MiroRix.UI.WindowManager.instance.OpenWindow<SelectResourceTypeWindow>(new SelectResourceTypeWindow.SelectResourceTypeWindowParams() {
             onSelectResource = (ItemID id) => {
                 ((ScenarioVictoryResourceStorageInfo)EditVictoryConditionWindow.scenarioVictoryConditionInfo).itemTypeId = id;
             },
             closeFunc = () => {
                 MiroRix.UI.WindowManager.instance.OpenWindow<EditVictoryConditionWindow>(new EditVictoryConditionWindowParams {
-                    scenarioVictoryConditionInfo = EditVictoryConditionWindow.scenarioVictoryConditionInfo
+                    scenarioVictoryConditionInfo = EditVictoryConditionWindow.scenarioVictoryConditionInfo,
+                    timeLimitInMonths = windowParams.timeLimitInMonths,
+                    victoryConditionGroups = windowParams.victoryConditionGroups,
+                    timeLimitVictoryConditionGroups = windowParams.timeLimitVictoryConditionGroups
                 });
 
                 EditVictoryConditionWindow.scenarioVictoryConditionInfo = null;

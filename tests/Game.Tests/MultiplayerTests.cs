@@ -170,4 +170,23 @@ public class MultiplayerTests
 		ProjectRomeUser.me.Save();
 		Harness.ToMainMenu();
 	}
+
+	/// <summary>Changing a building target's type from the host's edit window and closing that window leads back to the host's groups.</summary>
+	[Fact]
+	public void ClosingTheEditWindowAfterChangingTheBuildingShowsTheGroups()
+	{
+		Harness.ToMainMenu();
+		Environment.SetEnvironmentVariable("PHOTON_LOCAL_PORT", FreePort().ToString());
+		Harness.Click("MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk", "MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPrivateGame",
+			"HostMultiplayerMenuWindow.ClickHostCustomGame", "HostMultiplayerWindow.ClickChangeVictoryConditions");
+		MultiplayerGameSettings settings = ProjectRomeUser.me.multiplayerGameSettings;
+		ProjectRomeUser.me.currentEditingVictoryConditionGroup = new ScenarioVictoryConditionGroup();
+		WindowManager.instance.OpenWindow<EditVictoryConditionWindow>(new EditVictoryConditionWindowParams { scenarioVictoryConditionInfo = new ScenarioVictoryConstructBuildingsInfo(),
+			timeLimitInMonths = settings.timeLimitInMonths, victoryConditionGroups = settings.victoryConditionGroups, timeLimitVictoryConditionGroups = settings.timeLimitVictoryConditionGroups });
+		Harness.Click("EditVictoryConstructBuildingConditionRowUI.ClickChangeBuilding", "SelectBuildingTypeWindow.ClickClose", "EditVictoryConditionWindow.ClickClose");
+		Assert.NotNull(Harness.Open<ManageVictoryConditionsWindow>());
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		ProjectRomeUser.me.currentEditingVictoryConditionGroup = null;
+		Harness.ToMainMenu();
+	}
 }
