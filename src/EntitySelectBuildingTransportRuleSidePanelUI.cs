@@ -322,10 +322,10 @@ public class EntitySelectBuildingTransportRuleSidePanelUI : DraggablePanel {
             Game.instance.RecordUserCommand(new AddBuildingTransportRuleUserCommand(building, itemTypeId, transportRuleType, transportRuleDirection), Player.me);
         }
 
-        // Redraws before clearing, so rows pick up rule changes already applied while the
-        // selection is dropped afterwards.
-        DrawItems();
+        // Clears before redrawing, so rows pick up rule changes already applied and no row still
+        // shows the dropped selection.
         selectedItemTypeIdHash.Clear();
+        DrawItems();
         Refresh();
     }
     #endregion

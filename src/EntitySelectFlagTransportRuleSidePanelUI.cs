@@ -347,16 +347,16 @@ public class EntitySelectFlagTransportRuleSidePanelUI : DraggablePanel {
 	}
 
 	/// <summary>
-	/// Sends one command per selected type. Rows are redrawn before the selection is cleared, so
-	/// the redrawn rows can still show as toggled until the next redraw.
+	/// Sends one command per selected type. The selection is cleared before the rows are redrawn,
+	/// so no redrawn row still shows as toggled.
 	/// </summary>
 	public void ClickConfirm() {
 		foreach(ItemID itemTypeId in selectedItemTypeIdHash) {
 			Game.instance.RecordUserCommand( new AddFlagTransportRuleUserCommand( flag, itemTypeId, transportRuleType ), Player.me );
 		}
 
-		DrawItems();
 		selectedItemTypeIdHash.Clear();
+		DrawItems();
 		Refresh();
 	}
 

@@ -329,10 +329,9 @@ public class EntitySelectVehicleStopTransportRuleResourceTypeSidePanelUI : Dragg
 			}
 		}
 
-		// Rows are redrawn while the selection is still set, then the selection is cleared and
-		// only the labels are refreshed.
-		DrawItems();
+		// The selection is cleared before the rows are redrawn, so no row still shows as selected.
 		selectedItemTypeIdHash.Clear();
+		DrawItems();
 		Refresh();
 	}
 
