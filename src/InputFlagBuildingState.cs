@@ -72,7 +72,22 @@ public class InputFlagBuildingState : InputBaseState
         while (i-- > 0)
         {
             FloorIntVector2 coord = targetBuilding.occupierData.GetAdditionalLayerByOffset(customEntranceDirections[i].coord).coord + FloorIntVector2.Rotate(customEntranceDirections[i].dir, building.occupierData.rotation);
-            Game.instance.floorData.GetFloorTileLayerAbove(coord, targetBuilding.occupierData.mainBaseLayer.lowHeight);
+            FloorTileLayer layer = Game.instance.floorData.GetFloorTileLayerAbove(coord, targetBuilding.occupierData.mainBaseLayer.lowHeight);
+            // Off the map there is no tile; a tile where the player may place a flag is a
+            // candidate paired with its entrance tile, any other is shown as invalid.
+            if (layer == null)
+            {
+                continue;
+            }
+            if (Game.instance.IsValidFlagPosition(Player.me, layer, ref ReusableData.tempValidityResult))
+            {
+                validPossibleFloorTileLayers.Add(layer);
+                potentialFloorTileLayerPairs.Add(new AdditionalFlagBuildingLayerPair { flagLayer = layer, buildingLayer = targetBuilding.occupierData.GetAdditionalLayerByOffset(customEntranceDirections[i].coord) });
+            }
+            else
+            {
+                invalidPossibleFloorTileLayers.Add(layer);
+            }
         }
         mainOverlayGroup.Add(invalidPossibleFloorTileLayers, TerrainOverlayTypeId.BuildInvalid);
         mainOverlayGroup.Add(validPossibleFloorTileLayers, TerrainOverlayTypeId.BuildValid);
