@@ -284,7 +284,7 @@ public class MarketData : ISerialisable
         Player player = Player.me;
 
         //Decide how many new contracts to make.
-        int maxContractsToSpawn = 0 - activeContracts.Count;
+        int maxContractsToSpawn = Game.instance.codex.marketInfo.activeContractAmountAgeDict[Age.LEVEL_1] - activeContracts.Count;
 
         for (int i = maxContractsToSpawn - 1; i >= 0; i--)
         {

@@ -94,8 +94,8 @@ public class TradeTransportTests
 	{
 		Game game = Harness.FreeSandbox();
 		Player me = Player.me;
-		// The market offers no contract of its own (MarketData.CheckContracts spawns "0 - active" of them, as the
-		// code has it): one is rolled by MarketData for the colony's reputation, as an older save would hold it.
+		// A new game holds no contract, so the market's check never runs: one is rolled by MarketData for the colony's
+		// reputation, as an older save would hold it.
 		game.marketData.CreateContract();
 		Building port = Build(game, BuildingID.Space_Port);
 		Harness.Frames(3);
@@ -110,6 +110,11 @@ public class TradeTransportTests
 		Assert.Contains(port.tradeTerminalData.marketContractItemEngagements, e => e.marketContract == contract && e.itemTypeId == good);
 		game.RecordUserCommand(new UnengageMarketContractUserCommand(port, contract.uid, good), me);
 		Assert.DoesNotContain(port.tradeTerminalData.marketContractItemEngagements, e => e.marketContract == contract);
+		// At its expiry the market's check finishes it and rolls new contracts in its place.
+		contract.expirationTick = game.gameTick;
+		game.marketData.CheckContracts();
+		Assert.Equal(MarketContract.Status.EXPIRED, contract.status);
+		Assert.NotEmpty(game.marketData.activeContracts);
 
 		// Trade terminal: a one-off purchase order, as the purchase order side panel confirms it.
 		game.RecordUserCommand(new AddTradeTerminalPurchaseOrderUserCommand(port, BuildingTradeTerminalPurchaseOrder.Type.ONE_OFF, ItemID.LOGS, 10), me);
