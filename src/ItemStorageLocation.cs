@@ -201,13 +201,13 @@ public class ItemStorageLocation : ISerialisable
             int checkSlot1 = preferredSlots[1] + c;
             if (storageBlock.occupiedSlots.Contains(checkSlot1) == false)
             {
-                storageBlock.UpdateExpectedItemSlot(targetItem, checkSlot0, slotId);
                 // Nothing is stored in the first corner; it is occupied some other way, so the
                 // search stops.
                 if (storageBlock.storedItemUIdDict.TryGetValue(checkSlot0, out int storedItemUId) == false)
                 {
                     break;
                 }
+                storageBlock.UpdateExpectedItemSlot(targetItem, checkSlot0, slotId);
 
                 Item storedItem = Game.instance.GetEntityByUId<Item>(storedItemUId);
                 if (storedItem == null)
