@@ -320,13 +320,13 @@ public class PlantableField : Structure {
         }
         FloorTileLayer layer = queuedHarvestLayers[0];
         queuedHarvestLayers.RemoveAt(0);
+        this.AddVegetableFieldHarvestTileEvent(layer.coord);
         
-        // The last queued tile ends the chain here without a harvest event of its own.
+        // The last queued tile ends the chain here.
         if(queuedHarvestLayers.Count == 0) {
             return;
         }
 
-        this.AddVegetableFieldHarvestTileEvent(layer.coord);
         this.timestampData.MarkNextTimestamp(TimestampAction.PLANTABLE_FIELD_HARVEST_TILE, this.GetInfo<PlantableFieldInfo>().harvestTileTime);
     }
 
