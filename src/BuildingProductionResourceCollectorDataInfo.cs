@@ -105,7 +105,7 @@ public class BuildingProductionResourceCollectorDataInfo : BuildingProductionDat
 	{
 		foreach (var age in checkAges)
 		{
-			if (mineableNaturalResourceInfos.Exists(_item => _item.naturalResourceTypeId == naturalResourceTypeId))
+			if (Game.instance.codex.surfaceMinerBuildings.Exists(_id => _id.ToInfo().GetAgeCompInfo<BuildingProductionResourceCollectorDataInfo>(age)?.CanMineNaturalResourceTypeId(naturalResourceTypeId) == true))
 			{
 				return age;
 			}

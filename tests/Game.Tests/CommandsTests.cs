@@ -108,6 +108,14 @@ public class CommandsTests
 	}
 
 	[Fact]
+	public void ASurfaceMineGivesTheAgeThatMinesAResource()
+	{
+		Harness.RandomGame(playOn: true);
+		var collector = BuildingID.Surface_Mine.ToInfo().GetAgeCompInfo<BuildingProductionResourceCollectorDataInfo>(Age.LEVEL_3);
+		Assert.Equal(Age.LEVEL_3, collector.GetBuildingAgeForNaturalResourceTypeId(NaturalResourceID.SALT));
+	}
+
+	[Fact]
 	public void ResearchNeedsAnActiveWorkshop()
 	{
 		Game game = Harness.RandomGame(playOn: true);
