@@ -2017,12 +2017,12 @@ public class ProjectRomeUser : IJSONEncodable, IJSONEntity
 
 	public void ChangeLODBias(float newLODBias, bool isSetLevel = true)
 	{
-		lodBias = newLODBias;
-
 		if (isSetLevel)
 		{
 			ChangeQualitySettingsLevel(-1);
 		}
+
+		lodBias = newLODBias;
 		PlayerPrefs.SetFloat(PP_LOD_BIAS, lodBias);
 		QualitySettings.lodBias = lodBias;
 	}

@@ -121,7 +121,7 @@ public class MenusTests
 		Harness.Click("MainMenuWindow.ClickOptions",
 			"OptionsWindow.ClickVisualSettings", "VisualSettingsWindow.ClickFullScreen", "FullScreenModeRowUI.Click",
 			"VisualSettingsWindow.ClickCursorConstrained", "VisualSettingsWindow.ClickApply", "ResolutionVerifyWindow.ClickKeep",
-			"OptionsWindow.ClickQualitySettings", "QualitySettingsWindow.ClickHighQuality", "QualitySettingsWindow.ClickUpdateVignetteOff(true)",
+			"OptionsWindow.ClickQualitySettings", "QualitySettingsWindow.ClickHighQuality", "QualitySettingsWindow.ClickUpdateLODBias(1.5)", "QualitySettingsWindow.ClickUpdateVignetteOff(true)",
 			"QualitySettingsWindow.ClickClose",
 			"OptionsWindow.ClickAudioSettings", "AudioSettingsWindow.OnMusicChanged(0.25)", "AudioSettingsWindow.ClickClose",
 			"OptionsWindow.ClickGameControlsSettings", "GameControlsWindow.OnEightSpeedOnChanged(true)", "GameControlsWindow.OnChangeUsername",
@@ -154,6 +154,7 @@ public class MenusTests
 		Assert.Equal(1, PlayerPrefs.GetInt("ppCursorConstrained3"));
 		Assert.Equal(-1, ProjectRomeUser.me.qualitySettingsLevel);
 		Assert.False(ProjectRomeUser.me.isVignetteEnabled);
+		Assert.Equal(1.5f, ProjectRomeUser.me.lodBias);
 		Assert.Equal(0.25f, PlayerPrefs.GetFloat("musicVolume"));
 		Assert.True(ProjectRomeUser.me.hasEightSpeed);
 		Assert.Equal("English", I2.Loc.LocalizationManager.CurrentLanguage);
