@@ -202,7 +202,8 @@ public class TrainEngineRender : TrainEntityRender
 
 	public override bool ProcessEvent(EntityEvent entityEvent)
 	{
-		if (!base.ProcessEvent(entityEvent))
+		// The base handles a stop too (a last position update), so a stop still reaches the switch.
+		if (!base.ProcessEvent(entityEvent) || entityEvent.type == EntityEvent.Type.TrainStopMoving)
 		{
 			switch ((entityEvent).type)
 			{
