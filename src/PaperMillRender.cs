@@ -42,11 +42,11 @@ public class PaperMillRender : BuildingRender
             GameRender.instance.DeregisterParticleEffect(prt);
         }
 
-        // For TEMPORARY buildings neither the end sound plays nor the loop fades.
+        // Only the end sound is skipped for TEMPORARY buildings; the loop fades out in every case.
         if (building.state != Building.State.TEMPORARY)
         {
             MasterAudio.PlaySound3DAtTransformAndForget(paperMillEndSFX, customAudioTfm);
-            MasterAudio.FadeOutSoundGroupOfTransform(customAudioTfm, paperMillLoopSFX, 0.75f);
         }
+        MasterAudio.FadeOutSoundGroupOfTransform(customAudioTfm, paperMillLoopSFX, 0.75f);
     }
 }

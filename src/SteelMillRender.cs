@@ -41,11 +41,11 @@ public class SteelMillRender : BuildingRender
             GameRender.instance.DeregisterParticleEffect(prt);
         }
 
-        // For TEMPORARY buildings the loop is neither faded nor the end sound played.
+        // Only the end sound is skipped for TEMPORARY buildings; the loop fades out in every case.
         if (building.state != Building.State.TEMPORARY)
         {
             MasterAudio.PlaySound3DAtTransformAndForget(steelMillEndSFX, customAudioTfm, 1f, CoreManager.instance.GetAudioGameSpeed());
-            MasterAudio.FadeOutSoundGroupOfTransform(customAudioTfm, steelMillLoopSFX, 1f);
         }
+        MasterAudio.FadeOutSoundGroupOfTransform(customAudioTfm, steelMillLoopSFX, 1f);
     }
 }
