@@ -7,7 +7,7 @@ public class ArcMesh : MonoBehaviour
     public MeshRenderer meshRenderer;
     public Mesh         mesh;
     
-    public Material Material { set => meshRenderer.material = value; }
+    public Material Material { set => GetComponent<MeshRenderer>( ).material = value; }
 
     /// <summary>
     /// Builds a flat ribbon along the arc: each arc point gives two vertices, half the width either

@@ -64,8 +64,7 @@ public class ArcMeshManager : BaseMonoBehaviour
 		// Any mesh already under this id is destroyed and replaced.
 		ArcMesh arcMesh = GetMeshObject( meshId, parabolaHolder, endPos );
 		
-		arcMesh.MakeArcMesh( verts, meshWidth, resolution );
-		
+		// The material is set first, so the texture scale and reveal that MakeArcMesh sets apply to it.
 		switch ( type )
 		{
 			case Type.Range:
@@ -75,6 +74,8 @@ public class ArcMeshManager : BaseMonoBehaviour
 				arcMesh.Material = targetWatchtowerMaterial;
 				break;
 		}
+		
+		arcMesh.MakeArcMesh( verts, meshWidth, resolution );
 
 		arcMesh.gameObject.SetActive( true );
 		// The arc is built in local space along +z, so the transform is placed at the start and
