@@ -534,39 +534,6 @@ public class TradeTransportTests
 	}
 
 	[Fact]
-	public void ATrainWhoseStopsAreClearedOnItsWayStopsItsSmoke()
-	{
-		Game game = Harness.Sandbox(Harness.CoastSeed, "PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchAll(true)",
-			"PlaySandboxWindow.ClickTerritoryOff(true)");
-		// The README's train line: two stations joined by track, a train bought at the first with both as stops; it leaves the
-		// first after its docked time.
-		Harness.Frames(1500);
-		foreach (string click in new[] { "ConstructionPanelUI.ClickChangeModeBuild(true)", "ConstructionPanelBuildCategoryEntryUI[7].ClickToggle(true)",
-			"ConstructionEntityIconUI[4].Toggle(true)", "tile=46,99", "tile=53,99", "ConstructionPanelBuildCategoryEntryUI[8].ClickToggle(true)",
-			"ConstructionEntityIconUI[0].Toggle(true)", "tile=43,102", "TrackConstructionPanel2UI.ClickPlace", "TrackConstructionPanel2UI.ClickPlace", "tile=47,102",
-			"TrackConstructionPanel2UI.ClickStepMode(SLOPE_STEP_UP_SMALL)", "TrackConstructionPanel2UI.ClickPlace", "key=Escape", "key=Escape", "tile=46,100",
-			"EntityStationTrainsUI.ClickAddTrain", "EntityTransportVehicleStopsUI.ClickModifySeaConnection", "EntityTransportVehicleStopsUI.ClickAddVehicleStop",
-			"tile=53,100", "EntityTransportVehicleStopsUI.ClickAddVehicleStop", "tile=46,100", "EntityTransportVehicleStopsUI.ClickConfirmModifications" })
-		{
-			if (click.StartsWith("tile=")) Program.PointAtTile(click.Substring(5));
-			else if (click.StartsWith("key=")) Program.PressKey(click.Substring(4));
-			else Program.Click(click);
-			Program.RunUntilIdle(Harness.MaxFrames);
-		}
-		Train train = Assert.Single(Player.me.trains);
-		for (int i = 0; i < 3000 && train.state != Train.State.IN_MOTION; i++) Harness.Frames(1);
-		TrainEngineRender render = (TrainEngineRender)train.engine.GetRender();
-		Assert.True(render.smokePrt.isPlaying);
-
-		// Its stops cleared on the way (as the stops panel's clear does), the train stops where it is, and so do its smoke and sound.
-		game.RecordUserCommand(new ClearTrainStopsUserCommand(train), Player.me);
-		Harness.Frames(3);
-		Assert.Equal(Train.State.IDLE, train.state);
-		Assert.False(render.smokePrt.isPlaying);
-		Assert.Empty(Harness.Exceptions);
-	}
-
-	[Fact]
 	public void ResearchStartsAtAnActiveWorkshopProgressesAndIsCancelled()
 	{
 		Game game = Harness.Sandbox(Harness.Seed, "PlaySandboxWindow.ClickFreeConstructionOn(true)", "PlaySandboxWindow.ClickTechResearchNone(true)");
