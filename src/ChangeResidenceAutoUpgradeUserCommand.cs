@@ -31,7 +31,11 @@ public class ChangeResidenceAutoUpgradeUserCommand : UserCommand
     public override bool Process()
     {
         Building entityByUId = Game.instance.GetEntityByUId<Building>(this.buildingUId);
-        entityByUId.StartUpgrade();
+        if (entityByUId == null)
+            return false;
+
+        if (this.isOn)
+            entityByUId.StartUpgrade();
 
         return true;
     }

@@ -365,6 +365,23 @@ public class CommandsTests
 	}
 
 	[Fact]
+	public void AResidenceAutoUpgradeTurnedOffStartsNoUpgradeAndOneForAGoneResidenceFails()
+	{
+		Game game = Harness.FreeSandbox();
+		Player me = Player.me;
+		Building residence = BuildFree(game, BuildingID.Residence);
+		Assert.True(residence.CanUpgrade());
+		game.RecordUserCommand(new ChangeResidenceAutoUpgradeUserCommand(residence, false), me);
+		Assert.False(residence.IsUpgrading());
+
+		game.RecordUserCommand(new DestroyBuildingUserCommand(residence), me);
+		Harness.Frames(3);
+		var command = new ChangeResidenceAutoUpgradeUserCommand(residence, true);
+		game.RecordUserCommand(command, me);
+		Assert.DoesNotContain(command, game.processedUserCommands);
+	}
+
+	[Fact]
 	public void StorageRulesExportRulesAndPrioritiesTakeEffect()
 	{
 		Game game = Harness.FreeSandbox();
