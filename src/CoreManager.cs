@@ -839,9 +839,9 @@ public class CoreManager : BaseMonoBehaviour
 		{
 			// Speed indices 4, 3 and 2 index gameSpeeds, so their real multiplier depends on
 			// whether 8 has been inserted by SetEightSpeed.
-			if (currentSyncDiff < -360) SetGameSpeed(4);
-			else if (currentSyncDiff < -180) SetGameSpeed(3);
-			else if (currentSyncDiff < -90) SetGameSpeed(2);
+			if (currentSyncDiff < -360) SetGameSpeed(4, true);
+			else if (currentSyncDiff < -180) SetGameSpeed(3, true);
+			else if (currentSyncDiff < -90) SetGameSpeed(2, true);
 			else {
 				// Within ±90 ticks of the server the frame rate is stretched instead of the speed
 				// list: being 40 ticks ahead gives 60 - 20 = 40 fps, being 60 behind gives 60 + 30
@@ -849,12 +849,12 @@ public class CoreManager : BaseMonoBehaviour
 				int frameRateAdjustment = ticksPerSecond - (currentSyncDiff / 2);
 				if (frameRateAdjustment < 15) frameRateAdjustment = 15;
 				Application.targetFrameRate = frameRateAdjustment;
-				SetGameSpeed(1);
+				SetGameSpeed(1, true);
 			}
 		}
 		else 
 		{
-			SetGameSpeed(1);
+			SetGameSpeed(1, true);
 		}
 	}
 
