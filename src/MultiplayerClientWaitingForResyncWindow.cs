@@ -48,8 +48,7 @@ public class MultiplayerClientWaitingForResyncWindow : ProjectRomeWindow
         progressGrp.SetActive(true);
         progressImg.fillAmount = 0f;
         GameNetworkManager.instance.ClientResyncDownloadStarted();
-        // The response is ignored; the resync quit runs even when the download failed.
-        HTTPRequest request = ResourceSingleton<MultiplayerManager>.Instance.DownloadMultiplayerGame(gameId, (ServerResponse resp) => { OnDownloadComplete(); });
+        HTTPRequest request = ResourceSingleton<MultiplayerManager>.Instance.DownloadMultiplayerGame(gameId, OnDownloadComplete);
         request.OnProgress = (OnDownloadProgressDelegate)Delegate.Combine(request.OnProgress,
                                new BestHTTP.OnDownloadProgressDelegate(OnDownloadProgress));
         request.Send();
@@ -62,8 +61,16 @@ public class MultiplayerClientWaitingForResyncWindow : ProjectRomeWindow
         progressImg.fillAmount = percent;
     }
 
-    void OnDownloadComplete()
+    void OnDownloadComplete(ServerResponse resp)
     {
+        // A failed download shows its error here instead of going on to the resync quit.
+        if (!resp.isSuccess)
+        {
+            errorGrp.SetActive(true);
+            errorLbl.text = resp.message;
+            return;
+        }
+
         CoreManager.instance.QuitGameMultiplayerClientResync();
     }
 }

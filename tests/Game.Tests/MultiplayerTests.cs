@@ -101,6 +101,24 @@ public class MultiplayerTests
 		Program.RunUntilIdle(Harness.MaxFrames);
 	}
 
+	/// <summary>The client's resync download of a game the server doesn't have: the window shows the error and the
+	/// client doesn't go on to unload its game for the resync.</summary>
+	[Fact]
+	public void AFailedResyncDownloadShowsItsErrorInsteadOfQuitting()
+	{
+		Harness.ToMainMenu();
+		WindowManager.instance.OpenWindow<MultiplayerClientWaitingForResyncWindow>(new MultiplayerClientWaitingForResyncWindowParams { gameId = "nosuch7" });
+		Harness.Click("MultiplayerClientWaitingForResyncWindow.DownloadGame(nosuch7)");
+		var window = Harness.Open<MultiplayerClientWaitingForResyncWindow>();
+		for (int i = 0; i < 100 && window != null && window.errorLbl.text == "" && Harness.Open<UnloadingGameWindow>() == null; i++) Program.WaitFor("0.1");
+
+		Assert.Null(Harness.Open<UnloadingGameWindow>());
+		Assert.True(window.errorGrp.activeSelf);
+		Assert.StartsWith("HTTP error 404", window.errorLbl.text);
+		Assert.Empty(Harness.Exceptions);
+		Harness.ToMainMenu();
+	}
+
 	[Fact]
 	public void AnOfficialMapIsHostedWithAnAISeatAndPlayed()
 	{
