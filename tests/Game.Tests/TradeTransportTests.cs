@@ -535,6 +535,15 @@ public class TradeTransportTests
 		Assert.False(train.isModifyingVehicleStops);
 		Assert.True(train.isStuck);
 		Assert.Same(station, train.dockedStation);
+
+		// The engine's smoke starts and stops with the train's own start and stop events.
+		TrainEngineRender render = (TrainEngineRender)train.engine.GetRender();
+		train.engine.AddEvent(EntityEvent.Type.TrainStartMoving, 0);
+		Harness.Frames(2);
+		Assert.True(render.smokePrt.isPlaying);
+		train.engine.AddEvent(EntityEvent.Type.TrainStopMoving, 0);
+		Harness.Frames(2);
+		Assert.False(render.smokePrt.isPlaying);
 		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
 	}
 
