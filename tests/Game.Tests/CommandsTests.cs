@@ -370,23 +370,17 @@ public class CommandsTests
 		game.RecordUserCommand(new DestroyBuildingUserCommand(other), me);
 		Harness.Frames(3);
 		Assert.DoesNotContain(other, me.buildings);
-	}
 
-	[Fact]
-	public void AResidenceAutoUpgradeTurnedOffStartsNoUpgradeAndOneForAGoneResidenceFails()
-	{
-		Game game = Harness.FreeSandbox();
-		Player me = Player.me;
+		// A residence's auto-upgrade turned off starts no upgrade, and the command fails once the residence is gone.
 		Building residence = BuildFree(game, BuildingID.Residence);
 		Assert.True(residence.CanUpgrade());
 		game.RecordUserCommand(new ChangeResidenceAutoUpgradeUserCommand(residence, false), me);
 		Assert.False(residence.IsUpgrading());
-
 		game.RecordUserCommand(new DestroyBuildingUserCommand(residence), me);
 		Harness.Frames(3);
-		var command = new ChangeResidenceAutoUpgradeUserCommand(residence, true);
-		game.RecordUserCommand(command, me);
-		Assert.DoesNotContain(command, game.processedUserCommands);
+		var autoUpgrade = new ChangeResidenceAutoUpgradeUserCommand(residence, true);
+		game.RecordUserCommand(autoUpgrade, me);
+		Assert.DoesNotContain(autoUpgrade, game.processedUserCommands);
 	}
 
 	[Fact]
