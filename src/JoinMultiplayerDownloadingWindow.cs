@@ -95,6 +95,12 @@ public class JoinMultiplayerDownloadingWindow : ProjectRomeWindow
         progressImg.fillAmount = 0;
         var httpRequest = MultiplayerManager.Instance.DownloadMultiplayerGame(gameId, (resp) =>
         {
+            // A failed download fails the join, instead of joining with no game or an earlier one.
+            if (!resp.isSuccess)
+            {
+                OnJoinGame(false, resp.message);
+                return;
+            }
             OnDownloadComplete();
         });
 

@@ -94,6 +94,8 @@ public class MultiplayerTests
 		Program.WaitFor("AlertWindow");
 
 		Assert.NotNull(Harness.Open<AlertWindow>());
+		// The game's download fails already, and the alert says so.
+		Assert.Contains("HTTP error 404", Harness.Open<AlertWindow>().mainLbl.text);
 		Assert.Null(Harness.Open<PlayMultiplayerRoomWindow>());
 		Assert.False(GameNetworkManager.instance.IsConnected());
 
