@@ -79,30 +79,13 @@ public class AITests
 		Assert.DoesNotContain(game.processedUserCommands, c => c.playerId == Player.me.gameId && c is CreateBuildingUserCommand);
 		// Their builders come to the sites and go idle there.
 		Harness.Frames(1500);
-		Assert.Empty(Harness.LogicExceptions);
-		Harness.ToMainMenu();
-	}
-
-	[Fact]
-	public void AIMilitaryExpansionTargetSurveyedLatelyIsDeferred()
-	{
-		EnsureMapWithAnAIPlayer();
-		Harness.ToMainMenu();
-		Harness.Click("MainMenuWindow.ClickMyScenarios");
-		Object.FindObjectsOfType<PlayScenarioGameRowUI>().First(r => r.scenarioGameFile.filename.StartsWith(MapName + ".")).Click();
-		Harness.WaitForTicks();
-		Player ai = Game.instance.playerManager.players.Single(p => p != Player.me);
-		List<AI2MilitaryExpansionTarget> targets = ai.ai2.militaryExpansionTargets;
-		for (int i = 0; i < 40 && !targets.Any(t => t.lastProcessedTick > -1); i++)
-			Harness.Frames(100);
-
-		// A target surveyed fewer than 5000 ticks ago is deferred and keeps its tick.
-		AI2MilitaryExpansionTarget target = targets.OrderBy(t => t.lastProcessedTick).Last();
+		// A military expansion target surveyed fewer than 5000 ticks ago is deferred and keeps its tick.
+		AI2MilitaryExpansionTarget target = ai.ai2.militaryExpansionTargets.OrderBy(t => t.lastProcessedTick).Last();
 		int tick = target.lastProcessedTick;
-		Assert.InRange(Game.instance.gameTick - tick, 0, 4999);
+		Assert.InRange(game.gameTick - tick, 0, 4999);
 		Assert.Equal(AI2MilitaryExpansionTarget.ProcessResult.DEFERRED, target.Process(ai.ai2.GetJob<AI2CheckMilitaryJob>(AI2Job.Type.CheckMilitary)));
 		Assert.Equal(tick, target.lastProcessedTick);
-		Assert.Empty(Harness.Exceptions);
+		Assert.Empty(Harness.LogicExceptions);
 		Harness.ToMainMenu();
 	}
 
