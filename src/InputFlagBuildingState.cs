@@ -71,7 +71,8 @@ public class InputFlagBuildingState : InputBaseState
         // moved one step along its direction, rotated to match the building.
         while (i-- > 0)
         {
-            FloorIntVector2 coord = targetBuilding.occupierData.GetAdditionalLayerByOffset(customEntranceDirections[i].coord).coord + FloorIntVector2.Rotate(customEntranceDirections[i].dir, building.occupierData.rotation);
+            FloorTileLayer entranceLayer = targetBuilding.occupierData.GetAdditionalLayerByOffset(customEntranceDirections[i].coord);
+            FloorIntVector2 coord = entranceLayer.coord + FloorIntVector2.Rotate(customEntranceDirections[i].dir, building.occupierData.rotation);
             FloorTileLayer layer = Game.instance.floorData.GetFloorTileLayerAbove(coord, targetBuilding.occupierData.mainBaseLayer.lowHeight);
             // Off the map there is no tile; a tile where the player may place a flag is a
             // candidate paired with its entrance tile, any other is shown as invalid.
@@ -82,7 +83,7 @@ public class InputFlagBuildingState : InputBaseState
             if (Game.instance.IsValidFlagPosition(Player.me, layer, ref ReusableData.tempValidityResult))
             {
                 validPossibleFloorTileLayers.Add(layer);
-                potentialFloorTileLayerPairs.Add(new AdditionalFlagBuildingLayerPair { flagLayer = layer, buildingLayer = targetBuilding.occupierData.GetAdditionalLayerByOffset(customEntranceDirections[i].coord) });
+                potentialFloorTileLayerPairs.Add(new AdditionalFlagBuildingLayerPair { flagLayer = layer, buildingLayer = entranceLayer });
             }
             else
             {
