@@ -44,6 +44,7 @@ public class EntityBuildingMilitaryUI : EntitySubInfoUI
 		subPanelRepairUI.Init (building);
 		RefreshParabolaTargets ();
 		DrawRangeBuildings ();
+		RefreshArmour ();
 		Open ();
 	}
 	

@@ -234,6 +234,8 @@ public class TradeTransportTests
 		// The tower's panel: attacking switched off and on again rescans its range; the neighbour's row declares war (if the
 		// neighbour has not) and the neighbour's tower is picked as the target; then the row starts the attacks on the neighbour.
 		GameUI.instance.entityInfoPanel2UI.Activate(tower, EntityInfo2PanelUI.Section.BUILDING_MILITARY);
+		// The panel shows the tower's armour as soon as it opens, not only after a later research.
+		Assert.StartsWith("Damage reduction: ", GameUI.instance.entityInfoPanel2UI.militaryUI.armourStatusLbl.text);
 		Harness.Click("EntityBuildingMilitarySubPanelAttackUI.ClickDisableAttacking", "EntityBuildingMilitarySubPanelAttackUI.ClickEnableAttacking",
 			"EntityBuildingMilitaryDataEnemyPlayerBuildingsListUI.ClickDeclareWar", "EntityBuildingMilitarySubPanelAttackUI.ClickSelectTargetBuilding",
 			"EntityInfoSelectMilitaryTargetSidePanelRowUI.Click");
