@@ -382,7 +382,8 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
     // already carry generation settings.
     randomTgl.gameObject.SetActive(false);
     // Counters are seeded from the incoming settings. With no teams they fall back to 1 team of 2
-    // players, and the free-for-all count is taken as is, even if it lies outside 2..8.
+    // players; with teams the free-for-all count falls back to 2, and otherwise it is taken as is,
+    // even if it lies outside 2..8.
     currentTeamCount = param.multiplayerGameSettings.teamSpecs.Count;
     randomIsTeamMode = currentTeamCount > 0;
     if (currentTeamCount > 0)
@@ -394,7 +395,7 @@ public class HostMultiplayerChooseScenarioWindow : ProjectRomeWindow
       currentTeamCount = MIN_TEAM_COUNT;
       currentTeamPlayerCount = MIN_TEAM_PLAYER_COUNT;
     }
-    currentPvPPlayerCount = param.multiplayerGameSettings.playerSpecs.Count;
+    currentPvPPlayerCount = randomIsTeamMode ? MIN_PVP_PLAYER_COUNT : param.multiplayerGameSettings.playerSpecs.Count;
 
     // This must be checked before ChangeFilter, because ChangeFilter clears mapGenerationSettings.
     if (param.multiplayerGameSettings.mapGenerationSettings != null)

@@ -153,7 +153,10 @@ public class MultiplayerTests
 			"HostMultiplayerMenuWindow.ClickHostCustomGame", "HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleFilterRandom(true)",
 			// Team mode: two seats, in one team or two (the profile keeps the last team count).
 			"HostMultiplayerChooseScenarioWindow.OnToggleTeamModeTeam(true)", "RandomGamePanelUI.ClickDecSize", "RandomGamePanelUI.OnEndEdit(1)", "RandomGamePanelUI.ClickConfirm",
-			"HostMultiplayerWindow.ClickHostGame");
+			// Opened again with these team settings, free-for-all offers its least count of two players.
+			"HostMultiplayerWindow.ClickChooseScenario", "HostMultiplayerChooseScenarioWindow.OnToggleTeamModePvP(true)");
+		Assert.Equal(2, ProjectRomeUser.me.multiplayerGameSettings.playerSpecs.Count);
+		Harness.Click("HostMultiplayerChooseScenarioWindow.OnToggleTeamModeTeam(true)", "RandomGamePanelUI.ClickConfirm", "HostMultiplayerWindow.ClickHostGame");
 		Program.WaitFor("PlayMultiplayerRoomPlayerRowUI");
 		Harness.Click("PlayMultiplayerRoomPlayerRowUI[1].ClickSetToAI");
 		Program.WaitFor("PlayMultiplayerRoomWindow.startBtn");
