@@ -535,13 +535,11 @@ namespace MiroRix.Network
         /// </summary>
         private void UpdateCachedRoomList(List<RoomInfo> roomList)
         {
-            // Public games are rebuilt only from this update's entries, while cachedRoomList
-            // accumulates changes. A room that is unchanged but still open and missing from an
-            // update drops out of publicGames.
-            publicGames.Clear();
-
+            // An update lists only the rooms that changed, so only their entries in publicGames
+            // are redone; a room missing from the update keeps its entry, as in cachedRoomList.
             foreach (RoomInfo info in roomList)
             {
+                publicGames.Remove(info.Name);
                 if (info.RemovedFromList)
                 {
                     cachedRoomList.Remove(info.Name);
