@@ -99,6 +99,20 @@ public class MultiplayerTests
 		Assert.Null(Harness.Open<PlayMultiplayerRoomWindow>());
 		Assert.False(GameNetworkManager.instance.IsConnected());
 
+		// Back in the lobby, the connection drops while a join is under way: the join fails, as a refused one does.
+		WindowManager.instance.OpenWindow<MultiplayerMenuWindow>();
+		Harness.Click("MultiplayerMenuWindow.ClickFreePlay");
+		Program.WaitFor("GameNetworkManager.IsInLobby");
+		bool? joined = null;
+		UnityEngine.Events.UnityAction<bool, string> onJoinGame = (success, message) => joined = success;
+		GameNetworkManager.instance.onJoinGame.AddListener(onJoinGame);
+		GameNetworkManager.instance.JoinGame("nosuch7");
+		Photon.Pun.PhotonNetwork.Disconnect();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		GameNetworkManager.instance.onJoinGame.RemoveListener(onJoinGame);
+		Assert.Equal(false, joined);
+		Assert.False(GameNetworkManager.instance.IsBusy());
+
 		WindowManager.instance.OpenWindow<MainMenuWindow>();
 		Program.RunUntilIdle(Harness.MaxFrames);
 	}
@@ -126,7 +140,15 @@ public class MultiplayerTests
 	{
 		Harness.ToMainMenu();
 		Environment.SetEnvironmentVariable("PHOTON_LOCAL_PORT", FreePort().ToString());
-		Harness.Click("MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk", "MultiplayerMenuWindow.ClickFreePlay", "PlayMultiplayerWindow.ClickHostPrivateGame");
+		Harness.Click("MainMenuWindow.ClickMultiplayer", "MultiplayerIntroWindow.ClickOk", "MultiplayerMenuWindow.ClickFreePlay");
+		// The connection drops while a room is being created: hosting fails instead of waiting on.
+		Program.WaitFor("GameNetworkManager.IsInLobby");
+		bool? hosted = null;
+		GameNetworkManager.instance.GetComponent<PhotonConnectionManager>().HostGame("drop7", true, 2, 2, success => hosted = success, new string[0]);
+		Photon.Pun.PhotonNetwork.Disconnect();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.Equal(false, hosted);
+		Harness.Click("PlayMultiplayerWindow.ClickHostPrivateGame");
 		var rows = UnityEngine.Object.FindObjectsOfType<PlayMultiplayerCompetitiveWindowRowUI>();
 		Assert.Equal(ResourceSingleton<MultiplayerManager>.Instance.competitiveMultiplayerPresets.Count, rows.Length);
 		Harness.Click("PlayMultiplayerCompetitiveWindowRowUI[0].ClickHostGame");

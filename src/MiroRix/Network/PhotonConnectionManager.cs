@@ -33,7 +33,7 @@ namespace MiroRix.Network
 
     /// <summary>
     /// Raised with true and an empty message on a successful join, or false and "code: message" on
-    /// failure.
+    /// failure, or false and the disconnect cause when the connection drops during the join.
     /// </summary>
     public class JoinGameEvent : UnityEvent<bool, string>
     {
@@ -299,7 +299,7 @@ namespace MiroRix.Network
             };
 
             // A true return means the request was sent, not that the room exists; the result
-            // arrives through OnCreatedRoom or OnCreateRoomFailed.
+            // arrives through OnCreatedRoom, OnCreateRoomFailed or OnDisconnected.
             return PhotonNetwork.CreateRoom(gameName, roomOptions);
         }
 
@@ -627,6 +627,17 @@ namespace MiroRix.Network
             if (initialiseCallback != null)
                 initialiseCallback(false);
             initialiseCallback = null;
+
+            // A room being created or joined fails with the connection, as a refused one does.
+            if (hostGameCallback != null)
+                hostGameCallback(false);
+            hostGameCallback = null;
+            if (joinGameCallback != null)
+            {
+                joinGameCallback(false);
+                joinGameListener.Invoke(false, cause.ToString());
+            }
+            joinGameCallback = null;
         }
 
         public override void OnCreatedRoom()
