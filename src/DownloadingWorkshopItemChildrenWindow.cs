@@ -35,6 +35,7 @@ public class DownloadingWorkshopItemChildrenWindow : ProjectRomeWindow
 		base.Enable();
 		WorkshopManager.onSubscribeEvent += WorkshopManagerOnonSubscribeEvent;
 		WorkshopManager.onInstallEvent += WorkshopManagerOnonInstallEvent;
+		WorkshopManager.onDownloadFailedEvent += WorkshopManagerOnonDownloadFailedEvent;
 	}
 
 	protected override void Disable()
@@ -42,6 +43,7 @@ public class DownloadingWorkshopItemChildrenWindow : ProjectRomeWindow
 		base.Disable();
 		WorkshopManager.onSubscribeEvent -= WorkshopManagerOnonSubscribeEvent;
 		WorkshopManager.onInstallEvent -= WorkshopManagerOnonInstallEvent;
+		WorkshopManager.onDownloadFailedEvent -= WorkshopManagerOnonDownloadFailedEvent;
 	}
 
 	private void WorkshopManagerOnonInstallEvent(ulong id)
@@ -62,6 +64,15 @@ public class DownloadingWorkshopItemChildrenWindow : ProjectRomeWindow
 			return;
 		}
 		CheckCurrentItem();
+	}
+
+	private void WorkshopManagerOnonDownloadFailedEvent(ulong id)
+	{
+		// The item being processed will not arrive, so the checks end without success.
+		if (id == currentDownloadFileId)
+		{
+			checksComplete = true;
+		}
 	}
 
 	/// <summary>
@@ -139,8 +150,8 @@ public class DownloadingWorkshopItemChildrenWindow : ProjectRomeWindow
 			messageLbl.text = message;
 			yield return null;
 		}
-		// Only an empty queue sets success. If nothing sets checksComplete, this loop keeps
-		// running until the window closes.
+		// Only an empty queue sets success; a child that cannot be subscribed or downloaded ends
+		// the checks without it and shows the error.
 		if (wasSuccessful)
 		{
 			CloseSelf();

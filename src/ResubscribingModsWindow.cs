@@ -30,6 +30,8 @@ public class ResubscribingModsWindow : ProjectRomeWindow
         // Subscribed only while enabled, so confirmations arriving after the window is disabled
         // are not handled.
         WorkshopManager.onSubscribeEvent += WorkshopManagerOnonSubscribeEvent;
+        // An item that cannot be subscribed is passed over the same way, so the rest still go.
+        WorkshopManager.onDownloadFailedEvent += WorkshopManagerOnonSubscribeEvent;
     }
 
     protected override void Disable()
@@ -37,6 +39,7 @@ public class ResubscribingModsWindow : ProjectRomeWindow
         base.Disable();
         
         WorkshopManager.onSubscribeEvent -= WorkshopManagerOnonSubscribeEvent;
+        WorkshopManager.onDownloadFailedEvent -= WorkshopManagerOnonSubscribeEvent;
     }
     
     private void WorkshopManagerOnonSubscribeEvent(ulong id)

@@ -29,6 +29,10 @@ public class WorkshopManager : ResourceSingleton<WorkshopManager>
 	public static event Action<ulong> onUnsubscribeEvent;
 	public static event Action<ulong> onInstallEvent;
 	public static event Action<ulong> onDownloadEvent;
+	/// <summary>
+	/// An item asked for will not arrive: its subscription or its download failed.
+	/// </summary>
+	public static event Action<ulong> onDownloadFailedEvent;
 	public static event Action<ulong> onQueryItemCompleted;
 	public static event Action<ulong> onPersonaNameChange;
 	public static event Action<PublishedFileId_t> onPreviewImageLoaded;
@@ -203,6 +207,7 @@ public class WorkshopManager : ResourceSingleton<WorkshopManager>
 		if (!SteamUGC.DownloadItem(new PublishedFileId_t(publishedFileId), true))
 		{
 			Debug.LogWarningFormat("#WORKSHOP# DownloadItem refused: {0}", publishedFileId);
+			onDownloadFailedEvent?.Invoke(publishedFileId);
 		}
 	}
 
@@ -240,6 +245,7 @@ public class WorkshopManager : ResourceSingleton<WorkshopManager>
 		if (callback.m_eResult != EResult.k_EResultOK)
 		{
 			Debug.LogWarningFormat("#WORKSHOP# download of {0} failed: {1}", callback.m_nPublishedFileId, callback.m_eResult);
+			onDownloadFailedEvent?.Invoke(callback.m_nPublishedFileId.m_PublishedFileId);
 		}
 		onDownloadEvent?.Invoke(callback.m_nPublishedFileId.m_PublishedFileId);
 	}
@@ -259,6 +265,7 @@ public class WorkshopManager : ResourceSingleton<WorkshopManager>
 			if (ioFailure || result.m_eResult != EResult.k_EResultOK)
 			{
 				Debug.LogWarningFormat("#WORKSHOP# subscribe to {0} failed: {1}", publishedFileId, ioFailure ? EResult.k_EResultIOFailure : result.m_eResult);
+				onDownloadFailedEvent?.Invoke(publishedFileId);
 				return;
 			}
 			onSubscribeEvent?.Invoke(publishedFileId);

@@ -234,4 +234,28 @@ public class ModsTests
 			Harness.ToMainMenu();
 		}
 	}
+
+	/// <summary>A map's child item that is gone from the workshop: the download window shows its error and reports failure
+	/// instead of waiting on; the resubscribe window passes over a mod that is gone and closes.</summary>
+	[Fact]
+	public void AWorkshopItemThatIsGoneEndsTheDownloadAndResubscribeWindows()
+	{
+		Harness.ToMainMenu();
+		bool? downloaded = null;
+		WindowManager.instance.OpenWindowOverlay<DownloadingWorkshopItemChildrenWindow>(new DownloadingWorkshopItemChildrenWindowParams
+		{
+			publishedFileId = 998, childrenFileIds = new List<ulong> { 999 }, completeFunc = success => downloaded = success,
+		});
+		var window = Harness.Open<DownloadingWorkshopItemChildrenWindow>();
+		for (int i = 0; i < 50 && !window.errorGrp.activeSelf; i++) Program.WaitFor("0.1");
+		Assert.True(window.errorGrp.activeSelf);
+		Harness.Click("DownloadingWorkshopItemChildrenWindow.ClickOK");
+		Assert.Equal(false, downloaded);
+
+		WindowManager.instance.OpenWindowOverlay<ResubscribingModsWindow>(new ResubscribingModsWindow.Params { workshopIds = new List<ulong> { 999 } });
+		for (int i = 0; i < 50 && Harness.Open<ResubscribingModsWindow>() != null; i++) Program.WaitFor("0.1");
+		Assert.Null(Harness.Open<ResubscribingModsWindow>());
+		Assert.Empty(Harness.Exceptions);
+		Harness.ToMainMenu();
+	}
 }
