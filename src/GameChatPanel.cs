@@ -1,3 +1,4 @@
+using MiroRix.Network;
 using MiroRix.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -45,8 +46,9 @@ public class GameChatPanel : DraggablePanel {
     }
 
     private void Refresh() {
-        // Minimising hides both groups; otherwise isEnabled picks which one shows, and as shown
-        // here it stays false.
+        // Minimising hides both groups; otherwise isEnabled, whether this game is connected to a
+        // multiplayer room, picks which one shows.
+        isEnabled = GameNetworkManager.instance.IsConnected();
         connectedGrp.SetActive(!isMinimised && isEnabled);
         unconnectedGrp.SetActive(!isMinimised && !isEnabled);
     }
