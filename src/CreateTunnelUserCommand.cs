@@ -42,6 +42,9 @@ public class CreateTunnelUserCommand : UserCommand
         // The pooled list is released on both the failure path and the success path.
         var validCoords = ReusableData.GetFloorIntVector2List();
 		var rotatedVector = coords[1] - coords[0];
+        // rotationIndex is not serialised, so the rotation whose run starts along coords is taken.
+        Game.instance.IsValidTunnel(player, tunnelTypeId, layer, 0, ref validCoords, out _, out _);
+        this.rotationIndex = validCoords.Count > 1 && validCoords[1] - validCoords[0] == rotatedVector ? 0 : 1;
         if(!Game.instance.IsValidTunnel(player, tunnelTypeId, layer, this.rotationIndex, ref validCoords, out _, out _)) {
             ReusableData.Release(validCoords);
             return false;
@@ -68,7 +71,7 @@ public class CreateTunnelUserCommand : UserCommand
     }
 
 	/// <summary>
-	/// rotationIndex is not serialised, so a deserialised command uses its default value.
+	/// rotationIndex is not serialised; Process takes it again from the direction of coords.
 	/// </summary>
 	public override int Serialise(byte[] buffer, int offset) {
         offset = DataEncoder.Encode(this.tunnelTypeId, buffer, offset);

@@ -322,28 +322,32 @@ public class CommandsTests
 		}
 		Assert.NotNull(start);
 
-		// The hill is raised as far as the sculpt tools allow (20 steps), the entrance sloped up towards it (its two
-		// high corners give InputTrainTunnelState's direction, its low ones the tunnel's floor) and the exit dug below that floor.
+		// The hill is raised as far as the sculpt tools allow (20 steps), the entrance sloped (its highest corner and the
+		// one InputTrainTunnelState's rotation picks give the direction, its third the tunnel's floor) and the exit dug below that floor.
 		var coords = new List<FloorIntVector2>();
 		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, start, 0, ref coords, out _, out _));
 		SculptTo(game, hill, -1, hill.upperHeightData.Max() + FloorData.maxAdjustFromCoreHeight);
 		Assert.True(hill.lowHeight >= floor + game.codex.globalInfo.minTunnelHeight);
-		for (int corner = 0; corner < 4; corner++) SculptTo(game, start, corner, corner < 2 ? floor + 2 : floor);
+		int[] slope = { floor + 2, floor, floor + 1, floor - 1 };
+		for (int corner = 0; corner < 4; corner++) SculptTo(game, start, corner, slope[corner]);
 		SculptTo(game, exit, -1, exit.upperHeightData.Max() - System.Math.Max(1, System.Math.Max(exit.upperHeightData[0], exit.upperHeightData[1]) - floor + 1));
 
-		// The tunnel tool's check, then its command, as InputTrainTunnelState.MakeTunnel records it.
-		Assert.True(game.IsValidTunnel(me, TunnelID.Brick, start, 0, ref coords, out int baseHeight, out int ceilingHeight));
+		// The tunnel tool's check, refused west along the entrance's high side, then rotated once towards the hill, and its
+		// command as InputTrainTunnelState.MakeTunnel records it, read back as another client or a replay reads it.
+		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, start, 0, ref coords, out _, out _));
+		Assert.True(game.IsValidTunnel(me, TunnelID.Brick, start, 1, ref coords, out int baseHeight, out int ceilingHeight));
 		Assert.Equal(new[] { start.coord, hill.coord, exit.coord }, coords);
 		Assert.Equal(floor, baseHeight);
 		int tunnels = game.tunnels.Count;
-		var cmd = new CreateTunnelUserCommand(TunnelID.Brick, 0, coords, baseHeight, ceilingHeight);
+		CoreManager.instance.currentDeserialiseBundleVersion = ResourceSingleton<ProjectRomeSettings>.Instance.bundleVersion;
+		DataEncoder.Decode(out UserCommand cmd, new CreateTunnelUserCommand(TunnelID.Brick, 1, coords, baseHeight, ceilingHeight).GetSerialisation(), 0);
 		game.RecordUserCommand(cmd, me);
 		Assert.Contains(cmd, game.processedUserCommands);
 		Assert.Equal(tunnels + 1, game.tunnels.Count);
 		Assert.Same(me, game.tunnels.Last().ownerData.owner);
 		Assert.True(hill.parentTile.HasLayer(FloorTileLayer.Type.TUNNEL));
 		// The same line again is refused: the tunnel is already there.
-		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, start, 0, ref coords, out _, out _));
+		Assert.False(game.IsValidTunnel(me, TunnelID.Brick, start, 1, ref coords, out _, out _));
 		Harness.Frames(30);
 		Assert.Contains(game.tunnels, t => t.ownerData.owner == me);
 	}
