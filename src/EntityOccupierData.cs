@@ -509,7 +509,7 @@ public class EntityOccupierData : EntityDataComponent {
 		if (mainBaseLayer == null) {
 			Debug.LogErrorFormat("NULL mainBaseLayer for: {0}", entity);
 		}
-		offset = mainBaseLayer.GetRef().Serialise(buffer, offset);
+		offset = (mainBaseLayer != null ? mainBaseLayer.GetRef() : ppMainBaseLayerRef).Serialise(buffer, offset);
 		List<FloorTileLayerRef> refList = new List<FloorTileLayerRef>();
 		for (int i = 0, iMax = this.additionalBaseLayers.Count; i < iMax; ++i) {
 			refList.Add(this.additionalBaseLayers[i].GetRef());

@@ -315,6 +315,17 @@ public class SavesTests
 		Program.RunUntilIdle(Harness.MaxFrames);
 		Assert.Equal(Game.StartMode.LOAD, Game.instance.startMode);
 		Assert.Equal(held, Held());
+
+		// A rock whose main tile the load did not find (OnPostDeserialise leaves it null) is saved again with the tile it
+		// was read with, and the next load finds it there.
+		Rocks()[0].occupierData.mainBaseLayer = null;
+		path = SaveAs("semi hard rocks again");
+		QuitToMainMenu();
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row<LoadGameWindow>(path).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		Assert.Equal(Game.StartMode.LOAD, Game.instance.startMode);
+		Assert.Equal(held, Held());
 		Harness.ToMainMenu();
 	}
 }
