@@ -733,12 +733,15 @@ public class BuildingPortExpeditionData : EntityDataComponent {
 
         ReusableData.Release(items);
 
-        // Only still-unmet provisions cause demand. Each demand uses the full cost quantity, while
-        // the statistic records only the amount still needed.
+        // Only still-unmet provisions cause demand. Each demand, like the statistic, uses the
+        // amount still needed.
         if (!AreProvisionsReady()) {
             for (int j = colonyProvisionRunningCosts.Count, i = 0; i < j; i++) {
                 RunningCost runningCost = colonyProvisionRunningCosts[i];
-                (this.entity as Building).ownerData.owner.DemandItem(this.entity as Building, runningCost.cost.itemTypeId, runningCost.cost.quantity, ItemDemandBase.SourceType.Expedition);
+                if (runningCost.amountNeeded <= 0) {
+                    continue;
+                }
+                (this.entity as Building).ownerData.owner.DemandItem(this.entity as Building, runningCost.cost.itemTypeId, runningCost.amountNeeded, ItemDemandBase.SourceType.Expedition);
                 building.OnAddConsumptionStat(new ItemConsumptionStat() { sourceType = ItemDemandBase.SourceType.Expedition, itemTypeId = runningCost.cost.itemTypeId, building = this.building, consumptionRate = 0.0f, amountRequired = runningCost.amountNeeded });
             }
         }

@@ -63,6 +63,17 @@ public class TradeTransportTests
 		// Expedition: the harbour's provisions are asked for and the boat assigned as its colony ship.
 		game.RecordUserCommand(new PrepareColonyShipExpeditionProvisionsUserCommand(harbour, harbour.portExpeditionData.expeditionId), me);
 		Assert.NotEmpty(harbour.portExpeditionData.colonyProvisionRunningCosts);
+		// Cancelled, and asked for again when the expedition storage already holds all of the first provision and one of
+		// each other (as carriers still on their way when it was cancelled bring them): those are claimed, and only what
+		// is still needed is asked for.
+		List<Cost> costs = harbour.portExpeditionData.colonyProvisionRunningCosts.Select(rc => rc.cost.Clone()).ToList();
+		game.RecordUserCommand(new CancelColonyShipProvisionsUserCommand(harbour), me);
+		for (int i = 0; i < costs.Count; i++)
+			for (int n = i == 0 ? costs[i].quantity : 1; n-- > 0; )
+				harbour.harbourExpeditionStorageData.AutoAddItem(game.CreateItem(costs[i].itemTypeId, me, harbour));
+		game.RecordUserCommand(new PrepareColonyShipExpeditionProvisionsUserCommand(harbour, harbour.portExpeditionData.expeditionId), me);
+		Assert.Equal(costs.Select(c => c.quantity - (c == costs[0] ? c.quantity : 1)),
+			costs.Select(c => harbour.GetItemDemandCountForItem(c.itemTypeId, ItemDemandBase.SourceType.Expedition)));
 		game.RecordUserCommand(new AssignHarbourExpeditionShipUserCommand(harbour, 0, boat), me);
 		Assert.Same(boat, harbour.portExpeditionData.targetBoat);
 	}
@@ -577,6 +588,11 @@ public class TradeTransportTests
 		Assert.False(me.IsResearchingTech(tech.typeId));
 		Assert.Null(workshop.techResearchData.GetActiveResearchProject());
 		Assert.False(me.HasResearchedTech(tech.typeId));
+
+		// The first printing speed tech, completed as a workshop's research completes it, speeds up the printing press.
+		Assert.Equal(1f, me.GetBuildingProductionSpeedMultiplier(BuildingID.Printing_Press));
+		me.AddResearchedTech(TechID.PRINTING_1a, workshop);
+		Assert.Equal(1.25f, me.GetBuildingProductionSpeedMultiplier(BuildingID.Printing_Press));
 		Harness.ToMainMenu();
 	}
 }
