@@ -21,8 +21,7 @@ public class BuildingProductionSpeedTechInfo : TechInfo
     {
         #region TECH OVERRIDES
 
-        // This tier sets neither buildingTypeId nor processReductionFactor. The factor stays at
-        // zero, so its description shows 0.
+        // Cuts Printing_Press processing by a factor of 0.25.
         Techs.techs.Add(new BuildingProductionSpeedTechInfo()
         {
             typeId = TechID.PRINTING_1a,
@@ -38,6 +37,8 @@ public class BuildingProductionSpeedTechInfo : TechInfo
             },
             researchTime = 300f,
             isAvailable = true,
+            processReductionFactor = .25f,
+            buildingTypeId = BuildingID.Printing_Press,
             gridPos = new FloorIntVector2(0, -5),
             gridLines = new List<TechGridLine>()
             {
