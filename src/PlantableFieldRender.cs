@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Draws crops on a plantable field. The scale follows growth, and harvested tiles drop to zero
-/// scale.
+/// scale and are hidden until the next planting.
 /// </summary>
 public class PlantableFieldRender : StructureRender
 {
@@ -85,6 +85,7 @@ public class PlantableFieldRender : StructureRender
 			foreach (PlantableFieldPlantableRender plantable in value)
 			{
 				plantable.transform.localScale = Vector3.zero;
+				plantable.gameObject.SetActive(value: false);
 				result = plantable.transform.position;
 			}
 		}
@@ -316,8 +317,8 @@ public class PlantableFieldRender : StructureRender
 				float growthSquared = growth * growth;
 				Vector3 localScale = new Vector3(growthSquared, growth, growthSquared);
 				int index = vegCount;
-				// Every crop is rescaled, including harvested ones, so those reappear at the new
-				// size.
+				// Every crop is rescaled; harvested ones stay hidden, as they are inactive until
+				// the next planting.
 				while (index-- > 0)
 				{
 					plantableTransforms[index].localScale = localScale;

@@ -91,8 +91,9 @@ public class VegetableFieldRender : StructureRender
     }
 
     /// <summary>
-    /// Hides every vegetable on the tile by zero scale and returns the last one's world position
-    /// for the harvest sound; an unknown tile gives Vector3.zero.
+    /// Hides every vegetable on the tile by zero scale and deactivation, until the next planting
+    /// rebuilds them, and returns the last one's world position for the harvest sound; an unknown
+    /// tile gives Vector3.zero.
     /// </summary>
     public Vector3 ClearVegs(FloorIntVector2 coord)
     {
@@ -105,6 +106,7 @@ public class VegetableFieldRender : StructureRender
             {
                 var renderer = veg as Component;
                 renderer.transform.localScale = Vector3.zero;
+                renderer.gameObject.SetActive(false);
                 vegPosition = renderer.transform.position;
             }
         }

@@ -192,6 +192,55 @@ public class SavesTests
 		Harness.ToMainMenu();
 	}
 
+	[Fact]
+	public void AVegetableFieldSavedFullyGrownShowsNoCropOnceHarvestedAfterLoading()
+	{
+		// A vegetable farm joined to the headquarters with one field, placed at the first spot the game's check allows.
+		Game game = Harness.FreeSandbox();
+		Building farm = Harness.Build(game, BuildingID.Vegetable_Farm, out FloorTileLayer spot);
+		Harness.JoinToHeadquarters(game, spot);
+		Harness.Frames(3);
+		FloorIntVector2 c = farm.occupierData.mainBaseLayer.coord;
+		ValidityResult vr = new ValidityResult();
+		var place = Enumerable.Range(-9, 19).SelectMany(dx => Enumerable.Range(-9, 19).SelectMany(dy => Enumerable.Range(0, 4).Select(r => (layer: game.floorData.GetLandLayer(new FloorIntVector2(c.x + dx, c.y + dy)), r))))
+			.First(p => p.layer != null && game.IsValidStructurePosition(Player.me, StructureID.Vegetable_Field, farm, p.layer, FloorIntVector2.CreateFromRotationInt(p.r), true, ref vr));
+		game.RecordUserCommand(new CreateStructureUserCommand(farm, StructureID.Vegetable_Field, place.r, place.layer), Player.me);
+		Harness.Frames(3);
+		int fieldUId = place.layer.occupier.uid;
+
+		// Seeded, and saved once fully grown, before the farmer harvests it.
+		CoreManager.instance.SetGameSpeed(3);
+		PlantableField field = (PlantableField)place.layer.occupier;
+		for (int i = 0; i < 5000 && !field.IsFullyGrown(); i++) Harness.Frames(1);
+		CoreManager.instance.SetGameSpeed(1);
+		Assert.True(field.IsFullyGrown());
+		Harness.Click("CoreManager.TogglePauseGame");
+		string path = SaveAs("saves field harvest");
+		QuitToMainMenu();
+
+		// Loaded and played on until the harvest is complete: the crops of each harvested tile stay hidden until the next
+		// seeding.
+		Harness.Click("MainMenuWindow.ClickLoadGame");
+		Row<LoadGameWindow>(path).ClickLoad();
+		Program.RunUntilIdle(Harness.MaxFrames);
+		field = Game.instance.GetEntityByUId<PlantableField>(fieldUId);
+		PlantableFieldPlantableRender[] crops = UnityEngine.Object.FindObjectsOfType<PlantableFieldPlantableRender>();
+		Assert.NotEmpty(crops);
+		var harvested = new HashSet<PlantableFieldPlantableRender>();
+		Harness.Click("CoreManager.TogglePauseGame");
+		for (int i = 0; i < 2000 && !field.DoesNeedSeeding(); i++)
+		{
+			Harness.Frames(1);
+			if (!field.DoesNeedSeeding()) harvested.UnionWith(crops.Where(p => p.transform.localScale == Vector3.zero));
+		}
+		Assert.True(field.DoesNeedSeeding());
+		Assert.NotEmpty(harvested);
+		Harness.Frames(2);
+		Assert.DoesNotContain(harvested, p => p.gameObject.activeSelf && p.transform.localScale != Vector3.zero);
+		Assert.True(!Harness.LogicExceptions.Any(), string.Join("\n", Harness.LogicExceptions.Distinct().Take(3)));
+		Harness.ToMainMenu();
+	}
+
 	/// <summary>Writes a save file as the game writes one (Deflate over a DataEncoder buffer) and lists it, as a start would.</summary>
 	static string WriteSaveFile(string name, Func<byte[], int> encode)
 	{
